@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+
+public sealed class Banner
+{
+    [xb("begins")]
+    public DateTimeOffset? Begins
+    {
+        get
+        {
+            return begins;
+        }
+        set
+        {
+            begins = value;
+        }
+    }
+
+    [xb("expires")]
+    public DateTimeOffset? Expires
+    {
+        get
+        {
+            return expires;
+        }
+        set
+        {
+            expires = value;
+        }
+    }
+
+    [xb("image")]
+    public string Image
+    {
+        get
+        {
+            return image;
+        }
+        set
+        {
+            image = value;
+        }
+    }
+
+    [xb("url")]
+    public string Url
+    {
+        get
+        {
+            return url;
+        }
+        set
+        {
+            url = value;
+        }
+    }
+
+    /// <summary>
+    /// Current when Begins is absent or strictly before now, and Expires is absent or strictly
+    /// after now. A start equal to now is not yet current. DateTimeOffset compares instants, so the
+    /// stored offset does not matter.
+    /// </summary>
+    public bool IsCurrent
+    {
+        get
+        {
+            DateTimeOffset? start = this.Begins;
+            if (start.HasValue && !(start.GetValueOrDefault() < DateTimeOffset.UtcNow))
+            {
+                return false;
+            }
+            DateTimeOffset? end = this.Expires;
+            if (end.HasValue)
+            {
+                return end.GetValueOrDefault() > DateTimeOffset.UtcNow;
+            }
+            return true;
+        }
+    }
+
+    private DateTimeOffset? begins;
+    private DateTimeOffset? expires;
+    /// <summary>
+    /// Image and Url start empty rather than null, but the setters accept null.
+    /// </summary>
+    private string image = string.Empty;
+    private string url = string.Empty;
+}

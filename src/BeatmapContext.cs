@@ -1,0 +1,19 @@
+internal sealed class BeatmapContext
+{
+    public BeatmapData Beatmap;
+    public ModList Mods;
+    public Ruleset Owner;
+
+    /// <summary>
+    /// Returns null when no beatmap is loaded.
+    /// </summary>
+    public HitObjectEntry GetFirstHitObject()
+    {
+        return Beatmap?.GetHitObjects().GetAt(0);
+    }
+
+    public HitObjectEntry GetFirstTimingPoint()
+    {
+        return Beatmap?.GetTimingPoints().GetPoint(0);
+    }
+}

@@ -1,0 +1,50 @@
+internal sealed class ColourEventStep : bpy
+{
+    internal ColourEventStep(GameContext context, ContentDescriptor descriptor)
+    : base(context, descriptor)
+    {
+this.adqd((bux)29);
+    }
+
+    internal override bool Initialize()
+{
+if(!this.adqk())
+throw new ComponentBase.cca(StringTable.hzm(-1423597176));
+
+if(this.adqi())
+this.zzc();
+
+Frame frame = (Frame)this.adpx[0];
+
+// The colour is captured here so that RestoreState can write it back.
+this.savedColour = frame.sys.iso;
+this.acbt = frame.sys.isl.FindAll(delegate(Transformation transformation) {
+return transformation.vqh == AnimationType.Colour;
+});
+// Four fields of each colour transformation go into four lists in the same order, so one index
+// reads all four together.
+this.acbt.ForEach(delegate(Transformation transformation) {
+    this.acbw.Add(transformation.vqc);
+    this.acbx.Add(transformation.vqd);
+    this.zza.Add(transformation.vpw);
+    this.zzb.Add(transformation.vqa);
+});
+
+return true;
+}
+
+[System.Runtime.CompilerServices.SpecialName]
+internal override bool IsReady(){
+return true;
+}
+internal override void RestoreState(RenderContext context)
+{
+base.RestoreState(context);
+Frame frame = (Frame)this.adpx[0];
+
+frame.sys.iso = this.savedColour;
+this.accb(frame);
+}
+
+private Microsoft.Xna.Framework.Graphics.Color savedColour;
+}

@@ -1,0 +1,548 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+internal sealed class DropdownControl
+{
+    private static Color itemBackground = new Color((byte)0, (byte)0, (byte)0, (byte)240);
+
+    private event EventHandler selectionChanged;
+    private event EventHandler stateChanged;
+
+    internal bool compact;
+    internal int index;
+    internal SpriteContainer host;
+    internal List<Sprite> sprites = new List<Sprite>();
+    internal List<TextSprite> items = new List<TextSprite>();
+    private ChevronIcon chevron;
+    internal TextSprite header;
+    internal Color hoverColour = ColorPalette.agzk;
+    private Vector2 position;
+    private Vector2 nextItemPosition;
+    private bool openUpwards;
+    private bool enabled = true;
+    private float width;
+    private float depth;
+    internal object selectedValue;
+    internal string selectedText;
+    internal int selectedTag;
+    private bool isOpen;
+    private bool suppressOpen;
+    private TextSprite selectedItem;
+
+    internal DropdownControl(SpriteContainer host, string text, Vector2 position)
+        : this(host, text, position, 118f, 0.98f, false, false)
+    {
+    }
+
+    internal DropdownControl(SpriteContainer host, string text, Vector2 position, bool openUpwards)
+        : this(host, text, position, 118f, 0.98f, openUpwards, false)
+    {
+    }
+
+    internal DropdownControl(SpriteContainer host, string text, Vector2 position, float width, float depth)
+        : this(host, text, position, width, depth, false, false)
+    {
+    }
+
+    internal DropdownControl(SpriteContainer host, string text, Vector2 position, float width, float depth, bool openUpwards, bool compact = false)
+    {
+        this.host = host;
+        this.width = width;
+        this.openUpwards = openUpwards;
+        this.compact = compact;
+        this.position = position;
+        this.depth = depth;
+        SetNextItemPosition(0);
+
+        header = new TextSprite(text, 13f, position, new Vector2(width + 2f, 15f), depth + 0.001f, true, Color.White, false);
+        header.ytm(new Color((byte)0, (byte)0, (byte)0, (byte)128));
+        header.ysq = Vector4.airq() * 5f;
+        header.ysn = compact ? ListAlignment.Centre : ListAlignment.Left;
+        header.yts(true);
+        header.adyg(new EventHandler(OnHover));
+        header.adyi(new EventHandler(OnHoverLost));
+        header.iss = true;
+        header.itl(new EventHandler(OnClick));
+        sprites.Add(header);
+
+        chevron = new ChevronIcon(IconKind.chevron_down, 14f, new Vector2(position.X + width - 8f, position.Y + 8f));
+        chevron.isk = depth + 0.002f;
+        sprites.Add(chevron);
+
+        // host may be null, in which case no sprites are added to a container here or in AddItem.
+        if (host != null)
+            host.mga<Sprite>(sprites);
+    }
+
+    internal void AddSelectionChanged(EventHandler handler)
+    {
+        selectionChanged += handler;
+    }
+
+    internal void RemoveSelectionChanged(EventHandler handler)
+    {
+        selectionChanged -= handler;
+    }
+
+    internal void AddStateChanged(EventHandler handler)
+    {
+        stateChanged += handler;
+    }
+
+    internal void RemoveStateChanged(EventHandler handler)
+    {
+        stateChanged -= handler;
+    }
+
+    internal bool IsOpen()
+    {
+        return isOpen;
+    }
+
+    private void SetOpen(bool value)
+    {
+        isOpen = value;
+    }
+
+    internal bool IsChevronActive()
+    {
+        return chevron.itr();
+    }
+
+    internal void SetActive(bool value)
+    {
+        header.its(value);
+        chevron.its(value);
+    }
+
+    public bool IsEnabled()
+    {
+        return enabled;
+    }
+
+    public void SetEnabled(bool value)
+    {
+        if (enabled == value)
+            return;
+
+        // enabled still holds the old value here, so the menu closes only when going from enabled
+        // to disabled.
+        if (enabled)
+            Close();
+
+        enabled = value;
+
+        if (!enabled)
+            header.__nef50c69c751110fb3f294e8a(false);
+
+        header.iss = enabled;
+        header.ytm(enabled ? Color.Black : Color.DarkGray);
+        header.yta = true;
+    }
+
+    private bool HandleClickOutside(object sender, EventArgs e)
+    {
+        if (host.mfg)
+            ReleaseInput();
+
+        if (!InputState.abfd)
+            return false;
+
+        foreach (TextSprite item in items)
+        {
+            if (item.__n0d05e74b37963029cb482714())
+                return false;
+        }
+
+        // Clicks on an entry or on the header are left to their own OnClick handlers.
+        if (header.__n0d05e74b37963029cb482714())
+            return false;
+
+        Close();
+        // The click that closed the menu must not reopen it. suppressOpen blocks Open until the
+        // next click-up, where a one-shot handler clears it.
+        suppressOpen = true;
+        InputManager.uhy(InputLayer.OnClickUp, new InputHandler2(ResetSuppressOpen), osu.Input.InputTargetPriority.Highest, InputFlags.Once | InputFlags.Exclusive);
+        return true;
+    }
+
+    private void Open()
+    {
+        if (IsOpen() || !enabled || suppressOpen)
+            return;
+
+        SetOpen(true);
+
+        // This handler has no Once flag, so it stays registered while open; Close and ReleaseInput
+        // remove it.
+        InputManager.uhy(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest, InputFlags.Exclusive);
+        InputManager.uhy(InputLayer.OnClickUp, new InputHandler2((sender, e) =>
+        {
+            // This handler is one-shot and does nothing if the menu closed before the click-up
+            // arrived.
+            if (!IsOpen())
+                return false;
+
+            if (host != null && host.mep != null && host.mep != header)
+            {
+                host.mep.itj(true);
+                return true;
+            }
+
+            return false;
+        }), osu.Input.InputTargetPriority.Highest, InputFlags.Once | InputFlags.Exclusive);
+
+        GameClock.rms(null, StringTable.hzm(-1423599897), 1f, false);
+
+        // Any non-empty list holds at least one pair, so Count - 2 is never negative here. Which
+        // ysq components count as the outer edge flips with openUpwards.
+        if (items.Count > 0)
+        {
+            if (openUpwards)
+            {
+                items[0].ysq.X = 5f;
+                items[0].ysq.Y = 5f;
+                items[items.Count - 2].ysq.Z = 5f;
+                items[items.Count - 2].ysq.W = 5f;
+            }
+            else
+            {
+                items[0].ysq.Z = 5f;
+                items[0].ysq.W = 5f;
+                items[items.Count - 2].ysq.X = 5f;
+                items[items.Count - 2].ysq.Y = 5f;
+            }
+        }
+
+        int itemIndex = 0;
+        // The stagger is 100 divided by the entry count, rounded and clamped to 1..10. For
+        // example, 4 entries give 25, clamped to 10; 40 entries give 2.5, which rounds to 2 (half
+        // to even); 200 entries give 0.5, which rounds to 0 and is raised to 1.
+        int stagger = (int)Math.Min(10d, Math.Max(1d, Math.Round(100d / items.Count)));
+        Vector2 offset = new Vector2(0f, 0f);
+
+        foreach (TextSprite item in items)
+        {
+            bool isChevron = item is ChevronIcon;
+
+            // Only text entries advance the offset, by their height less 0.5, so neighbours
+            // overlap by half a unit. A marker reuses the offset of the text entry before it, plus
+            // (6, 9), so it lands on that text.
+            if (!isChevron)
+                offset.Y += (openUpwards ? -1 : 1) * item.yud().Y + (openUpwards ? 0.5f : -0.5f);
+
+            int startTime = DisplayInfo.tdj + itemIndex * stagger;
+
+            item.its(false);
+            item.isl.Clear();
+            item.isz = header.isz + (isChevron ? new Vector2(6f, 9f) : Vector2.Zero);
+            // The first entry moves into place at once; later ones slide over 200 plus their
+            // stagger.
+            item.iud(item.isz + offset, (itemIndex > 0 ? 200 : 0) + itemIndex * stagger, EasingType.OutCirc);
+            item.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, startTime, startTime + 200, EasingType.Out));
+            itemIndex++;
+        }
+
+        if (stateChanged != null)
+            stateChanged(this, null);
+    }
+
+    internal void Close()
+    {
+        if (!IsOpen())
+            return;
+
+        SetOpen(false);
+        InputManager.uhz(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest);
+
+        // Only text entries advance itemIndex, so close timing scales with the number of items,
+        // not entries.
+        int itemIndex = 0;
+        foreach (Sprite item in items)
+        {
+            if (item is ChevronIcon)
+            {
+                item.iua(0, EasingType.None, 0);
+            }
+            else
+            {
+                item.iud(header.isz, 200 + itemIndex * 10, EasingType.In);
+                item.iua(100 + itemIndex++ * 10, EasingType.None, 0);
+            }
+        }
+
+        if (stateChanged != null)
+            stateChanged(this, null);
+
+        // Runs once the last entry has faded, after 100 plus 10 per text item. It is skipped if
+        // the menu was reopened in between.
+        DisplayInfo.tft.zen(new ActionWrapper(() =>
+        {
+            if (!IsOpen())
+                items.ForEach(item => item.its(true));
+        }), 100 + itemIndex * 10, false);
+    }
+
+    internal Sprite AddItem(MenuSource source)
+    {
+        return AddItem(source.lsa, source.lsb, 0, itemBackground, true);
+    }
+
+    internal Sprite AddItem(string text, object value)
+    {
+        return AddItem(text, value, 0, itemBackground, true);
+    }
+
+    internal Sprite AddItem(string text, object value, Color colour)
+    {
+        return AddItem(text, value, 0, colour, true);
+    }
+
+    internal Sprite AddItem(string text, object value, int tag, Color colour, bool clickable)
+    {
+        TextSprite item = new TextSprite(text, header.ytv() - 1f, nextItemPosition, new Vector2(width + 2f, 17f), depth + 0.003f, true, Color.TransparentWhite, true);
+        item.ysn = compact ? ListAlignment.Centre : ListAlignment.Left;
+
+        ChevronIcon marker = new ChevronIcon(IconKind.chevron_right, 10f, nextItemPosition + new Vector2(6f, 9f));
+        marker.isk = depth + 0.004f;
+        marker.iso = Color.TransparentBlack;
+        marker.isy = 0f;
+        marker.yts(false);
+
+        item.ytm(colour);
+        item.ysr = new Vector2(12f, 3f);
+        item.its(true);
+        marker.its(true);
+
+        if (clickable)
+        {
+            item.iss = true;
+            item.ist = true;
+
+            // Entries without a value never get OnClick, so they cannot be selected.
+            if (value != null)
+            {
+                item.itl(new EventHandler(OnClick));
+
+                // Items tagged 400 take clicks but get no hover handlers.
+                if (tag != 400)
+                {
+                    item.adyg(new EventHandler(OnHover));
+                    item.adyi(new EventHandler(OnHoverLost));
+                }
+            }
+
+            item.isq = value;
+            item.isr = tag;
+            item.adxb = -1000f;
+        }
+
+        items.Add(item);
+        // Every item adds two entries, its text and then its marker. items therefore always has
+        // even length, and items[Count - 2] is the last text entry.
+        items.Add(marker);
+        sprites.Add(item);
+        sprites.Add(marker);
+
+        if (host != null)
+        {
+            host.mga((Drawable2)item);
+            host.mga((Drawable2)marker);
+        }
+
+        return item;
+    }
+
+    internal void Clear()
+    {
+        // Removing items[0] on each pass removes text entries and markers alike until the list is
+        // empty.
+        while (items.Count > 0)
+        {
+            TextSprite item = items[0];
+            items.Remove(item);
+            sprites.Remove(item);
+
+            if (host != null)
+                host.mgf(item);
+
+            item.Dispose();
+        }
+
+        // After clearing, the next AddItem starts again from the first slot.
+        SetNextItemPosition(0);
+        selectedTag = 0;
+        selectedValue = null;
+        selectedText = null;
+    }
+
+    private void SetNextItemPosition(int column)
+    {
+        if (openUpwards)
+        {
+            // This only sets where new entries are created. Open moves every entry back to the
+            // header's position before laying them out.
+            nextItemPosition = position + new Vector2(width * column, 2f);
+            return;
+        }
+
+        nextItemPosition = position + new Vector2(width * column, 17f);
+    }
+
+    private void OnClick(object sender, EventArgs e)
+    {
+        // The header always toggles the menu; entries react only while it is open.
+        if (sender == header || IsOpen())
+            Select(sender, false);
+    }
+
+    private void Select(object sender, bool silent)
+    {
+        // A null sender is treated as the header and toggles the menu.
+        if (sender == null)
+            sender = header;
+
+        TextSprite item = (TextSprite)sender;
+
+        if (item == header)
+        {
+            if (IsOpen())
+            {
+                Close();
+                return;
+            }
+
+            Open();
+            return;
+        }
+
+        Close();
+
+        if (item.__nf5db48821cb28f3ef3d10a71() != header.__nf5db48821cb28f3ef3d10a71())
+            header.yta = true;
+
+        if (selectedItem != null && item != header)
+        {
+            selectedItem.yti(false);
+            selectedItem.yta = true;
+        }
+
+        if (item != null)
+        {
+            item.yti(true);
+            header.isq = item.isq;
+        }
+
+        // An entry with no value closes the menu but leaves the selection unchanged.
+        if (item.isq == null)
+            return;
+
+        selectedValue = item.isq;
+        selectedText = item.__nf5db48821cb28f3ef3d10a71();
+        selectedTag = item.isr;
+
+        if (item != header)
+            selectedItem = item;
+
+        // An empty item text shows a fixed header text instead of a blank.
+        header.__n224070812bd55c020ba46ff5(string.IsNullOrEmpty(item.__nf5db48821cb28f3ef3d10a71()) ? StringTable.hzm(-1423690172) : item.__nf5db48821cb28f3ef3d10a71());
+
+        if (!silent)
+            GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+
+        if (item.isq is Color)
+        {
+            Color colour = (Color)item.isq;
+            // An alpha of 0 would hide the header, so black is used instead.
+            if (colour.A < 1)
+                header.ytm(Color.Black);
+            else
+                header.ytm(colour);
+        }
+
+        // Handlers get the selected value as sender and null event args. Silent selections never
+        // raise the event.
+        if (item.isq != null && item != header && !silent && selectionChanged != null)
+            selectionChanged(item.isq, null);
+    }
+
+    private void OnHoverLost(object sender, EventArgs e)
+    {
+        TextSprite item = sender as TextSprite;
+        if (item != null)
+        {
+            if (item.isq is Color)
+                item.ytm(ColorUtility.afws(item.ytl(), 0.1f));
+            else if (item == header)
+                item.ytm(new Color((byte)0, (byte)0, (byte)0, (byte)128));
+            else
+                item.ytm(itemBackground);
+
+            item.yta = true;
+        }
+    }
+
+    private void OnHover(object sender, EventArgs e)
+    {
+        TextSprite item = sender as TextSprite;
+        if (item != null)
+        {
+            if (item.isq is Color)
+                item.ytm(ColorUtility.afwq(item.ytl(), 0.1f));
+            else
+                item.ytm(hoverColour);
+
+            GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
+            item.yta = true;
+        }
+    }
+
+    public void ReleaseInput()
+    {
+        InputManager.uhz(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest);
+    }
+
+    public bool TrySelect(object value, bool silent)
+    {
+        Sprite item = FindItem(value);
+        if (item != null)
+        {
+            Select(item, silent);
+            return true;
+        }
+
+        return false;
+    }
+
+    public Sprite FindItem(object value)
+    {
+        foreach (Sprite item in items)
+        {
+            // The first entry whose value is Equal wins, so with duplicate values the earlier item
+            // is selected.
+            if (item.isq != null && item.isq.Equals(value))
+                return item;
+        }
+
+        return null;
+    }
+
+    public void ClearSelection()
+    {
+        if (selectedItem != null)
+            selectedItem.yta = true;
+
+        header.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423690172));
+        selectedTag = -1;
+        selectedValue = null;
+    }
+
+    private bool ResetSuppressOpen(object sender, EventArgs e)
+    {
+        suppressOpen = false;
+        // Returning false leaves the click-up unhandled, so other handlers still receive it.
+        return false;
+    }
+}

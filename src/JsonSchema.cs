@@ -1,0 +1,337 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Schema;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// Holds the constraints merged from several schemas.
+/// </summary>
+sealed class JsonSchema
+{
+    /// <summary>
+    /// These defaults leave the merge unchanged: Any for the type intersection, true for the allow
+    /// flags that are ANDed, and false for required, which is ORed.
+    /// </summary>
+    public JsonSchema()
+    {
+        this.SetSchemaType(JsonSchemaType.Any);
+        this.SetAllowAdditionalProperties(true);
+        this.SetAllowAdditionalItems(true);
+        this.SetRequired(false);
+    }
+
+    public bool GetRequired()
+    {
+        return this.required;
+    }
+
+    public void SetRequired(bool value)
+    {
+        this.required = value;
+    }
+
+    public JsonSchemaType GetSchemaType()
+    {
+        return this.schemaType;
+    }
+
+    public void SetSchemaType(JsonSchemaType value)
+    {
+        this.schemaType = value;
+    }
+
+    public int? GetMinLength()
+    {
+        return this.minLength;
+    }
+
+    public void SetMinLength(int? value)
+    {
+        this.minLength = value;
+    }
+
+    public int? GetMaxLength()
+    {
+        return this.maxLength;
+    }
+
+    public void SetMaxLength(int? value)
+    {
+        this.maxLength = value;
+    }
+
+    public double? GetMinimum()
+    {
+        return this.minimum;
+    }
+
+    public void SetMinimum(double? value)
+    {
+        this.minimum = value;
+    }
+
+    public double? GetMaximum()
+    {
+        return this.maximum;
+    }
+
+    public void SetMaximum(double? value)
+    {
+        this.maximum = value;
+    }
+
+    public double? GetDivisibleBy()
+    {
+        return this.divisibleBy;
+    }
+
+    public void SetDivisibleBy(double? value)
+    {
+        this.divisibleBy = value;
+    }
+
+    public bool GetExclusiveMinimum()
+    {
+        return this.exclusiveMinimum;
+    }
+
+    public void SetExclusiveMinimum(bool value)
+    {
+        this.exclusiveMinimum = value;
+    }
+
+    public bool GetExclusiveMaximum()
+    {
+        return this.exclusiveMaximum;
+    }
+
+    public void SetExclusiveMaximum(bool value)
+    {
+        this.exclusiveMaximum = value;
+    }
+
+    public int? GetMinItems()
+    {
+        return this.minItems;
+    }
+
+    public void SetMinItems(int? value)
+    {
+        this.minItems = value;
+    }
+
+    public int? GetMaxItems()
+    {
+        return this.maxItems;
+    }
+
+    public void SetMaxItems(int? value)
+    {
+        this.maxItems = value;
+    }
+
+    public IList<string> GetRequiredProperties()
+    {
+        return this.requiredProperties;
+    }
+
+    public void SetRequiredProperties(IList<string> value)
+    {
+        this.requiredProperties = value;
+    }
+
+    public IList<JsonSchema> GetItems()
+    {
+        return this.items;
+    }
+
+    public void SetItems(IList<JsonSchema> value)
+    {
+        this.items = value;
+    }
+
+    public IDictionary<string, JsonSchema> GetProperties()
+    {
+        return this.properties;
+    }
+
+    public void SetProperties(IDictionary<string, JsonSchema> value)
+    {
+        this.properties = value;
+    }
+
+    public IDictionary<string, JsonSchema> GetPatternProperties()
+    {
+        return this.patternProperties;
+    }
+
+    public void SetPatternProperties(IDictionary<string, JsonSchema> value)
+    {
+        this.patternProperties = value;
+    }
+
+    public JsonSchema GetAdditionalProperties()
+    {
+        return this.additionalProperties;
+    }
+
+    public void SetAdditionalProperties(JsonSchema value)
+    {
+        this.additionalProperties = value;
+    }
+
+    public JsonSchema GetAdditionalItems()
+    {
+        return this.additionalItems;
+    }
+
+    public void SetAdditionalItems(JsonSchema value)
+    {
+        this.additionalItems = value;
+    }
+
+    public bool GetUniqueItems()
+    {
+        return this.uniqueItems;
+    }
+
+    public void SetUniqueItems(bool value)
+    {
+        this.uniqueItems = value;
+    }
+
+    public bool GetAllowAdditionalProperties()
+    {
+        return this.allowAdditionalProperties;
+    }
+
+    public void SetAllowAdditionalProperties(bool value)
+    {
+        this.allowAdditionalProperties = value;
+    }
+
+    public bool GetAllowAdditionalItems()
+    {
+        return this.allowAdditionalItems;
+    }
+
+    public void SetAllowAdditionalItems(bool value)
+    {
+        this.allowAdditionalItems = value;
+    }
+
+    public bool GetAllowNull()
+    {
+        return this.allowNull;
+    }
+
+    public void SetAllowNull(bool value)
+    {
+        this.allowNull = value;
+    }
+
+    public IList<JToken> GetEnumValues()
+    {
+        return this.enumValues;
+    }
+
+    public void SetEnumValues(IList<JToken> value)
+    {
+        this.enumValues = value;
+    }
+
+    public JsonSchemaType GetDisallow()
+    {
+        return disallow;
+    }
+
+    public void SetDisallow(JsonSchemaType value)
+    {
+        disallow = value;
+    }
+
+    /// <summary>
+    /// An empty list returns the defaults. Source order only affects the order of enum values and
+    /// required property names.
+    /// </summary>
+    public static JsonSchema Combine(IList<cim> schemas)
+    {
+        JsonSchema result = new JsonSchema();
+        foreach (cim current in schemas)
+        {
+            JsonSchema.CombineInto(result, current);
+        }
+        return result;
+    }
+
+    private static void CombineInto(JsonSchema target, cim source)
+    {
+        // Required if any source requires it; a null source value counts as false.
+        target.SetRequired(target.GetRequired() || source.afrz().GetValueOrDefault());
+        JsonSchemaType? sourceType = source.afsj();
+        // Types intersect as flags, and a source with no type counts as Any. For example,
+        // String|Integer merged with Integer leaves Integer.
+        target.SetSchemaType(target.GetSchemaType() & (sourceType.HasValue ? sourceType.GetValueOrDefault() : JsonSchemaType.Any));
+        target.SetMinLength(cet.aeic(target.GetMinLength(), source.afsn()));
+        target.SetMaxLength(cet.aeib(target.GetMaxLength(), source.afsp()));
+        target.SetMinimum(cet.aeic(target.GetMinimum(), source.afsr()));
+        target.SetMaximum(cet.aeic(target.GetMaximum(), source.afst()));
+        target.SetDivisibleBy(cet.aeic(target.GetDivisibleBy(), source.afsv()));
+        // Exclusive bounds are ORed: once any source sets one, it stays set.
+        target.SetExclusiveMinimum(target.GetExclusiveMinimum() || source.afsx().GetValueOrDefault());
+        target.SetExclusiveMaximum(target.GetExclusiveMaximum() || source.afsz().GetValueOrDefault());
+        target.SetMinItems(cet.aeic(target.GetMinItems(), source.aftb()));
+        target.SetMaxItems(cet.aeib(target.GetMaxItems(), source.aftd()));
+        target.SetUniqueItems(target.GetUniqueItems() || source.afth());
+        // Extra properties and items stay allowed only if every source allows them.
+        target.SetAllowAdditionalProperties(target.GetAllowAdditionalProperties() && source.aftv());
+        target.SetAllowAdditionalItems(target.GetAllowAdditionalItems() && source.aftl());
+        // Null is allowed if any source allows it.
+        target.SetAllowNull(target.GetAllowNull() || source.aftn());
+        // The enum list is created only when a source has one, so it stays null otherwise. Values
+        // are matched with JToken.EqualityComparer.
+        if (source.aftz() != null)
+        {
+            if (target.GetEnumValues() == null)
+            {
+                target.SetEnumValues(new List<JToken>());
+            }
+            bqr.aads<JToken>(target.GetEnumValues(), source.aftz(), JToken.EqualityComparer);
+        }
+        // Disallowed types accumulate as a union; a missing value adds nothing.
+        target.SetDisallow(target.GetDisallow() | source.afub().GetValueOrDefault());
+        // Like enum values, the required property list is created only when a source has one.
+        if (source.afsl() != null)
+        {
+            if (target.GetRequiredProperties() == null)
+            {
+                target.SetRequiredProperties(new List<string>());
+            }
+            bqr.aadq<string>(target.GetRequiredProperties(), source.afsl());
+        }
+    }
+
+    private JsonSchemaType schemaType;
+    private int? minLength;
+    private int? maxLength;
+    private double? minimum;
+    private double? maximum;
+    private double? divisibleBy;
+    private int? minItems;
+    private int? maxItems;
+    private IList<string> requiredProperties;
+    private IList<JsonSchema> items;
+    private IDictionary<string, JsonSchema> properties;
+    private IDictionary<string, JsonSchema> patternProperties;
+    private JsonSchema additionalProperties;
+    private JsonSchema additionalItems;
+    private IList<JToken> enumValues;
+    private bool required;
+    private bool exclusiveMinimum;
+    private bool exclusiveMaximum;
+    private bool uniqueItems;
+    private bool allowAdditionalProperties;
+    private bool allowAdditionalItems;
+    private bool allowNull;
+    private JsonSchemaType disallow;
+}

@@ -1,0 +1,870 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu.Graphics.Sprites;
+using osu_common;
+using osu_common.Bancho.Objects;
+
+/// <summary>
+/// Play screen for the drum mode. It keeps two lists of animated sprites: _warningStart holds notes
+/// flying from the hit area toward the health bar, and _warningKiai holds the scrolling background
+/// strips. _lastWarning is always the right-most strip, and new strips are tiled after it.
+/// </summary>
+internal sealed class PlayScreen : GameplayScreenBase
+{
+    private Sprite _coverLeft;
+    private Sprite _coverRight;
+    private Sprite _scoreHitBounceLeft;
+    private Sprite _scoreHitBounceRight;
+    private GameplayHud _triangleFadingHandler;
+    private HitContext _normalHit;
+    private int _currentLines;
+    private Sprite _scoreMultBouncer;
+    private Sprite _bottomMask;
+    private Sprite _fullComboMask;
+    private Sprite _drumBase;
+    private Sprite _lastWarning;
+    private List<Sprite> _warningKiai = new List<Sprite>();
+    private readonly List<Sprite> _warningStart = new List<Sprite>();
+    private Texture _lyrical;
+    private Texture _lyricalBold;
+    private TextSprite _cinemaText;
+
+    public PlayScreen(GameContext2 context) : base(context)
+    {
+    }
+
+    internal override bool IsStoryboardEnabled() => false;
+
+    /// <summary>
+    /// Content width depends on input flags: 0 when ued or uff is set, otherwise 640 when uef or
+    /// ufh is set, otherwise 320. Height 9999 leaves the vertical size effectively unbounded.
+    /// </summary>
+    internal override Vector2 ContentSize() => new Vector2(InputManager.ued || InputManager.uff ? 0 : InputManager.uef || InputManager.ufh ? 640 : 320, 9999);
+
+    internal override bool ShowsComboBurst() => true;
+
+    internal override Vector2 HudPosition() => new Vector2(0, 264);
+
+    internal override bool HasSkipButton() => true;
+
+    internal override bool CanFail() => true;
+
+    internal override bool __n0a49dbab29b1a2de1a11c5a6() => false;
+    internal override bool __n1b9d5cc03dcef56c1e6060f5() => false;
+
+    internal override bool IsBreakActive() => false;
+
+    /// <summary>
+    /// Completion test. With zqp present, the count must reach mrb, the total set by
+    /// ComputeHitRate. Otherwise it must equal the number of Circle objects.
+    /// </summary>
+    internal override bool __n8bd8ceae102ae59d1aa4f21d() =>
+        mqr?.zqp != null ? mqr.__n4dca73212cc38e1f56330189() == mrb : mqs.mzm.FindAll(x => x is Circle).Count == mqr.__n4dca73212cc38e1f56330189();
+
+    internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
+                                                InputManager.ugm();
+
+    protected override void CreateInputHandler() => mqx = new InputHandler(mqp);
+
+    internal override void AddFlashlightLayer()
+    {
+        base.AddFlashlightLayer();
+        // Flashlight adds a black cover from x 640 to the right edge, stretched to fill the rest
+        // of the display.
+        if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
+        {
+            Sprite flashlightCover = new Sprite(DisplayInfo.tdk, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
+            flashlightCover.isx = 1.6f;
+            flashlightCover.itb = new Vector2((float) (DisplayInfo.tfa.xoz() - 640), (float) DisplayInfo.tfa.xpa());
+            this.mra.mga((Drawable2) flashlightCover);
+        }
+    }
+
+    /// <summary>
+    /// True during the second half of each cycle of 2/divisor beats. With a 500 ms beat and divisor
+    /// 1, the cycle is 1000 ms and the result is true from 500 to 999. With divisor 2, the cycle is
+    /// 500 ms and the result is true from 250 to 499.
+    /// </summary>
+    internal static bool IsBeatPulseOn(
+        int divisor)
+    {
+        double beatLength = GameClock.rqa();
+        return GameClock.rpn() % (beatLength * 2.0 / divisor) >= beatLength / divisor;
+    }
+
+    public override void Dispose()
+    {
+        // The HUD exists only once mqu is set, so it is disposed only then.
+        if (this.mqu)
+            this._triangleFadingHandler.Dispose();
+        base.Dispose();
+    }
+
+    internal override void UpdateScrollSprites()
+    {
+        // Nothing scrolls until mqu is set, because the HUD used below may not exist yet.
+        if (!this.mqu)
+            return;
+        base.UpdateScrollSprites();
+        this._triangleFadingHandler.rvh.mdx = this.mqo.mdx;
+        this._triangleFadingHandler.__n9969a3b00a52b635eca84648();
+        this.AppendScrollingSprites();
+    }
+
+    internal override void UpdateFrame()
+    {
+        this._triangleFadingHandler.__n940f0300e5adbb251b1eef87();
+        // Drop strips whose first transformation has ended. Skipped while only one strip is
+        // tracked.
+        if (this._warningKiai.Count > 1)
+            this._warningKiai.RemoveAll(scrolling => scrolling.isl[0].vqd < GameClock.rkc);
+        if (DisplayInfo.tcz)
+        {
+            // Flying notes move once per update. X eases 6.5% of the way toward its target, scale
+            // shrinks by 3.5%, and isr acts as an upward speed that loses 7 each update. Starting
+            // from 169, isr falls below 70 after 15 updates, which starts a 300 ms fade. It falls
+            // below -32 after 29 updates, and the note is then hidden and removed.
+            foreach (Sprite sprite in this._warningStart)
+            {
+                sprite.isz.X += (sprite.isp.X - sprite.isz.X + 2f) * 0.065f;
+                sprite.isx *= 0.965f;
+                sprite.isz.Y -= (float) sprite.isr / 11.5f;
+                sprite.isr -= 7;
+                if (sprite.isr < 70 && sprite.isl.Count < 1)
+                    sprite.iua(300, (EasingType)0, 0);
+                if (sprite.isr < -32)
+                    sprite.isn = false;
+            }
+            this._warningStart.RemoveAll(flying => !flying.isn);
+        }
+        if (this.mqq.__nfb427bb36b41e72e78bead9f() >= 50)
+        {
+            // From combo 50 the notes toggle their frame with the beat: every beat below 150,
+            // every half beat from 150 up. Frame 0 is used while the pulse is on, frame 1 while it
+            // is off.
+            this._currentLines = (this.mqq.__nfb427bb36b41e72e78bead9f() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
+            this.mqs.mzo.ForEach(hitObject =>
+            {
+                var slider = hitObject as Slider2;
+                if (slider != null)
+                    slider.qpa.pxv.iwr(this._currentLines);
+                else
+                {
+                    var circle = hitObject as Circle;
+                    circle?.pxv.iwr(this._currentLines);
+                }
+            });
+        }
+        base.UpdateFrame();
+    }
+
+    void AppendScrollingSprites()
+    {
+        // A width under 50 would need many copies to fill the screen, and a width of zero would
+        // never move the edge forward.
+        if (this._lastWarning == null || this._lastWarning.adwr < 50)
+            return;
+        float edge = 0.0f;
+        // Keep adding copies until the right edge of the last strip, in screen pixels, passes the
+        // display width. Each copy starts where the previous one ends.
+        while ((edge = (this._lastWarning.isz.X + this._lastWarning.adwr * this._lastWarning.isx * 0.625f) * DisplayInfo.tfa.xpb()) <= (double)DisplayInfo.tfa.xow)
+        {
+            Sprite lastWarning = this._lastWarning;
+            this._lastWarning = this._lastWarning.__n11ea44717cb55426037e49e1();
+            this._warningKiai.Add(this._lastWarning);
+            float start = edge / DisplayInfo.tfa.xpb();
+            float end = lastWarning.isl[0].vpz.X;
+            this._lastWarning.isz.X = start;
+            this._lastWarning.isl[0].vpv.X = start;
+            this._lastWarning.isl[0].vpz.X = end;
+            this._lastWarning.isl[0].vqc = GameClock.rkc;
+            // The copy keeps the same speed as the strip it follows, because its duration scales
+            // with its distance. If the original moves from 0 to -1400 and a copy starts at 800,
+            // the copy travels 2200 and needs 2200/1400 of the original duration.
+            this._lastWarning.isl[0].vqd = (int) (GameClock.rkc + (end - (double) start) / (lastWarning.isl[0].vpz.X - (double) lastWarning.isl[0].vpv.X) * lastWarning.isl[0].vqm());
+            this.mqv.fik.mga(this._lastWarning);
+        }
+    }
+
+    internal override JudgementKind GetHitWindowType(HitContext hitObject) => (JudgementKind)2;
+
+    internal override void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject)
+    {
+        if (result == (HitResult)2097152)
+            this._triangleFadingHandler.lct((HudState)4, true);
+        base.OnObjectResult(result, value, flag, hitObject);
+    }
+
+    internal override void OnHitObjectApplied(HitContext hitObject)
+    {
+        var circle = hitObject as Circle;
+        var slider = hitObject as Slider2;
+        // A flying note is made for a Circle with acgf above 0 (when zqp exists, acfm must also be
+        // above 0), or for a Slider2 with iay set.
+        if (circle != null && circle.acgf > 0 && (GameContext2.fiz?.zqp == null || (int) hitObject.acfm > 0) || slider != null && slider.iay)
+        {
+            Texture tex;
+            Texture tex2;
+            if (circle != null)
+            {
+                tex = circle.pxu.__nd03cacb593348f409f2c98bd();
+                tex2 = circle.pxv.__nd03cacb593348f409f2c98bd();
+            }
+            else
+            {
+                tex = slider.qpa.pxu.__nd03cacb593348f409f2c98bd();
+                tex2 = slider.qpa.pxv.__nd03cacb593348f409f2c98bd();
+            }
+            float z = 1f - 0.03f * SpriteContainer.mgs(hitObject != null ? hitObject.acki : 0.1f) / 0.8f;
+            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z, true, hitObject?.ackq ?? new Color(252, 184, 6), null)
+            {
+                isx = hitObject?.acft[0].isx ?? 0.7f
+            };
+            this.mqp.mga(flying);
+            flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.isr = 169;
+            this._warningStart.Add(flying);
+            // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
+            flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z + 0.000600f, true, Color.White, null)
+            {
+                isx = hitObject?.acft[0].isx ?? 0.7f
+            };
+            flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.isr = 169;
+            this.mqp.mga(flying);
+            this._warningStart.Add(flying);
+            if (GameContext2.fjp)
+            {
+                // Any earlier scale pulse is removed first, so a rapid hit restarts the pulse
+                // instead of stacking a second one.
+                this._bottomMask.isl.RemoveAll(d => d.vqh == AnimationType.Scale);
+                this._bottomMask.isl.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 80, (EasingType)1));
+            }
+        }
+        var leftCentre = false;
+        var rightCentre = false;
+        var leftRim = false;
+        var rightRim = false;
+        // In fge mode, each key held on a side becomes a centre press if afvk() holds for the
+        // circle, otherwise a rim press. This makes the sound and the flash match the note. The
+        // real key state is restored at the end of the method.
+        if (GameContext2.fge && circle != null)
+        {
+            leftCentre = InputManager.uee;
+            rightCentre = InputManager.ueg;
+            leftRim = InputManager.ufg;
+            rightRim = InputManager.ufi;
+            InputManager.uee = circle.afvk() && leftRim | leftCentre;
+            InputManager.ueg = circle.afvk() && rightRim | rightCentre;
+            InputManager.ufg = !circle.afvk() && leftRim | leftCentre;
+            InputManager.ufi = !circle.afvk() && rightRim | rightCentre;
+        }
+        if (InputManager.uee || InputManager.ueg)
+        {
+            // The control point is taken 2 ms after the current time.
+            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
+            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
+            // Pan: -0.2 for the left side, 0.2 for the right.
+            GameClock.rns(sample, (InputManager.uee ? -0.2f : 0.2f), true);
+            if (InputManager.uee)
+            {
+                // Clearing first restarts the flash on every hit. The fade-in length scales with
+                // the missing opacity: from 0.5 it takes 40 ms, from 0 it takes 80 ms. It then
+                // fades out between 100 and 150 ms after now.
+                this._coverLeft.isl.Clear();
+                this._coverLeft.isl.Add(new Transformation(AnimationType.Fade, this._coverLeft.isy, 1f, DisplayInfo.tdj,
+                    DisplayInfo.tdj + (int) ((1f - this._coverLeft.isy) * 80f), (EasingType)1));
+                this._coverLeft.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+            }
+            if (InputManager.ueg)
+            {
+                this._coverRight.isl.Clear();
+                this._coverRight.isl.Add(new Transformation(AnimationType.Fade, this._coverRight.isy, 1f, DisplayInfo.tdj,
+                    DisplayInfo.tdj + (int) ((1f - this._coverRight.isy) * 80f), (EasingType)1));
+                this._coverRight.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+            }
+        }
+        if (InputManager.ufg || InputManager.ufi)
+        {
+            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
+            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
+            GameClock.rns(sample, (InputManager.ufg ? -0.2f : 0.2f), true);
+            if (InputManager.ufg)
+            {
+                this._scoreHitBounceLeft.isl.Clear();
+                this._scoreHitBounceLeft.isl.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceLeft.isy, 1f, DisplayInfo.tdj,
+                    DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceLeft.isy) * 80f), (EasingType)1));
+                this._scoreHitBounceLeft.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+            }
+            if (InputManager.ufi)
+            {
+                this._scoreHitBounceRight.isl.Clear();
+                this._scoreHitBounceRight.isl.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceRight.isy, 1f,
+                    DisplayInfo.tdj, DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceRight.isy) * 80f), (EasingType)1));
+                this._scoreHitBounceRight.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+            }
+        }
+        // This must run after the sounds and flashes above, which read the remapped keys.
+        if (GameContext2.fge && circle != null)
+        {
+            InputManager.uee = leftCentre;
+            InputManager.ueg = rightCentre;
+            InputManager.ufg = leftRim;
+            InputManager.ufi = rightRim;
+        }
+    }
+
+    internal override ItemSettings CreateBackground() => new BackgroundLayer(true);
+
+    internal override void OnEnterScreen()
+    {
+        this.ComputeHitRate();
+        base.OnEnterScreen();
+    }
+
+    internal override void CreateComboCounter() => this.mqq = new ComboCounter(this.mqp);
+
+    internal override void CreateHealthTracker() => this.mqt = new HealthTracker(this.mqp);
+
+    internal override bool IsScoreCounterVisible() => true;
+
+    internal override bool ShowsBreakOverlay() => false;
+
+    internal override void CheckFailOnMiss()
+    {
+        // zpt is set when lxd() exceeds 100. Failing also goes ahead under NoFail or Relax, or
+        // when tfo is set. Otherwise health is reset to 0 and play continues.
+        this.mqr.zpt = this.mqt.lxd() > 100.0;
+        if (this.mqr.zpt || ((Mods) this.mqr.zpl & (Mods.NoFail | Mods.Relax)) > 0 ||
+            DisplayInfo.tfo)
+        {
+            this._triangleFadingHandler.lct((HudState)4, true);
+            base.CheckFailOnMiss();
+        }
+        else
+            this.mqt.__na9dd8fac21e764db18453394(0.0);
+    }
+
+    internal override bool ShouldFailNow(bool immediate)
+    {
+        // Failing is possible only once the first Normal-sample object (if any) is judged, and
+        // either mzy() is judged or SuddenDeath is on.
+        if (!((this._normalHit == null || this._normalHit.acfj) && (this.mqs.mzy().acfj || ((Mods) this.mqr.zpl & Mods.SuddenDeath) > 0)))
+            return false;
+        // Fails when objects were counted but none scored, or when zqk is under 100 without
+        // NoFail.
+        bool noneHit = this.mqr.__n4dca73212cc38e1f56330189() > 0 && this.mqr.__nf0ea2b91dd811697a5262a63() == 0;
+        bool healthFailed = this.mqr.zqk < 100.0 && ((Mods) this.mqr.zpl & Mods.NoFail) <= 0;
+        return (noneHit | healthFailed) && base.ShouldFailNow(immediate);
+    }
+
+    internal override void __n0c40cfce10382a21c7e9b962()
+    {
+        if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
+            this.mre.isz = new Vector2(208f, 208f);
+        base.__n0c40cfce10382a21c7e9b962();
+    }
+
+    internal override bool IsHealthAboveThreshold() => this.mqr.__n13017246a826d84559605b27() > 0.8f;
+
+    internal override void OnPlayfieldReady()
+    {
+    }
+
+    internal override void FindFirstNormalObject()
+    {
+        base.FindFirstNormalObject();
+        this._normalHit = this.mqs.mzm.Find(hitObject => hitObject.ackv(SampleVariant.Normal));
+    }
+
+    internal override void UpdateNowPlaying()
+    {
+        if ((bool)ApiConstants.abox)
+            ColorPalette.agzw(StringTable.hzm(-1423576370), false);
+        else
+            ColorPalette.agzw(null, false);
+    }
+
+    internal override void __n05e704d5f228bf351cc8cedb(bool visible)
+    {
+        if (visible)
+        {
+            this._bottomMask.isl.Clear();
+            this._bottomMask.ity(100, 0, 0);
+            this._bottomMask.isl.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 120, (EasingType)1));
+            this._fullComboMask.ity(150, 0, 0);
+            this._triangleFadingHandler.lct((HudState)3, false);
+        }
+        else
+        {
+            this._bottomMask.isl.Clear();
+            this._bottomMask.iua(600, 0, 0);
+            this._fullComboMask.iua(150, 0, 0);
+            this._triangleFadingHandler.lct((HudState)1, false);
+        }
+        base.__n05e704d5f228bf351cc8cedb(visible);
+    }
+
+    internal override void LoadSprites()
+    {
+        this.mqs.mzr.mer = false;
+        this._triangleFadingHandler = new GameplayHud();
+        this._triangleFadingHandler.__n74224afb761f9a533f9fb221();
+        this._triangleFadingHandler.lcs(new Vector2(0.0f, 160f));
+        this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+            BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
+        {
+            isx = 0.73f
+        };
+        this.mqs.mzr.mga(this._scoreMultBouncer);
+        if (this._scoreMultBouncer != null)
+        {
+            // Width is capped at 256.
+            this._scoreMultBouncer.adwv = Math.Min(256, this._scoreMultBouncer.adwv);
+            this._scoreMultBouncer.__n0cef78c91a7078c3fe07f44e();
+        }
+        this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+            BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
+        {
+            isx = 0.7f
+        };
+        this.mqs.mzr.mga(this._scoreMultBouncer);
+        if (this._scoreMultBouncer != null)
+        {
+            this._scoreMultBouncer.adwv = Math.Min(256, this._scoreMultBouncer.adwv);
+            this._scoreMultBouncer.__n0cef78c91a7078c3fe07f44e();
+        }
+
+        this._bottomMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+            BackgroundLayer.aehp, 0.02f, true, new Color(255, 228, 0, 0), null)
+        {
+            isx = 0.7f
+        };
+        this.mqs.mzr.mga(this._bottomMask);
+        this._drumBase =
+            new Sprite(TextureLoader.suc(StringTable.hzm(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
+                0.95f, true, Color.White, null);
+        this.ClampWidth(this._drumBase);
+        this.mqs.mzr.mga(this._drumBase);
+        Sprite laneBackground = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
+            0.0003f, true, Color.Black, null);
+        laneBackground.isx = 1.6f;
+        laneBackground.itb = new Vector2(1024f, 109f);
+        // From skin version 2.1 the lane pieces start at x 0; older skins start them at x 113.
+        if (ColorPalette.agza.Version >= 2.1)
+        {
+            this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+                new Vector2(0.0f, 135f), 0.0004f, true, Color.White, null);
+            this._fullComboMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+                new Vector2(0.0f, 135f), 0.0005f, true, Color.TransparentWhite, null);
+        }
+        else
+        {
+            this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+                new Vector2(113f, 135f), 0.0004f, true, Color.White, null);
+            this._fullComboMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+                new Vector2(113f, 135f), 0.0005f, true, Color.TransparentWhite, null);
+        }
+        if (DisplayInfo.tfa.xpf())
+        {
+            laneBackground.itb *= this._scoreMultBouncer.itb;
+            // On wide displays the lane bar is stretched horizontally to fill the extra width.
+            this._fullComboMask.itb = this._scoreMultBouncer.itb =
+                new Vector2(2f + 2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xph() / this._scoreMultBouncer.__nd03cacb593348f409f2c98bd().gaz(), 1f);
+        }
+        this.mqs.mzr.mga(laneBackground);
+        this.mqs.mzr.mga(this._scoreMultBouncer);
+        this.mqs.mzr.mga(this._fullComboMask);
+        // Without Cinema, a dark band is drawn under the lane, with the text sprite right-aligned
+        // over it.
+        if ((ModUtils.ahau & Mods.Cinema) <= 0)
+        {
+            var bottomMaskDark = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 253f),
+                0.0f, true, Color.Black, null)
+            {
+                adxw = false,
+                isy = 0.9f
+            };
+            bottomMaskDark.itb = new Vector2(DisplayInfo.tfa.xow, 36 * DisplayInfo.tfa.xpb());
+            this.mqv.fil.mga(bottomMaskDark);
+            this._cinemaText = new TextSprite(AppState.kxo().noj(), 19f, new Vector2(-20f, 271f), 8E-05f, true,
+                Color.TransparentWhite)
+            {
+                adxf = Origins.CentreRight,
+                adwx = (Anchor)8
+            };
+            this._cinemaText.yti(true);
+            this._cinemaText.yty((AnchorMode)12);
+            this.mqv.fil.mga(this._cinemaText);
+        }
+        if (DisplayInfo.tfa.xpf())
+        {
+            if (((Mods) GameContext2.fiz.zpl & Mods.Hidden) > 0)
+            {
+                var hiddenCover = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                    (Alignment)0,
+                    new Vector2(DisplayInfo.tfa.xoz() - 2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xpb(), 135f), 0.1f,
+                    true, new Color(0, 0, 0, 255), null)
+                {
+                    adwr = (int) (2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xph()) + 1
+                };
+                this.mqv.fik.mga(hiddenCover);
+            }
+        }
+        // Key labels move right by 5 for skin version 2.1 and later, and fade out over 5000 ms.
+        int offset = ColorPalette.agza.Version >= 2.1 ? 5 : 0;
+        TextSprite keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerLeft), 18f,
+            new Vector2(25 + offset, 185f), Vector2.Zero, 0.98f, false, Color.White, true);
+        keyLabel.yti(true);
+        keyLabel.iua(5000, 0, 0);
+        this.mqs.mzr.mga(keyLabel);
+        keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerRight), 18f, new Vector2(64 + offset, 185f),
+            Vector2.Zero, 0.98f, false, Color.White, true);
+        keyLabel.yti(true);
+        keyLabel.iua(5000, 0, 0);
+        this.mqs.mzr.mga(keyLabel);
+        keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterLeft), 18f, new Vector2(8 + offset, 158f),
+            Vector2.Zero, 0.98f, false, Color.White, true);
+        keyLabel.yti(true);
+        keyLabel.iua(5000, 0, 0);
+        this.mqs.mzr.mga(keyLabel);
+        keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterRight), 18f, new Vector2(75 + offset, 158f),
+            Vector2.Zero, 0.98f, false, Color.White, true);
+        keyLabel.yti(true);
+        keyLabel.iua(5000, 0, 0);
+        this.mqs.mzr.mga(keyLabel);
+        if (ColorPalette.agza.Version >= 2.1)
+        {
+            this._coverLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+                new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._coverLeft);
+            this.mqs.mzr.mga(this._coverLeft);
+            this._coverRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+                new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._coverRight);
+            this._coverRight.adyr(true);
+            this.mqs.mzr.mga(this._coverRight);
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                (Alignment)0, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._scoreHitBounceLeft);
+            this._scoreHitBounceLeft.adyr(true);
+            this.mqs.mzr.mga(this._scoreHitBounceLeft);
+            this._scoreHitBounceRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                (Alignment)0, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._scoreHitBounceRight);
+            this.mqs.mzr.mga(this._scoreHitBounceRight);
+        }
+        else
+        {
+            this._coverLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+                new Vector2(18f, 166f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._coverLeft);
+            this.mqs.mzr.mga(this._coverLeft);
+            this._coverRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+                new Vector2(54f, 166f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._coverRight);
+            this._coverRight.adyr(true);
+            this.mqs.mzr.mga(this._coverRight);
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                (Alignment)0, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._scoreHitBounceLeft);
+            this._scoreHitBounceLeft.adyr(true);
+            this.mqs.mzr.mga(this._scoreHitBounceLeft);
+            this._scoreHitBounceRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                (Alignment)0, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
+            this.ClampWidth(this._scoreHitBounceRight);
+            this.mqs.mzr.mga(this._scoreHitBounceRight);
+        }
+        // Scrolling strips are added only when admb is off or the two counters total under 10.
+        // Without them, _lastWarning stays null and no tiling happens.
+        if (!this.mqv.fgu.admb || (this.mqv.fgu.adll.mfs() + this.mqv.fgu.adln.mfs()) < 10)
+        {
+            this._lastWarning = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
+            this.mqv.fik.mga(this._lastWarning);
+            this._lastWarning.isx = 1.4f;
+            // The first strip scrolls 1400 units left over 34400 ms, about 0.04 units per ms, from
+            // time -fky.
+            this._lastWarning.isl.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.mqv.fky,
+                -this.mqv.fky + 34400, (EasingType)0));
+            this._warningKiai.Add(this._lastWarning);
+        }
+        if ((bool)ApiConstants.abmu)
+            this.mrd = TextureLoader.sud(StringTable.hzm(-1423575625), (TextureKind)7, true);
+        TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null);
+        this._lyrical = TextureLoader.suc(StringTable.hzm(-1423575640), (TextureKind)3, null);
+        this._lyricalBold = TextureLoader.suc(StringTable.hzm(-1423575652), (TextureKind)3, null);
+        base.LoadSprites();
+    }
+
+    void ClampWidth(
+       Sprite sprite)
+    {
+        // Width is capped at 220.
+        sprite.adwr = Math.Min(220, sprite.adwr);
+    }
+
+    internal override void __n03aed35abbf5a3f8a3bd2f8c()
+    {
+        base.__n03aed35abbf5a3f8a3bd2f8c();
+        if (this._cinemaText == null)
+            return;
+        this._cinemaText.itz(200);
+        this._cinemaText.iud(this._cinemaText.isz + new Vector2(25f, 0.0f), 500, (EasingType)1);
+    }
+
+    internal override void PositionScoreSprite(Sprite sprite)
+    {
+        if ((ModUtils.ahau & Mods.Cinema) > 0)
+            return;
+        if (this.mqv.fgu.adku == null || this.mqv.fgu.adku.sys == null)
+            return;
+        Sprite reference = this.mqv.fgu.adku.sys;
+        // Vertical shift: with xpa() at 480 this adds 480 - 95.5 - 240 = 144.5.
+        sprite.isz.Y += DisplayInfo.tfa.xpa() - ((float) DisplayInfo.tfa.xpa() - 289f) / 2f - 240f;
+        // With adwv/adwu at 1.333 the sprite sits 15 below the reference; a larger ratio moves it
+        // further down.
+        sprite.adxe.Y = reference.adxe.Y + 15f * ((float) sprite.adwv / (float) sprite.adwu / 1.333f);
+    }
+
+    internal override void OnFlagsApplied(
+        HitResult result,
+        HitContext hitObject)
+    {
+        // A zero result does nothing. Result -131072 passes false, and every other result passes
+        // true.
+        if (result != 0)
+            this.mqv.fnw(result != (HitResult)(-131072));
+        base.OnFlagsApplied(result, hitObject);
+    }
+
+    /// <summary>
+    /// Milestones are combo 50 and every multiple of 100 from 100 up.
+    /// </summary>
+    internal override bool IsComboMilestone() => this.mqq.__nfb427bb36b41e72e78bead9f() == 50 || this.mqq.__nfb427bb36b41e72e78bead9f() > 99 && this.mqq.__nfb427bb36b41e72e78bead9f() % 100 == 0;
+
+    internal override void __na479bfbf9efe11e6c6b9bfed()
+    {
+        this._triangleFadingHandler.lct((HudState)4, true);
+        if (this.mrd != null && this.mrd.Length > 0)
+        {
+            Sprite burst = new Sprite(this.mrd[this.mrc], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
+                Color.White);
+            burst.isl.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 200, (EasingType)0));
+            burst.isl.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 800, (EasingType)1));
+            burst.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.tdj + 1600, DisplayInfo.tdj + 1900, (EasingType)2));
+            this.mqv.fik.mga(burst);
+            // Burst textures are used in turn and wrap after the last one.
+            this.mrc = (this.mrc + 1) % this.mrd.Length;
+        }
+        this.__neeb410acf94a7d208eff7767();
+    }
+
+    internal override void OnKiaiChanged(
+        bool active)
+    {
+        if (active)
+            this._triangleFadingHandler.lct(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
+        else
+            this._triangleFadingHandler.lct((HudState)2, false);
+        List<Sprite> spriteList = new List<Sprite>();
+        // Each strip is replaced by a copy slightly in front that fades in over 200 ms. The
+        // original is hidden at +200, so the swap shows no gap. Copies get _lyrical during kiai
+        // and _lyricalBold otherwise.
+        this._warningKiai.ForEach(sprite =>
+        {
+            Sprite copy = sprite.__n11ea44717cb55426037e49e1();
+            copy.isk += 6E-4f;
+            copy.itz(200);
+            sprite.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.rkc + 200, GameClock.rkc + 200, (EasingType)0));
+            if (active)
+                copy.__n774f671ba4e1d33bab2f1776(this._lyrical);
+            else
+                copy.__n774f671ba4e1d33bab2f1776(this._lyricalBold);
+            spriteList.Add(copy);
+        });
+        this.mqv.fik.mga(spriteList);
+        // The copies become the tracked list, and tiling continues from the newest copy. With no
+        // strips, _lastWarning is left as it was.
+        this._warningKiai = spriteList;
+        if (spriteList.Count > 0)
+            this._lastWarning = spriteList[spriteList.Count - 1];
+        base.OnKiaiChanged(active);
+    }
+
+    internal override void BuildReplayFrames()
+    {
+        InputManager.ufa.zqb = new List<ReplayFrame>();
+        var frames = InputManager.ufa.zqb;
+        // Precondition: mzm holds at least one object. The opening idle frames sit far before the
+        // start and 1000 ms before the first object.
+        frames.Add(new ReplayFrame(-100000, 320f, 240f, pButtonState.None));
+        frames.Add(new ReplayFrame(mqs.mzm[0].acki - 1000, 320f, 240f, pButtonState.None));
+        bool useA = true;
+        for (var i = 0; i < mqs.mzn; i++)
+        {
+            var hitObject = mqs.mzm[i];
+            // Objects that end before ufc are marked judged and get no input.
+            if (hitObject.ackj < InputManager.ufc)
+            {
+                hitObject.acfj = true;
+            }
+            else
+            {
+                if (hitObject is Spinner spinner)
+                {
+                    int buttonIndex = 0;
+                    int presses = 0;
+                    // A spinner gets acho + 1 presses spread over its duration, cycling through
+                    // four buttons. With 1000 ms and acho 3, presses land at 0, 250, 500 and 750.
+                    // The break stops the loop even when interval is 0.
+                    int pressCount = spinner.acho + 1;
+                    int interval = (int)(hitObject.acku() / pressCount);
+                    for (int time = (int)hitObject.acki; time < hitObject.ackj; time += interval)
+                    {
+                        pButtonState buttons = 0;
+
+                        switch (buttonIndex)
+                        {
+                            case 0:
+                                buttons = pButtonState.Left1;
+                                break;
+                            case 1:
+                                buttons = pButtonState.Right1;
+                                break;
+                            case 2:
+                                buttons = pButtonState.Left2;
+                                break;
+                            case 3:
+                                buttons = pButtonState.Right2;
+                                break;
+                        }
+
+                        frames.Add(new ReplayFrame(time, hitObject.ackr.X, hitObject.ackr.Y, buttons));
+                        buttonIndex = (buttonIndex + 1) % 4;
+                        if (++presses > pressCount) break;
+                    }
+                }
+                else if (hitObject is Slider2 slider)
+                {
+                    double length = slider.ibb();
+                    double start = slider.acki;
+                    for (int tick = 0; tick < slider.iaz.Count; tick++)
+                    {
+                        // One press per slider tick, iaz.Count in all, spaced by ibb() and
+                        // alternating between two buttons.
+                        frames.Add(new ReplayFrame((int)start, hitObject.ackr.X, hitObject.ackr.Y, (pButtonState)(useA ? 1 : 4)));
+                        start += length;
+                        useA = !useA;
+                    }
+                }
+                else
+                {
+                    pButtonState buttons;
+                    // acky() presses both keys of a pair. Otherwise one key is used, alternating
+                    // with useA.
+                    if (hitObject.ackw() || hitObject.acla())
+                    {
+                        if (hitObject.acky())
+                            buttons = pButtonState.Right1 | pButtonState.Right2;
+                        else
+                            buttons = (pButtonState)(useA ? 2 : 8);
+                    }
+                    else if (hitObject.acky())
+                        buttons = pButtonState.Left1 | pButtonState.Left2;
+                    else
+                        buttons = (pButtonState)(useA ? 1 : 4);
+                    frames.Add(new ReplayFrame(hitObject.acki, hitObject.ackr.X, hitObject.ackr.Y, buttons));
+                }
+
+                // Release 1 ms after the object ends. If the next object is more than 1000 ms
+                // away, an idle frame is added 1000 ms before it.
+                frames.Add(new ReplayFrame((int)(hitObject.ackj + 1), hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                    pButtonState.None));
+                if (i < mqs.mzn - 1)
+                {
+                    var nextTime = (int)(mqs.mzm[i + 1].acki - 1000);
+                    if (nextTime > hitObject.ackj)
+                        frames.Add(new ReplayFrame(nextTime, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y, pButtonState.None));
+                }
+
+                if (this.mqr?.zqp != null && i == (mqs.mzn - 1))
+                {
+                    frames.Add(new ReplayFrame(mqs.mzm[i].ackj + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                        pButtonState.None));
+                }
+
+                // The alternation flips per object, so consecutive single hits use different keys.
+                useA = !useA;
+            }
+        }
+
+        GameContext2.fiz.zqb = InputManager.ufa.zqb;
+        GameContext2.fiz.zpy = StringTable.hzm(-1423575580);
+        // Every frame gets jjh and jji set to -150 after the list is stored.
+        InputManager.ufa.zqb.ForEach(x => { x.jjh = x.jji = -150f; });
+    }
+
+    internal double ComputeHitRate()
+    {
+        // mri scales with the circle count: 100 circles with a factor of 1 gives 200/36, about
+        // 5.56 per circle.
+        mri = 200 / (0.36 * mqs.mzm.FindAll(x => x is Circle).Count *
+                       mqs.__n068d2446087a9baa40b48844(mqs.myz.qam, 0.5, 0.75, 0.98000001907348633));
+        mrh = 0.0;
+        // Every object is reset to 200 before scoring.
+        mqs.mzm.ForEach(x => x.acfl = 200.0);
+        // Without zqp, nothing is simulated, and mrb counts the objects that are not Slider2.
+        if (this.mqr?.zqp == null)
+        {
+            this.mrb = this.mqs.mzm.FindAll(x => !(x is Slider2)).Count;
+            return 0.0;
+        }
+
+        GameContext2.fiz.__n5dae80e9c88ad383efd8167e(false);
+        // Applies a full-score result for each part of each object in order: each slider tick,
+        // then the slider end, and each spinner press, then the spinner end. mrb counts one per
+        // object.
+        for (int i = 0; i < this.mqs.mzn; i++)
+        {
+            var hitObject = this.mqs.mzm[i];
+            HitResult result;
+            if (hitObject is Circle)
+            {
+                if (hitObject.acky())
+                {
+                    result = (HitResult)1024;
+                    result |= (HitResult)65536;
+                }
+                else
+                    result = (HitResult)1024;
+                this.OnFlagsApplied(result, hitObject);
+            }
+            else if (hitObject is Slider2 slider)
+            {
+                result = (HitResult)32768;
+                if (slider.acky())
+                    result = result | (HitResult)65536;
+                for (int tick = 0; tick < slider.iaz.Count; tick++)
+                    this.OnFlagsApplied(result, hitObject);
+
+                result = (HitResult)1024;
+                if (slider.acky())
+                    result = result | (HitResult)65536;
+                this.OnFlagsApplied(result, hitObject);
+            }
+            else if (hitObject is Spinner spinner)
+            {
+                for (int j = 0; j < spinner.acho + 1; j++)
+                    this.OnFlagsApplied((HitResult)1048576, hitObject);
+                this.OnFlagsApplied((HitResult)2098176, hitObject);
+            }
+
+            this.mrb++;
+        }
+
+        return 0.0;
+    }
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+internal abstract class PointSequenceBase : BufferSourceBase {
+    protected Vector2 Position;
+    protected List<Vector2> LeftPoints;
+    protected List<Vector2> RightPoints;
+
+    protected PointSequenceBase(GameContext gameContext, ContentDescriptor contentDescriptor) : base(gameContext, contentDescriptor) {
+
+    }
+
+    protected void Initialize() {
+        CopyTargetStates();
+        // Replaces any earlier point lists.
+        LeftPoints = new List<Vector2>();
+        RightPoints = new List<Vector2>();
+    }
+
+    internal override void ReadEntries(RenderContext renderContext) {
+        int counter = 0;
+        foreach (Transformation entity in targetEntities) {
+            // The shared counter ties index i in all four lists to the i-th target entity, so the
+            // lists must follow targetEntities' order.
+            ListHelper.SafeSet<Vector2>(LeftPoints, counter, ref entity.CurrentPosition);
+            ListHelper.SafeSet<Vector2>(RightPoints, counter, ref entity.AnchoredPosition);
+            ListHelper.SafeSet<int>(pendingTargetIntegerAttributeValues1, counter, ref entity.SyncStatus);
+            ListHelper.SafeSet<int>(pendingTargetIntegerAttributeValues2, counter, ref entity.InactiveState);
+            counter++;
+        }
+    }
+
+    /// <summary>
+    /// Appends to all four lists together, keeping their indices aligned.
+    /// </summary>
+    protected void AddEntry(Transformation entity) {
+        pendingTargetIntegerAttributeValues1.Add(entity.SyncStatus);
+        pendingTargetIntegerAttributeValues2.Add(entity.InactiveState);
+        LeftPoints.Add(entity.CurrentPosition);
+        RightPoints.Add(entity.AnchoredPosition);
+    }
+}

@@ -1,0 +1,61 @@
+internal class SampleSetSync : SelectableItemsBase
+{
+	protected System.Collections.Generic.List<ViewContext.bfx> PrimaryEntries;
+	protected System.Collections.Generic.List<ViewContext.bfx> SecondaryEntries;
+	protected System.Collections.Generic.List<ViewContext.bfx> TertiaryEntries;
+	protected System.Collections.Generic.List<ViewContext.bfx> QuaternaryEntries;
+	protected System.Collections.Generic.List<ViewContext.bfu> PrimaryLinks;
+	protected System.Collections.Generic.List<ViewContext.bfu> SecondaryLinks;
+
+	internal SampleSetSync(ViewContext context, ContentDescriptor descriptor = 0) : base(context, descriptor)
+	{
+	}
+
+	protected void SyncSampleLists<T>(Slider slider, System.Collections.Generic.List<T> samples)
+	{
+		// Emptying any list empties all three, so their counts stay equal.
+		if (samples.Count == 0)
+		{
+			slider.NormalSamples.Clear();
+			slider.HitSounds.Clear();
+			slider.AdditionSamples.Clear();
+			slider.usesDefaultSamples = true;
+			return;
+		}
+		// object.Equals compares list references here, so this branch runs only when the slider's
+		// own HitSounds list is passed.
+		if (object.Equals(samples, slider.HitSounds))
+		{
+			// Entries already present are kept; only empty counterparts get one slider.acfz per
+			// hit sound.
+			if (slider.NormalSamples.Count == 0)
+			{
+				for (int i = 0; i < samples.Count; i = ++i)
+				{
+					slider.NormalSamples.Add(slider.acfz);
+					slider.AdditionSamples.Add(slider.acfz);
+				}
+			}
+			slider.usesDefaultSamples = false;
+			return;
+		}
+		System.Collections.Generic.List<osu.Audio.SampleSet> list;
+		if (object.Equals(samples, slider.NormalSamples))
+		{
+			list = slider.AdditionSamples;
+		}
+		else
+		{
+			list = slider.NormalSamples;
+		}
+		if (list.Count == 0)
+		{
+			for (int i = 0; i < slider.NormalSamples.Count; i = ++i)
+			{
+				list.Add(slider.acfz);
+				slider.HitSounds.Add(slider.ackl);
+			}
+			slider.usesDefaultSamples = false;
+		}
+	}
+}

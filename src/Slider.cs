@@ -1,0 +1,2424 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu.Audio;
+
+internal class Slider : HitObjectBase
+{
+	private double progressStart;
+
+	private double progressEnd;
+
+	private Vector2? cursorOverride;
+
+	private int repeatCount;
+
+	internal readonly Sprite2 SliderBall;
+
+	internal readonly Sprite ReverseArrow;
+
+	internal readonly Sprite ReverseArrowShadow;
+
+	internal readonly List<SliderRepeat> Repeats;
+
+	internal readonly Sprite2 FollowCircle;
+
+	protected SpriteContainer DisplayContainer;
+
+	internal agg CurveKind;
+
+	private int drawnSegmentCount;
+
+	internal Sprite FadeOverlay;
+
+	private List<ScalarHolder> childObjects = new List<ScalarHolder>();
+
+	internal bool usesDefaultSamples = true;
+
+	internal List<int> RepeatStartTimes = new List<int>();
+
+	internal List<int> TickTimes = new List<int>();
+
+	public List<HitSoundSet> HitSounds = new List<HitSoundSet>();
+
+	public List<SampleSet> NormalSamples = new List<SampleSet>();
+
+	public List<SampleSet> AdditionSamples = new List<SampleSet>();
+
+	internal List<Vector2> ControlPoints;
+
+	internal List<CurveSegment> CurvePoints;
+
+	internal double PathLength;
+
+	internal List<double> CumulativeLengths;
+
+	internal HitCircle Head;
+
+	private Vector2 position;
+
+	private Vector2 lastDrawPosition;
+
+	private bool drawClipped;
+
+	internal bool KeepScale;
+
+	internal bool IsDraggingEnd;
+
+	private bool hasDragPoint;
+
+	private Vector2 dragPoint;
+
+	internal bool HasTempPoint;
+
+	private bool pendingUndo;
+
+	private int previousTickCount;
+
+	internal agg ComputedCurveKind;
+
+	private float lastDrawProgress;
+
+	private bool flagged;
+
+	private MouseButtons trackingButtons;
+
+	internal int HitTicks;
+
+	private int trackingStartTime;
+
+	internal bool IsSnaking;
+
+	private int lastTickIndex;
+
+	internal int missedTicks;
+
+	internal bool[] tickHits;
+
+	private static Stack<Texture> texturePool;
+
+	private static int texturesInUse;
+
+	internal double BeatLength;
+
+	private Vector2 endPosition;
+
+	/// <summary>
+	/// Disposes every pooled texture and refills the pool with eight new ones sized from the
+	/// current DisplayInfo.tfa values.
+	/// </summary>
+	private static void RebuildTexturePool()
+	{
+		while (texturePool.Count > 0)
+		{
+			texturePool.Pop().Dispose();
+		}
+		texturePool.Clear();
+		for (int i = 0; i < 8; i++)
+		{
+			CreatePooledTexture();
+		}
+	}
+
+	internal Slider(ItemSettings settings, Vector2 startPosition, int startTime, bool newCombo, HitSoundSet hitSound, agg curveType, int repeats, double length, List<Vector2> points, List<HitSoundSet> hitSounds, int comboOffset = 0)
+		: base(settings)
+	{
+		ComputedCurveKind = (CurveKind = curveType);
+		acfo = comboOffset;
+		DisplayContainer = acfr.mzr;
+		acki = startTime;
+		ackj = startTime;
+		ackr = startPosition;
+		acfq = startPosition;
+		Position(startPosition);
+		ackl = hitSound;
+		SetRepeatCount(repeats);
+		// ControlPoints always starts with ackr; a null or empty list gets just that point.
+		if (points == null)
+		{
+			ControlPoints = new List<Vector2>();
+			ControlPoints.Add(ackr);
+		}
+		else
+		{
+			// The caller's list is kept, not copied, and later edits change it in place; Clone
+			// passes a fresh copy.
+			ControlPoints = points;
+			if (ControlPoints.Count > 0)
+			{
+				if (ControlPoints[0] != ackr)
+				{
+					ControlPoints.Insert(0, ackr);
+				}
+			}
+			else
+			{
+				ControlPoints.Add(ackr);
+			}
+		}
+		// ackm is at least 1, while SetRepeatCount above stores the raw value.
+		ackm = Math.Max(1, repeats);
+		usesDefaultSamples = hitSounds == null || hitSounds.Count == 0;
+		if (!usesDefaultSamples)
+		{
+			HitSounds = hitSounds;
+			// One entry per head and span end: repeats + 1.
+			NormalSamples = new List<SampleSet>(repeats + 1);
+			AdditionSamples = new List<SampleSet>(repeats + 1);
+		}
+		ackn = length;
+		acgc = true;
+		Repeats = new List<SliderRepeat>();
+		ackk = SampleVariant.Slider;
+		if (newCombo)
+		{
+			ackk |= SampleVariant.NewCombo;
+		}
+		// Without a display container no sprites are built; the path and tick times are still
+		// computed.
+		if (DisplayContainer != null)
+		{
+			CreateHeadObject();
+			FollowCircle = new Sprite2(TextureLoader.sud(StringTable.hzm(-1423563742), (TextureKind)7, true), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
+			FollowCircle.ixc();
+			Texture[] ballTextures = TextureLoader.sud(StringTable.hzm(-1423598444), (TextureKind)7, false);
+			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
+			// sprites.
+			bool isDefaultBall = ballTextures[0].gan == (TextureKind)1;
+			SliderBall = new Sprite2(ballTextures, (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.ahaf(StringTable.hzm(-1423563765), true) : Color.White, this);
+			SliderBall.adxj = true;
+			if (isDefaultBall)
+			{
+				Sprite reverseArrow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563752), (TextureKind)7, null), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
+				reverseArrow.adwk = true;
+				ReverseArrow = reverseArrow;
+				ReverseArrowShadow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563673), (TextureKind)7, null), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
+			}
+			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.mgs(ackj + 10), false, Color.White, null)
+			{
+				iti = false
+			};
+		}
+	}
+
+	static Slider()
+	{
+		// Eight textures are made up front. AcquireTexture grows the pool on demand, and the
+		// DisplayInfo.tin callback refills it.
+		texturePool = new Stack<Texture>();
+		for (int i = 0; i < 8; i++)
+		{
+			CreatePooledTexture();
+		}
+		DisplayInfo.tin(new ActionWrapper(RebuildTexturePool));
+	}
+
+	internal override void SetEndTime(int time)
+	{
+		ackj = time;
+	}
+
+	/// <summary>
+	/// The previous list's sprites get itw() before acgg is replaced, so acgg always holds one
+	/// sprite.
+	/// </summary>
+	internal override List<Sprite> GetHeadCircles()
+	{
+		acgg?.ForEach(delegate(Sprite sprite)
+		{
+			sprite.itw();
+		});
+		List<Sprite> result = (acgg = new List<Sprite>
+		{
+			FadeOverlay.__n11ea44717cb55426037e49e1()
+		});
+		return result;
+	}
+
+	internal override void Reset()
+	{
+		base.Reset();
+		__nfab1d1421209db4019c62d3c();
+		Head.Reset();
+		lastTickIndex = 0;
+	}
+
+	internal double GetProgressStart()
+	{
+		return progressStart;
+	}
+
+	internal void SetProgressStart(double value)
+	{
+		progressStart = value;
+	}
+
+	internal double GetProgressEnd()
+	{
+		return progressEnd;
+	}
+
+	internal void SetProgressEnd(double value)
+	{
+		progressEnd = value;
+	}
+
+	internal Vector2? GetCursorOverride()
+	{
+		return cursorOverride;
+	}
+
+	internal void SetCursorOverride(Vector2? value)
+	{
+		cursorOverride = value;
+	}
+
+	public int GetRepeatCount()
+	{
+		return repeatCount;
+	}
+
+	public void SetRepeatCount(int value)
+	{
+		repeatCount = value;
+	}
+
+	public List<ScalarHolder> GetChildObjects()
+	{
+		return childObjects;
+	}
+
+	public void SetChildObjects(List<ScalarHolder> value)
+	{
+		childObjects = value;
+	}
+
+	internal override void __na3b14a80d7caf4288c9ade30()
+	{
+	}
+
+	/// <summary>
+	/// Example: ackn 200, nmr 500, ackm 2, qao 1.4 and acki 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
+	/// 1428.6, plus acki, floored to 2428.
+	/// </summary>
+	internal int ComputeDuration()
+	{
+		return (int)Math.Floor(ackn * acfr.myz.nmr(acki, true) * ackm * 0.01 / acfr.myz.qao + (double)acki);
+	}
+
+	internal int ComputeDurationFor(int repeats)
+	{
+		return (int)Math.Floor(ackn * acfr.myz.nmr(acki, true) * (double)repeats * 0.01 / acfr.myz.qao + (double)acki);
+	}
+
+	/// <summary>
+	/// Solves the ComputeDuration formula for the length term. Example: acku() 1428, qao 1.4, ackm
+	/// 2 and nmr 500 give about 200.
+	/// </summary>
+	internal double ComputeRepeatsAt()
+	{
+		return acku() * acfr.myz.qao * 100.0 / ackm / acfr.myz.nmr(acki, true);
+	}
+
+	protected virtual void CreateHeadObject()
+	{
+		// The head uses the first per-circle sound when custom samples exist.
+		Head = new ayd(acfr, new Vector2((int)ackr.X, (int)ackr.Y), acki, __ncaa7042c6a17d4f51410dec9(), (!usesDefaultSamples) ? HitSounds[0] : ackl, acfo);
+	}
+
+	internal override void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
+	{
+		// With onlySelected, nothing changes unless some circle has acgp(). Per-circle lists are
+		// created first so that single circles can be targeted.
+		if (onlySelected)
+		{
+			if (HasAnyHit())
+			{
+				EnsureSampleSets();
+				ApplyHitSound(sound, add, true);
+			}
+			return;
+		}
+		// A flagged slider gets per-circle lists but no per-circle change; only the base call
+		// applies the sound.
+		if (GetFlagged())
+		{
+			EnsureSampleSets();
+		}
+		else if (!usesDefaultSamples)
+		{
+			ApplyHitSound(sound, add, false);
+		}
+		base.ApplySamples(sound, add, false);
+	}
+
+	private void ApplyHitSound(HitSoundSet sound, bool add, bool onlySelected)
+	{
+		// HitSounds needs one entry per head and repeat; EnsureSampleSets provides ackm + 1.
+		for (int i = 0; i < GetAllHitObjects().Count; i++)
+		{
+			if (GetAllHitObjects()[i].acgp() || !onlySelected)
+			{
+				ApplyHitSound(sound, add, i);
+			}
+		}
+	}
+
+	private void ApplyHitSound(HitSoundSet sound, bool add, int index)
+	{
+		// With add false the flag is toggled by XOR, so a flag not already present gets set.
+		HitSounds[index] = (add ? (HitSounds[index] | sound) : (HitSounds[index] ^ sound));
+	}
+
+	internal override HitContext Clone()
+	{
+		List<HitSoundSet> hitSounds = null;
+		if (HitSounds != null)
+		{
+			hitSounds = new List<HitSoundSet>();
+			hitSounds.AddRange(HitSounds);
+		}
+		List<Vector2> points = new List<Vector2>();
+		points.AddRange(ControlPoints);
+		Slider clone = new Slider(acfr, ackr, acki, wq.kap(ackk, SampleVariant.NewCombo), ackl, CurveKind, ackm, ackn, points, hitSounds, acfo)
+		{
+			acfq = acfq
+		};
+		clone.__nbab17443396feda9bdeb6979(StackIndex());
+		clone.RepeatStartTimes = new List<int>(RepeatStartTimes);
+		clone.ackj = ackj;
+		// Position and the values below are copied after construction and override what the
+		// constructor set.
+		clone.Position(__n119bc96deae05be070072f15());
+		clone.acgq(acgp());
+		clone.SetFlagged(GetFlagged());
+		clone.acfp = acfp;
+		clone.ComputedCurveKind = ComputedCurveKind;
+		clone.acfz = acfz;
+		clone.acga = acga;
+		clone.acfy = acfy;
+		clone.acfw = acfw;
+		clone.acfx = acfx;
+		clone.EndPosition(EndPosition());
+		clone.SetTint(ackq);
+		if (NormalSamples != null)
+		{
+			clone.NormalSamples = new List<SampleSet>(NormalSamples);
+		}
+		if (AdditionSamples != null)
+		{
+			clone.AdditionSamples = new List<SampleSet>(AdditionSamples);
+		}
+		return clone;
+	}
+
+	protected override void Dispose2(bool disposing)
+	{
+		if (disposing)
+		{
+			ClearCache();
+			if (FadeOverlay != null)
+			{
+				FadeOverlay.iti = true;
+				FadeOverlay.Dispose();
+			}
+		}
+		base.Dispose2(disposing);
+	}
+
+	/// <summary>
+	/// Clamped to 0..1 and scaled by ackn; the result is relative to acfq, so callers add a base
+	/// position.
+	/// </summary>
+	internal Vector2 PositionAtProgress(double progress)
+	{
+		double distance = mk.hee(progress, 0.0, 1.0) * ackn;
+		return GetPositionAtDistance((float)distance) - acfq;
+	}
+
+	internal virtual void CreateTicks()
+	{
+		double tickDistance = ((acfr.myz.nhw < 8) ? acfr.aiab : (acfr.aiab / acfr.myz.nms(acki)));
+		double velocity = acfr.__n570e4e5e8aa8392661917ac7(acki) / 1000.0;
+		// acki cancels out, so spanDuration is ackn / velocity. Example: ackn 200 at velocity 1.4
+		// gives about 142.9 ms.
+		double spanDuration = (double)(acki + (double)GetRepeatCount() * ackn / velocity - (double)acki) / (double)GetRepeatCount();
+		foreach (cex item in ckp.agem(acki, spanDuration, velocity, tickDistance, ackn, GetRepeatCount()))
+		{
+			Vector2 offset = PositionAtProgress(item.aeil);
+			switch ((int)item.aeih)
+			{
+			case 0:
+			{
+				cdq tick = new cdq(this);
+				tick.aedc(item.aeij);
+				tick.aede(item.aeik);
+				tick.SetScalar(item.aeii);
+				tick.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
+				GetChildObjects().Add(tick);
+				break;
+			}
+			case 2:
+			{
+				awl head = new awl(this);
+				head.SetScalar(item.aeii);
+				head.__ndef854e9850ad4b3a5eb3efc(ackr);
+				GetChildObjects().Add(head);
+				break;
+			}
+			case 3:
+			{
+				awo tail = new awo(this);
+				tail.szy(item.aeij);
+				tail.SetScalar(item.aeii);
+				tail.__ndef854e9850ad4b3a5eb3efc(__n119bc96deae05be070072f15());
+				GetChildObjects().Add(tail);
+				break;
+			}
+			case 4:
+			{
+				aia repeat = new aia(this);
+				repeat.ojn(item.aeij);
+				// The repeat's scalar is the time its span ends: acki + (aeij + 1) * spanDuration.
+				repeat.SetScalar((double)acki + (double)(item.aeij + 1) * spanDuration);
+				repeat.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
+				GetChildObjects().Add(repeat);
+				break;
+			}
+			}
+		}
+	}
+
+	internal bool HasAnyHit()
+	{
+		return GetAllHitObjects().Find((HitCircle circle) => circle.acgp()) != null;
+	}
+
+	internal List<HitCircle> GetAllHitObjects()
+	{
+		List<HitCircle> list = new List<HitCircle>();
+		list.Add(Head);
+		Repeats.ForEach(list.Add);
+		return list;
+	}
+
+	[SpecialName]
+	public override Vector2 __n119bc96deae05be070072f15()
+	{
+		return position;
+	}
+
+	[SpecialName]
+	public override void Position(Vector2 value)
+	{
+		position = value;
+	}
+
+	[SpecialName]
+	public override int StackIndex()
+	{
+		return Head.StackIndex();
+	}
+
+	[SpecialName]
+	public override void __nbab17443396feda9bdeb6979(int value)
+	{
+		Head.__nbab17443396feda9bdeb6979(value);
+	}
+
+	[SpecialName]
+	internal override bool __n51c4d4090e9236bde52cbad8()
+	{
+		// Active from ahzx before acki until mys after ackj.
+		if (GameClock.rkc >= acki - acfr.ahzx)
+		{
+			return !((double)GameClock.rkc > (double)ackj + ItemSettings.mys);
+		}
+		return false;
+	}
+
+	internal override void Update()
+	{
+		base.Update();
+		if (DisplayInfo.tfi == osu.OsuModes.Edit || hasDragPoint)
+		{
+			Recalculate(false);
+		}
+		if (TickTimes.Count > 0)
+		{
+			// The parity of the span holding lastTickIndex flips the ball. Example: 3 ticks per
+			// span with lastTickIndex 2 gives (2 + 4) / 3 = 2, even; lastTickIndex -1 gives 1,
+			// odd.
+			int ticksPerSpan = TickTimes.Count / ackm;
+			SliderBall.__nb83b4aa25a3d36e95d76e70c((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
+			SliderBall.adyr((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.agza.SliderBallFlip);
+			// Scales with 1 / BeatLength but is never below 1000 / 60. Example: BeatLength 300
+			// gives 8.3, so 16.7 is used.
+			SliderBall.iwu(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
+		}
+		int currentTick = -1;
+		// The last TickTimes entry is never chosen; currentTick stays -1 until the first entry has
+		// passed.
+		for (int i = 0; i < TickTimes.Count - 1 && TickTimes[i] <= GameClock.rkc; i++)
+		{
+			currentTick = i;
+		}
+		if (GameClock.rkc >= acki && GameClock.rkc <= ackj && GameClock.rks == (aqt)1)
+		{
+			if (IsSnaking)
+			{
+				PlayHitSounds();
+				if (currentTick > lastTickIndex)
+				{
+					lastTickIndex = currentTick;
+					// Entries whose index + 1 is a multiple of ticksPerSpan are span ends and play
+					// the repeat sample. Example: with 3 per span, index 2 plays sample 1.
+					if ((lastTickIndex + 1) % (TickTimes.Count / ackm) > 0)
+					{
+						PlayTickSound(true, lastTickIndex);
+					}
+					else
+					{
+						PlayTickSound(false, (lastTickIndex + 1) / (TickTimes.Count / ackm));
+					}
+					// Tick sprites are matched by isr, which Recalculate sets to the tick time.
+					Sprite tickSprite = acft.Find(IsTickAtLastIndex);
+					if (tickSprite != null && tickSprite.isl.Count > 1)
+					{
+						Transformation fade = tickSprite.isl.Find((Transformation t) => t.vqh == AnimationType.Fade && t.vpy == 0f);
+						if (fade != null)
+						{
+							fade.vqc = TickTimes[lastTickIndex];
+							fade.vqd = TickTimes[lastTickIndex];
+						}
+					}
+					lastTickIndex = currentTick;
+				}
+			}
+			else
+			{
+				// Keeps lastTickIndex current while not following, so ticks passed meanwhile make
+				// no sound once following starts.
+				__nfab1d1421209db4019c62d3c();
+				lastTickIndex = currentTick;
+			}
+		}
+		else
+		{
+			// Outside acki to ackj, or when rks is not 1, tracking restarts from -1.
+			lastTickIndex = -1;
+		}
+	}
+
+	internal virtual void Recalculate(bool force)
+	{
+		// Without force this returns early unless ackn is 0, no curve exists yet, or a drag point
+		// is pending.
+		force |= ackn == 0.0 || CurvePoints == null || hasDragPoint;
+		if (!force)
+		{
+			return;
+		}
+		int previousDuration = -1;
+		// previousDuration stays -1 when acku() is below acfr.myk; that value selects the acfr.nah
+		// branch at the end.
+		if ((double)acku() >= acfr.myk)
+		{
+			previousDuration = acku();
+		}
+		ClearCache();
+		if (!KeepScale)
+		{
+			BeatLength = acfr.__n570e4e5e8aa8392661917ac7(acki);
+		}
+		List<CurveSegment> list = new List<CurveSegment>();
+		// A drag point is appended to ControlPoints for this pass; if an equal point is already
+		// there, the drag is dropped.
+		if (hasDragPoint)
+		{
+			if (ControlPoints.Contains(dragPoint))
+			{
+				hasDragPoint = false;
+			}
+			else
+			{
+				ControlPoints.Add(dragPoint);
+			}
+		}
+		switch (CurveKind)
+		{
+		case agg.Catmull:
+		{
+			// 50 sub-segments per pair of control points. At the first point the predecessor is
+			// the point itself; past the end, points are mirrored, e.g. afterNext = next + (next -
+			// current).
+			for (int k = 0; k < ControlPoints.Count - 1; k++)
+			{
+				Vector2 previous = ((k - 1 >= 0) ? ControlPoints[k - 1] : ControlPoints[k]);
+				Vector2 current = ControlPoints[k];
+				Vector2 next = ((k + 1 < ControlPoints.Count) ? ControlPoints[k + 1] : (current + (current - previous)));
+				Vector2 afterNext = ((k + 2 < ControlPoints.Count) ? ControlPoints[k + 2] : (next + (next - current)));
+				for (int l = 0; l < 50; l++)
+				{
+					list.Add(new CurveSegment(Vector2.CatmullRom(previous, current, next, afterNext, (float)l / 50f), Vector2.CatmullRom(previous, current, next, afterNext, (float)(l + 1) / 50f)));
+				}
+				// aczb marks a control-point boundary, and Draw always ends a merged run there.
+				list[list.Count - 1].aczb = true;
+			}
+			ComputedCurveKind = agg.Catmull;
+			break;
+		}
+		case agg.Bezier:
+		{
+			int segmentStart = 0;
+			for (int j = 0; j < ControlPoints.Count; j++)
+			{
+				if (acfr.myz.nhw > 8)
+				{
+					// For nhw above 8, a point repeated at j and j+1 ends a Bezier segment, but
+					// only before the last two points. Example: A B B C gives A-B and B-C, because
+					// j++ skips the second copy.
+					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
+					if (isSegmentEnd || j == ControlPoints.Count - 1)
+					{
+						List<Vector2> segmentPoints = ControlPoints.GetRange(segmentStart, j - segmentStart + 1);
+						// Two-point segments are straight lines; aczc lets Draw merge them with
+						// the looser 32-unit threshold.
+						if (segmentPoints.Count == 2)
+						{
+							CurveSegment straight = new CurveSegment(segmentPoints[0], segmentPoints[1]);
+							int parts = 1;
+							for (int part = 0; part < parts; part++)
+							{
+								list.Add(new CurveSegment(straight.acyz + (straight.acza - straight.acyz) * ((float)part / (float)parts), straight.acyz + (straight.acza - straight.acyz) * ((float)(part + 1) / (float)parts))
+								{
+									aczc = true
+								});
+							}
+						}
+						else if (acfr.myz.nhw < 10)
+						{
+							List<Vector2> approximated = mk.hdl(segmentPoints);
+							for (int p = 1; p < approximated.Count; p++)
+							{
+								list.Add(new CurveSegment(approximated[p - 1], approximated[p]));
+							}
+						}
+						else
+						{
+							List<Vector2> approximated = mk.hdj(segmentPoints);
+							for (int q = 1; q < approximated.Count; q++)
+							{
+								list.Add(new CurveSegment(approximated[q - 1], approximated[q]));
+							}
+						}
+						list[list.Count - 1].aczb = true;
+						if (isSegmentEnd)
+						{
+							j++;
+						}
+						segmentStart = j;
+					}
+					continue;
+				}
+				if (acfr.myz.nhw > 6)
+				{
+					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
+					if (isSegmentEnd || j == ControlPoints.Count - 1)
+					{
+						List<Vector2> approximated = mk.hdj(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
+						for (int r = 1; r < approximated.Count; r++)
+						{
+							list.Add(new CurveSegment(approximated[r - 1], approximated[r]));
+						}
+						list[list.Count - 1].aczb = true;
+						if (isSegmentEnd)
+						{
+							j++;
+						}
+						segmentStart = j;
+					}
+					continue;
+				}
+				// For nhw 6 and below, the segment runs up to and including the second copy of a
+				// repeated point, and the next segment starts at that copy.
+				bool isRepeatedPoint = j > 0 && ControlPoints[j] == ControlPoints[j - 1];
+				if (isRepeatedPoint || j == ControlPoints.Count - 1)
+				{
+					List<Vector2> legacyPoints = mk.hdj(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
+					for (int u = 1; u < legacyPoints.Count; u++)
+					{
+						list.Add(new CurveSegment(legacyPoints[u - 1], legacyPoints[u]));
+					}
+					list[list.Count - 1].aczb = true;
+					segmentStart = j;
+				}
+			}
+			ComputedCurveKind = agg.Bezier;
+			break;
+		}
+		case agg.PerfectCurve:
+		{
+			// Fewer than 3 points fall back to Linear, more than 3 to Bezier.
+			if (ControlPoints.Count < 3)
+			{
+				goto case agg.Linear;
+			}
+			if (ControlPoints.Count > 3)
+			{
+				goto case agg.Bezier;
+			}
+			Vector2 arcStart = ControlPoints[0];
+			Vector2 arcMiddle = ControlPoints[1];
+			Vector2 arcEnd = ControlPoints[2];
+			// Collinear points are drawn as lines, but ComputedCurveKind stays PerfectCurve,
+			// because the Linear case only overrides it for Linear input or fewer than 3 points.
+			if (mk.hdm(arcStart, arcMiddle, arcEnd))
+			{
+				ComputedCurveKind = agg.PerfectCurve;
+				goto case agg.Linear;
+			}
+			mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
+			if (DisplayInfo.tfi == osu.OsuModes.Edit)
+			{
+				aop bounds = new aop(new Vector2[2]
+				{
+					mk.hds(centre, radius, startAngle),
+					mk.hds(centre, radius, endAngle)
+				});
+				double minAngle = Math.Min(startAngle, endAngle);
+				double maxAngle = Math.Max(startAngle, endAngle);
+				// Adds the arc point at every quarter-turn angle the arc crosses, so the bounds
+				// include its extremes. Example: angles 0.3 to 2.0 start at quarter 1 and add only
+				// the point at π/2.
+				for (int quarter = (int)(minAngle * 2.0 / Math.PI + 1.0); quarter * 0.5f * Math.PI < maxAngle; quarter++)
+				{
+					bounds.qki(mk.hds(centre, radius, quarter * 0.5f * Math.PI));
+				}
+				// In the editor, an arc is built as Bezier instead when its bounds exceed 512 by
+				// 384 while dragging, or 640 in either value at any time.
+				if (hasDragPoint && (bounds.qkg().Value > 512f || bounds.qkh().Value > 384f))
+				{
+					goto case agg.Bezier;
+				}
+				if (bounds.qkg().Value > 640f || bounds.qkh().Value > 640f)
+				{
+					goto case agg.Bezier;
+				}
+			}
+			PathLength = Math.Abs((endAngle - startAngle) * radius);
+			// About one chord per 8 units of arc. Example: length 100 gives 12 chords, 11 from the
+			// loop and the last to arcEnd.
+			int arcSegments = (int)(PathLength * 0.125);
+			Vector2 previousPoint = arcStart;
+			for (int n = 1; n < arcSegments; n++)
+			{
+				double t = (double)n / (double)arcSegments;
+				double theta = endAngle * t + startAngle * (1.0 - t);
+				Vector2 point = mk.hds(centre, radius, theta);
+				list.Add(new CurveSegment(previousPoint, point));
+				previousPoint = point;
+			}
+			list.Add(new CurveSegment(previousPoint, arcEnd));
+			ComputedCurveKind = agg.PerfectCurve;
+			break;
+		}
+		case agg.Linear:
+		{
+			for (int i = 1; i < ControlPoints.Count; i++)
+			{
+				CurveSegment straightSegment = new CurveSegment(ControlPoints[i - 1], ControlPoints[i]);
+				int linearParts = 1;
+				for (int m = 0; m < linearParts; m++)
+				{
+					list.Add(new CurveSegment(straightSegment.acyz + (straightSegment.acza - straightSegment.acyz) * ((float)m / (float)linearParts), straightSegment.acyz + (straightSegment.acza - straightSegment.acyz) * ((float)(m + 1) / (float)linearParts))
+					{
+						aczc = true
+					});
+				}
+				list[list.Count - 1].aczb = true;
+			}
+			if (CurveKind == agg.Linear || ControlPoints.Count < 3)
+			{
+				ComputedCurveKind = agg.Linear;
+			}
+			break;
+		}
+		}
+		double totalLength = 0.0;
+		int segmentCount = list.Count;
+		for (int segmentIndex = 0; segmentIndex < segmentCount; segmentIndex++)
+		{
+			totalLength += list[segmentIndex].aczd();
+		}
+		PathLength = totalLength;
+		int tickCount = 0;
+		double tickDistance = ((acfr.myz.nhw < 8) ? acfr.aiab : (acfr.aiab / acfr.myz.nms(acki)));
+		if (totalLength > 0.0)
+		{
+			if (hasDragPoint || ackn == 0.0)
+			{
+				if (bhb.xem != null && bhb.xhw())
+				{
+					// Snaps the length to whole snap steps; the +1 lets a path just short of a
+					// step round up. Example: path 199.5 with a step of 50 gives 200.5 / 50 = 4
+					// steps and ackn 200, and the trimming below then extends the last segment by
+					// 0.5.
+					double snapDistance = tickDistance * acfr.myz.qap / bhb.xem.xji();
+					tickCount = (int)Math.Max(0.0, (totalLength + 1.0) / snapDistance);
+					ackn = (double)tickCount * snapDistance;
+				}
+				else
+				{
+					tickCount = (int)(totalLength / tickDistance);
+					ackn = totalLength;
+				}
+			}
+			if (tickDistance > ackn)
+			{
+				tickDistance = ackn;
+			}
+			// The tick count from this pass becomes the baseline the next drag compares against.
+			if (pendingUndo)
+			{
+				previousTickCount = tickCount;
+				pendingUndo = false;
+			}
+			// Makes the path length equal ackn. Whole trailing segments are dropped while the
+			// excess covers them, then the last one is cut. Example: excess 30 with a last segment
+			// of 40 shortens it to 10; with a last segment of 20 it is removed and 10 is cut from
+			// the one before. A negative excess lengthens the last segment along its direction.
+			double excess = totalLength - ackn;
+			while (list.Count > 0)
+			{
+				CurveSegment lastSegment = list[list.Count - 1];
+				float lastLength = Vector2.Distance(lastSegment.acyz, lastSegment.acza);
+				if ((double)lastLength > excess + 0.0001)
+				{
+					// A zero-length segment has no direction to normalise, so it is left as is.
+					if (lastSegment.acza != lastSegment.acyz)
+					{
+						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.aczd() - (float)excess);
+					}
+					break;
+				}
+				list.Remove(lastSegment);
+				excess -= lastLength;
+			}
+		}
+		if (hasDragPoint)
+		{
+			// The temporary drag point stays in ControlPoints only when it changed the snapped
+			// tick count. The curve built in this pass still includes it either way.
+			if (tickCount == previousTickCount && tickCount != 0)
+			{
+				ControlPoints.RemoveAt(ControlPoints.Count - 1);
+				HasTempPoint = false;
+			}
+			else
+			{
+				HasTempPoint = true;
+			}
+			hasDragPoint = false;
+		}
+		segmentCount = list.Count;
+		// With no segments, CurvePoints and CumulativeLengths keep their previous contents.
+		if (segmentCount > 0)
+		{
+			CurvePoints = list;
+			if (CumulativeLengths == null)
+			{
+				CumulativeLengths = new List<double>(segmentCount);
+			}
+			else
+			{
+				CumulativeLengths.Clear();
+			}
+			totalLength = 0.0;
+			foreach (CurveSegment segment in list)
+			{
+				totalLength += segment.aczd();
+				CumulativeLengths.Add(totalLength);
+			}
+		}
+		if (DisplayContainer != null)
+		{
+			if (acft.Count > 0)
+			{
+				DisplayContainer.mgg(acft);
+			}
+			FollowCircle.isl.Clear();
+			SliderBall.isl.Clear();
+			if (ReverseArrow != null)
+			{
+				ReverseArrow.isl.Clear();
+			}
+			if (ReverseArrowShadow != null)
+			{
+				ReverseArrowShadow.isl.Clear();
+			}
+			TickTimes.Clear();
+			Repeats.Clear();
+		}
+		if (segmentCount < 1)
+		{
+			return;
+		}
+		if (DisplayContainer != null)
+		{
+			acft.Clear();
+			acfs.Clear();
+			// Head sprites are taken over (isq set to this) and listed first.
+			for (int h = 0; h < Head.acft.Count; h++)
+			{
+				Sprite headSprite = Head.acft[h];
+				headSprite.isq = this;
+				acft.Add(headSprite);
+			}
+			acfs.AddRange(Head.acfs);
+			acft.Add(FollowCircle);
+			if (ReverseArrow != null)
+			{
+				acft.Add(ReverseArrow);
+			}
+			if (ReverseArrowShadow != null)
+			{
+				acft.Add(ReverseArrowShadow);
+			}
+			acft.Add(SliderBall);
+			// The ball faces along the first segment; this is set only with more than two
+			// segments.
+			if (list.Count > 2)
+			{
+				float ballAngle = (float)Math.Atan2(list[0].acyz.Y - list[0].acza.Y, list[0].acyz.X - list[0].acza.X);
+				SliderBall.adyp(ballAngle >= -(float)Math.PI / 2f && ballAngle <= (float)Math.PI / 2f);
+			}
+		}
+		bool isFirstSpan = true;
+		double distanceTravelled = 0.0;
+		double currentTime = acki;
+		Vector2 to = default(Vector2);
+		Vector2 from = default(Vector2);
+		double carried = 0.0;
+		EndPosition(list[segmentCount - 1].acza);
+		osu_common.Mods mods = (osu_common.Mods)acfr.mza;
+		bool hidden = (mods & osu_common.Mods.Hidden) > (osu_common.Mods)0;
+		for (int span = 0; span < ackm; span++)
+		{
+			double remainingLength = totalLength;
+			bool reachedEnd = false;
+			int spanStartTime = (int)currentTime;
+			List<Sprite> spanTicks = new List<Sprite>();
+			// 0.01 * BeatLength is the distance covered in 10 ms. Example: BeatLength 200 gives 2
+			// units.
+			double minimumGap = 0.01 * BeatLength;
+			// Odd spans run the path backwards, so segments are taken from the end and from/to are
+			// swapped.
+			bool reversed = span % 2 == 1;
+			int first = (reversed ? (segmentCount - 1) : 0);
+			int stop = (reversed ? (-1) : segmentCount);
+			int step = (reversed ? (-1) : 1);
+			for (int index = first; index != stop; index += step)
+			{
+				CurveSegment segment = list[index];
+				float segmentLength = (float)(CumulativeLengths[index] - ((index == 0) ? 0.0 : CumulativeLengths[index - 1]));
+				if (reversed)
+				{
+					from = segment.acza;
+					to = segment.acyz;
+				}
+				else
+				{
+					from = segment.acyz;
+					to = segment.acza;
+				}
+				// Segment time is 1000 * length / BeatLength ms, so BeatLength acts as units per
+				// second here. Example: 10 units at 200 gives 50 ms.
+				double segmentDuration = (double)(1000f * segmentLength) / BeatLength;
+				if (DisplayContainer != null)
+				{
+					// One Transformation instance is shared by the ball, the follow circle and the
+					// arrows.
+					Transformation movement = new Transformation(from, to, (int)currentTime, (int)(currentTime + segmentDuration), EasingType.None);
+					FollowCircle.isl.Add(movement);
+					SliderBall.isl.Add(movement);
+					if (ReverseArrow != null)
+					{
+						ReverseArrow.isl.Add(movement);
+					}
+					if (ReverseArrowShadow != null)
+					{
+						ReverseArrowShadow.isl.Add(movement);
+					}
+				}
+				currentTime += segmentDuration;
+				carried += (double)segmentLength;
+				while (carried >= tickDistance && !reachedEnd)
+				{
+					distanceTravelled += tickDistance;
+					carried -= tickDistance;
+					remainingLength -= tickDistance;
+					// Ticks closer than minimumGap to the span end are not emitted; the span-end
+					// entry added after the loop takes their place.
+					reachedEnd = remainingLength <= minimumGap;
+					if (reachedEnd)
+					{
+						break;
+					}
+					int tickTime = ToTime((float)distanceTravelled);
+					TickTimes.Add(tickTime);
+					if (DisplayContainer == null)
+					{
+						continue;
+					}
+					// The tick sits carried units before `to` on this segment. Example: a 10-unit
+					// segment with 3 carried gives ratio 0.7.
+					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
+					Vector2 tickPosition = from + (to - from) * ratio;
+					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(acki - 5), false, Color.White, this);
+					if (tick.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1)
+					{
+						tick.adwk = true;
+					}
+					if (isFirstSpan)
+					{
+						// First-span ticks fade in over 150 ms, starting halfway between acki and
+						// the tick time, moved earlier by mzg. Example: acki 1000, tick 1400 and
+						// mzg 600 give 600 to 750.
+						int fadeInStart = (tickTime - acki) / 2 + acki - acfr.mzg;
+						int fadeInEnd = fadeInStart + 150;
+						tick.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, fadeInStart, fadeInEnd, EasingType.None));
+						if (hidden)
+						{
+							// The hidden fade-out ends at the tick, lasts at most 1000 ms, and
+							// never starts before the fade-in has finished.
+							tick.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, Math.Max(fadeInEnd, tickTime - 1000), tickTime, EasingType.None));
+						}
+						tick.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, fadeInStart, fadeInEnd, EasingType.None));
+						tick.isl.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, fadeInEnd, fadeInEnd + 150, EasingType.FadeIn));
+					}
+					else
+					{
+						// Later-span ticks finish fading in at the midpoint between span start and
+						// tick time. Example: span start 2000 and tick 2400 fade from 2000 to
+						// 2200.
+						int appearTime = spanStartTime + (tickTime - spanStartTime) / 2;
+						tick.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, appearTime - 200, appearTime, EasingType.None));
+						if (hidden)
+						{
+							tick.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, Math.Max(appearTime, tickTime - 1000), tickTime, EasingType.None));
+						}
+						tick.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, appearTime - 200, appearTime - 50, EasingType.None));
+						tick.isl.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, appearTime - 50, appearTime + 150, EasingType.FadeIn));
+					}
+					float radiusSquared = (acfr.ahzw * acfr.ahzw);
+					// In Play mode, ticks within one radius of the start or end get no sprite, but
+					// their time is already in TickTimes, so they are still judged.
+					if (DisplayInfo.tfi != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
+					{
+						acft.Add(tick);
+						spanTicks.Add(tick);
+					}
+					tick.isr = tickTime;
+				}
+			}
+			distanceTravelled += carried;
+			TickTimes.Add(ToTime((float)distanceTravelled));
+			if (reachedEnd)
+			{
+				// A tick that fell within minimumGap of the span end was dropped, so the next span
+				// starts its spacing at the end with nothing carried.
+				carried = 0.0;
+			}
+			else
+			{
+				// The next span mirrors this one's ticks. Example: span 250 with tickDistance 100
+				// puts ticks at 100 and 200 and leaves carried at 50. distanceTravelled is pulled
+				// back to 200 and carried set to 50, so the return span's first tick comes 50
+				// units later, at path position 200 again and total distance 300.
+				distanceTravelled -= tickDistance - carried;
+				carried = tickDistance - carried;
+			}
+			if (DisplayContainer != null)
+			{
+				foreach (Sprite spanTick in spanTicks)
+				{
+					// A 0-to-0 fade at the span end hides this span's ticks once the ball has
+					// passed.
+					spanTick.isl.Add(new Transformation(AnimationType.Fade, 0f, 0f, (int)currentTime, (int)currentTime, EasingType.None));
+				}
+			}
+			float arrowAngle = (float)Math.Atan2(from.Y - to.Y, from.X - to.X);
+			// Later repeat markers appear one span length before their span starts. Example: a
+			// span from 1500 to 2000 gives 1000.
+			int repeatAppearTime = (isFirstSpan ? (acki - (IsSnakingEnabled() ? acfr.mzg : acfr.ahzx)) : (spanStartTime - (int)(currentTime - spanStartTime)));
+			if (DisplayContainer != null)
+			{
+				SliderRepeat repeat = new SliderRepeat(acfr, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < ackm - 1, arrowAngle, this);
+				repeat.SetTint(Head.pxu.iso);
+				Repeats.Add(repeat);
+				if (isFirstSpan)
+				{
+					acfs.AddRange(repeat.acfs);
+				}
+				acft.AddRange(repeat.acft);
+			}
+			isFirstSpan = false;
+		}
+		if (acgp() && Repeats.Count > 0)
+		{
+			Repeats[0].ResetColor();
+		}
+		// Ends at the last point traversed, which is the path start when ackm is even.
+		Position(to);
+		// ackj comes from the summed segment times, not from ackn directly.
+		ackj = (int)currentTime;
+		if (DisplayContainer != null)
+		{
+			FadeOverlay.isk = SpriteContainer.mgs(ackj + 10);
+			FadeOverlay.isl.Clear();
+			FadeOverlay.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, acki - acfr.ahzx, acki - acfr.ahzx + (int)ItemSettings.myr, EasingType.None));
+			FadeOverlay.isl.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, acki - acfr.ahzx + (int)ItemSettings.myr, ackj, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + (int)ItemSettings.mys, EasingType.None)));
+			acft.Add(FadeOverlay);
+			acfs.Add(FadeOverlay);
+		}
+		if (TickTimes.Count > 0)
+		{
+			// The final entry moves 36 ms earlier, but never before acki + acku() / 2. Example:
+			// end 2000 with acki + acku() / 2 = 1500 gives 1964.
+			TickTimes[TickTimes.Count - 1] = Math.Max(acki + acku() / 2, TickTimes[TickTimes.Count - 1] - 36);
+		}
+		tickHits = new bool[TickTimes.Count];
+		RepeatStartTimes.Clear();
+		// Every ticksPerSpan-th entry is a span end. Example: 2 spans and 6 entries give
+		// ticksPerSpan 3, so index 2 is added; index 5, the final entry, is excluded by the loop
+		// bound.
+		int ticksPerSpan = TickTimes.Count / ackm;
+		if (ticksPerSpan > 0)
+		{
+			for (int t = 0; t < TickTimes.Count - 1; t++)
+			{
+				if ((t + 1) % ticksPerSpan == 0)
+				{
+					RepeatStartTimes.Add(TickTimes[t]);
+				}
+			}
+		}
+		if (IsSnaking)
+		{
+			StopSnaking();
+		}
+		if (DisplayContainer != null)
+		{
+			DisplayContainer.mga(acft);
+		}
+		__nb5705b345c7efff2e043629a();
+		// Only for objects in acfr.mzm. acfr.nah runs when the duration was below myk before or
+		// has grown. When it falls below myk, myl counts down and nag runs at 0.
+		if (acfr.mzm.Contains(this))
+		{
+			if (previousDuration < 0)
+			{
+				acfr.nah(this, true);
+			}
+			else if (acku() < acfr.myk)
+			{
+				acfr.myl--;
+				if (acfr.myl == 0)
+				{
+					acfr.nag();
+				}
+			}
+			else if (acku() > previousDuration)
+			{
+				acfr.nah(this, true);
+			}
+		}
+	}
+
+	internal override void Draw()
+	{
+		if (DisplayInfo.tcn)
+		{
+			return;
+		}
+		if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null && !DisplayInfo.tcz)
+		{
+			return;
+		}
+		if (!__n51c4d4090e9236bde52cbad8() || CurvePoints == null)
+		{
+			ClearCache();
+			return;
+		}
+		// With snaking, the body reaches full length ahzx / 3 ms after it appears. Example: ahzx
+		// 1200 gives full length 400 ms after acki - 1200.
+		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !acgp()) ? Math.Min(1f, (float)(GameClock.rkc - (acki - acfr.ahzx)) / ((float)acfr.ahzx / 3f)) : 1f;
+		// Redraw is skipped when progress is unchanged, the position is unchanged or the last draw
+		// was not clipped, and the texture exists with gbb() false.
+		if (lastDrawProgress == progress)
+		{
+			if (ackr == lastDrawPosition || !drawClipped)
+			{
+				if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null && !FadeOverlay.__nd03cacb593348f409f2c98bd().gbb())
+				{
+					return;
+				}
+			}
+		}
+		lastDrawPosition = ackr;
+		ClearCache();
+		lastDrawProgress = progress;
+		List<CurveSegment> segments = new List<CurveSegment>();
+		int runStart = 0;
+		bool merging = false;
+		double drawLength = progress * ackn;
+		// Number of segments needed to reach drawLength; a FindIndex of -1 gives 0, which then
+		// means all segments.
+		int segmentCount = ((progress >= 1f) ? CurvePoints.Count : (CumulativeLengths.FindIndex((double length) => length > drawLength) + 1));
+		if (segmentCount == 0)
+		{
+			segmentCount = CurvePoints.Count;
+		}
+		// Length to draw inside the last, partial segment.
+		float remaining = ((progress < 1f) ? ((float)drawLength - ((segmentCount == 1) ? 0f : ((float)CumulativeLengths[segmentCount - 2]))) : 0f);
+		DisplayInfo.tez.aigh(ackr);
+		DisplayInfo.tez.aigh(EndPosition());
+		for (int i = drawnSegmentCount; i < segmentCount; i++)
+		{
+			if (!merging)
+			{
+				runStart = i;
+			}
+			bool isLast = i == segmentCount - 1;
+			int threshold = (CurvePoints[i].aczc ? 32 : 6);
+			// Consecutive segments merge into one chord until it spans more than 6 units (32 for
+			// straight ones), reaches an aczb boundary, or reaches the last two segments.
+			if (Vector2.Distance(CurvePoints[runStart].acyz, CurvePoints[i].acza) > (float)threshold || isLast || CurvePoints[i].aczb || i == segmentCount - 2)
+			{
+				if (isLast && remaining > 0f)
+				{
+					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza);
+					lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * remaining;
+					DisplayInfo.tez.aigh(ref lastSegment);
+					segments.Add(lastSegment);
+				}
+				else if (runStart == i)
+				{
+					segments.Add(DisplayInfo.tez.aigh(CurvePoints[i]));
+				}
+				else
+				{
+					segments.Add(DisplayInfo.tez.aigh(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
+				}
+				merging = false;
+			}
+			else
+			{
+				merging = true;
+			}
+		}
+		drawnSegmentCount = segmentCount;
+		if (segmentCount == 0)
+		{
+			return;
+		}
+		int left = 0;
+		int top = 0;
+		float radius = acfr.ahzw * DisplayInfo.tez.aifx();
+		int width;
+		int height;
+		if (segments.Count > 0)
+		{
+			Vector2 min = segments[0].acyz;
+			Vector2 max = segments[0].acyz;
+			for (int j = 0; j < segments.Count; j++)
+			{
+				CurveSegment segment = segments[j];
+				if (segment.acza.X < min.X)
+				{
+					min.X = segment.acza.X;
+				}
+				else if (segment.acza.X > max.X)
+				{
+					max.X = segment.acza.X;
+				}
+				if (segment.acza.Y < min.Y)
+				{
+					min.Y = segment.acza.Y;
+				}
+				else if (segment.acza.Y > max.Y)
+				{
+					max.Y = segment.acza.Y;
+				}
+			}
+			// The box is padded by 1.15 radii on each side.
+			width = (int)(max.X - min.X + radius * 2.3);
+			height = (int)(max.Y - min.Y + radius * 2.3);
+			left = (int)(min.X - radius * 1.15);
+			top = (int)(min.Y - radius * 1.15);
+		}
+		else
+		{
+			width = (int)(radius * 2.2);
+			height = (int)(radius * 2.2);
+		}
+		bool useSkinColour = ColorPalette.ahaf(StringTable.hzm(-1423563681), true).A > 0;
+		// Taiko uses a fixed colour; an acfp outside mzf falls back to white.
+		Color colour = ((AppState.kxo().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((acfp >= acfr.mzf.Count) ? new Color(255, 255, 255) : acfr.mzf[acfp]));
+		int comboIndex;
+		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
+		// tint, else the combo index.
+		if (ackq != Color.Gray && cqe.CurrentMatch?.matchTeamType == osu_common.MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
+		{
+			colour = cqe.ahod;
+			comboIndex = -2;
+		}
+		else if (useSkinColour)
+		{
+			comboIndex = 0;
+		}
+		else if (ackq == Color.Gray && colour != Color.Gray)
+		{
+			colour = Color.Gray;
+			comboIndex = -1;
+		}
+		else
+		{
+			comboIndex = acfp;
+		}
+		if (Head.pxu.__nd03cacb593348f409f2c98bd() != null)
+		{
+			TextureLoader.suc(Head.pxu.__nd03cacb593348f409f2c98bd().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+		}
+		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].pxu.__nd03cacb593348f409f2c98bd() : null);
+		if (repeatTexture != null)
+		{
+			TextureLoader.suc(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+		}
+		width = bar.vaz(width);
+		height = bar.vaz(height);
+		int offsetY = Math.Max(-top, 0);
+		int offsetX = Math.Max(-left, 0);
+		// Remembered so that moving a clipped slider forces a redraw.
+		drawClipped = left < 0 || top < 0;
+		if ((bool)ApiConstants.abst)
+		{
+			return;
+		}
+		bool previousState = bfz.wxi;
+		bfz.wxi = false;
+		if (FadeOverlay.__nd03cacb593348f409f2c98bd() == null)
+		{
+			FadeOverlay.__n774f671ba4e1d33bab2f1776(AcquireTexture());
+		}
+		using (cel target = new cel(FadeOverlay.__nd03cacb593348f409f2c98bd().gao, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
+		{
+			target.aehf();
+			// The height is negative, so the rectangle runs up from top + height.
+			System.Drawing.Rectangle area = new System.Drawing.Rectangle(left + offsetX, top + height, width, -(height - offsetY));
+			bfz.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
+			bfz.wyc(area);
+			if (acgp())
+			{
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
+			}
+			else
+			{
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, colour);
+			}
+			FadeOverlay.isz = new Vector2(left + offsetX, top + offsetY);
+			// Every sprite in acgg shows the same rendered texture at the same offset.
+			acgg?.ForEach(delegate(Sprite sprite)
+			{
+				sprite.isz = FadeOverlay.isz;
+				sprite.__n774f671ba4e1d33bab2f1776(FadeOverlay.__nd03cacb593348f409f2c98bd());
+			});
+		}
+		bfz.wxi = previousState;
+	}
+
+	/// <summary>
+	/// Never returns null: an empty pool gets a new texture first.
+	/// </summary>
+	private static Texture AcquireTexture()
+	{
+		texturesInUse++;
+		lock (texturePool)
+		{
+			if (texturePool.Count == 0)
+			{
+				CreatePooledTexture();
+			}
+			return texturePool.Pop();
+		}
+	}
+
+	private static void CreatePooledTexture()
+	{
+		Texture texture = new Texture(bar.vaz(DisplayInfo.tfa.xow), bar.vaz(DisplayInfo.tfa.xox));
+		texture.gai = StringTable.hzm(-1423563611);
+		texture.gbo();
+		texturePool.Push(texture);
+	}
+
+	private static void ReleaseTexture(Texture texture)
+	{
+		// The count drops even when no texture is given back.
+		texturesInUse--;
+		if (texture == null)
+		{
+			return;
+		}
+		lock (texturePool)
+		{
+			texturePool.Push(texture);
+		}
+	}
+
+	/// <summary>
+	/// Returns the body texture to the pool and zeroes draw progress, so the next Draw renders the
+	/// whole body again.
+	/// </summary>
+	internal void ClearCache()
+	{
+		if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null)
+		{
+			ReleaseTexture(FadeOverlay.__nd03cacb593348f409f2c98bd());
+			FadeOverlay.__n774f671ba4e1d33bab2f1776(null);
+		}
+		drawnSegmentCount = 0;
+		lastDrawProgress = 0f;
+	}
+
+	internal bool GetFlagged()
+	{
+		return flagged;
+	}
+
+	internal void SetFlagged(bool value)
+	{
+		if (value != flagged)
+		{
+			flagged = value;
+			ClearCache();
+		}
+	}
+
+	internal override void SetTint(Color color)
+	{
+		if (DisplayContainer != null && color != ackq)
+		{
+			Head.SetTint(color);
+			foreach (SliderRepeat repeat in Repeats)
+			{
+				repeat.SetTint(color);
+			}
+			ClearCache();
+			ackq = color;
+			if ((SliderBall.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
+			{
+				SliderBall.iso = color;
+			}
+			base.SetTint(color);
+			__nb5705b345c7efff2e043629a();
+		}
+	}
+
+	internal override void ResetColor()
+	{
+		ClearCache();
+		if (!Head.acgp())
+		{
+			Head.pxx.iso = Color.White;
+			Head.ResetColor();
+		}
+		if (Repeats.Count > 0 && !Repeats[0].acgp())
+		{
+			Repeats[0].pxx.iso = Color.White;
+			Repeats[0].ResetColor();
+		}
+	}
+
+	internal override void ClearHitState()
+	{
+		flagged = false;
+		ClearCache();
+		GetAllHitObjects().ForEach(delegate(HitCircle circle)
+		{
+			circle.acgq(false);
+			circle.ClearHitState();
+		});
+	}
+
+	internal override void SetStartTime(int time)
+	{
+		UpdateStartTime(time, true);
+	}
+
+	internal void UpdateStartTime(int time, bool recalculate)
+	{
+		Head.SetStartTime(time);
+		acki = time;
+		if (recalculate)
+		{
+			Recalculate(true);
+		}
+		else
+		{
+			ackj = time;
+		}
+	}
+
+	internal override void SetPosition(Vector2 newPosition, bool immediate = false)
+	{
+		// The same offset moves control points, curve points, sprites and ball movement, so the
+		// shape is unchanged.
+		Vector2 offset = newPosition - ackr;
+		base.SetPosition(newPosition, immediate);
+		for (int i = 0; i < ControlPoints.Count; i++)
+		{
+			ControlPoints[i] += offset;
+		}
+		if (CurvePoints != null)
+		{
+			for (int j = 0; j < CurvePoints.Count; j++)
+			{
+				CurvePoints[j].acyz += offset;
+				CurvePoints[j].acza += offset;
+			}
+		}
+		foreach (Sprite sprite in acft)
+		{
+			if (sprite.adwx == (Anchor)1)
+			{
+				sprite.isp += offset;
+				sprite.isz += offset;
+			}
+			else
+			{
+				// Sprites not on anchor 1 are moved in scaled units.
+				sprite.isp += offset * DisplayInfo.tfa.xpb() * DisplayInfo.tez.aify();
+				sprite.isz += offset * DisplayInfo.tfa.xpb() * DisplayInfo.tez.aify();
+			}
+		}
+		// These movement transformations are the same instances added to FollowCircle and the
+		// reverse arrows, so shifting them here moves those sprites too. Shifting them again per
+		// sprite would double the offset.
+		if (SliderBall != null)
+		{
+			foreach (Transformation transformation in SliderBall.isl)
+			{
+				if (transformation.vqh == AnimationType.Movement)
+				{
+					transformation.vpv += offset;
+					transformation.vpz += offset;
+				}
+			}
+		}
+		Head?.SetPosition(newPosition, false);
+		Repeats.ForEach(delegate(SliderRepeat repeat)
+		{
+			repeat.SetPosition(repeat.ackr + offset, false);
+		});
+		EndPosition(EndPosition() + offset);
+		Position(__n119bc96deae05be070072f15() + offset);
+	}
+
+	/// <summary>
+	/// Finds the smallest span count whose end reaches endTime. Example: acki 1000, span 300 and
+	/// end 1800 give 3.
+	/// </summary>
+	internal void FitRepeatsToEnd(int endTime)
+	{
+		int spanDuration = aclc();
+		if (spanDuration != 0 && endTime > acki && ControlPoints.Count >= 2)
+		{
+			int repeats = 1;
+			int time = acki + spanDuration;
+			while (time < endTime)
+			{
+				time += spanDuration;
+				repeats++;
+			}
+			if (ackm != repeats)
+			{
+				ackm = repeats;
+				Recalculate(true);
+			}
+			// Per-circle samples are always dropped here, even when ackm is unchanged;
+			// FitRepeatsExtended resizes them instead.
+			ResetSampleSets();
+		}
+	}
+
+	internal void FitRepeatsExtended(int endTime)
+	{
+		int spanDuration = aclc();
+		if (spanDuration != 0 && endTime > acki)
+		{
+			int repeats = 1;
+			// Starting at 1.5 spans rounds to the nearest span count. Example: with the same
+			// values, end 1700 gives 2 and end 1800 gives 3.
+			int time = acki + (int)((double)spanDuration * 1.5);
+			while (time < endTime)
+			{
+				time += spanDuration;
+				repeats++;
+			}
+			if (ackm != repeats)
+			{
+				ackm = repeats;
+				Recalculate(true);
+			}
+			SyncSampleSets();
+		}
+	}
+
+	internal void FinishCurve(bool finished, bool removeLast)
+	{
+		agg previousKind = CurveKind;
+		// While editing, the curve is treated as PerfectCurve, which Recalculate turns into Linear
+		// or Bezier by point count; finishing restores the computed kind.
+		CurveKind = agg.PerfectCurve;
+		if (ControlPoints.Count > 1)
+		{
+			if ((!HasTempPoint && !finished) & removeLast)
+			{
+				ControlPoints.RemoveAt(ControlPoints.Count - 1);
+			}
+			else if (HasTempPoint && CurvePoints != null)
+			{
+				HasTempPoint = false;
+				pendingUndo = true;
+			}
+			else if (!removeLast && !HasTempPoint && ControlPoints[ControlPoints.Count - 1] != ControlPoints[ControlPoints.Count - 2])
+			{
+				// Duplicating the last point starts a new Bezier segment once further points
+				// follow.
+				ControlPoints.Add(ControlPoints[ControlPoints.Count - 1]);
+				HasTempPoint = false;
+				pendingUndo = true;
+			}
+		}
+		if (finished)
+		{
+			CurveKind = ComputedCurveKind;
+		}
+		IsDraggingEnd = !finished;
+		int lastIndex = ControlPoints.Count - 1;
+		// Captured before Recalculate, which clears pendingUndo.
+		bool recordUndo = pendingUndo;
+		Recalculate(true);
+		// Undo is recorded only for a pending change that left a nonzero length.
+		if (recordUndo && ackn > 0.0)
+		{
+			bhb editor = bhb.xem;
+			amv undo = editor.xeq;
+			undo.pwg((ads)0, (bux)10, default(bool?));
+			undo.pwj(this, lastIndex);
+			undo.pwj(previousKind);
+			editor.xlf(true);
+		}
+	}
+
+	internal void SetDragPoint(Vector2 point)
+	{
+		if (IsDraggingEnd)
+		{
+			CurveKind = agg.PerfectCurve;
+			// Only one drag point exists at a time; the previous one is removed if it is still
+			// last.
+			if (HasTempPoint && ControlPoints[ControlPoints.Count - 1] == dragPoint)
+			{
+				ControlPoints.RemoveAt(ControlPoints.Count - 1);
+			}
+			dragPoint = point;
+			HasTempPoint = false;
+			hasDragPoint = true;
+		}
+	}
+
+	internal int ToTime(float distance)
+	{
+		// Example: 100 units at BeatLength 200 gives acki + 500.
+		return (int)((double)acki + (double)distance / BeatLength * 1000.0);
+	}
+
+	internal Vector2 GetPositionAtCurrentTime()
+	{
+		return GetPositionAtTime(GameClock.rkc);
+	}
+
+	public override Vector2 GetPositionAtTime(int time)
+	{
+		if (CurvePoints == null)
+		{
+			Recalculate(true);
+		}
+		if ((double)time < (double)acki || (double)time > (double)ackj)
+		{
+			return base.GetPositionAtTime(time);
+		}
+		// Progress counts spans, and odd spans run back. Example: with 500 ms spans, 750 ms in
+		// gives 1.5, mapped to 0.5 on the way back.
+		float progress = (float)(time - acki) / ((float)acku() / (float)ackm);
+		progress = ((!(progress % 2f >= 1f)) ? (progress % 1f) : (1f - progress % 1f));
+		float distance = (float)(ackn * (double)progress);
+		return GetPositionAtDistance(distance);
+	}
+
+	/// <summary>
+	/// Returns absolute curve coordinates, unlike PositionAtProgress; without a curve it returns
+	/// ackr.
+	/// </summary>
+	internal Vector2 GetPositionAtDistance(float distance)
+	{
+		if (CurvePoints == null || CumulativeLengths == null)
+		{
+			Recalculate(true);
+		}
+		if (CurvePoints == null || CumulativeLengths == null || CurvePoints.Count == 0 || CumulativeLengths.Count == 0)
+		{
+			return ackr;
+		}
+		if ((double)distance == 0.0)
+		{
+			return CurvePoints[0].acyz;
+		}
+		double fullLength = CumulativeLengths[CumulativeLengths.Count - 1];
+		if ((double)distance >= fullLength)
+		{
+			return CurvePoints[CurvePoints.Count - 1].acza;
+		}
+		// With no exact match, BinarySearch gives the complement of the first larger entry; that
+		// index is clamped to the last segment.
+		int index = CumulativeLengths.BinarySearch(distance);
+		if (index < 0)
+		{
+			index = Math.Min(~index, CumulativeLengths.Count - 1);
+		}
+		double segmentEnd = CumulativeLengths[index];
+		double segmentStart = ((index == 0) ? 0.0 : CumulativeLengths[index - 1]);
+		Vector2 result = CurvePoints[index].acyz;
+		if (segmentEnd != segmentStart)
+		{
+			result += (CurvePoints[index].acza - CurvePoints[index].acyz) * (float)(((double)distance - segmentStart) / (segmentEnd - segmentStart));
+		}
+		return result;
+	}
+
+	internal bool HasOverlap()
+	{
+		if (CurvePoints == null || CumulativeLengths == null)
+		{
+			return false;
+		}
+		float radius = acfr.ahzw;
+		float lookBehind = acfr.ahzw * 4f;
+		for (int i = 0; i < CurvePoints.Count; i++)
+		{
+			Vector2 end = CurvePoints[i].acza;
+			// True when every segment start within the last four radii of path before this end
+			// lies within one radius of it. Ends within the first four radii give limit -1 and
+			// never match.
+			int limit = CumulativeLengths.FindLastIndex((double length) => length < CumulativeLengths[i] - (double)lookBehind);
+			int lowest = Math.Max(0, limit);
+			int j;
+			for (j = i; j >= lowest; j--)
+			{
+				if (Vector2.Distance(end, CurvePoints[j].acyz) >= radius)
+				{
+					break;
+				}
+			}
+			if (j + 1 == limit)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	[SpecialName]
+	internal override Vector2 EndPosition()
+	{
+		return endPosition;
+	}
+
+	[SpecialName]
+	internal override void EndPosition(Vector2 value)
+	{
+		endPosition = value;
+	}
+
+	internal virtual bool IsHeadFinished()
+	{
+		return Head.acfj;
+	}
+
+	internal virtual HitResult ComputeHitResult()
+	{
+		if (InputManager.uej || InputManager.ufl)
+		{
+			// Records which button started the hold, for CheckHit.
+			trackingButtons = (InputManager.uej ? MouseButtons.Left : (InputManager.ufl ? MouseButtons.Right : InputState.abet));
+		}
+		return Head.GetHitResult();
+	}
+
+	internal override HitResult GetHitResult()
+	{
+		acfj = true;
+		__nfab1d1421209db4019c62d3c();
+		if ((int)Head.acfm > 0)
+		{
+			HitTicks++;
+		}
+		// The head counts as one more entry. Example: 3 of 4 entries hit, plus the head, gives 4 /
+		// 5 = 0.8 and result 512.
+		double ratio = (double)HitTicks / (double)(TickTimes.Count + 1);
+		if (ratio > 0.0)
+		{
+			PlayHitSound();
+		}
+		// When fiz?.zqp is set, the head's own result also limits the slider result.
+		if (GameContext2.fiz?.zqp != null)
+		{
+			if (ratio == 1.0 && Head.acfm == (HitResult)1024)
+			{
+				return (HitResult)1024;
+			}
+			if (ratio >= 0.5 && (int)Head.acfm >= 512)
+			{
+				return (HitResult)512;
+			}
+			if (ratio > 0.0)
+			{
+				return (HitResult)256;
+			}
+		}
+		else
+		{
+			if (ratio == 1.0)
+			{
+				return (HitResult)1024;
+			}
+			if (ratio >= 0.5)
+			{
+				return (HitResult)512;
+			}
+			if (ratio > 0.0)
+			{
+				return (HitResult)256;
+			}
+		}
+		return (HitResult)(-131072);
+	}
+
+	internal override void PlayHitSound()
+	{
+		// Before the midpoint the head sample plays, after it the last one.
+		PlayTickSound(false, (GameClock.rkc > acki + acku() / 2) ? (HitSounds.Count - 1) : 0);
+	}
+
+	[SpecialName]
+	protected override float GetPan()
+	{
+		// Maps ball X 0..512 to pan -0.4..0.4. Example: X 384 gives 0.2.
+		return (SliderBall.isz.X / 512f - 0.5f) * 0.8f;
+	}
+
+	private static bool IsSnakingEnabled()
+	{
+		if ((bool)ApiConstants.abor)
+		{
+			if (DisplayInfo.tfi != osu.OsuModes.Edit)
+			{
+				return true;
+			}
+			return (bool)ApiConstants.abnc;
+		}
+		return false;
+	}
+
+	internal void PlayTickSound(bool isTick, int index)
+	{
+		if (GameClock.rkc <= ackj)
+		{
+			PlayHitSounds();
+		}
+		if (isTick)
+		{
+			// Tick samples use the control point 2 ms after the tick.
+			ControlPoint controlPoint = acfr.myz.nmu(TickTimes[index] + 2);
+			SampleSet sampleSet = (((int)acfz == 0) ? controlPoint.nen : acfz);
+			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.nep, ((int)acga == 0) ? sampleSet : acga), GetPan());
+		}
+		else
+		{
+			SampleInfo sampleInfo = GetSampleInfo(index);
+			ItemSettings.nab(sampleInfo);
+			GameClock.rns(sampleInfo, GetPan(), true);
+		}
+	}
+
+	internal SampleInfo GetSampleInfo(int index)
+	{
+		ControlPoint controlPoint = null;
+		HitSoundSet hitSound;
+		SampleSet sampleSet;
+		SampleSet additionSet;
+		if (index == 0)
+		{
+			controlPoint = acfr.myz.nmu(acki + 5);
+			if (usesDefaultSamples)
+			{
+				hitSound = ackl;
+				sampleSet = acfz;
+				additionSet = acga;
+			}
+			else
+			{
+				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : ackl);
+				// From nhw 14, a stored None is used as is and later resolved from the control
+				// point.
+				sampleSet = ((NormalSamples.Count != 0 && (acfr.myz.nhw >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : acfz);
+				additionSet = ((AdditionSamples.Count != 0) ? AdditionSamples[0] : acga);
+			}
+		}
+		else
+		{
+			// Index 0 is the head, index -1 or ackm and above is the end, and others are
+			// RepeatStartTimes[index - 1]. Each looks up the control point 5 ms later.
+			controlPoint = ((index >= ackm || index == -1) ? acfr.myz.nmu(ackj + 5) : acfr.myz.nmu(RepeatStartTimes[index - 1] + 5));
+			if (usesDefaultSamples)
+			{
+				hitSound = ackl;
+				sampleSet = acfz;
+				additionSet = acga;
+			}
+			else
+			{
+				hitSound = ((index >= HitSounds.Count) ? ackl : HitSounds[index]);
+				sampleSet = ((index >= NormalSamples.Count) ? acfz : NormalSamples[index]);
+				additionSet = ((index >= AdditionSamples.Count) ? acga : AdditionSamples[index]);
+			}
+		}
+		SampleSet resolvedSet;
+		qc sampleType;
+		int volume;
+		if (controlPoint != null)
+		{
+			// A 0 sample set takes the control point's set, or Normal without one; a 0 addition
+			// set then follows the normal set.
+			if ((int)sampleSet == 0)
+			{
+				sampleSet = controlPoint.nen;
+			}
+			resolvedSet = sampleSet;
+			sampleType = controlPoint.nel;
+			volume = controlPoint.nep;
+		}
+		else
+		{
+			if ((int)sampleSet == 0)
+			{
+				sampleSet = SampleSet.Normal;
+			}
+			resolvedSet = sampleSet;
+			sampleType = qc.Default;
+			volume = 100;
+		}
+		if ((int)additionSet == 0)
+		{
+			additionSet = resolvedSet;
+		}
+		return SampleInfo.afho(hitSound, resolvedSet, sampleType, volume, additionSet);
+	}
+
+	internal void PlayHitSounds()
+	{
+		SampleSet sampleSet = SampleSet.None;
+		SampleSet additionSet = SampleSet.None;
+		// Before nhw 14, both sets are passed as None.
+		if (acfr.myz.nhw >= 14)
+		{
+			sampleSet = acfz;
+			additionSet = acga;
+		}
+		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.agza.LayeredHitSounds, GetPan() * 0.4f);
+	}
+
+	internal override void __nfab1d1421209db4019c62d3c()
+	{
+		GameClock.rpb();
+	}
+
+	internal void StartSnaking()
+	{
+		trackingStartTime = GameClock.rkc;
+		FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
+		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? acki : Math.Max(GameClock.rkc, acki));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(ackj, start + 60), EasingType.None));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(ackj, start + 180), EasingType.FadeIn));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + 200, EasingType.FadeOut));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, ackj, ackj + 200, EasingType.FadeIn));
+		// Non-movement transformations are replaced; the path movement stays.
+		int count = TickTimes.Count;
+		int maxPulse = 200;
+		// The pulse length is the first tick interval, capped at 200 ms, and shorter intervals
+		// pulse less. Example: 100 ms gives scale 1.1 to 1.05. The final entry gets no pulse.
+		int pulse = ((count > 1) ? Math.Min(maxPulse, TickTimes[1] - TickTimes[0]) : maxPulse);
+		float pulseScale = 1.1f - (float)pulse / (float)maxPulse * 0.1f;
+		if (count > 0)
+		{
+			foreach (int tickTime in TickTimes.GetRange(0, count - 1))
+			{
+				FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(ackj, tickTime + pulse), EasingType.None));
+			}
+		}
+		Repeats.ForEach(delegate(SliderRepeat repeat)
+		{
+			repeat.__n107b6af02df5eb901f328c33(true);
+		});
+		IsSnaking = true;
+	}
+
+	internal void StopSnaking()
+	{
+		if (IsSnaking)
+		{
+			FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
+			// The follow circle fades and grows over the 100 ms before the next tick, or before
+			// ackj.
+			int nextTick = ackj;
+			foreach (int tickTime in TickTimes)
+			{
+				if (tickTime > GameClock.rkc)
+				{
+					nextTick = tickTime;
+					break;
+				}
+			}
+			FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, nextTick - 100, nextTick, EasingType.None));
+			FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 2f, nextTick - 100, nextTick, EasingType.None));
+			// Repeats are reset only while acfj is false.
+			if (!acfj)
+			{
+				Repeats.ForEach(delegate(SliderRepeat repeat)
+				{
+					repeat.Reset();
+				});
+			}
+			IsSnaking = false;
+		}
+	}
+
+	internal override HitResult CheckHit(Vector2 cursor)
+	{
+		if (acfj || GameClock.rkc < acki)
+		{
+			return (HitResult)0;
+		}
+		bool following = false;
+		bool pressed = false;
+		// A press counts as fresh unless both buttons are held with abep equal to abet.
+		bool freshPress = InputState.aben && (InputState.abeo != (MouseButtons.Left | MouseButtons.Right) || InputState.abep != InputState.abet);
+		if (InputState.aben)
+		{
+			// Tracking binds to a new button when none is bound, or on a fresh press of a single
+			// button.
+			if ((int)trackingButtons == 0 || (InputState.abet != (MouseButtons.Left | MouseButtons.Right) && freshPress))
+			{
+				trackingButtons = (InputManager.uej ? MouseButtons.Left : (InputManager.ufl ? MouseButtons.Right : InputState.abet));
+				pressed = true;
+			}
+			else if (((int)InputState.abet & (int)trackingButtons) > 0)
+			{
+				pressed = true;
+			}
+		}
+		else
+		{
+			// Releasing all buttons clears the binding.
+			trackingButtons = MouseButtons.None;
+		}
+		pressed |= freshPress || GameContext2.fge;
+		if (pressed)
+		{
+			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than
+			// starting.
+			float radius = (IsSnaking ? ((float)acfr.ahzw * 2.4f) : ((float)acfr.ahzw));
+			// Under kp input without uhk(), the ball is tested abqe ms in the past.
+			int time = GameClock.rkc - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
+			Transformation current = SliderBall.isl.Find((Transformation t) => t.vqc <= time && t.vqd >= time);
+			// After the last movement, the ball rests at its final point.
+			if (current == null && time > SliderBall.isl[SliderBall.isl.Count - 1].vqd)
+			{
+				current = SliderBall.isl[SliderBall.isl.Count - 1];
+			}
+			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < acki && GameClock.rkc >= acki)
+			{
+				current = SliderBall.isl[0];
+			}
+			if (current != null)
+			{
+				// Linear interpolation along the current movement; a zero-length one gives its
+				// end.
+				Vector2 ballPosition = ((current.vqd != current.vqc) ? (current.vpv + (current.vpz - current.vpv) * (1f - (float)(current.vqd - time) / (float)(current.vqd - current.vqc))) : current.vpz);
+				following = Vector2.DistanceSquared(DisplayInfo.tez.aige(cursor), ballPosition) < radius * radius;
+			}
+		}
+		if (following && !IsSnaking)
+		{
+			StartSnaking();
+		}
+		HitResult result = (HitResult)0;
+		int passed;
+		for (passed = 0; passed < TickTimes.Count && TickTimes[passed] <= GameClock.rkc; passed++)
+		{
+		}
+		// When fewer entries have passed than were judged and rob() holds, the counts are rebuilt
+		// from tickHits. Following resumes only if the last judged entry was hit.
+		if (passed < HitTicks + missedTicks && GameClock.rob())
+		{
+			HitTicks = 0;
+			missedTicks = 0;
+			bool lastHit = true;
+			for (int j = 0; j < passed; j++)
+			{
+				if (tickHits[j])
+				{
+					HitTicks++;
+					lastHit = true;
+					continue;
+				}
+				missedTicks++;
+				lastHit = false;
+			}
+			if (lastHit)
+			{
+				StartSnaking();
+			}
+			else
+			{
+				StopSnaking();
+			}
+		}
+		else if (HitTicks + missedTicks < passed)
+		{
+			// One entry is judged per call, the next unjudged one; later calls catch up.
+			int tickIndex = HitTicks + missedTicks;
+			// A hit needs following to have started no later than the entry's time.
+			if (following && trackingStartTime <= TickTimes[tickIndex])
+			{
+				HitTicks++;
+				tickHits[tickIndex] = true;
+				// Result 128 for the final entry, 64 at a span end, 8 otherwise.
+				if (TickTimes.Count == passed)
+				{
+					result = (HitResult)128;
+				}
+				else if (passed % (TickTimes.Count / ackm) == 0)
+				{
+					result = (HitResult)64;
+				}
+				else
+				{
+					result = (HitResult)8;
+				}
+			}
+			else
+			{
+				missedTicks++;
+				tickHits[tickIndex] = false;
+				// Missing the final entry gives -524288; missing any other gives -262144.
+				if (HitTicks + missedTicks == TickTimes.Count)
+				{
+					result = (HitResult)(-524288);
+				}
+				else
+				{
+					result = (HitResult)(-262144);
+				}
+			}
+		}
+		// Following stops when the cursor leaves, unless every entry is already judged.
+		if (!following && IsSnaking && HitTicks + missedTicks < TickTimes.Count)
+		{
+			StopSnaking();
+		}
+		return result;
+	}
+
+	internal void EnsureSampleSets()
+	{
+		if (usesDefaultSamples)
+		{
+			// One entry per head plus each span end, filled with the current defaults.
+			for (int i = 0; i < ackm + 1; i++)
+			{
+				HitSounds.Add(ackl);
+				NormalSamples.Add(acfz);
+				AdditionSamples.Add(acga);
+			}
+			usesDefaultSamples = false;
+		}
+	}
+
+	internal void ResetSampleSets()
+	{
+		usesDefaultSamples = true;
+		acfz = SampleSet.None;
+		acga = SampleSet.None;
+		HitSounds.Clear();
+		NormalSamples.Clear();
+		AdditionSamples.Clear();
+	}
+
+	internal void SyncSampleSets()
+	{
+		if (usesDefaultSamples)
+		{
+			return;
+		}
+		// Resizes to GetAllHitObjects (head plus Repeats), adding defaults or dropping entries
+		// from the end.
+		int difference = GetAllHitObjects().Count - NormalSamples.Count;
+		if (difference > 0)
+		{
+			for (int i = 0; i < difference; i++)
+			{
+				HitSounds.Add(ackl);
+				NormalSamples.Add(acfz);
+				AdditionSamples.Add(acga);
+			}
+		}
+		else if (difference < 0)
+		{
+			difference *= -1;
+			for (int j = 0; j < difference; j++)
+			{
+				HitSounds.RemoveAt(HitSounds.Count - 1);
+				NormalSamples.RemoveAt(NormalSamples.Count - 1);
+				AdditionSamples.RemoveAt(AdditionSamples.Count - 1);
+			}
+		}
+		// Lists that match the defaults everywhere are dropped again.
+		if (acfz == SampleSet.None && acga == SampleSet.None)
+		{
+			for (int k = 0; k < NormalSamples.Count; k++)
+			{
+				if (HitSounds[k] != ackl || NormalSamples[k] != acfz || AdditionSamples[k] != acga)
+				{
+					return;
+				}
+			}
+			ResetSampleSets();
+		}
+	}
+
+	internal void MoveControlPoint(Vector2 point, int index)
+	{
+		Vector2 previous = ControlPoints[index];
+		// A doubled point moves with its twin so the segment split stays.
+		if (index < ControlPoints.Count - 1 && ControlPoints[index + 1] == ControlPoints[index])
+		{
+			ControlPoints[index + 1] = point;
+		}
+		ControlPoints[index] = point;
+		if (index == 0)
+		{
+			ackr = (acfq = point);
+			Head.SetPosition(point, false);
+		}
+		ackn = 0.0;
+		Recalculate(true);
+		// A move that leaves ackn at 0 is undone, and the path is rebuilt from the old point.
+		if (ackn == 0.0)
+		{
+			ControlPoints[index] = previous;
+			if (index == 0)
+			{
+				ackr = (acfq = previous);
+				Head.SetPosition(previous, false);
+			}
+			ackn = 0.0;
+			Recalculate(true);
+		}
+		if (index >= 0 && Repeats.Count > 0)
+		{
+			Repeats[0].ClearHitState();
+		}
+	}
+
+	internal void InsertControlPoint(int index, Vector2 point)
+	{
+		agg previousKind = CurveKind;
+		CurveKind = agg.PerfectCurve;
+		ControlPoints.Insert(index, point);
+		// Setting ackn to 0 makes Recalculate derive the length anew.
+		ackn = 0.0;
+		Recalculate(true);
+		bhb.xem.xeq.pwg((ads)0, (bux)10, default(bool?));
+		bhb.xem.xeq.pwj(this, index);
+		bhb.xem.xeq.pwj(previousKind);
+		bhb.xem.xlf(true);
+	}
+
+	internal void ReverseCurve()
+	{
+		if (CurveKind == agg.PerfectCurve && ControlPoints.Count == 3)
+		{
+			Vector2 arcStart = ControlPoints[0];
+			Vector2 arcMiddle = ControlPoints[1];
+			Vector2 arcEnd = ControlPoints[2];
+			if (!mk.hdm(arcStart, arcMiddle, arcEnd))
+			{
+				mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
+				// Puts the end angle on the same side of startAngle as the arc runs.
+				bool clockwise = startAngle > endAngle;
+				double angle = mk.hdr(EndPosition(), centre);
+				while (angle < startAngle)
+				{
+					angle += Math.PI * 2.0;
+				}
+				if (clockwise)
+				{
+					angle -= Math.PI * 2.0;
+				}
+				Vector2 newStart = mk.hds(centre, radius, angle);
+				SetPosition(newStart, false);
+				ControlPoints[0] = newStart;
+				// The new middle sits at the angular midpoint, so the arc stays on the same
+				// circle.
+				ControlPoints[1] = mk.hds(centre, radius, (angle + startAngle) * 0.5);
+				ControlPoints[2] = mk.hds(centre, radius, startAngle);
+				Recalculate(true);
+				return;
+			}
+		}
+		// The copy is taken before SetPosition shifts ControlPoints, so it holds the unshifted
+		// points.
+		List<Vector2> list = new List<Vector2>(ControlPoints);
+		list.Reverse();
+		// If the path was trimmed or extended by 1 or more, the reversed path starts at the actual
+		// end position instead of the last control point.
+		if (PathLength + 1.0 <= ackn || PathLength - 1.0 >= ackn)
+		{
+			list[0] = EndPosition();
+		}
+		SetPosition(list[0], false);
+		ControlPoints = list;
+		Recalculate(true);
+	}
+
+	private bool IsTickAtLastIndex(Sprite sprite)
+	{
+		return sprite.isr == TickTimes[lastTickIndex];
+	}
+}

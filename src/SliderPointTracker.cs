@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+internal sealed class SliderPointTracker : SelectableItemsBase
+{
+    internal SliderPointTracker(ViewContext context, ContentDescriptor descriptor = default(ContentDescriptor))
+    : base(context, descriptor)
+    {
+this.adqd((bux)12);
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    protected override bool ShouldTrackChanges(){
+return false;
+}
+
+    private bool isFirstChange = true;
+
+    private List<ViewContext.bfw> trackedItems = new List<ViewContext.bfw>();
+    private List<agg> savedCurveKinds = new List<agg>();
+
+    protected override void OnItemAdded(object item)
+{
+ViewContext.bfw point = item as ViewContext.bfw;
+// trackedItems and savedCurveKinds stay index-aligned because both are added together and
+// duplicates are skipped.
+if(point != null && point.wwz(false) && !this.trackedItems.Contains(point))
+{
+    this.trackedItems.Add(point);
+    this.savedCurveKinds.Add(point.wws().ComputedCurveKind);
+}
+}
+
+    protected override void OnItemChanged(object item)
+{
+ViewContext.bfw point = item as ViewContext.bfw;
+
+if(point != null && point.wwz(false))
+{
+    // A change replaces all tracked points with this single one.
+    this.trackedItems.Clear();
+    this.trackedItems.Add(point);
+
+    // Only the first change records the curve kind, so the saved kind is the one from before
+    // editing began.
+    if(this.isFirstChange)
+    {
+        this.savedCurveKinds.Clear();
+        this.savedCurveKinds.Add(point.wws().ComputedCurveKind);
+        this.isFirstChange = false;
+    }
+}
+}
+
+    internal override bool Initialize()
+{
+        return true;
+}
+
+    internal override void RegisterLists()
+{
+this.adqa.Add((System.Collections.IList) this.trackedItems);
+this.adqa.Add((System.Collections.IList) this.savedCurveKinds);
+base.RegisterLists();
+}
+
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasChanged(){
+
+int index = 0;
+
+foreach(ViewContext.bfw point in this.trackedItems)
+{
+// Skipped points still advance index, which keeps it aligned with savedCurveKinds.
+if(point.wwz(false))
+{
+if(point.wwq != point.wws().ControlPoints[point.wwv()] || point.wws().CurveKind != this.savedCurveKinds[index])
+{
+return true;
+}
+}
+
+index++;
+}
+
+        return false;
+}
+
+    internal override void RestoreState(RenderContext context)
+{
+Slider slider;
+
+int index = 0;
+
+foreach(ViewContext.bfw point in this.trackedItems)
+{
+slider = point.wws();
+
+List<Vector2> controlPoints = slider.ControlPoints;
+int pointIndex = point.wwv();
+Vector2 current = controlPoints[pointIndex];
+
+float deltaX = current.X - point.wwq.X;
+float deltaY = current.Y - point.wwq.Y;
+
+Vector2 offset = new Vector2(deltaX, deltaY);
+// restored always equals wwq. For example, current (10,5) and wwq (4,2) give offset (6,3) and
+// restored (4,2).
+Vector2 restored = current - offset;
+
+controlPoints[pointIndex] = restored;
+
+if(point.wwx())
+{
+    if(pointIndex >= 1 && controlPoints[pointIndex - 1] == point.wwq)
+    {
+        controlPoints[pointIndex - 1] = restored;
+    }
+    else
+    {
+        // This branch needs pointIndex + 1 to be in range.
+        controlPoints[pointIndex + 1] = restored;
+    }
+}
+
+// wwq now holds the pre-restore position, so a second call reverses this one.
+point.wwq = current;
+
+// Moving the first point also shifts acfq by the same offset and moves Head with it.
+if(pointIndex == 0)
+{
+    slider.ackr = slider.acfq = slider.acfq - offset;
+    slider.Head.SetPosition(slider.ackr, false);
+}
+
+agg previousCurveKind = slider.CurveKind;
+
+// The curve kinds are swapped, so repeated calls toggle between the two.
+slider.CurveKind = slider.ComputedCurveKind = this.savedCurveKinds[index];
+this.savedCurveKinds[index] = previousCurveKind;
+slider.ackn = 0d;
+slider.Recalculate(true);
+
+index++;
+}
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using osu_common;
+
+/// <summary>
+/// Star rating for the drum mode.
+/// </summary>
+internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
+{
+    public TaikoDifficultyCalculator(BeatmapSet beatmap) : base(beatmap)
+    {
+    }
+
+    protected override PlayModes GetPlayMode() { return PlayModes.Taiko; }
+
+    public override ModInstance[] GetAvailableMods()
+    {
+        return new ModInstance[] { new ModsKey(Mods.DoubleTime), new ModsKey(Mods.DoubleTime), new ModsKey(Mods.HalfTime), new ModsKey(Mods.HardRock), new ModsKey(Mods.Easy) };
+    }
+
+    public static Mods GetDifficultyMods() { return Mods.Easy | Mods.HardRock | Mods.DoubleTime | Mods.HalfTime; }
+
+    internal override ItemSettings CreateDefaultHandler()
+    {
+        return new BackgroundLayer(false);
+    }
+
+    protected override double AddDifficultyAttributes(Dictionary<string, string> debugfeedback)
+    {
+        TaikoAttributes local = (TaikoAttributes)CalculateAttributes();
+
+        if (debugfeedback != null)
+        {
+            debugfeedback.Add("Strain", local.StarRating.ToString("0.00", DisplayInfo.Culture));
+            debugfeedback.Add("MaxCombo", (BeatmapInfo.MaxCombo / TimeScale).ToString("0.00", DisplayInfo.Culture));
+        }
+
+        return local.StarRating;
+    }
+
+    protected override DifficultyObject[] GenerateSkills(Mods withMod)
+    {
+        return new DifficultyObject[] { new BestRhythmSkill(withMod) };
+    }
+
+    protected override IEnumerable<HitObjectPair> DecodeFromOpenTk()
+    {
+        List<HitObjectPair> MapIO = new List<HitObjectPair>();
+
+        List<HitObjectEntry> Aligment_Rhythm = new List<HitObjectEntry>();
+        List<HitObjectEntry> Aligment_Norolls = new List<HitObjectEntry>();
+        List<HitObjectEntry> Aligment_Drumroll = new List<HitObjectEntry>();
+
+        // Each entry uses the object and the two before it, so the first two objects get no entry.
+        // With fewer than three objects the list is empty.
+        for (var q = 2; q < HitObjects.Count; q++)
+        {
+            MapIO.Add(new HitObjectEntry(HitObjects[q], HitObjects[q - 1], HitObjects[q - 2], TimeScale, MapIO, Aligment_Rhythm, Aligment_Norolls, Aligment_Drumroll, MapIO.Count));
+        }
+
+        TournamentModeBeatmapSetter.SetBeatmapDifficulty(MapIO);
+        return MapIO;
+    }
+
+    protected override DifficultyAttributes CreateDifficultyAttributes(DifficultyObject[] segment)
+    {
+        // An empty map returns a star rating of zero, with the skills attached.
+        if (HitObjects.Count == 0)
+        {
+            var blank = new TaikoAttributes();
+            blank.Mods = (Mods)BeatmapInfo.ActiveMods;
+            blank.Skills = segment;
+            return blank;
+        }
+
+        // TotalStars 2 gives 2.7, then 3.78, and calc turns that into about 4.04.
+        double aimResult = ((BestRhythmSkill)segment[0]).TotalStars() * 1.35;
+        double scale = calc(aimResult * 1.4);
+
+        var blanky = new TaikoAttributes();
+        blanky.StarRating = scale;
+        blanky.Mods = (Mods)BeatmapInfo.ActiveMods;
+        return blanky;
+    }
+
+    /// <summary>
+    /// A logarithmic curve. Negative input is returned unchanged, and 0 gives 0.
+    /// </summary>
+    private double calc(double star)
+    {
+        if (star < 0)
+            return star;
+
+        return 10.43 * Math.Log((star / 8d) + 1);
+    }
+}

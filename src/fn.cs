@@ -1,0 +1,993 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Dynamic;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+internal sealed class CountSelector
+{
+    private int displayedValue;
+
+    private int currentValue;
+
+    private int maxLimit = 1;
+
+    private bool active = true;
+
+    private bool mouseEnabled = true;
+
+    /// <summary>
+    /// Shared by every CountSelector, so both sides together count toward one limit. Increment
+    /// stops once this equals the selector's own max limit, even if its own star count is not full.
+    /// </summary>
+    private static int totalCount;
+
+    private Side side;
+
+    private List<TextSprite> counterTexts = new List<TextSprite>();
+
+    private TextSprite valueText;
+
+    private TextSprite countText;
+
+    private TextSprite separatorText;
+
+    private TextSprite maxText;
+
+    private TextSprite titleText;
+
+    private Sprite titleImage;
+
+    private List<ChevronIcon> emptyStars = new List<ChevronIcon>();
+
+    private List<ChevronIcon> filledStars = new List<ChevronIcon>();
+
+    internal CountSelector(SpriteContainer container, Vector2 position, Side screenSide)
+    {
+        side = screenSide;
+        valueText = new TextSprite(string.Empty, 20f, new Vector2(480f, 946f) / (Metrics.hjn * DisplayInfo.tfa.xpb()), 1.01f, true, Color.White)
+        {
+            adwx = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
+            adxf = osu.Graphics.Sprites.Origins.Centre
+        };
+        valueText.yty(AnchorMode.Normal);
+        valueText.ytk(true);
+        valueText.yts(false);
+        container.mga(valueText);
+        titleText = new TextSprite(string.Empty, 16f, new Vector2(110f, 78f) / (Metrics.hjn * DisplayInfo.tfa.xpb()), 1.01f, true, Color.White)
+        {
+            adwx = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
+            adxf = ((screenSide == Side.Right) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft)
+        };
+        titleText.yty(AnchorMode.Bold);
+        titleText.yti(true);
+        titleText.yts(false);
+        container.mga(titleText);
+        Sprite image = (titleImage = new Sprite(null, new Vector2(57f, 78f) / (Metrics.hjn * DisplayInfo.tfa.xpb()), 1.01f, true, Color.White)
+        {
+            adwx = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
+            adxf = osu.Graphics.Sprites.Origins.Centre,
+            isx = 0.3f
+        });
+        container.mga(image);
+        counterTexts.Add(countText = new TextSprite(StringTable.hzm(-1423699155), 60f / Metrics.hjn / 1.6f, position - new Vector2(0f, 6f), 1.01f, true, Color.White)
+        {
+            adxf = osu.Graphics.Sprites.Origins.Centre
+        });
+        countText.yty(AnchorMode.Large);
+        countText.yts(false);
+        counterTexts.Add(separatorText = new TextSprite(StringTable.hzm(-1423577750), 20f / Metrics.hjn / 1.6f, position, 1.01f, true, Color.White)
+        {
+            adxf = osu.Graphics.Sprites.Origins.TopLeft
+        });
+        separatorText.yty(AnchorMode.Normal);
+        separatorText.isy = 0f;
+        separatorText.yts(false);
+        counterTexts.Add(maxText = new TextSprite(StringTable.hzm(-1423699155), 20f / Metrics.hjn / 1.6f, position, 1.01f, true, Color.White)
+        {
+            adxf = osu.Graphics.Sprites.Origins.TopLeft
+        });
+        maxText.yty(AnchorMode.Normal);
+        maxText.isy = 0f;
+        maxText.yti(true);
+        maxText.yts(false);
+        container.mga(counterTexts);
+        for (int i = 0; i < 7; i++)
+        {
+            ChevronIcon item = new ChevronIcon(IconKind.star_o, 25f, position) { isk = 1.01f, adxf = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), isy = 1f };
+            item.yts(false);
+            ChevronIcon item2 = new ChevronIcon(IconKind.star, 25f, position) { isk = 1.01f, adxf = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), isy = 0f };
+            item2.yts(false);
+            emptyStars.Add(item);
+            container.mga(item);
+            filledStars.Add(item2);
+            container.mga(item2);
+            if (i != 0)
+            {
+                // Each star sits one step away from the one before it: its width divided by 1.5,
+                // plus 4. The stars run rightwards on the right side and leftwards on the left
+                // side, starting from the shared position.
+                emptyStars[i].isz.X = emptyStars[i - 1].isz.X + (float)(((screenSide == Side.Right) ? 1 : (-1)) * ((emptyStars[i].yud().X / 1.5f) + 4f));
+                filledStars[i].isz.X = filledStars[i - 1].isz.X + (float)(((screenSide == Side.Right) ? 1 : (-1)) * ((filledStars[i].yud().X / 1.5f) + 4f));
+            }
+        }
+        UpdateVisibility();
+        InputManager.uhy(InputLayer.Overlay, OnClick, osu.Input.InputTargetPriority.Highest, InputFlags.Mouse);
+    }
+
+    internal int ComputeMaxValue()
+    {
+        // Half the limit, rounded up and never below zero. A limit of 5 gives 3, a limit of 4
+        // gives 2, and a negative limit gives 0.
+        return (int)Math.Max(0.0, Math.Ceiling((double)maxLimit / 2.0));
+    }
+
+    internal bool IsAtMaxValue()
+    {
+        return GetCurrentValue() == ComputeMaxValue();
+    }
+
+    internal int GetDisplayedValue()
+    {
+        return displayedValue;
+    }
+
+    private void SetDisplayedValue(int value)
+    {
+        displayedValue = value;
+    }
+
+    internal int GetCurrentValue()
+    {
+        return currentValue;
+    }
+
+    private void SetCurrentValue(int value)
+    {
+        currentValue = value;
+    }
+
+    internal int GetMaxLimit()
+    {
+        return maxLimit;
+    }
+
+    internal void SetMaxLimit(int limit)
+    {
+        // An unchanged limit returns early, so the layout and the visibility pass only run on real
+        // changes.
+        if (maxLimit != limit)
+        {
+            maxLimit = limit;
+            maxText.__n224070812bd55c020ba46ff5(ComputeMaxValue().ToString());
+            float width = ((separatorText.yud().X + maxText.yud().X) / 1.6f) + 4f;
+            float top = countText.isz.Y + (countText.yud().Y / 1.6f / 2f);
+            // The count digits are centred on the first star. The separator and max text are laid
+            // out around that point, and both are aligned to the vertical middle of the count
+            // text.
+            countText.isz.X = emptyStars[0].isz.X + (float)(((side == Side.Right) ? 1 : (-1)) * (emptyStars[0].yud().X / 2f));
+            separatorText.isz.X = countText.isz.X - (width / 2f) - 2f;
+            maxText.isz.X = separatorText.isz.X + 4f + (separatorText.yud().X / 1.6f);
+            separatorText.isz.Y = (maxText.isz.Y = top);
+            UpdateVisibility();
+        }
+    }
+
+    internal bool IsActive()
+    {
+        return active;
+    }
+
+    internal void SetActive(bool value)
+    {
+        if (active != value)
+        {
+            active = value;
+            UpdateVisibility();
+        }
+    }
+
+    internal bool IsMouseEnabled()
+    {
+        return mouseEnabled;
+    }
+
+    internal void SetMouseEnabled(bool value)
+    {
+        if (mouseEnabled != value)
+        {
+            mouseEnabled = value;
+            if (!mouseEnabled)
+            {
+                // Turning the mouse off fades the value text out, and turning it back on fades it
+                // in.
+                valueText.iua(100, EasingType.None, 0);
+            }
+            else
+            {
+                valueText.ity(100, EasingType.None, 0);
+            }
+        }
+    }
+
+    private bool ShowsStars()
+    {
+        // Only seven star pairs are built, so a larger max switches to the digit counter.
+        return ComputeMaxValue() <= 7;
+    }
+
+    internal void LoadImage(string name)
+    {
+        titleText.__n224070812bd55c020ba46ff5(name);
+        try
+        {
+            titleImage.__n774f671ba4e1d33bab2f1776(TextureLoader.suc(Path.Combine(Storage.xuc(), ByteEncoder.uqb(name)), TextureKind.External, null));
+        }
+        catch (Exception ex)
+        {
+            Logger.zng(string.Format(StringTable.hzm(-1423577757), name, ex), LogTarget.Runtime, LogLevel.Important);
+        }
+        // The scale is applied whether or not the texture load succeeded. A failed load is only
+        // logged, and the title text has already been set.
+        titleImage.isx = 74f / Metrics.hjn / titleImage.adwv;
+    }
+
+    internal void SetTitlePosition(Vector2 offset)
+    {
+        if (!(offset == titleText.ysp))
+        {
+            titleText.ysp = offset;
+            titleText.yta = true;
+        }
+    }
+
+    internal void SetValueText(int? value, bool highlighted)
+    {
+        // Null and zero both display as empty text. The stored displayed value is 0 for null.
+        valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.hzm(-1423577686), DisplayInfo.tcu) : string.Empty);
+        SetDisplayedValue(value.GetValueOrDefault());
+        valueText.yty((!highlighted) ? AnchorMode.Normal : AnchorMode.Bold);
+        valueText.yti(highlighted);
+        valueText.ytw(highlighted ? 25 : 20);
+    }
+
+    internal void Increment()
+    {
+        // All three must hold: the selector is active, its own count is below half the limit, and
+        // the shared total is below the full limit. With a limit of 5 and the other side at 3,
+        // this side stops at 2.
+        if (IsActive() && GetCurrentValue() != ComputeMaxValue() && totalCount != GetMaxLimit())
+        {
+            SetCurrentValue(GetCurrentValue() + 1);
+            totalCount++;
+            countText.__n224070812bd55c020ba46ff5(GetCurrentValue().ToString());
+            countText.isl.RemoveAll((Transformation transformation) => transformation.vqh == AnimationType.Scale);
+            countText.isl.Add(new Transformation(AnimationType.Scale, 1.5f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 100, EasingType.None));
+            // The index is the new count minus one. The bound keeps it inside the seven stars even
+            // when the count goes past them.
+            if (ShowsStars() && GetCurrentValue() <= 7)
+            {
+                filledStars[GetCurrentValue() - 1].ity(200, EasingType.None, 0);
+            }
+        }
+    }
+
+    internal void Decrement()
+    {
+        if (IsActive() && GetCurrentValue() != 0)
+        {
+            SetCurrentValue(GetCurrentValue() - 1);
+            totalCount--;
+            countText.__n224070812bd55c020ba46ff5(GetCurrentValue().ToString());
+            // After the decrement, the new count is the index of the star that was just emptied.
+            if (ShowsStars() && GetCurrentValue() < 7)
+            {
+                filledStars[GetCurrentValue()].iua(200, EasingType.None, 0);
+            }
+        }
+    }
+
+    internal void Reset()
+    {
+        // Stops when inactive for the same reason: Decrement would leave the count unchanged and
+        // this would spin forever.
+        while (GetCurrentValue() > 0 && IsActive())
+        {
+            Decrement();
+        }
+        valueText.__n224070812bd55c020ba46ff5(string.Empty);
+    }
+
+    private void UpdateVisibility()
+    {
+        // Lowering the limit pulls the count down through Decrement so the shared total drops in
+        // step. The loop also ends when inactive, because Decrement then does nothing and the loop
+        // would never finish.
+        while (GetCurrentValue() > ComputeMaxValue() && IsActive())
+        {
+            Decrement();
+        }
+        if (IsActive())
+        {
+            // The digits and the stars are never shown together. When the max exceeds seven, the
+            // counter text shows and every star hides.
+            if (!ShowsStars())
+            {
+                counterTexts.ForEach(delegate (TextSprite text)
+                {
+                    text.ity(200, EasingType.None, 0);
+                });
+                emptyStars.ForEach(delegate (ChevronIcon star)
+                {
+                    star.iua(200, EasingType.None, 0);
+                });
+                filledStars.ForEach(delegate (ChevronIcon star)
+                {
+                    star.iua(200, EasingType.None, 0);
+                });
+            }
+            else
+            {
+                counterTexts.ForEach(delegate (TextSprite text)
+                {
+                    text.iua(200, EasingType.None, 0);
+                });
+                // Slots above the max hide both stars. Slots within it show the filled star only
+                // up to the current count, and the empty star is passed 0.25.
+                for (int num = 1; num <= 7; num++)
+                {
+                    if (num > ComputeMaxValue())
+                    {
+                        emptyStars[num - 1].iua(200, EasingType.None, 0);
+                        filledStars[num - 1].iua(200, EasingType.None, 0);
+                        continue;
+                    }
+                    if (num > GetCurrentValue())
+                    {
+                        filledStars[num - 1].iua(200, EasingType.None, 0);
+                    }
+                    else
+                    {
+                        filledStars[num - 1].ity(200, EasingType.None, 0);
+                    }
+                    emptyStars[num - 1].iui(0.25f, 200, EasingType.None);
+                }
+            }
+        }
+        else
+        {
+            counterTexts.ForEach(delegate (TextSprite text)
+            {
+                text.iua(200, EasingType.None, 0);
+            });
+            emptyStars.ForEach(delegate (ChevronIcon star)
+            {
+                star.iua(200, EasingType.None, 0);
+            });
+            filledStars.ForEach(delegate (ChevronIcon star)
+            {
+                star.iua(200, EasingType.None, 0);
+            });
+        }
+    }
+
+    private bool OnClick(object sender, EventArgs e)
+    {
+        // Returning false leaves the click to other handlers. That happens for clicks below the
+        // first entry of Metrics.hji, and for clicks on the other half of the screen.
+        if (InputState.abgb().Y > Metrics.hji[0].Y)
+        {
+            return false;
+        }
+        if (side == Side.Left && InputState.abgb().X > Metrics.hjp.X / 2f)
+        {
+            return false;
+        }
+        // A click exactly on the midline belongs to the left side, because left rejects only X
+        // greater than half.
+        if (side == Side.Right && InputState.abgb().X <= Metrics.hjp.X / 2f)
+        {
+            return false;
+        }
+        if (InputState.abfi() == ButtonState.Pressed)
+        {
+            Increment();
+        }
+        else if (InputState.abfk() == ButtonState.Pressed)
+        {
+            Decrement();
+        }
+        // A click that gets this far is claimed even if neither button was pressed.
+        return true;
+    }
+}
+
+internal sealed class CancelException : Exception
+{
+    public CancelException()
+    {
+    }
+}
+
+internal sealed class SyncDictionary<TKey, TValue>
+{
+    private readonly Dictionary<TKey, TValue> entries;
+
+    private readonly object syncRoot;
+
+    public SyncDictionary()
+    {
+        syncRoot = new object();
+        entries = new Dictionary<TKey, TValue>();
+    }
+
+    public int GetCount()
+    {
+        // This count is read without taking the lock.
+        return entries.Count;
+    }
+
+    public bool ContainsKey(TKey key)
+    {
+        lock (syncRoot)
+        {
+            return entries.ContainsKey(key);
+        }
+    }
+
+    public void RemoveEntry(TKey key)
+    {
+        lock (syncRoot)
+        {
+            entries.Remove(key);
+        }
+    }
+
+    public object GetSyncRoot()
+    {
+        return syncRoot;
+    }
+
+    public TValue this[TKey key]
+    {
+        get
+        {
+            lock (syncRoot)
+            {
+                // A missing key throws KeyNotFoundException, as it does for Dictionary.
+                return entries[key];
+            }
+        }
+        set
+        {
+            lock (syncRoot)
+            {
+                entries[key] = value;
+            }
+        }
+    }
+
+    public Dictionary<TKey, TValue>.KeyCollection GetKeys()
+    {
+        lock (syncRoot)
+        {
+            // The result is a live view of the dictionary. The lock covers only fetching it, so
+            // enumerating it safely requires holding GetSyncRoot. GetValues behaves the same way.
+            return entries.Keys;
+        }
+    }
+
+    public Dictionary<TKey, TValue>.ValueCollection GetValues()
+    {
+        lock (syncRoot)
+        {
+            return entries.Values;
+        }
+    }
+
+    public void ClearEntries()
+    {
+        lock (syncRoot)
+        {
+            entries.Clear();
+        }
+    }
+}
+
+internal sealed class FadingTooltip : TextSprite
+{
+    internal int showDuration = 200;
+
+    internal int hideDuration = 200;
+
+    internal bool isHovered;
+
+    internal double hoverDelay = 120.0;
+
+    private TransitionMode transition = TransitionMode.None;
+
+    private static readonly Vector2 cursorOffset = new Vector2(10f, 10f);
+
+    private bool visible;
+
+    private double hoverTime;
+
+    private bool clearPending;
+
+    internal FadingTooltip(string text, float textSize, Vector2 position, Vector2 bounds, float depth, bool alwaysDraw, Color colour, bool shadow = true)
+        : base(text, textSize, position, bounds, depth, alwaysDraw, colour, shadow)
+    {
+        adxf = osu.Graphics.Sprites.Origins.TopLeft;
+        isy = 0f;
+        ysq = new Vector4(4f, 4f, 4f, 4f);
+        adwx = Anchor.TopLeft;
+        ytm(new Color(10, 10, 10, 230));
+        yto(new Color(80, 80, 80, 255));
+    }
+
+    internal bool IsVisible()
+    {
+        return visible;
+    }
+
+    private void SetVisible(bool value)
+    {
+        visible = value;
+    }
+
+    internal override string __nf5db48821cb28f3ef3d10a71()
+    {
+        return base.__nf5db48821cb28f3ef3d10a71();
+    }
+
+    internal override void __n224070812bd55c020ba46ff5(string text)
+    {
+        // Hover is only on for non-empty text while one of the two input flags is set.
+        isHovered = !string.IsNullOrEmpty(text) && (InputState.abfg || InputState.abfe);
+        // Clearing while the tooltip is still visible is deferred. The text stays during the fade,
+        // and the update clears it once isy reaches 0.
+        if (string.IsNullOrEmpty(text) && isy > 0f)
+        {
+            clearPending = true;
+        }
+        else
+        {
+            // Setting the same text again changes nothing. It does not reset the offset or
+            // clearPending.
+            if (!(__nf5db48821cb28f3ef3d10a71() != text))
+            {
+                return;
+            }
+            clearPending = false;
+            base.__n224070812bd55c020ba46ff5(text);
+            ysp = Vector2.Zero;
+            if (yud().X > 400f)
+            {
+                ysp = new Vector2(400f, 0f);
+            }
+        }
+    }
+
+    public override bool __n9969a3b00a52b635eca84648()
+    {
+        return base.__n9969a3b00a52b635eca84648();
+    }
+
+    internal void Show()
+    {
+        // The guard keeps repeated calls from restarting a fade that is already running. Hide uses
+        // the same guard.
+        if (transition != TransitionMode.Visible)
+        {
+            ity(showDuration, EasingType.None, 0);
+            transition = TransitionMode.Visible;
+            SetVisible(true);
+        }
+    }
+
+    internal void Hide()
+    {
+        if (transition != TransitionMode.Hidden)
+        {
+            iua(hideDuration, EasingType.None, 0);
+            transition = TransitionMode.Hidden;
+            SetVisible(false);
+        }
+    }
+
+    public override UpdateResult __n940f0300e5adbb251b1eef87()
+    {
+        if (isy > 0f || isHovered)
+        {
+            // The text size shrinks as screen height grows. A height of 768 gives 10, 1024 gives
+            // 9, and 1280 gives 8.
+            ytw(9f - ((float)(DisplayInfo.tfa.xox - 1024) / 256f));
+            Vector2 size = yud() * DisplayInfo.tfa.xpb();
+            Vector2 overflow = InputState.abgb() + size - new Vector2(DisplayInfo.tfa.xow, DisplayInfo.tfa.xox) + cursorOffset * DisplayInfo.tfa.xpb() * 2f;
+            Vector2 target = (InputState.abgb() + cursorOffset) / DisplayInfo.tfa.xpb();
+            // Near the right edge (within 120), the tooltip flips to the left of the cursor if it
+            // fits. Otherwise it is pushed back by however far it overflows the screen.
+            if (target.X > (float)(DisplayInfo.tfa.xow - 120) && size.X < (float)(DisplayInfo.tfa.xow - 120))
+            {
+                target.X -= (size.X + 20f) / DisplayInfo.tfa.xpb();
+            }
+            else if (overflow.X > 0f)
+            {
+                target.X -= overflow.X / DisplayInfo.tfa.xpb();
+            }
+            // The same rule applies vertically, with an 80 margin.
+            if (target.Y > (float)(DisplayInfo.tfa.xox - 80) && size.Y < (float)(DisplayInfo.tfa.xox - 80))
+            {
+                target.Y -= (size.Y + 20f) / DisplayInfo.tfa.xpb();
+            }
+            else if (overflow.Y > 0f)
+            {
+                target.Y -= overflow.Y / DisplayInfo.tfa.xpb();
+            }
+            isz = target;
+        }
+        else
+        {
+            if (clearPending && isy == 0f)
+            {
+                __n224070812bd55c020ba46ff5(null);
+            }
+            // The delay restarts whenever the tooltip is neither visible nor hovered.
+            hoverTime = 0.0;
+        }
+        if (isHovered && !IsVisible())
+        {
+            // Frame time is added only while the tooltip is hovered and not yet shown. It appears
+            // once the total passes hoverDelay, which defaults to 120.
+            hoverTime += DisplayInfo.tfm;
+            if (hoverTime > hoverDelay)
+            {
+                Show();
+            }
+        }
+        else if (!isHovered && IsVisible())
+        {
+            Hide();
+        }
+        return base.__n940f0300e5adbb251b1eef87();
+    }
+}
+
+internal sealed class ReportEntry : ReportBase
+{
+    internal bool isReported;
+
+    public bool IsTemporary;
+
+    public bool IsPinned;
+
+    private int lastReportTime;
+
+    internal bool isPending;
+
+    private bool locked;
+
+    internal List<NotificationMessage> messages = new List<NotificationMessage>();
+
+    internal string statusText = string.Empty;
+
+    internal ReportEntry(string name, bool temporary)
+    {
+        afyd = name;
+        IsTemporary = temporary;
+    }
+
+    public ReportEntry(BinaryReaderBase reader)
+        : base(reader)
+    {
+    }
+
+    public bool IsRemote()
+    {
+        return !afyd.StartsWith(StringTable.hzm(-1423699491));
+    }
+
+    public bool IsLocked()
+    {
+        return locked;
+    }
+
+    public void SetLocked(bool value)
+    {
+        locked = value;
+        // Locking marks the entry as reported. Unlocking leaves it reported, and ResetIfUnlocked
+        // then refuses to clear it only while locked.
+        if (value)
+        {
+            isReported = true;
+        }
+    }
+
+    public bool TryReport(bool force)
+    {
+        // One specific name always forces the send, which bypasses the throttle.
+        force |= afyd == StringTable.hzm(-1423598176);
+        // An entry that is already reported counts as success without sending again. A pending
+        // entry reports failure.
+        if (isReported)
+        {
+            return true;
+        }
+        if (isPending)
+        {
+            return false;
+        }
+        // Sends are throttled to one per 10000 ms unless forced. The first attempt is never
+        // throttled, because lastReportTime starts at 0.
+        if (!force && lastReportTime > 0 && DisplayInfo.tdj - lastReportTime < 10000)
+        {
+            return false;
+        }
+        lastReportTime = DisplayInfo.tdj;
+        EventBus.wtp(EventKind.ReportSubmit, new ReportPayload(afyd));
+        messages.Add(new NotificationMessage(StringTable.hzm(-1423553001), string.Empty, Color.LightCoral));
+        isPending = true;
+        return true;
+    }
+
+    public void Retract()
+    {
+        // A retract is sent only for an entry that is reported. Pending state alone is not
+        // retracted.
+        if (isReported)
+        {
+            EventBus.wtp(EventKind.ReportRetract, new ReportPayload(afyd));
+            isReported = false;
+            isPending = false;
+            statusText = string.Empty;
+        }
+    }
+
+    internal void MarkReported()
+    {
+        // This runs only once per report, so the confirmation message is not added twice.
+        if (!isReported)
+        {
+            isReported = true;
+            isPending = false;
+            statusText = string.Empty;
+            messages.Add(new NotificationMessage(StringTable.hzm(-1423552909) + afyd + StringTable.hzm(-1423683389), string.Empty, Color.YellowGreen));
+        }
+    }
+
+    internal void ResetIfUnlocked()
+    {
+        if (!locked)
+        {
+            isReported = false;
+            isPending = false;
+            statusText = string.Empty;
+        }
+    }
+}
+
+internal sealed class DebugOverlay : OverlayScreen
+{
+    private DebugLogListener listener;
+
+    private bool shown;
+
+    private static Vector2 lineOffset = new Vector2(0f, 0f);
+
+    private static Color fadedColour = new Color(0, 0, 0, 180);
+
+    private static Color highlightColour = new Color(50, 176, 255, 180);
+
+    internal DebugOverlay()
+        : base(true)
+    {
+        SetShown(true);
+        listener = new DebugLogListener();
+        // The named listener is removed before this one is added, so Debug output is collected
+        // here for the overlay.
+        Debug.Listeners.Remove(StringTable.hzm(-1423629237));
+        Debug.Listeners.Add(listener);
+    }
+
+    internal bool IsShown()
+    {
+        return shown;
+    }
+
+    internal void SetShown(bool value)
+    {
+        shown = value;
+    }
+
+    internal void ToggleShown()
+    {
+        SetShown(!IsShown());
+        DebugConsole.zcw(StringTable.hzm(-1423560213) + ((!IsShown()) ? StringTable.hzm(-1423669497) : StringTable.hzm(-1423560243)) + StringTable.hzm(-1423560225));
+    }
+
+    internal override void __n940f0300e5adbb251b1eef87()
+    {
+        base.__n940f0300e5adbb251b1eef87();
+        if (rvh != null)
+        {
+            rvh.mdx = IsShown() ? 1 : 0;
+        }
+        foreach (string item in listener.aclk())
+        {
+            if (string.IsNullOrEmpty(item))
+            {
+                continue;
+            }
+            Logger.zng(item, LogTarget.Debug, LogLevel.Verbose);
+            TextSprite sprite = new TextSprite(item, 9f, lineOffset, 1f, true, Color.White)
+            {
+                adwx = Anchor.Debug,
+                adxf = osu.Graphics.Sprites.Origins.BottomLeft,
+                ysx = false
+            };
+            sprite.ytm(highlightColour);
+            sprite.ysm = false;
+            sprite.yts(true);
+            // Every existing line moves down by the height of the new line, so the newest line
+            // always sits at the offset.
+            rvh.mes.ForEach(delegate (Drawable2 line)
+            {
+                line.isz.Y += lineOffset.Y + sprite.yud().Y / 0.625f / DisplayInfo.tfa.xpb();
+            });
+            // Once the oldest line passes 480, it is dropped. At most one line is removed per new
+            // line.
+            if (rvh.mes.Count > 0 && rvh.mes[0].isz.Y > 480f)
+            {
+                rvh.mgf(rvh.mes[0]);
+            }
+            rvh.mga(sprite);
+            DisplayInfo.tft.zen(new ActionWrapper(delegate
+            {
+                sprite.isn = false;
+                sprite.iua(200, EasingType.OutQuad, 0);
+                sprite.iue(0f - sprite.yud().X, 200, EasingType.OutQuad);
+            }), sprite.__nf5db48821cb28f3ef3d10a71().Length * 100, false);
+            DisplayInfo.tft.zen(new ActionWrapper(delegate
+            {
+                sprite.ytm(fadedColour);
+            }), 320, false);
+        }
+    }
+}
+
+internal sealed class IndexFilter : PathFilter
+{
+    internal List<int> indices;
+
+    public IndexFilter(List<int> indexList)
+    {
+        indices = indexList;
+    }
+
+    public override IEnumerable<JToken> __n21f6be6673c1a7c1bafa842d(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch)
+    {
+        // Matches are grouped by token and then follow the order of the index list. A repeated
+        // index yields the same match twice. Null results are skipped.
+        foreach (JToken token in current)
+        {
+            foreach (int index in indices)
+            {
+                JToken match = PathFilter.ahlh(token, errorWhenNoMatch, index);
+                if (match != null)
+                {
+                    yield return match;
+                }
+            }
+        }
+    }
+}
+
+[ComVisible(false)]
+public sealed class ExpandoObjectConverter : JsonConverter
+{
+    public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+    {
+    }
+
+    public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+    {
+        return ReadValue(reader);
+    }
+
+    private object ReadValue(JsonReader reader)
+    {
+        if (!reader.zci())
+        {
+            throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+        }
+        switch (reader.__nc595f69cda36c25db0834886())
+        {
+            case JsonToken.StartObject:
+                return ReadObject(reader);
+            case JsonToken.StartArray:
+                return ReadList(reader);
+            default:
+                // Any other primitive token is returned as the reader's raw value, and any
+                // remaining token type throws.
+                if (JsonTokens.agdd(reader.__nc595f69cda36c25db0834886()))
+                {
+                    return reader.__nd8fb0b8fd4cbf3de198a46bb();
+                }
+                throw JsonExceptions.pjt(reader, StringFormatter.vcl(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.__nc595f69cda36c25db0834886()));
+        }
+    }
+
+    private object ReadList(JsonReader reader)
+    {
+        IList<object> list = new List<object>();
+        while (reader.__n41e9e4c0e0b43f009bfef272())
+        {
+            switch (reader.__nc595f69cda36c25db0834886())
+            {
+                case JsonToken.EndArray:
+                    return list;
+                default:
+                    {
+                        object item = ReadValue(reader);
+                        list.Add(item);
+                        break;
+                    }
+                // Comments inside arrays and objects are skipped and do not add entries.
+                case JsonToken.Comment:
+                    break;
+            }
+        }
+        // Input that runs out before the closing bracket throws instead of returning a partial
+        // list.
+        throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+    }
+
+    private object ReadObject(JsonReader reader)
+    {
+        // The ExpandoObject is filled through its dictionary interface. A repeated property name
+        // keeps the last value.
+        IDictionary<string, object> dictionary = new ExpandoObject();
+        while (reader.__n41e9e4c0e0b43f009bfef272())
+        {
+            switch (reader.__nc595f69cda36c25db0834886())
+            {
+                case JsonToken.PropertyName:
+                    {
+                        string key = reader.__nd8fb0b8fd4cbf3de198a46bb().ToString();
+                        // A property name must be followed by a value. Input that ends here
+                        // throws.
+                        if (!reader.__n41e9e4c0e0b43f009bfef272())
+                        {
+                            throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+                        }
+                        object value = ReadValue(reader);
+                        dictionary[key] = value;
+                        break;
+                    }
+                case JsonToken.EndObject:
+                    return dictionary;
+                case JsonToken.Comment:
+                    break;
+            }
+        }
+        throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+    }
+
+    public override bool CanConvert(Type objectType)
+    {
+        // Only the exact ExpandoObject type matches, not types derived from it.
+        return objectType == typeof(ExpandoObject);
+    }
+
+    /// <summary>
+    /// Because CanWrite is false, Json.NET does not call the empty WriteJson.
+    /// </summary>
+    public override bool CanWrite => false;
+}
