@@ -1,0 +1,10 @@
+namespace osu_common
+{
+    public enum PlayModes
+    {
+        Osu,
+        Taiko,
+        CatchTheBeat,
+        OsuMania
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
+using OpenTK.Graphics;
+using osu;
+
+/// <summary>
+/// The game's host: the main window, the frame loop that updates and draws the current screen, the game clock
+/// and the mode switch.
+/// </summary>
+internal static partial class DisplayInfo
+{
+    /// <summary>Game time in ms since the start.</summary>
+    internal static int Time;
+
+    /// <summary>Length of the last frame in ms.</summary>
+    internal static double ElapsedTime;
+
+    internal static double ElapsedMilliseconds => ElapsedTime;
+
+    internal static double FrameTime => ElapsedTime;
+
+    internal static IFormatProvider Culture = CultureInfo.CurrentCulture;
+
+    internal static ScreenWindow Window;
+
+    internal static MainThreadDispatcher Scheduler;
+
+    internal static Thread UpdateThread;
+
+    internal static OsuModes CurrentMode;
+
+    internal static ScreenBase Screen;
+
+    private static readonly Stopwatch clock = new Stopwatch();
+
+    private static double lastFrame;
+
+    internal static void Run(string[] args)
+    {
+        OsuModes mode = OsuModes.Menu;
+        bool known = args.Length > 0 && Enum.TryParse(args[0], out mode);
+
+        UpdateThread = Thread.CurrentThread;
+        Window = new ScreenWindow(GraphicsContextFlags.Default);
+        Window.ClientSize = new Size(800, 600);
+        Scheduler = new MainThreadDispatcher(new ThreadDispatcher(Window));
+        Window.Show();
+        clock.Start();
+
+        if (known)
+            ChangeMode(mode, true);
+        else
+            Screen = new ScreenBase(new ScreenContext());
+
+        while (!Window.IsDisposed)
+        {
+            Application.DoEvents();
+            if (Window.IsDisposed)
+                break;
+            RunFrame();
+            Thread.Sleep(1);
+        }
+
+        GameContext2.QuitThreads = true;
+        Screen?.Dispose();
+    }
+
+    /// <summary>One frame: advances the clock, runs what is scheduled, then updates and draws the screen.</summary>
+    private static void RunFrame()
+    {
+        double now = clock.Elapsed.TotalMilliseconds;
+        ElapsedTime = now - lastFrame;
+        lastFrame = now;
+        Time = (int)now;
+
+        Scheduler.Update();
+        Screen?.Update();
+        Screen?.Draw();
+    }
+
+    /// <summary>Leaves the current screen and opens the screen of <paramref name="mode"/>.</summary>
+    internal static void ChangeMode(OsuModes mode, bool force)
+    {
+        if (!force && mode == CurrentMode && Screen != null)
+            return;
+
+        Screen?.OnExiting();
+        Screen?.Dispose();
+        CurrentMode = mode;
+        Screen = CreateScreen(mode, new ScreenContext());
+    }
+
+    private static ScreenBase CreateScreen(OsuModes mode, ScreenContext context)
+    {
+        switch (mode)
+        {
+            default:
+                return new ScreenBase(context);
+        }
+    }
+
+    internal static ManagedThread StartThread(ActionWrapper action) => new ManagedThread(action);
+}

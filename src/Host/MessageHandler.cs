@@ -1,0 +1,3 @@
+using System.Windows.Forms;
+
+public delegate void MessageHandler(ref Message m);

@@ -1,0 +1,4 @@
+/// <summary>What the mode switch hands to the screen it makes.</summary>
+internal sealed class ScreenContext
+{
+}

@@ -1,0 +1,12 @@
+using System.Globalization;
+
+/// <summary>
+/// The program's hidden strings, looked up by number. Their table is not part of this code and is not decoded
+/// here: each number stands for itself.
+/// </summary>
+internal static class StringTable
+{
+    internal static string Get(int id) => id.ToString(CultureInfo.InvariantCulture);
+
+    internal static string hzm(int id) => Get(id);
+}
