@@ -238,7 +238,7 @@ public sealed class SettingsFile : IDisposable
         {
             StringBuilder saveToFile = new StringBuilder();
             foreach (KeyValuePair<string, string> key in config)
-                saveToFile.AppendLine(key.Key + ":" + key.Value);
+                saveToFile.AppendLine(key.Key + "=" + key.Value);
             File.WriteAllText(fileName, saveToFile.ToString());
         }
         catch

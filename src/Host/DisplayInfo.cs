@@ -44,6 +44,7 @@ internal static partial class DisplayInfo
         OsuModes mode = OsuModes.Menu;
         bool known = args.Length > 0 && Enum.TryParse(args[0], out mode);
 
+        Settings = new SettingsFile(SettingsPath, true);
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -67,6 +68,7 @@ internal static partial class DisplayInfo
 
         GameContext2.QuitThreads = true;
         Screen?.Dispose();
+        Settings.Dispose();
     }
 
     /// <summary>One frame: advances the clock, runs what is scheduled, then updates and draws the screen.</summary>
