@@ -1,4 +1,6 @@
 using System;
+using Newtonsoft.Json;
+using FormattedException = Newtonsoft.Json.JsonException;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
