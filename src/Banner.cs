@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using xb = Newtonsoft.Json.JsonPropertyAttribute;
 
 public sealed class Banner
 {

@@ -1,9 +1,17 @@
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
+using bgm = Newtonsoft.Json.TypeNameHandling;
+using cbk = Newtonsoft.Json.ReferenceLoopHandling;
+using cpf = TypeExtensions;
+using nx = JsonContractBase;
 
 [ComVisible(false)]
 public class JsonPropertyOptions : nx
 {
+    internal JsonPropertyOptions(System.Type underlyingType) : base(underlyingType)
+    {
+    }
+
     internal nx GetContract()
     {
         return contract;
@@ -17,9 +25,9 @@ public class JsonPropertyOptions : nx
         contract = value;
         if (contract != null)
         {
-            // The contract is kept as resolved only when cpf.ahgr accepts contract.hot().
+            // The contract is kept as resolved only when its type is sealed.
             // Otherwise GetResolvedContract returns null even though a contract is set.
-            resolvedContract = cpf.ahgr(contract.hot()) ? contract : null;
+            resolvedContract = cpf.IsSealed(contract.UnderlyingType) ? contract : null;
         }
         else
         {

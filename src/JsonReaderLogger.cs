@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
+using FormatContext = Newtonsoft.Json.IJsonLineInfo;
+using WriterFormat = Newtonsoft.Json.Formatting;
 
 internal sealed class JsonReaderLogger : JsonReader, FormatContext
 {
@@ -104,7 +106,6 @@ internal sealed class JsonReaderLogger : JsonReader, FormatContext
     public override char QuoteChar
     {
         get { return innerReader.QuoteChar; }
-        protected internal set { innerReader.QuoteChar = value; }
     }
 
     public override Newtonsoft.Json.JsonToken TokenType

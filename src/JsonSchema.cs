@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Linq;
+using bqr = CollectionUtils;
+using cet = MathUtils;
+using cim = Newtonsoft.Json.Schema.JsonSchema;
 
 /// <summary>
 /// Holds the constraints merged from several schemas.
@@ -267,47 +270,47 @@ sealed class JsonSchema
     private static void CombineInto(JsonSchema target, cim source)
     {
         // Required if any source requires it; a null source value counts as false.
-        target.SetRequired(target.GetRequired() || source.afrz().GetValueOrDefault());
-        JsonSchemaType? sourceType = source.afsj();
+        target.SetRequired(target.GetRequired() || source.Required.GetValueOrDefault());
+        JsonSchemaType? sourceType = source.Type;
         // Types intersect as flags, and a source with no type counts as Any. For example,
         // String|Integer merged with Integer leaves Integer.
         target.SetSchemaType(target.GetSchemaType() & (sourceType.HasValue ? sourceType.GetValueOrDefault() : JsonSchemaType.Any));
-        target.SetMinLength(cet.aeic(target.GetMinLength(), source.afsn()));
-        target.SetMaxLength(cet.aeib(target.GetMaxLength(), source.afsp()));
-        target.SetMinimum(cet.aeic(target.GetMinimum(), source.afsr()));
-        target.SetMaximum(cet.aeic(target.GetMaximum(), source.afst()));
-        target.SetDivisibleBy(cet.aeic(target.GetDivisibleBy(), source.afsv()));
+        target.SetMinLength(cet.Max(target.GetMinLength(), source.MinimumLength));
+        target.SetMaxLength(cet.Min(target.GetMaxLength(), source.MaximumLength));
+        target.SetMinimum(cet.Max(target.GetMinimum(), source.Minimum));
+        target.SetMaximum(cet.Max(target.GetMaximum(), source.Maximum));
+        target.SetDivisibleBy(cet.Max(target.GetDivisibleBy(), source.DivisibleBy));
         // Exclusive bounds are ORed: once any source sets one, it stays set.
-        target.SetExclusiveMinimum(target.GetExclusiveMinimum() || source.afsx().GetValueOrDefault());
-        target.SetExclusiveMaximum(target.GetExclusiveMaximum() || source.afsz().GetValueOrDefault());
-        target.SetMinItems(cet.aeic(target.GetMinItems(), source.aftb()));
-        target.SetMaxItems(cet.aeib(target.GetMaxItems(), source.aftd()));
-        target.SetUniqueItems(target.GetUniqueItems() || source.afth());
+        target.SetExclusiveMinimum(target.GetExclusiveMinimum() || source.ExclusiveMinimum.GetValueOrDefault());
+        target.SetExclusiveMaximum(target.GetExclusiveMaximum() || source.ExclusiveMaximum.GetValueOrDefault());
+        target.SetMinItems(cet.Max(target.GetMinItems(), source.MinimumItems));
+        target.SetMaxItems(cet.Min(target.GetMaxItems(), source.MaximumItems));
+        target.SetUniqueItems(target.GetUniqueItems() || source.UniqueItems);
         // Extra properties and items stay allowed only if every source allows them.
-        target.SetAllowAdditionalProperties(target.GetAllowAdditionalProperties() && source.aftv());
-        target.SetAllowAdditionalItems(target.GetAllowAdditionalItems() && source.aftl());
-        // Null is allowed if any source allows it.
-        target.SetAllowNull(target.GetAllowNull() || source.aftn());
+        target.SetAllowAdditionalProperties(target.GetAllowAdditionalProperties() && source.AllowAdditionalProperties);
+        target.SetAllowAdditionalItems(target.GetAllowAdditionalItems() && source.AllowAdditionalItems);
+        // This slot holds whether any source validates items by position.
+        target.SetAllowNull(target.GetAllowNull() || source.PositionalItemsValidation);
         // The enum list is created only when a source has one, so it stays null otherwise. Values
         // are matched with JToken.EqualityComparer.
-        if (source.aftz() != null)
+        if (source.Enum != null)
         {
             if (target.GetEnumValues() == null)
             {
                 target.SetEnumValues(new List<JToken>());
             }
-            bqr.aads<JToken>(target.GetEnumValues(), source.aftz(), JToken.EqualityComparer);
+            bqr.AddRangeDistinct<JToken>(target.GetEnumValues(), source.Enum, JToken.EqualityComparer);
         }
         // Disallowed types accumulate as a union; a missing value adds nothing.
-        target.SetDisallow(target.GetDisallow() | source.afub().GetValueOrDefault());
+        target.SetDisallow(target.GetDisallow() | source.Disallow.GetValueOrDefault());
         // Like enum values, the required property list is created only when a source has one.
-        if (source.afsl() != null)
+        if (source.Pattern != null)
         {
             if (target.GetRequiredProperties() == null)
             {
                 target.SetRequiredProperties(new List<string>());
             }
-            bqr.aadq<string>(target.GetRequiredProperties(), source.afsl());
+            bqr.AddDistinct<string>(target.GetRequiredProperties(), source.Pattern);
         }
     }
 

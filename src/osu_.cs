@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
+using TextFormatterBase = Newtonsoft.Json.Serialization.NamingStrategy;
 
 /// <summary>
 /// MarshalByRefObject lets an instance be used from another AppDomain through a proxy instead of
@@ -51,8 +52,8 @@ public sealed class NameFormatter : TextFormatterBase
 {
     public NameFormatter(bool ignorePublic, bool ignoreVirt)
     {
-        wdq(ignorePublic);
-        wdu(ignoreVirt);
+        ProcessDictionaryKeys = ignorePublic;
+        OverrideSpecifiedNames = ignoreVirt;
     }
 
     /// <summary>
@@ -60,12 +61,12 @@ public sealed class NameFormatter : TextFormatterBase
     /// </summary>
     public NameFormatter(bool ignorePublic, bool ignoreVirt, bool ignoreStatic) : this(ignorePublic, ignoreVirt)
     {
-        wds(ignoreStatic);
+        ProcessExtensionDataNames = ignoreStatic;
     }
 
     public NameFormatter() { }
 
-    protected override string FormatValue(string input) => StringFormatter.vct(input);
+    protected override string ResolvePropertyName(string input) => StringFormatter.ToKebabCase(input);
 }
 
 [System.Runtime.InteropServices.ComVisible(false)]

@@ -1,0 +1,4 @@
+/// <summary>One of the objects a simulator lists in BaseSimulator.GetObjects.</summary>
+public class ListItem
+{
+}
