@@ -44,8 +44,8 @@ public static class TextMarkup
     private static void PerformRegexReplace(Regex regex, string early, string later, MessageParse inputTuple, int startPos)
     {
         // Matches come from Output before any edits, so later indexes are shifted by the net
-        // length change so far. In "_a_ _b_" the first edit adds 4 characters, moving the second
-        // match from 4 to 8.
+        // length change so far. In "_a_ _b_" the first edit adds 5 characters, moving the second
+        // match from 4 to 9.
         int changedAmount = 0;
         foreach (Match m in regex.Matches(inputTuple.Output, startPos))
         {
@@ -74,8 +74,8 @@ public static class TextMarkup
         // Each pass runs on the Output left by the one before, so reordering the passes changes
         // the result.
         PerformRegexReplace(REG_UNDERLINE, @"<u>{1}</u>", @"_{1}_", result, startPos);
-        PerformRegexReplace(REG_ITALICS, @"_{1}_", @"<u>{1}</u>", result, startPos);
         PerformRegexReplace(REG_BOLD, @"<b>{1}</b>", @"**{1}**", result, startPos);
+        PerformRegexReplace(REG_ITALICS, @"<u>{1}</u>", @"_{1}_", result, startPos);
 
         PerformRegexRemove(REG_HEADING, result, startPos);
 
