@@ -7,12 +7,12 @@ internal sealed class BeatmapContext
     /// <summary>
     /// Returns null when no beatmap is loaded.
     /// </summary>
-    public HitObjectEntry GetFirstHitObject()
+    public HitObject GetFirstHitObject()
     {
         return Beatmap?.GetHitObjects().GetAt(0);
     }
 
-    public HitObjectEntry GetFirstTimingPoint()
+    public TimingPoint GetFirstTimingPoint()
     {
         return Beatmap?.GetTimingPoints().GetPoint(0);
     }

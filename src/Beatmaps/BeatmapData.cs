@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+
+/// <summary>
+/// The content of a beatmap file, a text file of <c>[Section]</c> headers. Read here: the <c>Key: Value</c>
+/// lines of every section, and the <c>[TimingPoints]</c> and <c>[HitObjects]</c> lists
+/// (<c>time,beatLength,...</c> and <c>x,y,time,type,hitSound,params...</c>).
+/// </summary>
+internal sealed class BeatmapData
+{
+    private readonly Dictionary<string, string> fields = new Dictionary<string, string>();
+    private readonly TimingPointList timingPoints = new TimingPointList();
+    private readonly HitObjectList hitObjects = new HitObjectList();
+
+    internal HitObjectList GetHitObjects() => hitObjects;
+
+    internal TimingPointList GetTimingPoints() => timingPoints;
+
+    internal string GetField(string key, string fallback) => fields.TryGetValue(key, out string value) ? value : fallback;
+
+    internal double GetNumber(string key, double fallback) => fields.TryGetValue(key, out string value) ? Number(value) : fallback;
+
+    /// <summary>A beatmap file starts with the line that names its format version.</summary>
+    internal static bool IsBeatmapFile(string path)
+    {
+        using (StreamReader reader = new StreamReader(path))
+            return (reader.ReadLine() ?? string.Empty).Contains("file format v");
+    }
+
+    internal static BeatmapData Read(string path)
+    {
+        BeatmapData data = new BeatmapData();
+        List<string> objectLines = new List<string>();
+        string section = null;
+        foreach (string raw in File.ReadAllLines(path))
+        {
+            string line = raw.Trim();
+            if (line.Length == 0 || line.StartsWith("//"))
+                continue;
+            if (line.StartsWith("["))
+                section = line;
+            else if (section == "[HitObjects]")
+                objectLines.Add(line);
+            else if (section == "[TimingPoints]")
+            {
+                string[] p = line.Split(',');
+                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]) });
+            }
+            else if (line.IndexOf(':') > 0)
+                data.fields[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
+        }
+
+        // Slider ends need the timing points, which may stand after the objects in the file.
+        foreach (string line in objectLines)
+            data.hitObjects.Add(data.ParseHitObject(line.Split(',')));
+        return data;
+    }
+
+    private HitObject ParseHitObject(string[] p)
+    {
+        HitObject h = new HitObject { X = (float)Number(p[0]), StartTime = (int)Number(p[2]), Type = int.Parse(p[3]), HitSound = int.Parse(p[4]) };
+        h.EndTime = h.StartTime;
+        if (h.IsType(HitObject.Slider))
+            h.EndTime += (int)(Number(p[7]) * int.Parse(p[6]) / (GetNumber("SliderMultiplier", 1.4) * 100 * VelocityAt(h.StartTime, out double beatLength)) * beatLength);
+        else if (h.IsType(HitObject.Spinner) || h.IsType(HitObject.Hold))
+            h.EndTime = (int)Number(p[5].Split(':')[0]);
+        return h;
+    }
+
+    /// <summary>The slider velocity and beat length in force at <paramref name="time"/>.</summary>
+    private double VelocityAt(double time, out double beatLength)
+    {
+        beatLength = timingPoints.Find(t => t.BeatLength > 0).BeatLength;
+        double velocity = 1;
+        foreach (TimingPoint t in timingPoints)
+        {
+            if (t.Time > time)
+                break;
+            if (t.BeatLength > 0)
+            {
+                beatLength = t.BeatLength;
+                velocity = 1;
+            }
+            else
+                velocity = -100 / t.BeatLength;
+        }
+        return velocity;
+    }
+
+    private static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+/// <summary>A beatmap's hit objects in time order.</summary>
+internal sealed class HitObjectList : List<HitObject>
+{
+    internal HitObject GetAt(int index) => this[index];
+}

@@ -1,0 +1,4 @@
+/// <summary>The rules of the play mode a beatmap is played in.</summary>
+internal partial class Ruleset
+{
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// One line of a beatmap file's <c>[TimingPoints]</c> section. A positive beat length starts a new tempo; a
+/// negative one keeps the tempo and sets the slider velocity to <c>-100 / BeatLength</c>.
+/// </summary>
+internal sealed class TimingPoint
+{
+    internal double Time;
+    internal double BeatLength;
+}

@@ -1,0 +1,6 @@
+using System;
+
+internal static partial class DisplayInfo
+{
+    internal static IFormatProvider NumberFormat => Culture;
+}
