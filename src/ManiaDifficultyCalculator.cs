@@ -14,7 +14,7 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 		return PlayModes.OsuMania;
 	}
 
-	public override ModInstance[] GetModsForMania()
+	public override ModInstance[] GetAvailableMods()
 	{
 		// Key-count mods are offered only when Ruleset2 reports a mode other than OsuMania.
 		return ManiaDifficultyCalculator.GetMods(this.Ruleset2.GetPlayMode() != PlayModes.OsuMania);
@@ -103,14 +103,14 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 		}));
 	}
 
-	internal override ItemSettings CreateScoreProcessor()
+	internal override ItemSettings CreateDefaultHandler()
 	{
 		return new ScoreProcessor(false);
 	}
 
 	protected override double AddDifficultyAttributes(Dictionary<string, string> attributeValues)
 	{
-		DefaultTaikoAttributes attributes = (DefaultTaikoAttributes)this.GetAttributes();
+		DefaultTaikoAttributes attributes = (DefaultTaikoAttributes)this.CalculateAttributes();
 		// Without a dictionary, only the star rating is returned.
 		if (attributeValues != null)
 		{
@@ -144,7 +144,7 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 		return attributes2;
 	}
 
-	protected override DifficultyObject[] CreateDifficultyObjects(Mods mods)
+	protected override DifficultyObject[] GenerateSkills(Mods mods)
 	{
 		return new DifficultyObject[]
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using osu_common;
+using TaikoAttributes = DefaultTaikoAttributes;
 
 /// <summary>
 /// Star rating for the drum mode.
@@ -15,7 +16,7 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
 
     public override ModInstance[] GetAvailableMods()
     {
-        return new ModInstance[] { new ModsKey(Mods.DoubleTime), new ModsKey(Mods.DoubleTime), new ModsKey(Mods.HalfTime), new ModsKey(Mods.HardRock), new ModsKey(Mods.Easy) };
+        return new ModInstance[] { new ModsKey(Mods.DoubleTime), new ModsKey(Mods.HalfTime), new ModsKey(Mods.HardRock), new ModsKey(Mods.Easy) };
     }
 
     public static Mods GetDifficultyMods() { return Mods.Easy | Mods.HardRock | Mods.DoubleTime | Mods.HalfTime; }
@@ -32,7 +33,7 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
         if (debugfeedback != null)
         {
             debugfeedback.Add("Strain", local.StarRating.ToString("0.00", DisplayInfo.Culture));
-            debugfeedback.Add("MaxCombo", (BeatmapInfo.MaxCombo / TimeScale).ToString("0.00", DisplayInfo.Culture));
+            debugfeedback.Add("MaxCombo", BeatmapInfo.MaxCombo.ToString("0.00", DisplayInfo.Culture));
         }
 
         return local.StarRating;
@@ -43,7 +44,7 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
         return new DifficultyObject[] { new BestRhythmSkill(withMod) };
     }
 
-    protected override IEnumerable<HitObjectPair> DecodeFromOpenTk()
+    protected override IEnumerable<HitObjectPair> CreateHitObjectPairs()
     {
         List<HitObjectPair> MapIO = new List<HitObjectPair>();
 
