@@ -134,7 +134,7 @@ public abstract class AudioStream : IDisposable
             sampleBits = 32;
             return;
         }
-        if ((info.flags & BassFlags.Bits8) != 0)
+        if ((info.flags & BassFlags.Byte) != 0)
             sampleBits = 8;
     }
 

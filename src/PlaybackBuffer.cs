@@ -31,8 +31,8 @@ public sealed class PlaybackBuffer : AudioStream
         latency = 500;
         looping = true;
         flags = BassFlags.Decode;
-        SetLatency(BassInterop.GetConfig(ConfigKey.Buffer));
         readCallback = new ReadCallback(Read);
+        SetLatency(BassInterop.GetConfig(ConfigKey.Buffer));
     }
 
     public int GetReadPosition()
@@ -107,12 +107,14 @@ public sealed class PlaybackBuffer : AudioStream
 
     private void UpdateBufferSize()
     {
-        if ((GetInfo().Flags & BassFlags.Float) != 0)
+        if ((GetInfo().flags & BassFlags.Float) != 0)
             bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d);
-        else if ((GetInfo().Flags & BassFlags.Byte) != 0 && GetSampleBits() == 32)
+        else if ((GetInfo().flags & BassFlags.Byte) != 0 && GetSampleBits() == 32)
             bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d) * 4;
         else if (GetSampleBits() == 32)
             bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d) * 2;
+        else
+            bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d);
     }
 
     private int Read(int channel, IntPtr target, int length, IntPtr user)
@@ -165,13 +167,17 @@ public sealed class PlaybackBuffer : AudioStream
         }
     }
 
-    public override void OnDataReceived(int streamHandle, int channel, IntPtr data, int length, IntPtr user)
+    public override void Process(int streamHandle, int channel, IntPtr data, int length, IntPtr user)
     {
         if (IsActive())
             return;
 
         if (length > bufferSize)
+        {
+            // Only the newest bufferSize bytes of a larger block are kept.
+            data += length - bufferSize;
             length = bufferSize;
+        }
 
         lock (this)
         {
@@ -183,7 +189,7 @@ public sealed class PlaybackBuffer : AudioStream
         }
     }
 
-    public override void OnCleared()
+    public override void OnActiveChanged()
     {
         ClearBuffer();
     }
@@ -193,7 +199,7 @@ public sealed class PlaybackBuffer : AudioStream
         OnDestroyed();
         UpdateBufferSize();
 
-        flags = GetInfo().Flags | BassFlags.Decode;
+        flags = GetInfo().flags | BassFlags.Decode;
         flags &= ~BassFlags.AutoFree;
 
         if (GetSampleBits() == 32)
