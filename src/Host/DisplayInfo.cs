@@ -76,6 +76,7 @@ internal static partial class DisplayInfo
         ElapsedTime = now - lastFrame;
         lastFrame = now;
         Time = (int)now;
+        GameClock.Update();
 
         Scheduler.Update();
         Screen?.Update();

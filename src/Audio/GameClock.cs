@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Un4seen.Bass;
+
+/// <summary>
+/// The game's audio clock: once a frame its time is taken from the playback position of the current track. It also
+/// holds the beat timing of the track's current section and plays the UI sounds.
+/// </summary>
+internal static class GameClock
+{
+    /// <summary>The current track; null when none is loaded.</summary>
+    internal static AudioTrack rkr;
+
+    /// <summary>Clock time in ms: the current track's playback position at the last Update.</summary>
+    internal static int CurrentTime;
+
+    /// <summary>Beat length in ms of the current timing section; one beat a second until a section sets it.</summary>
+    internal static double BeatLength = 1000;
+
+    /// <summary>Time in ms of a beat of the current timing section.</summary>
+    internal static double BeatOffset;
+
+    /// <summary>The current timing section is a highlight (kiai) section.</summary>
+    internal static bool Kiai;
+
+    /// <summary>Bytes of managed memory allocated in the last frame, between the last two Updates (0 when a collection freed more).</summary>
+    internal static long LastAllocation;
+
+    /// <summary>UI sound files: &lt;name&gt;.wav in this folder.</summary>
+    internal static string SampleFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Samples");
+
+    /// <summary>A missing sample file plays as this much silence: 100 ms at 44.1 kHz, 16-bit stereo.</summary>
+    private const int SilenceLength = 44100 / 10 * 4;
+
+    private static readonly Dictionary<string, int> samples = new Dictionary<string, int>();
+
+    private static long lastMemory;
+
+    private static int lastBeat;
+
+    /// <summary>True for the frame in which a new beat of the current timing section began.</summary>
+    internal static bool NewBeat { get; private set; }
+
+    /// <summary>Runs once a frame: takes the time from the track and sees whether a beat has begun.</summary>
+    internal static void Update()
+    {
+        long memory = GC.GetTotalMemory(false);
+        LastAllocation = Math.Max(0, memory - lastMemory);
+        lastMemory = memory;
+
+        long position = rkr == null ? -1 : Bass.BASS_ChannelGetPosition(rkr.zee());
+        if (position >= 0)
+            CurrentTime = (int)(Bass.BASS_ChannelBytes2Seconds(rkr.zee(), position) * 1000);
+
+        int beat = (int)Math.Floor((CurrentTime - BeatOffset) / BeatLength);
+        NewBeat = beat != lastBeat;
+        lastBeat = beat;
+    }
+
+    internal static double GetBeatLength() => BeatLength;
+
+    internal static bool rol() => Kiai;
+
+    /// <summary>
+    /// Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> (0..1). Every caller passes null and
+    /// false for the first and last arguments, which have no effect here.
+    /// </summary>
+    internal static void PlaySound(int? index, string name, float volume, bool loop)
+    {
+        if (!samples.TryGetValue(name, out int sample))
+        {
+            sample = Bass.BASS_SampleLoad(Path.Combine(SampleFolder, name + ".wav"), 0, 0, 8, BASSFlag.BASS_DEFAULT);
+            if (sample == 0)
+                sample = Bass.BASS_SampleCreate(SilenceLength, 44100, 2, 8, BASSFlag.BASS_DEFAULT);
+            samples[name] = sample;
+        }
+        int channel = Bass.BASS_SampleGetChannel(sample, false);
+        Bass.BASS_ChannelSetAttribute(channel, BASSAttribute.BASS_ATTRIB_VOL, volume);
+        Bass.BASS_ChannelPlay(channel, false);
+    }
+
+    internal static void rms(int? index, string name, float volume, bool loop) => PlaySound(index, name, volume, loop);
+
+    /// <summary>Stops the current track; the clock stands still at its position.</summary>
+    internal static void Stop()
+    {
+        if (rkr != null)
+            Bass.BASS_ChannelStop(rkr.zee());
+    }
+
+    /// <summary>Frees the current track and sets the clock back to 0.</summary>
+    internal static void Reset()
+    {
+        if (rkr != null)
+            Bass.BASS_StreamFree(rkr.zee());
+        rkr = null;
+        CurrentTime = 0;
+        lastBeat = 0;
+        NewBeat = false;
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Threading;
+using Un4seen.Bass;
+using Xunit;
+
+public class GameClockTests
+{
+    /// <summary>A WAVE file of <paramref name="seconds"/> of a 16-bit mono tone at 8 kHz.</summary>
+    private static string WriteTone(double seconds)
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
+        int samples = (int)(8000 * seconds);
+        using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+        {
+            w.Write("RIFF".ToCharArray()); w.Write(36 + samples * 2); w.Write("WAVEfmt ".ToCharArray());
+            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+            w.Write("data".ToCharArray()); w.Write(samples * 2);
+            for (int i = 0; i < samples; i++)
+                w.Write((short)(Math.Sin(i * 0.1) * 10000));
+        }
+        return path;
+    }
+
+    [Fact]
+    public void TimeFollowsTheTrackWhilePlayingAndStandsStillWhenStopped()
+    {
+        string path = WriteTone(5);
+        try
+        {
+            GameClock.rkr = new AudioTrack(path);
+            GameClock.BeatLength = 100;
+            Bass.BASS_ChannelPlay(GameClock.rkr.zee(), false);
+            GameClock.Update();
+            int start = GameClock.CurrentTime;
+            Thread.Sleep(300);
+            GameClock.Update();
+            Assert.InRange(GameClock.CurrentTime - start, 250, 2000);
+            Assert.True(GameClock.NewBeat);
+
+            GameClock.rms(null, "no-such-sample", 1f, false);
+            GameClock.Stop();
+            GameClock.Update();
+            int stopped = GameClock.CurrentTime;
+            Thread.Sleep(100);
+            GameClock.Update();
+            Assert.Equal(stopped, GameClock.CurrentTime);
+            Assert.False(GameClock.NewBeat);
+
+            GameClock.Reset();
+            Assert.Null(GameClock.rkr);
+            Assert.Equal(0, GameClock.CurrentTime);
+        }
+        finally
+        {
+            GameClock.BeatLength = 1000;
+            File.Delete(path);
+        }
+    }
+}
