@@ -66,7 +66,7 @@ public sealed partial class BlockTransformStream : Stream
         // The field holds the absolute position in the base stream. This returns it relative to
         // the data start.
         get { return position - dataOffset; }
-        set { baseStream.Seek(value, SeekOrigin.Begin); }
+        set { Seek(value, SeekOrigin.Begin); }
     }
 
     public void AddCloseHandler(CloseHandler handler)
@@ -131,7 +131,7 @@ public sealed partial class BlockTransformStream : Stream
                 break;
             case SeekOrigin.End:
                 if (dataLength + offset >= 0L)
-                    position = dataLength + offset + dataOffset;
+                    position = Math.Min(dataLength + offset, dataLength) + dataOffset;
                 break;
         }
 
