@@ -147,6 +147,8 @@ public static class AsyncLockTracker
                         st = new StackTrace(rc.thread, true);
                     }
                     catch (System.Threading.ThreadStateException){}
+                    // Mono captures no other thread's stack; the entry is then written without one.
+                    catch (NotImplementedException){}
 
                     try
                     {

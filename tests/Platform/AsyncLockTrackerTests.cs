@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+public class AsyncLockTrackerTests
+{
+    private static string NewLogText(long from)
+    {
+        if (!File.Exists("exception.log"))
+            return string.Empty;
+        using (FileStream log = new FileStream("exception.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            log.Position = Math.Min(from, log.Length);
+            return new StreamReader(log).ReadToEnd();
+        }
+    }
+
+    [Fact]
+    public void LogsBothThreadsOfADeadlockOnce()
+    {
+        long start = File.Exists("exception.log") ? new FileInfo("exception.log").Length : 0;
+        object a = new object(), b = new object();
+        ManualResetEvent aHeld = new ManualResetEvent(false), bHeld = new ManualResetEvent(false);
+        bool interrupted = false;
+
+        Thread first = new Thread(() =>
+        {
+            using (AsyncLockTracker.TrackLock(a))
+            {
+                aHeld.Set();
+                bHeld.WaitOne();
+                using (AsyncLockTracker.TrackLock(b)) { }
+            }
+        });
+        Thread second = new Thread(() =>
+        {
+            using (AsyncLockTracker.TrackLock(b))
+            {
+                bHeld.Set();
+                aHeld.WaitOne();
+                Thread.Sleep(300);
+                try
+                {
+                    using (AsyncLockTracker.TrackLock(a)) { }
+                }
+                catch (ThreadInterruptedException)
+                {
+                    interrupted = true;
+                }
+            }
+        });
+        first.Start();
+        second.Start();
+
+        // The second thread closes the cycle, writes the log, then blocks; interrupting it ends the deadlock.
+        DateTime until = DateTime.Now.AddSeconds(15);
+        while (!NewLogText(start).Contains("#2.") && DateTime.Now < until)
+            Thread.Sleep(50);
+        second.Interrupt();
+        Assert.True(first.Join(5000) && second.Join(5000));
+
+        string logged = NewLogText(start);
+        Assert.True(interrupted);
+        Assert.Single(logged.Split(new[] { "Reason of deadlock:" }, StringSplitOptions.None), s => s.Contains("#1.") && s.Contains("#2."));
+        Assert.DoesNotContain("#3.", logged);
+    }
+}
