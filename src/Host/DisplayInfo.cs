@@ -50,6 +50,7 @@ internal static partial class DisplayInfo
         Scheduler = new MainThreadDispatcher(new ThreadDispatcher(Window));
         Window.Show();
         clock.Start();
+        new ProcessWatcher().Start();
 
         if (known)
             ChangeMode(mode, true);
