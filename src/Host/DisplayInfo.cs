@@ -51,6 +51,7 @@ internal static partial class DisplayInfo
         Scheduler = new MainThreadDispatcher(new ThreadDispatcher(Window));
         Window.Show();
         clock.Start();
+        new ProcessWatcher().Start();
 
         if (known)
             ChangeMode(mode, true);
@@ -78,6 +79,7 @@ internal static partial class DisplayInfo
         ElapsedTime = now - lastFrame;
         lastFrame = now;
         Time = (int)now;
+        GameClock.Update();
 
         Scheduler.Update();
         Screen?.Update();
