@@ -41,6 +41,8 @@ public class DispatcherBase
 
     public ScheduledTask ScheduleDelayed(ActionWrapper action, int delay, bool repeat) => AddDelayed(action, delay, repeat);
 
+    public ScheduledTask zen(ActionWrapper action, int delay, bool repeat) => AddDelayed(action, delay, repeat);
+
     protected bool IsCurrentThread() => Thread.CurrentThread == owner;
 
     /// <summary>Runs the actions that are due; called by the frame loop on the owning thread.</summary>

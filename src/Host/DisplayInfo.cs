@@ -50,6 +50,7 @@ internal static partial class DisplayInfo
         Scheduler = new MainThreadDispatcher(new ThreadDispatcher(Window));
         Window.Show();
         clock.Start();
+        StartFramework();
 
         if (known)
             ChangeMode(mode, true);
@@ -76,10 +77,13 @@ internal static partial class DisplayInfo
         ElapsedTime = now - lastFrame;
         lastFrame = now;
         Time = (int)now;
+        BeginFrame();
 
         Scheduler.Update();
         Screen?.Update();
+        UpdateFramework();
         Screen?.Draw();
+        DrawFramework();
     }
 
     /// <summary>Leaves the current screen and opens the screen of <paramref name="mode"/>.</summary>

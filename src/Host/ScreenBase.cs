@@ -2,7 +2,8 @@ using System;
 
 /// <summary>
 /// A mode's screen: made by the mode switch, updated and drawn every frame by the host, disposed when left.
-/// A mode whose screen is not part of this code gets a plain ScreenBase: an empty screen.
+/// A mode whose screen is not part of this code gets a plain ScreenBase: an empty screen. Its base Draw draws
+/// the sprite containers the screen's own class keeps in its fields.
 /// </summary>
 internal class ScreenBase : IDisposable
 {
@@ -16,18 +17,33 @@ internal class ScreenBase : IDisposable
 
     public virtual void Draw()
     {
+        SpriteContainer.DrawHeld(this);
     }
 
     public virtual void OnExiting()
     {
     }
 
+    /// <summary>The screen has the input again: the last dialog over it closed.</summary>
+    public virtual void OnResumed()
+    {
+    }
+
     public void Dispose()
     {
-        Dispose(true);
+        __n3a649ed879dfcad4080fad15(true);
     }
+
+    /// <summary>Dispose(bool) under its hashed name, overridden by some screens: a one-line alias.</summary>
+    protected virtual void __n3a649ed879dfcad4080fad15(bool disposing) => Dispose(disposing);
 
     protected virtual void Dispose(bool disposing)
     {
     }
+}
+
+/// <summary>ScreenBase under its hashed name.</summary>
+internal abstract class cak : ScreenBase
+{
+    protected cak(ScreenContext context) : base(context) { }
 }

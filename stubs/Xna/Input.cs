@@ -29,6 +29,8 @@ namespace Microsoft.Xna.Framework.Input
         P = 80,
         W = 87,
         F5 = 116,
+        F11 = 122,
+        F12 = 123,
         OemPlus = 187,
         OemMinus = 189,
     }

@@ -1,0 +1,6 @@
+internal static partial class DisplayInfo
+{
+    internal static readonly ScreenArea Area = new ScreenArea();
+
+    internal static ScreenArea tfa => Area;
+}

@@ -1,0 +1,32 @@
+using System.Drawing;
+
+/// <summary>
+/// The window's drawing area: its size in pixels and in screen units. The screen is 480 units high and as wide
+/// as the window's shape allows (640 at 4:3); one unit is <see cref="GetRatio"/> pixels.
+/// </summary>
+internal sealed class ScreenArea
+{
+    internal const float HeightUnits = 480;
+
+    private Size Pixels => DisplayInfo.Window == null || DisplayInfo.Window.IsDisposed ? new Size(800, 600) : DisplayInfo.Window.ClientSize;
+
+    internal int WidthPixels => Pixels.Width;
+    internal int HeightPixels => Pixels.Height;
+    internal int xow => WidthPixels;
+    internal int xox => HeightPixels;
+
+    internal float GetRatio() => HeightPixels > 0 ? HeightPixels / HeightUnits : 1;
+    internal float xpb() => GetRatio();
+
+    internal int GetWidth() => (int)(WidthPixels / GetRatio());
+    internal int xoz() => GetWidth();
+
+    internal float GetHeight() => HeightUnits;
+    internal float xpa() => GetHeight();
+
+    /// <summary>How much wider than 4:3 the screen is.</summary>
+    internal float GetWidthScale() => GetWidth() / 640f;
+
+    /// <summary>Pixels per unit that sprites are drawn at.</summary>
+    internal float GetSpriteScale() => GetRatio();
+}

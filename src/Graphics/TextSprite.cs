@@ -1,0 +1,171 @@
+using System;
+using Microsoft.Xna.Framework;
+using osu.Graphics;
+using osu.Graphics.Sprites;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
+
+/// <summary>
+/// A sprite that shows text. Its size is measured from the text (no glyphs are rasterised): each character
+/// advances by a share of the text size, lines wrap at the bounds' width when one is set.
+/// </summary>
+internal class TextSprite : Sprite
+{
+    private string text;
+    private float textSize;
+    private AnchorMode typeface = AnchorMode.Normal;
+    private bool bold;
+    private bool border;
+    private Color backgroundColour = Color.TransparentBlack;
+    private Color borderColour = Color.TransparentBlack;
+    private Vector2 measured;
+
+    /// <summary>Width and height of the text box in units; 0 lets the text take its own size.</summary>
+    internal Vector2 TextBounds;
+
+    /// <summary>Set when the text's look changed; the next measure starts over.</summary>
+    internal bool TextChanged = true;
+
+    /// <summary>Corner radii of the background, in units.</summary>
+    internal Vector4 CornerRadius;
+
+    internal ListAlignment TextAlignment = ListAlignment.Left;
+
+    /// <summary>Room between the background's edge and the text, in units.</summary>
+    internal Vector2 Padding;
+
+    internal bool TextShadow;
+    internal bool TextSmooth = true;
+
+    /// <summary>Every character takes the same room, so changing digits do not shift.</summary>
+    internal bool FixedWidth;
+
+    internal TextSprite(string text, float textSize, Vector2 position, Vector2 bounds, float depth, bool alwaysDraw, Color colour, bool shadow = true)
+        : base(null, Anchor.TopLeft, Origins.TopLeft, Alignment.Default, position, depth, alwaysDraw, colour)
+    {
+        this.text = text;
+        this.textSize = textSize;
+        TextBounds = bounds;
+        TextShadow = shadow;
+    }
+
+    internal TextSprite(string text, float textSize, Vector2 position, float depth, bool alwaysDraw, Color colour)
+        : this(text, textSize, position, Vector2.Zero, depth, alwaysDraw, colour)
+    {
+    }
+
+    internal Vector2 ysp { get => TextBounds; set => TextBounds = value; }
+    internal bool yta { get => TextChanged; set => TextChanged = value; }
+    internal ref Vector4 ysq => ref CornerRadius;
+    internal ListAlignment ysn { get => TextAlignment; set => TextAlignment = value; }
+    internal Vector2 ysr { get => Padding; set => Padding = value; }
+    internal bool ysm { get => TextShadow; set => TextShadow = value; }
+    internal bool ysx { get => TextSmooth; set => TextSmooth = value; }
+
+    /// <summary>GetText under its hashed name, overridden by some sprites: a one-line alias.</summary>
+    internal virtual string __nf5db48821cb28f3ef3d10a71() => GetText();
+
+    internal virtual string GetText() => text;
+
+    /// <summary>SetText under its hashed name, overridden by some sprites: a one-line alias.</summary>
+    internal virtual void __n224070812bd55c020ba46ff5(string value) => SetText(value);
+
+    internal virtual void SetText(string value)
+    {
+        if (text == value)
+            return;
+        text = value;
+        TextChanged = true;
+    }
+
+    internal float GetTextSize() => textSize;
+    internal float ytv() => GetTextSize();
+
+    internal void SetTextSize(float size)
+    {
+        TextChanged |= size != textSize;
+        textSize = size;
+    }
+
+    internal void ytw(float size) => SetTextSize(size);
+
+    internal void SetTypeface(AnchorMode value)
+    {
+        TextChanged |= value != typeface;
+        typeface = value;
+    }
+
+    internal void yty(AnchorMode value) => SetTypeface(value);
+
+    internal bool IsSelected;
+
+    internal void SetBold(bool value)
+    {
+        TextChanged |= value != bold;
+        bold = value;
+    }
+
+    internal void yti(bool value) => SetBold(value);
+
+    internal void SetFixedWidth(bool value) => FixedWidth = value;
+    internal void ytk(bool value) => SetFixedWidth(value);
+
+    /// <summary>Draws the background's border in the border colour.</summary>
+    internal void SetBorder(bool value) => border = value;
+    internal void yts(bool value) => SetBorder(value);
+
+    internal Color GetBackgroundColour() => backgroundColour;
+    internal Color ytl() => GetBackgroundColour();
+    internal void SetBackgroundColour(Color colour) => backgroundColour = colour;
+    internal void ytm(Color colour) => SetBackgroundColour(colour);
+    internal void SetBorderColour(Color colour) => borderColour = colour;
+    internal void yto(Color colour) => SetBorderColour(colour);
+
+    /// <summary>The share of the text size one character advances.</summary>
+    protected virtual float Advance(char c)
+    {
+        if (FixedWidth)
+            return 0.55f;
+        if ("il.,:;'|!1 ".IndexOf(c) >= 0)
+            return 0.3f;
+        return "mwMW@".IndexOf(c) >= 0 ? 0.8f : 0.55f;
+    }
+
+    /// <summary>The size of the text with its padding, in texture pixels.</summary>
+    internal Vector2 MeasureText()
+    {
+        if (!TextChanged)
+            return measured;
+
+        float size = textSize * TextureDensity;
+        float wrap = TextBounds.X * TextureDensity;
+        float width = 0, line = 0;
+        int lines = 1;
+        foreach (char c in text ?? string.Empty)
+        {
+            float advance = c == '\n' ? 0 : Advance(c) * size * (bold ? 1.05f : 1);
+            if (c == '\n' || (wrap > 0 && line + advance > wrap && line > 0))
+            {
+                lines++;
+                line = 0;
+            }
+            line += advance;
+            width = Math.Max(width, line);
+        }
+
+        Vector2 padding = Padding * 2 * TextureDensity;
+        measured = new Vector2(Math.Max(width, wrap) + padding.X, Math.Max(lines * size * 1.25f, TextBounds.Y * TextureDensity) + padding.Y);
+        TextChanged = false;
+        return measured;
+    }
+
+    internal Vector2 yud() => MeasureText();
+
+    internal override Vector2 GetSize() => MeasureText();
+
+    public override bool Draw()
+    {
+        if (!IsVisible || string.IsNullOrEmpty(text) && backgroundColour.A == 0)
+            return false;
+        return Renderer.DrawText(this, text, GetScreenRectangle(), backgroundColour, border ? borderColour : Color.TransparentBlack, Container?.Alpha ?? 1);
+    }
+}

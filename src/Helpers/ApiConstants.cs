@@ -1,0 +1,18 @@
+using System;
+
+/// <summary>The program's settings (see <see cref="Bindable{T}"/>) and its run state.</summary>
+internal static partial class ApiConstants
+{
+    internal static readonly BindableBool ShowFrameCounter = new BindableBool("FpsCounter", false);
+
+    /// <summary>Frames per second the host allows; above 1000 counts as unlimited. A change restarts the frame figures.</summary>
+    internal static readonly Bindable<int> ProfilerSetting = new Bindable<int>("FrameLimit", 240);
+
+    /// <summary>Snow falls over the screens; on by default in December.</summary>
+    internal static readonly BindableBool abql = new BindableBool("SeasonalSnow", DateTime.Now.Month == 12);
+
+    /// <summary>Set when the program ends.</summary>
+    internal static readonly BindableBool Exiting = new BindableBool("Exiting", false);
+
+    internal static readonly Bindable<string> ServerUrl = new Bindable<string>("ServerUrl", "http://127.0.0.1");
+}

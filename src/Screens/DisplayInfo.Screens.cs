@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using osu;
+using osu.Graphics;
+
+/// <summary>
+/// The host's framework part: the frame's input, the dialogs over the screen, the components beside it and
+/// the overlays over everything, each updated and drawn every frame; and the frame figures.
+/// </summary>
+internal static partial class DisplayInfo
+{
+    /// <summary>Length of one fixed tick: 60 a second.</summary>
+    private const double TickLength = 1000 / 60d;
+
+    internal static int FrameCount;
+
+    /// <summary>A fixed tick fell in this frame.</summary>
+    internal static bool IsFixedTick;
+
+    /// <summary>This frame's length in fixed ticks.</summary>
+    internal static double FrameRatio;
+
+    internal static readonly List<GameScreen> Dialogs = new List<GameScreen>();
+    internal static readonly List<GameComponent> Components = new List<GameComponent>();
+    internal static readonly List<OverlayScreen> Overlays = new List<OverlayScreen>();
+    internal static readonly GlobalInput Input = new GlobalInput();
+
+
+    private static double tickTime;
+    private static double frameStart;
+
+    internal static int tdj => Time;
+    internal static double tfm => ElapsedTime;
+    internal static IFormatProvider tcu => Culture;
+    internal static MainThreadDispatcher tft => Scheduler;
+    internal static bool tcz => IsFixedTick;
+    internal static double tcl => FrameRatio;
+
+    /// <summary>Opens a dialog over the screen and any dialog already open.</summary>
+    internal static void ShowDialog(GameScreen dialog)
+    {
+        if (Dialogs.Count > 0)
+            Dialogs[Dialogs.Count - 1].OnSuspending();
+        Dialogs.Add(dialog);
+    }
+
+    /// <summary>A key goes to the front dialog, else to the global keys.</summary>
+    internal static void HandleKey(Keys key)
+    {
+        if (Dialogs.Count > 0)
+            Dialogs[Dialogs.Count - 1].OnKeyDown(key);
+        else
+            Input.HandleGlobalKey(null, key);
+    }
+
+    /// <summary>Makes what runs from the start beside and over the screens.</summary>
+    private static void StartFramework()
+    {
+        Components.ForEach(c => c.Load());
+    }
+
+    /// <summary>The start of a frame, after the clock moved: ticks, input.</summary>
+    private static void BeginFrame()
+    {
+        FrameCount++;
+        frameStart = clock.Elapsed.TotalMilliseconds;
+        tickTime += ElapsedTime;
+        IsFixedTick = tickTime >= TickLength;
+        if (IsFixedTick)
+            tickTime %= TickLength;
+        FrameRatio = ElapsedTime / TickLength;
+        Renderer.BeginFrame();
+        InputManager.Update();
+    }
+
+    /// <summary>After the screen's update: the dialogs (loaded first if new), components and overlays.</summary>
+    private static void UpdateFramework()
+    {
+        foreach (GameScreen dialog in Dialogs.ToArray())
+        {
+            if (!dialog.IsLoaded)
+                dialog.UpdateLoadState();
+            dialog.OnUpdate();
+            if (!dialog.IsClosed)
+                continue;
+            Dialogs.Remove(dialog);
+            dialog.Dispose();
+            if (Dialogs.Count == 0)
+                Screen?.OnResumed();
+        }
+
+        Components.ForEach(c => c.Update());
+        Overlays.ForEach(o => o.__n940f0300e5adbb251b1eef87());
+    }
+
+    /// <summary>After the screen's draw: components, dialogs, overlays, notifications; then the frame ends.</summary>
+    private static void DrawFramework()
+    {
+        Components.ForEach(c => c.Draw());
+        Dialogs.ForEach(d => d.DrawIfLoaded());
+        Overlays.ForEach(o => o.DrawIfEnabled());
+        DebugConsole.Notifications.Draw();
+
+        int limit = GetFrameLimit();
+        if (limit <= 1000)
+        {
+            double wait = frameStart + 1000d / limit - clock.Elapsed.TotalMilliseconds;
+            if (wait >= 1)
+                Thread.Sleep((int)wait);
+        }
+    }
+
+    internal static int GetFrameLimit() => ApiConstants.ProfilerSetting.Value;
+
+    /// <summary>The display's refresh rate; the window system here does not report one, so the common 60.</summary>
+    internal static int RefreshRate => 60;
+
+    /// <summary>Frames a second at this frame's length.</summary>
+    internal static double RawFps() => ElapsedTime > 0 ? 1000 / ElapsedTime : 0;
+
+    /// <summary>Milliseconds this frame has run so far.</summary>
+    internal static double RawSinceUpdate => clock.Elapsed.TotalMilliseconds - frameStart;
+
+    /// <summary>Megabytes the program holds.</summary>
+    internal static long MemoryUsage => GC.GetTotalMemory(false) / 1048576;
+
+    /// <summary>Drawables drawn in the last frame.</summary>
+    internal static int ObjectCount() => Renderer.LastFrameDrawCalls;
+
+    /// <summary>Frames wait for the display's refresh; the renderer stand-in never does.</summary>
+    internal static bool IsSynchronized() => false;
+
+    /// <summary>Set to keep fewer textures and figures.</summary>
+    internal static bool LowMemoryMode;
+    internal static bool SkinMemory;
+    internal static bool SkinMemoryMode() => SkinMemory;
+
+    internal static readonly PlayerState Player = new PlayerState();
+}
+
+/// <summary>The keys that act on every screen.</summary>
+internal sealed class GlobalInput
+{
+    /// <summary>F11 turns the frame counter on or off, F12 the debug output; true when the key was one of them.</summary>
+    internal bool HandleGlobalKey(object sender, Keys key)
+    {
+        switch (key)
+        {
+            case Keys.F11:
+                ApiConstants.ShowFrameCounter.Toggle();
+                return true;
+        }
+        return false;
+    }
+}
+
+/// <summary>What the player is doing that other parts ask about.</summary>
+internal sealed class PlayerState
+{
+    /// <summary>Set while a score is being sent.</summary>
+    internal bool SubmittingScore;
+
+    internal bool IsSubmittingScore() => SubmittingScore;
+}
