@@ -146,11 +146,11 @@ sealed class SnowfallOverlay : bdv
                         this.pileHeights[num] = drawable.isz.Y + drawable.isx * (sprite.adwq / 1.6f / 4f);
                     }
                 }
-                if (drawable.isr != 0 || drawable.isq != 0)
+                if (drawable.isr != 0 || (int)drawable.isq != 0)
                 {
                     // isq steadily changes the sideways speed isr. X and rotation follow isr, and
                     // Y falls by tcl on each update.
-                    drawable.isr += drawable.isq;
+                    drawable.isr += (int)drawable.isq;
                     drawable.isz.X += (float)drawable.isr / 5000f * (float)DisplayInfo.tcl;
                     drawable.isz.Y += (float)DisplayInfo.tcl;
                     drawable.isw += (float)drawable.isr / 10000f * (float)DisplayInfo.tcl * 0.4f;

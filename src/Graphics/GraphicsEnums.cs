@@ -108,3 +108,10 @@ internal enum TransitionMode
     Hidden,
     Instant
 }
+
+/// <summary>A half of the screen.</summary>
+internal enum Side
+{
+    Left,
+    Right
+}

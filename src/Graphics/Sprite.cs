@@ -65,6 +65,13 @@ internal class Sprite : Drawable2
     {
     }
 
+    /// <summary>A sprite that covers the whole screen as it is now.</summary>
+    internal static Sprite CreateFullScreen(Color colour)
+    {
+        Texture texture = new Texture("white", (int)(DisplayInfo.Area.GetWidth() * TextureDensity), (int)(DisplayInfo.Area.GetHeight() * TextureDensity));
+        return new Sprite(texture, Vector2.Zero, 0, true, colour);
+    }
+
     internal bool iss { get => HandleInput; set => HandleInput = value; }
     internal bool ist { get => HandleClicks; set => HandleClicks = value; }
     internal bool adwk { get => Additive; set => Additive = value; }

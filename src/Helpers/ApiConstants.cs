@@ -13,6 +13,4 @@ internal static partial class ApiConstants
 
     /// <summary>Set when the program ends.</summary>
     internal static readonly BindableBool Exiting = new BindableBool("Exiting", false);
-
-    internal static readonly Bindable<string> ServerUrl = new Bindable<string>("ServerUrl", "http://127.0.0.1");
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
 using osu;
 using osu.Graphics;
 
@@ -31,6 +32,17 @@ internal static partial class DisplayInfo
 
     private static double tickTime;
     private static double frameStart;
+    private static ScreenBase shownScreen;
+    private static OsuModes shownMode;
+    private static OsuModes previousMode;
+    private static EventHandler userInterfaceReady;
+    private static readonly SpriteContainer transitionCover = new SpriteContainer(true);
+
+    /// <summary>How far the fade-in of a new screen has come, 0 to 1; a new screen starts at 0.</summary>
+    internal static double TransitionProgress = 1;
+
+    /// <summary>How the next new screen comes in; Instant shows it at once, else it fades in.</summary>
+    internal static TransitionMode Transition = TransitionMode.None;
 
     internal static int tdj => Time;
     internal static double tfm => ElapsedTime;
@@ -74,7 +86,35 @@ internal static partial class DisplayInfo
         FrameRatio = ElapsedTime / TickLength;
         Renderer.BeginFrame();
         InputManager.Update();
+
+        if (Screen != shownScreen)
+        {
+            shownScreen = Screen;
+            if (CurrentMode != shownMode)
+                previousMode = shownMode;
+            shownMode = CurrentMode;
+            TransitionProgress = Transition == TransitionMode.Instant ? 1 : 0;
+            Transition = TransitionMode.None;
+            userInterfaceReady?.Invoke(Screen, EventArgs.Empty);
+        }
+        TransitionProgress = Math.Min(1, TransitionProgress + ElapsedTime / 300);
     }
+
+    /// <summary>Runs when a new screen has had its first frame.</summary>
+    internal static void AddUserInterfaceReady(EventHandler handler) => userInterfaceReady += handler;
+    internal static void RemoveUserInterfaceReady(EventHandler handler) => userInterfaceReady -= handler;
+
+    /// <summary>Switches to <paramref name="mode"/> between frames, after <paramref name="delay"/> ms; any thread may ask.</summary>
+    internal static void SetGameMode(OsuModes mode, bool force, int delay)
+    {
+        Scheduler.AddDelayed(() => ChangeMode(mode, force), delay, false);
+    }
+
+    /// <summary>The mode before the present one.</summary>
+    internal static OsuModes GetPreviousMode() => previousMode;
+
+    /// <summary>Runs long work on a worker thread, so frames go on meanwhile.</summary>
+    internal static void RunOnUpdateThread(ActionWrapper action) => StartThread(action);
 
     /// <summary>After the screen's update: the dialogs (loaded first if new), components and overlays.</summary>
     private static void UpdateFramework()
@@ -99,6 +139,13 @@ internal static partial class DisplayInfo
     /// <summary>After the screen's draw: components, dialogs, overlays, notifications; then the frame ends.</summary>
     private static void DrawFramework()
     {
+        if (TransitionProgress < 1)
+        {
+            if (transitionCover.SpriteList.Count == 0)
+                transitionCover.Add(Sprite.CreateFullScreen(Color.Black));
+            transitionCover.Alpha = (float)(1 - TransitionProgress);
+            transitionCover.Draw();
+        }
         Components.ForEach(c => c.Draw());
         Dialogs.ForEach(d => d.DrawIfLoaded());
         Overlays.ForEach(o => o.DrawIfEnabled());

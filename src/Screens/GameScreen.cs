@@ -23,11 +23,8 @@ internal class GameScreen : IDisposable
     /// <param name="dim">Darkens the screen below.</param>
     internal GameScreen(string title, bool dim)
     {
-        Texture full = new Texture("background", (int)(DisplayInfo.Area.GetWidth() * Drawable2.TextureDensity), (int)(DisplayInfo.Area.GetHeight() * Drawable2.TextureDensity));
-        BackgroundSprite = new Sprite(full, Anchor.TopLeft, Origins.TopLeft, Alignment.Default, Vector2.Zero, 0, true, dim ? new Color(0, 0, 0, 180) : new Color(0, 0, 0, 1))
-        {
-            HandleClicks = true
-        };
+        BackgroundSprite = Sprite.CreateFullScreen(dim ? new Color(0, 0, 0, 180) : new Color(0, 0, 0, 1));
+        BackgroundSprite.HandleClicks = true;
         spriteManager.Add(BackgroundSprite);
         if (!string.IsNullOrEmpty(title))
             spriteManager.Add(new TextSprite(title, 20, new Vector2(10, 5), 1, true, Color.White));

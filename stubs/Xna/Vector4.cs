@@ -19,6 +19,11 @@ namespace Microsoft.Xna.Framework
             W = w;
         }
 
+        public static Vector4 One => new Vector4(1f, 1f, 1f, 1f);
+
+        /// <summary><see cref="One"/> under the name the program calls it by.</summary>
+        public static Vector4 airq() => One;
+
         public static Vector4 operator *(Vector4 value, float scaleFactor)
         {
             return new Vector4(value.X * scaleFactor, value.Y * scaleFactor, value.Z * scaleFactor, value.W * scaleFactor);

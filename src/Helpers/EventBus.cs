@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+
+internal enum EventKind
+{
+    ReportSubmit,
+    ReportRetract
+}
+
+/// <summary>
+/// Requests for the online server. They wait in <see cref="Outgoing"/> for the connection, which is not part of
+/// this code, to send them.
+/// </summary>
+internal static partial class EventBus
+{
+    internal static readonly Queue<KeyValuePair<EventKind, object>> Outgoing = new Queue<KeyValuePair<EventKind, object>>();
+
+    /// <summary>Set while an audio offset is being tried out.</summary>
+    internal static bool OffsetActive;
+
+    internal static void Send(EventKind kind, object payload)
+    {
+        lock (Outgoing)
+            Outgoing.Enqueue(new KeyValuePair<EventKind, object>(kind, payload));
+    }
+
+    internal static void wtp(EventKind kind, object payload) => Send(kind, payload);
+}
+
+/// <summary>A request's payload that is one name.</summary>
+internal sealed class ReportPayload
+{
+    internal readonly string Name;
+
+    internal ReportPayload(string name)
+    {
+        Name = name;
+    }
+}

@@ -1,0 +1,17 @@
+using osu_common;
+
+internal static partial class GameContext2
+{
+    /// <summary>The game plays itself.</summary>
+    internal static bool Autoplay;
+
+    /// <summary>The play mode chosen now.</summary>
+    internal static PlayModes PlayMode = PlayModes.Osu;
+
+    /// <summary>How far the interface's hints are shortened; 0 for not at all.</summary>
+    internal static int Shortening;
+
+    internal static PlayModes GetPlayMode() => PlayMode;
+    internal static PlayModes flr() => GetPlayMode();
+    internal static int GetShortening() => Shortening;
+}
