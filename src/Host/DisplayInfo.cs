@@ -44,12 +44,14 @@ internal static partial class DisplayInfo
         OsuModes mode = OsuModes.Menu;
         bool known = args.Length > 0 && Enum.TryParse(args[0], out mode);
 
+        Settings = new SettingsFile(SettingsPath, true);
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
         Scheduler = new MainThreadDispatcher(new ThreadDispatcher(Window));
         Window.Show();
         clock.Start();
+        new ProcessWatcher().Start();
         StartFramework();
 
         if (known)
@@ -68,6 +70,7 @@ internal static partial class DisplayInfo
 
         GameContext2.QuitThreads = true;
         Screen?.Dispose();
+        Settings.Dispose();
     }
 
     /// <summary>One frame: advances the clock, runs what is scheduled, then updates and draws the screen.</summary>
@@ -77,6 +80,7 @@ internal static partial class DisplayInfo
         ElapsedTime = now - lastFrame;
         lastFrame = now;
         Time = (int)now;
+        GameClock.Update();
         BeginFrame();
 
         Scheduler.Update();
