@@ -155,7 +155,7 @@ internal sealed class FrameProfiler
         profilerTimeCounter.Log(string.Empty, LogLevel.Normal);
 
         profilerTimeCounter.Log(string.Format("!!! UPDATE SPIKE {0}ms {1}",
-                                    (DisplayInfo.Time / 1000).ToString("#,0:00", DisplayInfo.Culture), DisplayInfo.RawSinceUpdate), LogLevel.Normal);
+                                    (DisplayInfo.Time / 1000).ToString("#,0.00", DisplayInfo.Culture), DisplayInfo.RawSinceUpdate), LogLevel.Normal);
 
         string info = "UpdateData: ";
         if (DisplayInfo.Player.IsSubmittingScore())
@@ -179,28 +179,28 @@ internal sealed class FrameProfiler
         profilerTimeCounter.Log(info.Trim(), LogLevel.Normal);
         profilerTimeCounter.Log(string.Empty, LogLevel.Normal);
 
-        profilerTimeCounter.Log("UpdateSize:" + DisplayInfo.Time.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
-        profilerTimeCounter.Log("MemoryUsage:" + DisplayInfo.MemoryUsage.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
-        profilerTimeCounter.Log("LastAlloc:" + GameClock.LastAllocation.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+        profilerTimeCounter.Log("UpdateSize:" + DisplayInfo.Time.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+        profilerTimeCounter.Log("MemoryUsage:" + DisplayInfo.MemoryUsage.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+        profilerTimeCounter.Log("LastAlloc:" + GameClock.LastAllocation.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
         profilerTimeCounter.Log(string.Empty, LogLevel.Normal);
 
         foreach (KeyValuePair<FrameTimeType, double> p in FrameTimes)
         {
             // Sections that took no time are left out.
             if (p.Value > Double.Epsilon)
-                profilerTimeCounter.Log(p.Key.ToString().PadRight(16) + p.Value.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+                profilerTimeCounter.Log(p.Key.ToString().PadRight(16) + p.Value.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
         }
 
         profilerTimeCounter.Log(string.Empty, LogLevel.Normal);
-        profilerTimeCounter.Log("Compute:" + DisplayInfo.ElapsedTime.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
-        profilerTimeCounter.Log("UpdateAvg:" + SmoothedFrameTime.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+        profilerTimeCounter.Log("Compute:" + DisplayInfo.ElapsedTime.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+        profilerTimeCounter.Log("UpdateAvg:" + SmoothedFrameTime.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
         profilerTimeCounter.Log("FrameRate:" + FramesPerSecond.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
         profilerTimeCounter.Log(string.Empty, LogLevel.Normal);
 
         foreach (KeyValuePair<CounterType, int> p in Counters)
         {
             if (p.Value > Double.Epsilon)
-                profilerTimeCounter.Log(p.Key.ToString().PadRight(16) + p.Value.ToString("#,0:00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
+                profilerTimeCounter.Log(p.Key.ToString().PadRight(16) + p.Value.ToString("#,0.00", DisplayInfo.Culture).PadLeft(6), LogLevel.Normal);
         }
 
         profilerTimeCounter.Log(string.Empty, LogLevel.Normal);

@@ -13,4 +13,18 @@ internal static partial class ApiConstants
 
     /// <summary>Set when the program ends.</summary>
     internal static readonly BindableBool Exiting = new BindableBool("Exiting", false);
+
+    /// <summary>Reads the settings from <paramref name="settings"/> and writes every later change back to it.</summary>
+    internal static void KeepIn(SettingsFile settings)
+    {
+        Keep(settings, ShowFrameCounter);
+        Keep(settings, ProfilerSetting);
+        Keep(settings, abql);
+    }
+
+    private static void Keep<T>(SettingsFile settings, Bindable<T> setting)
+    {
+        setting.Value = settings.GetValue(setting.Name, setting.Default);
+        setting.AddChangedHandler((sender, e) => settings.SetValue(setting.Name, setting.Value));
+    }
 }

@@ -29,6 +29,11 @@ internal static partial class DisplayInfo
     internal static readonly List<OverlayScreen> Overlays = new List<OverlayScreen>();
     internal static readonly GlobalInput Input = new GlobalInput();
 
+    /// <summary>The figures of the frame loop.</summary>
+    internal static FrameProfiler Profiler;
+
+    internal static PerformanceMeter Meter;
+
 
     private static double tickTime;
     private static double frameStart;
@@ -71,7 +76,12 @@ internal static partial class DisplayInfo
     /// <summary>Makes what runs from the start beside and over the screens.</summary>
     private static void StartFramework()
     {
+        if (Settings != null)
+            ApiConstants.KeepIn(Settings);
+        Profiler = new FrameProfiler();
+        Components.Add(new SnowfallOverlay());
         Components.ForEach(c => c.Load());
+        Overlays.Add(Meter = new PerformanceMeter(Profiler));
     }
 
     /// <summary>The start of a frame, after the clock moved: ticks, input.</summary>
@@ -85,7 +95,10 @@ internal static partial class DisplayInfo
             tickTime %= TickLength;
         FrameRatio = ElapsedTime / TickLength;
         Renderer.BeginFrame();
+        Profiler?.BeginSection(FrameTimeType.Input);
         InputManager.Update();
+        Profiler?.EndSection(FrameTimeType.Input);
+        Profiler?.BeginSection(FrameTimeType.Update);
 
         if (Screen != shownScreen)
         {
@@ -134,6 +147,8 @@ internal static partial class DisplayInfo
 
         Components.ForEach(c => c.Update());
         Overlays.ForEach(o => o.__n940f0300e5adbb251b1eef87());
+        Profiler?.EndSection(FrameTimeType.Update);
+        Profiler?.BeginSection(FrameTimeType.Draw);
     }
 
     /// <summary>After the screen's draw: components, dialogs, overlays, notifications; then the frame ends.</summary>
@@ -150,6 +165,8 @@ internal static partial class DisplayInfo
         Dialogs.ForEach(d => d.DrawIfLoaded());
         Overlays.ForEach(o => o.DrawIfEnabled());
         DebugConsole.Notifications.Draw();
+        Profiler?.EndSection(FrameTimeType.Draw);
+        Profiler?.EndFrame();
 
         int limit = GetFrameLimit();
         if (limit <= 1000)
