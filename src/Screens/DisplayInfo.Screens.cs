@@ -33,6 +33,7 @@ internal static partial class DisplayInfo
     internal static FrameProfiler Profiler;
 
     internal static PerformanceMeter Meter;
+    internal static DebugOverlay DebugOutput;
 
 
     private static double tickTime;
@@ -82,6 +83,7 @@ internal static partial class DisplayInfo
         Components.Add(new SnowfallOverlay());
         Components.ForEach(c => c.Load());
         Overlays.Add(Meter = new PerformanceMeter(Profiler));
+        Overlays.Add(DebugOutput = new DebugOverlay());
     }
 
     /// <summary>The start of a frame, after the clock moved: ticks, input.</summary>
@@ -215,6 +217,9 @@ internal sealed class GlobalInput
         {
             case Keys.F11:
                 ApiConstants.ShowFrameCounter.Toggle();
+                return true;
+            case Keys.F12:
+                DisplayInfo.DebugOutput?.ToggleShown();
                 return true;
         }
         return false;

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows.Forms;
+using osu.Graphics;
+using Xunit;
+
+public class OverlayTests : IDisposable
+{
+    public void Dispose()
+    {
+        DisplayInfo.Time = 0;
+        ApiConstants.ShowFrameCounter.Value = false;
+        foreach (DebugLogListener listener in Debug.Listeners.OfType<DebugLogListener>().ToArray())
+            Debug.Listeners.Remove(listener);
+    }
+
+    private static int DrawCalls(Action draw)
+    {
+        Renderer.BeginFrame();
+        DisplayInfo.FrameCount++;
+        draw();
+        return Renderer.DrawCalls;
+    }
+
+    [Fact]
+    public void FrameCounterShowsFiguresOfTheFramesOnlyWhileTurnedOn()
+    {
+        FrameProfiler profiler = new FrameProfiler();
+        PerformanceMeter meter = new PerformanceMeter(profiler);
+        DisplayInfo.ElapsedTime = 16;
+        for (int frame = 0; frame < 16; frame++)
+            profiler.EndFrame();
+
+        // 16 frames of 16 ms fill the first 250 ms window: 1000 / 16 = 62.5, rounded up.
+        Assert.Equal(63, profiler.FramesPerSecond);
+        Assert.InRange(profiler.SmoothedFrameTime, 16, 60);
+
+        Assert.Equal(0, DrawCalls(meter.DrawIfEnabled));
+        ApiConstants.ShowFrameCounter.Value = true;
+        meter.UpdateMeter();
+        Assert.True(DrawCalls(meter.DrawIfEnabled) > 0);
+    }
+
+    [Fact]
+    public void DebugOutputBecomesLinesThatTheToggleHides()
+    {
+        DisplayInfo.Scheduler = DisplayInfo.Scheduler ?? new MainThreadDispatcher(new ThreadDispatcher(new Control()));
+        DebugOverlay overlay = new DebugOverlay();
+        Debug.WriteLine("first");
+        Debug.WriteLine("second");
+        overlay.__n940f0300e5adbb251b1eef87();
+
+        Assert.Equal(new[] { "first", "second" }, overlay.rvh.SpriteList.Select(s => ((TextSprite)s).GetText()));
+        // The newer line sits at the bottom; the older one was pushed up by its height.
+        Assert.True(overlay.rvh.SpriteList[0].Position.Y > overlay.rvh.SpriteList[1].Position.Y);
+        Assert.True(DrawCalls(overlay.DrawIfEnabled) > 0);
+
+        overlay.ToggleShown();
+        overlay.__n940f0300e5adbb251b1eef87();
+        Assert.Equal(0, DrawCalls(overlay.DrawIfEnabled));
+    }
+}
