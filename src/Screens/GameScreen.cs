@@ -77,11 +77,11 @@ internal class GameScreen : IDisposable
         spriteManager.ClearInput();
     }
 
-    /// <summary>A key pressed while it is the front dialog; Escape closes it.</summary>
+    /// <summary>A key pressed while it is the front dialog; Escape closes it, other keys go to the global keys.</summary>
     internal virtual bool OnKeyDown(Keys key)
     {
         if (key != Keys.Escape)
-            return false;
+            return DisplayInfo.Input.HandleGlobalKey(this, key);
         Close(false);
         return true;
     }
