@@ -52,6 +52,7 @@ internal static partial class DisplayInfo
         Window.Show();
         clock.Start();
         new ProcessWatcher().Start();
+        StartFramework();
 
         if (known)
             ChangeMode(mode, true);
@@ -80,10 +81,13 @@ internal static partial class DisplayInfo
         lastFrame = now;
         Time = (int)now;
         GameClock.Update();
+        BeginFrame();
 
         Scheduler.Update();
         Screen?.Update();
+        UpdateFramework();
         Screen?.Draw();
+        DrawFramework();
     }
 
     /// <summary>Leaves the current screen and opens the screen of <paramref name="mode"/>.</summary>
