@@ -20,6 +20,9 @@ internal static partial class ApiConstants
         Keep(settings, ShowFrameCounter);
         Keep(settings, ProfilerSetting);
         Keep(settings, abql);
+        Keep(settings, Credentials.UserName);
+        Keep(settings, Credentials.Password);
+        ServerUrl = settings.GetValue(nameof(ServerUrl), ServerUrl);
     }
 
     private static void Keep<T>(SettingsFile settings, Bindable<T> setting)
