@@ -45,6 +45,8 @@ internal static partial class DisplayInfo
         bool known = args.Length > 0 && Enum.TryParse(args[0], out mode);
 
         Settings = new SettingsFile(SettingsPath, true);
+        if (args.Length > 1)
+            AppState.OpenLibrary(args[1]);
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -106,6 +108,8 @@ internal static partial class DisplayInfo
     {
         switch (mode)
         {
+            case OsuModes.PackageUpdater:
+                return new PackageUpdater(context);
             default:
                 return new ScreenBase(context);
         }

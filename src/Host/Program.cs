@@ -2,7 +2,7 @@ using System;
 
 internal static class Program
 {
-    /// <summary>The first argument names the first mode; with none the program opens the empty screen.</summary>
+    /// <summary>The first argument names the first mode; a second names the beatmap library's folder; with none the program opens the empty screen.</summary>
     [STAThread]
     private static void Main(string[] args)
     {
