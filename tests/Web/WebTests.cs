@@ -18,7 +18,7 @@ public class WebTests : IDisposable
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         server = new WebServer(folder, port);
-        ApiConstants.ServerUrl = "http://127.0.0.1:" + port;
+        ApiConstants.ServerUrl.Value = "http://127.0.0.1:" + port;
     }
 
     public void Dispose()
