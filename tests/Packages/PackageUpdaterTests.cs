@@ -58,6 +58,8 @@ public class PackageUpdaterTests : IDisposable
         host.Start();
         bool closed = host.Join(20000);
         DisplayInfo.RemoveUserInterfaceReady(ready);
+        DisplayInfo.Scheduler = null; // as before any start, for the tests that wait for a start's scheduler and clock
+        DisplayInfo.Time = 0;
         Assert.True(closed, "the window did not close");
         return after;
     }
