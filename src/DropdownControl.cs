@@ -144,7 +144,7 @@ internal sealed class DropdownControl
 
     private bool HandleClickOutside(object sender, EventArgs e)
     {
-        if (host.mfg)
+        if (host != null && host.mfg)
             ReleaseInput();
 
         if (!InputState.abfd)

@@ -73,7 +73,7 @@ internal abstract class Drawable2 : IDisposable
     internal bool itr() => IsBypassed();
 
     /// <summary>Whether it is drawn now.</summary>
-    internal bool IsVisible => !bypass && !IsDisposed && Alpha > 0 && InitialColour.A > 0;
+    internal bool IsVisible => !bypass && !IsDisposed && Alpha > 0;
 
     /// <summary>Its size in texture pixels, before scale.</summary>
     internal abstract Vector2 GetSize();
