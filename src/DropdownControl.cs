@@ -26,6 +26,8 @@ internal sealed class DropdownControl
     private float depth;
     internal object selectedValue;
     internal string selectedText;
+    internal object SelectedValue => selectedValue;
+    internal string SelectedText => selectedText;
     internal int selectedTag;
     private bool isOpen;
     private bool suppressOpen;

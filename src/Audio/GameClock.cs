@@ -42,7 +42,7 @@ internal static class GameClock
     /// <summary>True for the frame in which a new beat of the current timing section began.</summary>
     internal static bool NewBeat { get; private set; }
 
-    /// <summary>Runs once a frame: takes the time from the track and sees whether a beat has begun.</summary>
+    /// <summary>Runs once a frame: takes the time from the track, sees whether a beat has begun and moves the previews on.</summary>
     internal static void Update()
     {
         long memory = GC.GetTotalMemory(false);
@@ -56,6 +56,7 @@ internal static class GameClock
         int beat = (int)Math.Floor((CurrentTime - BeatOffset) / BeatLength);
         NewBeat = beat != lastBeat;
         lastBeat = beat;
+        PreviewPlayer.Update();
     }
 
     internal static double GetBeatLength() => BeatLength;

@@ -59,6 +59,14 @@ internal static partial class DisplayInfo
         else
             Screen = new ScreenBase(new ScreenContext());
 
+        // The library dialog over the empty screen: the folder is the second argument, else the setting.
+        if (args.Length > 0 && args[0] == nameof(CollectionScreen))
+        {
+            AppState.LibraryFolder = args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder);
+            AppState.LoadBeatmaps();
+            ShowDialog(new CollectionScreen());
+        }
+
         while (!Window.IsDisposed)
         {
             Application.DoEvents();

@@ -108,8 +108,15 @@ internal static class InputManager
             Dispatch(InputLayer.OnClickUp);
     }
 
-    /// <summary>Called by every container it draws: the order of drawing is the order clicks go back through.</summary>
-    internal static void ContainerDrawn(SpriteContainer container) => drawn.Add(container);
+    /// <summary>
+    /// Called by every container it draws: the order of drawing is the order clicks go back through. A container
+    /// drawn twice in a frame (by its dialog and by a scroll area) counts once, where it was drawn last.
+    /// </summary>
+    internal static void ContainerDrawn(SpriteContainer container)
+    {
+        drawn.Remove(container);
+        drawn.Add(container);
+    }
 
     /// <summary>The wheel goes to the first taker of a frame, so overlapping scroll areas do not both scroll.</summary>
     internal static bool TryTakeWheel(InputTargetPriority priority)

@@ -182,6 +182,25 @@ namespace Un4seen.Bass
             return channel == null ? -1 : Ok(channel.Position);
         }
 
+        /// <summary>Goes on from byte <paramref name="pos"/> of a file or sample channel.</summary>
+        public static bool BASS_ChannelSetPosition(int handle, long pos)
+        {
+            Channel channel = Find(handle);
+            if (channel == null)
+                return false;
+            lock (channel)
+                if (!channel.Seek(channel.Align(pos)))
+                    return Fail(BASSError.BASS_ERROR_POSITION, false);
+            return Ok(true);
+        }
+
+        /// <summary>Whether the channel plays; an unknown or freed channel is stopped.</summary>
+        public static BASSActive BASS_ChannelIsActive(int handle)
+        {
+            Channel channel = Touch(handle);
+            return channel == null ? BASSActive.BASS_ACTIVE_STOPPED : Ok(channel.State);
+        }
+
         /// <summary>
         /// With length 0, the bytes buffered for playback (not for decode channels). Otherwise reads a decode
         /// channel: the bytes read, or -1 once it has ended.

@@ -22,6 +22,7 @@ namespace Un4seen.Bass
         BASS_ERROR_FILEOPEN = 2,
         BASS_ERROR_HANDLE = 5,
         BASS_ERROR_FORMAT = 6,
+        BASS_ERROR_POSITION = 7,
         BASS_ERROR_ILLTYPE = 19,
         BASS_ERROR_ILLPARAM = 20,
         BASS_ERROR_NOPLAY = 24,

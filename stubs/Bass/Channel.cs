@@ -117,6 +117,19 @@ namespace Un4seen.Bass
             }
         }
 
+        /// <summary>Goes on from <paramref name="position"/> bytes into the data; false past its end or over a read callback.</summary>
+        internal bool Seek(long position)
+        {
+            if (data == null || position > data.Length)
+                return false;
+            Position = readPosition = startPosition = position;
+            queued = 0;
+            ended = position >= data.Length;
+            if (State == BASSActive.BASS_ACTIVE_PLAYING)
+                clock.Restart();
+            return true;
+        }
+
         /// <summary>Reads a decode channel; -1 once it has ended.</summary>
         internal int Read(IntPtr target, int length)
         {

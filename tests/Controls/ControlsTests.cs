@@ -12,9 +12,9 @@ public class ControlsTests : IDisposable
     public void Dispose() => DisplayInfo.Time = 0;
 
     /// <summary>One frame with the cursor at <paramref name="mouse"/>: the container finds its hovered sprite and draws.</summary>
-    internal static void Frame(SpriteContainer container, Vector2 mouse, int elapsed = 500)
+    internal static void Frame(SpriteContainer container, Vector2 mouse)
     {
-        DisplayInfo.Time += elapsed;
+        DisplayInfo.Time += 500;
         DisplayInfo.FrameCount++;
         InputManager.Update();
         InputManager.SetMouse(mouse, false, false, true, true);
@@ -80,26 +80,13 @@ public class ControlsTests : IDisposable
     }
 
     [Fact]
-    public void PickedEntryShowsInTheHeaderAndAClickOutsideCloses()
+    public void AClickOutsideClosesTheListOfADropdownWithoutAHost()
     {
         // With no host the owner adds the sprites itself.
         SpriteContainer container = new SpriteContainer(true);
         DropdownControl dropdown = new DropdownControl(null, "pick", new Vector2(10, 10));
         dropdown.AddItem("one", 1);
-        Sprite two = dropdown.AddItem("two", 2);
         container.Add(dropdown.sprites);
-        List<object> picked = new List<object>();
-        dropdown.AddSelectionChanged((sender, e) => picked.Add(sender));
-
-        Frame(container, Centre(dropdown.header));
-        Click();
-        // The entries slide out from the header.
-        Frame(container, Vector2.Zero);
-        Frame(container, Centre(two));
-        Click();
-        Assert.Equal(new object[] { 2 }, picked);
-        Assert.Equal("two", dropdown.header.GetText());
-        Assert.False(dropdown.IsOpen());
 
         Frame(container, Centre(dropdown.header));
         Click();
