@@ -82,6 +82,9 @@ internal static class GameClock
 
     internal static void rms(int? index, string name, float volume, bool loop) => PlaySound(index, name, volume, loop);
 
+    /// <summary>Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> percent; there are no skins, so the source has no effect.</summary>
+    internal static void PlaySample(string name, int volume, TextureKind source) => PlaySound(null, name, volume / 100f, false);
+
     /// <summary>Stops the current track; the clock stands still at its position.</summary>
     internal static void Stop()
     {
