@@ -20,6 +20,7 @@ internal static partial class ApiConstants
         Keep(settings, ShowFrameCounter);
         Keep(settings, ProfilerSetting);
         Keep(settings, abql);
+        ServerUrl = settings.GetValue(nameof(ServerUrl), ServerUrl);
     }
 
     private static void Keep<T>(SettingsFile settings, Bindable<T> setting)
