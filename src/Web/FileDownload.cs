@@ -2,7 +2,8 @@ using System;
 using System.Net;
 
 /// <summary>
-/// A request whose body is written to a file on disk. IsCompleted turns true once the file is written.
+/// A request whose body is written to a file on disk. It runs on a background thread, so frames go on meanwhile (the
+/// callers show progress until it ends); IsCompleted turns true once the file is written.
 /// </summary>
 internal sealed class FileDownload : HttpRequest
 {
@@ -18,6 +19,8 @@ internal sealed class FileDownload : HttpRequest
     {
         Finished = callback;
     }
+
+    internal override void Perform() => DisplayInfo.StartThread(base.Perform);
 
     internal bool IsCompleted()
     {

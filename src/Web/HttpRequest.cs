@@ -4,7 +4,8 @@ using System.Text;
 
 /// <summary>
 /// A web request over System.Net. Perform runs it on the calling thread (the callers read the result right after
-/// it); the finished handlers then get the request and the error, which is null on success.
+/// it; a FileDownload runs on a thread of its own); the finished handlers then get the request and the error, which
+/// is null on success.
 /// </summary>
 internal class HttpRequest
 {
@@ -22,7 +23,7 @@ internal class HttpRequest
         Finished += handler;
     }
 
-    internal void Perform()
+    internal virtual void Perform()
     {
         Exception error = null;
         try

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 public class WebTests : IDisposable
@@ -43,8 +44,10 @@ public class WebTests : IDisposable
         string path = Path.Combine(folder, "copy.txt");
         Exception error = new Exception();
         FileDownload download = new FileDownload(path, ApiConstants.ServerUrl + "/manifest.txt");
-        download.SetFinishedCallback((sender, e) => error = e);
+        ManualResetEventSlim finished = new ManualResetEventSlim();
+        download.SetFinishedCallback((sender, e) => { error = e; finished.Set(); });
         download.Perform();
+        Assert.True(finished.Wait(5000));
         Assert.Null(error);
         Assert.True(download.IsCompleted());
         Assert.Equal("a.osu:1:2\n0", File.ReadAllText(path));
@@ -56,8 +59,10 @@ public class WebTests : IDisposable
         string path = Path.Combine(folder, "badge.png");
         Exception error = null;
         FileDownload download = new FileDownload(path, ApiConstants.ServerUrl + "/missing.png");
-        download.SetFinishedCallback((sender, e) => error = e);
+        ManualResetEventSlim finished = new ManualResetEventSlim();
+        download.SetFinishedCallback((sender, e) => { error = e; finished.Set(); });
         download.Perform();
+        Assert.True(finished.Wait(5000));
         Assert.IsType<WebException>(error);
         Assert.False(download.IsCompleted());
         Assert.False(File.Exists(path));
