@@ -58,6 +58,8 @@ internal static partial class DisplayInfo
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());
+        if (args.Length > 1)
+            ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
         {
