@@ -44,6 +44,7 @@ internal static partial class DisplayInfo
         OsuModes mode = OsuModes.Menu;
         bool known = args.Length > 0 && Enum.TryParse(args[0], out mode);
 
+        Settings = new SettingsFile(SettingsPath, true);
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -51,6 +52,7 @@ internal static partial class DisplayInfo
         Window.Show();
         clock.Start();
         new ProcessWatcher().Start();
+        StartFramework();
 
         if (known)
             ChangeMode(mode, true);
@@ -68,6 +70,7 @@ internal static partial class DisplayInfo
 
         GameContext2.QuitThreads = true;
         Screen?.Dispose();
+        Settings.Dispose();
     }
 
     /// <summary>One frame: advances the clock, runs what is scheduled, then updates and draws the screen.</summary>
@@ -77,10 +80,14 @@ internal static partial class DisplayInfo
         ElapsedTime = now - lastFrame;
         lastFrame = now;
         Time = (int)now;
+        GameClock.Update();
+        BeginFrame();
 
         Scheduler.Update();
         Screen?.Update();
+        UpdateFramework();
         Screen?.Draw();
+        DrawFramework();
     }
 
     /// <summary>Leaves the current screen and opens the screen of <paramref name="mode"/>.</summary>
