@@ -25,7 +25,7 @@ public class AchievementLoadScreenTests : IDisposable
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         server = new WebServer(folder, port);
-        ApiConstants.ServerUrl = "http://127.0.0.1:" + port;
+        ApiConstants.ServerUrl.Value = "http://127.0.0.1:" + port;
         DisplayInfo.Scheduler = DisplayInfo.Scheduler ?? new MainThreadDispatcher(new ThreadDispatcher(new Control()));
     }
 
