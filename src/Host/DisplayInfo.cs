@@ -58,8 +58,6 @@ internal static partial class DisplayInfo
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());
-        if (args.Length > 1)
-            ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         // The library dialog over the empty screen: the folder is the second argument, else the setting.
         if (args.Length > 0 && args[0] == nameof(CollectionScreen))
@@ -68,6 +66,8 @@ internal static partial class DisplayInfo
             AppState.LoadBeatmaps();
             ShowDialog(new CollectionScreen());
         }
+        else if (args.Length > 1)
+            ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
         {
