@@ -1,13 +1,27 @@
+using System;
 using System.Threading;
 
-/// <summary>A background thread started by the host; it ends with the program.</summary>
+/// <summary>
+/// A background thread started by the host; it ends with the program. An error ends only the thread and is
+/// written to the runtime log.
+/// </summary>
 internal sealed class ManagedThread
 {
     internal readonly Thread Thread;
 
     internal ManagedThread(ActionWrapper action)
     {
-        Thread = new Thread(() => action()) { IsBackground = true };
+        Thread = new Thread(() =>
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Logger.Log(e.ToString(), LogTarget.Runtime, LogLevel.Important);
+            }
+        }) { IsBackground = true };
         Thread.Start();
     }
 }
