@@ -80,7 +80,7 @@ internal class GameScreen : IDisposable
     /// <summary>A key pressed while it is the front dialog; Escape closes it, other keys go to the global keys.</summary>
     internal virtual bool OnKeyDown(Keys key)
     {
-        if (key != Keys.Escape)
+        if (key != Keys.Escape && key != Keys.Enter)
             return DisplayInfo.Input.HandleGlobalKey(this, key);
         Close(false);
         return true;

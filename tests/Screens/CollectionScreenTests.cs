@@ -138,5 +138,10 @@ public class CollectionScreenTests : IDisposable
         GameClock.Update();
         Assert.Equal("Desert", Path.GetFileNameWithoutExtension(PreviewPlayer.Playing.Filename));
         Assert.Equal(BASSActive.BASS_ACTIVE_PLAYING, Bass.BASS_ChannelIsActive(GameClock.rkr.zee()));
+
+        // Enter picks the selected beatmap and closes the dialog.
+        screen.OnKeyDown(Keys.Enter);
+        Assert.True(screen.IsClosing);
+        Assert.Equal("Ocean", Current);
     }
 }
