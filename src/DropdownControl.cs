@@ -26,6 +26,8 @@ internal sealed class DropdownControl
     private float depth;
     internal object selectedValue;
     internal string selectedText;
+    internal object SelectedValue => selectedValue;
+    internal string SelectedText => selectedText;
     internal int selectedTag;
     private bool isOpen;
     private bool suppressOpen;
@@ -144,7 +146,7 @@ internal sealed class DropdownControl
 
     private bool HandleClickOutside(object sender, EventArgs e)
     {
-        if (host.mfg)
+        if (host != null && host.mfg)
             ReleaseInput();
 
         if (!InputState.abfd)

@@ -42,7 +42,7 @@ internal static class GameClock
     /// <summary>True for the frame in which a new beat of the current timing section began.</summary>
     internal static bool NewBeat { get; private set; }
 
-    /// <summary>Runs once a frame: takes the time from the track and sees whether a beat has begun.</summary>
+    /// <summary>Runs once a frame: takes the time from the track, sees whether a beat has begun and moves the previews on.</summary>
     internal static void Update()
     {
         long memory = GC.GetTotalMemory(false);
@@ -56,6 +56,7 @@ internal static class GameClock
         int beat = (int)Math.Floor((CurrentTime - BeatOffset) / BeatLength);
         NewBeat = beat != lastBeat;
         lastBeat = beat;
+        PreviewPlayer.Update();
     }
 
     internal static double GetBeatLength() => BeatLength;
@@ -81,6 +82,9 @@ internal static class GameClock
     }
 
     internal static void rms(int? index, string name, float volume, bool loop) => PlaySound(index, name, volume, loop);
+
+    /// <summary>Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> percent; there are no skins, so the source has no effect.</summary>
+    internal static void PlaySample(string name, int volume, TextureKind source) => PlaySound(null, name, volume / 100f, false);
 
     /// <summary>Stops the current track; the clock stands still at its position.</summary>
     internal static void Stop()
