@@ -45,8 +45,9 @@ internal static partial class DisplayInfo
         bool known = args.Length > 0 && Enum.TryParse(args[0], out mode);
 
         Settings = new SettingsFile(SettingsPath, true);
-        // The updater opens on the beatmap folder given (else the setting).
-        if (mode == OsuModes.PackageUpdater)
+        bool library = args.Length > 0 && args[0] == nameof(CollectionScreen);
+        // The updater and the library dialog open on the beatmap folder given (else the setting).
+        if (mode == OsuModes.PackageUpdater || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
@@ -62,13 +63,9 @@ internal static partial class DisplayInfo
         else
             Screen = new ScreenBase(new ScreenContext());
 
-        // The library dialog over the empty screen: the folder is the second argument, else the setting.
-        if (args.Length > 0 && args[0] == nameof(CollectionScreen))
-        {
-            AppState.LibraryFolder = args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder);
-            AppState.LoadBeatmaps();
+        // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
+        if (library)
             ShowDialog(new CollectionScreen());
-        }
         else if (args.Length > 1 && mode != OsuModes.PackageUpdater)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
