@@ -244,7 +244,7 @@ internal abstract class Drawable2 : IDisposable
     {
         if (!IsVisible)
             return false;
-        return Renderer.Draw(this, GetScreenRectangle(), Container?.Alpha ?? 1);
+        return Renderer.Draw(GetScreenRectangle(), Alpha * (Container?.Alpha ?? 1));
     }
 
     /// <summary>A copy with its own transformations, in no container.</summary>

@@ -45,6 +45,6 @@ internal sealed class FontTextSprite : TextSprite
         RectangleF area = GetScreenRectangle();
         if (ExactCoordinates)
             area = new RectangleF((float)Math.Round(area.X), (float)Math.Round(area.Y), area.Width, area.Height);
-        return Renderer.DrawText(this, GetText(), area, Color.TransparentBlack, Color.TransparentBlack, Container?.Alpha ?? 1);
+        return Renderer.DrawText(GetText(), area, Color.TransparentBlack, Color.TransparentBlack, Alpha * (Container?.Alpha ?? 1));
     }
 }

@@ -61,7 +61,7 @@ internal sealed class ParticleBurst : Drawable2
         foreach (Vector2 direction in directions)
         {
             Position = centre + direction * reach * (1 - Spread + Spread * direction.Length()) + new Vector2(0, gravity * t * t);
-            drawn |= Renderer.Draw(this, GetScreenRectangle(), (Container?.Alpha ?? 1) * (1 - t));
+            drawn |= Renderer.Draw(GetScreenRectangle(), Alpha * (Container?.Alpha ?? 1) * (1 - t));
         }
         Position = centre;
         return drawn;

@@ -166,6 +166,6 @@ internal class TextSprite : Sprite
     {
         if (!IsVisible || string.IsNullOrEmpty(text) && backgroundColour.A == 0)
             return false;
-        return Renderer.DrawText(this, text, GetScreenRectangle(), backgroundColour, border ? borderColour : Color.TransparentBlack, Container?.Alpha ?? 1);
+        return Renderer.DrawText(text, GetScreenRectangle(), backgroundColour, border ? borderColour : Color.TransparentBlack, Alpha * (Container?.Alpha ?? 1));
     }
 }
