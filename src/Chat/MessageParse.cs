@@ -11,8 +11,4 @@ public class MessageParse
     public string Output { get; set; }
 
     public List<TaggedPair> FeedBackPair { get; } = new List<TaggedPair>();
-
-    internal string gzc => Output;
-
-    internal List<TaggedPair> gzb => FeedBackPair;
 }

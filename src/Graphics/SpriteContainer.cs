@@ -98,13 +98,6 @@ internal class SpriteContainer : IDisposable
     internal void mgi() => Clear(true);
 
     /// <summary>Puts the content back in depth order after depths were changed.</summary>
-    internal void ResortDepth()
-    {
-        List<Drawable2> sorted = SpriteList.OrderBy(d => d.Depth).ToList();
-        SpriteList.Clear();
-        SpriteList.AddRange(sorted);
-    }
-
     /// <summary>Drops the hover, so no sprite of it is hovered until the cursor moves over one again.</summary>
     internal void ClearInput()
     {

@@ -96,8 +96,6 @@ internal class TextSprite : Sprite
 
     internal void yty(AnchorMode value) => SetTypeface(value);
 
-    internal bool IsSelected;
-
     internal void SetBold(bool value)
     {
         TextChanged |= value != bold;

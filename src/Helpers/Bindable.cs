@@ -28,7 +28,6 @@ internal class Bindable<T>
 
     internal void AddChangedHandler(EventHandler handler) => changed += handler;
     internal void AddHandler(EventHandler handler) => AddChangedHandler(handler);
-    internal void RemoveChangedHandler(EventHandler handler) => changed -= handler;
 
     public static implicit operator T(Bindable<T> bindable) => bindable.Value;
 

@@ -42,7 +42,5 @@ namespace osu_common.Helpers
     internal static partial class Localization
     {
         internal static string GetString(OsuString key) => key.ToString();
-
-        internal static string omc(OsuString key) => GetString(key);
     }
 }

@@ -27,9 +27,6 @@ public class DispatcherBase
 
     public bool Add(ActionWrapper action, bool force = false) => Dispatch(action, force);
 
-    /// <summary>Runs the action once, on the next update.</summary>
-    public bool AddOnce(ActionWrapper action) => Dispatch(action, true);
-
     /// <summary>Runs the action after <paramref name="delay"/> ms, and every <paramref name="delay"/> ms if it repeats.</summary>
     public ScheduledTask AddDelayed(ActionWrapper action, int delay, bool repeat)
     {

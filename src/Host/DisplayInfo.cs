@@ -21,8 +21,6 @@ internal static partial class DisplayInfo
 
     internal static double ElapsedMilliseconds => ElapsedTime;
 
-    internal static double FrameTime => ElapsedTime;
-
     internal static IFormatProvider Culture = CultureInfo.CurrentCulture;
 
     internal static ScreenWindow Window;

@@ -29,5 +29,4 @@ internal static class InputState
     internal static bool abfe => MouseInWindow;
     internal static bool abfg => WindowFocused;
 
-    internal static bool ControlPressed => (Control.ModifierKeys & System.Windows.Forms.Keys.Control) != 0;
 }

@@ -10,10 +10,6 @@ internal class GameComponent : IDisposable
     {
     }
 
-    public virtual void Unload()
-    {
-    }
-
     /// <summary>Drops what the component shows.</summary>
     public virtual void Reset()
     {
