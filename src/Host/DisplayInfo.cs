@@ -77,6 +77,7 @@ internal static partial class DisplayInfo
         }
 
         GameContext2.QuitThreads = true;
+        ApiConstants.Exiting.Value = true;
         Screen?.Dispose();
         Settings.Dispose();
     }
