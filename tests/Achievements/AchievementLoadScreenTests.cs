@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework;
@@ -20,10 +18,7 @@ public class AchievementLoadScreenTests : IDisposable
         Directory.CreateDirectory(folder);
         using (Bitmap badge = new Bitmap(16, 16))
             badge.Save(Path.Combine(folder, key + ".png"), ImageFormat.Png);
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = FreePort.Next();
         server = new WebServer(folder, port);
         ApiConstants.ServerUrl.Value = "http://127.0.0.1:" + port;
         DisplayInfo.Scheduler = DisplayInfo.Scheduler ?? new MainThreadDispatcher(new ThreadDispatcher(new Control()));

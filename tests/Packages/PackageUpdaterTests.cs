@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using osu;
 using Xunit;
@@ -16,10 +14,7 @@ public class PackageUpdaterTests : IDisposable
 
     public PackageUpdaterTests()
     {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = FreePort.Next();
         server = new WebServer(root, port);
         File.WriteAllText(DisplayInfo.SettingsPath, "ServerUrl=http://127.0.0.1:" + port + "\n");
         setPath = BeatmapFiles.Write(Path.Combine(songs, "set", "set.txt"), 0, 5, 4, new string[0]);
