@@ -303,7 +303,8 @@ sealed class JsonSchema
         }
         // Disallowed types accumulate as a union; a missing value adds nothing.
         target.SetDisallow(target.GetDisallow() | source.Disallow.GetValueOrDefault());
-        // Like enum values, the required property list is created only when a source has one.
+        // Like enum values, the pattern list (in the slot named for required properties) is created only when a
+        // source has a pattern.
         if (source.Pattern != null)
         {
             if (target.GetRequiredProperties() == null)

@@ -1,14 +1,11 @@
-// Stand-in for the renderer's GL window: a plain WinForms form. No GL context is made and nothing is
-// rasterised; the flags are only kept.
+// Stand-in for the renderer's GL window: a plain WinForms form. No GL context is made, so the flags have no
+// effect.
 using System.Windows.Forms;
 using OpenTK.Graphics;
 
 public class GameWindowBase : Form
 {
-    protected readonly GraphicsContextFlags ContextFlags;
-
     public GameWindowBase(GraphicsContextFlags flags)
     {
-        ContextFlags = flags;
     }
 }

@@ -30,9 +30,6 @@ internal static class GameClock
     /// <summary>UI sound files: &lt;name&gt;.wav in this folder.</summary>
     internal static string SampleFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Samples");
 
-    /// <summary>A missing sample file plays as this much silence: 100 ms at 44.1 kHz, 16-bit stereo.</summary>
-    private const int SilenceLength = 44100 / 10 * 4;
-
     private static readonly Dictionary<string, int> samples = new Dictionary<string, int>();
 
     private static long lastMemory;
@@ -49,9 +46,11 @@ internal static class GameClock
         LastAllocation = Math.Max(0, memory - lastMemory);
         lastMemory = memory;
 
-        long position = rkr == null ? -1 : Bass.BASS_ChannelGetPosition(rkr.zee());
+        // The track may be stopped or freed from a worker thread meanwhile: one read of it serves the frame.
+        AudioTrack track = rkr;
+        long position = track == null ? -1 : Bass.BASS_ChannelGetPosition(track.zee());
         if (position >= 0)
-            CurrentTime = (int)(Bass.BASS_ChannelBytes2Seconds(rkr.zee(), position) * 1000);
+            CurrentTime = (int)(Bass.BASS_ChannelBytes2Seconds(track.zee(), position) * 1000);
 
         int beat = (int)Math.Floor((CurrentTime - BeatOffset) / BeatLength);
         NewBeat = beat != lastBeat;
@@ -64,18 +63,18 @@ internal static class GameClock
     internal static bool rol() => Kiai;
 
     /// <summary>
-    /// Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> (0..1). Every caller passes null and
-    /// false for the first and last arguments, which have no effect here.
+    /// Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> (0..1); a missing sound file plays
+    /// nothing. Every caller passes null and false for the first and last arguments, which have no effect here.
     /// </summary>
     internal static void PlaySound(int? index, string name, float volume, bool loop)
     {
         if (!samples.TryGetValue(name, out int sample))
         {
             sample = Bass.BASS_SampleLoad(Path.Combine(SampleFolder, name + ".wav"), 0, 0, 8, BASSFlag.BASS_DEFAULT);
-            if (sample == 0)
-                sample = Bass.BASS_SampleCreate(SilenceLength, 44100, 2, 8, BASSFlag.BASS_DEFAULT);
             samples[name] = sample;
         }
+        if (sample == 0)
+            return;
         int channel = Bass.BASS_SampleGetChannel(sample, false);
         Bass.BASS_ChannelSetAttribute(channel, BASSAttribute.BASS_ATTRIB_VOL, volume);
         Bass.BASS_ChannelPlay(channel, false);
@@ -89,16 +88,18 @@ internal static class GameClock
     /// <summary>Stops the current track; the clock stands still at its position.</summary>
     internal static void Stop()
     {
-        if (rkr != null)
-            Bass.BASS_ChannelStop(rkr.zee());
+        AudioTrack track = rkr;
+        if (track != null)
+            Bass.BASS_ChannelStop(track.zee());
     }
 
     /// <summary>Frees the current track and sets the clock back to 0.</summary>
     internal static void Reset()
     {
-        if (rkr != null)
-            Bass.BASS_StreamFree(rkr.zee());
+        AudioTrack track = rkr;
         rkr = null;
+        if (track != null)
+            Bass.BASS_StreamFree(track.zee());
         CurrentTime = 0;
         lastBeat = 0;
         NewBeat = false;

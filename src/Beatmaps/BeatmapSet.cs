@@ -38,7 +38,8 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
 
     internal string Checksum => BeatmapChecksum;
 
-    internal string GetFilePath() => Filename;
+    /// <summary>The set's package file, beside its beatmap file.</summary>
+    internal string GetFilePath() => Filename + ".pkg";
 
     internal PlayModes GetPlayMode() => PlayMode;
 

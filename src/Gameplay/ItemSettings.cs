@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using osu_common;
 
 /// <summary>
@@ -17,6 +18,6 @@ internal partial class ItemSettings
         ActiveMods = mods;
         HitObjects = beatmap.GetData().GetHitObjects();
         MaxCombo = HitObjects.Count;
-        TotalLength = HitObjects.Count == 0 ? 0 : HitObjects[HitObjects.Count - 1].EndTime - HitObjects[0].StartTime;
+        TotalLength = HitObjects.Count == 0 ? 0 : HitObjects.Max(h => h.EndTime) - HitObjects[0].StartTime;
     }
 }

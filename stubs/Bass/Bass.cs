@@ -75,19 +75,6 @@ namespace Un4seen.Bass
             return Ok(Add(h => new Sample { Data = pcm, Freq = freq, Chans = chans, Flags = format }));
         }
 
-        /// <summary>A sample of <paramref name="length"/> bytes of silence.</summary>
-        public static int BASS_SampleCreate(int length, int freq, int chans, int max, BASSFlag flags)
-        {
-            if (length < 0 || freq <= 0 || chans <= 0)
-                return Fail(BASSError.BASS_ERROR_ILLPARAM, 0);
-            BASSFlag format = flags & (BASSFlag.BASS_SAMPLE_8BITS | BASSFlag.BASS_SAMPLE_FLOAT);
-            byte[] data = new byte[length];
-            if (format == BASSFlag.BASS_SAMPLE_8BITS)
-                for (int i = 0; i < length; i++)
-                    data[i] = 128;
-            return Ok(Add(h => new Sample { Data = data, Freq = freq, Chans = chans, Flags = format }));
-        }
-
         /// <summary>A new channel playing the sample; it is freed when it ends or is stopped.</summary>
         public static int BASS_SampleGetChannel(int handle, bool onlynew)
         {

@@ -79,11 +79,11 @@ public class PackageUpdaterTests : IDisposable
         string folder = Path.GetDirectoryName(setPath);
         Assert.Equal(taiko, File.ReadAllBytes(Path.Combine(folder, "taiko.txt")));
         Assert.Equal(audio, File.ReadAllBytes(Path.Combine(folder, "audio.mp3")));
-        byte[] package = File.ReadAllBytes(setPath);
+        byte[] package = File.ReadAllBytes(setPath + ".pkg");
         Assert.Equal(64 + taiko.Length + 3, package.Length);
         Assert.Equal(archive, new ArraySegment<byte>(package, 0, 64));
         Assert.Equal(taiko, new ArraySegment<byte>(package, 64, taiko.Length));
-        Assert.Contains(Path.GetFullPath(setPath), AppState.PendingImports);
+        Assert.Contains(Path.GetFullPath(setPath + ".pkg"), AppState.PendingImports);
     }
 
     [Fact]
@@ -96,6 +96,6 @@ public class PackageUpdaterTests : IDisposable
 
         Assert.Contains(DebugConsole.Notifications.SpriteList, s => s is TextSprite t && t.GetText() == StringTable.Get(-1423588167));
         Assert.Equal(new[] { setPath }, Directory.GetFiles(Path.GetDirectoryName(setPath)));
-        Assert.DoesNotContain(Path.GetFullPath(setPath), AppState.PendingImports);
+        Assert.Empty(AppState.PendingImports);
     }
 }
