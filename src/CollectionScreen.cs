@@ -171,7 +171,7 @@ internal sealed class CollectionScreen : GameScreen
         string searchText = searchInput.GetText();
 
         List<BeatmapSet> matches;
-        if ((string)collectionDropdown.SelectedValue != StringTable.Get(-1423636196))
+        if (collectionDropdown.SelectedValue != (object)StringTable.Get(-1423636196))
             matches = AppState.Beatmaps.FindAll(b => CollectionManager.GetCollections()[collectionDropdown.SelectedText].Contains(b.BeatmapChecksum));
         else
             matches = new List<BeatmapSet>(AppState.Beatmaps);

@@ -118,7 +118,6 @@ internal class Sprite : Drawable2
     internal void OnClick(EventHandler handler) => AddClickHandler(handler);
     internal void itl(EventHandler handler) => AddClickHandler(handler);
     internal void AddHoverHandler(EventHandler handler) => Add(ref hover, handler);
-    internal void OnHover(EventHandler handler) => AddHoverHandler(handler);
     internal void adyg(EventHandler handler) => AddHoverHandler(handler);
     internal void OnHoverLost(EventHandler handler) => Add(ref hoverLost, handler);
     internal void adyi(EventHandler handler) => OnHoverLost(handler);

@@ -44,7 +44,6 @@ internal class SpriteContainer : IDisposable
     }
 
     internal List<Drawable2> mes => SpriteList;
-    internal List<Drawable2> Sprites => SpriteList;
     internal float mdx { get => Alpha; set => Alpha = value; }
     internal bool meo { get => HandleInput; set => HandleInput = value; }
     internal bool mfg => IsDisposed;

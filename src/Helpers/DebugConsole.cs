@@ -34,5 +34,4 @@ internal static partial class DebugConsole
 
     internal static void zcw(string text) => ShowNotification(text, Color.White, 3000);
 
-    internal static void zcw(string text, Color colour, int duration, ActionWrapper action) => ShowNotification(text, colour, duration, action);
 }

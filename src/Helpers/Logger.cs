@@ -17,20 +17,16 @@ internal enum LogLevel
 }
 
 /// <summary>
-/// Writes lines to the log of one target: Logs/&lt;target&gt;.log beside the program, and keeps the latest lines
-/// in memory.
+/// Writes lines to the log of one target: Logs/&lt;target&gt;.log beside the program.
 /// </summary>
 internal sealed class Logger
 {
-    private const int Kept = 200;
-
     internal static readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
 
     private static readonly Dictionary<LogTarget, Logger> shared = new Dictionary<LogTarget, Logger>();
 
     private readonly LogTarget target;
     private readonly bool toFile;
-    internal readonly List<string> Lines = new List<string>();
 
     private Logger(LogTarget target, bool toFile)
     {
@@ -44,13 +40,10 @@ internal sealed class Logger
     internal void Log(string text, LogLevel level)
     {
         string line = DateTime.Now.ToString("HH:mm:ss") + (level == LogLevel.Important ? " ! " : "   ") + text;
-        lock (Lines)
+        if (!toFile)
+            return;
+        lock (shared)
         {
-            Lines.Add(line);
-            if (Lines.Count > Kept)
-                Lines.RemoveAt(0);
-            if (!toFile)
-                return;
             try
             {
                 Directory.CreateDirectory(Folder);

@@ -107,6 +107,8 @@ internal static partial class DisplayInfo
 
         Screen?.OnExiting();
         Screen?.Dispose();
+        if (mode != CurrentMode)
+            previousMode = CurrentMode;
         CurrentMode = mode;
         Screen = CreateScreen(mode, new ScreenContext());
     }

@@ -7,11 +7,9 @@ using System.Threading;
 /// </summary>
 internal sealed class ManagedThread
 {
-    internal readonly Thread Thread;
-
     internal ManagedThread(ActionWrapper action)
     {
-        Thread = new Thread(() =>
+        new Thread(() =>
         {
             try
             {
@@ -21,7 +19,6 @@ internal sealed class ManagedThread
             {
                 Logger.Log(e.ToString(), LogTarget.Runtime, LogLevel.Important);
             }
-        }) { IsBackground = true };
-        Thread.Start();
+        }) { IsBackground = true }.Start();
     }
 }

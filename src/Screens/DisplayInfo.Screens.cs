@@ -32,14 +32,12 @@ internal static partial class DisplayInfo
     /// <summary>The figures of the frame loop.</summary>
     internal static FrameProfiler Profiler;
 
-    internal static PerformanceMeter Meter;
     internal static DebugOverlay DebugOutput;
 
 
     private static double tickTime;
     private static double frameStart;
     private static ScreenBase shownScreen;
-    private static OsuModes shownMode;
     private static OsuModes previousMode;
     private static EventHandler userInterfaceReady;
     private static readonly SpriteContainer transitionCover = new SpriteContainer(true);
@@ -82,7 +80,7 @@ internal static partial class DisplayInfo
         Profiler = new FrameProfiler();
         Components.Add(new SnowfallOverlay());
         Components.ForEach(c => c.Load());
-        Overlays.Add(Meter = new PerformanceMeter(Profiler));
+        Overlays.Add(new PerformanceMeter(Profiler));
         Overlays.Add(DebugOutput = new DebugOverlay());
     }
 
@@ -105,9 +103,6 @@ internal static partial class DisplayInfo
         if (Screen != shownScreen)
         {
             shownScreen = Screen;
-            if (CurrentMode != shownMode)
-                previousMode = shownMode;
-            shownMode = CurrentMode;
             TransitionProgress = Transition == TransitionMode.Instant ? 1 : 0;
             Transition = TransitionMode.None;
             userInterfaceReady?.Invoke(Screen, EventArgs.Empty);
