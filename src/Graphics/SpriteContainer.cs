@@ -96,7 +96,6 @@ internal class SpriteContainer : IDisposable
 
     internal void mgi() => Clear(true);
 
-    /// <summary>Puts the content back in depth order after depths were changed.</summary>
     /// <summary>Drops the hover, so no sprite of it is hovered until the cursor moves over one again.</summary>
     internal void ClearInput()
     {

@@ -75,8 +75,7 @@ internal static partial class DisplayInfo
     /// <summary>Makes what runs from the start beside and over the screens.</summary>
     private static void StartFramework()
     {
-        if (Settings != null)
-            ApiConstants.KeepIn(Settings);
+        ApiConstants.KeepIn(Settings);
         Profiler = new FrameProfiler();
         Components.Add(new SnowfallOverlay());
         Components.ForEach(c => c.Load());
