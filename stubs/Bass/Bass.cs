@@ -266,9 +266,10 @@ namespace Un4seen.Bass
                 Buffer.BlockCopy(bytes, (int)Math.Min(offset, bytes.Length), part, 0, part.Length);
                 bytes = part;
             }
-            if (!Wave.TryRead(bytes, out pcm, out freq, out chans, out format))
-                return Fail(BASSError.BASS_ERROR_FILEFORM, false);
-            return true;
+            if (Wave.TryRead(bytes, out pcm, out freq, out chans, out format))
+                return true;
+            format = BASSFlag.BASS_SAMPLE_FLOAT;
+            return Compressed.TryRead(bytes, out pcm, out freq, out chans) || Fail(BASSError.BASS_ERROR_FILEFORM, false);
         }
 
         private static int Add(Func<int, object> make)

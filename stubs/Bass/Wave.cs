@@ -1,5 +1,5 @@
 // Stand-in for the native audio library's file decoder (inside bass.dll): it reads RIFF WAVE files of 8- or
-// 16-bit PCM or 32-bit float samples. Other formats are not decoded.
+// 16-bit PCM or 32-bit float samples (MP3 and Ogg Vorbis: Compressed.cs).
 using System;
 using System.Text;
 
