@@ -12,7 +12,7 @@ public class WebTests : IDisposable
     public WebTests()
     {
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "manifest.txt"), "a.osu:1:2\n0");
+        File.WriteAllText(Path.Combine(folder, "manifest.txt"), "a.txt:1:2\n0");
         int port = FreePort.Next();
         server = new WebServer(folder, port);
         ApiConstants.ServerUrl.Value = "http://127.0.0.1:" + port;
@@ -31,7 +31,7 @@ public class WebTests : IDisposable
         HttpRequest request = new HttpRequest(ApiConstants.ServerUrl + "/manifest.txt", new object[0]);
         request.AddFinishedHandler((sender, e) => body = e == null ? sender.GetString() : null);
         request.Start();
-        Assert.Equal("a.osu:1:2\n0", body);
+        Assert.Equal("a.txt:1:2\n0", body);
     }
 
     [Fact]
@@ -46,7 +46,7 @@ public class WebTests : IDisposable
         Assert.True(finished.Wait(5000));
         Assert.Null(error);
         Assert.True(download.IsCompleted());
-        Assert.Equal("a.osu:1:2\n0", File.ReadAllText(path));
+        Assert.Equal("a.txt:1:2\n0", File.ReadAllText(path));
     }
 
     [Fact]
