@@ -8,6 +8,10 @@ using Microsoft.Xna.Framework.Input;
 using osu_common;
 using osu_common.Helpers;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
+using aic = ChatLine;
+using aqk = OnlineUser;
+using bao = ScheduledTask;
+using lm = MessageParse;
 
 /// <summary>
 /// Chat overlay shared through static state. The constructor builds the sprites and wires the
@@ -990,6 +994,8 @@ internal sealed class ChatOverlay : cak
     internal static void Refresh()
     {
     }
+
+    internal static void Reset() => Refresh();
 
     public void DrawChat()
     {

@@ -84,6 +84,10 @@ internal static class GameClock
 
     /// <summary>Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> percent; there are no skins, so the source has no effect.</summary>
     internal static void PlaySample(string name, int volume, TextureKind source) => PlaySound(null, name, volume / 100f, false);
+    internal static void rnp(string name, int volume, TextureKind source) => PlaySample(name, volume, source);
+
+    /// <summary>A track is loaded.</summary>
+    internal static bool rmn() => rkr != null;
 
     /// <summary>Stops the current track; the clock stands still at its position.</summary>
     internal static void Stop()

@@ -6,7 +6,15 @@ public class MessageParse
     public MessageParse(string input)
     {
         Output = input;
+        Input = input;
     }
+
+    /// <summary>The text as it was before formatting.</summary>
+    public string Input { get; }
+
+    internal string gzc => Output;
+    internal string gzd => Input;
+    internal List<TaggedPair> gzb => FeedBackPair;
 
     public string Output { get; set; }
 

@@ -13,4 +13,7 @@ public class TaggedPair
     public int Position { get; set; }
 
     public int Length { get; }
+
+    internal string rer => Text;
+    internal int res => Position;
 }

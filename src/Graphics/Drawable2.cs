@@ -23,6 +23,9 @@ internal abstract class Drawable2 : IDisposable
     internal Vector2 OriginPosition;
 
     internal float Scale = 1;
+
+    /// <summary>Stretches the size on each axis, beside <see cref="Scale"/>.</summary>
+    internal Vector2 VectorScale = new Vector2(1, 1);
     internal float Alpha = 1;
     internal float Rotation;
     internal float Depth;
@@ -53,7 +56,9 @@ internal abstract class Drawable2 : IDisposable
     }
 
     internal ref Vector2 isz => ref Position;
+    internal ref Vector2 isp => ref InitialPosition;
     internal ref Vector2 adxe => ref OriginPosition;
+    internal Vector2 itb { get => VectorScale; set => VectorScale = value; }
     internal float isx { get => Scale; set => Scale = value; }
     internal float isy { get => Alpha; set => Alpha = value; }
     internal float isw { get => Rotation; set => Rotation = value; }
@@ -125,6 +130,11 @@ internal abstract class Drawable2 : IDisposable
     internal void iua(int duration, EasingType easing, int delay) => FadeOut(duration, easing, delay);
     internal void iui(float alpha, int duration, EasingType easing) => FadeTo(alpha, duration, easing);
     internal void iue(float x, int duration, EasingType easing) => MoveToX(x, duration, easing);
+    internal void iuf(float y, int duration, EasingType easing) => MoveToY(y, duration, easing);
+    internal void adyk(Color colour, int duration, bool fromWhite, EasingType easing) => FadeColour(colour, duration, fromWhite, easing);
+
+    /// <summary>Shows it fully at once and fades it out over <paramref name="duration"/>.</summary>
+    internal void iub(int duration) => TransformFloat(AnimationType.Fade, 1, 0, duration, EasingType.None);
     internal void iud(Vector2 position, int duration, EasingType easing) => MoveTo(position, duration, easing);
 
     /// <summary>
@@ -201,12 +211,15 @@ internal abstract class Drawable2 : IDisposable
     /// <summary>The area it covers in screen pixels (rotation left aside).</summary>
     internal RectangleF GetScreenRectangle()
     {
-        Vector2 size = GetSize();
+        Vector2 size = GetSize() * VectorScale;
         Vector2 origin = OriginPosition;
         switch (Origin)
         {
             case Origins.TopCentre:
                 origin += new Vector2(size.X / 2, 0);
+                break;
+            case Origins.TopRight:
+                origin += new Vector2(size.X, 0);
                 break;
             case Origins.Centre:
                 origin += size / 2;

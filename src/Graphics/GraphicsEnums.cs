@@ -5,6 +5,7 @@ namespace osu.Graphics.Sprites
     {
         TopLeft,
         TopCentre,
+        TopRight,
         Centre,
         BottomLeft,
         BottomRight
@@ -21,7 +22,9 @@ internal enum Anchor
     TopRight,
     BottomRight,
     Centre,
-    Debug
+    Debug,
+    Screen,
+    ScreenScaled
 }
 
 /// <summary>How a sprite's texture is sampled; the renderer stand-in keeps it only.</summary>
@@ -36,7 +39,9 @@ internal enum AnchorMode
 {
     Normal,
     Bold,
-    Large
+    Large,
+    Left,
+    Right
 }
 
 /// <summary>How the lines of a text sprite are placed inside its bounds.</summary>
@@ -44,7 +49,8 @@ internal enum ListAlignment
 {
     Left,
     TopLeft,
-    Centre
+    Centre,
+    Right
 }
 
 /// <summary>What a transformation changes on its sprite.</summary>
@@ -68,7 +74,9 @@ internal enum EasingType
     OutQuad,
     OutCirc,
     OutElastic,
-    Gravity
+    Gravity,
+    OutCubic,
+    InCubic
 }
 
 /// <summary>The glyphs of the icon font.</summary>
@@ -90,7 +98,8 @@ internal enum TextureKind
     GameAndSkin,
     osz,
     oszNewstyle,
-    External
+    External,
+    Emoji
 }
 
 /// <summary>Whether a sprite was drawn by its last update.</summary>

@@ -10,12 +10,12 @@ using Rectangle = Microsoft.Xna.Framework.Rectangle;
 /// A window onto content taller than it: the content is clipped to the area and moved by the scroll position,
 /// which the mouse wheel changes while the cursor is over the area.
 /// </summary>
-internal class ScrollContainer : IDisposable
+internal partial class ScrollContainer : IDisposable
 {
     /// <summary>Units scrolled per wheel notch.</summary>
     private const float WheelStep = 40;
 
-    private readonly Rectangle area;
+    private Rectangle area;
     private readonly List<SpriteContainer> content = new List<SpriteContainer>();
     private readonly SpriteContainer scrollbarContainer = new SpriteContainer(true);
     private readonly Sprite scrollbar;
@@ -45,12 +45,12 @@ internal class ScrollContainer : IDisposable
         ScrollTo(new Vector2(0, target), 0);
     }
 
-    private float MaxScroll => Math.Max(0, ContentDimensions.Y - area.Height);
+    private float MaxScroll => Math.Max(MinScroll, ContentDimensions.Y - area.Height);
 
     /// <summary>Scrolls to <paramref name="position"/> (kept within the content); over <paramref name="duration"/> ms, or at once for 0.</summary>
     internal void ScrollTo(Vector2 position, float duration)
     {
-        target = Math.Max(0, Math.Min(MaxScroll, position.Y));
+        target = Math.Max(MinScroll, Math.Min(MaxScroll, position.Y));
         if (duration <= 0)
             ScrollPosition.Y = target;
     }
@@ -77,18 +77,32 @@ internal class ScrollContainer : IDisposable
     /// <summary>Takes the wheel, eases towards the target and places the content.</summary>
     internal void OnUpdate()
     {
-        if (focused && MouseInside && InputState.WheelDelta != 0 && InputManager.TryTakeWheel(priority))
+        // A position set from outside since the last update is where it stays.
+        if (ScrollPosition.Y != placed)
+            target = ScrollPosition.Y;
+        bool inside = MouseInside;
+        if (inside != hovered)
+        {
+            hovered = inside;
+            hoverChanged?.Invoke();
+        }
+        if (focused && inside && InputState.WheelDelta != 0 && InputManager.TryTakeWheel(priority))
+        {
             ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep), 1);
+            LastScrollTime = DisplayInfo.Time;
+            scrolled?.Invoke();
+        }
 
         ScrollPosition.Y += (target - ScrollPosition.Y) * (float)Math.Min(1, DisplayInfo.ElapsedTime / 100);
         if (Math.Abs(target - ScrollPosition.Y) < 0.5f)
             ScrollPosition.Y = target;
+        placed = ScrollPosition.Y;
 
         float ratio = DisplayInfo.Area.GetRatio();
         RectangleF clip = new RectangleF(area.X * ratio, area.Y * ratio, area.Width * ratio, area.Height * ratio);
         foreach (SpriteContainer container in content)
         {
-            container.Offset = new Vector2(area.X, area.Y) - ScrollPosition;
+            container.Offset = new Vector2(area.X, area.Y) - ScrollPosition * container.ContentScale;
             container.ClipRectangle = clip;
             container.Masking = true;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using osu.Graphics.Sprites;
@@ -76,6 +77,13 @@ internal class Sprite : Drawable2
     internal bool ist { get => HandleClicks; set => HandleClicks = value; }
     internal bool adwk { get => Additive; set => Additive = value; }
     internal Transformation adwy { get => HoverEffect; set => HoverEffect = value; }
+    internal string adxi { get => HoverText; set => HoverText = value; }
+
+    /// <summary>The area it covers on the screen now, in pixels.</summary>
+    internal RectangleF adxg => GetScreenRectangle();
+
+    /// <summary>Drawn by a container now.</summary>
+    internal bool ita => Container != null && IsVisible;
 
     /// <summary>Texture width and height in pixels (0 with no texture).</summary>
     internal float Width => GetSize().X;

@@ -35,6 +35,15 @@ internal class SpriteContainer : IDisposable
     internal bool IsDisposed;
     internal Sprite HoveredSprite;
 
+    /// <summary>Scales the content beside the window's scale.</summary>
+    internal float ContentScale = 1;
+
+    /// <summary>Held while the chat's sprites start their slide.</summary>
+    internal static readonly object mdu = new object();
+
+    /// <summary>Set by the chat on the online-users list; nothing here reads it.</summary>
+    internal bool mec = true;
+
     private float scale = -1;
     private int updatedFrame = -1;
 
@@ -48,9 +57,11 @@ internal class SpriteContainer : IDisposable
     internal bool meo { get => HandleInput; set => HandleInput = value; }
     internal bool mfg => IsDisposed;
     internal Sprite mep => HoveredSprite;
+    internal bool mfl { get => Masking; set => Masking = value; }
+    internal float mef { get => ContentScale; set => ContentScale = value; }
 
     /// <summary>Pixels per unit for its content; by default the window's.</summary>
-    internal float GetScale() => scale > 0 ? scale : DisplayInfo.Area.GetRatio();
+    internal float GetScale() => (scale > 0 ? scale : DisplayInfo.Area.GetRatio()) * ContentScale;
 
     internal void SetScale(float value, object unused) => scale = value;
 
@@ -83,6 +94,15 @@ internal class SpriteContainer : IDisposable
 
     internal void mgf(Drawable2 drawable) => Remove(drawable);
 
+    internal void mgg<T>(IEnumerable<T> drawables) where T : Drawable2
+    {
+        foreach (T drawable in drawables.ToArray())
+            Remove(drawable);
+    }
+
+    /// <summary>The sprites whose tag is <paramref name="tag"/>.</summary>
+    internal List<Sprite> mgd(string tag) => SpriteList.OfType<Sprite>().Where(s => Equals(s.Tag, tag)).ToList();
+
     /// <summary>Removes everything; with <paramref name="dispose"/> the drawables are disposed too.</summary>
     internal void Clear(bool dispose)
     {
@@ -94,7 +114,6 @@ internal class SpriteContainer : IDisposable
         }
     }
 
-    internal void mgi() => Clear(true);
 
     /// <summary>Drops the hover, so no sprite of it is hovered until the cursor moves over one again.</summary>
     internal void ClearInput()
@@ -156,6 +175,8 @@ internal class SpriteContainer : IDisposable
 
         InputManager.ContainerDrawn(this);
     }
+
+    internal void mgi() => Draw();
 
     /// <summary>Draws the containers that <paramref name="owner"/>'s own class keeps in its fields.</summary>
     internal static void DrawHeld(object owner)

@@ -158,6 +158,14 @@ internal class TextSprite : Sprite
 
     internal Vector2 yud() => MeasureText();
 
+    /// <summary>The size of <paramref name="length"/> characters of the text from <paramref name="start"/>, in texture pixels.</summary>
+    internal Vector2 yud(int start, int length)
+    {
+        TextSprite part = new TextSprite((text ?? string.Empty).Substring(start, length), textSize, Vector2.Zero, 0, false, Color.White) { FixedWidth = FixedWidth };
+        part.SetBold(bold);
+        return part.MeasureText();
+    }
+
     internal override Vector2 GetSize() => MeasureText();
 
     public override bool Draw()

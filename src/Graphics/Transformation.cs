@@ -55,6 +55,8 @@ internal sealed class Transformation
     internal AnimationType vqh => Type;
 
     internal Color vpw => StartColour;
+    internal EasingType vqi { get => Easing; set => Easing = value; }
+    internal bool vqk { get => Loop; set => Loop = value; }
 
     internal int Duration => EndTime - StartTime;
 
@@ -96,6 +98,10 @@ internal sealed class Transformation
             case EasingType.Out:
             case EasingType.OutQuad:
                 return t * (2 - t);
+            case EasingType.InCubic:
+                return t * t * t;
+            case EasingType.OutCubic:
+                return 1 - (1 - t) * (1 - t) * (1 - t);
             case EasingType.OutCirc:
                 return (float)Math.Sqrt(1 - (t - 1) * (t - 1));
             case EasingType.OutElastic:

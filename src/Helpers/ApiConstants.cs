@@ -23,6 +23,7 @@ internal static partial class ApiConstants
         Keep(settings, ServerUrl);
         Keep(settings, Credentials.UserName);
         Keep(settings, Credentials.Password);
+        KeepChat(settings);
     }
 
     private static void Keep<T>(SettingsFile settings, Bindable<T> setting)

@@ -3,7 +3,16 @@ using System.Collections.Generic;
 internal enum EventKind
 {
     ReportSubmit,
-    ReportRetract
+    ReportRetract,
+    UserStatsRequest,
+    ReceiveUpdates,
+    FriendAdd,
+    FriendRemove,
+    SetAwayMessage,
+    MatchInvite,
+    SendPrivateMessage,
+    SendPublicMessage,
+    UserPresence
 }
 
 /// <summary>

@@ -1,16 +1,83 @@
-using Microsoft.Xna.Framework.Graphics;
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
 
-/// <summary>A line shown in a channel: its text, who it is from (empty for notices) and its colour.</summary>
-internal sealed class NotificationMessage
+/// <summary>
+/// A line shown in a channel: its first column (the time and sender, or a whole notice), its text, colour and
+/// sender, the text as TextMarkup formatted it, and the sprites that lay it out, made when first asked for.
+/// </summary>
+internal sealed class NotificationMessage : ICloneable
 {
+    internal readonly string Name;
     internal readonly string Text;
-    internal readonly string Sender;
     internal readonly Color Colour;
+    internal readonly OnlineUser Sender;
+    internal MessageParse Parsed;
+    private ChatLine line;
 
-    internal NotificationMessage(string text, string sender, Color colour)
+    internal NotificationMessage(string name, string text, Color colour)
+        : this(null, name, text, colour)
     {
-        Text = text;
+    }
+
+    internal NotificationMessage(OnlineUser sender, string name, string text, Color colour)
+    {
         Sender = sender;
+        Name = name;
+        Text = text;
         Colour = colour;
     }
+
+    internal string ablt => Name;
+    internal string abls => Text;
+    internal Color ablr => Colour;
+    internal OnlineUser ablv => Sender;
+    internal MessageParse ablw { get => Parsed; set => Parsed = value; }
+
+    internal bool abmc() => line != null;
+    internal ChatLine abma() => line ?? (line = new ChatLine(this));
+    internal void abmb(ChatLine value) => line = value;
+
+    /// <summary>A copy without the laid-out line.</summary>
+    public object Clone()
+    {
+        NotificationMessage copy = (NotificationMessage)MemberwiseClone();
+        copy.line = null;
+        return copy;
+    }
+}
+
+/// <summary>A message laid out in the chat: the first column, then the text wrapped beside it.</summary>
+internal sealed class ChatLine
+{
+    private const float TextSize = 10;
+
+    internal readonly List<Sprite> Sprites = new List<Sprite>();
+    private readonly float height;
+    private Vector2 position;
+
+    internal ChatLine(NotificationMessage message)
+    {
+        TextSprite name = new TextSprite(message.Name, TextSize, Vector2.Zero, 0.97f, true, message.Colour);
+        float indent = string.IsNullOrEmpty(message.Name) ? 0 : name.MeasureText().X / Drawable2.TextureDensity + 3;
+        TextSprite text = new TextSprite(message.Text, TextSize, new Vector2(indent, 0), new Vector2(DisplayInfo.Area.GetWidth() - 10 - indent, 0), 0.97f, true, message.Colour);
+        Sprites.Add(name);
+        Sprites.Add(text);
+        height = Math.Max(name.MeasureText().Y, text.MeasureText().Y) / Drawable2.TextureDensity;
+    }
+
+    internal List<Sprite> ojt => Sprites;
+    internal Vector2 ojy() => position;
+    internal float ojx() => height;
+
+    /// <summary>Moves the line, with its sprites, to <paramref name="value"/>.</summary>
+    internal void ojz(Vector2 value)
+    {
+        foreach (Sprite sprite in Sprites)
+            sprite.Position += value - position;
+        position = value;
+    }
+
+    internal void okb() => Sprites.ForEach(s => s.Dispose());
 }

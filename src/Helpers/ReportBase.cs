@@ -1,17 +1,24 @@
-/// <summary>A chat channel as the server tells of it: its name.</summary>
+/// <summary>A chat channel as the server tells of it: its name, topic and how many users are in it.</summary>
 internal class ReportBase
 {
     internal string Name;
+    internal string Topic;
+    internal int UserCount;
 
     internal ReportBase()
     {
     }
 
-    /// <summary>Reads a channel from a server packet.</summary>
+    /// <summary>Reads a channel from a server packet: name, topic, then the user count as a 16-bit number.</summary>
     internal ReportBase(BinaryReaderBase reader)
     {
         Name = reader.ReadString();
+        Topic = reader.ReadString();
+        UserCount = reader.ReadInt16();
     }
 
     internal string afyd { get => Name; set => Name = value; }
+    internal string afye { get => Topic; set => Topic = value; }
+    internal int __n2828b1f56297dee1c53f7963() => UserCount;
+    internal void __n2227402de0208a9a08f046aa(int count) => UserCount = count;
 }

@@ -26,6 +26,7 @@ public class DispatcherBase
     }
 
     public bool Add(ActionWrapper action, bool force = false) => Dispatch(action, force);
+    public bool __n222049c17986d266081a54f7(ActionWrapper action, bool force) => Dispatch(action, force);
 
     /// <summary>Runs the action after <paramref name="delay"/> ms, and every <paramref name="delay"/> ms if it repeats.</summary>
     public ScheduledTask AddDelayed(ActionWrapper action, int delay, bool repeat)
@@ -49,6 +50,7 @@ public class DispatcherBase
         List<ScheduledTask> due = new List<ScheduledTask>();
         lock (tasks)
         {
+            tasks.RemoveAll(t => t.Cancelled);
             foreach (ScheduledTask task in tasks)
                 if (task.RunAt <= DisplayInfo.Time)
                     due.Add(task);
@@ -70,6 +72,7 @@ public sealed class ScheduledTask
     internal readonly ActionWrapper Action;
     internal readonly int Interval;
     internal int RunAt;
+    internal bool Cancelled;
 
     internal ScheduledTask(ActionWrapper action, int runAt, int interval)
     {
@@ -77,4 +80,8 @@ public sealed class ScheduledTask
         RunAt = runAt;
         Interval = interval;
     }
+
+    /// <summary>Keeps it from running (again).</summary>
+    internal void Cancel() => Cancelled = true;
+    internal void vai() => Cancel();
 }

@@ -31,8 +31,11 @@ internal class ScreenBase : IDisposable
 
     public void Dispose()
     {
-        Dispose(true);
+        __n3a649ed879dfcad4080fad15(true);
     }
+
+    /// <summary>Dispose(bool) under its hashed name, overridden by some screens: a one-line alias.</summary>
+    protected virtual void __n3a649ed879dfcad4080fad15(bool disposing) => Dispose(disposing);
 
     protected virtual void Dispose(bool disposing)
     {

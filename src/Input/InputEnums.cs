@@ -7,6 +7,7 @@ namespace osu.Input
     {
         Highest,
         Dialog,
+        Chat,
         Default
     }
 }

@@ -14,7 +14,7 @@ using Keys = Microsoft.Xna.Framework.Input.Keys;
 /// frontmost first, until a sprite keeps the click (<see cref="Sprite.HandleClicks"/>). A button going up is
 /// offered to the OnClickUp layer. Keys go to the open dialog, else to the global keys.
 /// </summary>
-internal static class InputManager
+internal static partial class InputManager
 {
     private sealed class Registration
     {
@@ -139,6 +139,7 @@ internal static class InputManager
         {
             hooked = window;
             window.KeyDown += (sender, e) => keys.Enqueue((Keys)e.KeyCode);
+            window.KeyUp += (sender, e) => held.Remove((Keys)e.KeyCode);
             window.KeyPress += (sender, e) => typed.Enqueue(e.KeyChar);
             window.MouseWheel += (sender, e) => wheel += e.Delta / 120;
         }
@@ -152,9 +153,14 @@ internal static class InputManager
         SetMouse(new Vector2(cursor.X, cursor.Y), (buttons & MouseButtons.Left) != 0, (buttons & MouseButtons.Right) != 0,
             window.ClientRectangle.Contains(cursor), Form.ActiveForm == window);
 
+        if (typed.Count > 0 || keys.Count > 0)
+            LastInputTime = DisplayInfo.Time;
         while (typed.Count > 0)
-            SelectableItem.Type(typed.Dequeue());
+            Type(typed.Dequeue());
         while (keys.Count > 0)
-            DisplayInfo.HandleKey(keys.Dequeue());
+        {
+            Keys key = keys.Dequeue();
+            DisplayInfo.HandleKey(key, held.Add(key));
+        }
     }
 }

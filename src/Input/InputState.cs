@@ -18,6 +18,7 @@ internal static class InputState
 
     internal static Vector2 GetMousePosition() => MousePosition;
     internal static Vector2 abgb() => GetMousePosition();
+    internal static Vector2 abfx() => GetMousePosition();
     internal static ButtonState GetLeftButton() => LeftButton;
     internal static ButtonState abfi() => GetLeftButton();
     internal static ButtonState GetRightButton() => RightButton;

@@ -7,14 +7,14 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// A one-line text box. The active one (one at a time) takes the characters typed in the main window:
 /// backspace removes the last, other control characters are left out.
 /// </summary>
-internal class SelectableItem : IDisposable
+internal partial class SelectableItem : IDisposable
 {
     internal delegate void SelectionChangedHandler(SelectableItem sender, bool changed);
 
     private static SelectableItem active;
 
     internal readonly TextSprite Text;
-    internal readonly int MaxLength;
+    internal int MaxLength;
     private string text = string.Empty;
     private SelectionChangedHandler changed;
 
@@ -30,6 +30,9 @@ internal class SelectableItem : IDisposable
     }
 
     internal bool IsActive() => active == this;
+
+    /// <summary>A text box takes the typed characters now.</summary>
+    internal static bool HasActive => active != null;
 
     internal void Activate(bool value)
     {

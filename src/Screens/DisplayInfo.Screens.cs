@@ -63,12 +63,12 @@ internal static partial class DisplayInfo
         Dialogs.Add(dialog);
     }
 
-    /// <summary>A key goes to the front dialog, else to the global keys.</summary>
-    internal static void HandleKey(Keys key)
+    /// <summary>A key goes to the front dialog, else to the chat, else to the global keys; <paramref name="firstPress"/> is false for a held key's repeats.</summary>
+    internal static void HandleKey(Keys key, bool firstPress = true)
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnKeyDown(key);
-        else
+        else if (Chat == null || !ChatOverlay.HandleKey(null, key, firstPress))
             Input.HandleGlobalKey(null, key);
     }
 
@@ -81,6 +81,7 @@ internal static partial class DisplayInfo
         Components.ForEach(c => c.Load());
         Overlays.Add(new PerformanceMeter(Profiler));
         Overlays.Add(DebugOutput = new DebugOverlay());
+        StartChat();
     }
 
     /// <summary>The start of a frame, after the clock moved: ticks, input.</summary>
@@ -142,6 +143,7 @@ internal static partial class DisplayInfo
         }
 
         Components.ForEach(c => c.Update());
+        UpdateChat();
         Overlays.ForEach(o => o.__n940f0300e5adbb251b1eef87());
         Profiler?.EndSection(FrameTimeType.Update);
         Profiler?.BeginSection(FrameTimeType.Draw);
@@ -159,6 +161,7 @@ internal static partial class DisplayInfo
         }
         Components.ForEach(c => c.Draw());
         Dialogs.ForEach(d => d.DrawIfLoaded());
+        DrawChat();
         Overlays.ForEach(o => o.DrawIfEnabled());
         DebugConsole.Notifications.Draw();
         Profiler?.EndSection(FrameTimeType.Draw);

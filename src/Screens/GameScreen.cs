@@ -33,6 +33,9 @@ internal class GameScreen : IDisposable
     /// <summary>Closed and faded out: the host disposes it.</summary>
     internal bool IsClosed => IsClosing && DisplayInfo.Time >= closeTime;
 
+    /// <summary>On its way out, it no longer keeps the chat from coming up.</summary>
+    internal bool __nb74fc0d3ac7f708f52ce34dc() => IsClosing;
+
     internal void AddSprite(Drawable2 sprite) => spriteManager.Add(sprite);
 
     internal void AddClosingHandler(EventHandler handler) => closing += handler;

@@ -39,6 +39,9 @@ internal class HttpRequest
 
     internal void Start() => Perform();
 
+    /// <summary>Runs it on a thread of its own, the result left unread.</summary>
+    internal void ohq() => DisplayInfo.StartThread(Perform);
+
     protected virtual void Fetch()
     {
         using (WebClient client = new WebClient())

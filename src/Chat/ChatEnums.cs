@@ -1,0 +1,75 @@
+using System;
+
+/// <summary>How much of the chat shows: nothing, the chat, or the chat with the online users.</summary>
+internal enum ckk
+{
+    Hidden,
+    Visible,
+    Extended
+}
+
+/// <summary>Which users the online-users panel lists.</summary>
+internal enum agr
+{
+    All,
+    Friends,
+    Near,
+    Country
+}
+
+/// <summary>The order of the online-users panel; the world map shows them on a map instead.</summary>
+internal enum adz
+{
+    Name,
+    Rank,
+    Country,
+    Timezone,
+    WorldMap
+}
+
+/// <summary>Whose presence the server sends unasked.</summary>
+internal enum cqc
+{
+    None,
+    All,
+    Friends
+}
+
+/// <summary>What is left of a user who quit: the chat-only client, the game client, or nothing.</summary>
+internal enum amn
+{
+    IrcRemaining,
+    OsuRemaining,
+    Gone
+}
+
+/// <summary>Where the multiplayer session is.</summary>
+internal enum adr
+{
+    None,
+    Playing,
+    Menu,
+    Match
+}
+
+/// <summary>What a web link opened in the game points at.</summary>
+internal enum bjx
+{
+    Beatmap,
+    Set,
+    Topic,
+    Post
+}
+
+/// <summary>A user's rights, as bits; the chat colours names by them.</summary>
+[Flags]
+internal enum bjy
+{
+    Supporter = 4
+}
+
+/// <summary>The look of a short notice.</summary>
+internal enum awh
+{
+    Default
+}

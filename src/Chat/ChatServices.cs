@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using osu_common;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
+
+namespace osu.Input
+{
+    /// <summary>The actions a key is bound to.</summary>
+    internal enum Bindings
+    {
+        ToggleChat,
+        ToggleExtendedChat,
+        OsuLeft,
+        OsuRight,
+        TaikoInnerLeft,
+        TaikoInnerRight,
+        TaikoOuterLeft,
+        TaikoOuterRight,
+        FruitsDash,
+        FruitsLeft,
+        FruitsRight
+    }
+}
+
+/// <summary>The key bound to each action (the defaults; there is no key-binding setting here).</summary>
+internal static class BindingLocalizer
+{
+    private static readonly Dictionary<osu.Input.Bindings, Keys> keys = new Dictionary<osu.Input.Bindings, Keys>
+    {
+        { osu.Input.Bindings.ToggleChat, Keys.F8 },
+        { osu.Input.Bindings.ToggleExtendedChat, Keys.F9 },
+        { osu.Input.Bindings.OsuLeft, Keys.Z },
+        { osu.Input.Bindings.OsuRight, Keys.X },
+        { osu.Input.Bindings.TaikoInnerLeft, Keys.X },
+        { osu.Input.Bindings.TaikoInnerRight, Keys.C },
+        { osu.Input.Bindings.TaikoOuterLeft, Keys.Z },
+        { osu.Input.Bindings.TaikoOuterRight, Keys.V },
+        { osu.Input.Bindings.FruitsDash, Keys.LeftShift },
+        { osu.Input.Bindings.FruitsLeft, Keys.Left },
+        { osu.Input.Bindings.FruitsRight, Keys.Right }
+    };
+
+    internal static Keys GetKey(osu.Input.Bindings binding) => keys[binding];
+    internal static Keys hfm(osu.Input.Bindings binding) => GetKey(binding);
+}
+
+/// <summary>The modifier keys held now.</summary>
+internal static class aho
+{
+    internal static bool oez => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Alt) != 0;
+    internal static bool ofa => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift) != 0;
+    internal static bool oey => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) != 0;
+}
+
+/// <summary>The program's start: when it began taking links, and whether the menu was passed.</summary>
+internal static class ye
+{
+    internal static int knp;
+    internal static bool kmy;
+}
+
+/// <summary>The web server's address.</summary>
+internal static class ry
+{
+    internal static string inm => ApiConstants.ServerUrl.Value;
+}
+
+/// <summary>Watching another user play: whom, and starting or stopping it.</summary>
+internal static class aps
+{
+    internal static OnlineUser qtc;
+    internal static readonly object qte = new object();
+
+    internal static void qtx(OnlineUser user)
+    {
+        qtc = user;
+        InputManager.Spectating = true;
+    }
+
+    internal static void qtw(bool quiet)
+    {
+        qtc = null;
+        InputManager.Spectating = false;
+    }
+}
+
+/// <summary>The word filter: listed words (one a line in chat-filter.txt beside the program) are starred out.</summary>
+internal static class cnu
+{
+    private static readonly List<Regex> words = new List<Regex>();
+
+    internal static void agwh()
+    {
+        words.Clear();
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "chat-filter.txt");
+        if (File.Exists(path))
+            foreach (string word in File.ReadAllLines(path))
+                if (word.Trim().Length > 0)
+                    words.Add(new Regex(@"\b" + Regex.Escape(word.Trim()) + @"\b", RegexOptions.IgnoreCase));
+    }
+
+    internal static string agwg(string text)
+    {
+        foreach (Regex word in words)
+            text = word.Replace(text, m => new string('*', m.Length));
+        return text;
+    }
+}
+
+/// <summary>The stats of many users at once.</summary>
+internal static class cpv
+{
+    /// <summary>Asks for the stats of every online user that has none.</summary>
+    internal static void ahmf()
+    {
+        List<OnlineUser> missing;
+        lock (EventBus.Users)
+            missing = EventBus.Users.FindAll(u => u.Online && !u.HasStats && !EventBus.PendingStats.Contains(u.Id));
+        ChatOverlay.RequestStats(missing, true);
+    }
+
+    /// <summary>Stats came: the world map places the user again.</summary>
+    internal static void ahmb(bzw stats) => xf.Invalidate();
+}
+
+/// <summary>The local user's presence: what they do, told to the server.</summary>
+internal static class adi
+{
+    internal static void mlq(bool send, string action, string checksum, PlayModes mode, string version)
+    {
+        if (!send || DisplayInfo.LocalUser == null)
+            return;
+        adp presence = new adp { mpc = DisplayInfo.LocalUser.Id, Status = action + " " + version, PlayMode = mode };
+        DisplayInfo.LocalUser.UpdatePresence(presence);
+        EventBus.Send(EventKind.UserPresence, presence);
+    }
+}
+
+/// <summary>Beatmap, set, topic and post pages shown in the game; this code has none, so the fall-back runs.</summary>
+internal static class cfl
+{
+    internal static void aelz(bjx kind, int id, EventHandler found, EventHandler notFound, bool force) => notFound?.Invoke(kind, EventArgs.Empty);
+}
+
+/// <summary>The song selection screen; not part of this code.</summary>
+internal abstract class bbc : ScreenBase
+{
+    protected bbc(ScreenContext context) : base(context)
+    {
+    }
+
+    internal abstract void vhj(BeatmapSet set);
+}
+
+/// <summary>The editor as links reach it: a time stamp to go to; the editor is not part of this build.</summary>
+internal static class bhb
+{
+    internal static string PendingTimestamp;
+
+    internal static void xlc(string timestamp) => PendingTimestamp = timestamp;
+}
+
+/// <summary>The menu of what to do with a user clicked in the online-users list: talk to them, befriend or unfriend them, watch them.</summary>
+internal sealed class all : GameScreen
+{
+    private all(OnlineUser user) : base(user.GetDisplayName(), true)
+    {
+        Add(0, "/query", () => { ChatOverlay.OpenPrivateChat(user); ChatOverlay.OpenChat(); });
+        Add(1, user.IsFriend ? "-" : "+", () => ChatOverlay.SetFriend(user, !user.IsFriend));
+        Add(2, "/spectate", () => aps.qtx(user));
+    }
+
+    private void Add(int index, string text, ActionWrapper action)
+    {
+        LabeledButton button = new LabeledButton(text, null, new Vector2(320, 180 + index * 40), 1, false, false, new Transformation(Color.White, Color.Pink, 0, 100));
+        button.AddClickHandler((sender, e) => { action(); Close(false); });
+        button.children.ForEach(AddSprite);
+    }
+
+    internal static void pld(OnlineUser user, bool fromPanel) => DisplayInfo.ShowDialog(new all(user));
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>The online users, the local user's standing with the server and the chat's requests.</summary>
+internal static partial class EventBus
+{
+    /// <summary>Every user the server told of; also the lock for reading or changing the list.</summary>
+    internal static readonly List<OnlineUser> Users = new List<OnlineUser>();
+
+    /// <summary>Users whose stats were asked for and have not come yet.</summary>
+    internal static readonly HashSet<int> PendingStats = new HashSet<int>();
+
+    /// <summary>Users gone offline since the list was last purged of them.</summary>
+    internal static int GoneCount;
+
+    /// <summary>Until then the local user may not talk.</summary>
+    internal static DateTime SilenceEnd = DateTime.MinValue;
+
+    /// <summary>The local user's rights (<see cref="bjy"/> bits).</summary>
+    internal static int Privileges;
+
+    internal static List<OnlineUser> wrc => Users;
+    internal static HashSet<int> wrb => PendingStats;
+    internal static int wry { get => GoneCount; set => GoneCount = value; }
+    internal static DateTime wre => SilenceEnd;
+    internal static int wqn => Privileges;
+
+    internal static bool IsSilenced() => DateTime.Now < SilenceEnd;
+    internal static bool wse() => !IsSilenced();
+
+    internal static void wtp(nv request) => Send(request.Kind, request.Payload);
+
+    /// <summary>The user with <paramref name="id"/>; with <paramref name="onlineOnly"/> null for one gone offline.</summary>
+    internal static OnlineUser GetUser(int id, bool onlineOnly)
+    {
+        lock (Users)
+            return Users.Find(u => u.Id == id && (u.Online || !onlineOnly));
+    }
+
+    internal static OnlineUser wtj(int id, bool onlineOnly) => GetUser(id, onlineOnly);
+
+    /// <summary>The online user of that name; underscores stand for spaces and case does not count.</summary>
+    internal static OnlineUser FindUser(string name)
+    {
+        if (string.IsNullOrEmpty(name))
+            return null;
+        lock (Users)
+            return Users.Find(u => u.Online && string.Equals(u.qxi, name.Replace(' ', '_'), StringComparison.OrdinalIgnoreCase));
+    }
+
+    internal static OnlineUser wtk(string name) => FindUser(name);
+
+    internal static void AddUser(OnlineUser user)
+    {
+        lock (Users)
+            Users.Add(user);
+    }
+
+    internal static void wts(OnlineUser user) => AddUser(user);
+
+    /// <summary>Marks a user gone; the chat drops such users from the list now and then.</summary>
+    internal static void RemoveUser(OnlineUser user)
+    {
+        user.Online = false;
+        GoneCount++;
+    }
+
+    internal static void wtt(OnlineUser user) => RemoveUser(user);
+}

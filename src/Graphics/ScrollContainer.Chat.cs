@@ -1,0 +1,108 @@
+using System;
+using Microsoft.Xna.Framework;
+using osu.Input;
+using Rectangle = Microsoft.Xna.Framework.Rectangle;
+
+/// <summary>The scroll area as the chat uses it: its own content container, a lowest position, hooks and its names.</summary>
+internal partial class ScrollContainer
+{
+    private SpriteContainer ownContent;
+    private float placed;
+    private bool hovered;
+    private ActionWrapper scrolled;
+    private ActionWrapper hoverChanged;
+
+    /// <summary>The lowest scroll position; below 0 it shows content shorter than the area at the area's bottom.</summary>
+    internal float MinScroll;
+
+    /// <summary>When the wheel last scrolled it; -1 for not lately.</summary>
+    internal int LastScrollTime = -1;
+
+    /// <summary>Set by the chat: the share of the distance eased per frame and the axes it scrolls on; nothing here reads them.</summary>
+    internal float hsr;
+    internal Vector2 hsv;
+
+    internal ScrollContainer(osu.Graphics.Primitives.RectangleF area, Vector2 contentDimensions, bool scrollbarVisible, float depth, InputTargetPriority priority)
+        : this(ToRectangle(area), contentDimensions, scrollbarVisible, depth, priority)
+    {
+    }
+
+    private static Rectangle ToRectangle(osu.Graphics.Primitives.RectangleF r) => new Rectangle((int)r.X, (int)r.Y, (int)r.Width, (int)r.Height);
+
+    /// <summary>The container this scroll area moves, made on first use.</summary>
+    internal SpriteContainer hsj
+    {
+        get
+        {
+            if (ownContent == null)
+                AddContent(ownContent = new SpriteContainer(true));
+            return ownContent;
+        }
+    }
+
+    internal ref Vector2 hse => ref ContentDimensions;
+    internal ref Vector2 hsh => ref ScrollPosition;
+    internal float hsf { get => MinScroll; set => MinScroll = value; }
+    internal int hsg { get => LastScrollTime; set => LastScrollTime = value; }
+
+    /// <summary>How far it has yet to ease: below 0 while scrolling up.</summary>
+    internal float hsi => target - ScrollPosition.Y;
+
+    internal float htc() => area.Height;
+    internal float hud() => ScrollPosition.Y;
+    internal bool hua() => MouseInside;
+    internal void hue(float distance, float duration) => ScrollTo(new Vector2(0, target + distance), duration);
+
+    /// <summary>Scrolls to the end of the content, moved by <paramref name="offset"/>.</summary>
+    internal void huf(float offset) => ScrollTo(new Vector2(0, ContentDimensions.Y - area.Height + offset), 1);
+
+    internal void htv(Vector2 position, float duration) => ScrollTo(position, duration);
+    internal void hts(Vector2 dimensions) => ContentDimensions = dimensions;
+    internal void htu(osu.Graphics.Primitives.RectangleF view) => area = ToRectangle(view);
+
+    /// <summary>Empties the content (disposing it with <paramref name="dispose"/>); <paramref name="reset"/> also empties its size and scrolls to the top.</summary>
+    internal void hui(bool dispose, bool reset)
+    {
+        content.ForEach(c => c.Clear(dispose));
+        if (!reset)
+            return;
+        ContentDimensions = Vector2.Zero;
+        ScrollPosition.Y = target = placed = 0;
+    }
+
+    internal void htj(ActionWrapper handler) => scrolled += handler;
+    internal void htl(ActionWrapper handler) => hoverChanged += handler;
+    internal void htw() => Focus();
+    internal void htx() => ReleaseFocus();
+    internal void hty() => Draw();
+    internal void htf(float alpha) => content.ForEach(c => c.Alpha = alpha);
+
+    /// <summary>With false, drops the hover of the content.</summary>
+    internal void hti(bool keepHover)
+    {
+        if (!keepHover)
+            content.ForEach(c => c.ClearInput());
+    }
+
+    /// <summary>Takes the position as it is now as the place to stay.</summary>
+    internal void hug() => target = placed = ScrollPosition.Y;
+
+    internal void Update() => OnUpdate();
+}
+
+namespace osu.Graphics.Primitives
+{
+    /// <summary>An area in screen units.</summary>
+    internal struct RectangleF
+    {
+        internal float X, Y, Width, Height;
+
+        internal RectangleF(float x, float y, float width, float height)
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+        }
+    }
+}
