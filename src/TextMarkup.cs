@@ -13,7 +13,7 @@ public static class TextMarkup
     private static readonly Regex REG_HEADING = new Regex(@"^(#{1,})(.*?[\r\n])", RegexOptions.IgnoreCase);
     private static readonly Regex REG_DASH = new Regex(@"(\s+?)(-+?)(\s+?)");
     private static readonly Regex REG_QUOTE = new Regex(@"^(?<!"")(?:>>|>>>|<<)(.*?)(?=$|$)");
-    private static readonly Regex REG_EMPTY = new Regex("^((?!\n|[A-Za-z\"<>#]).)*?$");
+    private static readonly Regex REG_EMPTY = new Regex("^((?:(?!\n|[A-Za-z\"<>#]).)*?)$");
 
     /// <summary>
     /// Records each match as a TaggedPair without changing Output. A trailing "]" is dropped from
