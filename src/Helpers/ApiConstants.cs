@@ -21,6 +21,7 @@ internal static partial class ApiConstants
         Keep(settings, ProfilerSetting);
         Keep(settings, abql);
         Keep(settings, ServerUrl);
+        Keep(settings, GameServer);
         Keep(settings, Credentials.UserName);
         Keep(settings, Credentials.Password);
     }

@@ -3,12 +3,26 @@ using System.Collections.Generic;
 internal enum EventKind
 {
     ReportSubmit,
-    ReportRetract
+    ReportRetract,
+    MatchJoin,
+    MatchPart,
+    MatchChangeSlot,
+    MatchLock,
+    MatchChangeTeam,
+    MatchReady,
+    MatchNotReady,
+    MatchNoBeatmap,
+    MatchHasBeatmap,
+    MatchChangeSettings,
+    MatchChangePassword,
+    MatchChangeMods,
+    MatchTransferHost,
+    MatchStart
 }
 
 /// <summary>
-/// Requests for the online server. They wait in <see cref="Outgoing"/> for the connection, which is not part of
-/// this code, to send them.
+/// Requests for the online server. They wait in <see cref="Outgoing"/> for the connection (EventBus.Connection.cs)
+/// to send them.
 /// </summary>
 internal static partial class EventBus
 {
@@ -29,7 +43,7 @@ internal static partial class EventBus
 /// <summary>A request's payload that is one name.</summary>
 internal sealed class ReportPayload
 {
-    internal readonly string Name;
+    public readonly string Name;
 
     internal ReportPayload(string name)
     {
