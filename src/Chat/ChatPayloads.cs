@@ -71,7 +71,7 @@ internal sealed class bzw : EventPayload
 {
     internal int acwo;
     internal string Name;
-    internal string Country;
+    internal int Country;
     internal bjy Rights;
     internal PlayModes PlayMode;
     internal int Rank;

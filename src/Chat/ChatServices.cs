@@ -136,7 +136,7 @@ internal static class adi
             return;
         adp presence = new adp { mpc = DisplayInfo.LocalUser.Id, Status = action + " " + version, PlayMode = mode };
         DisplayInfo.LocalUser.UpdatePresence(presence);
-        EventBus.Send(EventKind.UserPresence, presence);
+        EventBus.Send(EventKind.UserStatus, presence);
     }
 }
 

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 /// <summary>The online users, the local user's standing with the server and the chat's requests.</summary>
 internal static partial class EventBus
 {
-    /// <summary>Every user the server told of; also the lock for reading or changing the list.</summary>
-    internal static readonly List<OnlineUser> Users = new List<OnlineUser>();
-
     /// <summary>Users whose stats were asked for and have not come yet.</summary>
     internal static readonly HashSet<int> PendingStats = new HashSet<int>();
 
@@ -30,14 +27,14 @@ internal static partial class EventBus
 
     internal static void wtp(nv request) => Send(request.Kind, request.Payload);
 
-    /// <summary>The user with <paramref name="id"/>; with <paramref name="onlineOnly"/> null for one gone offline.</summary>
-    internal static OnlineUser GetUser(int id, bool onlineOnly)
+    /// <summary>The known user with <paramref name="id"/>, none made; with <paramref name="onlineOnly"/> none for one gone offline.</summary>
+    internal static OnlineUser FindUser(int id, bool onlineOnly)
     {
         lock (Users)
             return Users.Find(u => u.Id == id && (u.Online || !onlineOnly));
     }
 
-    internal static OnlineUser wtj(int id, bool onlineOnly) => GetUser(id, onlineOnly);
+    internal static OnlineUser wtj(int id, bool onlineOnly) => FindUser(id, onlineOnly);
 
     /// <summary>The online user of that name; underscores stand for spaces and case does not count.</summary>
     internal static OnlineUser FindUser(string name)

@@ -1,7 +1,6 @@
 // Held here until the online connection of the match-room work joins: then these point at it.
 internal static partial class EventBus
 {
-    internal static bool IsConnected;
     internal static bool wqg => IsConnected;
     internal static bool wqj => true;
     internal static bool wsw(bool tell) => IsConnected;

@@ -4,6 +4,20 @@ internal enum EventKind
 {
     ReportSubmit,
     ReportRetract,
+    MatchJoin,
+    MatchPart,
+    MatchChangeSlot,
+    MatchLock,
+    MatchChangeTeam,
+    MatchReady,
+    MatchNotReady,
+    MatchNoBeatmap,
+    MatchHasBeatmap,
+    MatchChangeSettings,
+    MatchChangePassword,
+    MatchChangeMods,
+    MatchTransferHost,
+    MatchStart,
     UserStatsRequest,
     ReceiveUpdates,
     FriendAdd,
@@ -12,12 +26,12 @@ internal enum EventKind
     MatchInvite,
     SendPrivateMessage,
     SendPublicMessage,
-    UserPresence
+    UserStatus
 }
 
 /// <summary>
-/// Requests for the online server. They wait in <see cref="Outgoing"/> for the connection, which is not part of
-/// this code, to send them.
+/// Requests for the online server. They wait in <see cref="Outgoing"/> for the connection (EventBus.Connection.cs)
+/// to send them.
 /// </summary>
 internal static partial class EventBus
 {
@@ -38,7 +52,7 @@ internal static partial class EventBus
 /// <summary>A request's payload that is one name.</summary>
 internal sealed class ReportPayload
 {
-    internal readonly string Name;
+    public readonly string Name;
 
     internal ReportPayload(string name)
     {

@@ -5,20 +5,16 @@ using osu_common;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 /// <summary>
-/// A user the server tells of: name and id, what the server's stats and presence say of them, whether they are a
-/// friend, and the panel the online-users list shows for them.
+/// A user as the chat sees them: what the server's stats and presence tell, whether they are a friend, and the panel
+/// the online-users list shows for them.
 /// </summary>
 internal partial class OnlineUser
 {
-    /// <summary>The name shown for a user whose name has not come yet.</summary>
-    internal const string PlaceholderName = "...";
+    /// <summary>The name of a user whose name has not come yet.</summary>
+    internal static readonly string PlaceholderName = string.Empty;
 
-    internal int Id;
-    internal string Name;
-    internal string Country;
     internal bjy Rights;
     internal PlayModes PlayMode;
-    internal int Rank;
     internal int TimeZone;
     internal float Longitude;
     internal float Latitude;
@@ -36,10 +32,13 @@ internal partial class OnlineUser
     /// <summary>Still online.</summary>
     internal bool Online = true;
 
+    /// <summary>The background of its panel in the online-users list.</summary>
     internal Sprite Panel;
     internal SpriteContainer PanelContainer;
-    internal List<Sprite> Sprites;
-    private TextSprite details;
+
+    internal OnlineUser()
+    {
+    }
 
     internal OnlineUser(string name) : this(0, name)
     {
@@ -48,7 +47,7 @@ internal partial class OnlineUser
     internal OnlineUser(int id, string name)
     {
         Id = id;
-        Name = name;
+        Name = name ?? PlaceholderName;
     }
 
     internal OnlineUser(bzw stats) : this(stats.acwo, stats.Name)
@@ -58,8 +57,8 @@ internal partial class OnlineUser
 
     internal static string qyp => PlaceholderName;
     internal int qxg => Id;
-    internal string qxo => Country;
-    internal string qyt => Country;
+    internal int qxo => Country;
+    internal int qyt => Country;
     internal bjy qxq => Rights;
     internal PlayModes qxs => PlayMode;
     internal int qxt => Rank;
@@ -77,36 +76,24 @@ internal partial class OnlineUser
     /// <summary>The panel fades out when it is shown in a list.</summary>
     internal bool qyl => PanelContainer != null;
 
-    internal string GetDisplayName() => Name ?? PlaceholderName;
     internal string qyx() => GetDisplayName();
 
     /// <summary>The name as typed in chat: spaces as underscores.</summary>
     internal string qxi => GetDisplayName().Replace(' ', '_');
 
-    /// <summary>Places its panel at <paramref name="position"/>, with the rank and country line if <paramref name="details"/>; true when the panel was made now.</summary>
-    internal bool ShowPanel(Vector2 position, bool details, int index)
+    /// <summary>Places its list panel (a background under <see cref="ShowPanel"/>'s sprites) at <paramref name="position"/>; true when the panel was made now.</summary>
+    internal bool qzk(Vector2 position, bool large, int index)
     {
         bool made = Panel == null;
         if (made)
         {
-            Panel = new Sprite(DisplayInfo.WhitePixel, position, 0.96f, true, new Color(40, 40, 80, 220)) { VectorScale = new Vector2(200, 48) * Drawable2.TextureDensity };
-            Sprites = new List<Sprite> { Panel, new TextSprite(GetDisplayName(), 12, position + new Vector2(4, 2), 0.97f, true, Color.White) };
-            if (details)
-                Sprites.Add(this.details = new TextSprite(string.Empty, 9, position + new Vector2(4, 24), 0.97f, true, Color.LightGray));
+            ShowPanel(position, large, index);
+            Sprites.Insert(0, Panel = new Sprite(DisplayInfo.WhitePixel, position, 0.95f, true, new Color(40, 40, 80, 220)) { VectorScale = new Vector2(200, 48) * Drawable2.TextureDensity });
         }
         Vector2 move = position - Panel.Position;
         foreach (Sprite sprite in Sprites)
             sprite.Position = sprite.InitialPosition = sprite.Position + move;
-        UpdatePanel();
         return made;
-    }
-
-    internal bool qzk(Vector2 position, bool details, int index) => ShowPanel(position, details, index);
-
-    private void UpdatePanel()
-    {
-        (Sprites?[1] as TextSprite)?.SetText(GetDisplayName());
-        details?.SetText(HasStats ? "#" + Rank + " " + Country + " " + Status : string.Empty);
     }
 
     internal void UpdateStats(bzw stats)
@@ -121,7 +108,7 @@ internal partial class OnlineUser
         Latitude = stats.Latitude;
         HasStats = true;
         SetStatsPending(false, true);
-        UpdatePanel();
+        Refresh();
     }
 
     internal void qzf(bzw stats) => UpdateStats(stats);
@@ -130,7 +117,7 @@ internal partial class OnlineUser
     {
         Status = presence.Status;
         PlayMode = presence.PlayMode;
-        UpdatePanel();
+        Refresh();
     }
 
     internal void qzg(adp presence) => UpdatePresence(presence);
