@@ -115,7 +115,7 @@ internal sealed class va : LabeledButton
 /// <summary>The channel tabs: tabs that close, a button for a new channel, unread tabs marked.</summary>
 internal sealed class beo : bea
 {
-    private readonly Sprite newTabButton;
+    internal readonly Sprite NewTabButton;
     private readonly HashSet<object> unread = new HashSet<object>();
     private EventHandler newTab;
     private EventHandler closed;
@@ -123,10 +123,10 @@ internal sealed class beo : bea
     internal beo(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour)
         : base(container, tabsPerRow, position, depth, colour)
     {
-        newTabButton = new Sprite(DisplayInfo.WhitePixel, position, depth, true, Color.YellowGreen) { VectorScale = new Vector2(12, 12) * Drawable2.TextureDensity, HandleInput = true, HandleClicks = true };
-        newTabButton.AddClickHandler((sender, e) => newTab?.Invoke(this, EventArgs.Empty));
-        Sprites.Add(newTabButton);
-        container.Add(newTabButton);
+        NewTabButton = new Sprite(DisplayInfo.WhitePixel, position, depth, true, Color.YellowGreen) { VectorScale = new Vector2(12, 12) * Drawable2.TextureDensity, HandleInput = true, HandleClicks = true };
+        NewTabButton.AddClickHandler((sender, e) => newTab?.Invoke(this, EventArgs.Empty));
+        Sprites.Add(NewTabButton);
+        container.Add(NewTabButton);
     }
 
     internal void wjh(EventHandler handler) => newTab += handler;
@@ -211,7 +211,7 @@ internal sealed class beo : bea
     internal override void Layout()
     {
         base.Layout();
-        newTabButton.Position.X = newTabButton.InitialPosition.X = position.X + Math.Min(Tabs.Count, tabsPerRow) * TabWidth;
+        NewTabButton.Position.X = NewTabButton.InitialPosition.X = position.X + Math.Min(Tabs.Count, tabsPerRow) * TabWidth;
     }
 }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using osu_common;
 
-/// <summary>What a request to the server or a reply from it carries.</summary>
+/// <summary>What a request to the server or a reply from it carries; its public fields go on the wire.</summary>
 internal abstract class EventPayload
 {
 }
@@ -9,10 +9,10 @@ internal abstract class EventPayload
 /// <summary>A chat message: who sent it (a name, or nothing for the local user), its target (a '#' channel or a user's name) and its text.</summary>
 internal sealed class cfd : EventPayload
 {
-    internal object Sender;
-    internal string Target;
-    internal string Text;
-    internal int SenderId;
+    public object Sender;
+    public string Target;
+    public string Text;
+    public int SenderId;
 
     internal cfd(object sender, string target, string text)
     {
@@ -34,7 +34,7 @@ internal sealed class cfd : EventPayload
 /// <summary>A list of user ids.</summary>
 internal sealed class bds : EventPayload
 {
-    internal readonly List<int> Ids;
+    public readonly List<int> Ids;
 
     internal bds(List<int> ids)
     {
@@ -45,7 +45,7 @@ internal sealed class bds : EventPayload
 /// <summary>One user id.</summary>
 internal sealed class cjn : EventPayload
 {
-    internal readonly int Id;
+    public readonly int Id;
 
     internal cjn(int id)
     {
@@ -69,21 +69,21 @@ internal sealed class nv
 /// <summary>A user's stats as the server tells them.</summary>
 internal sealed class bzw : EventPayload
 {
-    internal int acwo;
-    internal string Name;
-    internal int Country;
-    internal bjy Rights;
-    internal PlayModes PlayMode;
-    internal int Rank;
-    internal int TimeZone;
-    internal float Longitude;
-    internal float Latitude;
+    public int acwo;
+    public string Name;
+    public int Country;
+    public bjy Rights;
+    public PlayModes PlayMode;
+    public int Rank;
+    public int TimeZone;
+    public float Longitude;
+    public float Latitude;
 }
 
 /// <summary>What a user is doing, as they tell the server.</summary>
 internal sealed class adp : EventPayload
 {
-    internal int mpc;
-    internal string Status;
-    internal PlayModes PlayMode;
+    public int mpc;
+    public string Status;
+    public PlayModes PlayMode;
 }

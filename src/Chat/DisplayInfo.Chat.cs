@@ -48,6 +48,9 @@ internal static partial class DisplayInfo
     {
         ChatOverlay.LoadSettings();
         Chat = new ChatOverlay(new ScreenContext());
+        RegisterLogin();
+        ChatHandlers.Register();
+        ConnectAtStart();
     }
 
     /// <summary>Runs the chat's frame; the tooltip shows the hover text of the chat's sprite under the cursor.</summary>

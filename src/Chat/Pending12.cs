@@ -10,8 +10,31 @@ internal static partial class DisplayInfo
 {
     internal static OnlineUser LocalUser = new OnlineUser(0, null);
     internal static OnlineUser tge => LocalUser;
-    internal static bool tjj() => EventBus.IsConnected;
-    internal static void tkj(bool quiet) { }
+    private static bool loginHandled;
+
+    internal static void RegisterLogin()
+    {
+        if (loginHandled)
+            return;
+        loginHandled = true;
+        EventBus.AddHandler("LoginReply", p => LocalUser = EventBus.GetUser((int)p["Id"], true));
+        EventBus.AddHandler("UserPresence", p => Newtonsoft.Json.JsonConvert.PopulateObject(p.ToString(), EventBus.GetUser((int)p["Id"], true)));
+    }
+    internal static bool tjj() => EventBus.IsConnected && LocalUser.Id > 0;
+    internal static void tkj(bool quiet) => ConnectAtStart();
+
+    internal static void ConnectAtStart()
+    {
+        if (EventBus.IsConnected)
+            return;
+        try
+        {
+            EventBus.Connect();
+        }
+        catch (System.Net.Sockets.SocketException)
+        {
+        }
+    }
 }
 
 internal static class akj

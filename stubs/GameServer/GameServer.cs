@@ -46,6 +46,8 @@ public sealed partial class GameServer : IDisposable
 
     partial void AddChatHandlers();
 
+    partial void OnQuit(Session session);
+
     /// <summary>Opens a match with free slots and no host; the first player in becomes its host.</summary>
     public bMatch AddMatch(string name, string beatmapName, string beatmapChecksum, int beatmapId)
     {
@@ -99,6 +101,7 @@ public sealed partial class GameServer : IDisposable
         {
             Part(session);
             Sessions.Remove(session);
+            OnQuit(session);
         }
         client.Close();
     }

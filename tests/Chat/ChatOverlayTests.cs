@@ -1,67 +1,190 @@
+extern alias server;
+
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
-public class ChatOverlayTests
+/// <summary>The chat as the program makes it at the start, logged in as alice to a stand-in server that bob (and carol) also use.</summary>
+public class ChatOverlayTests : IDisposable
 {
-    /// <summary>Runs the program from its start and then each step on its main thread, a few frames apart; the window closes after the last.</summary>
-    internal static void RunProgram(string[] args, params Action[] steps)
+    private readonly int port = FreePort.Next();
+    private readonly server::GameServer server;
+    private readonly List<Peer> peers = new List<Peer>();
+
+    public ChatOverlayTests()
+    {
+        server = new server::GameServer(port);
+        File.WriteAllText(DisplayInfo.SettingsPath, "GameServer=127.0.0.1:" + port + "\nUsername=alice\n");
+        GameContext2.QuitThreads = false;
+        DisplayInfo.LocalUser = new OnlineUser();
+    }
+
+    public void Dispose()
+    {
+        peers.ForEach(p => p.Dispose());
+        server.Dispose();
+        File.Delete(DisplayInfo.SettingsPath);
+    }
+
+    /// <summary>Another user of the server, speaking its wire form.</summary>
+    private sealed class Peer : IDisposable
+    {
+        private readonly TcpClient tcp;
+        private readonly StreamWriter writer;
+        internal readonly List<JObject> Received = new List<JObject>();
+
+        internal Peer(int port, string name)
+        {
+            tcp = new TcpClient("127.0.0.1", port);
+            writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
+            StreamReader reader = new StreamReader(tcp.GetStream());
+            new Thread(() =>
+            {
+                try
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                        lock (Received)
+                            Received.Add(JObject.Parse(line));
+                }
+                catch (IOException)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            Send("Login", new JObject { ["Name"] = name });
+        }
+
+        internal void Send(string kind, JToken payload) => writer.WriteLine(new JObject { ["Kind"] = kind, ["Payload"] = payload }.ToString(Newtonsoft.Json.Formatting.None));
+
+        internal void Say(string target, string text) => Send(target.StartsWith("#") ? "SendPublicMessage" : "SendPrivateMessage", new JObject { ["Target"] = target, ["Text"] = text });
+
+        internal JToken Got(string kind, Func<JToken, bool> match)
+        {
+            lock (Received)
+                return Received.Where(m => (string)m["Kind"] == kind).Select(m => m["Payload"]).FirstOrDefault(match);
+        }
+
+        public void Dispose() => tcp.Close();
+    }
+
+    private Peer Join(string name, params string[] channels)
+    {
+        Peer peer = new Peer(port, name);
+        peers.Add(peer);
+        foreach (string channel in channels)
+            peer.Send("ReportSubmit", new JObject { ["Name"] = channel });
+        return peer;
+    }
+
+    /// <summary>
+    /// Runs the program from its start (Menu) and, once it is logged in, each step on its main thread; a step whose
+    /// assertion fails is tried again for a while. At the end the connection and the window close.
+    /// </summary>
+    private static void Run(params Action[] steps)
     {
         Exception failure = null;
-        Thread host = new Thread(() =>
+        Thread program = new Thread(() =>
         {
             new Thread(() =>
             {
-                while (DisplayInfo.Scheduler == null || DisplayInfo.Chat == null || DisplayInfo.Time < 100)
+                while (DisplayInfo.Scheduler == null || DisplayInfo.Chat == null)
                     Thread.Sleep(10);
-                foreach (Action step in steps)
+                IEnumerable<Action> all = new Action[] { () => Assert.True(DisplayInfo.LocalUser.Name == "alice" && ChatOverlay.ChannelList.Any(c => c.afyd == "#lobby")) }
+                    .Concat(steps).Concat(new Action[] { EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
+                foreach (Action step in all)
                 {
-                    ManualResetEvent done = new ManualResetEvent(false);
-                    DisplayInfo.Scheduler.Add(() =>
+                    DateTime until = DateTime.Now.AddSeconds(5);
+                    bool done = false;
+                    while (!done && failure == null)
                     {
-                        try { if (failure == null) step(); }
-                        catch (Exception e) { failure = e; }
-                        done.Set();
-                    });
-                    done.WaitOne(10000);
-                    Thread.Sleep(150);
+                        ManualResetEvent ran = new ManualResetEvent(false);
+                        DisplayInfo.Scheduler.Add(() =>
+                        {
+                            try
+                            {
+                                step();
+                                done = true;
+                            }
+                            catch (Exception e) when (DateTime.Now < until && e is Xunit.Sdk.XunitException)
+                            {
+                            }
+                            catch (Exception e)
+                            {
+                                failure = e;
+                            }
+                            ran.Set();
+                        });
+                        ran.WaitOne(10000);
+                        Thread.Sleep(done ? 80 : 30);
+                    }
                 }
                 DisplayInfo.Scheduler.Add(() => DisplayInfo.Window.Close());
             }) { IsBackground = true }.Start();
-            DisplayInfo.Run(args);
+            DisplayInfo.Run(new[] { "Menu" });
         });
-        host.SetApartmentState(ApartmentState.STA);
-        host.Start();
-        Assert.True(host.Join(30000), "the window did not close");
+        program.SetApartmentState(ApartmentState.STA);
+        program.Start();
+        Assert.True(program.Join(60000), "the window did not close");
         if (failure != null)
-            throw new Exception("step failed", failure);
+            throw new Exception("a step failed", failure);
     }
 
-    private static void Type(string text)
+    private static void Enter(string text)
     {
+        InputManager.ugu(string.Empty, false);
         foreach (char c in text)
             InputManager.ChatInput.Type(c);
+        DisplayInfo.HandleKey(Keys.Enter);
     }
 
+    private static string Command(int id, string argument = null) => "/" + StringTable.Get(id) + (argument == null ? string.Empty : " " + argument);
+
+    private static bool Shows(string text) => ChatOverlay.CurrentMessages.Any(m => m.Text == text || m.Name == text);
+
     [Fact]
-    public void Smoke()
+    public void ChatOpensAndClosesByItsKeySwitchesTabsSendsAndRecallsAndCompletesNames()
     {
-        RunProgram(new[] { "Menu" },
-            () => { EventBus.IsConnected = true; DisplayInfo.HandleKey(Keys.F8); },
-            () =>
-            {
-                Assert.True(ChatOverlay.IsChatVisible());
-                ChatOverlay.ShowChannel(ChatOverlay.AddChannel("#lobby", false, true));
-                Type("hello");
-                DisplayInfo.HandleKey(Keys.Enter);
-            },
-            () =>
-            {
-                Assert.Equal("#lobby", ChatOverlay.CurrentChannel.afyd);
-                Assert.Contains(ChatOverlay.CurrentMessages, m => m.Text == "hello");
-                DisplayInfo.HandleKey(Keys.Up);
-                Assert.Equal("hello", InputManager.ChatInput.Text);
-            });
+        Peer bob = Join("bob", "#lobby");
+        Run(
+            () => { ChatOverlay.SetDisplayMode(ckk.Hidden); DisplayInfo.HandleKey(Keys.F8); },
+            () => Assert.True(ChatOverlay.IsChatVisible()),
+            () => DisplayInfo.HandleKey(Keys.F8),
+            () => Assert.False(ChatOverlay.IsChatVisible()),
+            () => DisplayInfo.HandleKey(Keys.F8),
+            // The new-channel button opens the channel dialog, whose #lobby joins the channel and shows its tab.
+            () => ChatOverlay.ChannelTabs.NewTabButton.Click(true),
+            () => DialogButton("#lobby").Click(true),
+            () => Assert.Contains(server.Channels["#lobby"], s => s.Name == "alice"),
+            () => Assert.Equal("#lobby", ChatOverlay.CurrentChannel.afyd),
+            () => Enter("hi bob"),
+            () => Assert.NotNull(bob.Got("Message", m => (string)m["Sender"] == "alice" && (string)m["Text"] == "hi bob")),
+            () => Assert.True(Shows("hi bob")),
+            () => bob.Say("#lobby", "hi alice"),
+            () => Assert.True(Shows("hi alice")),
+            () => DisplayInfo.HandleKey(Keys.Up),
+            () => Assert.Equal("hi bob", InputManager.ChatInput.Text),
+            () => DisplayInfo.HandleKey(Keys.Down),
+            () => Assert.Equal(string.Empty, InputManager.ChatInput.Text),
+            () => { InputManager.ugu("bo", false); DisplayInfo.HandleKey(Keys.Tab); },
+            () => Assert.StartsWith("bob", InputManager.ChatInput.Text),
+            // The first tab's click shows its channel; the close button of #lobby parts it.
+            () => ChatOverlay.ChannelTabs.Tabs[0].Button.Click(true),
+            () => Assert.NotEqual("#lobby", ChatOverlay.CurrentChannel.afyd),
+            () => ((va)ChatOverlay.ChannelTabs.Tabs.Single(t => t.Tag is ReportEntry c && c.afyd == "#lobby")).CloseButton.Click(true),
+            () => Assert.DoesNotContain(server.Channels["#lobby"], s => s.Name == "alice"));
+    }
+
+    private static Sprite DialogButton(string text)
+    {
+        GameScreen dialog = DisplayInfo.Dialogs.Last();
+        SpriteContainer sprites = (SpriteContainer)typeof(GameScreen).GetField("spriteManager", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
+        return sprites.SpriteList.OfType<Sprite>().First(s => s.Tag is LabeledButton b && b.Label.GetText() == text);
     }
 }
