@@ -1,7 +1,7 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-/// <summary>What the chat takes of the server's messages: channels, messages, users' stats, presence and quits, friends.</summary>
+/// <summary>What the chat takes of the server's messages (channels, messages, users' stats, presence and quits, friends) and of the connection's end.</summary>
 internal static class ChatHandlers
 {
     private static bool registered;
@@ -19,5 +19,11 @@ internal static class ChatHandlers
         EventBus.AddHandler("UserQuit", p => ChatOverlay.OnUserQuit((int)p["Id"], amn.Gone));
         EventBus.AddHandler("FriendsList", p => ChatOverlay.AddFriends(p.Values<int>().ToList()));
         EventBus.AddHandler("UserPresence", p => ChatOverlay.OnFriendOnline(EventBus.GetUser((int)p["Id"], true)));
+        // Without the connection no one is known online and no channel stays joined.
+        ApiConstants.Disconnected.Add((sender, e) =>
+        {
+            ChatOverlay.ClearUsers();
+            ChatOverlay.ChannelList.ForEach(c => c.ResetIfUnlocked());
+        });
     }
 }

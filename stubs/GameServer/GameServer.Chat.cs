@@ -29,6 +29,8 @@ public sealed partial class GameServer
             foreach (string channel in Channels.Keys)
                 Send(s, "ChannelAvailable", Channel(channel));
             Send(s, "FriendsList", FriendIds(s));
+            foreach (Session other in Sessions.Where(o => o != s && Friends(o).Contains(s.Name)))
+                Send(other, "FriendsList", FriendIds(other));
         };
         handlers["ReportSubmit"] = (s, p) =>
         {

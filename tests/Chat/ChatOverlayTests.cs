@@ -12,7 +12,7 @@ using Xunit;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 /// <summary>The chat as the program makes it at the start, logged in as alice to a stand-in server that bob (and carol) also use.</summary>
-public class ChatOverlayTests : IDisposable
+public partial class ChatOverlayTests : IDisposable
 {
     private readonly int port = FreePort.Next();
     private readonly server::GameServer server;
@@ -24,13 +24,20 @@ public class ChatOverlayTests : IDisposable
         File.WriteAllText(DisplayInfo.SettingsPath, "GameServer=127.0.0.1:" + port + "\nUsername=alice\n");
         GameContext2.QuitThreads = false;
         DisplayInfo.LocalUser = new OnlineUser();
+        DisplayInfo.Chat = null;
+        DisplayInfo.Dialogs.Clear();
+        ChatOverlay.ChannelList.Clear();
+        EventBus.IsConnected = false;
     }
 
     public void Dispose()
     {
+        EventBus.Disconnect();
         peers.ForEach(p => p.Dispose());
         server.Dispose();
         File.Delete(DisplayInfo.SettingsPath);
+        DisplayInfo.Scheduler = null; // as before any start, for the tests that wait for a start's scheduler and clock
+        DisplayInfo.Time = 0;
     }
 
     /// <summary>Another user of the server, speaking its wire form.</summary>
@@ -94,7 +101,7 @@ public class ChatOverlayTests : IDisposable
         {
             new Thread(() =>
             {
-                while (DisplayInfo.Scheduler == null || DisplayInfo.Chat == null)
+                while (DisplayInfo.Chat == null)
                     Thread.Sleep(10);
                 IEnumerable<Action> all = new Action[] { () => Assert.True(DisplayInfo.LocalUser.Name == "alice" && ChatOverlay.ChannelList.Any(c => c.afyd == "#lobby")) }
                     .Concat(steps).Concat(new Action[] { EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
@@ -181,10 +188,106 @@ public class ChatOverlayTests : IDisposable
             () => Assert.DoesNotContain(server.Channels["#lobby"], s => s.Name == "alice"));
     }
 
+    private const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
     private static Sprite DialogButton(string text)
     {
-        GameScreen dialog = DisplayInfo.Dialogs.Last();
-        SpriteContainer sprites = (SpriteContainer)typeof(GameScreen).GetField("spriteManager", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
+        SpriteContainer sprites = (SpriteContainer)typeof(GameScreen).GetField("spriteManager", Private).GetValue(DisplayInfo.Dialogs.Last());
         return sprites.SpriteList.OfType<Sprite>().First(s => s.Tag is LabeledButton b && b.Label.GetText() == text);
+    }
+}
+
+public partial class ChatOverlayTests
+{
+    private static readonly Action[] OpenLobby =
+    {
+        () => ChatOverlay.SetDisplayMode(ckk.Visible),
+        () => ChatOverlay.ChannelTabs.NewTabButton.Click(true),
+        () => DialogButton("#lobby").Click(true),
+        () => Assert.True(ChatOverlay.CurrentChannel.afyd == "#lobby" && DisplayInfo.Dialogs.Count == 0)
+    };
+
+    [Fact]
+    public void SlashCommandsJoinPartQueryAwayHelpAndClearWhileUnknownAndEmptyOnesSendNothing()
+    {
+        Peer bob = Join("bob");
+        string dev = StringTable.Get(-1423699491) + "dev";
+        Run(OpenLobby.Concat(new Action[]
+        {
+            () => Enter(Command(-1423555852, "dev")),
+            () => Assert.True(server.Channels.ContainsKey(dev) && server.Channels[dev].Any(s => s.Name == "alice")),
+            () => Enter(Command(-1423631707)),
+            () => Assert.Empty(server.Channels[dev]),
+            () => Enter(Command(-1423556086, "brb")),
+            () => Enter(Command(-1423556008, "bob")),
+            () => Assert.Equal("bob", ChatOverlay.CurrentChannel.afyd),
+            () => bob.Say("alice", "there?"),
+            () => Assert.NotNull(bob.Got("Message", m => (string)m["Sender"] == "alice" && (string)m["Text"] == "brb")),
+            () => Enter(Command(-1423555968)),
+            () => Assert.True(Shows("ChatEngine_Help1")),
+            () => Enter(Command(-1423555945)),
+            () => Assert.Empty(ChatOverlay.CurrentMessages),
+            () => { Enter("/nonsense"); Enter(string.Empty); },
+            () => Assert.Empty(ChatOverlay.CurrentMessages)
+        }).ToArray());
+        Assert.Null(bob.Got("Message", m => (string)m["Text"] == "/nonsense"));
+    }
+
+    [Fact]
+    public void IncomingMessagesAreFormattedHighlightedOpenPrivateTabsAndIgnoredSendersAreDropped()
+    {
+        Peer bob = Join("bob", "#lobby");
+        Run(OpenLobby.Concat(new Action[]
+        {
+            () => { bob.Say("#lobby", "alice: look"); bob.Say("#lobby", "**b**"); bob.Say("#lobby", "12345"); },
+            () => Assert.True(Shows("<b>b</b>") && Shows("<blockquote>12345<br />")),
+            () => Assert.Equal(Microsoft.Xna.Framework.Graphics.Color.YellowGreen, ChatOverlay.CurrentMessages.Single(m => m.Text == "alice: look").Colour),
+            () => bob.Say("alice", "psst"),
+            () => Assert.Contains(ChatOverlay.ChannelList.Single(c => c.afyd == "bob").messages, m => m.Text == "psst"),
+            () => Enter(Command(-1423556058, "bob@" + StringTable.Get(-1423554765))),
+            () => bob.Say("#lobby", "ignored"),
+            () => ChatOverlay.Unignore(EventBus.FindUser("bob")),
+            () => bob.Say("#lobby", "heard"),
+            () => Assert.True(Shows("heard") && !Shows("ignored"))
+        }).ToArray());
+    }
+
+    [Fact]
+    public void OnlineUsersAreListedWithStatsSearchedAndAClickOpensTheUserMenu()
+    {
+        Join("carol");
+        Join("bob");
+        Func<string, OnlineUser> user = name => EventBus.FindUser(name);
+        Func<SpriteContainer> list = () => ((ScrollContainer)typeof(ChatOverlay).GetField("userListScroll", Private).GetValue(null)).hsj;
+        Run(
+            () => DisplayInfo.HandleKey(Keys.F9),
+            () => Assert.True(user("bob").HasStats && user("carol").HasStats && list().SpriteList.Contains(user("carol").Panel)),
+            () => Assert.True(user("bob").Panel.Position.X < user("carol").Panel.Position.X),
+            () =>
+            {
+                ((SelectableItem)typeof(ChatOverlay).GetField("searchBox", Private).GetValue(DisplayInfo.Chat)).Text.Click(true);
+                "car".ToList().ForEach(SelectableItem.Type);
+            },
+            () => Assert.True(list().SpriteList.Contains(user("carol").Panel) && !list().SpriteList.Contains(user("bob").Panel)),
+            () => user("carol").Panel.Click(true),
+            () => Assert.IsType<all>(DisplayInfo.Dialogs.Last()));
+    }
+
+    [Fact]
+    public void FriendsGoingAndComingAreToldInOneNoticeEachAndAChannelJoinReachesTheServer()
+    {
+        Peer bob = Join("bob");
+        Peer carol = Join("carol");
+        Func<string, int> notices = text => DebugConsole.Notifications.SpriteList.OfType<TextSprite>().Count(t => t.GetText() == text);
+        Run(OpenLobby.Concat(new Action[]
+        {
+            () => Assert.Contains(server.Channels["#lobby"], s => s.Name == "alice"),
+            () => { Enter(Command(-1423555993, "bob")); Enter(Command(-1423555993, "carol")); },
+            () => Assert.Equal(2, ChatOverlay.FriendIds.Count),
+            () => { bob.Dispose(); carol.Dispose(); },
+            () => Assert.Equal(1, notices("ChatEngine_FriendsOffline")),
+            () => { Join("bob"); Join("carol"); },
+            () => Assert.Equal(1, notices("ChatEngine_FriendsOnline"))
+        }).ToArray());
     }
 }
