@@ -2387,7 +2387,7 @@ internal sealed class ChatOverlay : cak
         // A removal above the bottom of the view moves the scroll position up by the same height,
         // so the visible lines stay in place. A message without a line counts as 12 tall, matching
         // the estimate in `RefreshChat`.
-        if ((index >= CurrentMessages.Count ? chatScroll.hse.Y : CurrentMessages[index].abma().ojy().Y) < chatScroll.hsh.Y + chatScroll.htc())
+        if ((index >= CurrentMessages.Count ? chatScroll.hse.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.hsh.Y + chatScroll.htc())
         {
             chatScroll.hsh -= offset;
         }
@@ -2735,8 +2735,8 @@ internal sealed class ChatOverlay : cak
         // prefix removed.
         if (message.StartsWith(StringTable.hzm(-1423555639)))
         {
-            SendMessage(StringTable.hzm(-1423555620), false);
-            SendMessage(message.Replace(StringTable.hzm(-1423555639), string.Empty), false);
+            SendMessage(StringTable.hzm(-1423555620), target, false);
+            SendMessage(message.Replace(StringTable.hzm(-1423555639), string.Empty), target, false);
             return;
         }
         if (target == StringTable.hzm(-1423552893) || target == StringTable.hzm(-1423556147))
@@ -2950,6 +2950,10 @@ internal sealed class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423657875) || command == StringTable.hzm(-1423555861))
             {
+                if (argument == null)
+                {
+                    return;
+                }
                 string reply = message.Remove(0, message.IndexOf(' ') + 1);
                 if (lastPrivateMessageSender != null)
                 {
@@ -3028,7 +3032,7 @@ internal sealed class ChatOverlay : cak
                 AppendLog(target, message, true);
             }
         }
-        else if (target != StringTable.hzm(-1423554781))
+        else if (!isPrivate && target != StringTable.hzm(-1423554781))
         {
             EventBus.wtp(EventKind.SendPublicMessage, (EventPayload)new cfd((object)null, target, message));
         }
@@ -3419,7 +3423,6 @@ internal sealed class ChatOverlay : cak
             if (historyIndex == 0 && InputManager.ufn.Text != InputHistory[historyIndex])
             {
                 InputHistory.Insert(historyIndex, InputManager.ufn.Text);
-                historyIndex++;
             }
             else
             {
@@ -3677,6 +3680,7 @@ internal sealed class ChatOverlay : cak
                 {
                     parts = new string[] { parts[0], StringTable.hzm(-1423555882) };
                 }
+                parts[0] = parts[0].ToLower();
                 if (parts[1].Contains(StringTable.hzm(-1423554765)) && !ignoredInChannels.Contains(parts[0]))
                 {
                     ignoredInChannels.Add(parts[0].ToLower());

@@ -175,10 +175,11 @@ public partial class ChatOverlayTests : IDisposable
             () => Assert.True(Shows("hi bob")),
             () => bob.Say("#lobby", "hi alice"),
             () => Assert.True(Shows("hi alice")),
-            () => DisplayInfo.HandleKey(Keys.Up),
-            () => Assert.Equal("hi bob", InputManager.ChatInput.Text),
+            () => Enter("hi again"),
+            () => { InputManager.ugu("draft", false); DisplayInfo.HandleKey(Keys.Up); },
+            () => Assert.Equal("hi again", InputManager.ChatInput.Text),
             () => DisplayInfo.HandleKey(Keys.Down),
-            () => Assert.Equal(string.Empty, InputManager.ChatInput.Text),
+            () => Assert.Equal("draft", InputManager.ChatInput.Text),
             () => { InputManager.ugu("bo", false); DisplayInfo.HandleKey(Keys.Tab); },
             () => Assert.StartsWith("bob", InputManager.ChatInput.Text),
             // The first tab's click shows its channel; the close button of #lobby parts it.
@@ -227,10 +228,10 @@ public partial class ChatOverlayTests
             () => Assert.True(Shows("ChatEngine_Help1")),
             () => Enter(Command(-1423555945)),
             () => Assert.Empty(ChatOverlay.CurrentMessages),
-            () => { Enter("/nonsense"); Enter(string.Empty); },
+            () => { Enter("/nonsense"); Enter(string.Empty); Enter(Command(-1423657875)); },
             () => Assert.Empty(ChatOverlay.CurrentMessages)
         }).ToArray());
-        Assert.Null(bob.Got("Message", m => (string)m["Text"] == "/nonsense"));
+        Assert.Null(bob.Got("Message", m => ((string)m["Text"]).StartsWith("/")));
     }
 
     [Fact]
