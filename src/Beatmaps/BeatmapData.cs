@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 
 /// <summary>
 /// The content of a beatmap file, a text file of <c>[Section]</c> headers. Read here: the <c>Key: Value</c>
@@ -21,11 +23,11 @@ internal sealed class BeatmapData
 
     internal double GetNumber(string key, double fallback) => fields.TryGetValue(key, out string value) ? Number(value) : fallback;
 
-    /// <summary>A beatmap file starts with the line that names its format version.</summary>
+    /// <summary>A beatmap file starts with the line that names its format version (a name, then <c>file format v</c>).</summary>
     internal static bool IsBeatmapFile(string path)
     {
         using (StreamReader reader = new StreamReader(path))
-            return (reader.ReadLine() ?? string.Empty).Contains("file format v");
+            return Regex.IsMatch(reader.ReadLine() ?? string.Empty, @"^(\w+ )?file format v\d");
     }
 
     internal static BeatmapData Read(string path)
@@ -45,7 +47,13 @@ internal sealed class BeatmapData
             else if (section == "[TimingPoints]")
             {
                 string[] p = line.Split(',');
-                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]) });
+                try
+                {
+                    data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]) });
+                }
+                catch (Exception e) when (Unreadable(e))
+                {
+                }
             }
             else if (line.IndexOf(':') > 0)
                 data.fields[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
@@ -53,9 +61,20 @@ internal sealed class BeatmapData
 
         // Slider ends need the timing points, which may stand after the objects in the file.
         foreach (string line in objectLines)
-            data.hitObjects.Add(data.ParseHitObject(line.Split(',')));
+        {
+            try
+            {
+                data.hitObjects.Add(data.ParseHitObject(line.Split(',')));
+            }
+            catch (Exception e) when (Unreadable(e))
+            {
+            }
+        }
         return data;
     }
+
+    /// <summary>A line with a value that is no number, or too few values, is passed over.</summary>
+    private static bool Unreadable(Exception e) => e is FormatException || e is OverflowException || e is IndexOutOfRangeException;
 
     private HitObject ParseHitObject(string[] p)
     {

@@ -19,12 +19,19 @@ internal sealed class Texture : IDisposable
         Height = height;
     }
 
-    /// <summary>Reads the size of the image in <paramref name="path"/>; a file that is no image throws.</summary>
+    /// <summary>Reads the size of the image in <paramref name="path"/>; a file that is no image is the blank placeholder.</summary>
     internal static Texture FromFile(string path, object options = null)
     {
-        using (FileStream stream = File.OpenRead(path))
-        using (Image image = Image.FromStream(stream, false, false))
-            return new Texture(path, image.Width, image.Height);
+        try
+        {
+            using (FileStream stream = File.OpenRead(path))
+            using (Image image = Image.FromStream(stream, false, false))
+                return new Texture(path, image.Width, image.Height);
+        }
+        catch (ArgumentException)
+        {
+            return new Texture(path, TextureLoader.PlaceholderSize, TextureLoader.PlaceholderSize);
+        }
     }
 
     public void Dispose()

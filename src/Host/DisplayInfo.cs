@@ -56,7 +56,8 @@ internal static partial class DisplayInfo
         new ProcessWatcher().Start();
         StartFramework();
 
-        if (known)
+        // The updater opens on the current beatmap; with none, the empty screen.
+        if (known && (mode != OsuModes.PackageUpdater || AppState.GetCurrentBeatmap() != null))
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());

@@ -3,7 +3,7 @@ using System.Threading;
 
 /// <summary>
 /// A background thread started by the host; it ends with the program. An error ends only the thread and is
-/// written to the runtime log.
+/// written to the runtime log; the abort at the program's end is not an error.
 /// </summary>
 internal sealed class ManagedThread
 {
@@ -15,7 +15,7 @@ internal sealed class ManagedThread
             {
                 action();
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is ThreadAbortException))
             {
                 Logger.Log(e.ToString(), LogTarget.Runtime, LogLevel.Important);
             }

@@ -31,6 +31,7 @@ internal static class InputManager
     private static readonly Queue<char> typed = new Queue<char>();
     private static Form hooked;
     private static int wheel;
+    private static MouseButtons pressedBetweenFrames;
     private static bool wheelTaken;
 
     /// <summary>Set while watching someone else play.</summary>
@@ -141,6 +142,7 @@ internal static class InputManager
             window.KeyDown += (sender, e) => keys.Enqueue((Keys)e.KeyCode);
             window.KeyPress += (sender, e) => typed.Enqueue(e.KeyChar);
             window.MouseWheel += (sender, e) => wheel += e.Delta / 120;
+            window.MouseDown += (sender, e) => pressedBetweenFrames |= e.Button;
         }
 
         InputState.WheelDelta = wheel;
@@ -148,7 +150,9 @@ internal static class InputManager
         wheelTaken = false;
 
         System.Drawing.Point cursor = window.PointToClient(Control.MousePosition);
-        MouseButtons buttons = Control.MouseButtons;
+        // A press released before this frame still counts, once, as a click.
+        MouseButtons buttons = Control.MouseButtons | pressedBetweenFrames;
+        pressedBetweenFrames = MouseButtons.None;
         SetMouse(new Vector2(cursor.X, cursor.Y), (buttons & MouseButtons.Left) != 0, (buttons & MouseButtons.Right) != 0,
             window.ClientRectangle.Contains(cursor), Form.ActiveForm == window);
 

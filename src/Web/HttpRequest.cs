@@ -15,7 +15,7 @@ internal class HttpRequest
 
     public HttpRequest(string url, object[] args)
     {
-        Url = string.Format(url, args);
+        Url = args.Length > 0 ? string.Format(url, args) : url;
     }
 
     internal void AddFinishedHandler(Action<HttpRequest, Exception> handler)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using osu_common;
 using Xunit;
 
@@ -20,6 +21,23 @@ public class LibraryTests
         Assert.Equal(new object[] { 7, PlayModes.OsuMania, 32, Path.Combine(folder, "set 7") },
             new object[] { hard.BeatmapSetId, hard.GetPlayMode(), hard.BeatmapChecksum.Length, hard.ContainingFolder });
         Assert.Contains("Mapper", hard.SearchableText);
+    }
+
+    [Fact]
+    public void UnreadableLinesArePassedOverAndTheLibraryLoadsTheRest()
+    {
+        string folder = BeatmapFiles.NewFolder();
+        string good = BeatmapFiles.Write(Path.Combine(folder, "a", "good.txt"), 0, 1, 4, new[] { "64,192,0,1,0,0:0:0:0:" });
+        string bad = BeatmapFiles.Write(Path.Combine(folder, "b", "bad.txt"), 0, 2, 4, new[] { "64,192,0,1,0,0:0:0:0:", "256,192,oops,1,0", "0,0,500,2,0,B|100:0,1,140" });
+        File.WriteAllText(bad, File.ReadAllText(bad).Replace("[TimingPoints]\n", "[TimingPoints]\n0,oops\n"));
+        // A set's package file: the archive, then the beatmap files.
+        File.WriteAllText(good + ".pkg", "\a\a\a" + File.ReadAllText(good) + "ID3\n");
+        AppState.LibraryFolder = folder;
+
+        AppState.LoadBeatmaps();
+
+        Assert.Equal(new[] { good, bad }, AppState.Beatmaps.ConvertAll(b => b.Filename).OrderBy(f => f));
+        Assert.Equal(new[] { 0, 1000 }, AppState.Beatmaps.Find(b => b.Filename == bad).GetData().GetHitObjects().ConvertAll(h => h.EndTime));
     }
 
     [Fact]

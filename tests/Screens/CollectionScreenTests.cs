@@ -115,6 +115,33 @@ public class CollectionScreenTests : IDisposable
     }
 
     [Fact]
+    public void APressAndReleaseBetweenTwoFramesClickTheRow()
+    {
+        Beatmap(1, "Forest");
+        Beatmap(2, "Ocean");
+        CollectionScreen screen = Open();
+        ScreenWindow window = DisplayInfo.Window;
+        DisplayInfo.Window = new ScreenWindow(OpenTK.Graphics.GraphicsContextFlags.Default) { ClientSize = new System.Drawing.Size(800, 600) };
+        try
+        {
+            DisplayInfo.Window.Show();
+            Cursor.Position = DisplayInfo.Window.PointToScreen(new System.Drawing.Point((int)Row(1).X, (int)Row(1).Y));
+            Frame(screen, Row(1));
+            // The window sees the press and the release before the next frame reads the mouse.
+            MouseEventArgs tap = new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0);
+            foreach (string raise in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(raise, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(DisplayInfo.Window, new object[] { tap });
+            Frame(screen, Row(1));
+        }
+        finally
+        {
+            DisplayInfo.Window.Dispose();
+            DisplayInfo.Window = window;
+        }
+        Assert.Equal("Ocean", Current);
+    }
+
+    [Fact]
     public void ArrowKeysSelectAndPreviewAndTheRowBelowPlaysNext()
     {
         Beatmap(1, "Forest");
