@@ -17,6 +17,8 @@ internal sealed class DropdownControl
     internal List<TextSprite> items = new List<TextSprite>();
     private ChevronIcon chevron;
     internal TextSprite header;
+    internal TextSprite Header => header;
+    internal List<Sprite> Sprites => sprites;
     internal Color hoverColour = ColorPalette.agzk;
     private Vector2 position;
     private Vector2 nextItemPosition;

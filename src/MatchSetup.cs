@@ -63,7 +63,7 @@ internal sealed class MatchSetup : ScreenBase
     private readonly TextSprite[] playerInfo = new TextSprite[bMatch.MaxSlots()];
 
     private readonly SpriteContainer spriteManager = new SpriteContainer(true);
-    private readonly ScrollContainer playerScroll = new ScrollContainer(new Rectangle(2, 85, (int)(285 * DisplayInfo.Screen.GetRatio()), 200), Vector2.Zero, true, 0, InputTargetPriority.Default);
+    private readonly ScrollContainer playerScroll = new ScrollContainer(new Rectangle(2, 85, (int)(285 * DisplayInfo.Area.GetWidthScale()), 200), Vector2.Zero, true, 0, InputTargetPriority.Default);
     /// <summary>
     /// Holds, for each sprite key, the mods currently drawn under it.
     /// </summary>
@@ -121,12 +121,12 @@ internal sealed class MatchSetup : ScreenBase
         #region Match Settings
 
         TextSprite label = new TextSprite(Localization.GetString(OsuString.MatchSetup_TeamMode), 12,
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 115, 220), 0.955f, true, Color.White);
+            new Vector2(DisplayInfo.Area.GetWidth() - 115, 220), 0.955f, true, Color.White);
         label.SetShadow(true);
         label.Origin = Origins.TopRight;
         spriteManager.Add(label);
 
-        tcTeamMode = new DropdownControl(spriteManager, string.Empty, new Vector2(DisplayInfo.Screen.GetScaledWidth() - 110, 220), 90, 0.98f);
+        tcTeamMode = new DropdownControl(spriteManager, string.Empty, new Vector2(DisplayInfo.Area.GetWidth() - 110, 220), 90, 0.98f);
         // The item value is built from a running index, not from the enum value. This relies on
         // MatchTeamTypes being numbered 0, 1, 2 … in declaration order.
         int index = 0;
@@ -135,12 +135,12 @@ internal sealed class MatchSetup : ScreenBase
         tcTeamMode.AddSelectionChanged(teamMode_Changed);
 
         label = new TextSprite(Localization.GetString(OsuString.MatchSetup_WinCondition), 12,
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 115, 240), 0.955f, true, Color.White);
+            new Vector2(DisplayInfo.Area.GetWidth() - 115, 240), 0.955f, true, Color.White);
         label.SetShadow(true);
         label.Origin = Origins.TopRight;
         spriteManager.Add(label);
 
-        tcScoringType = new DropdownControl(spriteManager, string.Empty, new Vector2(DisplayInfo.Screen.GetScaledWidth() - 110, 240), 90, 0.98f);
+        tcScoringType = new DropdownControl(spriteManager, string.Empty, new Vector2(DisplayInfo.Area.GetWidth() - 110, 240), 90, 0.98f);
         // Same running-index rule as the team mode list: MatchScoringTypes must be numbered from 0
         // in order.
         index = 0;
@@ -153,12 +153,12 @@ internal sealed class MatchSetup : ScreenBase
         });
 
         comboColourLabel = new TextSprite(Localization.GetString(OsuString.MatchSetup_ComboColour), 12,
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 115, 260), 0.955f, true, Color.TransparentWhite);
+            new Vector2(DisplayInfo.Area.GetWidth() - 115, 260), 0.955f, true, Color.TransparentWhite);
         comboColourLabel.Origin = Origins.TopRight;
         comboColourLabel.SetShadow(true);
         spriteManager.Add(comboColourLabel);
 
-        ddComboColour = new DropdownControl(spriteManager, string.Empty, new Vector2(DisplayInfo.Screen.GetScaledWidth() - 110, 260), 60, 0.98f, true, false);
+        ddComboColour = new DropdownControl(spriteManager, string.Empty, new Vector2(DisplayInfo.Area.GetWidth() - 110, 260), 60, 0.98f, true, false);
         ddComboColour.Header.ToolTip = Localization.GetString(OsuString.MatchSetup_ComboColour_Tooltip);
         ddComboColour.AddItem(Localization.GetString(OsuString.General_Default), Color.TransparentWhite);
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.OrangeRed, ColorUtility.Lighten(Color.OrangeRed, 0.1f));
@@ -189,7 +189,7 @@ internal sealed class MatchSetup : ScreenBase
         Sprite headerBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Absolute, Origins.TopLeft, Alignment.Default, new Vector2(0, 0),
             0.68f, true, Color.TransparentBlack, null);
         headerBackground.Alpha = 1;
-        headerBackground.VectorScale.X = DisplayInfo.Screen.GetScaledWidth();
+        headerBackground.VectorScale.X = DisplayInfo.Area.GetWidth();
         headerBackground.VectorScale.Y = 52;
         headerBackground.Scale = 1.6f;
         spriteManager.Add(headerBackground);
@@ -199,8 +199,8 @@ internal sealed class MatchSetup : ScreenBase
         #region Ready
 
         tbReady = new Layer(Localization.GetString(OsuString.MatchSetup_Ready),
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() / 2 + 10 * DisplayInfo.Screen.GetRatio(), 285),
-            new Vector2(300 * DisplayInfo.Screen.GetRatio(), 30), 0.92f, new Color(99, 139, 228), onReadyClicked, true, false, null, true);
+            new Vector2(DisplayInfo.Area.GetWidth() / 2 + 10 * DisplayInfo.Area.GetWidthScale(), 285),
+            new Vector2(300 * DisplayInfo.Area.GetWidthScale(), 30), 0.92f, new Color(99, 139, 228), onReadyClicked, true, false, null, true);
         spriteManager.Add(tbReady.Sprites);
 
         #endregion
@@ -208,8 +208,8 @@ internal sealed class MatchSetup : ScreenBase
         #region Leave
 
         tbReadyDisabled = new Layer(Localization.GetString(OsuString.MatchSetup_LeaveMatch),
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() / 2 - 310 * DisplayInfo.Screen.GetRatio(), 285),
-            new Vector2(300 * DisplayInfo.Screen.GetRatio(), 30), 0.92f, new Color(235, 160, 62), onLeaveMatchClicked, true, false, null, true);
+            new Vector2(DisplayInfo.Area.GetWidth() / 2 - 310 * DisplayInfo.Area.GetWidthScale(), 285),
+            new Vector2(300 * DisplayInfo.Area.GetWidthScale(), 30), 0.92f, new Color(235, 160, 62), onLeaveMatchClicked, true, false, null, true);
         spriteManager.Add(tbReadyDisabled.Sprites);
 
         #endregion
@@ -217,33 +217,33 @@ internal sealed class MatchSetup : ScreenBase
         #region Match Options
 
         TextSprite gameNameHeader = new TextSprite(Localization.GetString(OsuString.MatchSetup_GameName), 18,
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 335, 62), 0.9f, true, Color.White);
+            new Vector2(DisplayInfo.Area.GetWidth() - 335, 62), 0.9f, true, Color.White);
         gameNameHeader.SetShadow(true);
         spriteManager.Add(gameNameHeader);
 
         tbSetPassword = new Layer(Localization.GetString(OsuString.MatchSetup_ChangePassword),
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 226, 62), new Vector2(80, 18), 0.9f, Color.YellowGreen, passwordClick, true, false, null, true);
+            new Vector2(DisplayInfo.Area.GetWidth() - 226, 62), new Vector2(80, 18), 0.9f, Color.YellowGreen, passwordClick, true, false, null, true);
         spriteManager.Add(tbSetPassword.Sprites);
 
         TextSprite beatmapHeader = new TextSprite(Localization.GetString(OsuString.MatchSetup_Beatmap), 18,
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 335, 112), 0.9f, true, Color.White);
+            new Vector2(DisplayInfo.Area.GetWidth() - 335, 112), 0.9f, true, Color.White);
         beatmapHeader.SetShadow(true);
         spriteManager.Add(beatmapHeader);
 
         tbChangeBeatmap = new Layer(Localization.GetString(OsuString.MatchSetup_ChangeBeatmap),
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 256, 112), new Vector2(80, 18), 0.9f, Color.YellowGreen, changeBeatmap_OnClick, true, false, null, true);
+            new Vector2(DisplayInfo.Area.GetWidth() - 256, 112), new Vector2(80, 18), 0.9f, Color.YellowGreen, changeBeatmap_OnClick, true, false, null, true);
         spriteManager.Add(tbChangeBeatmap.Sprites);
 
         TextSprite modsHeader = new TextSprite(Localization.GetString(OsuString.MatchSetup_Mods), 18,
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 335, 196), 0.9f, true, Color.White);
+            new Vector2(DisplayInfo.Area.GetWidth() - 335, 196), 0.9f, true, Color.White);
         modsHeader.SetShadow(true);
         spriteManager.Add(modsHeader);
 
         tbMods = new Layer(Localization.GetString(OsuString.MatchSetup_ChangeBeatmap),
-            new Vector2(DisplayInfo.Screen.GetScaledWidth() - 288, 196), new Vector2(80, 18), 0.9f, Color.YellowGreen, changeMods_OnClick, true, false, null, true);
+            new Vector2(DisplayInfo.Area.GetWidth() - 288, 196), new Vector2(80, 18), 0.9f, Color.YellowGreen, changeMods_OnClick, true, false, null, true);
         spriteManager.Add(tbMods.Sprites);
 
-        cbFreeMods = new Checkbox(Localization.GetString(OsuString.MatchSetup_FreeMods), new Vector2(DisplayInfo.Screen.GetScaledWidth() - 200, 196), 1, false);
+        cbFreeMods = new Checkbox(Localization.GetString(OsuString.MatchSetup_FreeMods), new Vector2(DisplayInfo.Area.GetWidth() - 200, 196), 1, false);
         cbFreeMods.AddCheckedChanged(freeMods_Changed);
         // The checkbox is always built and enabled or disabled, but it is drawn only when
         // FeatureFlags.Level is at least 17.
@@ -255,7 +255,7 @@ internal sealed class MatchSetup : ScreenBase
         #region Slots
 
         playersHeader = new TextSprite(Localization.GetString(OsuString.MatchSetup_CurrentPlayers), 18,
-            new Vector2(21 * DisplayInfo.Screen.GetRatio(), 60), 0.9f, true, Color.White);
+            new Vector2(21 * DisplayInfo.Area.GetWidthScale(), 60), 0.9f, true, Color.White);
         playersHeader.SetShadow(true);
         spriteManager.Add(playersHeader);
 
@@ -263,17 +263,17 @@ internal sealed class MatchSetup : ScreenBase
         // content height is MaxSlots × 25.
         for (int i = 0; i < bMatch.MaxSlots(); i++)
         {
-            playerNames[i] = new TextSprite(string.Empty, 18, new Vector2(42 * DisplayInfo.Screen.GetRatio(), i * 25), 1, true, Color.White);
+            playerNames[i] = new TextSprite(string.Empty, 18, new Vector2(42 * DisplayInfo.Area.GetWidthScale(), i * 25), 1, true, Color.White);
             playerScroll.Content.Add(playerNames[i]);
 
-            playerInfo[i] = new TextSprite(string.Empty, 12, new Vector2(194 * DisplayInfo.Screen.GetRatio(), 3 + i * 25), new Vector2(77, 0),
+            playerInfo[i] = new TextSprite(string.Empty, 12, new Vector2(194 * DisplayInfo.Area.GetWidthScale(), 3 + i * 25), new Vector2(77, 0),
                 1, true, Color.White, false);
             playerInfo[i].TextAlignment = ListAlignment.Right;
             playerScroll.Content.Add(playerInfo[i]);
 
             #region Team Indicators
 
-            Sprite team = new Sprite(DisplayInfo.WhitePixel, Anchor.Absolute, Origins.TopLeft, Alignment.Default, new Vector2(33 * DisplayInfo.Screen.GetRatio(), i * 25),
+            Sprite team = new Sprite(DisplayInfo.WhitePixel, Anchor.Absolute, Origins.TopLeft, Alignment.Default, new Vector2(33 * DisplayInfo.Area.GetWidthScale(), i * 25),
                 0.974f, true, Color.White, null);
             team.HandleInput = true;
             team.AddClickHandler(onPlayerTeam_Clicked);
@@ -291,10 +291,10 @@ internal sealed class MatchSetup : ScreenBase
 
             #region Buttons
 
-            Sprite slot = new Sprite(DisplayInfo.WhitePixel, Anchor.Absolute, Origins.TopLeft, Alignment.Default, new Vector2(41 * DisplayInfo.Screen.GetRatio(), i * 25),
+            Sprite slot = new Sprite(DisplayInfo.WhitePixel, Anchor.Absolute, Origins.TopLeft, Alignment.Default, new Vector2(41 * DisplayInfo.Area.GetWidthScale(), i * 25),
                 0.974f, true, new Color(255, 255, 255, 50), null);
             slot.HandleInput = true;
-            slot.VectorScale = new Vector2(230 * DisplayInfo.Screen.GetRatio(), 20);
+            slot.VectorScale = new Vector2(230 * DisplayInfo.Area.GetWidthScale(), 20);
             slot.Scale = 1.6f;
             slot.ToolTip = Localization.GetString(OsuString.MatchSetup_MoveToThisSlot);
             slot.HoverEffect = new Transformation(AnimationType.Fade, 0.2f, 0.4f, 0, 60, EasingType.None);
@@ -309,7 +309,7 @@ internal sealed class MatchSetup : ScreenBase
             #region Host Controls
 
             Sprite lockIcon = new Sprite(TextureLoader.Load(StringTable.Get(-1423598108), TextureKind.Skin, null), Origins.Centre,
-                new Vector2(21 * DisplayInfo.Screen.GetRatio(), 10 + i * 25), 1, true, Color.LightGray);
+                new Vector2(21 * DisplayInfo.Area.GetWidthScale(), 10 + i * 25), 1, true, Color.LightGray);
             playerLocks[i] = lockIcon;
             lockIcon.AddClickHandler(onLock_Clicked);
             lockIcon.HoverEffect = new Transformation(AnimationType.Rotation, 0, 0.1f, 0, 100, EasingType.None);
@@ -325,7 +325,7 @@ internal sealed class MatchSetup : ScreenBase
         #endregion
 
         // Read-only until forceHost gives the host edit rights.
-        tbGameName = new SelectableItem(CurrentMatch.gameName, 16, new Vector2(DisplayInfo.Screen.GetScaledWidth() - 330, 85), 320, 1, false);
+        tbGameName = new SelectableItem(CurrentMatch.gameName, 16, new Vector2(DisplayInfo.Area.GetWidth() - 330, 85), 320, 1, false);
         tbGameName.Highlighted = true;
         tbGameName.AddChangedHandler(gameName_Changed);
         tbGameName.ReadOnly = true;
@@ -392,7 +392,7 @@ internal sealed class MatchSetup : ScreenBase
 
     private void loadUserPanel()
     {
-        DisplayInfo.LocalUser.ShowPanel(new Vector2(DisplayInfo.Screen.GetScaledWidth() / 2 - 100, 1), false, 0);
+        DisplayInfo.LocalUser.ShowPanel(new Vector2(DisplayInfo.Area.GetWidth() / 2 - 100, 1), false, 0);
         spriteManager.Add(DisplayInfo.LocalUser.Sprites);
 
         // A one-shot flag: the panel refreshes once, then the flag is cleared.
@@ -1265,10 +1265,10 @@ internal sealed class MatchSetup : ScreenBase
         if (beatmapPanel != null)
         {
             beatmapPanel.SetBackgroundAlpha(0.6f);
-            beatmapPanel.Background.Position = new Vector2(DisplayInfo.Screen.GetScaledWidth() - 40, 165);
+            beatmapPanel.Background.Position = new Vector2(DisplayInfo.Area.GetWidth() - 40, 165);
             // The panel slides in 300 px from the right edge over 500 ms. For example, on an
             // 800-wide screen it moves from x=760 to x=460.
-            beatmapPanel.Background.MoveTo(new Vector2(DisplayInfo.Screen.GetScaledWidth() - 340, 165), 500, EasingType.Out);
+            beatmapPanel.Background.MoveTo(new Vector2(DisplayInfo.Area.GetWidth() - 340, 165), 500, EasingType.Out);
             beatmapPanel.AddToContainer(spriteManager);
         }
 
@@ -1324,10 +1324,10 @@ internal sealed class MatchSetup : ScreenBase
     {
         applyMatchMods();
 
-        updateModsSprite(CurrentMatch.activeMods, new Vector2(DisplayInfo.Screen.GetScaledWidth() - 310, 235), 1, StringTable.Get(-1423598504));
+        updateModsSprite(CurrentMatch.activeMods, new Vector2(DisplayInfo.Area.GetWidth() - 310, 235), 1, StringTable.Get(-1423598504));
 
         for (int i = 0; i < bMatch.MaxSlots(); i++)
-            updateModsSprite(CurrentMatch.slotMods[i] & Mods.FreeModAllowed, new Vector2(170 * DisplayInfo.Screen.GetRatio(), 10 + i * 25), 0.5f, StringTable.Get(-1423598417) + i);
+            updateModsSprite(CurrentMatch.slotMods[i] & Mods.FreeModAllowed, new Vector2(170 * DisplayInfo.Area.GetWidthScale(), 10 + i * 25), 0.5f, StringTable.Get(-1423598417) + i);
     }
 
     private void updateModsSprite(Mods mods, Vector2 position, float spriteScale, string newInfo)
@@ -1377,8 +1377,8 @@ internal sealed class MatchSetup : ScreenBase
             // onBeatmapUpdateFinished.
             AppState.Watcher.EnableRaisingEvents = false;
 
-            FileDownload download = new FileDownload(AppState.GetCurrentBeatmap().GetOnlineUrl() + StringTable.Get(-1423690164),
-                CultureProvider.GetTempPath() + Path.GetFileName(AppState.GetCurrentBeatmap().Filename));
+            FileDownload download = new FileDownload(CultureProvider.GetTempPath() + Path.GetFileName(AppState.GetCurrentBeatmap().Filename),
+                AppState.GetCurrentBeatmap().GetOnlineUrl() + StringTable.Get(-1423690164));
             download.AddFinishedHandler(onBeatmapUpdateFinished);
             download.Start();
 

@@ -32,6 +32,7 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
         PlayMode = (PlayModes)(int)data.GetNumber("Mode", 0);
         CircleSize = data.GetNumber("CircleSize", 5);
         SearchableText = string.Join(" ", data.GetField("Artist", ""), data.GetField("Title", ""), data.GetField("Creator", ""), data.GetField("Version", ""), data.GetField("Tags", ""));
+        ReadHeaders(data);
     }
 
     internal string ContainingFolder => Path.GetDirectoryName(Filename);

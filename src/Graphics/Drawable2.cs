@@ -208,6 +208,9 @@ internal abstract class Drawable2 : IDisposable
             case Origins.TopCentre:
                 origin += new Vector2(size.X / 2, 0);
                 break;
+            case Origins.TopRight:
+                origin += new Vector2(size.X, 0);
+                break;
             case Origins.Centre:
                 origin += size / 2;
                 break;

@@ -5,6 +5,7 @@ namespace osu.Graphics.Sprites
     {
         TopLeft,
         TopCentre,
+        TopRight,
         Centre,
         BottomLeft,
         BottomRight
@@ -21,7 +22,9 @@ internal enum Anchor
     TopRight,
     BottomRight,
     Centre,
-    Debug
+    Debug,
+    Absolute = TopLeft,
+    Relative = TopRight
 }
 
 /// <summary>How a sprite's texture is sampled; the renderer stand-in keeps it only.</summary>
@@ -44,7 +47,8 @@ internal enum ListAlignment
 {
     Left,
     TopLeft,
-    Centre
+    Centre,
+    Right
 }
 
 /// <summary>What a transformation changes on its sprite.</summary>
@@ -90,7 +94,8 @@ internal enum TextureKind
     GameAndSkin,
     osz,
     oszNewstyle,
-    External
+    External,
+    Any = All
 }
 
 /// <summary>Whether a sprite was drawn by its last update.</summary>
@@ -106,7 +111,9 @@ internal enum TransitionMode
     None,
     Visible,
     Hidden,
-    Instant
+    Instant,
+    Idle = None,
+    FadeOut
 }
 
 /// <summary>A half of the screen.</summary>

@@ -10,7 +10,7 @@ using Rectangle = Microsoft.Xna.Framework.Rectangle;
 /// A window onto content taller than it: the content is clipped to the area and moved by the scroll position,
 /// which the mouse wheel changes while the cursor is over the area.
 /// </summary>
-internal class ScrollContainer : IDisposable
+internal partial class ScrollContainer : IDisposable
 {
     /// <summary>Units scrolled per wheel notch.</summary>
     private const float WheelStep = 40;
@@ -78,7 +78,7 @@ internal class ScrollContainer : IDisposable
     internal void OnUpdate()
     {
         if (focused && MouseInside && InputState.WheelDelta != 0 && InputManager.TryTakeWheel(priority))
-            ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep), 1);
+            ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep * ScrollSpeed), 1);
 
         ScrollPosition.Y += (target - ScrollPosition.Y) * (float)Math.Min(1, DisplayInfo.ElapsedTime / 100);
         if (Math.Abs(target - ScrollPosition.Y) < 0.5f)

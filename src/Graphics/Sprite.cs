@@ -8,7 +8,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// A textured drawable that can take the mouse: while it takes input and is drawn, the topmost one under the
 /// cursor is its container's hovered sprite, and a click on it runs its click handlers.
 /// </summary>
-internal class Sprite : Drawable2
+internal partial class Sprite : Drawable2
 {
     internal Texture Texture;
 
@@ -83,7 +83,7 @@ internal class Sprite : Drawable2
     internal float adwv => Width;
     internal float adwq => Height;
 
-    internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width, Texture.Height);
+    internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width * VectorScale.X, Texture.Height * VectorScale.Y);
 
     internal void SetTexture(Texture texture) => Texture = texture;
     internal void __n774f671ba4e1d33bab2f1776(Texture texture) => SetTexture(texture);
@@ -139,6 +139,7 @@ internal class Sprite : Drawable2
     {
         if (!force && !TakesInput)
             return false;
+        PlayClickEffect();
         clicked?.Invoke(this, EventArgs.Empty);
         return clicked != null;
     }

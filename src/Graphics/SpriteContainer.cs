@@ -103,6 +103,8 @@ internal class SpriteContainer : IDisposable
         HoveredSprite = null;
     }
 
+    internal void ResetHover() => ClearInput();
+
     /// <summary>Brings the content up to the game clock and finds the hovered sprite; once a frame at most.</summary>
     internal void Update()
     {
@@ -128,7 +130,7 @@ internal class SpriteContainer : IDisposable
         if (HandleInput && Alpha > 0 && InputState.MouseInWindow && (ClipRectangle == null || ClipRectangle.Value.Contains(mouse)))
         {
             for (int i = SpriteList.Count - 1; i >= 0 && hovered == null; i--)
-                if (SpriteList[i] is Sprite sprite && sprite.TakesInput && sprite.GetScreenRectangle().Contains(mouse))
+                if (SpriteList[i] is Sprite sprite && (sprite.TakesInput || sprite.Hoverable && sprite.IsVisible) && sprite.GetScreenRectangle().Contains(mouse))
                     hovered = sprite;
         }
 

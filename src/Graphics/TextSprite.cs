@@ -96,6 +96,8 @@ internal class TextSprite : Sprite
 
     internal void yty(AnchorMode value) => SetTypeface(value);
 
+    internal void SetShadow(bool value) => TextShadow = value;
+
     internal void SetBold(bool value)
     {
         TextChanged |= value != bold;

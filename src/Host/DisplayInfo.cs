@@ -44,8 +44,9 @@ internal static partial class DisplayInfo
 
         Settings = new SettingsFile(SettingsPath, true);
         bool library = args.Length > 0 && args[0] == nameof(CollectionScreen);
-        // The updater and the library dialog open on the beatmap folder given (else the setting).
-        if (mode == OsuModes.PackageUpdater || library)
+        // The updater, the match room and the library dialog open on the beatmap folder given (else the setting).
+        bool onLibrary = mode == OsuModes.PackageUpdater || mode == OsuModes.MatchSetup;
+        if (onLibrary || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
@@ -56,7 +57,10 @@ internal static partial class DisplayInfo
         new ProcessWatcher().Start();
         StartFramework();
 
-        if (known)
+        // The match room opens once the server's match is joined, over the empty screen meanwhile.
+        if (mode == OsuModes.MatchSetup)
+            LobbyHandlers.Start();
+        if (known && mode != OsuModes.MatchSetup)
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());
@@ -64,7 +68,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater)
+        else if (args.Length > 1 && !onLibrary)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -111,6 +115,7 @@ internal static partial class DisplayInfo
             previousMode = CurrentMode;
         CurrentMode = mode;
         Screen = CreateScreen(mode, new ScreenContext());
+        Screen.Initialize();
     }
 
     private static ScreenBase CreateScreen(OsuModes mode, ScreenContext context)
@@ -119,6 +124,8 @@ internal static partial class DisplayInfo
         {
             case OsuModes.PackageUpdater:
                 return new PackageUpdater(context);
+            case OsuModes.MatchSetup:
+                return new MatchSetup(context);
             default:
                 return new ScreenBase(context);
         }

@@ -11,7 +11,17 @@ internal class ScreenBase : IDisposable
     {
     }
 
+    /// <summary>Builds the screen; the mode switch calls it once the screen is made.</summary>
+    public virtual void Initialize()
+    {
+    }
+
     public virtual void Update()
+    {
+    }
+
+    /// <summary>A dialog opened over the screen.</summary>
+    public virtual void Suspend()
     {
     }
 

@@ -41,6 +41,14 @@ internal static class InputManager
 
     internal static bool IsSpectating() => Spectating;
 
+    /// <summary>Input comes from a replay, not from the player (and a replay is running).</summary>
+    internal static bool ReplayMode;
+    internal static bool ReplayActive;
+
+    internal static void SetReplayMode(bool value) => ReplayMode = value;
+
+    internal static ButtonState RightButton => InputState.RightButton;
+
     internal static Vector2 CursorPosition => InputState.MousePosition;
     internal static Vector2 udr => CursorPosition;
 

@@ -7,14 +7,17 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// A one-line text box. The active one (one at a time) takes the characters typed in the main window:
 /// backspace removes the last, other control characters are left out.
 /// </summary>
-internal class SelectableItem : IDisposable
+internal partial class SelectableItem : IDisposable
 {
     internal delegate void SelectionChangedHandler(SelectableItem sender, bool changed);
 
     private static SelectableItem active;
 
     internal readonly TextSprite Text;
-    internal readonly int MaxLength;
+    internal int MaxLength;
+
+    /// <summary>Typing leaves it as it is.</summary>
+    internal bool ReadOnly;
     private string text = string.Empty;
     private SelectionChangedHandler changed;
 
@@ -41,7 +44,10 @@ internal class SelectableItem : IDisposable
 
     internal string GetText() => text;
 
-    internal void SetText(string value)
+    internal void SetText(string value) => SetText(value, true);
+
+    /// <summary>Sets the text; the changed handlers run when <paramref name="notify"/> is set.</summary>
+    internal void SetText(string value, bool notify)
     {
         value = value ?? string.Empty;
         if (value.Length > MaxLength)
@@ -49,7 +55,8 @@ internal class SelectableItem : IDisposable
         bool change = value != text;
         text = value;
         Text.SetText(value);
-        changed?.Invoke(this, change);
+        if (notify)
+            changed?.Invoke(this, change);
     }
 
     internal void AddChangedHandler(SelectionChangedHandler handler) => changed += handler;
@@ -58,7 +65,7 @@ internal class SelectableItem : IDisposable
     internal static void Type(char c)
     {
         SelectableItem box = active;
-        if (box == null)
+        if (box == null || box.ReadOnly)
             return;
         if (c == '\b')
         {

@@ -4,7 +4,7 @@
 /// <c>package-list/&lt;checksum&gt;</c> (the manifest), <c>package-file/&lt;checksum&gt;/&lt;name&gt;</c> and
 /// <c>package-archive/&lt;checksum&gt;</c>.
 /// </summary>
-internal static class CultureProvider
+internal static partial class CultureProvider
 {
     internal static string GetManifestUrlFormat() => "{0}/web/package-list?u={1}&c={2}";
 

@@ -6,7 +6,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// One row of the beatmap list of <see cref="CollectionScreen"/>: the beatmap's file name over a background as
 /// wide as the list, which takes the clicks. A click makes the beatmap the screen's selection.
 /// </summary>
-internal sealed class BeatmapPanel
+internal sealed partial class BeatmapPanel
 {
     /// <summary>Height of a row in units.</summary>
     internal const int RowHeight = 30;

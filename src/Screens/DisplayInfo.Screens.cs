@@ -60,15 +60,17 @@ internal static partial class DisplayInfo
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnSuspending();
+        else
+            Screen?.Suspend();
         Dialogs.Add(dialog);
     }
 
-    /// <summary>A key goes to the front dialog, else to the global keys.</summary>
+    /// <summary>A key goes to the front dialog, else to the screens' key handlers, else to the global keys.</summary>
     internal static void HandleKey(Keys key)
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnKeyDown(key);
-        else
+        else if (!KeyboardHandler.Handle(key))
             Input.HandleGlobalKey(null, key);
     }
 

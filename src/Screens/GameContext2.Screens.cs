@@ -11,7 +11,11 @@ internal static partial class GameContext2
     /// <summary>How far the interface's hints are shortened; 0 for not at all.</summary>
     internal static int Shortening;
 
+    /// <summary>The seed of the plays' random parts; a match hands it to every player.</summary>
+    internal static int Seed;
+
     internal static PlayModes GetPlayMode() => PlayMode;
+    internal static void SetPlayMode(PlayModes mode) => PlayMode = mode;
     internal static PlayModes flr() => GetPlayMode();
     internal static int GetShortening() => Shortening;
 }

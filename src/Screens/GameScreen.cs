@@ -9,7 +9,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// first update, then updates and draws it every frame; a full-screen background under it keeps clicks from
 /// the screen below. Closing fades it out, and the host then disposes it.
 /// </summary>
-internal class GameScreen : IDisposable
+internal partial class GameScreen : IDisposable
 {
     private const int FadeTime = 200;
 

@@ -35,6 +35,9 @@ public sealed partial class GameServer : IDisposable
     public readonly List<bMatch> Matches = new List<bMatch>();
     private int nextUserId = 1;
 
+    /// <summary>The protocol level the server speaks: the program shows the free-mods switch from 17 on.</summary>
+    public const int Protocol = 19;
+
     public GameServer(int port)
     {
         AddMatchHandlers();
@@ -132,7 +135,7 @@ public sealed partial class GameServer : IDisposable
             s.Id = nextUserId++;
             s.Name = (string)p["Name"];
             Sessions.Add(s);
-            Send(s, "LoginReply", new JObject { ["Id"] = s.Id });
+            Send(s, "LoginReply", new JObject { ["Id"] = s.Id, ["Protocol"] = Protocol });
             foreach (Session other in Sessions)
             {
                 Send(s, "UserPresence", Presence(other));

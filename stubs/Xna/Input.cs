@@ -28,6 +28,8 @@ namespace Microsoft.Xna.Framework.Input
         N = 78,
         P = 80,
         W = 87,
+        F3 = 114,
+        F4 = 115,
         F5 = 116,
         F11 = 122,
         F12 = 123,
