@@ -35,6 +35,7 @@ namespace osu_common
         Key1 = 1 << 26,
         Key3 = 1 << 27,
         Key2 = 1 << 28,
-        FreeModAllowed = 1 << 29
+        /// <summary>The mods each player of a free-mods match picks for themselves; the others are the match's.</summary>
+        FreeModAllowed = NoFail | Easy | Hidden | HardRock | SuddenDeath | Flashlight | FadeIn | Relax | Relax2 | SpunOut | Key4 | Key5 | Key6 | Key7 | Key8 | Key9 | KeyCoop | Key1 | Key3 | Key2
     }
 }

@@ -83,6 +83,7 @@ internal static partial class DisplayInfo
         GameContext2.QuitThreads = true;
         ApiConstants.Exiting.Value = true;
         Screen?.Dispose();
+        EventBus.Disconnect();
         Settings.Dispose();
     }
 

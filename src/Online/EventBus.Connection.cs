@@ -11,12 +11,13 @@ using Newtonsoft.Json.Linq;
 /// The connection to the game server at the <see cref="ApiConstants.GameServer"/> setting. Both ways one JSON
 /// object a line, {"Kind": name, "Payload": value}: the requests queued in <see cref="Outgoing"/> go out under their
 /// <see cref="EventKind"/> name; each message that comes back runs, on the main thread, the handlers registered
-/// for its kind with <see cref="AddHandler"/>.
+/// for its kind with <see cref="AddHandler"/>, in the order the messages came.
 /// </summary>
 internal static partial class EventBus
 {
     private static readonly Dictionary<string, Action<JToken>> handlers = new Dictionary<string, Action<JToken>>();
     private static TcpClient client;
+    private static readonly Queue<JObject> incoming = new Queue<JObject>();
 
     internal static bool IsConnected;
 
@@ -40,13 +41,13 @@ internal static partial class EventBus
     internal static void Connect()
     {
         string[] address = ApiConstants.GameServer.Value.Split(':');
-        client = new TcpClient(address[0], int.Parse(address[1]));
-        StreamWriter writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
-        StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8);
+        TcpClient connection = client = new TcpClient(address[0], int.Parse(address[1]));
+        StreamWriter writer = new StreamWriter(connection.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
+        StreamReader reader = new StreamReader(connection.GetStream(), Encoding.UTF8);
         Write(writer, "Login", new JObject { ["Name"] = ApiConstants.Credentials.UserName.Value });
         IsConnected = true;
-        DisplayInfo.StartThread(() => SendQueued(writer));
-        DisplayInfo.StartThread(() => Receive(reader));
+        DisplayInfo.StartThread(() => SendQueued(connection, writer));
+        DisplayInfo.StartThread(() => Receive(connection, reader));
     }
 
     private static void Write(StreamWriter writer, string kind, object payload)
@@ -55,9 +56,10 @@ internal static partial class EventBus
         writer.WriteLine(line.ToString(Formatting.None));
     }
 
-    private static void SendQueued(StreamWriter writer)
+    /// <summary>Sends the queued requests while <paramref name="connection"/> is the open one.</summary>
+    private static void SendQueued(TcpClient connection, StreamWriter writer)
     {
-        while (IsConnected && !GameContext2.QuitThreads)
+        while (IsConnected && client == connection)
         {
             KeyValuePair<EventKind, object>? next = null;
             lock (Outgoing)
@@ -66,33 +68,63 @@ internal static partial class EventBus
             if (next == null)
                 Thread.Sleep(5);
             else
-                Write(writer, next.Value.Key.ToString(), next.Value.Value);
+                try
+                {
+                    Write(writer, next.Value.Key.ToString(), next.Value.Value);
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                {
+                    return;
+                }
         }
     }
 
-    private static void Receive(StreamReader reader)
+    private static void Receive(TcpClient connection, StreamReader reader)
     {
         string line;
         try
         {
             while ((line = reader.ReadLine()) != null)
-            {
-                JObject message = JObject.Parse(line);
-                Action<JToken> handler;
-                lock (handlers)
-                    handlers.TryGetValue((string)message["Kind"], out handler);
-                if (handler != null)
-                    DisplayInfo.Scheduler.Add(() => handler(message["Payload"]), true);
-            }
+                Apply(JObject.Parse(line));
         }
         catch (Exception e) when (e is IOException || e is ObjectDisposedException)
         {
         }
-        DisplayInfo.Scheduler.Add(() =>
+        if (client != connection)
+            return;
+        IsConnected = false;
+        Apply(null);
+    }
+
+    /// <summary>Queues a message (null for the connection's end) to be applied on the main thread, in the order received.</summary>
+    private static void Apply(JObject message)
+    {
+        lock (incoming)
+            incoming.Enqueue(message);
+        DisplayInfo.Scheduler?.Add(ApplyIncoming, true);
+    }
+
+    private static void ApplyIncoming()
+    {
+        while (true)
         {
-            IsConnected = false;
-            ApiConstants.Disconnected.Invoke();
-        }, true);
+            JObject message;
+            lock (incoming)
+            {
+                if (incoming.Count == 0)
+                    return;
+                message = incoming.Dequeue();
+            }
+            if (message == null)
+            {
+                ApiConstants.Disconnected.Invoke();
+                continue;
+            }
+            Action<JToken> handler;
+            lock (handlers)
+                handlers.TryGetValue((string)message["Kind"], out handler);
+            handler?.Invoke(message["Payload"]);
+        }
     }
 
     /// <summary>Closes the connection; the disconnected handlers run.</summary>

@@ -1,0 +1,194 @@
+extern alias server;
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using osu;
+using osu_common;
+using osu_common.Bancho.Objects;
+using Xunit;
+using GameServer = server::GameServer;
+using S = server::osu_common.Bancho.Objects;
+
+/// <summary>The match room as the start 'MatchSetup folder' opens it, against the stand-in game server.</summary>
+public class MatchSetupTests : IDisposable
+{
+    private readonly string songs = BeatmapFiles.NewFolder();
+    private readonly int port = FreePort.Next();
+    private readonly GameServer server;
+    private readonly S.bMatch match;
+    private readonly string checksum;
+    private Thread host;
+    private TcpClient bob;
+
+    public MatchSetupTests()
+    {
+        server = new GameServer(port);
+        checksum = new BeatmapSet(Map("a", 0)).Checksum;
+        match = server.AddMatch("Room", "Band - Song", checksum, 1);
+        File.WriteAllText(DisplayInfo.SettingsPath, "GameServer=127.0.0.1:" + port + "\nUsername=alice\n");
+    }
+
+    public void Dispose()
+    {
+        if (host != null)
+        {
+            On(() => DisplayInfo.Window.Close());
+            host.Join(5000);
+        }
+        bob?.Close();
+        server.Dispose();
+        MatchSetup.CurrentMatch = null;
+        MatchSetup.IsHost = false;
+        MatchSession.State = SessionState.Lobby;
+        ModUtils.ModStatus = Mods.None;
+        DisplayInfo.Dialogs.Clear();
+        DisplayInfo.CurrentMode = OsuModes.Menu;
+        DisplayInfo.Scheduler = null;
+        DisplayInfo.Time = 0;
+        File.Delete(DisplayInfo.SettingsPath);
+        Directory.Delete(songs, true);
+    }
+
+    private string Map(string name, int mode) => BeatmapFiles.Write(Path.Combine(songs, name, name + ".txt"), mode, 1, 4, new[] { "256,192," + (1000 + name.Length) + ",1,0" });
+
+    /// <summary>Starts the program in the match room; waits until the room shows the joined match.</summary>
+    private MatchSetup Open()
+    {
+        host = new Thread(() => DisplayInfo.Run(new[] { "MatchSetup", songs }));
+        host.SetApartmentState(ApartmentState.STA);
+        host.Start();
+        Until(() => DisplayInfo.Screen is MatchSetup && Name(0) == "alice");
+        return (MatchSetup)DisplayInfo.Screen;
+    }
+
+    /// <summary>Runs <paramref name="f"/> on the program's thread.</summary>
+    private static T On<T>(Func<T> f)
+    {
+        while (DisplayInfo.Scheduler == null)
+            Thread.Sleep(10);
+        T result = default(T);
+        ManualResetEventSlim done = new ManualResetEventSlim();
+        DisplayInfo.Scheduler.Add(() =>
+        {
+            result = f();
+            done.Set();
+        }, true);
+        Assert.True(done.Wait(5000), "the program did not run the action");
+        return result;
+    }
+
+    private static void On(Action a) => On(() => { a(); return 0; });
+
+    private static void Until(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+    {
+        for (int i = 0; i < 200 && !On(condition); i++)
+            Thread.Sleep(20);
+        Assert.True(On(condition), "line " + line);
+    }
+
+    private static T Field<T>(string name) =>
+        (T)typeof(MatchSetup).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(DisplayInfo.Screen);
+
+    private static string Name(int slot) => DisplayInfo.Screen is MatchSetup ? Field<TextSprite[]>("playerNames")[slot].GetText() : null;
+
+    private static void Click(Sprite sprite) => On(() => sprite.Click(false));
+
+    private static void Click(string layer) => Click(Field<Layer>(layer).Sprites[0]);
+
+    /// <summary>Clicks the option of the dialog captioned <paramref name="text"/>.</summary>
+    private static void ClickOption(GameScreen dialog, string text)
+    {
+        var sprites = ((SpriteContainer)typeof(GameScreen).GetField("spriteManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).SpriteList;
+        System.Drawing.RectangleF label = sprites.Find(d => (d as TextSprite)?.GetText() == text).GetScreenRectangle();
+        ((Sprite)sprites.FindLast(d => !(d is TextSprite) && ((Sprite)d).HandleInput && d.GetScreenRectangle().Contains(label.X + label.Width / 2, label.Y + label.Height / 2))).Click(false);
+    }
+
+    /// <summary>A second player on the server, joining the match.</summary>
+    private void Bob(params string[] requests)
+    {
+        if (bob == null)
+        {
+            bob = new TcpClient("127.0.0.1", port);
+            Send("Login", new JObject { ["Name"] = "bob" });
+            Send("MatchJoin", new JObject { ["MatchId"] = match.matchId, ["Password"] = string.Empty });
+            Until(() => Name(1) == "bob");
+        }
+        foreach (string request in requests)
+            Send(request, null);
+    }
+
+    private void Send(string kind, JToken payload)
+    {
+        byte[] line = System.Text.Encoding.UTF8.GetBytes(new JObject { ["Kind"] = kind, ["Payload"] = payload }.ToString(Newtonsoft.Json.Formatting.None) + "\n");
+        bob.GetStream().Write(line, 0, line.Length);
+    }
+
+    [Fact]
+    public void RoomShowsTheMatchAsTheServerHoldsIt()
+    {
+        match.activeMods = server::osu_common.Mods.Hidden;
+        match.matchScoringType = S.MatchScoringTypes.Accuracy;
+        Open();
+        Bob();
+
+        Assert.Equal("MatchSetup_SlotOpen", Name(2));
+        Assert.Equal("MatchSetup_YouAreTheHost", On(() => Field<TextSprite>("tbHostStatus").GetText()));
+        Assert.Equal("Song", On(() => Field<BeatmapPanel>("beatmapPanel").Title.GetText()));
+        Assert.Equal(MatchTeamTypes.HeadToHead, On(() => Field<DropdownControl>("tcTeamMode").SelectedValue));
+        Assert.Equal(MatchScoringTypes.Accuracy, On(() => Field<DropdownControl>("tcScoringType").SelectedValue));
+        Assert.Equal(Mods.Hidden, ModUtils.ModStatus);
+        Assert.Contains(On(() => Field<System.Collections.Generic.List<Sprite>>("modSprites")), s => s.Texture.Name == "selection-mod-hidden");
+        Assert.Equal(S.SlotStatus.NotReady, match.slotStatus[0]);
+        Assert.Equal(1, match.hostId);
+    }
+
+    [Fact]
+    public void PlayerAndHostChangesGoToTheServerAndComeBack()
+    {
+        string other = new BeatmapSet(Map("b", 0)).Checksum;
+        Open();
+        Bob();
+
+        Click(Field<Sprite[]>("playerSlots")[4]);
+        Until(() => match.slotId[4] == 1 && Name(4) == "alice" && Name(0) == "MatchSetup_SlotOpen");
+        Click(Field<Sprite[]>("playerLocks")[6]);
+        Until(() => match.slotStatus[6] == S.SlotStatus.Locked && Name(6) == "MatchSetup_Locked");
+
+        On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TeamVs, false));
+        Until(() => match.matchTeamType == S.MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red);
+        Click(Field<Sprite[]>("playerBars")[4]);
+        Until(() => match.slotTeam[4] == S.SlotTeams.Blue && Field<Sprite[]>("playerBars")[4].Colour == Microsoft.Xna.Framework.Graphics.Color.Blue);
+
+        On(() => Field<SelectableItem>("tbGameName").Activate(true));
+        On(() => SelectableItem.Type('!'));
+        Until(() => match.gameName == "Room!");
+
+        Click("tbSetPassword");
+        On(() => Array.ForEach("pw".ToCharArray(), SelectableItem.Type));
+        On(() => DisplayInfo.Dialogs[0].Close(true));
+        Until(() => match.gamePassword == "pw");
+
+        On(() => Field<Checkbox>("cbFreeMods").Sprites[0].Click(false));
+        Until(() => match.specialModes == S.MultiSpecialModes.FreeMod);
+        Click("tbMods");
+        On(() => ClickOption(DisplayInfo.Dialogs[0], "HardRock"));
+        On(() => DisplayInfo.Dialogs[0].Close(true));
+        Until(() => (int)match.slotMods[4] == (int)Mods.HardRock && match.activeMods == 0);
+
+        Click("tbChangeBeatmap");
+        Until(() => DisplayInfo.CurrentMode == OsuModes.SelectMulti && match.beatmapChecksum == string.Empty);
+        On(() =>
+        {
+            AppState.SetCurrentBeatmap(AppState.GetBeatmapByChecksum(other));
+            DisplayInfo.ChangeMode(OsuModes.MatchSetup, false);
+        });
+        Until(() => match.beatmapChecksum == other && Field<BeatmapPanel>("beatmapPanel").Title.GetText() == "Song");
+
+        Click(Field<Sprite[]>("playerSlots")[1]);
+        On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_TransferHostPrivileges"));
+        Until(() => match.hostId == 2 && !MatchSetup.IsHost && Field<TextSprite>("tbHostStatus").GetText() == "MatchSetup_YouAreAPlayer");
+    }
+}
