@@ -11,13 +11,15 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 using aic = ChatLine;
 using aqk = OnlineUser;
 using bao = ScheduledTask;
+using bqd = Checkbox;
+using cqe = MatchSetup;
 using lm = MessageParse;
 
 /// <summary>
 /// Chat overlay shared through static state. The constructor builds the sprites and wires the
 /// handlers, and `Update` drives delivery, layout, the user list and visibility each frame.
 /// </summary>
-internal sealed class ChatOverlay : cak
+internal sealed partial class ChatOverlay : cak
 {
     /// <summary>
     /// Handlers receive the channel name, the sender id and a clone of the stored entry.
@@ -994,8 +996,6 @@ internal sealed class ChatOverlay : cak
     internal static void Refresh()
     {
     }
-
-    internal static void Reset() => Refresh();
 
     public void DrawChat()
     {

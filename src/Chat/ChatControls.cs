@@ -217,35 +217,6 @@ internal sealed class beo : bea
 
 internal delegate void ru(object sender, bool value);
 
-/// <summary>A check box with its caption; a click turns it.</summary>
-internal sealed class bqd
-{
-    internal readonly List<Sprite> Sprites = new List<Sprite>();
-    private readonly Sprite box;
-    private bool value;
-    private ru changed;
-
-    internal bqd(string text, float scale, Vector2 position, float depth, bool value, float width)
-    {
-        box = new Sprite(DisplayInfo.WhitePixel, position, depth, true, value ? Color.YellowGreen : Color.Gray) { VectorScale = new Vector2(10, 10) * Drawable2.TextureDensity * scale, HandleInput = true, HandleClicks = true };
-        box.AddClickHandler((sender, e) => SetValue(!this.value));
-        Sprites.Add(box);
-        Sprites.Add(new TextSprite(text, 12 * scale, position + new Vector2(14 * scale, 0), depth, true, Color.White));
-        this.value = value;
-    }
-
-    internal List<Sprite> zzz => Sprites;
-
-    internal void aaaw(ru handler) => changed += handler;
-
-    internal void SetValue(bool value)
-    {
-        this.value = value;
-        box.InitialColour = value ? Color.YellowGreen : Color.Gray;
-        changed?.Invoke(this, value);
-    }
-}
-
 /// <summary>The input method's composition shown at the caret of a text line; this code has no input method, so it stays empty.</summary>
 internal sealed class bnq
 {

@@ -26,8 +26,8 @@ namespace osu.Input
     }
 }
 
-/// <summary>The key bound to each action (the defaults; there is no key-binding setting here).</summary>
-internal static class BindingLocalizer
+/// <summary>The key bound to each of the chat's and play's actions (the defaults; there is no key-binding setting here).</summary>
+internal static partial class BindingLocalizer
 {
     private static readonly Dictionary<osu.Input.Bindings, Keys> keys = new Dictionary<osu.Input.Bindings, Keys>
     {

@@ -7,16 +7,11 @@ using osu;
 /// <summary>The host's part for the chat: the overlay over every screen, its container and what it asks of the host.</summary>
 internal static partial class DisplayInfo
 {
-    /// <summary>The chat over every screen, made at the start.</summary>
-    internal static ChatOverlay Chat;
-
     /// <summary>What the chat shows; drawn over the screens and dialogs.</summary>
     internal static readonly SpriteContainer ChatSprites = new SpriteContainer(true);
 
     /// <summary>Sprites shown with the online-users list that other parts add.</summary>
     internal static readonly SpriteContainer OnlineUserSprites = new SpriteContainer(true);
-
-    internal static readonly Texture WhitePixel = new Texture("white", 1, 1);
 
     /// <summary>The chat is kept small (100 high) and without the online-users list; with <see cref="tdy"/> it still shows.</summary>
     internal static bool CompactChat;
@@ -48,9 +43,10 @@ internal static partial class DisplayInfo
     {
         ChatOverlay.LoadSettings();
         Chat = new ChatOverlay(new ScreenContext());
-        RegisterLogin();
+        LobbyHandlers.Register();
         ChatHandlers.Register();
-        ConnectAtStart();
+        // On the first frame, after a start that connects for its own screen.
+        Scheduler.Add(ConnectAtStart, true);
     }
 
     /// <summary>Runs the chat's frame; the tooltip shows the hover text of the chat's sprite under the cursor.</summary>

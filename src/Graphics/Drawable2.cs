@@ -23,9 +23,6 @@ internal abstract class Drawable2 : IDisposable
     internal Vector2 OriginPosition;
 
     internal float Scale = 1;
-
-    /// <summary>Stretches the size on each axis, beside <see cref="Scale"/>.</summary>
-    internal Vector2 VectorScale = new Vector2(1, 1);
     internal float Alpha = 1;
     internal float Rotation;
     internal float Depth;
@@ -58,7 +55,6 @@ internal abstract class Drawable2 : IDisposable
     internal ref Vector2 isz => ref Position;
     internal ref Vector2 isp => ref InitialPosition;
     internal ref Vector2 adxe => ref OriginPosition;
-    internal Vector2 itb { get => VectorScale; set => VectorScale = value; }
     internal float isx { get => Scale; set => Scale = value; }
     internal float isy { get => Alpha; set => Alpha = value; }
     internal float isw { get => Rotation; set => Rotation = value; }
@@ -211,7 +207,7 @@ internal abstract class Drawable2 : IDisposable
     /// <summary>The area it covers in screen pixels (rotation left aside).</summary>
     internal RectangleF GetScreenRectangle()
     {
-        Vector2 size = GetSize() * VectorScale;
+        Vector2 size = GetSize();
         Vector2 origin = OriginPosition;
         switch (Origin)
         {

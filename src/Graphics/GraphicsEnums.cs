@@ -24,7 +24,9 @@ internal enum Anchor
     Centre,
     Debug,
     Screen,
-    ScreenScaled
+    ScreenScaled,
+    Absolute = TopLeft,
+    Relative = TopRight
 }
 
 /// <summary>How a sprite's texture is sampled; the renderer stand-in keeps it only.</summary>
@@ -99,7 +101,8 @@ internal enum TextureKind
     osz,
     oszNewstyle,
     External,
-    Emoji
+    Emoji,
+    Any = All
 }
 
 /// <summary>Whether a sprite was drawn by its last update.</summary>
@@ -115,7 +118,9 @@ internal enum TransitionMode
     None,
     Visible,
     Hidden,
-    Instant
+    Instant,
+    Idle = None,
+    FadeOut
 }
 
 /// <summary>A half of the screen.</summary>

@@ -6,7 +6,6 @@ using Rectangle = Microsoft.Xna.Framework.Rectangle;
 /// <summary>The scroll area as the chat uses it: its own content container, a lowest position, hooks and its names.</summary>
 internal partial class ScrollContainer
 {
-    private SpriteContainer ownContent;
     private float placed;
     private bool hovered;
     private ActionWrapper scrolled;
@@ -29,16 +28,7 @@ internal partial class ScrollContainer
 
     private static Rectangle ToRectangle(osu.Graphics.Primitives.RectangleF r) => new Rectangle((int)r.X, (int)r.Y, (int)r.Width, (int)r.Height);
 
-    /// <summary>The container this scroll area moves, made on first use.</summary>
-    internal SpriteContainer hsj
-    {
-        get
-        {
-            if (ownContent == null)
-                AddContent(ownContent = new SpriteContainer(true));
-            return ownContent;
-        }
-    }
+    internal SpriteContainer hsj => Content;
 
     internal ref Vector2 hse => ref ContentDimensions;
     internal ref Vector2 hsh => ref ScrollPosition;
@@ -81,13 +71,11 @@ internal partial class ScrollContainer
     internal void hti(bool keepHover)
     {
         if (!keepHover)
-            content.ForEach(c => c.ClearInput());
+            ResetHover();
     }
 
     /// <summary>Takes the position as it is now as the place to stay.</summary>
     internal void hug() => target = placed = ScrollPosition.Y;
-
-    internal void Update() => OnUpdate();
 }
 
 namespace osu.Graphics.Primitives

@@ -88,7 +88,7 @@ internal partial class ScrollContainer : IDisposable
         }
         if (focused && inside && InputState.WheelDelta != 0 && InputManager.TryTakeWheel(priority))
         {
-            ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep), 1);
+            ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep * ScrollSpeed), 1);
             LastScrollTime = DisplayInfo.Time;
             scrolled?.Invoke();
         }

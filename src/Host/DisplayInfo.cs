@@ -44,8 +44,9 @@ internal static partial class DisplayInfo
 
         Settings = new SettingsFile(SettingsPath, true);
         bool library = args.Length > 0 && args[0] == nameof(CollectionScreen);
-        // The updater and the library dialog open on the beatmap folder given (else the setting).
-        if (mode == OsuModes.PackageUpdater || library)
+        // The updater, the match room and the library dialog open on the beatmap folder given (else the setting).
+        bool onLibrary = mode == OsuModes.PackageUpdater || mode == OsuModes.MatchSetup;
+        if (onLibrary || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
@@ -56,8 +57,11 @@ internal static partial class DisplayInfo
         new ProcessWatcher().Start();
         StartFramework();
 
+        // The match room opens once the server's match is joined, over the empty screen meanwhile.
+        if (mode == OsuModes.MatchSetup)
+            LobbyHandlers.Start();
         // The updater opens on the current beatmap; with none, the empty screen.
-        if (known && (mode != OsuModes.PackageUpdater || AppState.GetCurrentBeatmap() != null))
+        if (known && mode != OsuModes.MatchSetup && (mode != OsuModes.PackageUpdater || AppState.GetCurrentBeatmap() != null))
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());
@@ -65,7 +69,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater)
+        else if (args.Length > 1 && !onLibrary)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -80,6 +84,7 @@ internal static partial class DisplayInfo
         GameContext2.QuitThreads = true;
         ApiConstants.Exiting.Value = true;
         Screen?.Dispose();
+        EventBus.Disconnect();
         Settings.Dispose();
     }
 
@@ -112,6 +117,7 @@ internal static partial class DisplayInfo
             previousMode = CurrentMode;
         CurrentMode = mode;
         Screen = CreateScreen(mode, new ScreenContext());
+        Screen.Initialize();
     }
 
     private static ScreenBase CreateScreen(OsuModes mode, ScreenContext context)
@@ -120,6 +126,8 @@ internal static partial class DisplayInfo
         {
             case OsuModes.PackageUpdater:
                 return new PackageUpdater(context);
+            case OsuModes.MatchSetup:
+                return new MatchSetup(context);
             default:
                 return new ScreenBase(context);
         }

@@ -15,6 +15,9 @@ internal partial class SelectableItem : IDisposable
 
     internal readonly TextSprite Text;
     internal int MaxLength;
+
+    /// <summary>Typing leaves it as it is.</summary>
+    internal bool ReadOnly;
     private string text = string.Empty;
     private SelectionChangedHandler changed;
 
@@ -44,7 +47,10 @@ internal partial class SelectableItem : IDisposable
 
     internal string GetText() => text;
 
-    internal void SetText(string value)
+    internal void SetText(string value) => SetText(value, true);
+
+    /// <summary>Sets the text; the changed handlers run when <paramref name="notify"/> is set.</summary>
+    internal void SetText(string value, bool notify)
     {
         value = value ?? string.Empty;
         if (value.Length > MaxLength)
@@ -52,7 +58,8 @@ internal partial class SelectableItem : IDisposable
         bool change = value != text;
         text = value;
         Text.SetText(value);
-        changed?.Invoke(this, change);
+        if (notify)
+            changed?.Invoke(this, change);
     }
 
     internal void AddChangedHandler(SelectionChangedHandler handler) => changed += handler;
@@ -61,7 +68,7 @@ internal partial class SelectableItem : IDisposable
     internal static void Type(char c)
     {
         SelectableItem box = active;
-        if (box == null)
+        if (box == null || box.ReadOnly)
             return;
         if (c == '\b')
         {

@@ -60,15 +60,20 @@ internal static partial class DisplayInfo
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnSuspending();
+        else
+            Screen?.Suspend();
         Dialogs.Add(dialog);
     }
 
-    /// <summary>A key goes to the front dialog, else to the chat, else to the global keys; <paramref name="firstPress"/> is false for a held key's repeats.</summary>
+    /// <summary>
+    /// A key goes to the front dialog, else to the chat, else to the screens' key handlers, else to the global keys;
+    /// <paramref name="firstPress"/> is false for a held key's repeats.
+    /// </summary>
     internal static void HandleKey(Keys key, bool firstPress = true)
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnKeyDown(key);
-        else if (Chat == null || !ChatOverlay.HandleKey(null, key, firstPress))
+        else if ((Chat == null || !ChatOverlay.HandleKey(null, key, firstPress)) && !KeyboardHandler.Handle(key))
             Input.HandleGlobalKey(null, key);
     }
 

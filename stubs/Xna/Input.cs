@@ -32,6 +32,8 @@ namespace Microsoft.Xna.Framework.Input
         W = 87,
         X = 88,
         Z = 90,
+        F3 = 114,
+        F4 = 115,
         F5 = 116,
         F8 = 119,
         F9 = 120,
