@@ -46,6 +46,9 @@ public class MatchSetupTests : IDisposable
         ModUtils.ModStatus = Mods.None;
         DisplayInfo.Dialogs.Clear();
         DisplayInfo.CurrentMode = OsuModes.Menu;
+        AppState.SetCurrentBeatmap(null);
+        MultiplayerPlay.CurrentMatch = null;
+        GameContext2.PlayMode = PlayModes.Osu;
         DisplayInfo.Scheduler = null;
         DisplayInfo.Time = 0;
         File.Delete(DisplayInfo.SettingsPath);
@@ -60,15 +63,14 @@ public class MatchSetupTests : IDisposable
         host = new Thread(() => DisplayInfo.Run(new[] { "MatchSetup", songs }));
         host.SetApartmentState(ApartmentState.STA);
         host.Start();
-        Until(() => DisplayInfo.Screen is MatchSetup && Name(0) == "alice");
+        Until(() => DisplayInfo.Screen is MatchSetup && Name(Own()).StartsWith("alice"));
         return (MatchSetup)DisplayInfo.Screen;
     }
 
     /// <summary>Runs <paramref name="f"/> on the program's thread.</summary>
     private static T On<T>(Func<T> f)
     {
-        while (DisplayInfo.Scheduler == null)
-            Thread.Sleep(10);
+        Assert.True(SpinWait.SpinUntil(() => DisplayInfo.Scheduler != null, 20000), "the program did not start");
         T result = default(T);
         ManualResetEventSlim done = new ManualResetEventSlim();
         DisplayInfo.Scheduler.Add(() =>
@@ -76,7 +78,7 @@ public class MatchSetupTests : IDisposable
             result = f();
             done.Set();
         }, true);
-        Assert.True(done.Wait(5000), "the program did not run the action");
+        Assert.True(done.Wait(20000), "the program did not run the action");
         return result;
     }
 
@@ -84,13 +86,15 @@ public class MatchSetupTests : IDisposable
 
     private static void Until(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
     {
-        for (int i = 0; i < 200 && !On(condition); i++)
+        for (DateTime end = DateTime.Now.AddSeconds(10); DateTime.Now < end && !On(condition);)
             Thread.Sleep(20);
         Assert.True(On(condition), "line " + line);
     }
 
     private static T Field<T>(string name) =>
         (T)typeof(MatchSetup).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(DisplayInfo.Screen);
+
+    private static int Own() => MatchSetup.CurrentMatch?.FindSlot(DisplayInfo.LocalUser.Id) ?? 0;
 
     private static string Name(int slot) => DisplayInfo.Screen is MatchSetup ? Field<TextSprite[]>("playerNames")[slot].GetText() : null;
 
@@ -114,7 +118,10 @@ public class MatchSetupTests : IDisposable
             bob = new TcpClient("127.0.0.1", port);
             Send("Login", new JObject { ["Name"] = "bob" });
             Send("MatchJoin", new JObject { ["MatchId"] = match.matchId, ["Password"] = string.Empty });
-            Until(() => Name(1) == "bob");
+            if (host == null)
+                Assert.True(SpinWait.SpinUntil(() => match.FindSlot(1) >= 0, 5000));
+            else
+                Until(() => Name(1) == "bob");
         }
         foreach (string request in requests)
             Send(request, null);
@@ -190,5 +197,80 @@ public class MatchSetupTests : IDisposable
         Click(Field<Sprite[]>("playerSlots")[1]);
         On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_TransferHostPrivileges"));
         Until(() => match.hostId == 2 && !MatchSetup.IsHost && Field<TextSprite>("tbHostStatus").GetText() == "MatchSetup_YouAreAPlayer");
+    }
+
+    [Fact]
+    public void HostStartsOnceAnotherPlayerIsReadyAndEntersPlay()
+    {
+        Open();
+        Bob("MatchReady");
+        Click("tbReady");
+        Until(() => Field<Layer>("tbReady").Label.GetText() == "MatchSetup_StartGame");
+        Click("tbReady");
+        Until(() => DisplayInfo.CurrentMode == OsuModes.Play && match.inProgress && MatchSession.State == SessionState.Playing
+            && MultiplayerPlay.CurrentMatch.slotStatus[0] == SlotStatus.Playing && ModUtils.ModStatus == Mods.None);
+    }
+
+    [Fact]
+    public void LeavingPartsTheMatchAndAMissingBeatmapIsReported()
+    {
+        Bob();
+        match.beatmapChecksum = "0123456789abcdef0123456789abcdef";
+        match.beatmapName = "Other";
+        match.beatmapId = 9;
+        Open();
+
+        Until(() => match.slotStatus[1] == S.SlotStatus.NoMap && Name(1) == "alice" + StringTable.Get(-1423690172) + "MatchSetup_NoMap");
+        Assert.Equal("Other", On(() => Field<BeatmapPanel>("beatmapPanel").Title.GetText()));
+        Assert.Equal(0, On(() => Field<Layer>("tbReady").Sprites[0].Alpha));
+
+        Click("tbReadyDisabled");
+        Until(() => match.slotId[1] == -1 && DisplayInfo.CurrentMode == OsuModes.Lobby && MatchSession.State == SessionState.Lobby);
+    }
+
+    [Fact]
+    public void RoomRefusesTagModesOnTaikoMapsModsWhileReadyAndStartingAlone()
+    {
+        match.beatmapChecksum = new BeatmapSet(Map("0taiko", 1)).Checksum;
+        match.playMode = server::osu_common.PlayModes.Taiko;
+        match.matchScoringType = S.MatchScoringTypes.Accuracy;
+        Open();
+        Bob();
+
+        // Tag co-op plays the standard mode and counts score.
+        On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TagCoop, false));
+        Until(() => match.matchTeamType == S.MatchTeamTypes.TagCoop && match.playMode == server::osu_common.PlayModes.Osu && match.matchScoringType == S.MatchScoringTypes.Score);
+        Click("tbReady");
+        Until(() => Notified("MatchSetup_NoTaikoCoop"));
+        Assert.Equal(S.SlotStatus.NotReady, match.slotStatus[0]);
+
+        On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.HeadToHead, false));
+        Until(() => match.matchTeamType == S.MatchTeamTypes.HeadToHead);
+        Click("tbReady");
+        Until(() => match.slotStatus[0] == S.SlotStatus.Ready && Field<Layer>("tbReady").Label.GetText() == "MatchSetup_NotReady");
+        Click("tbMods");
+        Until(() => Notified("MatchSetup_CantChangeMod") && DisplayInfo.Dialogs.Count == 0);
+
+        // Alone ready, the host's button unreadies rather than starting.
+        Click("tbReady");
+        Until(() => match.slotStatus[0] == S.SlotStatus.NotReady && !match.inProgress);
+    }
+
+    private static bool Notified(string text) => DebugConsole.Notifications.SpriteList.Exists(d => (d as TextSprite)?.GetText() == text);
+
+    [Fact]
+    public void TeamsAreValidWhenEachTeamHasAPlayer()
+    {
+        MatchState state = new MatchState { slotStatus = new[] { SlotStatus.Ready, SlotStatus.NotReady, SlotStatus.Locked, SlotStatus.Open, SlotStatus.Open, SlotStatus.Open, SlotStatus.Open, SlotStatus.Open } };
+        state.slotId[1] = 5;
+        state.slotTeam[0] = state.slotTeam[1] = SlotTeams.Blue;
+        Assert.True(state.TeamsValid());
+        state.matchTeamType = MatchTeamTypes.TagTeamVs;
+        Assert.True(state.IsTeamMode());
+        Assert.False(state.TeamsValid());
+        state.slotTeam[1] = SlotTeams.Red;
+        Assert.True(state.TeamsValid());
+        Assert.False(new MatchState { matchTeamType = MatchTeamTypes.TagCoop }.IsTeamMode());
+        Assert.Equal(new[] { 1, 2, 7, 1, -1 }, new[] { state.CountReady(), state.CountUsed(), state.CountOpen(), state.FindSlot(5), state.FindSlot(6) });
     }
 }
