@@ -1,3 +1,5 @@
+using osu_common;
+
 internal sealed class BeatmapContext
 {
     public BeatmapData Beatmap;

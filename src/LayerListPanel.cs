@@ -22,7 +22,7 @@ internal sealed class LayerListPanel : ScrollContainer
     /// A strip 66 wide and 290 tall, pinned to the right edge of the window at y 80.
     /// </summary>
     internal LayerListPanel()
-        : base(new Rectangle(DisplayInfo.Window.GetWidthScaled() - 66, 80, 66, 290), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Default)
+        : base(new Rectangle(DisplayInfo.Area.GetWidth() - 66, 80, 66, 290), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Default)
     {
         ScrollbarVisible = false;
     }
@@ -166,7 +166,7 @@ internal sealed class LayerListPanel : ScrollContainer
             return;
 
         // The mouse delta is divided by the window ratio to turn screen pixels into panel units.
-        draggedSprite.Position = draggedSprite.InitialPosition + (InputState.GetMousePosition() - dragStart) / DisplayInfo.Window.GetRatio();
+        draggedSprite.Position = draggedSprite.InitialPosition + (InputState.GetMousePosition() - dragStart) / DisplayInfo.Area.GetRatio();
 
         foreach (Drawable2 row in Rows.SpriteList.FindAll(s => s.TagNumeric > 0))
         {
@@ -215,7 +215,7 @@ internal sealed class LayerListPanel : ScrollContainer
             // The height is measured once from the first header and cached. The drag shift reuses
             // it. For example, 10px text at 96 DPI with ratio 1 gives 14.
             if (layerRowHeight == 0f)
-                layerRowHeight = (header.MeasureText().Y + 4f * dpiScale) / DisplayInfo.Window.GetRatio();
+                layerRowHeight = (header.MeasureText().Y + 4f * dpiScale) / DisplayInfo.Area.GetRatio();
 
             y += layerRowHeight;
             // Depth rises by 0.0001 per row, so a depth resort keeps the build order.
@@ -235,7 +235,7 @@ internal sealed class LayerListPanel : ScrollContainer
                 if (frame == Design.SelectedEvent)
                     SetSelectedRow(row);
 
-                y += (row.MeasureText().Y + 4f * dpiScale) / DisplayInfo.Window.GetRatio();
+                y += (row.MeasureText().Y + 4f * dpiScale) / DisplayInfo.Area.GetRatio();
                 depth += 0.0001f;
                 Rows.Add(row);
                 eventRows.Add(frame, row);

@@ -17,7 +17,7 @@ internal abstract class PointSequenceBase : BufferSourceBase {
         RightPoints = new List<Vector2>();
     }
 
-    internal override void ReadEntries(RenderContext renderContext) {
+    internal override void SyncBuffers(RenderContext renderContext) {
         int counter = 0;
         foreach (Transformation entity in targetEntities) {
             // The shared counter ties index i in all four lists to the i-th target entity, so the

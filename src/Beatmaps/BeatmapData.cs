@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using osu_common;
 
 /// <summary>
 /// The content of a beatmap file, a text file of <c>[Section]</c> headers. Read here: the <c>Key: Value</c>

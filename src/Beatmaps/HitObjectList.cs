@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using osu_common;
 
 /// <summary>A beatmap's hit objects in time order.</summary>
 internal sealed class HitObjectList : List<HitObject>

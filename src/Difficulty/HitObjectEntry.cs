@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using osu_common;
 
 /// <summary>
 /// A drum-mode object as the drum skill sees it. Each entry puts itself in the list of its kind: rolls (drum rolls and

@@ -1,4 +1,5 @@
 using System;
+using osu_common;
 
 /// <summary>
 /// A hit object as the skills see it: its times and the gap to the object before it, in play time (the beatmap's

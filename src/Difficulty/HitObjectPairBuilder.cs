@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using osu_common;
 
 /// <summary>
 /// A key-mode object as the key skill sees it: its column, and the gap since the last object in that column.

@@ -10,7 +10,7 @@ using Rectangle = Microsoft.Xna.Framework.Rectangle;
 /// A window onto content taller than it: the content is clipped to the area and moved by the scroll position,
 /// which the mouse wheel changes while the cursor is over the area.
 /// </summary>
-internal class ScrollContainer : IDisposable
+internal partial class ScrollContainer : IDisposable
 {
     /// <summary>Units scrolled per wheel notch.</summary>
     private const float WheelStep = 40;

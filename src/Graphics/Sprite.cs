@@ -8,7 +8,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// A textured drawable that can take the mouse: while it takes input and is drawn, the topmost one under the
 /// cursor is its container's hovered sprite, and a click on it runs its click handlers.
 /// </summary>
-internal class Sprite : Drawable2
+internal partial class Sprite : Drawable2
 {
     internal Texture Texture;
 

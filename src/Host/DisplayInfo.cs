@@ -47,6 +47,9 @@ internal static partial class DisplayInfo
         // The updater and the library dialog open on the beatmap folder given (else the setting).
         if (mode == OsuModes.PackageUpdater || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
+        // The editor opens on the beatmap file given.
+        if (mode == OsuModes.Edit && args.Length > 1)
+            AppState.SetCurrentBeatmap(new BeatmapSet(args[1]));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -64,7 +67,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater)
+        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Edit)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -119,6 +122,8 @@ internal static partial class DisplayInfo
         {
             case OsuModes.PackageUpdater:
                 return new PackageUpdater(context);
+            case OsuModes.Edit:
+                return new Editor(context);
             default:
                 return new ScreenBase(context);
         }

@@ -63,12 +63,12 @@ internal static partial class DisplayInfo
         Dialogs.Add(dialog);
     }
 
-    /// <summary>A key goes to the front dialog, else to the global keys.</summary>
+    /// <summary>A key goes to the front dialog, else to the editor's keys, else to the global keys.</summary>
     internal static void HandleKey(Keys key)
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnKeyDown(key);
-        else
+        else if (!(Screen is Editor editor && editor.HandleKey(key)))
             Input.HandleGlobalKey(null, key);
     }
 

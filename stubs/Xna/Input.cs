@@ -28,6 +28,8 @@ namespace Microsoft.Xna.Framework.Input
         N = 78,
         P = 80,
         W = 87,
+        Y = 89,
+        Z = 90,
         F5 = 116,
         F11 = 122,
         F12 = 123,

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.IO;
+using osu.Audio;
+using osu.GameplayElements.Events;
+using HitObject = osu_common.HitObject;
+using Un4seen.Bass;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
+
+/// <summary>
+/// The Edit mode's screen: the current beatmap with its storyboard, the undo history of the changes made to them,
+/// and the design panel that lists the storyboard's layers. Its track plays from the start; the hit sounds of the
+/// objects play as the clock passes them. Ctrl+Z undoes, Ctrl+Y redoes.
+/// </summary>
+internal sealed partial class Editor : ScreenBase
+{
+    internal static Editor Instance;
+
+    internal readonly BeatmapSet Beatmap;
+    internal readonly StoryboardEvents Events;
+    internal readonly ViewContext Context;
+    internal readonly UndoHistory History;
+    internal readonly EditorDesign Design;
+
+    /// <summary>Set when the beatmap or its storyboard has been changed.</summary>
+    internal bool Changed;
+
+    private readonly List<HitObject> objects = new List<HitObject>();
+    private readonly SampleSet sampleSet = SampleSet.Normal;
+    private int lastTime;
+
+    internal Editor(ScreenContext context) : base(context)
+    {
+        Instance = this;
+        Beatmap = AppState.GetCurrentBeatmap();
+        Events = Beatmap == null ? new StoryboardEvents() : StoryboardEvents.Read(Beatmap.Filename);
+        Context = new ViewContext(this);
+        History = new UndoHistory(Context);
+        Design = new EditorDesign(this);
+        Events.ApplyTriggers();
+        if (Beatmap == null)
+            return;
+        BeatmapData data = Beatmap.GetData();
+        objects.AddRange(data.GetHitObjects());
+        StringTools.TryParseEnum(data.GetField("SampleSet", "Normal"), out sampleSet);
+        string audio = Path.Combine(Beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty));
+        if (File.Exists(audio))
+        {
+            GameClock.rkr = new AudioTrack(audio);
+            Bass.BASS_ChannelPlay(GameClock.rkr.zee(), true);
+        }
+    }
+
+    internal static Editor xem => Instance;
+    internal UndoHistory xeq => History;
+
+    /// <summary>Marks the beatmap changed; with <paramref name="refresh"/> the layer list is built anew.</summary>
+    internal void MarkChanged(bool refresh)
+    {
+        Changed = true;
+        if (refresh)
+            Design.Panel.needsRebuild = true;
+    }
+
+    internal void xlf(bool refresh) => MarkChanged(refresh);
+
+    public override void Update()
+    {
+        // The hit sounds of the objects the clock passed since the last frame.
+        int now = GameClock.CurrentTime;
+        foreach (HitObject h in objects)
+            if (h.StartTime > lastTime && h.StartTime <= now)
+                AudioEngine.PlayHitSamples(new SampleInfo { SampleSet = sampleSet, ObjectHitsound = HitSoundSet.Normal | (HitSoundSet)h.HitSound });
+        lastTime = now;
+        Design.Panel.RefreshLayout();
+    }
+
+    public override void Draw()
+    {
+        base.Draw();
+        Design.Panel.Draw();
+    }
+
+    /// <summary>Ctrl+Z undoes the last step, Ctrl+Y redoes it; true when the key was one of them.</summary>
+    internal bool HandleKey(Keys key)
+    {
+        if (!InputState.ControlPressed || (key != Keys.Z && key != Keys.Y))
+            return false;
+        if (key == Keys.Z)
+            History.Undo();
+        else
+            History.Redo();
+        return true;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (Instance == this)
+            Instance = null;
+        AudioEngine.ClearSampleCallbacks();
+        Design.Panel.Dispose();
+        GameClock.Reset();
+    }
+}

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using osu.GameplayElements.Events;
+
+/// <summary>
+/// The editor's undo history. A change opens a step of its kind; the items handed in then (targets and what the
+/// step keeps of them) go to that step, which reads its targets when it gets the first. The step is closed when
+/// the next change begins or on undo, and kept if it holds a change. Undo restores the last step and keeps it
+/// for redo.
+/// </summary>
+internal sealed class UndoHistory
+{
+    private readonly ViewContext context;
+    private readonly RenderContext render = new RenderContext();
+    private readonly List<ComponentBase> undoSteps = new List<ComponentBase>();
+    private readonly List<ComponentBase> redoSteps = new List<ComponentBase>();
+    private ComponentBase open;
+    private ads flags;
+
+    internal UndoHistory(ViewContext context)
+    {
+        this.context = context;
+    }
+
+    internal int UndoCount => undoSteps.Count;
+    internal int RedoCount => redoSteps.Count;
+
+    /// <summary>Begins a change: closes the open step and, given a kind, opens a step of it. Every caller passes null as the last argument.</summary>
+    internal void pwg(ads flags, bux? kind = null, bool? unused = null)
+    {
+        Close();
+        this.flags = flags;
+        if (kind != null)
+            open = Create(kind.Value, default(ContentDescriptor));
+    }
+
+    /// <summary>Opens a step of <paramref name="kind"/> about <paramref name="descriptor"/> in the change begun.</summary>
+    internal void pwf(bux kind, ContentDescriptor descriptor)
+    {
+        Close();
+        open = Create(kind, descriptor);
+    }
+
+    internal void pwj(Frame frame, bool unused) => Add(frame, frame);
+
+    /// <summary>Records a change of <paramref name="kind"/> over <paramref name="targets"/>, read as they are now.</summary>
+    internal void Record(bux kind, ContentDescriptor descriptor, params object[] targets)
+    {
+        pwg(ads.AlwaysRepaint);
+        pwf(kind, descriptor);
+        foreach (object target in targets)
+            Add(target, target);
+    }
+
+    private void Add(object target, object item)
+    {
+        if (open == null)
+            return;
+        if (target != null)
+            open.AddTarget(target);
+        open.AddItem(item);
+    }
+
+    /// <summary>Closes the open step, keeping it if it holds a change.</summary>
+    internal void Close()
+    {
+        ComponentBase step = open;
+        open = null;
+        if (step == null)
+            return;
+        step.RegisterLists();
+        if (step.adqa.Exists(l => l != null && l.Count > 0) && (step.IsReady() || step.HasChanged()))
+        {
+            undoSteps.Add(step);
+            redoSteps.Clear();
+        }
+    }
+
+    internal bool Undo() => Move(undoSteps, redoSteps);
+
+    internal bool Redo() => Move(redoSteps, undoSteps);
+
+    private bool Move(List<ComponentBase> from, List<ComponentBase> to)
+    {
+        Close();
+        if (from.Count == 0)
+            return false;
+        ComponentBase step = from[from.Count - 1];
+        from.RemoveAt(from.Count - 1);
+        step.RestoreState(render);
+        to.Add(step);
+        context.pup.xlf((step.Flags & ads.AlwaysRepaint) != 0);
+        return true;
+    }
+
+    private ComponentBase Create(bux kind, ContentDescriptor descriptor)
+    {
+        ComponentBase step = NewStep(kind, descriptor);
+        if (step != null)
+            step.Flags = flags;
+        return step;
+    }
+
+    private ComponentBase NewStep(bux kind, ContentDescriptor descriptor)
+    {
+        switch (kind)
+        {
+            case bux.EventFade:
+                return new FadeEventStep(context, descriptor);
+            case bux.EventColour:
+                return new ColourEventStep(context, descriptor);
+            default:
+                return null;
+        }
+    }
+}

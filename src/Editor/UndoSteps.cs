@@ -1,0 +1,224 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
+
+/// <summary>
+/// One step of the editor's undo history: a change of a kind over its targets (hit objects or storyboard events),
+/// holding what they were before it. <see cref="RestoreState"/> swaps the held state with the targets', so the
+/// same call undoes the change and, called again, redoes it.
+/// </summary>
+public abstract class ComponentBase
+{
+    internal readonly ViewContext adpt;
+    internal readonly ContentDescriptor Descriptor;
+    internal bux Kind;
+
+    /// <summary>How the editor is refreshed when the step is undone or redone.</summary>
+    internal ads Flags;
+
+    /// <summary>The targets, in the order they were handed in.</summary>
+    internal readonly IList adpx = new ArrayList();
+
+    /// <summary>The lists that hold the step's state; a step whose lists are all empty holds no change.</summary>
+    internal readonly List<IList> adqa = new List<IList>();
+
+    private bool read;
+
+    internal ComponentBase(ViewContext context, ContentDescriptor descriptor)
+    {
+        adpt = context;
+        Descriptor = descriptor;
+    }
+
+    internal void adqd(bux kind) => Kind = kind;
+
+    /// <summary>Whether the step has a target to read.</summary>
+    internal bool adqk() => adpx.Count > 0;
+
+    /// <summary>Whether the targets are read for the first time, so the step's lists are still to be made.</summary>
+    internal bool adqi() => !read;
+
+    /// <summary>The index of the first target.</summary>
+    internal int adqj() => 0;
+
+    /// <summary>Reads the targets as they are before the change.</summary>
+    internal virtual bool Initialize() => true;
+
+    /// <summary>Whether the step is kept without asking <see cref="HasChanged"/>.</summary>
+    internal virtual bool IsReady() => false;
+
+    internal virtual bool HasChanged() => true;
+
+    internal virtual void RestoreState(RenderContext context)
+    {
+    }
+
+    internal virtual void RegisterLists() => adqa.Add(adpx);
+
+    /// <summary>False: an item handed in again goes to <see cref="OnItemChanged"/> rather than being ignored.</summary>
+    protected virtual bool ShouldTrackChanges() => true;
+
+    protected virtual void OnItemAdded(object item)
+    {
+    }
+
+    protected virtual void OnItemChanged(object item)
+    {
+    }
+
+    /// <summary>Adds a target; the first one makes the step read its targets.</summary>
+    internal void AddTarget(object target)
+    {
+        if (!adpx.Contains(target))
+            adpx.Add(target);
+        if (read)
+            return;
+        Initialize();
+        read = true;
+    }
+
+    private readonly List<object> items = new List<object>();
+
+    /// <summary>Hands an item of the change (a target, a control point, a curve kind) to the step.</summary>
+    internal void AddItem(object item)
+    {
+        if (!items.Contains(item))
+        {
+            items.Add(item);
+            OnItemAdded(item);
+        }
+        else if (!ShouldTrackChanges())
+            OnItemChanged(item);
+    }
+
+    public class cca : Exception
+    {
+        public cca(string message) : base(message)
+        {
+        }
+    }
+}
+
+/// <summary>An undo step over a storyboard event's transformations: their start and end times beside them.</summary>
+internal abstract class BufferSourceBase : ComponentBase
+{
+    internal List<Transformation> Transformations;
+    internal List<int> StartTimes;
+    internal List<int> EndTimes;
+
+    internal BufferSourceBase(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
+    {
+    }
+
+    internal IList Frames => adpx;
+    internal List<Transformation> acbt { get => Transformations; set => Transformations = value; }
+    internal List<Transformation> targetEntities => Transformations;
+    internal List<int> acbw => StartTimes;
+    internal List<int> acbx => EndTimes;
+    internal List<int> pendingTargetIntegerAttributeValues1 => StartTimes;
+    internal List<int> pendingTargetIntegerAttributeValues2 => EndTimes;
+
+    /// <summary>New lists for the times read next.</summary>
+    internal void ClearBuffers()
+    {
+        StartTimes = new List<int>();
+        EndTimes = new List<int>();
+    }
+
+    internal void CopyTargetStates() => ClearBuffers();
+
+    internal override void RegisterLists()
+    {
+        adqa.Add(StartTimes);
+        base.RegisterLists();
+    }
+
+    /// <summary>Tells the editor that the event changed.</summary>
+    internal void accb(Frame frame) => adpt.pup.xlf(true);
+
+    internal override void RestoreState(RenderContext context) => SyncBuffers(context);
+
+    internal virtual void SyncBuffers(RenderContext context)
+    {
+    }
+}
+
+/// <summary>The colour counterpart of SampleBufferBase: start and end colours beside the times.</summary>
+internal abstract class bpy : BufferSourceBase
+{
+    internal List<Color> zza;
+    internal List<Color> zzb;
+
+    protected bpy(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
+    {
+    }
+
+    /// <summary>New lists for what is read next.</summary>
+    internal void zzc()
+    {
+        ClearBuffers();
+        zza = new List<Color>();
+        zzb = new List<Color>();
+    }
+
+    internal override void RestoreState(RenderContext context)
+    {
+        int i = 0;
+        foreach (Transformation t in Transformations)
+        {
+            ListHelper.SyncElement(StartTimes, i, ref t.StartTime);
+            ListHelper.SyncElement(EndTimes, i, ref t.EndTime);
+            ListHelper.SyncElement(zza, i, ref t.StartColour);
+            ListHelper.SyncElement(zzb, i, ref t.EndColour);
+            i++;
+        }
+    }
+}
+
+internal static class ListHelper
+{
+    /// <summary>Swaps element <paramref name="index"/> of <paramref name="list"/> (if it has one) with <paramref name="value"/>.</summary>
+    internal static void SyncElement<T>(List<T> list, int index, ref T value)
+    {
+        if (index >= list.Count)
+            return;
+        T held = list[index];
+        list[index] = value;
+        value = held;
+    }
+
+    internal static void SafeSet<T>(List<T> list, int index, ref T value) => SyncElement(list, index, ref value);
+}
+
+/// <summary>What an undone or redone step is shown with; the renderer stand-in needs nothing from it.</summary>
+internal sealed class RenderContext
+{
+}
+
+/// <summary>What part of its targets a step is about.</summary>
+internal enum ContentDescriptor
+{
+    Default,
+    Alpha
+}
+
+/// <summary>The kinds of undo steps.</summary>
+internal enum bux
+{
+    IncludeChildren = 1,
+    HitObjectChange = 2,
+    HitSounds = 3,
+    ControlPointAdd = 10,
+    ControlPointMove = 12,
+    EventFade = 27,
+    EventColour = 29
+}
+
+/// <summary>How the editor is refreshed after a step of a change is undone or redone.</summary>
+[Flags]
+internal enum ads
+{
+    None = 0,
+    AlwaysRepaint = 1
+}

@@ -1,0 +1,24 @@
+global using GameContext = ViewContext;
+global using ResourceContext = ViewContext;
+global using bhb = Editor;
+global using amv = UndoHistory;
+
+/// <summary>The context handed to the undo steps: the editor they belong to.</summary>
+internal sealed partial class ViewContext
+{
+    internal readonly Editor pup;
+
+    internal ViewContext(Editor editor)
+    {
+        pup = editor;
+    }
+
+    /// <summary>Entry types of sample-set edits.</summary>
+    internal sealed class bfx
+    {
+    }
+
+    internal sealed class bfu
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+internal static partial class DisplayInfo
+{
+    internal static IntPtr GetWindowHandle() => Window.Handle;
+}
