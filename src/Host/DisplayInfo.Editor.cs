@@ -2,5 +2,5 @@ using System;
 
 internal static partial class DisplayInfo
 {
-    internal static IntPtr GetWindowHandle() => Window.Handle;
+    internal static IntPtr GetWindowHandle() => Window == null || Window.IsDisposed ? IntPtr.Zero : Window.Handle;
 }
