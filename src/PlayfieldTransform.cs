@@ -5,7 +5,7 @@ using osu_common;
 /// <summary>
 /// Maps between 512×384 playfield units and screen pixels for the current game area and scale.
 /// </summary>
-internal sealed class PlayfieldTransform
+internal sealed partial class PlayfieldTransform
 {
     private float baseWidth;
     private float baseHeight;
@@ -13,9 +13,9 @@ internal sealed class PlayfieldTransform
     private Vector2 anchorOffset;
     internal float CurrentScale;
     internal bool UseOsuLayout;
-    private GameArea gameArea;
+    private ScreenArea gameArea;
 
-    internal PlayfieldTransform(GameArea area)
+    internal PlayfieldTransform(ScreenArea area)
     {
         gameArea = area;
         CurrentScale = 1f;
