@@ -7,6 +7,10 @@ internal sealed class ScoreResult : ScoreBase
 {
     internal float rawAccuracy;
 
+    internal ScoreResult()
+    {
+    }
+
     public ScoreResult(BeatmapSet beatmapSet, string path) : base(beatmapSet, path)
     {
     }

@@ -1,5 +1,5 @@
 /// <summary>The game's global state.</summary>
-internal static partial class GameContext2
+internal partial class GameContext2
 {
     /// <summary>Set when the program ends: worker threads park and stop.</summary>
     internal static bool QuitThreads;

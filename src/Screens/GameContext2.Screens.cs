@@ -1,6 +1,6 @@
 using osu_common;
 
-internal static partial class GameContext2
+internal partial class GameContext2
 {
     /// <summary>The game plays itself.</summary>
     internal static bool Autoplay;

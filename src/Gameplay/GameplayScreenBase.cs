@@ -1,0 +1,175 @@
+using Microsoft.Xna.Framework;
+
+/// <summary>
+/// The play screens' base. The screens name its members in three spellings; the readable one holds the code
+/// and the others are one-line aliases. A hook spelt three ways is one chain: the first spelling's default
+/// calls the next, the last holds the code, so a screen's override of any spelling runs.
+/// </summary>
+internal abstract partial class GameplayScreenBase : ScreenBase
+{
+    internal ItemSettings hitObjectManager;
+    /// <summary>The health gauge (0..200).</summary>
+    internal HealthTracker stageTiming;
+    internal ComboCounter scoreCounter;
+    /// <summary>This play's score, also <see cref="GameContext2.CurrentScore"/>.</summary>
+    internal ScoreResult score;
+    internal Player context;
+    internal SpriteContainer playfield = new SpriteContainer(true);
+    internal SpriteContainer hud = new SpriteContainer(true);
+    internal SpriteContainer particleContainer = new SpriteContainer(true);
+    internal SpriteContainer flashlightContainer;
+    internal Sprite flashlightSprite;
+    internal bool primaryFlashlightIcon;
+    internal InputHandler inputHandler;
+    internal ColourOverlay colourOverlay;
+    internal Texture[] comboBurstTextures;
+    internal int comboBurstIndex;
+    internal bool bufferingEnabled;
+    internal double scrollMultiplier = 1;
+    /// <summary>Times the gauge may run out before the play fails.</summary>
+    internal int lives;
+    /// <summary>Judgements the play gives when every object is done.</summary>
+    internal int processedHitCount;
+    internal double hitWindow300Scale = 1;
+    internal double hitWindow100Scale = 1;
+    internal int updateCount;
+    /// <summary>The sprites are loaded.</summary>
+    internal bool hudReady;
+    /// <summary>Health gained by a drum note's full hit.</summary>
+    internal double healthPerHit;
+    internal double healthOffset;
+
+    internal GameplayScreenBase(GameContext2 mode) : base(new ScreenContext())
+    {
+    }
+
+    internal SpriteContainer mqo => hud;
+    internal SpriteContainer mqp => playfield;
+    internal ComboCounter mqq { get => scoreCounter; set => scoreCounter = value; }
+    internal ScoreResult mqr => score;
+    internal ItemSettings mqs => hitObjectManager;
+    internal HealthTracker mqt { get => stageTiming; set => stageTiming = value; }
+    internal bool mqu => hudReady;
+    internal Player mqv => context;
+    internal InputHandler mqx { get => inputHandler; set => inputHandler = value; }
+    internal SpriteContainer mra => flashlightContainer;
+    internal int mrb { get => processedHitCount; set => processedHitCount = value; }
+    internal int mrc { get => comboBurstIndex; set => comboBurstIndex = value; }
+    internal Texture[] mrd { get => comboBurstTextures; set => comboBurstTextures = value; }
+    internal Sprite mre => flashlightSprite;
+    internal double mrh { get => healthOffset; set => healthOffset = value; }
+    internal double mri { get => healthPerHit; set => healthPerHit = value; }
+
+    #region Hooks: flags
+
+    internal virtual bool IsStoryboardEnabled() => false;
+    internal virtual Vector2 ContentSize() => new Vector2(640, 480);
+    internal virtual bool ShowsComboBurst() => true;
+    internal virtual Vector2 HudPosition() => Vector2.Zero;
+    internal virtual bool HasSkipButton() => true;
+    internal virtual bool CanFail() => true;
+    internal virtual bool __n0a49dbab29b1a2de1a11c5a6() => true;
+    internal virtual bool __n1b9d5cc03dcef56c1e6060f5() => true;
+    internal virtual bool IsBreakActive() => IsBreakTime();
+    internal virtual bool IsBreakTime() => false;
+    internal virtual bool IsScoreCounterVisible() => true;
+    internal virtual bool ShowsBreakOverlay() => true;
+    internal virtual bool ShouldDimBackground() => true;
+    internal virtual Vector2 ScreenOffset() => Vector2.Zero;
+    internal virtual bool CanQuit() => true;
+    internal virtual bool CanRestart() => true;
+    internal virtual bool HasChangedHitStates() => false;
+    internal virtual bool IsIdle() => false;
+    internal virtual bool IsEnabled() => true;
+
+    #endregion
+
+    #region Hooks: making the play
+
+    internal virtual ItemSettings CreateBackground() => CreateScoreSource();
+    internal virtual ItemSettings CreateScoreSource() => CreateController();
+    internal virtual ItemSettings CreateController() => new ItemSettings();
+    internal virtual void CreateComboCounter() => InitializeScoreCounter();
+    internal virtual void InitializeScoreCounter() => scoreCounter = new ComboCounter(playfield);
+    internal virtual void CreateHealthTracker() => stageTiming = HealthTracker.Full(playfield);
+    protected virtual void CreateInputHandler() => inputHandler = new InputHandler(playfield);
+    internal virtual void OnPrepare() { }
+    internal virtual void OnLoad() { }
+    internal virtual void InitializeSettings() { }
+    internal virtual void ApplyConfiguration() { }
+    internal virtual void OnScreenEntered() { }
+    internal virtual void InitializeDifficulty() { }
+    protected virtual void VerifyFlashlightAsset() { }
+    protected virtual void InitializeOverlays() { }
+    internal virtual void FindFirstNormalObject() { }
+    internal virtual void LoadSprites() { }
+    internal virtual void AddFlashlightLayer() { }
+    internal virtual void OnPlayfieldReady() { }
+    internal virtual void UpdateNowPlaying() { }
+    internal virtual void OnEnterScreen() { }
+    internal virtual void ApplyRateModifiers() { }
+    internal virtual void UpdateRateFromMods() { }
+    internal virtual void BuildReplayFrames() => BuildEventTimeline();
+    internal virtual void BuildEventTimeline() => BuildCursorPath();
+    internal virtual void BuildCursorPath() { }
+    internal virtual bool ShouldSkipIntro() => false;
+
+    #endregion
+
+    #region Hooks: the play
+
+    internal virtual void UpdateScrollSprites() { }
+    internal virtual void UpdateFrame() { }
+    internal virtual void UpdateGameplay() { }
+    internal virtual void UpdateDrain() { }
+    internal virtual void UpdateCursorPosition() { }
+    internal virtual void UpdateTrail() { }
+    internal virtual void UpdateFlashlightInput() { }
+    internal virtual void UpdateFlashlightDim() { }
+    internal virtual void OnPlayfieldUpdate() { }
+    internal virtual void OnEmptyUpdate() { }
+    internal virtual void OnIdle() { }
+    internal virtual void CheckPendingExit() { }
+    internal virtual void OnPause() { }
+    internal virtual void OnResume() { }
+    internal virtual void OnPlayfieldFade(float percentage) { }
+    internal virtual void __n05e704d5f228bf351cc8cedb(bool visible) { }
+    internal virtual void __n03aed35abbf5a3f8a3bd2f8c() { }
+    internal virtual void __n0c40cfce10382a21c7e9b962() { }
+    internal virtual void OnKiaiChanged(bool active) { }
+    internal virtual void PositionScoreSprite(Sprite sprite) { }
+    internal virtual JudgementKind GetHitWindowType(HitContext hitObject) => JudgementKind.Standard;
+    internal virtual void OnHitObjectApplied(HitContext hitObject) { }
+    internal virtual void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject) { }
+    internal virtual void OnFlagsApplied(HitResult result, HitContext hitObject) => OnJudgement(result, hitObject);
+    internal virtual void OnJudgement(HitResult result, HitContext hitObject) => OnHitResult(result, hitObject);
+    internal virtual void OnHitResult(HitResult result, HitContext hitObject) { }
+    internal virtual bool IsComboMilestone() => IsComboPending();
+    internal virtual bool IsComboPending() => false;
+    internal virtual void __na479bfbf9efe11e6c6b9bfed() => OnComboMilestone();
+    internal virtual void OnComboMilestone() { }
+    internal virtual void SpawnSparkles() { }
+    internal void __neeb410acf94a7d208eff7767() => SpawnSparkles();
+
+    #endregion
+
+    #region Hooks: pass and fail
+
+    internal virtual bool __n8bd8ceae102ae59d1aa4f21d() => HasProcessedAllHits();
+    internal virtual bool HasProcessedAllHits() => score.GetTotalHits() >= processedHitCount;
+    internal virtual bool IsHealthAboveThreshold() => HasEnoughHealth();
+    internal virtual bool HasEnoughHealth() => stageTiming.GetCurrent() > 0;
+    internal virtual bool ShouldFailNow(bool immediate) => CanFail();
+    internal virtual void CheckFailOnMiss() { }
+    internal virtual void CheckFailure() { }
+    internal virtual void Reset() { }
+
+    #endregion
+
+    /// <summary>Frees the play; the screens' Dispose overrides end here.</summary>
+    public new virtual void Dispose()
+    {
+    }
+
+    protected override void Dispose(bool disposing) => Dispose();
+}
