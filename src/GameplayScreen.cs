@@ -513,7 +513,7 @@ internal sealed class GameplayScreen : GameplayScreenBase
             if (hitObjectManager.Stage.IsShifted())
                 actionState = hitObjectManager.Stage.Columns[(int)hitObject.Column == hitObjectManager.Stage.Columns.Count - 1 ? 0 : (int)hitObject.Column + 1].GetFlag();
             else
-                actionState = hitObject.Column.GetFlag();
+                actionState = hitObjectManager.Stage.Columns[(int)hitObject.Column].GetFlag();
 
             addReplayFrame(cf, hitObject.StartTime, actionState);
 

@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using fenvivik.Graphics.Sprites;
+using osu.Graphics.Sprites;
 
 internal class JudgementStrip : Drawable
 {

@@ -33,8 +33,8 @@ internal sealed class KeyCounterDisplay : GameComponent {
         var buttonBg = new Sprite(TextureLoader.Load("comparebox", TextureKind.All, null), Anchor.Screen, Origins.TopLeft, Alignment.Default, new Vector2(DisplayInfo.WindowManager.GetWidth(), lastCountTop))
         {
             Rotation = MathHelper.PiOver2,
-            Scale = new Vector2(1.05f, 1f),
-            Alpha = true,
+            VectorScale = new Vector2(1.05f, 1f),
+            AlwaysDraw = true,
             AlphaValue = 0.9f
         };
         pool.Add(buttonBg);
@@ -112,7 +112,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
 
             background = new Sprite(TextureLoader.Load("menu-button-background", TextureKind.All, null), Anchor.Screen, Origins.Centre, Alignment.Default, p)
             {
-                Alpha = true,
+                AlwaysDraw = true,
                 AlphaValue = 0.98f
             };
             sprites.Add(background);
@@ -133,7 +133,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
             {
                 TextSprite text = new TextSprite(GetSubText(), 12f, p, 1, true, ColorPalette.Instance.Colours["4"])
                 {
-                    TextAlignment = Origins.Centre,
+                    TextAlignment = ListAlignment.Centre,
                 };
                 text.SetColour(Color.White);
                 label = text;

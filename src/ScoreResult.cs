@@ -3,7 +3,7 @@ using osu_common;
 /// <summary>
 /// Score whose accuracy comes from a stored raw sum rather than from hit counts.
 /// </summary>
-internal sealed class ScoreResult : ScoreBase
+internal sealed partial class ScoreResult : ScoreBase
 {
     internal float rawAccuracy;
 

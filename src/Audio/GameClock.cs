@@ -7,7 +7,7 @@ using Un4seen.Bass;
 /// The game's audio clock: once a frame its time is taken from the playback position of the current track. It also
 /// holds the beat timing of the track's current section and plays the UI sounds.
 /// </summary>
-internal static class GameClock
+internal static partial class GameClock
 {
     /// <summary>The current track; null when none is loaded.</summary>
     internal static AudioTrack rkr;

@@ -7,11 +7,15 @@ using System.IO;
 /// lines of every section, and the <c>[TimingPoints]</c> and <c>[HitObjects]</c> lists
 /// (<c>time,beatLength,...</c> and <c>x,y,time,type,hitSound,params...</c>).
 /// </summary>
-internal sealed class BeatmapData
+internal sealed partial class BeatmapData
 {
     private readonly Dictionary<string, string> fields = new Dictionary<string, string>();
     private readonly TimingPointList timingPoints = new TimingPointList();
     private readonly HitObjectList hitObjects = new HitObjectList();
+    private readonly List<Frame> breaks = new List<Frame>();
+
+    /// <summary>The breaks of the <c>[Events]</c> section.</summary>
+    internal List<Frame> GetBreaks() => breaks;
 
     internal HitObjectList GetHitObjects() => hitObjects;
 
@@ -45,7 +49,12 @@ internal sealed class BeatmapData
             else if (section == "[TimingPoints]")
             {
                 string[] p = line.Split(',');
-                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]) });
+                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0 });
+            }
+            else if (section == "[Events]" && (line.StartsWith("2,") || line.StartsWith("Break,")))
+            {
+                string[] p = line.Split(',');
+                data.breaks.Add(new Frame { StartTime = (int)Number(p[1]), EndTime = (int)Number(p[2]) });
             }
             else if (line.IndexOf(':') > 0)
                 data.fields[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();

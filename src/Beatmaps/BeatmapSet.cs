@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using osu_common;
@@ -19,6 +20,11 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
     internal PlayModes PlayMode;
     /// <summary>The circle size; in the key mode, the key count.</summary>
     internal double CircleSize;
+    internal double OverallDifficulty;
+    internal double HpDrainRate;
+    internal string Title;
+    /// <summary>The breaks of the beatmap.</summary>
+    internal List<Frame> Breaks;
 
     internal BeatmapSet(string path)
     {
@@ -31,6 +37,10 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
         BeatmapSetId = (int)data.GetNumber("BeatmapSetID", -1);
         PlayMode = (PlayModes)(int)data.GetNumber("Mode", 0);
         CircleSize = data.GetNumber("CircleSize", 5);
+        OverallDifficulty = data.GetNumber("OverallDifficulty", 5);
+        HpDrainRate = data.GetNumber("HPDrainRate", 5);
+        Title = data.GetField("Title", string.Empty);
+        Breaks = data.GetBreaks();
         SearchableText = string.Join(" ", data.GetField("Artist", ""), data.GetField("Title", ""), data.GetField("Creator", ""), data.GetField("Version", ""), data.GetField("Tags", ""));
     }
 

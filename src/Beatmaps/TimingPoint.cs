@@ -6,4 +6,8 @@ internal sealed class TimingPoint
 {
     internal double Time;
     internal double BeatLength;
+    /// <summary>The custom sample set index of its hit sounds.</summary>
+    internal int SampleIndex;
+
+    internal int nep => SampleIndex;
 }

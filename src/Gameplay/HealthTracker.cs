@@ -52,6 +52,10 @@ internal sealed partial class HealthTracker
 
     internal void Set(double value) => current = Math.Max(0, Math.Min(Maximum, value));
 
+    /// <summary>How full the gauge is, 0..1.</summary>
+    internal float GetFill() => (float)(current / Maximum);
+
     internal double lxd() => GetCurrent();
+    internal float lxj() => GetFill();
     internal void __na9dd8fac21e764db18453394(double value) => Set(value);
 }

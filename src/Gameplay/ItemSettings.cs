@@ -16,7 +16,10 @@ internal partial class ItemSettings
     internal virtual void Load(BeatmapSet beatmap, Mods mods)
     {
         ActiveMods = mods;
-        HitObjects = beatmap.GetData().GetHitObjects();
+        Beatmap = beatmap;
+        Data = beatmap.GetData();
+        HitObjects = Data.GetHitObjects().ConvertAll(MakeObject);
+        SetHitWindows(beatmap.OverallDifficulty);
         MaxCombo = HitObjects.Count;
         TotalLength = HitObjects.Count == 0 ? 0 : HitObjects.Max(h => h.EndTime) - HitObjects[0].StartTime;
     }

@@ -7,7 +7,10 @@ namespace osu.Graphics.Sprites
         TopCentre,
         Centre,
         BottomLeft,
-        BottomRight
+        BottomRight,
+        CentreLeft,
+        CentreRight,
+        BottomCentre
     }
 }
 
@@ -21,14 +24,21 @@ internal enum Anchor
     TopRight,
     BottomRight,
     Centre,
-    Debug
+    Debug,
+    Screen,
+    Standard,
+    Stage,
+    BottomLeft
 }
 
 /// <summary>How a sprite's texture is sampled; the renderer stand-in keeps it only.</summary>
 internal enum Alignment
 {
     Default,
-    Standard
+    Standard,
+    None,
+    Centre,
+    Continuous
 }
 
 /// <summary>The typeface of a text sprite.</summary>
@@ -68,7 +78,8 @@ internal enum EasingType
     OutQuad,
     OutCirc,
     OutElastic,
-    Gravity
+    Gravity,
+    OutQuint
 }
 
 /// <summary>The glyphs of the icon font.</summary>

@@ -4,7 +4,7 @@ using System.Drawing;
 /// The window's drawing area: its size in pixels and in screen units. The screen is 480 units high and as wide
 /// as the window's shape allows (640 at 4:3); one unit is <see cref="GetRatio"/> pixels.
 /// </summary>
-internal sealed class ScreenArea
+internal sealed partial class ScreenArea
 {
     internal const float HeightUnits = 480;
 

@@ -8,7 +8,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// A textured drawable that can take the mouse: while it takes input and is drawn, the topmost one under the
 /// cursor is its container's hovered sprite, and a click on it runs its click handlers.
 /// </summary>
-internal class Sprite : Drawable2
+internal partial class Sprite : Drawable2
 {
     internal Texture Texture;
 
@@ -80,7 +80,7 @@ internal class Sprite : Drawable2
     /// <summary>Texture width and height in pixels (0 with no texture).</summary>
     internal float Width => GetSize().X;
     internal float Height => GetSize().Y;
-    internal float adwv => Width;
+    internal float adwv { get => adwr; set => adwr = (int)value; }
     internal float adwq => Height;
 
     internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width, Texture.Height);

@@ -11,7 +11,7 @@ using Microsoft.Xna.Framework;
 /// draws them. While it takes input, the frontmost sprite under the cursor is its hovered sprite; a click
 /// goes to the hovered sprite of the frontmost container drawn (see <see cref="InputManager"/>).
 /// </summary>
-internal class SpriteContainer : IDisposable
+internal partial class SpriteContainer : IDisposable
 {
     internal readonly List<Drawable2> SpriteList = new List<Drawable2>();
 

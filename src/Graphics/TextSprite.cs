@@ -8,7 +8,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// A sprite that shows text. Its size is measured from the text (no glyphs are rasterised): each character
 /// advances by a share of the text size, lines wrap at the bounds' width when one is set.
 /// </summary>
-internal class TextSprite : Sprite
+internal partial class TextSprite : Sprite
 {
     private string text;
     private float textSize;

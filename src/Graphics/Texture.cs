@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>
 /// A texture as the renderer stand-in knows it: a name and a size in pixels. Nothing is uploaded anywhere.
 /// </summary>
-internal sealed class Texture : IDisposable
+internal sealed partial class Texture : IDisposable
 {
     internal readonly string Name;
     internal readonly int Width;

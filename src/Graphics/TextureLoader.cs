@@ -6,7 +6,7 @@ using System.IO;
 /// Loads art by name from the program's art folder (External: from a full path). Art that is missing is a
 /// blank placeholder texture.
 /// </summary>
-internal static class TextureLoader
+internal static partial class TextureLoader
 {
     internal const int PlaceholderSize = 32;
 

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 /// One change of a sprite's value (alpha, scale, rotation, position or colour) from a start value to an end
 /// value between two game times (ms, <see cref="DisplayInfo.Time"/>), along an easing curve.
 /// </summary>
-internal sealed class Transformation
+internal sealed partial class Transformation
 {
     internal AnimationType Type;
     internal float StartFloat;

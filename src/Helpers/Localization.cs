@@ -35,7 +35,8 @@ namespace osu_common.Helpers
         Switch_Key1,
         Switch_Key3,
         Switch_Key2,
-        Switch_FreeModAllowed
+        Switch_FreeModAllowed,
+        Tips_ManiaSpeedChange
     }
 
     /// <summary>The interface's texts: each key stands for itself, as its name (no language tables are part of this code).</summary>

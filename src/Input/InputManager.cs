@@ -14,7 +14,7 @@ using Keys = Microsoft.Xna.Framework.Input.Keys;
 /// frontmost first, until a sprite keeps the click (<see cref="Sprite.HandleClicks"/>). A button going up is
 /// offered to the OnClickUp layer. Keys go to the open dialog, else to the global keys.
 /// </summary>
-internal static class InputManager
+internal static partial class InputManager
 {
     private sealed class Registration
     {

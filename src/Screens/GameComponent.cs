@@ -6,7 +6,24 @@ using System;
 /// </summary>
 internal class GameComponent : IDisposable
 {
+    /// <summary>What the component belongs to (the play, for a play's components).</summary>
+    internal readonly object Owner;
+
+    internal GameComponent()
+    {
+    }
+
+    internal GameComponent(object owner)
+    {
+        Owner = owner;
+    }
+
     public virtual void Load()
+    {
+    }
+
+    /// <summary>Ends what the component does before it goes.</summary>
+    public virtual void Unload()
     {
     }
 

@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using osu_common;
+
+/// <summary>The settings of a play.</summary>
+internal static partial class ApiConstants
+{
+    internal static readonly BindableBool ComboBursts = new BindableBool("ComboBurst", true);
+    internal static readonly BindableBool abox = new BindableBool("ShowNowPlaying", false);
+    internal static readonly BindableBool DisableKeyOverlayColour = new BindableBool("KeyOverlayColourDisabled", false);
+    internal static readonly Bindable<BackgroundStyle> PlayfieldBackground = new Bindable<BackgroundStyle>("PlayfieldBackground", BackgroundStyle.Beatmap);
+    private static readonly HashSet<TipKind> tipsShown = new HashSet<TipKind>();
+
+    internal static BindableBool abmu => ComboBursts;
+
+    internal static bool HasShownTip(TipKind tip) => tipsShown.Contains(tip);
+
+    internal static void SetTipShown(TipKind tip, bool shown)
+    {
+        if (shown)
+            tipsShown.Add(tip);
+        else
+            tipsShown.Remove(tip);
+    }
+
+    /// <summary>Writes the settings file now.</summary>
+    internal static void SaveSettings() => DisplayInfo.Settings?.Save();
+}
+
+/// <summary>A tip shown once.</summary>
+internal enum TipKind
+{
+    SpeedChange
+}
+
+/// <summary>What is drawn behind the playfield.</summary>
+internal enum BackgroundStyle
+{
+    Beatmap,
+    Colour
+}
+
+/// <summary>How a console message looks.</summary>
+internal enum MessageKind
+{
+    Normal
+}
+
+internal static partial class DebugConsole
+{
+    internal static void ShowMessage(string text, int duration, MessageKind kind) => ShowNotification(text, Color.White, duration);
+}
+
+internal static partial class ColorPalette
+{
+    /// <summary>The skin in use.</summary>
+    internal sealed class Skin
+    {
+        internal double Version = 2.5;
+        internal bool ComboBurstRandom;
+        internal string FontScore = "score";
+        internal int FontScoreOverlap;
+        internal readonly Dictionary<string, Color> Colours = new Dictionary<string, Color> { { "4", new Color(255, 204, 34) } };
+    }
+
+    internal static readonly Skin Current = new Skin();
+    internal static Skin agza => Current;
+    internal static Skin Instance => Current;
+
+    /// <summary>The text shown as now playing; null for none.</summary>
+    internal static string NowPlaying;
+
+    internal static void SetNowPlaying(string text, bool force) => NowPlaying = text;
+    internal static void agzw(string text, bool force) => SetNowPlaying(text, force);
+
+    /// <summary>The skin places score overlays as from April 2014.</summary>
+    internal static bool IsApril2014() => Current.Version >= 2.2;
+}
+
+internal static partial class ModUtils
+{
+    /// <summary>The mods chosen for the next play.</summary>
+    internal static Mods ActiveMods;
+    /// <summary>The mods of the play as it was started.</summary>
+    internal static Mods SubmittedMods;
+
+    internal static Mods ahau => ActiveMods;
+
+    /// <summary>The key mode's scroll speed: the beatmap's multiplier over the clock rate.</summary>
+    internal static double GetScrollSpeed(Mods mods, double clockRate, double multiplier) => multiplier / clockRate;
+}
+
+internal static partial class AppState
+{
+    internal static BeatmapSet GetBeatmap() => GetCurrentBeatmap();
+    internal static BeatmapSet kxo() => GetBeatmap();
+}
+
+internal partial class BeatmapSet
+{
+    internal string noj() => Title;
+}
+
+internal static partial class RandomHelper
+{
+    internal static float NextSingle(float min, float max) => NextFloat(min, max);
+    internal static double NextDouble() => NextFloat();
+}
+
+/// <summary>A shared MD5 instance (hashing on it is serialized by its users).</summary>
+internal static class HashHelper
+{
+    internal static readonly System.Security.Cryptography.MD5 Md5 = System.Security.Cryptography.MD5.Create();
+}
+
+/// <summary>The program's embedded resources by name.</summary>
+internal static class ResourcesStore
+{
+    internal static System.Resources.ResourceManager ResourceManager => Resources2.GetResourceManager();
+}
+
+/// <summary>The online match client: no match is joined here.</summary>
+internal static class MultiplayerClient
+{
+    internal sealed class MatchRoom
+    {
+        internal MatchTeamTypes matchTeamType;
+    }
+
+    internal static MatchRoom Room;
+    internal static object CurrentStoryboard;
+}
+
+internal enum MatchTeamTypes
+{
+    HeadToHead,
+    TagCoop,
+    TeamVs,
+    TagTeamVs
+}
+
+/// <summary>The audio state the play reads.</summary>
+internal static class AudioEngine
+{
+    internal static bool IsPaused;
+}
+
+/// <summary>The key bindings' keys and names.</summary>
+internal static class BindingLocalizer
+{
+    private static readonly Dictionary<osu.Input.Bindings, Keys> keys = new Dictionary<osu.Input.Bindings, Keys>
+    {
+        { osu.Input.Bindings.TaikoOuterLeft, Keys.D }, { osu.Input.Bindings.TaikoInnerLeft, Keys.F },
+        { osu.Input.Bindings.TaikoInnerRight, Keys.J }, { osu.Input.Bindings.TaikoOuterRight, Keys.K },
+        { osu.Input.Bindings.DecreaseSpeed, Keys.F3 }, { osu.Input.Bindings.IncreaseSpeed, Keys.F4 }
+    };
+
+    internal static Keys GetKey(osu.Input.Bindings binding) => keys.TryGetValue(binding, out Keys key) ? key : Keys.None;
+    internal static string GetKeyName(osu.Input.Bindings binding) => GetKey(binding).ToString();
+    internal static string hfn(osu.Input.Bindings binding) => GetKeyName(binding);
+}
+
+namespace osu.Input
+{
+    /// <summary>The actions keys are bound to.</summary>
+    internal enum Bindings
+    {
+        TaikoInnerLeft,
+        TaikoInnerRight,
+        TaikoOuterLeft,
+        TaikoOuterRight,
+        IncreaseSpeed,
+        DecreaseSpeed
+    }
+}

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using osu_common;
+
+/// <summary>A score's members while it is played: the replay, the live figures and the checks on it.</summary>
+internal abstract partial class ScoreBase
+{
+    /// <summary>The input of the play, frame by frame.</summary>
+    internal List<ReplayFrame> ReplayFrames;
+    /// <summary>The replay being watched; null in a play of one's own.</summary>
+    internal object Replay;
+    /// <summary>The score before rounding (the key mode counts to 1,000,000).</summary>
+    internal double RawScore;
+    internal double Health;
+    internal int CurrentCombo;
+    /// <summary>No misses, no 50s or 100s, few 200s (the key mode).</summary>
+    internal bool Accurate { get; set; }
+    /// <summary>Whether it may be sent on; false once a check fails.</summary>
+    internal bool Submittable = true;
+
+    internal ProtectedValue<Mods> EnabledMods { get => (ProtectedValue<Mods>)enabledMods; set => enabledMods = (Mods)value; }
+    internal ProtectedValue<Mods> zpl => EnabledMods;
+    internal List<ReplayFrame> zqb { get => ReplayFrames; set => ReplayFrames = value; }
+    internal object zqp => Replay;
+    internal string ReplayName { get => playerName; set => playerName = value; }
+    internal string PlayerName { get => playerName; set => playerName = value; }
+    internal string zpy { get => playerName; set => playerName = value; }
+    internal bool zpt { get => pass; set => pass = value; }
+    internal double zqk => Health;
+    internal int MaxCombo => maxCombo;
+    internal int MissCount => countMiss;
+    internal int BadCount => count50;
+    internal int PoorCount => count100 - countKatu;
+    internal int MehCount => countKatu;
+
+    /// <summary>Judgements that gave points: 300s, 100s and 50s.</summary>
+    internal int GetHitCount() => count300 + count100 + count50;
+
+    internal int __n4dca73212cc38e1f56330189() => GetTotalHits();
+    internal int __nf0ea2b91dd811697a5262a63() => GetHitCount();
+    internal float __n13017246a826d84559605b27() => GetAccuracy();
+
+    internal void Invalidate() => Submittable = false;
+
+    /// <summary>Back to no judgements; the replay frames go too unless <paramref name="keepReplay"/>.</summary>
+    internal virtual void Reset(bool keepReplay)
+    {
+        count300 = count100 = count50 = countGeki = countKatu = countMiss = maxCombo = CurrentCombo = 0;
+        RawScore = 0;
+        SetTotalScore(0);
+        pass = perfect = false;
+        if (!keepReplay)
+            ReplayFrames = null;
+    }
+
+    internal void __n5dae80e9c88ad383efd8167e(bool keepReplay) => Reset(keepReplay);
+}
+
+/// <summary>A value kept apart from its plain form, changed only through its casts.</summary>
+internal struct ProtectedValue<T>
+{
+    private readonly T value;
+
+    private ProtectedValue(T value) => this.value = value;
+
+    public static explicit operator T(ProtectedValue<T> protectedValue) => protectedValue.value;
+    public static explicit operator ProtectedValue<T>(T value) => new ProtectedValue<T>(value);
+}
