@@ -182,20 +182,20 @@ internal class Slider : HitObjectBase
 		if (DisplayContainer != null)
 		{
 			CreateHeadObject();
-			FollowCircle = new Sprite2(TextureLoader.sud(StringTable.hzm(-1423563742), (TextureKind)7, true), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
+			FollowCircle = new Sprite2(TextureLoader.sud(StringTable.hzm(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
 			FollowCircle.ixc();
 			Texture[] ballTextures = TextureLoader.sud(StringTable.hzm(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
 			bool isDefaultBall = ballTextures[0].gan == (TextureKind)1;
-			SliderBall = new Sprite2(ballTextures, (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.ahaf(StringTable.hzm(-1423563765), true) : Color.White, this);
+			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.ahaf(StringTable.hzm(-1423563765), true) : Color.White, this);
 			SliderBall.adxj = true;
 			if (isDefaultBall)
 			{
-				Sprite reverseArrow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563752), (TextureKind)7, null), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
+				Sprite reverseArrow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
 				reverseArrow.adwk = true;
 				ReverseArrow = reverseArrow;
-				ReverseArrowShadow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563673), (TextureKind)7, null), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
+				ReverseArrowShadow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
 			}
 			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.mgs(ackj + 10), false, Color.White, null)
 			{
@@ -1078,7 +1078,7 @@ internal class Slider : HitObjectBase
 					// segment with 3 carried gives ratio 0.7.
 					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
 					Vector2 tickPosition = from + (to - from) * ratio;
-					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), (Anchor)1, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(acki - 5), false, Color.White, this);
+					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(acki - 5), false, Color.White, this);
 					if (tick.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1)
 					{
 						tick.adwk = true;
@@ -1372,7 +1372,7 @@ internal class Slider : HitObjectBase
 		int comboIndex;
 		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
 		// tint, else the combo index.
-		if (ackq != Color.Gray && cqe.CurrentMatch?.matchTeamType == osu_common.MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
+		if (ackq != Color.Gray && cqe.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
 		{
 			colour = cqe.ahod;
 			comboIndex = -2;
@@ -1593,7 +1593,7 @@ internal class Slider : HitObjectBase
 		}
 		foreach (Sprite sprite in acft)
 		{
-			if (sprite.adwx == (Anchor)1)
+			if (sprite.adwx == Anchor.Gamefield)
 			{
 				sprite.isp += offset;
 				sprite.isz += offset;
@@ -1954,9 +1954,9 @@ internal class Slider : HitObjectBase
 		if (isTick)
 		{
 			// Tick samples use the control point 2 ms after the tick.
-			ControlPoint controlPoint = acfr.myz.nmu(TickTimes[index] + 2);
+			TimingPoint controlPoint = acfr.myz.nmu(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)acfz == 0) ? controlPoint.nen : acfz);
-			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.nep, ((int)acga == 0) ? sampleSet : acga), GetPan());
+			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)acga == 0) ? sampleSet : acga), GetPan());
 		}
 		else
 		{
@@ -1968,7 +1968,7 @@ internal class Slider : HitObjectBase
 
 	internal SampleInfo GetSampleInfo(int index)
 	{
-		ControlPoint controlPoint = null;
+		TimingPoint controlPoint = null;
 		HitSoundSet hitSound;
 		SampleSet sampleSet;
 		SampleSet additionSet;
@@ -2021,7 +2021,7 @@ internal class Slider : HitObjectBase
 			}
 			resolvedSet = sampleSet;
 			sampleType = controlPoint.nel;
-			volume = controlPoint.nep;
+			volume = controlPoint.Volume;
 		}
 		else
 		{

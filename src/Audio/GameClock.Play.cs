@@ -50,7 +50,7 @@ internal enum HitSoundSet
 }
 
 /// <summary>One hit sound to play: which, from which set, how loud, from which custom set index.</summary>
-internal sealed class SampleInfo
+internal sealed partial class SampleInfo
 {
     internal readonly HitSoundSet Sound;
     internal readonly SampleSet Set;

@@ -42,6 +42,8 @@ internal sealed partial class BeatmapData
             string line = raw.Trim();
             if (line.Length == 0 || line.StartsWith("//"))
                 continue;
+            if (data.Version == 0 && line.Contains("file format v"))
+                int.TryParse(line.Substring(line.LastIndexOf('v') + 1), out data.Version);
             if (line.StartsWith("["))
                 section = line;
             else if (section == "[HitObjects]")
@@ -49,12 +51,12 @@ internal sealed partial class BeatmapData
             else if (section == "[TimingPoints]")
             {
                 string[] p = line.Split(',');
-                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0 });
+                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0, SampleSet = p.Length > 3 ? (SampleSet)int.Parse(p[3]) : SampleSet.None, Volume = p.Length > 5 ? int.Parse(p[5]) : 100 });
             }
             else if (section == "[Events]" && (line.StartsWith("2,") || line.StartsWith("Break,")))
             {
                 string[] p = line.Split(',');
-                data.breaks.Add(new Frame { StartTime = (int)Number(p[1]), EndTime = (int)Number(p[2]) });
+                data.breaks.Add(new BreakEvent((int)Number(p[1]), (int)Number(p[2])));
             }
             else if (line.IndexOf(':') > 0)
                 data.fields[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
@@ -68,7 +70,7 @@ internal sealed partial class BeatmapData
 
     private HitObject ParseHitObject(string[] p)
     {
-        HitObject h = new HitObject { X = (float)Number(p[0]), StartTime = (int)Number(p[2]), Type = int.Parse(p[3]), HitSound = int.Parse(p[4]) };
+        HitObject h = new HitObject { X = (float)Number(p[0]), StartTime = (int)Number(p[2]), Type = int.Parse(p[3]), HitSound = int.Parse(p[4]), Fields = p };
         h.EndTime = h.StartTime;
         if (h.IsType(HitObject.Slider))
             h.EndTime += (int)(Number(p[7]) * int.Parse(p[6]) / (GetNumber("SliderMultiplier", 1.4) * 100 * VelocityAt(h.StartTime, out double beatLength)) * beatLength);

@@ -8,6 +8,8 @@ internal class HitObject : HitContext
 
     /// <summary>The key column in the key mode, set by its hit-object manager.</summary>
     internal int Column;
+    /// <summary>The values of its line, for the kinds a manager makes of it.</summary>
+    internal string[] Fields;
 
     internal HitObject()
     {

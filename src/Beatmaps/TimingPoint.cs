@@ -8,6 +8,11 @@ internal sealed class TimingPoint
     internal double BeatLength;
     /// <summary>The custom sample set index of its hit sounds.</summary>
     internal int SampleIndex;
+    internal SampleSet SampleSet;
+    internal int Volume = 100;
+
+    internal SampleSet nen => SampleSet;
+    internal osu.Audio.qc nel => (osu.Audio.qc)SampleIndex;
 
     internal int nep => SampleIndex;
 }

@@ -123,7 +123,7 @@ internal sealed class Slider2 : HitObject
 }
 
 /// <summary>A swell: done with <see cref="acho"/> + 1 hits before its end.</summary>
-internal sealed class Spinner : HitObject
+internal class Spinner : HitObject
 {
     /// <summary>Hits needed, less one.</summary>
     internal readonly int acho;

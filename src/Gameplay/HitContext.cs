@@ -46,7 +46,7 @@ internal partial class HitContext
     internal int acki => StartTime;
     internal int ackj => EndTime;
     internal Vector2 ackr => Position;
-    internal Vector2 __n119bc96deae05be070072f15() => EndPosition();
+    public virtual Vector2 __n119bc96deae05be070072f15() => EndPosition();
     internal bool acfj { get => IsHit; set => IsHit = value; }
     internal double acfl { get => RecordedValue; set => RecordedValue = value; }
     internal HitResult acfm => Result;

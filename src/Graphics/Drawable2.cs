@@ -194,6 +194,8 @@ internal abstract class Drawable2 : IDisposable
             case Anchor.Debug:
                 p = new Vector2(p.X, height - p.Y);
                 break;
+            case Anchor.Gamefield:
+                return DisplayInfo.Playfield.ToScreen(Position);
         }
         return p * PixelsPerUnit;
     }

@@ -28,7 +28,9 @@ internal enum Anchor
     Screen,
     Standard,
     Stage,
-    BottomLeft
+    BottomLeft,
+    /// <summary>Playfield units: the sprite stands where the playfield puts the point.</summary>
+    Gamefield
 }
 
 /// <summary>How a sprite's texture is sampled; the renderer stand-in keeps it only.</summary>
@@ -38,7 +40,8 @@ internal enum Alignment
     Standard,
     None,
     Centre,
-    Continuous
+    Continuous,
+    Game
 }
 
 /// <summary>The typeface of a text sprite.</summary>
@@ -79,7 +82,10 @@ internal enum EasingType
     OutCirc,
     OutElastic,
     Gravity,
-    OutQuint
+    OutQuint,
+    InOutCubic,
+    FadeIn,
+    FadeOut
 }
 
 /// <summary>The glyphs of the icon font.</summary>

@@ -90,10 +90,14 @@ internal sealed partial class Transformation
     {
         switch (easing)
         {
+            case EasingType.InOutCubic:
+                return t < 0.5f ? 4 * t * t * t : 1 - (float)Math.Pow(-2 * t + 2, 3) / 2;
             case EasingType.In:
+            case EasingType.FadeIn:
             case EasingType.Gravity:
                 return t * t;
             case EasingType.Out:
+            case EasingType.FadeOut:
             case EasingType.OutQuad:
                 return t * (2 - t);
             case EasingType.OutCirc:

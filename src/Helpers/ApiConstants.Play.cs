@@ -61,6 +61,9 @@ internal static partial class ColorPalette
         internal bool ComboBurstRandom;
         internal string FontScore = "score";
         internal int FontScoreOverlap;
+        internal bool SliderBallFlip = true;
+        internal bool AllowSliderBallTint;
+        internal bool LayeredHitSounds = true;
         internal readonly Dictionary<string, Color> Colours = new Dictionary<string, Color> { { "4", new Color(255, 204, 34) } };
     }
 
@@ -171,6 +174,7 @@ namespace osu.Input
         TaikoOuterLeft,
         TaikoOuterRight,
         IncreaseSpeed,
-        DecreaseSpeed
+        DecreaseSpeed,
+        OsuSmoke
     }
 }

@@ -11,7 +11,6 @@ internal static partial class DisplayInfo
     internal static bool tfo;
     /// <summary>Spread the HUD strips wider.</summary>
     internal static bool tdx;
-    internal static readonly HudLayout tez = new HudLayout();
     internal static readonly WindowSize WindowManager = new WindowSize();
     internal static readonly ParticlePhysics Physics = new ParticlePhysics();
 
@@ -23,8 +22,8 @@ internal static partial class DisplayInfo
     internal static bool IsHighFrameRate() => ElapsedTime > 0 && ElapsedTime < 4;
 }
 
-/// <summary>Where the HUD's pieces stand.</summary>
-internal sealed class HudLayout
+/// <summary>Where the HUD's pieces stand beside the playfield.</summary>
+internal sealed partial class PlayfieldTransform
 {
     /// <summary>The x of the health bar's end for a gauge fill of <paramref name="fill"/> (0..1).</summary>
     internal float GetHealthBarX(float fill) => 10 + 300 * fill;

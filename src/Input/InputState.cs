@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 
 /// <summary>The mouse and keyboard as the last frame saw them (see <see cref="InputManager.Update"/>).</summary>
-internal static class InputState
+internal static partial class InputState
 {
     /// <summary>The cursor in window pixels.</summary>
     internal static Vector2 MousePosition;

@@ -1,0 +1,39 @@
+using System;
+
+/// <summary>The beatmap's values that sliders are timed by.</summary>
+internal sealed partial class BeatmapData
+{
+    /// <summary>The file format version, from the file's first line.</summary>
+    internal int Version;
+
+    internal int nhw => Version;
+    /// <summary>Slider velocity: hundreds of playfield units a beat.</summary>
+    internal double qao => GetNumber("SliderMultiplier", 1.4);
+    /// <summary>Slider ticks a beat.</summary>
+    internal double qap => GetNumber("SliderTickRate", 1);
+
+    /// <summary>The beat length at <paramref name="time"/>; with <paramref name="velocity"/>, over the slider velocity of the section.</summary>
+    internal double GetBeatLength(int time, bool velocity)
+    {
+        double beatLength = 1000;
+        double multiplier = 1;
+        foreach (TimingPoint t in timingPoints)
+        {
+            if (t.Time > time && beatLength != 1000)
+                break;
+            if (t.BeatLength > 0)
+            {
+                beatLength = t.BeatLength;
+                multiplier = 1;
+            }
+            else if (t.Time <= time)
+                multiplier = Math.Max(0.1, Math.Min(10, -t.BeatLength / 100));
+        }
+        return velocity ? beatLength * multiplier : beatLength;
+    }
+
+    internal double nmr(int time, bool velocity) => GetBeatLength(time, velocity);
+
+    /// <summary>How much longer than a beat at the base velocity a beat's slider distance takes at <paramref name="time"/>.</summary>
+    internal double nms(int time) => GetBeatLength(time, true) / GetBeatLength(time, false);
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu.Audio;
+using osu_common.Bancho.Objects;
+
+internal static partial class InputManager
+{
+    /// <summary>A left or right button went down this frame (the cursor mode's judging sets them).</summary>
+    internal static bool uej, ufl;
+    /// <summary>The input device in use; null for the mouse.</summary>
+    internal static object ufu;
+    /// <summary>Frames of the replay before this time are passed over.</summary>
+    internal static int ReplayStartTime;
+
+    internal static ScoreBase ReplayScore => CurrentScore;
+    internal static bool LeftButtonDown => InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed;
+    internal static bool RightButtonDown => InputState.RightButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed;
+    internal static Sprite MainCursor => (DisplayInfo.Screen as GameplayScreenBase)?.CursorSprite ?? new Sprite(null, InputState.GetMousePosition(), 0, false, Color.White);
+
+    /// <summary>The replay's frame in force at the clock's time; null without a replay.</summary>
+    internal static ReplayFrame CurrentFrame
+    {
+        get
+        {
+            List<ReplayFrame> frames = CurrentScore?.ReplayFrames;
+            if (frames == null || frames.Count == 0)
+                return null;
+            int index = frames.FindLastIndex(f => f.Time <= GameClock.CurrentTime);
+            return frames[Math.Max(0, index)];
+        }
+    }
+
+    /// <summary>The device's own timing needs no offset.</summary>
+    internal static bool uhk() => true;
+}
+
+/// <summary>A pen tablet's input; its timing is offset by the setting.</summary>
+internal sealed class kp
+{
+}
+
+internal static partial class InputState
+{
+    /// <summary>Buttons held (the cursor mode's judging sets them): any, now, the frame before, now.</summary>
+    internal static bool aben;
+    internal static MouseButtons abeo, abep, abet;
+}
+
+internal static partial class DisplayInfo
+{
+    /// <summary>The smoke key lays a trail.</summary>
+    internal static bool SmokeEnabled = true;
+    internal static bool TrackStatistics;
+    /// <summary>Nothing of the playfield is drawn (a screenshot of the HUD alone).</summary>
+    internal static bool tcn;
+
+    internal static double FrameTime => ElapsedTime;
+}
+
+/// <summary>The state of the current track's playback.</summary>
+internal enum aqt
+{
+    Stopped,
+    Playing,
+    Paused
+}
+
+internal static partial class GameClock
+{
+    private static int lastReadTime;
+    private static string slideSound;
+
+    internal static aqt rks => rkr == null ? aqt.Stopped : Un4seen.Bass.Bass.BASS_ChannelIsActive(rkr.zee()) == Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING ? aqt.Playing : aqt.Paused;
+    /// <summary>The track has played to its end.</summary>
+    internal static bool rmd => rkr != null && rks == aqt.Stopped;
+    /// <summary>The clock went back since the last time this was asked (a seek).</summary>
+    internal static bool rob()
+    {
+        bool back = CurrentTime < lastReadTime;
+        lastReadTime = CurrentTime;
+        return back;
+    }
+
+    /// <summary>The play's speed in frames of 60 a second: the score of a hit scales with it.</summary>
+    internal static double rqc() => 60 * GameContext2.GetClockRate();
+
+    internal static void rnp(string name, int volume, TextureKind source) => PlaySample(name, volume, source);
+    internal static void rnv(SampleInfo sample, float pan) => PlaySound(null, sample.Set.ToString().ToLowerInvariant() + "-slidertick", sample.Volume / 100f, false);
+
+    /// <summary>Starts the slide sound of <paramref name="sound"/> unless it plays already; the stand-in plays it once.</summary>
+    internal static void rnt(HitSoundSet sound, SampleSet set, SampleSet addition, bool layered, float pan)
+    {
+        string name = (set == SampleSet.None ? CurrentSampleSet : set).ToString().ToLowerInvariant() + "-sliderslide";
+        if (slideSound == name)
+            return;
+        slideSound = name;
+        PlaySound(null, name, SampleVolume / 100f, false);
+    }
+
+    internal static void rpb() => slideSound = null;
+}
+
+internal sealed partial class SampleInfo
+{
+    internal SampleInfo(HitSoundSet sound, SampleSet set, qc type, int volume, SampleSet additionSet) : this(sound, set, volume, (int)type, additionSet)
+    {
+    }
+
+    internal static SampleInfo afho(HitSoundSet sound, SampleSet set, qc type, int volume, SampleSet additionSet) => new SampleInfo(sound, set, type, volume, additionSet);
+}
+
+internal static partial class ApiConstants
+{
+    internal static readonly BindableBool CursorCentreEnabled = new BindableBool("CursorCentre", false);
+    /// <summary>Slider bodies are not drawn.</summary>
+    internal static readonly BindableBool abst = new BindableBool("SliderBodiesHidden", false);
+    /// <summary>The slider ball takes the combo colour.</summary>
+    internal static readonly BindableBool abmp = new BindableBool("SliderBallTint", true);
+    /// <summary>Slider bodies grow along their path as they fade in (in the editor only with the next setting).</summary>
+    internal static readonly BindableBool abor = new BindableBool("SnakingSliders", true);
+    internal static readonly BindableBool abnc = new BindableBool("SnakingSlidersInEditor", false);
+    /// <summary>Tablet input offset, ms.</summary>
+    internal static readonly Bindable<int> abqe = new Bindable<int>("TabletOffset", 0);
+}
+
+internal static partial class ColorPalette
+{
+    /// <summary>The slider body renderer.</summary>
+    internal static readonly SliderRenderer agzf = new SliderRenderer();
+
+    /// <summary>The skin's colour of <paramref name="key"/>; a skin without it gives transparent (or white with <paramref name="fallback"/>... as the skin has none, transparent).</summary>
+    internal static Color ahaf(string key, bool fallback) => Current.Colours.TryGetValue(key ?? string.Empty, out Color colour) ? colour : Color.TransparentWhite;
+}
+
+/// <summary>Draws slider bodies into the bound render target: the renderer stand-in counts each segment's quad.</summary>
+internal sealed class SliderRenderer
+{
+    internal bool __n9969a3b00a52b635eca84648(List<CurveSegment> segments, object shader, float radius, int comboIndex, Color colour)
+    {
+        foreach (CurveSegment segment in segments)
+            osu.Graphics.Renderer.Draw(new System.Drawing.RectangleF(Math.Min(segment.Start.X, segment.End.X) - radius, Math.Min(segment.Start.Y, segment.End.Y) - radius, Math.Abs(segment.End.X - segment.Start.X) + radius * 2, Math.Abs(segment.End.Y - segment.Start.Y) + radius * 2), colour.A / 255f);
+        return segments.Count > 0;
+    }
+}
+
+/// <summary>Texture sizes as the graphics card takes them.</summary>
+internal static class bar
+{
+    /// <summary>The power of two at or above <paramref name="size"/>.</summary>
+    internal static int vaz(int size)
+    {
+        int power = 1;
+        while (power < size)
+            power <<= 1;
+        return power;
+    }
+}
+
+/// <summary>The renderer's state: whether sprites are batched, the viewport and the scissor box.</summary>
+internal static class bfz
+{
+    internal static bool wxi = true;
+    internal static System.Drawing.Rectangle Viewport, Scissor;
+
+    internal static void wyb(System.Drawing.Rectangle area) => Viewport = area;
+    internal static void wyc(System.Drawing.Rectangle area) => Scissor = area;
+}
+
+/// <summary>A render target on a texture: while bound, drawing goes into the texture.</summary>
+internal sealed class cel : IDisposable
+{
+    internal static int Bound;
+    private readonly int texture;
+    private int previous;
+
+    internal cel(int texture, OpenTK.Graphics.ES20.RenderbufferInternalFormat depth)
+    {
+        this.texture = texture;
+    }
+
+    internal void aehf()
+    {
+        previous = Bound;
+        Bound = texture;
+    }
+
+    public void Dispose() => Bound = previous;
+}

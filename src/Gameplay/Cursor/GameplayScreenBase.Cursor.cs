@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using osu_common;
+
+/// <summary>The play-screen members under the cursor mode's spellings.</summary>
+internal abstract partial class GameplayScreenBase
+{
+    internal Sprite CursorSprite;
+    /// <summary>Ms without moves, clicks or a near object.</summary>
+    internal double IdleTime;
+    internal Vector2 LastCursorPosition;
+    /// <summary>Drawn over the cursor's centre when the setting asks for it.</summary>
+    internal Texture OverlayTexture;
+    /// <summary>Judgements a full play of the beatmap gives.</summary>
+    internal int TotalHitCount;
+    /// <summary>Scale the health that hits and combo ends give.</summary>
+    internal double HealthGainMultiplier = 1, ComboHealthMultiplier = 1;
+
+    internal ItemSettings Items => hitObjectManager;
+    internal HealthTracker HealthBar => stageTiming;
+    internal Player Player => context;
+    internal ComboCounter ScoreProcessor => scoreCounter;
+}
+
+internal sealed partial class HealthTracker
+{
+    internal double DrainRate { get => Rate; set => Rate = value; }
+    internal void Drain(double amount) => Advance(amount);
+    internal double CurrentHealth() => GetCurrent();
+    internal double AccumulatedHealth() => GetTotal();
+}
+
+internal partial class ComboCounter
+{
+    internal void Reset(int value) => ResetTo(value);
+    internal void __nd76b25141d5cfad0db0a5c96(int value) => ResetTo(value);
+    /// <summary>What the statistics of a play keep of it: the combo.</summary>
+    internal int GetStatistic() => GetCombo();
+}
+
+internal abstract partial class ScoreBase
+{
+    internal ushort zql { get => (ushort)CurrentCombo; set => CurrentCombo = value; }
+    internal int zpq { get => maxCombo; set => maxCombo = value; }
+    internal int zpf { get => count300; set => count300 = value; }
+    internal int zpe { get => count100; set => count100 = value; }
+    internal int zpg { get => count50; set => count50 = value; }
+    internal int zpj { get => countMiss; set => countMiss = value; }
+    internal void __nf297544f0de4e9a75f77ba0a(int score) => SetTotalScore(score);
+    internal int __na8c05666e52bc3f7892bfe2e() => GetTotalScore();
+    /// <summary>What the statistics of a play keep of it: the total score.</summary>
+    internal int GetStatistic() => GetTotalScore();
+}
+
+internal partial class Player
+{
+    /// <summary>The health drains now: the play is between its first object and its end, and not in a break.</summary>
+    internal bool IsDraining
+    {
+        get
+        {
+            int time = GameClock.CurrentTime;
+            List<HitObject> objects = Screen.hitObjectManager.HitObjects;
+            return objects.Count > 0 && time >= objects[0].StartTime && time <= fie && !Beatmap.Breaks.Exists(b => b.StartTime <= time && time < b.EndTime);
+        }
+    }
+
+    internal SpriteContainer SpriteManager => BurstLayer;
+
+    /// <summary>The end of the play's last object.</summary>
+    internal int fie => Screen.hitObjectManager.HitObjects.Count == 0 ? 0 : Screen.hitObjectManager.HitObjects.FindLast(h => true).EndTime;
+
+    /// <summary>The health bar shows a hit as good and a miss as bad.</summary>
+    internal void HandleHitResult(HitResult result) => UpdateHealthBar(result > 0);
+}
+
+/// <summary>A play whose statistics are kept.</summary>
+internal sealed class StatisticsPlayer : Player
+{
+    internal int ScoreStatistic { get; set; }
+    internal int HealthStatistic { get; set; }
+
+    internal StatisticsPlayer(GameplayScreenBase screen, BeatmapSet beatmap) : base(screen, beatmap)
+    {
+    }
+}
+
+internal partial class HitContext
+{
+    /// <summary>Under judging in the play (the rate searches judge objects that are not).</summary>
+    internal bool IsActive => GameClock.CurrentTime >= StartTime;
+    internal double HealthAtHit { get => RecordedValue; set => RecordedValue = value; }
+    internal bool NewCombo() => IsType(SampleVariant.NewCombo);
+}
+
+internal partial class GameContext2
+{
+    /// <summary>The cursor mode's plain manager instead of the standard one.</summary>
+    internal static bool BasicController;
+    /// <summary>Health drains at a quarter of the rate.</summary>
+    internal static bool IsLowDrain;
+
+    internal static bool UseBasicController() => BasicController;
+}
+
+internal static partial class AppState
+{
+    internal static BeatmapSet Current() => GetBeatmap();
+}
+
+internal partial class BeatmapSet
+{
+    internal int BeatmapVersion => GetData().Version;
+    internal PlayModes nle() => GetPlayMode();
+}
+
+/// <summary>Values between two points along an easing.</summary>
+internal static class Interpolation
+{
+    /// <summary>The point at <paramref name="time"/> on the way from <paramref name="start"/> (at <paramref name="startTime"/>) to <paramref name="end"/>.</summary>
+    internal static Vector2 ValueAt(Vector2 start, Vector2 end, double time, double startTime, double endTime, EasingType easing)
+    {
+        if (endTime <= startTime)
+            return end;
+        float t = (float)System.Math.Max(0, System.Math.Min(1, (time - startTime) / (endTime - startTime)));
+        return Vector2.Lerp(start, end, Transformation.Ease(easing, t));
+    }
+}
+
+/// <summary>Flag tests of the hit-object type bits.</summary>
+internal static class wq
+{
+    internal static bool kap(SampleVariant value, SampleVariant flag) => (value & flag) != 0;
+}

@@ -1,0 +1,128 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu.Graphics.Sprites;
+
+/// <summary>A circle of the cursor mode: hit by a press on it within the hit windows around its time.</summary>
+internal class HitCircle : HitObjectBase
+{
+    /// <summary>The circle and its overlay.</summary>
+    internal readonly Sprite pxu;
+    internal readonly Sprite pxx;
+
+    internal HitCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+        : base(manager)
+    {
+        ackr = BasePosition = position;
+        StartTime = EndTime = time;
+        ackk = newCombo ? SampleVariant.Normal | SampleVariant.NewCombo : SampleVariant.Normal;
+        ackl = sound;
+        ComboOffset = comboOffset;
+        if (manager.mzr == null)
+            return;
+        int appear = time - manager.PreEmpt;
+        pxu = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time), false, Colour, this);
+        pxx = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time) - 0.0001f, false, Color.White, this);
+        foreach (Sprite sprite in new[] { pxu, pxx })
+        {
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.mzg));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.mys));
+            Sprites.Add(sprite);
+            FadeSprites.Add(sprite);
+        }
+    }
+
+    /// <summary>Judged by how far from its time the press came: within HitWindow300 a 300, then 100, then 50.</summary>
+    internal override HitResult GetHitResult()
+    {
+        int offset = Math.Abs(GameClock.rkc - StartTime);
+        HitResult result = offset <= Manager.HitWindow300 ? HitResult.Hit300 : offset <= Manager.HitWindow100 ? HitResult.Hit100 : offset <= Manager.HitWindow50 ? HitResult.Hit50 : HitResult.Miss;
+        IsHit = true;
+        Result = result;
+        if (result > 0)
+            PlayHitSound();
+        return result;
+    }
+
+    /// <summary>Judged by a press at <paramref name="cursor"/> (playfield units).</summary>
+    internal virtual HitResult Hit(Vector2 cursor) => GetHitResult();
+
+    internal override void PlayHitSound() => GameClock.rns(new SampleInfo(ackl, SampleSet == SampleSet.None ? SampleSet.Normal : SampleSet, 100, 0, AdditionSet), GetPan(), true);
+
+    internal override void SetTint(Color colour)
+    {
+        base.SetTint(colour);
+        if (pxu != null)
+            pxu.iso = colour;
+    }
+
+    internal override void SetPosition(Vector2 position, bool immediate = false)
+    {
+        base.SetPosition(position, immediate);
+        Sprites.ForEach(s => s.Position = position);
+    }
+}
+
+/// <summary>The head circle of a slider.</summary>
+internal sealed class ayd : HitCircle
+{
+    internal ayd(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+        : base(manager, position, time, newCombo, sound, comboOffset)
+    {
+    }
+}
+
+/// <summary>The turning point at a span's end of a slider: a circle with the reverse arrow while spans follow.</summary>
+internal sealed class SliderRepeat : HitCircle
+{
+    private readonly Slider slider;
+    /// <summary>The slider is being followed: its repeats are shown as reached when passed.</summary>
+    internal bool Following;
+
+    internal SliderRepeat(ItemSettings manager, Vector2 position, int time, int appearTime, bool first, bool notLast, float angle, Slider slider)
+        : base(manager, position, time, false, slider.ackl, 0)
+    {
+        this.slider = slider;
+        if (pxu == null)
+            return;
+        foreach (Sprite sprite in Sprites)
+        {
+            sprite.Transformations.Clear();
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appearTime, appearTime + 150));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.mys));
+            sprite.Rotation = angle;
+        }
+        if (!notLast)
+            Sprites.ForEach(s => s.Alpha = 0);
+    }
+
+    internal void __n107b6af02df5eb901f328c33(bool following) => Following = following;
+
+    internal override void Reset()
+    {
+        base.Reset();
+        Following = false;
+    }
+}
+
+/// <summary>
+/// A circle of the target mode (<see cref="osu_common.Mods.Target"/>): its hit weighs by how near its centre the
+/// press came, 1 at the centre to 0 at its edge.
+/// </summary>
+internal sealed class lk : HitCircle
+{
+    internal float Weight;
+
+    internal lk(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+        : base(manager, position, time, newCombo, sound, comboOffset)
+    {
+    }
+
+    internal float gyt => Weight;
+
+    internal override HitResult Hit(Vector2 cursor)
+    {
+        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, ackr) / Manager.ahzw);
+        return base.Hit(cursor);
+    }
+}

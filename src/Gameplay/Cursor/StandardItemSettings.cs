@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using osu_common;
+
+/// <summary>
+/// The cursor mode's hit-object manager: the beatmap's lines become circles, sliders and spinners, judged once a
+/// frame from the cursor and the buttons (or, in a replay, its frames).
+/// </summary>
+internal class DefaultItemSettings : ItemSettings
+{
+
+    private int comboColour = -1;
+    private double turnsPerSecond;
+    private ButtonSet lastButtons;
+
+    [Flags]
+    private enum ButtonSet
+    {
+        None = 0,
+        Left = 1,
+        Right = 2
+    }
+
+    internal override void Load(BeatmapSet beatmap, Mods mods)
+    {
+        BeatmapData data = beatmap.GetData();
+        double approach = data.GetNumber("ApproachRate", data.GetNumber("OverallDifficulty", 5));
+        PreEmpt = (int)MapDifficultyRange(approach, 1800, 1200, 450);
+        FadeIn = (int)MapDifficultyRange(approach, 1200, 800, 300);
+        CircleRadius = (float)(64 * (1 - 0.7 * (data.GetNumber("CircleSize", 5) - 5) / 5) / 2);
+        turnsPerSecond = MapDifficultyRange(data.GetNumber("OverallDifficulty", 5), 3, 5, 7.5);
+        ModBits = (int)mods;
+        base.Load(beatmap, mods);
+        BaseTickDistance = 100 * Data.qao / Data.qap;
+        foreach (HitObject h in HitObjects)
+            (h as Slider)?.Recalculate(true);
+    }
+
+    internal override HitObject MakeObject(HitObject line)
+    {
+        string[] p = line.Fields;
+        Vector2 position = new Vector2(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture));
+        bool newCombo = line.IsType(SampleVariant.NewCombo) || comboColour < 0;
+        if (newCombo)
+            comboColour += 1 + ((line.Type >> 4) & 7);
+        HitSoundSet sound = (HitSoundSet)line.HitSound;
+        HitObject made;
+        if (line.IsType(SampleVariant.Spinner))
+            made = new SpinnerOsu(line, Data, turnsPerSecond);
+        else if (line.IsType(SampleVariant.Slider))
+        {
+            string[] curve = p[5].Split('|');
+            List<Vector2> points = new List<Vector2>();
+            for (int i = 1; i < curve.Length; i++)
+            {
+                string[] xy = curve[i].Split(':');
+                points.Add(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+            }
+            List<HitSoundSet> edges = null;
+            if (p.Length > 8)
+                edges = new List<HitSoundSet>(Array.ConvertAll(p[8].Split('|'), s => (HitSoundSet)int.Parse(s)));
+            agg kind = curve[0] == "C" ? agg.Catmull : curve[0] == "B" ? agg.Bezier : curve[0] == "L" ? agg.Linear : agg.PerfectCurve;
+            made = new Slider(this, position, line.StartTime, newCombo, sound, kind, int.Parse(p[6]), double.Parse(p[7], CultureInfo.InvariantCulture), points, edges);
+        }
+        else if ((ActiveMods & Mods.Target) > 0)
+            made = new lk(this, position, line.StartTime, newCombo, sound, 0);
+        else
+            made = new HitCircle(this, position, line.StartTime, newCombo, sound, 0);
+        if (made is HitObjectBase item)
+        {
+            item.ComboColourIndex = comboColour % mzf.Count;
+            item.SetTint(mzf[item.ComboColourIndex]);
+            ObjectLayer.Add(item.Sprites);
+        }
+        return made;
+    }
+
+    /// <summary>
+    /// Judges what the frame at <paramref name="time"/> brings: a press on the first open circle or slider head in its
+    /// windows, slider ticks and ends, spinner turns, and misses of what has passed.
+    /// </summary>
+    internal override void UpdateObjects(int time)
+    {
+        GameplayScreenBase screen = DisplayInfo.Screen as GameplayScreenBase;
+        ReplayFrame frame = InputManager.CurrentFrame;
+        Vector2 cursor = frame != null ? new Vector2(frame.MouseX, frame.MouseY) : DisplayInfo.Playfield.ToPlayfield(InputState.GetMousePosition());
+        ButtonSet buttons = frame != null
+            ? ((frame.ButtonState & (pButtonStateLeft)) > 0 ? ButtonSet.Left : 0) | ((frame.ButtonState & pButtonStateRight) > 0 ? ButtonSet.Right : 0)
+            : (InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? ButtonSet.Left : 0) | (InputState.RightButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? ButtonSet.Right : 0);
+        InputManager.uej = (buttons & ButtonSet.Left) > (lastButtons & ButtonSet.Left);
+        InputManager.ufl = (buttons & ButtonSet.Right) > (lastButtons & ButtonSet.Right);
+        InputState.abep = InputState.abet;
+        InputState.abet = InputState.abeo = (System.Windows.Forms.MouseButtons)((buttons & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | ((buttons & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
+        InputState.aben = buttons != ButtonSet.None;
+        bool pressed = InputManager.uej || InputManager.ufl;
+        lastButtons = buttons;
+        Vector2 cursorPixels = DisplayInfo.Playfield.ToScreen(cursor);
+
+        foreach (HitObject h in HitObjects)
+        {
+            if (h.IsHit || h.StartTime - PreEmpt > time)
+                continue;
+            if (h is SpinnerOsu spinner)
+            {
+                if (time < spinner.StartTime)
+                    continue;
+                if (time >= spinner.EndTime)
+                    Judge(screen, spinner.GetHitResult(), spinner);
+                else if (spinner.Turn(cursor, buttons != ButtonSet.None))
+                    Judge(screen, HitResult.SpinnerSpin, spinner);
+                continue;
+            }
+            Slider slider = h as Slider;
+            HitCircle circle = slider != null ? slider.Head : (HitCircle)h;
+            if (!circle.IsHit)
+            {
+                if (pressed && Vector2.Distance(cursor, circle.ackr) <= CircleRadius && Math.Abs(time - circle.StartTime) <= HitWindow50)
+                {
+                    pressed = false;
+                    HitResult result = slider != null ? slider.ComputeHitResult() : circle.Hit(cursor);
+                    Judge(screen, slider != null ? (result > 0 ? HitResult.SliderTick : HitResult.Break) : result, h);
+                }
+                else if (time > circle.StartTime + HitWindow50)
+                {
+                    circle.IsHit = true;
+                    circle.Result = HitResult.Miss;
+                    Judge(screen, slider != null ? HitResult.Break : HitResult.Miss, h);
+                }
+            }
+            if (slider == null || time < slider.StartTime)
+                continue;
+            if (time >= slider.EndTime)
+                Judge(screen, slider.GetHitResult(), slider);
+            else
+            {
+                HitResult part = slider.CheckHit(cursorPixels);
+                if (part != HitResult.None)
+                    Judge(screen, part, slider);
+            }
+        }
+    }
+
+    private const osu_common.Bancho.Objects.pButtonState pButtonStateLeft = osu_common.Bancho.Objects.pButtonState.Left1 | osu_common.Bancho.Objects.pButtonState.Left2;
+    private const osu_common.Bancho.Objects.pButtonState pButtonStateRight = osu_common.Bancho.Objects.pButtonState.Right1 | osu_common.Bancho.Objects.pButtonState.Right2;
+
+    private static void Judge(GameplayScreenBase screen, HitResult result, HitObject h) => screen?.OnJudgement(result, h);
+}
+
+/// <summary>The cursor mode's manager for play, with the spacing its automatic cursor measures jumps by.</summary>
+internal sealed class StandardItemSettings : DefaultItemSettings
+{
+    /// <param name="gameplay">Whether the objects are loaded for play; loading the objects is the same either way.</param>
+    internal StandardItemSettings(bool gameplay)
+    {
+    }
+
+    /// <summary>A circle's diameter: jumps shorter than a few of them are tapped in place.</summary>
+    internal double SpacingFactor => CircleRadius * 2;
+}
