@@ -41,6 +41,7 @@ internal abstract partial class GameplayScreenBase : ScreenBase
 
     internal GameplayScreenBase(GameContext2 mode) : base(new ScreenContext())
     {
+        Start();
     }
 
     internal SpriteContainer mqo => hud;
@@ -140,10 +141,10 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     internal virtual void PositionScoreSprite(Sprite sprite) { }
     internal virtual JudgementKind GetHitWindowType(HitContext hitObject) => JudgementKind.Standard;
     internal virtual void OnHitObjectApplied(HitContext hitObject) { }
-    internal virtual void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject) { }
+    internal virtual void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject) => RecordResult(result, value, flag, hitObject);
     internal virtual void OnFlagsApplied(HitResult result, HitContext hitObject) => OnJudgement(result, hitObject);
     internal virtual void OnJudgement(HitResult result, HitContext hitObject) => OnHitResult(result, hitObject);
-    internal virtual void OnHitResult(HitResult result, HitContext hitObject) { }
+    internal virtual void OnHitResult(HitResult result, HitContext hitObject) => Score(result, hitObject);
     internal virtual bool IsComboMilestone() => IsComboPending();
     internal virtual bool IsComboPending() => false;
     internal virtual void __na479bfbf9efe11e6c6b9bfed() => OnComboMilestone();
@@ -159,17 +160,18 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     internal virtual bool HasProcessedAllHits() => score.GetTotalHits() >= processedHitCount;
     internal virtual bool IsHealthAboveThreshold() => HasEnoughHealth();
     internal virtual bool HasEnoughHealth() => stageTiming.GetCurrent() > 0;
-    internal virtual bool ShouldFailNow(bool immediate) => CanFail();
-    internal virtual void CheckFailOnMiss() { }
+    /// <summary>Whether the play fails now: when it can fail, not under NoFail or Autoplay, once the gauge is empty (or at once).</summary>
+    internal virtual bool ShouldFailNow(bool immediate) =>
+        CanFail() && (score.enabledMods & (osu_common.Mods.NoFail | osu_common.Mods.Autoplay)) == 0 && (immediate || stageTiming.GetCurrent() <= 0);
+    /// <summary>Every object is judged: the play passes.</summary>
+    internal virtual void CheckFailOnMiss() => Pass();
     internal virtual void CheckFailure() { }
     internal virtual void Reset() { }
 
     #endregion
 
     /// <summary>Frees the play; the screens' Dispose overrides end here.</summary>
-    public new virtual void Dispose()
-    {
-    }
+    public new virtual void Dispose() => End();
 
     protected override void Dispose(bool disposing) => Dispose();
 }

@@ -78,3 +78,31 @@ internal sealed class WindowSize
     internal int GetWidth() => DisplayInfo.Area.GetWidth();
     internal int GetHeight() => (int)DisplayInfo.Area.GetHeight();
 }
+
+internal static partial class DisplayInfo
+{
+    /// <summary>Makes the beatmap file current, its mode the one played and the named mods the active ones.</summary>
+    internal static void SetUpPlay(string path, System.Collections.Generic.IEnumerable<string> mods)
+    {
+        BeatmapSet beatmap = new BeatmapSet(path);
+        AppState.SetCurrentBeatmap(beatmap);
+        GameContext2.PlayMode = beatmap.GetPlayMode();
+        ModUtils.ActiveMods = osu_common.Mods.None;
+        foreach (string name in mods)
+            ModUtils.ActiveMods |= (osu_common.Mods)System.Enum.Parse(typeof(osu_common.Mods), name, true);
+    }
+
+    /// <summary>The play screen of the mode played; a mode whose screen is not part of this code gets the empty screen.</summary>
+    private static ScreenBase CreatePlayScreen()
+    {
+        switch (GameContext2.PlayMode)
+        {
+            case osu_common.PlayModes.Taiko:
+                return new PlayScreen(new GameContext2());
+            case osu_common.PlayModes.OsuMania:
+                return new GameplayScreen(new GameContext2());
+            default:
+                return new ScreenBase(new ScreenContext());
+        }
+    }
+}

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using OpenTK.Graphics;
@@ -47,6 +48,9 @@ internal static partial class DisplayInfo
         // The updater and the library dialog open on the beatmap folder given (else the setting).
         if (mode == OsuModes.PackageUpdater || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
+        // A play takes its beatmap file and mod names.
+        if (mode == OsuModes.Play && args.Length > 1)
+            SetUpPlay(args[1], args.Skip(2));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -64,7 +68,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater)
+        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Play)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -119,6 +123,8 @@ internal static partial class DisplayInfo
         {
             case OsuModes.PackageUpdater:
                 return new PackageUpdater(context);
+            case OsuModes.Play when AppState.GetCurrentBeatmap() != null:
+                return CreatePlayScreen();
             default:
                 return new ScreenBase(context);
         }

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Threading;
+using Microsoft.Xna.Framework.Graphics;
+using osu;
+using Xunit;
+
+public class PlayTests : IDisposable
+{
+    private readonly string folder = BeatmapFiles.NewFolder();
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    /// <summary>A beatmap of <paramref name="mode"/> with the objects given, beside 4 s of silence as its audio.</summary>
+    private string Beatmap(int mode, double keys, params string[] objects)
+    {
+        string path = BeatmapFiles.Write(Path.Combine(folder, "map.txt"), mode, 1, keys, objects);
+        File.WriteAllText(path, File.ReadAllText(path).Replace("[General]\n", "[General]\nAudioFilename: audio.wav\n"));
+        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "audio.wav"))))
+        {
+            int bytes = 8000 * 2 * 4;
+            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + bytes);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(16);
+            w.Write((short)1);
+            w.Write((short)1);
+            w.Write(8000);
+            w.Write(16000);
+            w.Write((short)2);
+            w.Write((short)16);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            w.Write(bytes);
+            w.Write(new byte[bytes]);
+        }
+        return path;
+    }
+
+    /// <summary>Starts the program on a play of the file; gives the play screen once the play passed (ranking opened) or failed.</summary>
+    private static GameplayScreenBase Play(params string[] args)
+    {
+        GameplayScreenBase play = null;
+        OsuModes after = OsuModes.Play;
+        EventHandler ready = (sender, e) =>
+        {
+            if (sender is GameplayScreenBase screen)
+            {
+                play = screen;
+                DisplayInfo.Scheduler.AddDelayed(() => { if (screen.HasFailed) DisplayInfo.Window.Close(); }, 100, true);
+                return;
+            }
+            after = DisplayInfo.CurrentMode;
+            DisplayInfo.Window.Close();
+        };
+        DisplayInfo.AddUserInterfaceReady(ready);
+        Thread host = new Thread(() => DisplayInfo.Run(args));
+        host.SetApartmentState(ApartmentState.STA);
+        host.Start();
+        bool closed = host.Join(20000);
+        DisplayInfo.RemoveUserInterfaceReady(ready);
+        DisplayInfo.Scheduler = null;
+        DisplayInfo.Time = 0;
+        Assert.True(closed, "the play did not end");
+        Assert.Equal(play.HasPassed ? OsuModes.Rank : OsuModes.Play, after);
+        return play;
+    }
+
+    [Fact]
+    public void DrumMapPlaysThroughUnderAutoplay()
+    {
+        // A centre note, a rim note, a big centre note, a roll and a swell.
+        GameplayScreenBase play = Play("Play", Beatmap(1, 5, "256,192,1000,1,0", "256,192,1300,1,2", "256,192,1600,1,4", "256,192,2000,2,0,L|300:192,1,70", "256,192,2400,8,0,3000"), "Autoplay");
+
+        ScoreResult score = (ScoreResult)GameContext2.CurrentScore;
+        Assert.IsType<PlayScreen>(play);
+        Assert.True(play.HasPassed && score.pass);
+        Assert.Equal(3, score.count300);
+        Assert.Equal(1, score.countGeki);
+        Assert.Equal(0, score.countMiss);
+        Assert.Equal(1f, score.GetAccuracy());
+        Assert.True(score.GetTotalScore() > 1200 && score.maxCombo > 5);
+    }
+
+    [Fact]
+    public void KeyMapPlaysThroughUnderAutoplayWithTheHud()
+    {
+        // Four taps, one in each column, and a hold in the second.
+        GameplayScreenBase play = Play("Play", Beatmap(3, 4, "64,192,1000,1,0,0:0:0:0:", "192,192,1200,128,0,1800:0:0:0:0:", "320,192,1400,1,0,0:0:0:0:", "448,192,1600,1,0,0:0:0:0:", "64,192,2000,1,0,0:0:0:0:"), "Autoplay");
+
+        ScoreResult score = (ScoreResult)GameContext2.CurrentScore;
+        Assert.IsType<GameplayScreen>(play);
+        Assert.True(play.HasPassed && score.pass);
+        Assert.Equal(5, score.countGeki);
+        Assert.Equal(5, score.count300);
+        Assert.Equal(1000000, score.GetTotalScore());
+        Assert.Equal(5, score.maxCombo);
+        // Each judgement lit a strip cell in the perfect colour, left a tick on the error meter and showed a popup.
+        Assert.Equal(5, play.judgementStrip.DrawQueue.SpriteList.FindAll(s => s.InitialColour == new Color(255, 133, 0)).Count);
+        Assert.Equal(6 + 5, play.errorMeter.DrawQueue.SpriteList.Count);
+        Assert.Equal(5, play.Popups.Count);
+        Assert.All(play.Popups, p => Assert.Equal("mania-hit300g", p.textSprite.Texture.Name));
+    }
+
+    [Theory]
+    [InlineData(1)]
+    [InlineData(3)]
+    public void WithoutInputEveryNoteIsMissedAndThePlayFails(int mode)
+    {
+        string[] notes = new string[10];
+        for (int i = 0; i < notes.Length; i++)
+            notes[i] = (64 + 128 * (i % 4)) + ",192," + (500 + 150 * i) + ",1,0,0:0:0:0:";
+        GameplayScreenBase play = Play("Play", Beatmap(mode, 4, notes));
+
+        Assert.True(play.HasFailed);
+        Assert.False(GameContext2.CurrentScore.pass);
+        Assert.Equal(0, GameContext2.CurrentScore.GetHitCount());
+        Assert.Equal(mode == 1 ? 10 : 8, GameContext2.CurrentScore.countMiss);
+    }
+}
