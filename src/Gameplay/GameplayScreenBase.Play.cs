@@ -445,7 +445,7 @@ internal abstract partial class GameplayScreenBase
         else
             score.RawScore += value * (accuracy > 0 ? 1 + Math.Max(0, scoreCounter.GetCombo() - 1) / 25.0 : 1);
         score.SetTotalScore((int)Math.Round(score.RawScore));
-        stageTiming.Increase(health);
+        stageTiming.Increase(health * HealthGainMultiplier * ((result & HitResult.GekiAddition) != 0 ? ComboHealthMultiplier : 1));
     }
 
     #endregion

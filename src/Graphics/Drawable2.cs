@@ -233,7 +233,7 @@ internal abstract class Drawable2 : IDisposable
     /// <summary>Brings the values up to the game clock.</summary>
     public virtual UpdateResult Update()
     {
-        ApplyTransformations(DisplayInfo.Time);
+        ApplyTransformations(Container != null && Container.AudioClock ? GameClock.CurrentTime : DisplayInfo.Time);
         return IsVisible ? UpdateResult.Visible : UpdateResult.Hidden;
     }
 

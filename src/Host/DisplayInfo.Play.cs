@@ -100,6 +100,9 @@ internal static partial class DisplayInfo
                 return new PlayScreen(new GameContext2());
             case osu_common.PlayModes.OsuMania:
                 return new GameplayScreen(new GameContext2());
+            case osu_common.PlayModes.Osu:
+                // The target mode's hits weigh by their aim and drain nothing.
+                return (ModUtils.ActiveMods & osu_common.Mods.Target) > 0 ? new ScoreJudgement(new GameContext2()) : new CursorTrail(new GameContext2());
             default:
                 return new ScreenBase(new ScreenContext());
         }

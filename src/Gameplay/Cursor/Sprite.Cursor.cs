@@ -12,6 +12,9 @@ internal partial class Sprite
 
 internal partial class SpriteContainer
 {
+    /// <summary>Its sprites are timed on the audio clock (a play's objects), not the game's.</summary>
+    internal bool AudioClock;
+
     internal void mgg<T>(System.Collections.Generic.IEnumerable<T> drawables) where T : Drawable2
     {
         foreach (T drawable in drawables)

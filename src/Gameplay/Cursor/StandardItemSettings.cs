@@ -33,6 +33,7 @@ internal class DefaultItemSettings : ItemSettings
         CircleRadius = (float)(64 * (1 - 0.7 * (data.GetNumber("CircleSize", 5) - 5) / 5) / 2);
         turnsPerSecond = MapDifficultyRange(data.GetNumber("OverallDifficulty", 5), 3, 5, 7.5);
         ModBits = (int)mods;
+        ObjectLayer.AudioClock = true;
         base.Load(beatmap, mods);
         BaseTickDistance = 100 * Data.qao / Data.qap;
         foreach (HitObject h in HitObjects)
@@ -48,7 +49,9 @@ internal class DefaultItemSettings : ItemSettings
             comboColour += 1 + ((line.Type >> 4) & 7);
         HitSoundSet sound = (HitSoundSet)line.HitSound;
         HitObject made;
-        if (line.IsType(SampleVariant.Spinner))
+        if ((ActiveMods & Mods.Target) > 0)
+            made = new lk(this, position, line.StartTime, newCombo, sound, 0);
+        else if (line.IsType(SampleVariant.Spinner))
             made = new SpinnerOsu(line, Data, turnsPerSecond);
         else if (line.IsType(SampleVariant.Slider))
         {
@@ -65,8 +68,6 @@ internal class DefaultItemSettings : ItemSettings
             agg kind = curve[0] == "C" ? agg.Catmull : curve[0] == "B" ? agg.Bezier : curve[0] == "L" ? agg.Linear : agg.PerfectCurve;
             made = new Slider(this, position, line.StartTime, newCombo, sound, kind, int.Parse(p[6]), double.Parse(p[7], CultureInfo.InvariantCulture), points, edges);
         }
-        else if ((ActiveMods & Mods.Target) > 0)
-            made = new lk(this, position, line.StartTime, newCombo, sound, 0);
         else
             made = new HitCircle(this, position, line.StartTime, newCombo, sound, 0);
         if (made is HitObjectBase item)
@@ -103,6 +104,11 @@ internal class DefaultItemSettings : ItemSettings
         {
             if (h.IsHit || h.StartTime - PreEmpt > time)
                 continue;
+            if (h is HitObjectBase shown && shown.__n51c4d4090e9236bde52cbad8())
+            {
+                shown.Update();
+                shown.Draw();
+            }
             if (h is SpinnerOsu spinner)
             {
                 if (time < spinner.StartTime)
@@ -121,13 +127,13 @@ internal class DefaultItemSettings : ItemSettings
                 {
                     pressed = false;
                     HitResult result = slider != null ? slider.ComputeHitResult() : circle.Hit(cursor);
-                    Judge(screen, slider != null ? (result > 0 ? HitResult.SliderTick : HitResult.Break) : result, h);
+                    Judge(screen, slider != null ? (result > 0 ? HitResult.SliderTick : HitResult.Break) : result, circle, time - circle.StartTime);
                 }
                 else if (time > circle.StartTime + HitWindow50)
                 {
                     circle.IsHit = true;
                     circle.Result = HitResult.Miss;
-                    Judge(screen, slider != null ? HitResult.Break : HitResult.Miss, h);
+                    Judge(screen, slider != null ? HitResult.Break : HitResult.Miss, circle, time - circle.StartTime);
                 }
             }
             if (slider == null || time < slider.StartTime)
@@ -138,7 +144,7 @@ internal class DefaultItemSettings : ItemSettings
             {
                 HitResult part = slider.CheckHit(cursorPixels);
                 if (part != HitResult.None)
-                    Judge(screen, part, slider);
+                    Judge(screen, part, slider.Head);
             }
         }
     }
@@ -146,7 +152,8 @@ internal class DefaultItemSettings : ItemSettings
     private const osu_common.Bancho.Objects.pButtonState pButtonStateLeft = osu_common.Bancho.Objects.pButtonState.Left1 | osu_common.Bancho.Objects.pButtonState.Left2;
     private const osu_common.Bancho.Objects.pButtonState pButtonStateRight = osu_common.Bancho.Objects.pButtonState.Right1 | osu_common.Bancho.Objects.pButtonState.Right2;
 
-    private static void Judge(GameplayScreenBase screen, HitResult result, HitObject h) => screen?.OnJudgement(result, h);
+    /// <summary>A judgement of <paramref name="h"/>; a slider's parts are judged on its head, so only its end judges the slider.</summary>
+    private static void Judge(GameplayScreenBase screen, HitResult result, HitContext h, double offset = 0) => screen?.OnObjectResult(result, offset, offset != 0, h);
 }
 
 /// <summary>The cursor mode's manager for play, with the spacing its automatic cursor measures jumps by.</summary>
