@@ -21,25 +21,6 @@ namespace osu.Audio
 
     internal delegate void SampleHandler(SampleInfo info);
 
-    /// <summary>Hands every hit sound that plays to the callbacks added, e.g. the storyboard's hit-sound triggers.</summary>
-    internal static class AudioEngine
-    {
-        private static readonly List<SampleHandler> callbacks = new List<SampleHandler>();
-
-        internal static void AddSampleCallback(SampleHandler handler) => callbacks.Add(handler);
-
-        internal static void ClearSampleCallbacks() => callbacks.Clear();
-
-        /// <summary>Plays the hit sound's samples (one per sound of it) and tells the callbacks.</summary>
-        internal static void PlayHitSamples(SampleInfo info)
-        {
-            foreach (HitSoundSet sound in Enum.GetValues(typeof(HitSoundSet)))
-                if (sound != HitSoundSet.None && HitSoundHelper.Matches(info.ObjectHitsound, sound))
-                    GameClock.PlaySound(null, (sound == HitSoundSet.Normal ? info.SampleSet : info.SampleAdditionSet).ToString().ToLowerInvariant() + "-hit" + sound.ToString().ToLowerInvariant(), 1, false);
-            callbacks.ForEach(c => c(info));
-        }
-    }
-
     internal static class StringTools
     {
         /// <summary>Reads the longest name of <typeparamref name="T"/> that <paramref name="text"/> starts with.</summary>
@@ -74,11 +55,23 @@ internal static class HitSoundHelper
     internal static bool Matches(HitSoundSet played, HitSoundSet wanted) => (played & wanted) == wanted;
 }
 
-/// <summary>A hit sound as it plays: its sets, its sounds and its custom index.</summary>
-internal partial class SampleInfo
+/// <summary>A hit sound as the storyboard's triggers read it.</summary>
+internal sealed partial class SampleInfo
 {
-    internal osu.Audio.SampleSet SampleSet;
-    internal osu.Audio.SampleSet SampleAdditionSet;
-    internal HitSoundSet ObjectHitsound;
-    internal osu.Audio.CustomSampleSet CustomIndex;
+    internal osu.Audio.SampleSet SampleSet => Set;
+    internal osu.Audio.SampleSet SampleAdditionSet => AdditionSet;
+    internal HitSoundSet ObjectHitsound => Sound;
+}
+
+/// <summary>Hands every hit sound that plays to the callbacks added, e.g. the storyboard's hit-sound triggers.</summary>
+internal static partial class AudioEngine
+{
+    private static readonly List<osu.Audio.SampleHandler> callbacks = new List<osu.Audio.SampleHandler>();
+
+    internal static void AddSampleCallback(osu.Audio.SampleHandler handler) => callbacks.Add(handler);
+
+    internal static void ClearSampleCallbacks() => callbacks.Clear();
+
+    /// <summary>Tells the callbacks of a hit sound that played.</summary>
+    internal static void OnSamplePlayed(SampleInfo info) => callbacks.ForEach(c => c(info));
 }

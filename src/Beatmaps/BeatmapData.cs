@@ -2,17 +2,23 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using osu_common;
+using osu.Audio;
+using HitObject = osu_common.HitObject;
 
 /// <summary>
 /// The content of a beatmap file, a text file of <c>[Section]</c> headers. Read here: the <c>Key: Value</c>
 /// lines of every section, and the <c>[TimingPoints]</c> and <c>[HitObjects]</c> lists
 /// (<c>time,beatLength,...</c> and <c>x,y,time,type,hitSound,params...</c>).
 /// </summary>
-internal sealed class BeatmapData
+internal sealed partial class BeatmapData
 {
     private readonly Dictionary<string, string> fields = new Dictionary<string, string>();
     private readonly TimingPointList timingPoints = new TimingPointList();
     private readonly HitObjectList hitObjects = new HitObjectList();
+    private readonly List<Frame> breaks = new List<Frame>();
+
+    /// <summary>The breaks of the <c>[Events]</c> section.</summary>
+    internal List<Frame> GetBreaks() => breaks;
 
     internal HitObjectList GetHitObjects() => hitObjects;
 
@@ -39,6 +45,8 @@ internal sealed class BeatmapData
             string line = raw.Trim();
             if (line.Length == 0 || line.StartsWith("//"))
                 continue;
+            if (data.Version == 0 && line.Contains("file format v"))
+                int.TryParse(line.Substring(line.LastIndexOf('v') + 1), out data.Version);
             if (line.StartsWith("["))
                 section = line;
             else if (section == "[HitObjects]")
@@ -46,7 +54,12 @@ internal sealed class BeatmapData
             else if (section == "[TimingPoints]")
             {
                 string[] p = line.Split(',');
-                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]) });
+                data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0, SampleSet = p.Length > 3 ? (SampleSet)int.Parse(p[3]) : SampleSet.None, Volume = p.Length > 5 ? int.Parse(p[5]) : 100 });
+            }
+            else if (section == "[Events]" && (line.StartsWith("2,") || line.StartsWith("Break,")))
+            {
+                string[] p = line.Split(',');
+                data.breaks.Add(new BreakEvent((int)Number(p[1]), (int)Number(p[2])));
             }
             else if (line.IndexOf(':') > 0)
                 data.fields[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();
@@ -60,7 +73,7 @@ internal sealed class BeatmapData
 
     private HitObject ParseHitObject(string[] p)
     {
-        HitObject h = new HitObject { X = (float)Number(p[0]), StartTime = (int)Number(p[2]), Type = int.Parse(p[3]), HitSound = int.Parse(p[4]) };
+        HitObject h = new HitObject { X = (float)Number(p[0]), StartTime = (int)Number(p[2]), Type = int.Parse(p[3]), HitSound = int.Parse(p[4]), Fields = p };
         h.EndTime = h.StartTime;
         if (h.IsType(HitObject.Slider))
             h.EndTime += (int)(Number(p[7]) * int.Parse(p[6]) / (GetNumber("SliderMultiplier", 1.4) * 100 * VelocityAt(h.StartTime, out double beatLength)) * beatLength);

@@ -41,6 +41,11 @@ internal sealed partial class Editor : ScreenBase
             return;
         BeatmapData data = Beatmap.GetData();
         objects.AddRange(data.GetHitObjects());
+        if (Beatmap.PlayMode == osu_common.PlayModes.Osu)
+        {
+            xep = new DefaultItemSettings();
+            xep.Load(Beatmap, osu_common.Mods.None);
+        }
         StringTools.TryParseEnum(data.GetField("SampleSet", "Normal"), out sampleSet);
         string audio = Path.Combine(Beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty));
         if (File.Exists(audio))
@@ -69,7 +74,7 @@ internal sealed partial class Editor : ScreenBase
         int now = GameClock.CurrentTime;
         foreach (HitObject h in objects)
             if (h.StartTime > lastTime && h.StartTime <= now)
-                AudioEngine.PlayHitSamples(new SampleInfo { SampleSet = sampleSet, ObjectHitsound = HitSoundSet.Normal | (HitSoundSet)h.HitSound });
+                GameClock.PlayHitSound(new SampleInfo(HitSoundSet.Normal | (HitSoundSet)h.HitSound, sampleSet, GameClock.SampleVolume, 0, SampleSet.None), 0, true);
         lastTime = now;
         Design.Panel.RefreshLayout();
     }

@@ -42,11 +42,19 @@ internal sealed class UndoHistory
 
     internal void pwj(Frame frame, bool unused) => Add(frame, frame);
 
+    /// <summary>Hands the control point <paramref name="index"/> of <paramref name="slider"/> to the open step.</summary>
+    internal void pwj(Slider slider, int index) => Add(slider, new ViewContext.bfw(slider, index));
+
+    /// <summary>Hands the slider's curve kind from before the change to the open step.</summary>
+    internal void pwj(agg kind) => Add(null, kind);
+
     /// <summary>Records a change of <paramref name="kind"/> over <paramref name="targets"/>, read as they are now.</summary>
     internal void Record(bux kind, ContentDescriptor descriptor, params object[] targets)
     {
         pwg(ads.AlwaysRepaint);
         pwf(kind, descriptor);
+        foreach (object target in targets)
+            open?.AddTarget(target);
         foreach (object target in targets)
             Add(target, target);
     }
@@ -56,7 +64,10 @@ internal sealed class UndoHistory
         if (open == null)
             return;
         if (target != null)
+        {
             open.AddTarget(target);
+            open.Read();
+        }
         open.AddItem(item);
     }
 
@@ -108,6 +119,16 @@ internal sealed class UndoHistory
                 return new FadeEventStep(context, descriptor);
             case bux.EventColour:
                 return new ColourEventStep(context, descriptor);
+            case bux.ControlPointAdd:
+                return new ControlPointInsert(context, descriptor);
+            case bux.ControlPointMove:
+                return new SliderPointTracker(context, descriptor);
+            case bux.HitObjectChange:
+                return new HitObjectStep(context, descriptor);
+            case bux.HitSounds:
+                SampleSetSync step = new SampleSetSync(context, descriptor);
+                step.adqd(kind);
+                return step;
             default:
                 return null;
         }

@@ -67,11 +67,15 @@ public abstract class ComponentBase
     {
     }
 
-    /// <summary>Adds a target; the first one makes the step read its targets.</summary>
     internal void AddTarget(object target)
     {
         if (!adpx.Contains(target))
             adpx.Add(target);
+    }
+
+    /// <summary>Reads the targets handed in so far, once.</summary>
+    internal void Read()
+    {
         if (read)
             return;
         Initialize();
@@ -80,16 +84,17 @@ public abstract class ComponentBase
 
     private readonly List<object> items = new List<object>();
 
-    /// <summary>Hands an item of the change (a target, a control point, a curve kind) to the step.</summary>
+    /// <summary>Hands an item of the change (a target, a control point, a curve kind) to the step; one handed in again is the one first handed in.</summary>
     internal void AddItem(object item)
     {
-        if (!items.Contains(item))
+        int index = items.IndexOf(item);
+        if (index < 0)
         {
             items.Add(item);
             OnItemAdded(item);
         }
         else if (!ShouldTrackChanges())
-            OnItemChanged(item);
+            OnItemChanged(items[index]);
     }
 
     public class cca : Exception

@@ -80,7 +80,7 @@ internal partial class Sprite : Drawable2
     /// <summary>Texture width and height in pixels (0 with no texture).</summary>
     internal float Width => GetSize().X;
     internal float Height => GetSize().Y;
-    internal float adwv => Width;
+    internal float adwv { get => adwr; set => adwr = (int)value; }
     internal float adwq => Height;
 
     internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width, Texture.Height);

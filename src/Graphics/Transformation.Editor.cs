@@ -10,7 +10,5 @@ internal sealed partial class Transformation
     internal ref Vector2 AnchoredPosition => ref EndVector;
     internal ref int SyncStatus => ref StartTime;
     internal ref int InactiveState => ref EndTime;
-    internal int vqc => StartTime;
-    internal int vqd => EndTime;
     internal Color vqa => EndColour;
 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using OpenTK.Graphics;
@@ -50,6 +51,9 @@ internal static partial class DisplayInfo
         // The editor opens on the beatmap file given.
         if (mode == OsuModes.Edit && args.Length > 1)
             AppState.SetCurrentBeatmap(new BeatmapSet(args[1]));
+        // A play takes its beatmap file and mod names.
+        if (mode == OsuModes.Play && args.Length > 1)
+            SetUpPlay(args[1], args.Skip(2));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -67,7 +71,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Edit)
+        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Play && mode != OsuModes.Edit)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -124,6 +128,8 @@ internal static partial class DisplayInfo
                 return new PackageUpdater(context);
             case OsuModes.Edit:
                 return new Editor(context);
+            case OsuModes.Play when AppState.GetCurrentBeatmap() != null:
+                return CreatePlayScreen();
             default:
                 return new ScreenBase(context);
         }

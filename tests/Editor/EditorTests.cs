@@ -15,7 +15,7 @@ public class EditorTests : IDisposable
     /// that turns blue and that a whistle fades.</summary>
     internal static string Map()
     {
-        string path = BeatmapFiles.Write(Path.Combine(BeatmapFiles.NewFolder(), "map.osu"), 0, 1, 4, new[] { "256,192,500,1,2" });
+        string path = BeatmapFiles.Write(Path.Combine(BeatmapFiles.NewFolder(), "map.osu"), 0, 1, 4, new[] { "256,192,500,1,2", "100,100,1000,2,0,L|300:100,1,200" });
         File.WriteAllText(path, File.ReadAllText(path).Replace("[TimingPoints]", "[Events]\nSprite,Background,Centre,\"bg.png\",320,240\n F,0,0,1000,0,1\n"
             + "Sprite,Foreground,Centre,\"star.png\",320,240\n C,0,0,1000,255,0,0,0,0,255\n T,HitSoundWhistle\n  F,0,0,200,1,0\n\n[TimingPoints]"));
         return path;
@@ -157,7 +157,7 @@ public class EditorTests : IDisposable
         Editor editor = Open();
         Sprite star = editor.Events.EventsByLayer[3][0].Sprite;
 
-        AudioEngine.PlayHitSamples(new SampleInfo { SampleSet = SampleSet.Normal, ObjectHitsound = HitSoundSet.Normal | HitSoundSet.Clap });
+        GameClock.PlayHitSound(new SampleInfo(HitSoundSet.Normal | HitSoundSet.Clap, SampleSet.Normal, 100, 0, SampleSet.None), 0, true);
         Assert.Single(star.Transformations);
 
         // The clock passes the whistle at 500 ms: its fade starts then.
@@ -165,5 +165,37 @@ public class EditorTests : IDisposable
         Frame(Vector2.Zero);
         Transformation fired = star.Transformations.Single(t => t.Type == AnimationType.Fade);
         Assert.Equal(new[] { 600, 800 }, new[] { fired.StartTime, fired.EndTime });
+    }
+
+    [Fact]
+    public void SliderEditsGoIntoTheHistoryAndUndoAndRedo()
+    {
+        Editor editor = Open();
+        Func<Slider> slider = () => editor.xep.HitObjects.OfType<Slider>().Single();
+        Func<string> state = () => string.Join(" ", slider().ControlPoints.Select(p => p.X + "," + p.Y)) + " " + slider().CurveKind
+            + " " + slider().ackm + " " + slider().ackl + " " + string.Join(",", slider().HitSounds);
+        void Check(Action change)
+        {
+            string before = state();
+            change();
+            string after = state();
+            Assert.NotEqual(before, after);
+            Assert.True(editor.History.Undo());
+            Assert.Equal(before, state());
+            Assert.True(editor.History.Redo());
+            Assert.Equal(after, state());
+        }
+
+        Check(() => editor.MoveObject(slider(), new Vector2(150, 150)));
+        Check(() =>
+        {
+            editor.BeginPointDrag(slider(), 1);
+            editor.DragPoint(slider(), 1, new Vector2(320, 220));
+        });
+        Check(() => slider().InsertControlPoint(1, new Vector2(250, 100)));
+        Check(() => editor.ReverseSlider(slider()));
+        Check(() => editor.FitRepeats(slider(), slider().EndTime + 1000));
+        Check(() => editor.ApplyHitSound(slider(), HitSoundSet.Whistle, true));
+        Assert.Equal(6, editor.History.UndoCount);
     }
 }

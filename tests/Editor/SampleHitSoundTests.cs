@@ -50,7 +50,7 @@ public class SampleHitSoundTests : IDisposable
         data.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, 0, 100));
         new SampleHitSound(text).Apply(new Frame(), data, sprite);
 
-        AudioEngine.PlayHitSamples(new SampleInfo { SampleSet = (SampleSet)set, SampleAdditionSet = (SampleSet)additionSet, ObjectHitsound = (HitSoundSet)sounds, CustomIndex = (CustomSampleSet)index });
+        GameClock.PlayHitSound(new SampleInfo((HitSoundSet)sounds, (SampleSet)set, 100, index, (SampleSet)additionSet), 0, true);
         Assert.Equal(fires ? 1 : 0, sprite.Transformations.Count);
     }
 }
