@@ -8,8 +8,8 @@ using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 /// <summary>
 /// The Edit mode's screen: the current beatmap with its storyboard, the undo history of the changes made to them,
-/// and the design panel that lists the storyboard's layers. Its track plays from the start; the hit sounds of the
-/// objects play as the clock passes them. Ctrl+Z undoes, Ctrl+Y redoes.
+/// and the design panel that lists the storyboard's layers. Its track plays from the start; the objects show and
+/// their hit sounds play as the clock passes them. Ctrl+Z undoes, Ctrl+Y redoes.
 /// </summary>
 internal sealed partial class Editor : ScreenBase
 {
@@ -82,6 +82,7 @@ internal sealed partial class Editor : ScreenBase
     public override void Draw()
     {
         base.Draw();
+        xep?.ObjectLayer.Draw();
         Design.Panel.Draw();
     }
 
@@ -103,6 +104,7 @@ internal sealed partial class Editor : ScreenBase
             Instance = null;
         AudioEngine.ClearSampleCallbacks();
         Design.Panel.Dispose();
+        xep?.ObjectLayer.Dispose();
         GameClock.Reset();
     }
 }
