@@ -1,14 +1,79 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using HitObject = osu_common.HitObject;
 
 /// <summary>
 /// The editor as sliders and breaks reach it: its beatmap's cursor-mode manager, the tab shown, the selection of
-/// the compose tab, snap and beat divisor, and the places between objects that breaks fit into.
+/// the compose tab, snap and beat divisor, and the places between objects that breaks fit into. In the compose tab a
+/// press on a control point of the selected slider drags the point (with Ctrl held it inserts a point after the
+/// nearest one), a press on an object shown now selects and moves it, a press elsewhere selects nothing; W, E and R
+/// turn the selection's whistle, finish and clap on or off, Ctrl+G reverses the selected slider.
 /// </summary>
 internal sealed partial class Editor
 {
+    private Slider pointSlider;
+    private int pointIndex = -1;
+    private HitObjectBase moving;
+    private Vector2 moveOffset;
+    private bool wasDown;
+
+    private void UpdateCompose()
+    {
+        bool down = InputState.LeftButton == ButtonState.Pressed;
+        Vector2 mouse = DisplayInfo.Playfield.ToPlayfield(InputState.GetMousePosition());
+        if (down && !wasDown && !Design.Panel.MouseInside)
+            Press(mouse);
+        else if (down && pointIndex >= 0)
+            DragPoint(pointSlider, pointIndex, mouse);
+        else if (down && moving != null)
+            moving.SetPosition(mouse - moveOffset, false);
+        else if (!down)
+        {
+            pointIndex = -1;
+            moving = null;
+        }
+        wasDown = down;
+    }
+
+    private void Press(Vector2 mouse)
+    {
+        Slider slider = xhf.Selection.Count == 1 ? xhf.Selection[0] as Slider : null;
+        List<float> distances = slider?.ControlPoints.ConvertAll(p => Vector2.Distance(p, mouse));
+        if (slider != null && InputState.ControlPressed)
+            slider.InsertControlPoint(distances.IndexOf(distances.Min()) + 1, mouse);
+        else if (slider != null && distances.Min() < 8)
+            BeginPointDrag(pointSlider = slider, pointIndex = distances.IndexOf(distances.Min()));
+        else
+        {
+            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.__n51c4d4090e9236bde52cbad8() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
+            if (moving == null)
+            {
+                xhf.afdk();
+                return;
+            }
+            xhf.afcf(new[] { moving });
+            moveOffset = mouse - moving.ackr;
+            History.Record(bux.HitObjectChange, ContentDescriptor.Default, moving);
+        }
+    }
+
+    /// <summary>The compose tab's keys; true when the key was one of them.</summary>
+    private bool HandleComposeKey(Keys key)
+    {
+        HitSoundSet sound = key == Keys.W ? HitSoundSet.Whistle : key == Keys.E ? HitSoundSet.Finish : key == Keys.R ? HitSoundSet.Clap : HitSoundSet.None;
+        if (sound != HitSoundSet.None)
+            foreach (HitObjectBase h in xhf.Selection)
+                ApplyHitSound(h, sound, (h.ackl & sound) == 0);
+        else if (key == Keys.G && InputState.ControlPressed && xhf.Selection.Count == 1 && xhf.Selection[0] is Slider slider)
+            ReverseSlider(slider);
+        else
+            return false;
+        return true;
+    }
+
     /// <summary>The beatmap's objects as the cursor mode makes them.</summary>
     internal ItemSettings xep;
     internal alu xfi = alu.Compose;
@@ -90,7 +155,7 @@ internal sealed class EditorCompose
     internal IList Selection = new ArrayList();
 
     /// <summary>Selects the objects of <paramref name="objects"/>.</summary>
-    internal void afcf(IList objects) => Selection = new ArrayList(objects);
+    internal void afcf(IList objects) => Selection = objects;
 
     /// <summary>Selects nothing.</summary>
     internal void afdk() => Selection = new ArrayList();

@@ -77,6 +77,8 @@ internal sealed partial class Editor : ScreenBase
                 GameClock.PlayHitSound(new SampleInfo(HitSoundSet.Normal | (HitSoundSet)h.HitSound, sampleSet, GameClock.SampleVolume, 0, SampleSet.None), 0, true);
         lastTime = now;
         Design.Panel.RefreshLayout();
+        if (xep != null)
+            UpdateCompose();
     }
 
     public override void Draw()
@@ -86,11 +88,11 @@ internal sealed partial class Editor : ScreenBase
         Design.Panel.Draw();
     }
 
-    /// <summary>Ctrl+Z undoes the last step, Ctrl+Y redoes it; true when the key was one of them.</summary>
+    /// <summary>Ctrl+Z undoes the last step, Ctrl+Y redoes it, the compose tab takes its keys; true when the key was one of them.</summary>
     internal bool HandleKey(Keys key)
     {
         if (!InputState.ControlPressed || (key != Keys.Z && key != Keys.Y))
-            return false;
+            return xep != null && HandleComposeKey(key);
         if (key == Keys.Z)
             History.Undo();
         else

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// A step over hit objects keeps a copy of each as it was read; restoring puts the copies in the objects' places
-/// in the editor's beatmap and keeps the objects they replace, for the next restore.
+/// A step over hit objects keeps a copy of each as it was read; restoring swaps every field of each object with
+/// its copy's, so the object takes its former state and the copy keeps the one replaced, for the next restore.
 /// </summary>
 abstract partial class SelectableItemsBase
 {
@@ -19,13 +21,19 @@ abstract partial class SelectableItemsBase
     {
         CommitChanges(() =>
         {
-            List<osu_common.HitObject> objects = adpt.pup.xep.HitObjects;
+            SpriteContainer layer = adpt.pup.xep.ObjectLayer;
             for (int i = adqj(); i < adpx.Count; i++)
             {
                 HitContext current = (HitContext)adpx[i];
-                objects[objects.IndexOf((osu_common.HitObject)current)] = (osu_common.HitObject)copies[i];
-                adpx[i] = copies[i];
-                copies[i] = current;
+                current.Sprites.ForEach(layer.Remove);
+                for (Type type = current.GetType(); type != null; type = type.BaseType)
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        object value = field.GetValue(current);
+                        field.SetValue(current, field.GetValue(copies[i]));
+                        field.SetValue(copies[i], value);
+                    }
+                layer.Add(current.Sprites);
             }
         });
     }

@@ -58,6 +58,7 @@ public class EditorTests : IDisposable
             DisplayInfo.Window.Dispose();
         DisplayInfo.Window = before;
         GameClock.CurrentTime = 0;
+        DisplayInfo.Time = 0;
     }
 
     [Fact]
@@ -65,11 +66,12 @@ public class EditorTests : IDisposable
     {
         string path = Map();
         Editor editor = null;
+        DisplayInfo.Screen = null;
         Thread host = new Thread(() =>
         {
             new Thread(() =>
             {
-                while (DisplayInfo.Scheduler == null || DisplayInfo.Time < 200)
+                while (!(DisplayInfo.Screen is Editor))
                     Thread.Sleep(10);
                 DisplayInfo.Scheduler.Add(() =>
                 {
@@ -82,6 +84,7 @@ public class EditorTests : IDisposable
         host.SetApartmentState(ApartmentState.STA);
         host.Start();
         Assert.True(host.Join(20000), "the window did not close");
+        DisplayInfo.Scheduler = null;
 
         Assert.Equal(path, editor.Beatmap.Filename);
         Assert.Equal("bg.png", editor.Events.EventsByLayer[(int)StoryLayer.Background].Single().Filename);
@@ -197,5 +200,23 @@ public class EditorTests : IDisposable
         Check(() => editor.FitRepeats(slider(), slider().EndTime + 1000));
         Check(() => editor.ApplyHitSound(slider(), HitSoundSet.Whistle, true));
         Assert.Equal(6, editor.History.UndoCount);
+    }
+
+    [Fact]
+    public void APressSelectsAndDragsAnObjectAndWTurnsItsWhistleOff()
+    {
+        Editor editor = Open();
+        HitObjectBase circle = editor.xep.HitObjects.OfType<HitCircle>().Single();
+        Vector2 at = DisplayInfo.Playfield.ToScreen(new Vector2(256, 192));
+        Frame(at, true);
+        Frame(at + DisplayInfo.Playfield.ToScreen(new Vector2(20, 0)) - DisplayInfo.Playfield.ToScreen(Vector2.Zero), true);
+        Frame(at);
+        Assert.Equal(new Vector2(276, 192), circle.ackr);
+        Assert.True(editor.HandleKey(Microsoft.Xna.Framework.Input.Keys.W));
+        Assert.Equal(HitSoundSet.None, circle.ackl);
+
+        editor.History.Undo();
+        editor.History.Undo();
+        Assert.Equal(new Vector2(256, 192), ((HitObjectBase)editor.xhf.Selection[0]).ackr);
     }
 }
