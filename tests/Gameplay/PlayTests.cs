@@ -37,7 +37,7 @@ public class PlayTests : IDisposable
     }
 
     /// <summary>Starts the program on a play of the file; gives the play screen once the play passed (ranking opened) or failed.</summary>
-    private static GameplayScreenBase Play(params string[] args)
+    internal static GameplayScreenBase Play(params string[] args)
     {
         GameplayScreenBase play = null;
         OsuModes after = OsuModes.Play;

@@ -9,6 +9,8 @@ internal class HitCircle : HitObjectBase
     /// <summary>The circle and its overlay.</summary>
     internal readonly Sprite pxu;
     internal readonly Sprite pxx;
+    /// <summary>When the press that judges it came (a replay's frame time); else the clock's time.</summary>
+    internal int? PressTime;
 
     internal HitCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
         : base(manager)
@@ -35,7 +37,7 @@ internal class HitCircle : HitObjectBase
     /// <summary>Judged by how far from its time the press came: within HitWindow300 a 300, then 100, then 50.</summary>
     internal override HitResult GetHitResult()
     {
-        int offset = Math.Abs(GameClock.rkc - StartTime);
+        int offset = Math.Abs((PressTime ?? GameClock.rkc) - StartTime);
         HitResult result = offset <= Manager.HitWindow300 ? HitResult.Hit300 : offset <= Manager.HitWindow100 ? HitResult.Hit100 : offset <= Manager.HitWindow50 ? HitResult.Hit50 : HitResult.Miss;
         IsHit = true;
         Result = result;

@@ -15,6 +15,7 @@ internal class DefaultItemSettings : ItemSettings
     private int comboColour = -1;
     private double turnsPerSecond;
     private ButtonSet lastButtons;
+    private int nextFrame;
 
     [Flags]
     private enum ButtonSet
@@ -86,17 +87,37 @@ internal class DefaultItemSettings : ItemSettings
     internal override void UpdateObjects(int time)
     {
         GameplayScreenBase screen = DisplayInfo.Screen as GameplayScreenBase;
-        ReplayFrame frame = InputManager.CurrentFrame;
-        Vector2 cursor = frame != null ? new Vector2(frame.MouseX, frame.MouseY) : DisplayInfo.Playfield.ToPlayfield(InputState.GetMousePosition());
-        ButtonSet buttons = frame != null
-            ? ((frame.ButtonState & (pButtonStateLeft)) > 0 ? ButtonSet.Left : 0) | ((frame.ButtonState & pButtonStateRight) > 0 ? ButtonSet.Right : 0)
-            : (InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? ButtonSet.Left : 0) | (InputState.RightButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? ButtonSet.Right : 0);
-        InputManager.uej = (buttons & ButtonSet.Left) > (lastButtons & ButtonSet.Left);
-        InputManager.ufl = (buttons & ButtonSet.Right) > (lastButtons & ButtonSet.Right);
+        List<ReplayFrame> frames = InputManager.CurrentScore?.ReplayFrames;
+        int? pressTime = null;
+        Vector2 cursor = DisplayInfo.Playfield.ToPlayfield(InputState.GetMousePosition());
+        ButtonSet buttons = (InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? ButtonSet.Left : 0) | (InputState.RightButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed ? ButtonSet.Right : 0);
+        ButtonSet down = buttons & ~lastButtons;
+        if (frames != null)
+        {
+            // Every frame up to now counts: a tap pressed and released between two updates is still a press, where it was made.
+            down = 0;
+            buttons = lastButtons;
+            pressTime = null;
+            for (; nextFrame < frames.Count && frames[nextFrame].Time <= time; nextFrame++)
+            {
+                ReplayFrame f = frames[nextFrame];
+                ButtonSet held = ((f.ButtonState & pButtonStateLeft) > 0 ? ButtonSet.Left : 0) | ((f.ButtonState & pButtonStateRight) > 0 ? ButtonSet.Right : 0);
+                if (down == 0 || (held & ~buttons) == 0)
+                    cursor = new Vector2(f.MouseX, f.MouseY);
+                if (down == 0 && (held & ~buttons) != 0)
+                    pressTime = f.Time;
+                down |= held & ~buttons;
+                buttons = held;
+            }
+            if (nextFrame > 0 && down == 0)
+                cursor = new Vector2(frames[nextFrame - 1].MouseX, frames[nextFrame - 1].MouseY);
+        }
+        InputManager.uej = (down & ButtonSet.Left) > 0;
+        InputManager.ufl = (down & ButtonSet.Right) > 0;
         InputState.abep = InputState.abet;
-        InputState.abet = InputState.abeo = (System.Windows.Forms.MouseButtons)((buttons & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | ((buttons & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
-        InputState.aben = buttons != ButtonSet.None;
-        bool pressed = InputManager.uej || InputManager.ufl;
+        InputState.abet = InputState.abeo = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
+        InputState.aben = (buttons | down) != ButtonSet.None;
+        bool pressed = down != ButtonSet.None;
         lastButtons = buttons;
         Vector2 cursorPixels = DisplayInfo.Playfield.ToScreen(cursor);
 
@@ -123,11 +144,12 @@ internal class DefaultItemSettings : ItemSettings
             HitCircle circle = slider != null ? slider.Head : (HitCircle)h;
             if (!circle.IsHit)
             {
-                if (pressed && Vector2.Distance(cursor, circle.ackr) <= CircleRadius && Math.Abs(time - circle.StartTime) <= HitWindow50)
+                if (pressed && Vector2.Distance(cursor, circle.ackr) <= CircleRadius && Math.Abs((pressTime ?? time) - circle.StartTime) <= HitWindow50)
                 {
                     pressed = false;
+                    circle.PressTime = pressTime;
                     HitResult result = slider != null ? slider.ComputeHitResult() : circle.Hit(cursor);
-                    Judge(screen, slider != null ? (result > 0 ? HitResult.SliderTick : HitResult.Break) : result, circle, time - circle.StartTime);
+                    Judge(screen, slider != null ? (result > 0 ? HitResult.SliderTick : HitResult.Break) : result, circle, (pressTime ?? time) - circle.StartTime);
                 }
                 else if (time > circle.StartTime + HitWindow50)
                 {

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+public class CursorPlayTests : IDisposable
+{
+    private readonly string folder = BeatmapFiles.NewFolder();
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    /// <summary>A cursor-mode beatmap with a break and the objects given, beside 7 s of silence as its audio.</summary>
+    private string Beatmap(params string[] objects)
+    {
+        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "audio.wav"))))
+        {
+            int bytes = 8000 * 2 * 7;
+            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + bytes);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            foreach (int v in new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 })
+                w.Write(v);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            w.Write(bytes);
+            w.Write(new byte[bytes]);
+        }
+        string path = Path.Combine(folder, "map.txt");
+        File.WriteAllText(path, "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Difficulty]\nHPDrainRate:5\nCircleSize:4\nOverallDifficulty:5\n"
+            + "ApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[Events]\n2,2600,4400\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n" + string.Join("\n", objects) + "\n");
+        return path;
+    }
+
+    [Fact]
+    public void CursorMapWithSliderSpinnerAndBreakPlaysThroughUnderAutoplay()
+    {
+        // Two circles, a slider there and back (one repeat, 140 units a span: 500 ms), the break, a spinner, a circle.
+        GameplayScreenBase play = PlayTests.Play("Play", Beatmap("100,100,1000,5,0", "200,100,1400,1,2", "200,200,1800,2,0,L|340:200,2,140", "256,192,4800,12,0,5600", "400,300,6000,5,0"), "Autoplay");
+
+        ScoreResult score = (ScoreResult)GameContext2.CurrentScore;
+        Assert.IsType<CursorTrail>(play);
+        Assert.True(play.HasPassed && score.pass);
+        Assert.Equal(5, score.count300);
+        Assert.Equal(0, score.countMiss + score.count100 + score.count50);
+        Assert.Equal(1f, score.GetAccuracy());
+        Slider slider = play.hitObjectManager.HitObjects.OfType<Slider>().Single();
+        Assert.Equal(new[] { 2300 }, slider.RepeatStartTimes);
+        Assert.Equal(slider.TickTimes.Count + 1, slider.HitTicks);
+        Assert.IsType<BreakEvent>(play.context.Beatmap.Breaks.Single());
+    }
+}
