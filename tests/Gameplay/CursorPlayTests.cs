@@ -47,4 +47,21 @@ public class CursorPlayTests : IDisposable
         Assert.Equal(slider.TickTimes.Count + 1, slider.HitTicks);
         Assert.IsType<BreakEvent>(play.context.Beatmap.Breaks.Single());
     }
+
+    [Fact]
+    public void TargetModWeighsHitsByAimAndDrainsNothing()
+    {
+        GameplayScreenBase play = PlayTests.Play("Play", Beatmap("100,100,1000,5,0", "300,100,1500,1,0"), "Autoplay", "Target");
+
+        ScoreResult score = (ScoreResult)GameContext2.CurrentScore;
+        Assert.IsType<ScoreJudgement>(play);
+        Assert.Equal(0, play.stageTiming.Rate);
+        // Autoplay hits the centres: weight 1 each, 300 points times 60 frames a second over 120.
+        Assert.Equal(2, score.count300);
+        Assert.Equal(2f, score.rawAccuracy);
+        Assert.Equal(300, score.GetTotalScore());
+        lk aside = new lk(play.hitObjectManager, new Microsoft.Xna.Framework.Vector2(100, 100), 0, true, HitSoundSet.Normal, 0);
+        aside.Hit(new Microsoft.Xna.Framework.Vector2(100 + play.hitObjectManager.CircleRadius / 2, 100));
+        Assert.Equal(0.5f, aside.gyt, 3);
+    }
 }
