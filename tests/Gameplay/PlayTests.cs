@@ -102,18 +102,22 @@ public class PlayTests : IDisposable
     }
 
     [Theory]
-    [InlineData(1)]
-    [InlineData(3)]
-    public void WithoutInputEveryNoteIsMissedAndThePlayFails(int mode)
+    [InlineData(1, "None", 10)]
+    [InlineData(3, "None", 8)]
+    [InlineData(3, "Easy", 10)]
+    public void WithoutInputEveryNoteIsMissedAndTheFailRuleApplies(int mode, string mod, int misses)
     {
         string[] notes = new string[10];
         for (int i = 0; i < notes.Length; i++)
             notes[i] = (64 + 128 * (i % 4)) + ",192," + (500 + 150 * i) + ",1,0,0:0:0:0:";
-        GameplayScreenBase play = Play("Play", Beatmap(mode, 4, notes));
+        GameplayScreenBase play = Play("Play", Beatmap(mode, 4, notes), mod);
 
-        Assert.True(play.HasFailed);
-        Assert.False(GameContext2.CurrentScore.pass);
+        // The drum mode fails at the end with nothing hit, the key mode when its gauge runs out; Easy's extra life
+        // refills the gauge once and the play passes.
+        Assert.Equal(mod != "Easy", play.HasFailed);
+        Assert.Equal(mod == "Easy", GameContext2.CurrentScore.pass);
         Assert.Equal(0, GameContext2.CurrentScore.GetHitCount());
-        Assert.Equal(mode == 1 ? 10 : 8, GameContext2.CurrentScore.countMiss);
+        Assert.Equal(misses, GameContext2.CurrentScore.countMiss);
+        Assert.True(GameContext2.CurrentScore.Submittable);
     }
 }
