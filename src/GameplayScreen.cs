@@ -156,7 +156,7 @@ internal sealed class GameplayScreen : GameplayScreenBase
         bool modified = false;
         for (int i = 0; i < 16; i++)
         {
-            if (hash[i] != correctHash[i])
+            if (i >= hash.Length || hash[i] != correctHash[i])
             {
                 modified = true;
                 break;

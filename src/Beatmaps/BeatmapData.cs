@@ -53,7 +53,7 @@ internal sealed partial class BeatmapData
                 string[] p = line.Split(',');
                 try
                 {
-                    data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0 });
+                    data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0, Kiai = p.Length > 7 && (int.Parse(p[7]) & 1) != 0 });
                 }
                 catch (Exception e) when (Unreadable(e))
                 {

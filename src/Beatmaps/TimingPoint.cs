@@ -8,6 +8,8 @@ internal sealed class TimingPoint
     internal double BeatLength;
     /// <summary>The custom sample set index of its hit sounds.</summary>
     internal int SampleIndex;
+    /// <summary>A highlight (kiai) section starts here.</summary>
+    internal bool Kiai;
 
     internal int nep => SampleIndex;
 }

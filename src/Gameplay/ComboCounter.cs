@@ -1,17 +1,25 @@
-/// <summary>A play's combo: hits in a row since the last miss.</summary>
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+/// <summary>A play's combo: hits in a row since the last miss, shown at the bottom left of its layer.</summary>
 internal partial class ComboCounter
 {
     private int combo;
-    private readonly SpriteContainer layer;
+    private readonly TextSprite text;
 
     internal ComboCounter(SpriteContainer layer)
     {
-        this.layer = layer;
+        if (layer != null)
+            layer.Add(text = new TextSprite("0x", 24, new Vector2(10, 440), 0.9f, true, Color.White));
     }
 
     internal int GetCombo() => combo;
 
-    internal virtual void ResetTo(int value) => combo = value;
+    internal void ResetTo(int value)
+    {
+        combo = value;
+        text?.SetText(value + "x");
+    }
 
     internal int __nfb427bb36b41e72e78bead9f() => GetCombo();
 }

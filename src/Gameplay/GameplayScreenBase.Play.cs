@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using osu;
 using osu.Graphics.Sprites;
 using osu_common;
@@ -22,6 +23,7 @@ internal abstract partial class GameplayScreenBase
     internal readonly SpriteContainer popupLayer = new SpriteContainer(true);
     internal readonly List<ScorePopup> Popups = new List<ScorePopup>();
     internal bool HasFailed, HasPassed, IsPaused;
+    private TextSprite scoreText;
     private AudioTrack track;
     private int nextFrame;
     private pButtonState buttons;
@@ -54,12 +56,25 @@ internal abstract partial class GameplayScreenBase
         OnScreenEntered();
         InitializeDifficulty();
         FindFirstNormalObject();
+        if ((mods & Mods.Flashlight) > 0 && flashlightContainer == null)
+        {
+            flashlightContainer = new SpriteContainer(true);
+            flashlightSprite = new Sprite(TextureLoader.Load("flashlight", TextureKind.Skin, null), Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.aehp, 1, true, Color.White);
+            flashlightContainer.Add(flashlightSprite);
+        }
         LoadSprites();
         AddFlashlightLayer();
+        if (flashlightSprite != null)
+            __n0c40cfce10382a21c7e9b962();
+        hud.Offset = HudPosition();
+        if (IsScoreCounterVisible())
+            hud.Add(scoreText = new TextSprite("0", 20, new Vector2(520, 10), 0.9f, true, Color.White));
         InitializeOverlays();
         judgementStrip = new JudgementStrip(new ScreenContext(), hitObjectManager);
         errorMeter = new TaikoHitErrorMeter(new ScreenContext(), hitObjectManager);
-        keyCounter = new KeyCounterDisplay();
+        // The key overlay reads the cursor and catch modes' buttons only.
+        if (GameContext2.GetMode() == PlayModes.Osu || GameContext2.GetMode() == PlayModes.CatchTheBeat)
+            keyCounter = new KeyCounterDisplay();
         OnPlayfieldReady();
         UpdateNowPlaying();
 
@@ -103,6 +118,10 @@ internal abstract partial class GameplayScreenBase
         if (IsPaused)
             return;
 
+        // The intro is skipped to a second before the first object when the screen asks.
+        int first = hitObjectManager.HitObjectCount > 0 ? hitObjectManager.HitObjects[0].StartTime : 0;
+        if (HasSkipButton() && now < first - 2000 && ShouldSkipIntro())
+            Bass.BASS_ChannelSetPosition(track.zee(), Bass.BASS_ChannelSeconds2Bytes(track.zee(), (first - 1000) / 1000.0));
         ReadInput(now);
         JudgeMisses(now);
         hitObjectManager.UpdateObjects(now);
@@ -113,9 +132,12 @@ internal abstract partial class GameplayScreenBase
         UpdateFrame();
         UpdateScrollSprites();
         UpdateGameplay();
+        GameClock.Kiai = hitObjectManager.Data.GetPointAt(now).Kiai;
         if (GameClock.Kiai != kiai)
             OnKiaiChanged(kiai = GameClock.Kiai);
-        keyCounter.Update();
+        if (scoreText != null)
+            scoreText.SetText(score.GetTotalScore().ToString());
+        keyCounter?.Update();
         judgementStrip.Update();
         errorMeter.Update();
         DisplayInfo.Physics.Update();
@@ -140,15 +162,21 @@ internal abstract partial class GameplayScreenBase
     public override void Draw()
     {
         colourOverlay?.Draw();
+        playfield.Draw();
         hitObjectManager.ObjectLayer.Draw();
+        particleContainer.Draw();
         if (hudReady)
             UpdateFlashlightDim();
+        if (!(hitObjectManager is ScoreProcessor))
+            flashlightContainer?.Draw();
         base.Draw();
+        hud.Draw();
+        popupLayer.Draw();
         context.BurstLayer.Draw();
         context.ForegroundLayer.Draw();
         judgementStrip.Draw();
         errorMeter.Draw();
-        keyCounter.Draw();
+        keyCounter?.Draw();
     }
 
     internal void SetPaused(bool paused)
@@ -357,7 +385,7 @@ internal abstract partial class GameplayScreenBase
             Popups.Add(shown);
             popupLayer.Add(shown.textSprite);
         }
-        if (result > 0 && IsComboMilestone())
+        if (result > 0 && ShowsComboBurst() && IsComboMilestone())
             __na479bfbf9efe11e6c6b9bfed();
     }
 

@@ -1,4 +1,6 @@
 using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 /// <summary>
 /// A play's health gauge, 0 to 200: hits raise it, misses and the drain lower it. It also keeps the sum of all
@@ -13,12 +15,13 @@ internal sealed partial class HealthTracker
 
     private double current;
     private double total;
-    private readonly SpriteContainer layer;
+    private readonly Sprite bar;
 
-    /// <summary>An empty gauge shown on <paramref name="layer"/> (none shown when null).</summary>
+    /// <summary>An empty gauge shown as a bar at the top left of <paramref name="layer"/> (none shown when null).</summary>
     internal HealthTracker(SpriteContainer layer)
     {
-        this.layer = layer;
+        if (layer != null)
+            layer.Add(bar = new Sprite(DisplayInfo.WhitePixel, new Vector2(10, 10), 0.95f, true, new Color(50, 205, 50)) { VectorScale = new Vector2(0, 8) });
     }
 
     /// <summary>A full gauge.</summary>
@@ -50,7 +53,12 @@ internal sealed partial class HealthTracker
 
     internal double GetTotal() => total;
 
-    internal void Set(double value) => current = Math.Max(0, Math.Min(Maximum, value));
+    internal void Set(double value)
+    {
+        current = Math.Max(0, Math.Min(Maximum, value));
+        if (bar != null)
+            bar.VectorScale.X = DisplayInfo.tez.GetHealthBarX(GetFill()) - 10;
+    }
 
     /// <summary>How full the gauge is, 0..1.</summary>
     internal float GetFill() => (float)(current / Maximum);

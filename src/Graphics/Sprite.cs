@@ -83,7 +83,7 @@ internal partial class Sprite : Drawable2
     internal float adwv { get => adwr; set => adwr = (int)value; }
     internal float adwq => Height;
 
-    internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width, Texture.Height);
+    internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width * VectorScale.X, Texture.Height * VectorScale.Y);
 
     internal void SetTexture(Texture texture) => Texture = texture;
     internal void __n774f671ba4e1d33bab2f1776(Texture texture) => SetTexture(texture);

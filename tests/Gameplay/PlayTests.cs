@@ -94,6 +94,7 @@ public class PlayTests : IDisposable
         Assert.Equal(5, score.count300);
         Assert.Equal(1000000, score.GetTotalScore());
         Assert.Equal(5, score.maxCombo);
+        Assert.InRange(play.hitObjectManager.Stage.Timing.Rate, 0.0001, 0.05);
         // Each judgement lit a strip cell in the perfect colour, left a tick on the error meter and showed a popup.
         Assert.Equal(5, play.judgementStrip.DrawQueue.SpriteList.FindAll(s => s.InitialColour == new Color(255, 133, 0)).Count);
         Assert.Equal(6 + 5, play.errorMeter.DrawQueue.SpriteList.Count);
