@@ -381,6 +381,9 @@ internal abstract partial class GameplayScreenBase
         if (popup != null)
         {
             Vector2 at = hitObjectManager is BackgroundLayer ? BackgroundLayer.aehp : hitObjectManager.Stage != null ? new Vector2((hitObjectManager.Stage.GetLeft() + hitObjectManager.Stage.GetRight()) / 2, 300) : h.Position;
+            // A popup shows for a second: older ones go as new ones come.
+            foreach (ScorePopup old in Popups.FindAll(p => p.startTime < GameClock.CurrentTime - 700 && p.textSprite.Container != null))
+                popupLayer.Remove(old.textSprite);
             ScorePopup shown = new ScorePopup(popup, at);
             Popups.Add(shown);
             popupLayer.Add(shown.textSprite);
