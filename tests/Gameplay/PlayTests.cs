@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using osu;
 using Xunit;
 
@@ -37,7 +38,10 @@ public class PlayTests : IDisposable
     }
 
     /// <summary>Starts the program on a play of the file; gives the play screen once the play passed (ranking opened) or failed.</summary>
-    private static GameplayScreenBase Play(params string[] args)
+    private static GameplayScreenBase Play(params string[] args) => Play(null, args);
+
+    /// <summary>As above; <paramref name="frame"/> runs before every frame of the play.</summary>
+    private static GameplayScreenBase Play(Action frame, params string[] args)
     {
         GameplayScreenBase play = null;
         OsuModes after = OsuModes.Play;
@@ -47,6 +51,8 @@ public class PlayTests : IDisposable
             {
                 play = screen;
                 DisplayInfo.Scheduler.AddDelayed(() => { if (screen.HasFailed) DisplayInfo.Window.Close(); }, 100, true);
+                if (frame != null)
+                    DisplayInfo.Scheduler.AddDelayed(() => frame(), 0, true);
                 return;
             }
             after = DisplayInfo.CurrentMode;
@@ -79,6 +85,29 @@ public class PlayTests : IDisposable
         Assert.Equal(0, score.countMiss);
         Assert.Equal(1f, score.GetAccuracy());
         Assert.True(score.GetTotalScore() > 1200 && score.maxCombo > 5);
+    }
+
+    [Fact]
+    public void DrumKeysJudgeCentreAndRim()
+    {
+        // At each note's time its key goes down for a frame: centre (F), rim (D) on the second centre note, rim (K).
+        int[] times = { 1000, 1500, 2000 };
+        Keys[] keys = { Keys.F, Keys.D, Keys.K };
+        int next = 0;
+        Action frame = () =>
+        {
+            foreach (Keys key in keys)
+                KeyboardHandler.Release(key);
+            if (next < times.Length && GameClock.CurrentTime >= times[next] - 8)
+                KeyboardHandler.Press(keys[next++]);
+        };
+        GameplayScreenBase play = Play(frame, "Play", Beatmap(1, 5, "256,192,1000,1,0", "256,192,1500,1,0", "256,192,2000,1,8"));
+
+        ScoreBase score = GameContext2.CurrentScore;
+        Assert.True(play.HasPassed);
+        Assert.Equal(2, score.count300 + score.count100);
+        Assert.Equal(1, score.countMiss);
+        Assert.Equal(HitResult.Miss, play.hitObjectManager.HitObjects[1].Result);
     }
 
     [Fact]
