@@ -211,7 +211,7 @@ internal abstract partial class GameplayScreenBase
         score.perfect = score.countMiss == 0;
         GameContext2.CurrentScore = score;
         InputManager.CurrentScore = null;
-        DisplayInfo.Scheduler.Add(() => DisplayInfo.ChangeMode(OsuModes.Rank, false));
+        DisplayInfo.Scheduler.Add(() => DisplayInfo.ChangeMode(OsuModes.Rank, false), true);
     }
 
     private void End()
@@ -221,6 +221,7 @@ internal abstract partial class GameplayScreenBase
         ended = true;
         InputManager.CurrentScore = null;
         GameClock.Reset();
+        keyCounter?.Unload();
         keyCounter?.Dispose();
         hitObjectManager?.ObjectLayer.Dispose();
     }
@@ -237,17 +238,7 @@ internal abstract partial class GameplayScreenBase
                 ApplyInput(frames[nextFrame].Time, frames[nextFrame].ButtonState, (int)frames[nextFrame].MouseX);
             return;
         }
-        pButtonState keys = (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(osu.Input.Bindings.TaikoInnerLeft)) ? pButtonState.Left1 : 0)
-            | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(osu.Input.Bindings.TaikoInnerRight)) ? pButtonState.Left2 : 0)
-            | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(osu.Input.Bindings.TaikoOuterLeft)) ? pButtonState.Right1 : 0)
-            | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(osu.Input.Bindings.TaikoOuterRight)) ? pButtonState.Right2 : 0);
-        int held = 0;
-        if (hitObjectManager.Stage != null)
-            foreach (KeyCountCalculator stage in hitObjectManager.Stage)
-                foreach (StageColumn column in stage.Columns)
-                    if (KeyboardHandler.IsKeyDown(column.GetKey()))
-                        held |= column.GetFlag();
-        ApplyInput(now, keys, held);
+        ApplyInput(now, inputHandler.GetButtons(), inputHandler.GetColumns(hitObjectManager.Stage));
     }
 
     private void ApplyInput(int time, pButtonState state, int held)

@@ -1,4 +1,7 @@
-/// <summary>Takes a play's input for its playfield.</summary>
+using osu.Input;
+using osu_common.Bancho.Objects;
+
+/// <summary>Reads a play's keys: the drum keys as replay buttons, the stages' column keys as a column mask.</summary>
 internal class InputHandler
 {
     internal readonly SpriteContainer Playfield;
@@ -6,6 +9,25 @@ internal class InputHandler
     internal InputHandler(SpriteContainer playfield)
     {
         Playfield = playfield;
+    }
+
+    /// <summary>The drum keys held: inner left and right as Left1 and Left2, outer left and right as Right1 and Right2.</summary>
+    internal pButtonState GetButtons() =>
+        (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoInnerLeft)) ? pButtonState.Left1 : 0)
+        | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoInnerRight)) ? pButtonState.Left2 : 0)
+        | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoOuterLeft)) ? pButtonState.Right1 : 0)
+        | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoOuterRight)) ? pButtonState.Right2 : 0);
+
+    /// <summary>The columns whose keys are held, one bit each (none without a stage).</summary>
+    internal int GetColumns(KeyCountCalculator stages)
+    {
+        int held = 0;
+        if (stages != null)
+            foreach (KeyCountCalculator stage in stages)
+                foreach (StageColumn column in stage.Columns)
+                    if (KeyboardHandler.IsKeyDown(column.GetKey()))
+                        held |= column.GetFlag();
+        return held;
     }
 }
 

@@ -26,7 +26,15 @@ public class DispatcherBase
     }
 
     public bool Add(ActionWrapper action, bool force = false) => Dispatch(action, force);
-    public bool AddOnce(ActionWrapper action, bool force) => Dispatch(action, force);
+
+    /// <summary>As <see cref="Add"/>, unless the same action is queued already.</summary>
+    public bool AddOnce(ActionWrapper action, bool force)
+    {
+        lock (tasks)
+            if (tasks.Exists(t => t.Action.Equals(action)))
+                return false;
+        return Dispatch(action, force);
+    }
 
     /// <summary>Runs the action after <paramref name="delay"/> ms, and every <paramref name="delay"/> ms if it repeats.</summary>
     public ScheduledTask AddDelayed(ActionWrapper action, int delay, bool repeat)
