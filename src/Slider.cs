@@ -2219,11 +2219,11 @@ internal class Slider : HitObjectBase
 				HitTicks++;
 				tickHits[tickIndex] = true;
 				// Result 128 for the final entry, 64 at a span end, 8 otherwise.
-				if (TickTimes.Count == passed)
+				if (TickTimes.Count == tickIndex + 1)
 				{
 					result = (HitResult)128;
 				}
-				else if (passed % (TickTimes.Count / ackm) == 0)
+				else if ((tickIndex + 1) % (TickTimes.Count / ackm) == 0)
 				{
 					result = (HitResult)64;
 				}

@@ -150,6 +150,7 @@ internal abstract partial class GameplayScreenBase
             lives--;
             stageTiming.Reset();
         }
+        CheckFailure();
         if (ShouldFailNow(false))
             Fail();
         else if (!endChecked && hitObjectManager.HitObjects.TrueForAll(h => h.IsHit) && __n8bd8ceae102ae59d1aa4f21d())
@@ -412,7 +413,9 @@ internal abstract partial class GameplayScreenBase
         double value, accuracy = 0, health;
         if (result < 0)
         {
-            score.countMiss++;
+            // A missed part of an object (a slider's tick) breaks the combo; only a missed object is a miss.
+            if (result == HitResult.Miss)
+                score.countMiss++;
             scoreCounter.ResetTo(0);
             stageTiming.Increase(drum ? -healthPerHit : -25);
             return;

@@ -95,7 +95,7 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     internal virtual void CreateHealthTracker() => stageTiming = HealthTracker.Full(playfield);
     protected virtual void CreateInputHandler() => inputHandler = new InputHandler(playfield);
     internal virtual void OnPrepare() { }
-    internal virtual void OnLoad() { }
+    internal virtual void OnLoad() => CreateCursor();
     internal virtual void InitializeSettings() { }
     internal virtual void ApplyConfiguration() { }
     internal virtual void OnScreenEntered() { }

@@ -156,7 +156,8 @@ internal static class BindingLocalizer
     {
         { osu.Input.Bindings.TaikoOuterLeft, Keys.D }, { osu.Input.Bindings.TaikoInnerLeft, Keys.F },
         { osu.Input.Bindings.TaikoInnerRight, Keys.J }, { osu.Input.Bindings.TaikoOuterRight, Keys.K },
-        { osu.Input.Bindings.DecreaseSpeed, Keys.F3 }, { osu.Input.Bindings.IncreaseSpeed, Keys.F4 }
+        { osu.Input.Bindings.DecreaseSpeed, Keys.F3 }, { osu.Input.Bindings.IncreaseSpeed, Keys.F4 },
+        { osu.Input.Bindings.OsuSmoke, Keys.C }
     };
 
     internal static Keys GetKey(osu.Input.Bindings binding) => keys.TryGetValue(binding, out Keys key) ? key : Keys.None;

@@ -27,6 +27,7 @@ namespace Microsoft.Xna.Framework.Input
         D8 = 56,
         D9 = 57,
         A = 65,
+        C = 67,
         D = 68,
         F = 70,
         J = 74,

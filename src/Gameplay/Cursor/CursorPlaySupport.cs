@@ -18,7 +18,7 @@ internal static partial class InputManager
     internal static ScoreBase ReplayScore => CurrentScore;
     internal static bool LeftButtonDown => InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed;
     internal static bool RightButtonDown => InputState.RightButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed;
-    internal static Sprite MainCursor => (DisplayInfo.Screen as GameplayScreenBase)?.CursorSprite ?? new Sprite(null, InputState.GetMousePosition(), 0, false, Color.White);
+    internal static readonly PointerState MainCursor = new PointerState();
 
     /// <summary>The replay's frame in force at the clock's time; null without a replay.</summary>
     internal static ReplayFrame CurrentFrame
@@ -35,6 +35,19 @@ internal static partial class InputManager
 
     /// <summary>The device's own timing needs no offset.</summary>
     internal static bool uhk() => true;
+}
+
+/// <summary>Where the pointer is in screen pixels: the mouse, or in a replay its frame's place on the playfield.</summary>
+internal sealed class PointerState
+{
+    internal Vector2 Position
+    {
+        get
+        {
+            ReplayFrame frame = InputManager.CurrentFrame;
+            return frame == null ? InputState.GetMousePosition() : DisplayInfo.Playfield.ToScreen(new Vector2(frame.MouseX, frame.MouseY));
+        }
+    }
 }
 
 /// <summary>A pen tablet's input; its timing is offset by the setting.</summary>

@@ -20,6 +20,13 @@ internal abstract partial class GameplayScreenBase
     internal HealthTracker HealthBar => stageTiming;
     internal Player Player => context;
     internal ComboCounter ScoreProcessor => scoreCounter;
+
+    /// <summary>The play's cursor, drawn over the play; the cursor mode moves it after the mouse (or the replay).</summary>
+    internal void CreateCursor()
+    {
+        CursorSprite = new Sprite(TextureLoader.Load("cursor", TextureKind.Skin, null), Anchor.TopLeft, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, new Vector2(320, 240), 1, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        context.ForegroundLayer.Add(CursorSprite);
+    }
 }
 
 internal sealed partial class HealthTracker
