@@ -26,7 +26,7 @@ public class CursorPlayTests : IDisposable
         }
         string path = Path.Combine(folder, "map.txt");
         File.WriteAllText(path, "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Difficulty]\nHPDrainRate:5\nCircleSize:4\nOverallDifficulty:5\n"
-            + "ApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[Events]\n2,2600,4400\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n" + string.Join("\n", objects) + "\n");
+            + "ApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[Events]\n2,3000,4400\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n" + string.Join("\n", objects) + "\n");
         return path;
     }
 
@@ -34,7 +34,13 @@ public class CursorPlayTests : IDisposable
     public void CursorMapWithSliderSpinnerAndBreakPlaysThroughUnderAutoplay()
     {
         // Two circles, a slider there and back (one repeat, 140 units a span: 500 ms), the break, a spinner, a circle.
-        GameplayScreenBase play = PlayTests.Play("Play", Beatmap("100,100,1000,5,0", "200,100,1400,1,2", "200,200,1800,2,0,L|340:200,2,140", "256,192,4800,12,0,5600", "400,300,6000,5,0"), "Autoplay");
+        System.Collections.Generic.List<double> inBreak = new System.Collections.Generic.List<double>(), after = new System.Collections.Generic.List<double>();
+        Action frame = () =>
+        {
+            if (DisplayInfo.Screen is GameplayScreenBase screen && screen.hudReady)
+                (GameClock.CurrentTime > 3050 && GameClock.CurrentTime < 4350 ? inBreak : GameClock.CurrentTime > 4450 && GameClock.CurrentTime < 4750 ? after : new System.Collections.Generic.List<double>()).Add(screen.stageTiming.GetCurrent());
+        };
+        GameplayScreenBase play = PlayTests.Play(frame, "Play", Beatmap("100,100,1000,5,0", "200,100,1400,1,2", "200,200,1800,2,0,L|340:200,2,140", "256,192,4800,12,0,5600", "400,300,6000,5,0"), "Autoplay");
 
         ScoreResult score = (ScoreResult)GameContext2.CurrentScore;
         Assert.IsType<CursorTrail>(play);
@@ -46,6 +52,10 @@ public class CursorPlayTests : IDisposable
         Assert.Equal(new[] { 2300 }, slider.RepeatStartTimes);
         Assert.Equal(slider.TickTimes.Count + 1, slider.HitTicks);
         Assert.IsType<BreakEvent>(play.context.Beatmap.Breaks.Single());
+        // The health drains between objects, but not inside the break.
+        Assert.True(play.stageTiming.Rate > 0);
+        Assert.Single(inBreak.Distinct());
+        Assert.True(after.Last() < inBreak[0]);
     }
 
     [Fact]

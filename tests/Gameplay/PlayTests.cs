@@ -41,7 +41,7 @@ public class PlayTests : IDisposable
     internal static GameplayScreenBase Play(params string[] args) => Play(null, args);
 
     /// <summary>As above; <paramref name="frame"/> runs before every frame of the play.</summary>
-    private static GameplayScreenBase Play(Action frame, params string[] args)
+    internal static GameplayScreenBase Play(Action frame, params string[] args)
     {
         GameplayScreenBase play = null;
         OsuModes after = OsuModes.Play;
