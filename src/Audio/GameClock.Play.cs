@@ -1,4 +1,5 @@
 using System;
+using osu.Audio;
 
 /// <summary>The game clock's members for a play: the beat's phase, the sample set and hit sounds.</summary>
 internal static partial class GameClock
@@ -21,32 +22,21 @@ internal static partial class GameClock
     internal static double rpn() => GetBeatTime();
     internal static int roe() => SampleVolume;
 
-    /// <summary>Plays a hit sound (<c>&lt;set&gt;-hit&lt;sound&gt;</c>) at its volume; the stand-in has no panning.</summary>
+    /// <summary>
+    /// Plays a hit sound (<c>&lt;set&gt;-hit&lt;sound&gt;</c> for each sound of it) at its volume and tells the audio
+    /// engine's callbacks; the stand-in has no panning.
+    /// </summary>
     internal static void PlayHitSound(SampleInfo sample, float pan, bool allowed)
     {
-        if (allowed)
-            PlaySound(null, sample.Set.ToString().ToLowerInvariant() + "-hit" + sample.Sound.ToString().ToLowerInvariant(), sample.Volume / 100f, false);
+        if (!allowed)
+            return;
+        foreach (HitSoundSet sound in Enum.GetValues(typeof(HitSoundSet)))
+            if (sound != HitSoundSet.None && (sample.Sound & sound) != 0)
+                PlaySound(null, sample.Set.ToString().ToLowerInvariant() + "-hit" + sound.ToString().ToLowerInvariant(), sample.Volume / 100f, false);
+        AudioEngine.OnSamplePlayed(sample);
     }
 
     internal static void rns(SampleInfo sample, float pan, bool allowed) => PlayHitSound(sample, pan, allowed);
-}
-
-/// <summary>The sample sets a beatmap's hit sounds come from.</summary>
-internal enum SampleSet
-{
-    None,
-    Normal,
-    Soft,
-    Drum
-}
-
-/// <summary>A hit sound.</summary>
-internal enum HitSoundSet
-{
-    Normal,
-    Whistle,
-    Finish,
-    Clap
 }
 
 /// <summary>One hit sound to play: which, from which set, how loud, from which custom set index.</summary>
@@ -55,7 +45,7 @@ internal sealed partial class SampleInfo
     internal readonly HitSoundSet Sound;
     internal readonly SampleSet Set;
     internal readonly int Volume;
-    internal readonly int CustomIndex;
+    internal readonly CustomSampleSet CustomIndex;
     internal readonly SampleSet AdditionSet;
 
     internal SampleInfo(HitSoundSet sound, SampleSet set, int volume, int customIndex, SampleSet additionSet)
@@ -63,7 +53,7 @@ internal sealed partial class SampleInfo
         Sound = sound;
         Set = set;
         Volume = volume;
-        CustomIndex = customIndex;
+        CustomIndex = (CustomSampleSet)customIndex;
         AdditionSet = additionSet;
     }
 }

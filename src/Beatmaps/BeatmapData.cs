@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using osu_common;
+using osu.Audio;
+using HitObject = osu_common.HitObject;
 using System.Text.RegularExpressions;
 
 /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using osu.Graphics.Sprites;
+using osu_common;
 
 /// <summary>The drum mode's objects in play: notes (<see cref="Circle"/>), rolls (<see cref="Slider2"/>) and swells (<see cref="Spinner"/>), scrolling to the hit position.</summary>
 internal sealed partial class BackgroundLayer

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using osu_common;
 
 /// <summary>The hit-object manager's members for a play: hit windows, the objects' layer, the beatmap's data.</summary>
 internal partial class ItemSettings

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using osu.Graphics.Sprites;
+using osu_common;
 
 /// <summary>The key mode's objects in play: notes and holds in the stage's columns, falling to the hit line.</summary>
 internal sealed partial class ScoreProcessor

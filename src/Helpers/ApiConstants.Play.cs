@@ -144,7 +144,7 @@ internal enum MatchTeamTypes
 }
 
 /// <summary>The audio state the play reads.</summary>
-internal static class AudioEngine
+internal static partial class AudioEngine
 {
     internal static bool IsPaused;
 }

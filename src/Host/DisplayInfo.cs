@@ -48,6 +48,9 @@ internal static partial class DisplayInfo
         // The updater and the library dialog open on the beatmap folder given (else the setting).
         if (mode == OsuModes.PackageUpdater || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
+        // The editor opens on the beatmap file given.
+        if (mode == OsuModes.Edit && args.Length > 1)
+            AppState.SetCurrentBeatmap(new BeatmapSet(args[1]));
         // A play takes its beatmap file and mod names.
         if (mode == OsuModes.Play && args.Length > 1)
             SetUpPlay(args[1], args.Skip(2));
@@ -69,7 +72,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Play)
+        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Play && mode != OsuModes.Edit)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -124,6 +127,8 @@ internal static partial class DisplayInfo
         {
             case OsuModes.PackageUpdater:
                 return new PackageUpdater(context);
+            case OsuModes.Edit:
+                return new Editor(context);
             case OsuModes.Play when AppState.GetCurrentBeatmap() != null:
                 return CreatePlayScreen();
             default:

@@ -37,6 +37,8 @@ namespace Microsoft.Xna.Framework.Input
         P = 80,
         S = 83,
         W = 87,
+        Y = 89,
+        Z = 90,
         F3 = 114,
         F4 = 115,
         F5 = 116,

@@ -2,6 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using osu.Graphics.Sprites;
+using osu.Audio;
+using HitObject = osu_common.HitObject;
 
 /// <summary>A circle of the cursor mode: hit by a press on it within the hit windows around its time.</summary>
 internal class HitCircle : HitObjectBase

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using osu.Audio;
+using HitObject = osu_common.HitObject;
 
 /// <summary>
 /// A hit object of the cursor mode (circle, slider, spinner): its manager, sprites, combo colour, samples and the

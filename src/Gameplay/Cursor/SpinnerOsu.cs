@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using osu_common;
 
 /// <summary>
 /// A spinner of the cursor mode: from its start to its end the cursor circles the playfield's centre with a button

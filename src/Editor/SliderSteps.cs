@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+/// <summary>
+/// A step over hit objects keeps a copy of each as it was read; restoring puts the copies in the objects' places
+/// in the editor's beatmap and keeps the objects they replace, for the next restore.
+/// </summary>
+abstract partial class SelectableItemsBase
+{
+    private readonly List<HitContext> copies = new List<HitContext>();
+
+    internal override bool Initialize()
+    {
+        ForEachItemFrom(h => copies.Add(((HitObjectBase)h).Clone()));
+        return true;
+    }
+
+    internal override void RestoreState(RenderContext context)
+    {
+        CommitChanges(() =>
+        {
+            List<osu_common.HitObject> objects = adpt.pup.xep.HitObjects;
+            for (int i = adqj(); i < adpx.Count; i++)
+            {
+                HitContext current = (HitContext)adpx[i];
+                objects[objects.IndexOf((osu_common.HitObject)current)] = (osu_common.HitObject)copies[i];
+                adpx[i] = copies[i];
+                copies[i] = current;
+            }
+        });
+    }
+}
+
+/// <summary>The step of a change to hit objects: a move, a reversed or refitted slider.</summary>
+internal sealed class HitObjectStep : SelectableItemsBase
+{
+    internal HitObjectStep(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
+    {
+        adqd(bux.HitObjectChange);
+    }
+}
+
+/// <summary>
+/// The step of a control point a slider got (inserted, or added at the end while the curve is placed): restoring
+/// takes the point out and gives the slider its curve kind from before; restoring again puts both back.
+/// </summary>
+internal sealed class ControlPointInsert : SelectableItemsBase
+{
+    private ViewContext.bfw point;
+    private agg otherKind;
+    private bool removed;
+
+    internal ControlPointInsert(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
+    {
+        adqd(bux.ControlPointAdd);
+    }
+
+    protected override void OnItemAdded(object item)
+    {
+        if (item is ViewContext.bfw handle)
+            point = handle;
+        else if (item is agg kind)
+            otherKind = kind;
+    }
+
+    internal override bool Initialize() => true;
+
+    internal override void RestoreState(RenderContext context)
+    {
+        Slider slider = point.wws();
+        if (removed)
+            slider.ControlPoints.Insert(point.wwv(), point.wwq);
+        else
+        {
+            point.wwq = slider.ControlPoints[point.wwv()];
+            slider.ControlPoints.RemoveAt(point.wwv());
+        }
+        removed = !removed;
+        agg kind = slider.CurveKind;
+        slider.CurveKind = otherKind;
+        otherKind = kind;
+        slider.ackn = 0;
+        slider.Recalculate(true);
+    }
+}
+
+internal sealed partial class ViewContext
+{
+    /// <summary>A control point of a slider, as a step holds it: its index, and its position when it was taken.</summary>
+    internal sealed class bfw
+    {
+        private readonly Slider slider;
+        private readonly int index;
+        private readonly bool doubled;
+        internal Vector2 wwq;
+
+        internal bfw(Slider slider, int index)
+        {
+            this.slider = slider;
+            this.index = index;
+            List<Vector2> points = slider.ControlPoints;
+            wwq = points[index];
+            doubled = index > 0 && points[index - 1] == wwq || index < points.Count - 1 && points[index + 1] == wwq;
+        }
+
+        internal Slider wws() => slider;
+
+        internal int wwv() => index;
+
+        /// <summary>The point was doubled (a segment split) when it was taken.</summary>
+        internal bool wwx() => doubled;
+
+        /// <summary>The slider still has the point. Every caller passes false.</summary>
+        internal bool wwz(bool unused) => index < slider.ControlPoints.Count;
+
+        public override bool Equals(object other) => other is bfw point && point.slider == slider && point.index == index;
+
+        public override int GetHashCode() => slider.GetHashCode() ^ index;
+    }
+}
