@@ -144,7 +144,7 @@ internal static partial class ColorPalette
     /// <summary>The slider body renderer.</summary>
     internal static readonly SliderRenderer agzf = new SliderRenderer();
 
-    /// <summary>The skin's colour of <paramref name="key"/>; a skin without it gives transparent (or white with <paramref name="fallback"/>... as the skin has none, transparent).</summary>
+    /// <summary>The skin's colour of <paramref name="key"/>; transparent when the skin has none.</summary>
     internal static Color ahaf(string key, bool fallback) => Current.Colours.TryGetValue(key ?? string.Empty, out Color colour) ? colour : Color.TransparentWhite;
 }
 

@@ -16,6 +16,8 @@ internal partial class ItemSettings
     /// <summary>Sliders of at least this duration are kept in <see cref="LongSliders"/>.</summary>
     internal double LongSliderDuration = 10000;
     internal readonly List<Slider> LongSliders = new List<Slider>();
+    /// <summary>Long sliders left; a slider that gets shorter counts it down, and at 0 the list is cleared.</summary>
+    internal int LongSliderCount;
 
     /// <summary>How long objects fade out after their end, and fade in over.</summary>
     internal const double FadeOutTime = 240, FadeInTime = 400;
@@ -30,7 +32,7 @@ internal partial class ItemSettings
     internal List<Color> mzf => comboColours;
     internal double aiab => BaseTickDistance;
     internal double myk => LongSliderDuration;
-    internal int myl { get => LongSliders.Count; set { } }
+    internal int myl { get => LongSliderCount; set => LongSliderCount = value; }
     internal static double mys => FadeOutTime;
     internal static double myr => FadeInTime;
 
@@ -44,6 +46,7 @@ internal partial class ItemSettings
     {
         if (!LongSliders.Contains(slider))
             LongSliders.Add(slider);
+        LongSliderCount = LongSliders.Count;
     }
 
     internal void nag() => LongSliders.Clear();
