@@ -58,7 +58,7 @@ internal sealed partial class BeatmapData
                 string[] p = line.Split(',');
                 try
                 {
-                    data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0, SampleSet = p.Length > 3 ? (SampleSet)int.Parse(p[3]) : SampleSet.None, Volume = p.Length > 5 ? int.Parse(p[5]) : 100 });
+                    data.timingPoints.Add(new TimingPoint { Time = Number(p[0]), BeatLength = Number(p[1]), SampleIndex = p.Length > 4 ? int.Parse(p[4]) : 0, Kiai = p.Length > 7 && (int.Parse(p[7]) & 1) != 0, SampleSet = p.Length > 3 ? (SampleSet)int.Parse(p[3]) : SampleSet.None, Volume = p.Length > 5 ? int.Parse(p[5]) : 100 });
                 }
                 catch (Exception e) when (Unreadable(e))
                 {
@@ -67,7 +67,13 @@ internal sealed partial class BeatmapData
             else if (section == "[Events]" && (line.StartsWith("2,") || line.StartsWith("Break,")))
             {
                 string[] p = line.Split(',');
-                data.breaks.Add(new BreakEvent((int)Number(p[1]), (int)Number(p[2])));
+                try
+                {
+                    data.breaks.Add(new BreakEvent((int)Number(p[1]), (int)Number(p[2])));
+                }
+                catch (Exception e) when (Unreadable(e))
+                {
+                }
             }
             else if (line.IndexOf(':') > 0)
                 data.fields[line.Substring(0, line.IndexOf(':')).Trim()] = line.Substring(line.IndexOf(':') + 1).Trim();

@@ -15,6 +15,8 @@ internal sealed class TimingPoint
 
     internal SampleSet nen => SampleSet;
     internal osu.Audio.qc nel => (osu.Audio.qc)SampleIndex;
+    /// <summary>A highlight (kiai) section starts here.</summary>
+    internal bool Kiai;
 
     internal int nep => SampleIndex;
 }

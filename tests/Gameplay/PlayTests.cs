@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using osu;
 using Xunit;
 
@@ -37,7 +38,10 @@ public class PlayTests : IDisposable
     }
 
     /// <summary>Starts the program on a play of the file; gives the play screen once the play passed (ranking opened) or failed.</summary>
-    private static GameplayScreenBase Play(params string[] args)
+    internal static GameplayScreenBase Play(params string[] args) => Play(null, args);
+
+    /// <summary>As above; <paramref name="frame"/> runs before every frame of the play.</summary>
+    internal static GameplayScreenBase Play(Action frame, params string[] args)
     {
         GameplayScreenBase play = null;
         OsuModes after = OsuModes.Play;
@@ -47,6 +51,8 @@ public class PlayTests : IDisposable
             {
                 play = screen;
                 DisplayInfo.Scheduler.AddDelayed(() => { if (screen.HasFailed) DisplayInfo.Window.Close(); }, 100, true);
+                if (frame != null)
+                    DisplayInfo.Scheduler.AddDelayed(() => frame(), 0, true);
                 return;
             }
             after = DisplayInfo.CurrentMode;
@@ -82,6 +88,29 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void DrumKeysJudgeCentreAndRim()
+    {
+        // At each note's time its key goes down for a frame: centre (F), rim (D) on the second centre note, rim (K).
+        int[] times = { 1000, 1500, 2000 };
+        Keys[] keys = { Keys.F, Keys.D, Keys.K };
+        int next = 0;
+        Action frame = () =>
+        {
+            foreach (Keys key in keys)
+                KeyboardHandler.Release(key);
+            if (next < times.Length && GameClock.CurrentTime >= times[next] - 8)
+                KeyboardHandler.Press(keys[next++]);
+        };
+        GameplayScreenBase play = Play(frame, "Play", Beatmap(1, 5, "256,192,1000,1,0", "256,192,1500,1,0", "256,192,2000,1,8"));
+
+        ScoreBase score = GameContext2.CurrentScore;
+        Assert.True(play.HasPassed);
+        Assert.Equal(2, score.count300 + score.count100);
+        Assert.Equal(1, score.countMiss);
+        Assert.Equal(HitResult.Miss, play.hitObjectManager.HitObjects[1].Result);
+    }
+
+    [Fact]
     public void KeyMapPlaysThroughUnderAutoplayWithTheHud()
     {
         // Four taps, one in each column, and a hold in the second.
@@ -94,6 +123,7 @@ public class PlayTests : IDisposable
         Assert.Equal(5, score.count300);
         Assert.Equal(1000000, score.GetTotalScore());
         Assert.Equal(5, score.maxCombo);
+        Assert.InRange(play.hitObjectManager.Stage.Timing.Rate, 0.0001, 0.05);
         // Each judgement lit a strip cell in the perfect colour, left a tick on the error meter and showed a popup.
         Assert.Equal(5, play.judgementStrip.DrawQueue.SpriteList.FindAll(s => s.InitialColour == new Color(255, 133, 0)).Count);
         Assert.Equal(6 + 5, play.errorMeter.DrawQueue.SpriteList.Count);
@@ -102,18 +132,22 @@ public class PlayTests : IDisposable
     }
 
     [Theory]
-    [InlineData(1)]
-    [InlineData(3)]
-    public void WithoutInputEveryNoteIsMissedAndThePlayFails(int mode)
+    [InlineData(1, "None", 10)]
+    [InlineData(3, "None", 8)]
+    [InlineData(3, "Easy", 10)]
+    public void WithoutInputEveryNoteIsMissedAndTheFailRuleApplies(int mode, string mod, int misses)
     {
         string[] notes = new string[10];
         for (int i = 0; i < notes.Length; i++)
             notes[i] = (64 + 128 * (i % 4)) + ",192," + (500 + 150 * i) + ",1,0,0:0:0:0:";
-        GameplayScreenBase play = Play("Play", Beatmap(mode, 4, notes));
+        GameplayScreenBase play = Play("Play", Beatmap(mode, 4, notes), mod);
 
-        Assert.True(play.HasFailed);
-        Assert.False(GameContext2.CurrentScore.pass);
+        // The drum mode fails at the end with nothing hit, the key mode when its gauge runs out; Easy's extra life
+        // refills the gauge once and the play passes.
+        Assert.Equal(mod != "Easy", play.HasFailed);
+        Assert.Equal(mod == "Easy", GameContext2.CurrentScore.pass);
         Assert.Equal(0, GameContext2.CurrentScore.GetHitCount());
-        Assert.Equal(mode == 1 ? 10 : 8, GameContext2.CurrentScore.countMiss);
+        Assert.Equal(misses, GameContext2.CurrentScore.countMiss);
+        Assert.True(GameContext2.CurrentScore.Submittable);
     }
 }
