@@ -63,12 +63,16 @@ internal abstract partial class GameplayScreenBase
             flashlightContainer.Add(flashlightSprite);
         }
         LoadSprites();
+        __n03aed35abbf5a3f8a3bd2f8c();
         AddFlashlightLayer();
         if (flashlightSprite != null)
             __n0c40cfce10382a21c7e9b962();
         hud.Offset = HudPosition();
         if (IsScoreCounterVisible())
+        {
             hud.Add(scoreText = new TextSprite("0", 20, new Vector2(520, 10), 0.9f, true, Color.White));
+            PositionScoreSprite(scoreText);
+        }
         InitializeOverlays();
         judgementStrip = new JudgementStrip(new ScreenContext(), hitObjectManager);
         errorMeter = new TaikoHitErrorMeter(new ScreenContext(), hitObjectManager);
@@ -79,14 +83,13 @@ internal abstract partial class GameplayScreenBase
         UpdateNowPlaying();
 
         // The rate searches simulate a play: the score, combo and gauge start again after them.
-        double startHealth = stageTiming.GetCurrent();
+        startHealth = stageTiming.GetCurrent();
         OnEnterScreen();
         ApplyRateModifiers();
         UpdateRateFromMods();
         score.Reset(true);
         scoreCounter.ResetTo(0);
-        stageTiming.Reset();
-        stageTiming.Set(startHealth);
+        Reset();
         hitObjectManager.HitObjects.ForEach(h => { h.IsHit = false; h.Result = HitResult.None; });
 
         InputManager.CurrentScore = GameContext2.Autoplay ? score : null;
@@ -109,10 +112,13 @@ internal abstract partial class GameplayScreenBase
 
     public override void Update()
     {
+        KeyboardHandler.Update();
+        // After a fail Escape leaves the play, where the screen lets it.
+        if (HasFailed && KeyboardHandler.WasPressed(Keys.Escape) && CanQuit())
+            DisplayInfo.ChangeMode(OsuModes.Menu, false);
         if (ended)
             return;
         int now = GameClock.CurrentTime;
-        KeyboardHandler.Update();
         if (KeyboardHandler.WasPressed(Keys.Escape))
             SetPaused(!IsPaused);
         if (IsPaused)
@@ -150,6 +156,7 @@ internal abstract partial class GameplayScreenBase
             lives--;
             stageTiming.Reset();
         }
+        CheckFailure();
         if (ShouldFailNow(false))
             Fail();
         else if (!endChecked && hitObjectManager.HitObjects.TrueForAll(h => h.IsHit) && __n8bd8ceae102ae59d1aa4f21d())

@@ -38,6 +38,8 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     /// <summary>Health gained by a drum note's full hit.</summary>
     internal double healthPerHit;
     internal double healthOffset;
+    /// <summary>The gauge's value at the start of the play.</summary>
+    internal double startHealth;
 
     internal GameplayScreenBase(GameContext2 mode) : base(new ScreenContext())
     {
@@ -165,8 +167,14 @@ internal abstract partial class GameplayScreenBase : ScreenBase
         CanFail() && (score.enabledMods & (osu_common.Mods.NoFail | osu_common.Mods.Autoplay)) == 0 && (immediate || stageTiming.GetCurrent() <= 0);
     /// <summary>Every object is judged: the play passes.</summary>
     internal virtual void CheckFailOnMiss() => Pass();
+    /// <summary>Once a frame, before the fail and pass rules.</summary>
     internal virtual void CheckFailure() { }
-    internal virtual void Reset() { }
+    /// <summary>The gauge back to how the play starts it (after the rate searches).</summary>
+    internal virtual void Reset()
+    {
+        stageTiming.Reset();
+        stageTiming.Set(startHealth);
+    }
 
     #endregion
 
