@@ -24,7 +24,8 @@ internal sealed partial class Editor : ScreenBase
     /// <summary>Set when the beatmap or its storyboard has been changed.</summary>
     internal bool Changed;
 
-    private readonly List<HitObject> objects = new List<HitObject>();
+    /// <summary>The objects whose hit sounds play: the manager's in the cursor mode, else the file's.</summary>
+    private List<HitObject> objects = new List<HitObject>();
     private readonly SampleSet sampleSet = SampleSet.Normal;
     private int lastTime;
 
@@ -40,11 +41,13 @@ internal sealed partial class Editor : ScreenBase
         if (Beatmap == null)
             return;
         BeatmapData data = Beatmap.GetData();
-        objects.AddRange(data.GetHitObjects());
+        objects = data.GetHitObjects();
+        lastTime = GameClock.CurrentTime;
         if (Beatmap.PlayMode == osu_common.PlayModes.Osu)
         {
             xep = new DefaultItemSettings();
             xep.Load(Beatmap, osu_common.Mods.None);
+            objects = xep.HitObjects;
         }
         StringTools.TryParseEnum(data.GetField("SampleSet", "Normal"), out sampleSet);
         string audio = Path.Combine(Beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty));
