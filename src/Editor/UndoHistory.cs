@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using osu.GameplayElements.Events;
 
 /// <summary>
 /// The editor's undo history. A change opens a step of its kind; the items handed in then (targets and what the
