@@ -9,7 +9,7 @@ internal enum HitResult
     KatuAddition = 2,
     GekiAddition = 4,
     SliderTick = 8,
-    SliderRepeat = 16,
+    SliderRepeat = 64,
     SpinnerSpin = 32,
     Hit50 = 256,
     Hit100 = 512,

@@ -68,6 +68,36 @@ public class SliderTests : System.IDisposable
         Assert.True(slider.IsHit);
     }
 
+    [Fact]
+    public void FollowingJudgesOneEntryAFrameInItsOwnKind()
+    {
+        Slider slider = Load("0,0,1000,2,0,L|300:0,2,280").HitObjects.OfType<Slider>().Single();
+        InputState.aben = true;
+        InputState.abet = InputState.abeo = System.Windows.Forms.MouseButtons.Left;
+        InputManager.uej = true;
+        int start = GameClock.CurrentTime;
+        try
+        {
+            GameClock.CurrentTime = 1000;
+            Assert.Equal(HitResult.None, slider.CheckHit(DisplayInfo.Playfield.ToScreen(Vector2.Zero)));
+            Assert.True(slider.IsSnaking);
+            GameClock.CurrentTime = 1260;
+            Assert.Equal(HitResult.SliderTick, slider.CheckHit(DisplayInfo.Playfield.ToScreen(new Vector2(73, 0))));
+            // Three entries passed at once (1500, 1750, 2000): one is judged, the tick at 1500, as a tick.
+            GameClock.CurrentTime = 2010;
+            Assert.Equal(HitResult.SliderTick, slider.CheckHit(DisplayInfo.Playfield.ToScreen(new Vector2(277, 0))));
+            // Away from the ball the next entry (1750) is missed, which breaks the combo.
+            Assert.Equal(HitResult.Break, slider.CheckHit(DisplayInfo.Playfield.ToScreen(new Vector2(0, 300))));
+            Assert.Equal(2, slider.HitTicks);
+        }
+        finally
+        {
+            GameClock.CurrentTime = start;
+            InputState.aben = false;
+            InputManager.uej = false;
+        }
+    }
+
     private sealed class VectorNear : System.Collections.Generic.IEqualityComparer<Vector2>
     {
         public bool Equals(Vector2 a, Vector2 b) => Vector2.Distance(a, b) < 1;
