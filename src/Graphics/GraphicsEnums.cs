@@ -8,7 +8,10 @@ namespace osu.Graphics.Sprites
         TopRight,
         Centre,
         BottomLeft,
-        BottomRight
+        BottomRight,
+        CentreLeft,
+        CentreRight,
+        BottomCentre
     }
 }
 
@@ -23,6 +26,12 @@ internal enum Anchor
     BottomRight,
     Centre,
     Debug,
+    Screen,
+    Standard,
+    Stage,
+    BottomLeft,
+    /// <summary>Playfield units: the sprite stands where the playfield puts the point.</summary>
+    Gamefield,
     Absolute = TopLeft,
     Relative = TopRight
 }
@@ -31,7 +40,11 @@ internal enum Anchor
 internal enum Alignment
 {
     Default,
-    Standard
+    Standard,
+    None,
+    Centre,
+    Continuous,
+    Game
 }
 
 /// <summary>The typeface of a text sprite.</summary>
@@ -72,7 +85,11 @@ internal enum EasingType
     OutQuad,
     OutCirc,
     OutElastic,
-    Gravity
+    Gravity,
+    OutQuint,
+    InOutCubic,
+    FadeIn,
+    FadeOut
 }
 
 /// <summary>The glyphs of the icon font.</summary>

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 /// One change of a sprite's value (alpha, scale, rotation, position or colour) from a start value to an end
 /// value between two game times (ms, <see cref="DisplayInfo.Time"/>), along an easing curve.
 /// </summary>
-internal sealed class Transformation
+internal sealed partial class Transformation
 {
     internal AnimationType Type;
     internal float StartFloat;
@@ -90,10 +90,14 @@ internal sealed class Transformation
     {
         switch (easing)
         {
+            case EasingType.InOutCubic:
+                return t < 0.5f ? 4 * t * t * t : 1 - (float)Math.Pow(-2 * t + 2, 3) / 2;
             case EasingType.In:
+            case EasingType.FadeIn:
             case EasingType.Gravity:
                 return t * t;
             case EasingType.Out:
+            case EasingType.FadeOut:
             case EasingType.OutQuad:
                 return t * (2 - t);
             case EasingType.OutCirc:

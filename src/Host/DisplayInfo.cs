@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using OpenTK.Graphics;
@@ -48,6 +49,12 @@ internal static partial class DisplayInfo
         bool onLibrary = mode == OsuModes.PackageUpdater || mode == OsuModes.MatchSetup;
         if (onLibrary || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
+        // The editor opens on the beatmap file given.
+        if (mode == OsuModes.Edit && args.Length > 1)
+            AppState.SetCurrentBeatmap(new BeatmapSet(args[1]));
+        // A play takes its beatmap file and mod names.
+        if (mode == OsuModes.Play && args.Length > 1)
+            SetUpPlay(args[1], args.Skip(2));
         UpdateThread = Thread.CurrentThread;
         Window = new ScreenWindow(GraphicsContextFlags.Default);
         Window.ClientSize = new Size(800, 600);
@@ -57,10 +64,11 @@ internal static partial class DisplayInfo
         new ProcessWatcher().Start();
         StartFramework();
 
-        // The match room opens once the server's match is joined, over the empty screen meanwhile.
+        // The updater opens on the current beatmap; with none, the empty screen. The match room opens once the
+        // server's match is joined, over the empty screen meanwhile.
         if (mode == OsuModes.MatchSetup)
             LobbyHandlers.Start();
-        if (known && mode != OsuModes.MatchSetup)
+        if (known && mode != OsuModes.MatchSetup && (mode != OsuModes.PackageUpdater || AppState.GetCurrentBeatmap() != null))
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());
@@ -68,7 +76,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && !onLibrary)
+        else if (args.Length > 1 && !onLibrary && mode != OsuModes.Play && mode != OsuModes.Edit)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -127,6 +135,10 @@ internal static partial class DisplayInfo
                 return new PackageUpdater(context);
             case OsuModes.MatchSetup:
                 return new MatchSetup(context);
+            case OsuModes.Edit:
+                return new Editor(context);
+            case OsuModes.Play when AppState.GetCurrentBeatmap() != null:
+                return CreatePlayScreen();
             default:
                 return new ScreenBase(context);
         }

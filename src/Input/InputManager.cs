@@ -14,7 +14,7 @@ using Keys = Microsoft.Xna.Framework.Input.Keys;
 /// frontmost first, until a sprite keeps the click (<see cref="Sprite.HandleClicks"/>). A button going up is
 /// offered to the OnClickUp layer. Keys go to the open dialog, else to the global keys.
 /// </summary>
-internal static class InputManager
+internal static partial class InputManager
 {
     private sealed class Registration
     {
@@ -31,6 +31,7 @@ internal static class InputManager
     private static readonly Queue<char> typed = new Queue<char>();
     private static Form hooked;
     private static int wheel;
+    private static MouseButtons pressedBetweenFrames;
     private static bool wheelTaken;
 
     /// <summary>Set while watching someone else play.</summary>
@@ -41,11 +42,15 @@ internal static class InputManager
 
     internal static bool IsSpectating() => Spectating;
 
-    /// <summary>Input comes from a replay, not from the player (and a replay is running).</summary>
-    internal static bool ReplayMode;
+    /// <summary>A replay is being shown.</summary>
     internal static bool ReplayActive;
 
-    internal static void SetReplayMode(bool value) => ReplayMode = value;
+    /// <summary>Turned off, the player's keys drive the play again: the replay's score is let go.</summary>
+    internal static void SetReplayMode(bool value)
+    {
+        if (!value)
+            CurrentScore = null;
+    }
 
     internal static ButtonState RightButton => InputState.RightButton;
 
@@ -149,6 +154,7 @@ internal static class InputManager
             window.KeyDown += (sender, e) => keys.Enqueue((Keys)e.KeyCode);
             window.KeyPress += (sender, e) => typed.Enqueue(e.KeyChar);
             window.MouseWheel += (sender, e) => wheel += e.Delta / 120;
+            window.MouseDown += (sender, e) => pressedBetweenFrames |= e.Button;
         }
 
         InputState.WheelDelta = wheel;
@@ -156,7 +162,9 @@ internal static class InputManager
         wheelTaken = false;
 
         System.Drawing.Point cursor = window.PointToClient(Control.MousePosition);
-        MouseButtons buttons = Control.MouseButtons;
+        // A press released before this frame still counts, once, as a click.
+        MouseButtons buttons = Control.MouseButtons | pressedBetweenFrames;
+        pressedBetweenFrames = MouseButtons.None;
         SetMouse(new Vector2(cursor.X, cursor.Y), (buttons & MouseButtons.Left) != 0, (buttons & MouseButtons.Right) != 0,
             window.ClientRectangle.Contains(cursor), Form.ActiveForm == window);
 

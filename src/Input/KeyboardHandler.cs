@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
 
 /// <summary>The screens' key handlers: a key no dialog takes goes to them, the latest first, until one handles it.</summary>
-internal static class KeyboardHandler
+internal static partial class KeyboardHandler
 {
     private static readonly List<Func<object, Keys, bool>> handlers = new List<Func<object, Keys, bool>>();
 
@@ -22,16 +22,4 @@ internal static class KeyboardHandler
                 return true;
         return false;
     }
-}
-
-internal enum Bindings
-{
-    IncreaseSpeed,
-    DecreaseSpeed
-}
-
-/// <summary>The keys bound to the game's actions.</summary>
-internal static class BindingLocalizer
-{
-    internal static Keys GetKey(Bindings binding) => binding == Bindings.IncreaseSpeed ? Keys.F4 : Keys.F3;
 }

@@ -65,12 +65,12 @@ internal static partial class DisplayInfo
         Dialogs.Add(dialog);
     }
 
-    /// <summary>A key goes to the front dialog, else to the screens' key handlers, else to the global keys.</summary>
+    /// <summary>A key goes to the front dialog, else to the editor's keys, else to the screens' key handlers, else to the global keys.</summary>
     internal static void HandleKey(Keys key)
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnKeyDown(key);
-        else if (!KeyboardHandler.Handle(key))
+        else if (!(Screen is Editor editor && editor.HandleKey(key)) && !KeyboardHandler.Handle(key))
             Input.HandleGlobalKey(null, key);
     }
 

@@ -165,7 +165,7 @@ public class MatchSetupTests : IDisposable
         Until(() => match.slotStatus[6] == S.SlotStatus.Locked && Name(6) == "MatchSetup_Locked");
 
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TeamVs, false));
-        Until(() => match.matchTeamType == S.MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red);
         Click(Field<Sprite[]>("playerBars")[4]);
         Until(() => match.slotTeam[4] == S.SlotTeams.Blue && Field<Sprite[]>("playerBars")[4].Colour == Microsoft.Xna.Framework.Graphics.Color.Blue);
 
@@ -239,13 +239,13 @@ public class MatchSetupTests : IDisposable
 
         // Tag co-op plays the standard mode and counts score.
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TagCoop, false));
-        Until(() => match.matchTeamType == S.MatchTeamTypes.TagCoop && match.playMode == server::osu_common.PlayModes.Osu && match.matchScoringType == S.MatchScoringTypes.Score);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.TagCoop && match.playMode == server::osu_common.PlayModes.Osu && match.matchScoringType == S.MatchScoringTypes.Score);
         Click("tbReady");
         Until(() => Notified("MatchSetup_NoTaikoCoop"));
         Assert.Equal(S.SlotStatus.NotReady, match.slotStatus[0]);
 
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.HeadToHead, false));
-        Until(() => match.matchTeamType == S.MatchTeamTypes.HeadToHead);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.HeadToHead);
         Click("tbReady");
         Until(() => match.slotStatus[0] == S.SlotStatus.Ready && Field<Layer>("tbReady").Label.GetText() == "MatchSetup_NotReady");
         Click("tbMods");
