@@ -209,6 +209,8 @@ public class MatchSetupTests : IDisposable
         Click("tbReady");
         Until(() => DisplayInfo.CurrentMode == OsuModes.Play && match.inProgress && MatchSession.State == SessionState.Playing
             && MultiplayerPlay.CurrentMatch.slotStatus[0] == SlotStatus.Playing && ModUtils.ModStatus == Mods.None);
+        Assert.Equal(checksum, AppState.GetCurrentBeatmap().Checksum);
+        Assert.NotEqual(typeof(ScreenBase), On(() => DisplayInfo.Screen.GetType()));
     }
 
     [Fact]
