@@ -256,6 +256,13 @@ public class MatchSetupTests : IDisposable
         // Alone ready, the host's button unreadies rather than starting.
         Click("tbReady");
         Until(() => match.slotStatus[0] == S.SlotStatus.NotReady && !match.inProgress);
+
+        // A kick, once confirmed, locks the player's slot.
+        Click(Field<Sprite[]>("playerSlots")[1]);
+        On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_Kick"));
+        Until(() => DisplayInfo.Dialogs.Count == 1 && DisplayInfo.Dialogs[0] is ConfirmDialog);
+        On(() => ClickOption(DisplayInfo.Dialogs[0], "General_Yes"));
+        Until(() => match.slotStatus[1] == S.SlotStatus.Locked && Name(1) == "MatchSetup_Locked");
     }
 
     private static bool Notified(string text) => DebugConsole.Notifications.SpriteList.Exists(d => (d as TextSprite)?.GetText() == text);
