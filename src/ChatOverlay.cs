@@ -12,7 +12,6 @@ using aic = ChatLine;
 using aqk = OnlineUser;
 using bao = ScheduledTask;
 using bqd = Checkbox;
-using cqe = MatchSetup;
 using lm = MessageParse;
 
 /// <summary>

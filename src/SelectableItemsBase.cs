@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-abstract class SelectableItemsBase : ComponentBase
+abstract partial class SelectableItemsBase : ComponentBase
 {
     internal delegate void ItemAction(HitContext hitObject);
 

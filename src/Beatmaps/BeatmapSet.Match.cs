@@ -9,8 +9,7 @@ internal partial class BeatmapSet
     /// <summary>Its file reads as a beatmap; a stand-in panel entry (no file) is set valid by its maker.</summary>
     internal bool IsValid;
 
-    /// <summary>The two lines a beatmap's panel shows: its title, and artist and difficulty under it.</summary>
-    internal string Title;
+    /// <summary>The line a beatmap's panel shows under its title: artist and difficulty.</summary>
     internal string Subtitle;
 
     internal int BeatmapId = -1;
@@ -46,12 +45,8 @@ internal partial class BeatmapSet
 
     internal bool NeedsDifficultyUpdate() => difficulty == null;
 
-    /// <summary>Reads circle size, overall difficulty and drain rate.</summary>
-    internal void UpdateDifficulty()
-    {
-        BeatmapData data = GetData();
-        difficulty = new Vector3((float)data.GetNumber("CircleSize", 5), (float)data.GetNumber("OverallDifficulty", 5), (float)data.GetNumber("HPDrainRate", 5));
-    }
+    /// <summary>Takes circle size, overall difficulty and drain rate.</summary>
+    internal void UpdateDifficulty() => difficulty = new Vector3((float)CircleSize, (float)OverallDifficulty, (float)HpDrainRate);
 
     internal Vector3 GetDifficulty()
     {

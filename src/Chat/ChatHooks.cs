@@ -3,44 +3,23 @@ using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using osu_common;
 
-/// <summary>What the chat reads of the game's state.</summary>
-internal static partial class GameContext2
+/// <summary>What the chat reads of the play's state.</summary>
+internal partial class GameContext2
 {
-    /// <summary>A play is running (not paused or failed).</summary>
-    internal static bool Playing;
-
     /// <summary>The play is paused.</summary>
     internal static bool Paused;
 
     /// <summary>The play has failed.</summary>
     internal static bool Failed;
 
-    /// <summary>The score of the play running now.</summary>
-    internal static PlayScore CurrentScore;
-
-    internal static bool ffx => Playing;
     internal static bool fiu => Paused;
     internal static bool fkn => Failed;
     internal static bool flu() => Failed;
-    internal static PlayScore fiz => CurrentScore;
 }
 
-/// <summary>The mods and mode of the play running now.</summary>
-internal sealed class PlayScore
+internal abstract partial class ScoreBase
 {
-    internal int EnabledMods;
-    internal PlayModes PlayMode;
-
-    internal int zpl => EnabledMods;
-    internal PlayModes zpm => PlayMode;
-}
-
-internal static partial class ModUtils
-{
-    /// <summary>The mods chosen now.</summary>
-    internal static Mods CurrentMods;
-
-    internal static Mods ahau => CurrentMods;
+    internal PlayModes zpm => playMode;
 }
 
 internal partial class KeyCountCalculator
@@ -50,8 +29,6 @@ internal partial class KeyCountCalculator
 
 internal static partial class AppState
 {
-    internal static BeatmapSet kxo() => GetCurrentBeatmap();
-
     internal static BeatmapSet kyc(int setId) => Beatmaps.Find(b => b.BeatmapSetId == setId);
 
     internal static BeatmapSet kyb(int beatmapId) => Beatmaps.Find(b => b.nhp == beatmapId);

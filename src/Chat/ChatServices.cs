@@ -7,44 +7,8 @@ using Microsoft.Xna.Framework.Input;
 using osu_common;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
-namespace osu.Input
-{
-    /// <summary>The actions a key is bound to.</summary>
-    internal enum Bindings
-    {
-        ToggleChat,
-        ToggleExtendedChat,
-        OsuLeft,
-        OsuRight,
-        TaikoInnerLeft,
-        TaikoInnerRight,
-        TaikoOuterLeft,
-        TaikoOuterRight,
-        FruitsDash,
-        FruitsLeft,
-        FruitsRight
-    }
-}
-
-/// <summary>The key bound to each of the chat's and play's actions (the defaults; there is no key-binding setting here).</summary>
 internal static partial class BindingLocalizer
 {
-    private static readonly Dictionary<osu.Input.Bindings, Keys> keys = new Dictionary<osu.Input.Bindings, Keys>
-    {
-        { osu.Input.Bindings.ToggleChat, Keys.F8 },
-        { osu.Input.Bindings.ToggleExtendedChat, Keys.F9 },
-        { osu.Input.Bindings.OsuLeft, Keys.Z },
-        { osu.Input.Bindings.OsuRight, Keys.X },
-        { osu.Input.Bindings.TaikoInnerLeft, Keys.X },
-        { osu.Input.Bindings.TaikoInnerRight, Keys.C },
-        { osu.Input.Bindings.TaikoOuterLeft, Keys.Z },
-        { osu.Input.Bindings.TaikoOuterRight, Keys.V },
-        { osu.Input.Bindings.FruitsDash, Keys.LeftShift },
-        { osu.Input.Bindings.FruitsLeft, Keys.Left },
-        { osu.Input.Bindings.FruitsRight, Keys.Right }
-    };
-
-    internal static Keys GetKey(osu.Input.Bindings binding) => keys[binding];
     internal static Keys hfm(osu.Input.Bindings binding) => GetKey(binding);
 }
 
@@ -156,12 +120,16 @@ internal abstract class bbc : ScreenBase
     internal abstract void vhj(BeatmapSet set);
 }
 
-/// <summary>The editor as links reach it: a time stamp to go to; the editor is not part of this build.</summary>
-internal static class bhb
+/// <summary>The editor as chat links reach it.</summary>
+internal sealed partial class Editor
 {
-    internal static string PendingTimestamp;
-
-    internal static void xlc(string timestamp) => PendingTimestamp = timestamp;
+    /// <summary>Goes to the time a link names ("minutes:seconds:milliseconds", then the objects); other text is passed over.</summary>
+    internal static void xlc(string timestamp)
+    {
+        Match time = Regex.Match(timestamp, @"^(\d+):(\d+):(\d+)");
+        if (time.Success)
+            GameClock.Seek((int.Parse(time.Groups[1].Value) * 60 + int.Parse(time.Groups[2].Value)) * 1000 + int.Parse(time.Groups[3].Value), false, false);
+    }
 }
 
 /// <summary>The menu of what to do with a user clicked in the online-users list: talk to them, befriend or unfriend them, watch them.</summary>

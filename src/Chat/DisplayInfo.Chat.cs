@@ -13,24 +13,14 @@ internal static partial class DisplayInfo
     /// <summary>Sprites shown with the online-users list that other parts add.</summary>
     internal static readonly SpriteContainer OnlineUserSprites = new SpriteContainer(true);
 
-    /// <summary>The chat is kept small (100 high) and without the online-users list; with <see cref="tdy"/> it still shows.</summary>
-    internal static bool CompactChat;
+    /// <summary>With <see cref="tdx"/> set the chat still shows.</summary>
     internal static bool tdy;
-
-    /// <summary>The window is hidden in the tray.</summary>
-    internal static bool tcn;
-
-    /// <summary>The play is the editor's test play.</summary>
-    internal static bool tfo;
 
     internal static readonly OptionsPanel Options = new OptionsPanel();
     internal static readonly HostState Host = new HostState();
 
-    internal static OsuModes tfi => CurrentMode;
-    internal static bool tdx => CompactChat;
     internal static SpriteContainer tde => ChatSprites;
     internal static SpriteContainer tdf => OnlineUserSprites;
-    internal static Texture tdk => WhitePixel;
     internal static GameScreen tfw => Dialogs.Count > 0 ? Dialogs[Dialogs.Count - 1] : null;
     internal static ScreenBase tfj => Screen;
     internal static OptionsPanel tgi => Options;
@@ -67,7 +57,6 @@ internal static partial class DisplayInfo
         OnlineUserSprites.Draw();
     }
 
-    internal static void tin(ActionWrapper action) => Window.Resize += (sender, e) => action();
     internal static void tjr(GameScreen dialog) => ShowDialog(dialog);
     internal static void tjy(OsuModes mode, bool force) => ChangeMode(mode, force);
 

@@ -89,14 +89,6 @@ namespace osu_common.Bancho.Objects
         Red
     }
 
-    public enum MatchTeamTypes
-    {
-        [Description("Head to head")] HeadToHead,
-        [Description("Tag co-op")] TagCoop,
-        [Description("Team vs")] TeamVs,
-        [Description("Tag team vs")] TagTeamVs
-    }
-
     public enum MatchScoringTypes
     {
         Score,
@@ -110,4 +102,13 @@ namespace osu_common.Bancho.Objects
         None = 0,
         FreeMod = 1
     }
+}
+
+/// <summary>How a match's players play together: each alone, taking turns (tag), in two teams, or both.</summary>
+public enum MatchTeamTypes
+{
+    [Description("Head to head")] HeadToHead,
+    [Description("Tag co-op")] TagCoop,
+    [Description("Team vs")] TeamVs,
+    [Description("Tag team vs")] TagTeamVs
 }

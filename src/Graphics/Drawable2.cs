@@ -200,6 +200,8 @@ internal abstract class Drawable2 : IDisposable
             case Anchor.Debug:
                 p = new Vector2(p.X, height - p.Y);
                 break;
+            case Anchor.Gamefield:
+                return DisplayInfo.Playfield.ToScreen(Position);
         }
         return p * PixelsPerUnit;
     }
@@ -240,7 +242,7 @@ internal abstract class Drawable2 : IDisposable
     /// <summary>Brings the values up to the game clock.</summary>
     public virtual UpdateResult Update()
     {
-        ApplyTransformations(DisplayInfo.Time);
+        ApplyTransformations(Container != null && Container.AudioClock ? GameClock.CurrentTime : DisplayInfo.Time);
         return IsVisible ? UpdateResult.Visible : UpdateResult.Hidden;
     }
 

@@ -8,7 +8,10 @@ namespace osu.Graphics.Sprites
         TopRight,
         Centre,
         BottomLeft,
-        BottomRight
+        BottomRight,
+        CentreLeft,
+        CentreRight,
+        BottomCentre
     }
 }
 
@@ -24,6 +27,11 @@ internal enum Anchor
     Centre,
     Debug,
     Screen,
+    Standard,
+    Stage,
+    BottomLeft,
+    /// <summary>Playfield units: the sprite stands where the playfield puts the point.</summary>
+    Gamefield,
     ScreenScaled,
     Absolute = TopLeft,
     Relative = TopRight
@@ -33,7 +41,11 @@ internal enum Anchor
 internal enum Alignment
 {
     Default,
-    Standard
+    Standard,
+    None,
+    Centre,
+    Continuous,
+    Game
 }
 
 /// <summary>The typeface of a text sprite.</summary>
@@ -78,7 +90,11 @@ internal enum EasingType
     OutElastic,
     Gravity,
     OutCubic,
-    InCubic
+    InCubic,
+    OutQuint,
+    InOutCubic,
+    FadeIn,
+    FadeOut
 }
 
 /// <summary>The glyphs of the icon font.</summary>

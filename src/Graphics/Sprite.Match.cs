@@ -3,16 +3,11 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 internal partial class Sprite
 {
-    /// <summary>Stretches the texture: its width and height are multiplied by these.</summary>
-    internal Vector2 VectorScale = new Vector2(1, 1);
-
     /// <summary>Takes the hover (and shows its hover effect) even while it takes no clicks.</summary>
     internal bool Hoverable;
 
     /// <summary>A transformation played from now on each click.</summary>
     internal Transformation ClickEffect;
-
-    internal Color Colour { get => InitialColour; set => InitialColour = value; }
 
     internal string ToolTip { get => HoverText; set => HoverText = value; }
 

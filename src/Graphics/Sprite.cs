@@ -78,7 +78,6 @@ internal partial class Sprite : Drawable2
     internal bool adwk { get => Additive; set => Additive = value; }
     internal Transformation adwy { get => HoverEffect; set => HoverEffect = value; }
     internal string adxi { get => HoverText; set => HoverText = value; }
-    internal Vector2 itb { get => VectorScale; set => VectorScale = value; }
 
     /// <summary>The area it covers on the screen now, in pixels.</summary>
     internal RectangleF adxg => GetScreenRectangle();
@@ -89,7 +88,7 @@ internal partial class Sprite : Drawable2
     /// <summary>Texture width and height in pixels (0 with no texture).</summary>
     internal float Width => GetSize().X;
     internal float Height => GetSize().Y;
-    internal float adwv => Width;
+    internal float adwv { get => adwr; set => adwr = (int)value; }
     internal float adwq => Height;
 
     internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width * VectorScale.X, Texture.Height * VectorScale.Y);

@@ -11,7 +11,7 @@ using Microsoft.Xna.Framework;
 /// draws them. While it takes input, the frontmost sprite under the cursor is its hovered sprite; a click
 /// goes to the hovered sprite of the frontmost container drawn (see <see cref="InputManager"/>).
 /// </summary>
-internal class SpriteContainer : IDisposable
+internal partial class SpriteContainer : IDisposable
 {
     internal readonly List<Drawable2> SpriteList = new List<Drawable2>();
 
@@ -93,12 +93,6 @@ internal class SpriteContainer : IDisposable
     }
 
     internal void mgf(Drawable2 drawable) => Remove(drawable);
-
-    internal void mgg<T>(IEnumerable<T> drawables) where T : Drawable2
-    {
-        foreach (T drawable in drawables.ToArray())
-            Remove(drawable);
-    }
 
     /// <summary>The sprites whose tag is <paramref name="tag"/>.</summary>
     internal List<Sprite> mgd(string tag) => SpriteList.OfType<Sprite>().Where(s => Equals(s.Tag, tag)).ToList();

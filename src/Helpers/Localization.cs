@@ -152,7 +152,8 @@ namespace osu_common.Helpers
         MatchSetup_YouAreTheHost,
         MatchSetup_YouDontHaveThisMap,
         SongSelection_AudioError,
-        General_Yes
+        General_Yes,
+        Tips_ManiaSpeedChange
     }
 
     /// <summary>The interface's texts: each key stands for itself, as its name (no language tables are part of this code).</summary>

@@ -17,7 +17,6 @@ internal static partial class InputManager
 
     internal static ChatInputBox ufn => ChatInput;
     internal static TooltipHost ufo => Tooltip;
-    internal static bool ugm() => IsSpectating();
 
     /// <summary>Sets the chat's input line, the caret at its end.</summary>
     internal static void ugu(string text, bool keepSelection)

@@ -42,11 +42,15 @@ internal static partial class InputManager
 
     internal static bool IsSpectating() => Spectating;
 
-    /// <summary>Input comes from a replay, not from the player (and a replay is running).</summary>
-    internal static bool ReplayMode;
+    /// <summary>A replay is being shown.</summary>
     internal static bool ReplayActive;
 
-    internal static void SetReplayMode(bool value) => ReplayMode = value;
+    /// <summary>Turned off, the player's keys drive the play again: the replay's score is let go.</summary>
+    internal static void SetReplayMode(bool value)
+    {
+        if (!value)
+            CurrentScore = null;
+    }
 
     internal static ButtonState RightButton => InputState.RightButton;
 

@@ -6,8 +6,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 internal static partial class ModUtils
 {
-    /// <summary>The mods chosen for the next play.</summary>
-    internal static Mods ModStatus;
+    internal static Mods ModStatus { get => ActiveMods; set => ActiveMods = value; }
 
     /// <summary>One icon a mod of <paramref name="mods"/>, left to right from <paramref name="position"/>, each tagged <paramref name="tag"/>.</summary>
     internal static List<Sprite> CreateModSprites(Mods mods, Vector2 position, float scale, string tag)

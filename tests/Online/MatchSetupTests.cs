@@ -166,7 +166,7 @@ public class MatchSetupTests : IDisposable
         Until(() => match.slotStatus[6] == S.SlotStatus.Locked && Name(6) == "MatchSetup_Locked");
 
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TeamVs, false));
-        Until(() => match.matchTeamType == S.MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red);
         Click(Field<Sprite[]>("playerBars")[4]);
         Until(() => match.slotTeam[4] == S.SlotTeams.Blue && Field<Sprite[]>("playerBars")[4].Colour == Microsoft.Xna.Framework.Graphics.Color.Blue);
 
@@ -210,6 +210,8 @@ public class MatchSetupTests : IDisposable
         Click("tbReady");
         Until(() => DisplayInfo.CurrentMode == OsuModes.Play && match.inProgress && MatchSession.State == SessionState.Playing
             && MultiplayerPlay.CurrentMatch.slotStatus[0] == SlotStatus.Playing && ModUtils.ModStatus == Mods.None);
+        Assert.Equal(checksum, AppState.GetCurrentBeatmap().Checksum);
+        Assert.NotEqual(typeof(ScreenBase), On(() => DisplayInfo.Screen.GetType()));
     }
 
     [Fact]
@@ -240,13 +242,13 @@ public class MatchSetupTests : IDisposable
 
         // Tag co-op plays the standard mode and counts score.
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TagCoop, false));
-        Until(() => match.matchTeamType == S.MatchTeamTypes.TagCoop && match.playMode == server::osu_common.PlayModes.Osu && match.matchScoringType == S.MatchScoringTypes.Score);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.TagCoop && match.playMode == server::osu_common.PlayModes.Osu && match.matchScoringType == S.MatchScoringTypes.Score);
         Click("tbReady");
         Until(() => Notified("MatchSetup_NoTaikoCoop"));
         Assert.Equal(S.SlotStatus.NotReady, match.slotStatus[0]);
 
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.HeadToHead, false));
-        Until(() => match.matchTeamType == S.MatchTeamTypes.HeadToHead);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.HeadToHead);
         Click("tbReady");
         Until(() => match.slotStatus[0] == S.SlotStatus.Ready && Field<Layer>("tbReady").Label.GetText() == "MatchSetup_NotReady");
         Click("tbMods");
@@ -255,6 +257,13 @@ public class MatchSetupTests : IDisposable
         // Alone ready, the host's button unreadies rather than starting.
         Click("tbReady");
         Until(() => match.slotStatus[0] == S.SlotStatus.NotReady && !match.inProgress);
+
+        // A kick, once confirmed, locks the player's slot.
+        Click(Field<Sprite[]>("playerSlots")[1]);
+        On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_Kick"));
+        Until(() => DisplayInfo.Dialogs.Count == 1 && DisplayInfo.Dialogs[0] is ConfirmDialog);
+        On(() => ClickOption(DisplayInfo.Dialogs[0], "General_Yes"));
+        Until(() => match.slotStatus[1] == S.SlotStatus.Locked && Name(1) == "MatchSetup_Locked");
     }
 
     private static bool Notified(string text) => DebugConsole.Notifications.SpriteList.Exists(d => (d as TextSprite)?.GetText() == text);
