@@ -20,13 +20,20 @@ internal static partial class DisplayInfo
     internal static OnlineUser tge => LocalUser;
     internal static bool tjj() => EventBus.IsConnected && LocalUser.Id > 0;
 
-    /// <summary>Not logged in: connects, as at the start.</summary>
-    internal static void tkj(bool quiet) => ConnectAtStart();
+    private static int lastConnect = -10000;
+
+    /// <summary>Not logged in: connects, as at the start (tried again 10 s after a failed try at the soonest).</summary>
+    internal static void tkj(bool quiet)
+    {
+        if (Time - lastConnect >= 10000)
+            ConnectAtStart();
+    }
 
     internal static void ConnectAtStart()
     {
         if (EventBus.IsConnected)
             return;
+        lastConnect = Time;
         try
         {
             EventBus.Connect();
