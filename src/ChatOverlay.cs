@@ -10,6 +10,7 @@ using osu_common.Helpers;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using aic = ChatLine;
 using aqk = OnlineUser;
+using awh = ToastKind;
 using bao = ScheduledTask;
 using bqd = Checkbox;
 using lm = MessageParse;

@@ -67,9 +67,3 @@ internal enum bjy
 {
     Supporter = 4
 }
-
-/// <summary>The look of a short notice.</summary>
-internal enum awh
-{
-    Default
-}

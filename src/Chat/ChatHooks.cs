@@ -3,18 +3,12 @@ using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using osu_common;
 
-/// <summary>What the chat reads of the play's state.</summary>
+/// <summary>What the chat reads of the play on screen: paused, failed.</summary>
 internal partial class GameContext2
 {
-    /// <summary>The play is paused.</summary>
-    internal static bool Paused;
-
-    /// <summary>The play has failed.</summary>
-    internal static bool Failed;
-
-    internal static bool fiu => Paused;
-    internal static bool fkn => Failed;
-    internal static bool flu() => Failed;
+    internal static bool fiu => (DisplayInfo.Screen as GameplayScreenBase)?.IsPaused ?? false;
+    internal static bool fkn => (DisplayInfo.Screen as GameplayScreenBase)?.HasFailed ?? false;
+    internal static bool flu() => fkn;
 }
 
 internal abstract partial class ScoreBase
@@ -34,12 +28,12 @@ internal static partial class AppState
     internal static BeatmapSet kyb(int beatmapId) => Beatmaps.Find(b => b.nhp == beatmapId);
 }
 
-/// <summary>A beatmap's title, version and ids, read from its file.</summary>
+/// <summary>A beatmap's title, version and ids.</summary>
 internal partial class BeatmapSet
 {
-    internal string njs => GetData().GetField("Title", string.Empty);
+    internal string njs => Title;
     internal string nka => GetData().GetField("Version", string.Empty);
-    internal int nhp => (int)GetData().GetNumber("BeatmapID", 0);
+    internal int nhp => BeatmapId;
     internal int nht => BeatmapSetId;
     internal string qat => Checksum;
     internal PlayModes qaq => PlayMode;
@@ -49,8 +43,7 @@ internal static partial class DebugConsole
 {
     internal static void zcw(string text, Color colour, int duration, ActionWrapper action) => ShowNotification(text, colour, duration, action);
 
-    /// <summary>A short notice of <paramref name="duration"/> ms.</summary>
-    internal static void zcu(string text, int duration, awh kind) => ShowNotification(text, Color.White, duration);
+    internal static void zcu(string text, int duration, ToastKind kind) => ShowToast(text, duration, kind);
 }
 
 internal static class RectangleExtensions

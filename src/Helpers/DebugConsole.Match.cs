@@ -3,7 +3,8 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// <summary>How a toast is shown.</summary>
 internal enum ToastKind
 {
-    Normal
+    Normal,
+    Default = Normal
 }
 
 internal static partial class DebugConsole
