@@ -18,6 +18,7 @@ internal static partial class DisplayInfo
 
     internal static readonly OptionsPanel Options = new OptionsPanel();
     internal static readonly HostState Host = new HostState();
+    private static bool chatSettingsHooked;
 
     internal static SpriteContainer tde => ChatSprites;
     internal static SpriteContainer tdf => OnlineUserSprites;
@@ -28,11 +29,20 @@ internal static partial class DisplayInfo
     internal static string tep => "en";
     internal static Form tho() => Window;
 
-    /// <summary>Makes the chat over the screens and hooks it to the host's resize.</summary>
+    /// <summary>Makes the chat over the screens; a change of its settings reaches it.</summary>
     private static void StartChat()
     {
         ChatOverlay.LoadSettings();
         Chat = new ChatOverlay(new ScreenContext());
+        if (!chatSettingsHooked)
+        {
+            chatSettingsHooked = true;
+            ApiConstants.abot.AddChangedHandler((sender, e) => ChatOverlay.UpdateToggleButtons());
+            ApiConstants.abmi.AddChangedHandler((sender, e) => ChatOverlay.UpdateToggleButtons());
+            ApiConstants.abro.AddChangedHandler((sender, e) => ChatOverlay.ApplyUserListMode());
+            ApiConstants.abqx.AddChangedHandler((sender, e) => ChatOverlay.LoadHighlightWords());
+            ApiConstants.abqy.AddChangedHandler((sender, e) => ChatOverlay.LoadIgnoreList());
+        }
         LobbyHandlers.Register();
         ChatHandlers.Register();
         // On the first frame, after a start that connects for its own screen.
