@@ -137,14 +137,15 @@ internal sealed class all : GameScreen
 {
     private all(OnlineUser user) : base(user.GetDisplayName(), true)
     {
-        Add(0, "/query", () => { ChatOverlay.OpenPrivateChat(user); ChatOverlay.OpenChat(); });
-        Add(1, user.IsFriend ? "-" : "+", () => ChatOverlay.SetFriend(user, !user.IsFriend));
-        Add(2, "/spectate", () => aps.qtx(user));
+        // Each button is named as the chat command that does the same.
+        Add(0, -1423556008, () => { ChatOverlay.OpenPrivateChat(user); ChatOverlay.OpenChat(); });
+        Add(1, user.IsFriend ? -1423555977 : -1423555993, () => ChatOverlay.SetFriend(user, !user.IsFriend));
+        Add(2, -1423556095, () => aps.qtx(user));
     }
 
-    private void Add(int index, string text, ActionWrapper action)
+    private void Add(int index, int command, ActionWrapper action)
     {
-        LabeledButton button = new LabeledButton(text, null, new Vector2(320, 180 + index * 40), 1, false, false, new Transformation(Color.White, Color.Pink, 0, 100));
+        LabeledButton button = new LabeledButton("/" + StringTable.Get(command), null, new Vector2(320, 180 + index * 40), 1, false, false, new Transformation(Color.White, Color.Pink, 0, 100));
         button.AddClickHandler((sender, e) => { action(); Close(false); });
         button.children.ForEach(AddSprite);
     }
