@@ -159,17 +159,18 @@ public partial class ChatOverlayTests : IDisposable
     public void ChatOpensAndClosesByItsKeySwitchesTabsSendsAndRecallsAndCompletesNames()
     {
         Peer bob = Join("bob", "#lobby");
-        Run(
+        Run(new Action[]
+        {
             () => { ChatOverlay.SetDisplayMode(ckk.Hidden); DisplayInfo.HandleKey(Keys.F8); },
             () => Assert.True(ChatOverlay.IsChatVisible()),
             () => DisplayInfo.HandleKey(Keys.F8),
             () => Assert.False(ChatOverlay.IsChatVisible()),
             () => DisplayInfo.HandleKey(Keys.F8),
-            // The new-channel button opens the channel dialog, whose #lobby joins the channel and shows its tab.
-            () => ChatOverlay.ChannelTabs.NewTabButton.Click(true),
-            () => DialogButton("#lobby").Click(true),
+            () => Assert.True(ChatOverlay.IsChatVisible())
+        // The new-channel button opens the channel dialog, whose #lobby joins the channel and shows its tab.
+        }.Concat(OpenLobby).Concat(new Action[]
+        {
             () => Assert.Contains(server.Channels["#lobby"], s => s.Name == "alice"),
-            () => Assert.Equal("#lobby", ChatOverlay.CurrentChannel.afyd),
             () => Enter("hi bob"),
             () => Assert.NotNull(bob.Got("Message", m => (string)m["Sender"] == "alice" && (string)m["Text"] == "hi bob")),
             () => Assert.True(Shows("hi bob")),
@@ -186,7 +187,8 @@ public partial class ChatOverlayTests : IDisposable
             () => ChatOverlay.ChannelTabs.Tabs[0].Button.Click(true),
             () => Assert.NotEqual("#lobby", ChatOverlay.CurrentChannel.afyd),
             () => ((va)ChatOverlay.ChannelTabs.Tabs.Single(t => t.Tag is ReportEntry c && c.afyd == "#lobby")).CloseButton.Click(true),
-            () => Assert.DoesNotContain(server.Channels["#lobby"], s => s.Name == "alice"));
+            () => Assert.DoesNotContain(server.Channels["#lobby"], s => s.Name == "alice")
+        }).ToArray());
     }
 
     private const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
