@@ -92,7 +92,7 @@ public partial class ChatOverlayTests : IDisposable
 
     /// <summary>
     /// Runs the program from its start (Menu) and, once it is logged in, each step on its main thread; a step whose
-    /// assertion fails is tried again for a while. At the end the connection and the window close.
+    /// assertion fails is tried again for a while. At the end the chat, the connection and the window close.
     /// </summary>
     private static void Run(params Action[] steps)
     {
@@ -104,7 +104,7 @@ public partial class ChatOverlayTests : IDisposable
                 while (DisplayInfo.Chat == null)
                     Thread.Sleep(10);
                 IEnumerable<Action> all = new Action[] { () => Assert.True(DisplayInfo.LocalUser.Name == "alice" && ChatOverlay.ChannelList.Any(c => c.afyd == "#lobby")) }
-                    .Concat(steps).Concat(new Action[] { EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
+                    .Concat(steps).Concat(new Action[] { () => ChatOverlay.SetDisplayMode(ckk.Hidden), EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
                 foreach (Action step in all)
                 {
                     DateTime until = DateTime.Now.AddSeconds(5);
