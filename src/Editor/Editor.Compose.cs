@@ -18,6 +18,7 @@ internal sealed partial class Editor
     private int pointIndex = -1;
     private HitObjectBase moving;
     private Vector2 moveOffset;
+    private bool moved;
     private bool wasDown;
 
     private void UpdateCompose()
@@ -28,8 +29,15 @@ internal sealed partial class Editor
             Press(mouse);
         else if (down && pointIndex >= 0)
             DragPoint(pointSlider, pointIndex, mouse);
-        else if (down && moving != null)
-            moving.SetPosition(mouse - moveOffset, false);
+        else if (down && moving != null && moving.ackr != mouse - moveOffset)
+        {
+            // The first move of the press records the step: a press that only selects leaves none.
+            if (moved)
+                moving.SetPosition(mouse - moveOffset, false);
+            else
+                MoveObject(moving, mouse - moveOffset);
+            moved = true;
+        }
         else if (!down)
         {
             pointIndex = -1;
@@ -56,7 +64,7 @@ internal sealed partial class Editor
             }
             xhf.afcf(new[] { moving });
             moveOffset = mouse - moving.ackr;
-            History.Record(bux.HitObjectChange, ContentDescriptor.Default, moving);
+            moved = false;
         }
     }
 
@@ -107,7 +115,6 @@ internal sealed partial class Editor
     {
         History.Record(bux.HitObjectChange, ContentDescriptor.Default, h);
         h.SetPosition(position, false);
-        MarkChanged(false);
     }
 
     /// <summary>Begins dragging a slider's control point: the drag is one step of the undo history, closed by the next change.</summary>
@@ -121,7 +128,6 @@ internal sealed partial class Editor
     {
         slider.MoveControlPoint(position, index);
         History.pwj(slider, index);
-        MarkChanged(false);
     }
 
     /// <summary>Reverses a slider's path, as a step of the undo history.</summary>
@@ -129,7 +135,6 @@ internal sealed partial class Editor
     {
         History.Record(bux.HitObjectChange, ContentDescriptor.Default, slider);
         slider.ReverseCurve();
-        MarkChanged(false);
     }
 
     /// <summary>Gives a slider the repeats that reach <paramref name="endTime"/>, as a step of the undo history.</summary>
@@ -137,7 +142,6 @@ internal sealed partial class Editor
     {
         History.Record(bux.HitObjectChange, ContentDescriptor.Default, slider);
         slider.FitRepeatsToEnd(endTime);
-        MarkChanged(false);
     }
 
     /// <summary>Adds (or with <paramref name="add"/> false toggles) a hit sound on an object, as a step of the undo history.</summary>
@@ -145,7 +149,6 @@ internal sealed partial class Editor
     {
         History.Record(bux.HitSounds, ContentDescriptor.Default, h);
         h.ApplySamples(sound, add, false);
-        MarkChanged(false);
     }
 }
 
@@ -164,7 +167,5 @@ internal sealed class EditorCompose
 /// <summary>The editor's tabs.</summary>
 internal enum alu
 {
-    Compose,
-    Design,
-    Timing
+    Compose
 }

@@ -21,9 +21,6 @@ internal sealed partial class Editor : ScreenBase
     internal readonly UndoHistory History;
     internal readonly EditorDesign Design;
 
-    /// <summary>Set when the beatmap or its storyboard has been changed.</summary>
-    internal bool Changed;
-
     /// <summary>The objects whose hit sounds play: the manager's in the cursor mode, else the file's.</summary>
     private List<HitObject> objects = new List<HitObject>();
     private readonly SampleSet sampleSet = SampleSet.Normal;
@@ -61,10 +58,9 @@ internal sealed partial class Editor : ScreenBase
     internal static Editor xem => Instance;
     internal UndoHistory xeq => History;
 
-    /// <summary>Marks the beatmap changed; with <paramref name="refresh"/> the layer list is built anew.</summary>
+    /// <summary>After a change: with <paramref name="refresh"/> the layer list is built anew.</summary>
     internal void MarkChanged(bool refresh)
     {
-        Changed = true;
         if (refresh)
             Design.Panel.needsRebuild = true;
     }

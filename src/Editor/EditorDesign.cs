@@ -49,7 +49,6 @@ internal sealed class EditorDesign
             t.StartFloat = from;
             t.EndFloat = to;
         }
-        editor.MarkChanged(false);
     }
 
     /// <summary>Sets the colour of the selected event's sprite and colour transformations, as a step of the undo history.</summary>
@@ -59,6 +58,5 @@ internal sealed class EditorDesign
         SelectedEvent.Sprite.InitialColour = colour;
         foreach (Transformation t in SelectedEvent.Sprite.Transformations.FindAll(t => t.Type == AnimationType.Colour))
             t.StartColour = t.EndColour = colour;
-        editor.MarkChanged(false);
     }
 }

@@ -208,6 +208,10 @@ public class EditorTests : IDisposable
         Editor editor = Open();
         HitObjectBase circle = editor.xep.HitObjects.OfType<HitCircle>().Single();
         Vector2 at = DisplayInfo.Playfield.ToScreen(new Vector2(256, 192));
+        // A press that only selects leaves no step.
+        Frame(at, true);
+        Frame(at);
+        Assert.False(editor.History.Undo());
         Frame(at, true);
         Frame(at + DisplayInfo.Playfield.ToScreen(new Vector2(20, 0)) - DisplayInfo.Playfield.ToScreen(Vector2.Zero), true);
         Frame(at);
