@@ -94,7 +94,7 @@ namespace osu.GameplayElements.Events
         {
             foreach (List<Frame> layer in EventsByLayer)
                 foreach (Frame frame in layer)
-                    frame.Triggers.ForEach(t => t.Key.Apply(frame, t.Value, frame.Sprite));
+                    frame.Triggers.ForEach(t => t.Key?.Apply(frame, t.Value, frame.Sprite));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace osu.Audio
         /// <summary>Makes the trigger fire on <paramref name="sprite"/> of <paramref name="frame"/> from now on.</summary>
         internal abstract void Apply(Frame frame, HitObjectData data, Sprite sprite);
 
-        /// <summary>The trigger for a trigger's text, e.g. <c>HitSoundSoftWhistle2</c>.</summary>
+        /// <summary>The trigger for a trigger's text, e.g. <c>HitSoundSoftWhistle2</c>; none for another kind.</summary>
         internal static HitObject Read(string text)
         {
             string name = HitType.HitSound.ToString();
