@@ -33,7 +33,15 @@ abstract partial class SelectableItemsBase
                         field.SetValue(current, field.GetValue(copies[i]));
                         field.SetValue(copies[i], value);
                     }
-                layer.Add(current.Sprites);
+                // What is swapped in is shown: a slider's copy builds its path and sprites anew, a circle's
+                // sprites (shared with its copy) go where it stands.
+                if (current is Slider slider)
+                    slider.Recalculate(true);
+                else
+                {
+                    ((HitObjectBase)current).SetPosition(((HitObjectBase)current).ackr);
+                    layer.Add(current.Sprites);
+                }
             }
         });
     }

@@ -176,7 +176,7 @@ public class EditorTests : IDisposable
         Editor editor = Open();
         Func<Slider> slider = () => editor.xep.HitObjects.OfType<Slider>().Single();
         Func<string> state = () => string.Join(" ", slider().ControlPoints.Select(p => p.X + "," + p.Y)) + " " + slider().CurveKind
-            + " " + slider().ackm + " " + slider().ackl + " " + string.Join(",", slider().HitSounds);
+            + " " + slider().ackm + " " + slider().ackl + " " + string.Join(",", slider().HitSounds) + " " + slider().Sprites.Count;
         void Check(Action change)
         {
             string before = state();
@@ -222,5 +222,6 @@ public class EditorTests : IDisposable
         editor.History.Undo();
         editor.History.Undo();
         Assert.Equal(new Vector2(256, 192), ((HitObjectBase)editor.xhf.Selection[0]).ackr);
+        Assert.Equal(new Vector2(256, 192), circle.Sprites[0].Position);
     }
 }
