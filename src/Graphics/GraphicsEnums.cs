@@ -5,6 +5,7 @@ namespace osu.Graphics.Sprites
     {
         TopLeft,
         TopCentre,
+        TopRight,
         Centre,
         BottomLeft,
         BottomRight,
@@ -30,7 +31,9 @@ internal enum Anchor
     Stage,
     BottomLeft,
     /// <summary>Playfield units: the sprite stands where the playfield puts the point.</summary>
-    Gamefield
+    Gamefield,
+    Absolute = TopLeft,
+    Relative = TopRight
 }
 
 /// <summary>How a sprite's texture is sampled; the renderer stand-in keeps it only.</summary>
@@ -57,7 +60,8 @@ internal enum ListAlignment
 {
     Left,
     TopLeft,
-    Centre
+    Centre,
+    Right
 }
 
 /// <summary>What a transformation changes on its sprite.</summary>
@@ -107,7 +111,8 @@ internal enum TextureKind
     GameAndSkin,
     osz,
     oszNewstyle,
-    External
+    External,
+    Any = All
 }
 
 /// <summary>Whether a sprite was drawn by its last update.</summary>
@@ -123,7 +128,9 @@ internal enum TransitionMode
     None,
     Visible,
     Hidden,
-    Instant
+    Instant,
+    Idle = None,
+    FadeOut
 }
 
 /// <summary>A half of the screen.</summary>

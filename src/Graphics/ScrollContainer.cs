@@ -78,7 +78,7 @@ internal partial class ScrollContainer : IDisposable
     internal void OnUpdate()
     {
         if (focused && MouseInside && InputState.WheelDelta != 0 && InputManager.TryTakeWheel(priority))
-            ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep), 1);
+            ScrollTo(new Vector2(0, target - InputState.WheelDelta * WheelStep * ScrollSpeed), 1);
 
         ScrollPosition.Y += (target - ScrollPosition.Y) * (float)Math.Min(1, DisplayInfo.ElapsedTime / 100);
         if (Math.Abs(target - ScrollPosition.Y) < 0.5f)

@@ -37,7 +37,7 @@ internal static partial class InputManager
 }
 
 /// <summary>The keys held down in the main window, and those that went down since the last frame.</summary>
-internal static class KeyboardHandler
+internal static partial class KeyboardHandler
 {
     private static readonly HashSet<Keys> held = new HashSet<Keys>();
     private static readonly HashSet<Keys> pressed = new HashSet<Keys>();
