@@ -32,8 +32,7 @@ internal static partial class InputManager
     internal static bool IsWatching() => IsReplayMode() || Spectating;
     internal static bool IsMinimized() => DisplayInfo.Window != null && DisplayInfo.Window.WindowState == FormWindowState.Minimized;
 
-    /// <summary>A key asks to skip the intro: the skip key went down in this frame.</summary>
-    internal static bool ugm() => KeyboardHandler.WasPressed(Keys.Space);
+    internal static bool ugm() => IsWatching();
 }
 
 /// <summary>The keys held down in the main window, and those that went down since the last frame.</summary>

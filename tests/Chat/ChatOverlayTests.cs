@@ -191,6 +191,18 @@ public partial class ChatOverlayTests : IDisposable
         }).ToArray());
     }
 
+    [Fact]
+    public void NowPlayingUnderAutoplayTellsOfWatching()
+    {
+        using (PlayTests maps = new PlayTests())
+        {
+            string map = (string)typeof(PlayTests).GetMethod("Beatmap", Private).Invoke(maps, new object[] { 1, 5.0, new[] { "256,192,1000,1,0" } });
+            List<string> words = new List<string>();
+            PlayTests.Play(() => words.Add(ChatOverlay.GetNowPlayingParts()[2]), "Play", map, "Autoplay");
+            Assert.Equal(StringTable.Get(-1423549979), words[0]);
+        }
+    }
+
     private const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 
     private static Sprite DialogButton(string text)
