@@ -161,6 +161,8 @@ internal partial class SpriteContainer : IDisposable
         if (IsDisposed)
             return;
         Update();
+        // Clicks go to the hover of the content as drawn, also where it was emptied and filled again since the update.
+        UpdateHover();
         if (Alpha <= 0)
             return;
 

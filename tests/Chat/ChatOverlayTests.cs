@@ -284,7 +284,17 @@ public partial class ChatOverlayTests
                 "car".ToList().ForEach(SelectableItem.Type);
             },
             () => Assert.True(list().SpriteList.Contains(user("carol").Panel) && !list().SpriteList.Contains(user("bob").Panel)),
-            () => user("carol").Panel.Click(true),
+            () =>
+            {
+                System.Drawing.RectangleF panel = user("carol").Panel.GetScreenRectangle();
+                System.Windows.Forms.Cursor.Position = DisplayInfo.Window.PointToScreen(new System.Drawing.Point((int)(panel.X + panel.Width / 2), (int)(panel.Y + panel.Height / 2)));
+            },
+            () => Assert.Equal(user("carol").Panel, list().HoveredSprite),
+            () =>
+            {
+                InputManager.SetMouse(InputState.MousePosition, true, false, true, true);
+                InputManager.SetMouse(InputState.MousePosition, false, false, true, true);
+            },
             () => Assert.IsType<all>(DisplayInfo.Dialogs.Last()));
     }
 
