@@ -49,8 +49,12 @@ internal static class BeatmapDownloader
 
 internal static partial class SettingsStore
 {
-    /// <summary>Searches the library folder for beatmaps again.</summary>
-    internal static void ReloadBeatmaps(bool force, object owner) => AppState.LoadBeatmaps();
+    /// <summary>Searches the library folder for beatmaps again; as after an import, the screen opens again on what was found.</summary>
+    internal static void ReloadBeatmaps(bool force, object owner)
+    {
+        AppState.LoadBeatmaps();
+        DisplayInfo.ChangeMode(DisplayInfo.CurrentMode, true);
+    }
 }
 
 internal static partial class ByteEncoder

@@ -217,7 +217,9 @@ public class MatchSetupTests : IDisposable
     public void LeavingPartsTheMatchAndAMissingBeatmapIsReported()
     {
         Bob();
-        match.beatmapChecksum = "0123456789abcdef0123456789abcdef";
+        string file = Map("later", 0), away = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        match.beatmapChecksum = new BeatmapSet(file).Checksum;
+        File.Move(file, away);
         match.beatmapName = "Other";
         match.beatmapId = 9;
         Open();
@@ -225,6 +227,11 @@ public class MatchSetupTests : IDisposable
         Until(() => match.slotStatus[1] == S.SlotStatus.NoMap && Name(1) == "alice" + StringTable.Get(-1423690172) + "MatchSetup_NoMap");
         Assert.Equal("Other", On(() => Field<BeatmapPanel>("beatmapPanel").Title.GetText()));
         Assert.Equal(0, On(() => Field<Layer>("tbReady").Sprites[0].Alpha));
+
+        // F5 rescans the library: the map found there is reported.
+        File.Move(away, file);
+        On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.F5));
+        Until(() => match.slotStatus[1] == S.SlotStatus.NotReady && Field<Layer>("tbReady").Sprites[0].Alpha > 0);
 
         Click("tbReadyDisabled");
         Until(() => match.slotId[1] == -1 && DisplayInfo.CurrentMode == OsuModes.Lobby && MatchSession.State == SessionState.Lobby);
