@@ -55,7 +55,24 @@ public class MatchSetupTests : IDisposable
         Directory.Delete(songs, true);
     }
 
-    private string Map(string name, int mode) => BeatmapFiles.Write(Path.Combine(songs, name, name + ".txt"), mode, 1, 4, new[] { "256,192," + (1000 + name.Length) + ",1,0" });
+    /// <summary>A beatmap with one circle, beside 0.1 s of silence as its audio.</summary>
+    private string Map(string name, int mode)
+    {
+        string path = BeatmapFiles.Write(Path.Combine(songs, name, name + ".txt"), mode, 1, 4, new[] { "256,192," + (1000 + name.Length) + ",1,0" });
+        File.WriteAllText(path, File.ReadAllText(path).Replace("[General]\n", "[General]\nAudioFilename: a.wav\n"));
+        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(songs, name, "a.wav"))))
+        {
+            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + 1600);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            foreach (int field in new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 })
+                w.Write(field);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            w.Write(1600);
+            w.Write(new byte[1600]);
+        }
+        return path;
+    }
 
     /// <summary>Starts the program in the match room; waits until the room shows the joined match.</summary>
     private MatchSetup Open()
@@ -210,7 +227,7 @@ public class MatchSetupTests : IDisposable
         Until(() => DisplayInfo.CurrentMode == OsuModes.Play && match.inProgress && MatchSession.State == SessionState.Playing
             && MultiplayerPlay.CurrentMatch.slotStatus[0] == SlotStatus.Playing && ModUtils.ModStatus == Mods.None);
         Assert.Equal(checksum, AppState.GetCurrentBeatmap().Checksum);
-        Assert.NotEqual(typeof(ScreenBase), On(() => DisplayInfo.Screen.GetType()));
+        Assert.IsAssignableFrom<GameplayScreenBase>(On(() => DisplayInfo.Screen));
     }
 
     [Fact]
