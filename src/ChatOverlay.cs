@@ -8,12 +8,18 @@ using Microsoft.Xna.Framework.Input;
 using osu_common;
 using osu_common.Helpers;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
+using aic = ChatLine;
+using aqk = OnlineUser;
+using awh = ToastKind;
+using bao = ScheduledTask;
+using bqd = Checkbox;
+using lm = MessageParse;
 
 /// <summary>
 /// Chat overlay shared through static state. The constructor builds the sprites and wires the
 /// handlers, and `Update` drives delivery, layout, the user list and visibility each frame.
 /// </summary>
-internal sealed class ChatOverlay : cak
+internal sealed partial class ChatOverlay : cak
 {
     /// <summary>
     /// Handlers receive the channel name, the sender id and a clone of the stored entry.
@@ -2381,7 +2387,7 @@ internal sealed class ChatOverlay : cak
         // A removal above the bottom of the view moves the scroll position up by the same height,
         // so the visible lines stay in place. A message without a line counts as 12 tall, matching
         // the estimate in `RefreshChat`.
-        if ((index >= CurrentMessages.Count ? chatScroll.hse.Y : CurrentMessages[index].abma().ojy().Y) < chatScroll.hsh.Y + chatScroll.htc())
+        if ((index >= CurrentMessages.Count ? chatScroll.hse.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.hsh.Y + chatScroll.htc())
         {
             chatScroll.hsh -= offset;
         }
@@ -2729,8 +2735,8 @@ internal sealed class ChatOverlay : cak
         // prefix removed.
         if (message.StartsWith(StringTable.hzm(-1423555639)))
         {
-            SendMessage(StringTable.hzm(-1423555620), false);
-            SendMessage(message.Replace(StringTable.hzm(-1423555639), string.Empty), false);
+            SendMessage(StringTable.hzm(-1423555620), target, false);
+            SendMessage(message.Replace(StringTable.hzm(-1423555639), string.Empty), target, false);
             return;
         }
         if (target == StringTable.hzm(-1423552893) || target == StringTable.hzm(-1423556147))
@@ -2944,6 +2950,10 @@ internal sealed class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423657875) || command == StringTable.hzm(-1423555861))
             {
+                if (argument == null)
+                {
+                    return;
+                }
                 string reply = message.Remove(0, message.IndexOf(' ') + 1);
                 if (lastPrivateMessageSender != null)
                 {
@@ -3022,7 +3032,7 @@ internal sealed class ChatOverlay : cak
                 AppendLog(target, message, true);
             }
         }
-        else if (target != StringTable.hzm(-1423554781))
+        else if (!isPrivate && target != StringTable.hzm(-1423554781))
         {
             EventBus.wtp(EventKind.SendPublicMessage, (EventPayload)new cfd((object)null, target, message));
         }
@@ -3413,7 +3423,6 @@ internal sealed class ChatOverlay : cak
             if (historyIndex == 0 && InputManager.ufn.Text != InputHistory[historyIndex])
             {
                 InputHistory.Insert(historyIndex, InputManager.ufn.Text);
-                historyIndex++;
             }
             else
             {
@@ -3671,6 +3680,7 @@ internal sealed class ChatOverlay : cak
                 {
                     parts = new string[] { parts[0], StringTable.hzm(-1423555882) };
                 }
+                parts[0] = parts[0].ToLower();
                 if (parts[1].Contains(StringTable.hzm(-1423554765)) && !ignoredInChannels.Contains(parts[0]))
                 {
                     ignoredInChannels.Add(parts[0].ToLower());

@@ -137,13 +137,16 @@ internal static partial class AudioEngine
 }
 
 /// <summary>The key bindings' keys and names.</summary>
-internal static class BindingLocalizer
+internal static partial class BindingLocalizer
 {
     private static readonly Dictionary<osu.Input.Bindings, Keys> keys = new Dictionary<osu.Input.Bindings, Keys>
     {
         { osu.Input.Bindings.TaikoOuterLeft, Keys.D }, { osu.Input.Bindings.TaikoInnerLeft, Keys.F },
         { osu.Input.Bindings.TaikoInnerRight, Keys.J }, { osu.Input.Bindings.TaikoOuterRight, Keys.K },
         { osu.Input.Bindings.DecreaseSpeed, Keys.F3 }, { osu.Input.Bindings.IncreaseSpeed, Keys.F4 },
+        { osu.Input.Bindings.ToggleChat, Keys.F8 }, { osu.Input.Bindings.ToggleExtendedChat, Keys.F9 },
+        { osu.Input.Bindings.OsuLeft, Keys.Z }, { osu.Input.Bindings.OsuRight, Keys.X },
+        { osu.Input.Bindings.FruitsDash, Keys.LeftShift }, { osu.Input.Bindings.FruitsLeft, Keys.Left }, { osu.Input.Bindings.FruitsRight, Keys.Right },
         { osu.Input.Bindings.OsuSmoke, Keys.C }
     };
 
@@ -163,6 +166,13 @@ namespace osu.Input
         TaikoOuterRight,
         IncreaseSpeed,
         DecreaseSpeed,
-        OsuSmoke
+        OsuSmoke,
+        ToggleChat,
+        ToggleExtendedChat,
+        OsuLeft,
+        OsuRight,
+        FruitsDash,
+        FruitsLeft,
+        FruitsRight
     }
 }

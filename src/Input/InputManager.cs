@@ -152,6 +152,7 @@ internal static partial class InputManager
         {
             hooked = window;
             window.KeyDown += (sender, e) => keys.Enqueue((Keys)e.KeyCode);
+            window.KeyUp += (sender, e) => held.Remove((Keys)e.KeyCode);
             window.KeyPress += (sender, e) => typed.Enqueue(e.KeyChar);
             window.MouseWheel += (sender, e) => wheel += e.Delta / 120;
             window.MouseDown += (sender, e) => pressedBetweenFrames |= e.Button;
@@ -168,9 +169,14 @@ internal static partial class InputManager
         SetMouse(new Vector2(cursor.X, cursor.Y), (buttons & MouseButtons.Left) != 0, (buttons & MouseButtons.Right) != 0,
             window.ClientRectangle.Contains(cursor), Form.ActiveForm == window);
 
+        if (typed.Count > 0 || keys.Count > 0)
+            LastInputTime = DisplayInfo.Time;
         while (typed.Count > 0)
-            SelectableItem.Type(typed.Dequeue());
+            Type(typed.Dequeue());
         while (keys.Count > 0)
-            DisplayInfo.HandleKey(keys.Dequeue());
+        {
+            Keys key = keys.Dequeue();
+            DisplayInfo.HandleKey(key, held.Add(key));
+        }
     }
 }

@@ -34,6 +34,9 @@ internal partial class SelectableItem : IDisposable
 
     internal bool IsActive() => active == this;
 
+    /// <summary>A text box takes the typed characters now.</summary>
+    internal static bool HasActive => active != null;
+
     internal void Activate(bool value)
     {
         if (value)
