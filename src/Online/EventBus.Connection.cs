@@ -30,13 +30,6 @@ internal static partial class EventBus
             handlers[kind] = handlers.TryGetValue(kind, out Action<JToken> present) ? present + handler : handler;
     }
 
-    internal static void RemoveHandler(string kind, Action<JToken> handler)
-    {
-        lock (handlers)
-            if (handlers.TryGetValue(kind, out Action<JToken> present))
-                handlers[kind] = present - handler;
-    }
-
     /// <summary>Connects and logs in with the user name setting; the server's answers come as messages.</summary>
     internal static void Connect()
     {
