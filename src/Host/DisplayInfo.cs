@@ -119,10 +119,11 @@ internal static partial class DisplayInfo
             return;
 
         Screen?.OnExiting();
-        Screen?.Dispose();
         if (mode != CurrentMode)
             previousMode = CurrentMode;
         CurrentMode = mode;
+        // The screen that goes sees where the switch leads (the match room leaves its match unless it comes back).
+        Screen?.Dispose();
         Screen = CreateScreen(mode, new ScreenContext());
         Screen.Initialize();
     }

@@ -214,7 +214,12 @@ public class MatchSetupTests : IDisposable
 
         Click(Field<Sprite[]>("playerSlots")[1]);
         On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_TransferHostPrivileges"));
-        Until(() => match.hostId == 2 && !MatchSetup.IsHost && Field<TextSprite>("tbHostStatus").GetText() == "MatchSetup_YouAreAPlayer");
+        Until(() => match.hostId == 2 && !MatchSetup.IsHost && Field<TextSprite>("tbHostStatus").GetText() == "MatchSetup_YouAreAPlayer" && DisplayInfo.Dialogs.Count == 0);
+
+        // Escape, twice, leaves for the lobby: the match is parted.
+        On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.Escape));
+        On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.Escape));
+        Until(() => match.slotId[4] == -1 && DisplayInfo.CurrentMode == OsuModes.Lobby && MatchSession.State == SessionState.Lobby);
     }
 
     [Fact]
