@@ -143,7 +143,6 @@ internal abstract partial class GameplayScreenBase
             OnKiaiChanged(kiai = GameClock.Kiai);
         if (scoreText != null)
             scoreText.SetText(score.GetTotalScore().ToString());
-        keyCounter?.Update();
         judgementStrip.Update();
         errorMeter.Update();
         DisplayInfo.Physics.Update();
@@ -260,6 +259,8 @@ internal abstract partial class GameplayScreenBase
         InputManager.LeftRimDown = (state & pButtonState.Right1) != 0;
         InputManager.RightRimDown = (state & pButtonState.Right2) != 0;
         buttons = state;
+        // The key overlay sees every state, also those of replay frames that come between two updates.
+        keyCounter?.Update();
         if (hitObjectManager is BackgroundLayer && pressed != 0)
             JudgeDrum(time, pressed);
         if (hitObjectManager.Stage != null && held != columns)

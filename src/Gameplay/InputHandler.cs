@@ -1,7 +1,7 @@
 using osu.Input;
 using osu_common.Bancho.Objects;
 
-/// <summary>Reads a play's keys: the drum keys as replay buttons, the stages' column keys as a column mask.</summary>
+/// <summary>Reads a play's input: the drum keys or the cursor mode's mouse buttons as replay buttons, the stages' column keys as a column mask.</summary>
 internal class InputHandler
 {
     internal readonly SpriteContainer Playfield;
@@ -11,9 +11,13 @@ internal class InputHandler
         Playfield = playfield;
     }
 
-    /// <summary>The drum keys held: inner left and right as Left1 and Left2, outer left and right as Right1 and Right2.</summary>
-    internal pButtonState GetButtons() =>
-        (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoInnerLeft)) ? pButtonState.Left1 : 0)
+    /// <summary>
+    /// The buttons held: in the cursor mode the mouse's, left as Left1 and right as Right1; else the drum keys, inner
+    /// left and right as Left1 and Left2, outer left and right as Right1 and Right2.
+    /// </summary>
+    internal pButtonState GetButtons() => GameContext2.GetMode() == osu_common.PlayModes.Osu
+        ? (InputManager.LeftButtonDown ? pButtonState.Left1 : 0) | (InputManager.RightButtonDown ? pButtonState.Right1 : 0)
+        : (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoInnerLeft)) ? pButtonState.Left1 : 0)
         | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoInnerRight)) ? pButtonState.Left2 : 0)
         | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoOuterLeft)) ? pButtonState.Right1 : 0)
         | (KeyboardHandler.IsKeyDown(BindingLocalizer.GetKey(Bindings.TaikoOuterRight)) ? pButtonState.Right2 : 0);

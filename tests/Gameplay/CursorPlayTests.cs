@@ -35,10 +35,13 @@ public class CursorPlayTests : IDisposable
     {
         // Two circles, a slider there and back (one repeat, 140 units a span: 500 ms), the break, a spinner, a circle.
         System.Collections.Generic.List<double> inBreak = new System.Collections.Generic.List<double>(), after = new System.Collections.Generic.List<double>();
+        NumberSprite[] counters = null;
         Action frame = () =>
         {
-            if (DisplayInfo.Screen is GameplayScreenBase screen && screen.hudReady)
-                (GameClock.CurrentTime > 3050 && GameClock.CurrentTime < 4350 ? inBreak : GameClock.CurrentTime > 4450 && GameClock.CurrentTime < 4750 ? after : new System.Collections.Generic.List<double>()).Add(screen.stageTiming.GetCurrent());
+            if (!(DisplayInfo.Screen is GameplayScreenBase screen) || !screen.hudReady)
+                return;
+            counters = counters ?? Counters(screen);
+            (GameClock.CurrentTime > 3050 && GameClock.CurrentTime < 4350 ? inBreak : GameClock.CurrentTime > 4450 && GameClock.CurrentTime < 4750 ? after : new System.Collections.Generic.List<double>()).Add(screen.stageTiming.GetCurrent());
         };
         GameplayScreenBase play = PlayTests.Play(frame, "Play", Beatmap("100,100,1000,5,0", "200,100,1400,1,2", "200,200,1800,2,0,L|340:200,2,140", "256,192,4800,12,0,5600", "400,300,6000,5,0"), "Autoplay");
 
@@ -56,6 +59,33 @@ public class CursorPlayTests : IDisposable
         Assert.True(play.stageTiming.Rate > 0);
         Assert.Single(inBreak.Distinct());
         Assert.True(after.Last() < inBreak[0]);
+        // The key overlay counted each press of the replay's left button (M1, its third counter).
+        Assert.Equal("5", counters[2].GetText());
+    }
+
+    /// <summary>The key overlay's counters: K1, K2, M1, M2.</summary>
+    private static NumberSprite[] Counters(GameplayScreenBase play) =>
+        ((SpriteContainer)typeof(KeyCounterDisplay).GetField("pool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(play.keyCounter)).SpriteList.OfType<NumberSprite>().ToArray();
+
+    [Fact]
+    public void MouseButtonHitsACircleAndCountsOnTheKeyOverlay()
+    {
+        // The left button goes down on the circle at its time, for one frame.
+        NumberSprite[] counters = null;
+        bool pressed = false;
+        Action frame = () =>
+        {
+            if (!(DisplayInfo.Screen is GameplayScreenBase screen) || !screen.hudReady)
+                return;
+            counters = counters ?? Counters(screen);
+            bool down = !pressed && GameClock.CurrentTime >= 990;
+            pressed |= down;
+            InputManager.SetMouse(DisplayInfo.Playfield.ToScreen(new Microsoft.Xna.Framework.Vector2(100, 100)), down, false, true, true);
+        };
+        PlayTests.Play(frame, "Play", Beatmap("100,100,1000,5,0"));
+
+        Assert.Equal(1, GameContext2.CurrentScore.count300);
+        Assert.Equal("1", counters[2].GetText());
     }
 
     [Fact]
