@@ -38,7 +38,6 @@ internal sealed partial class ScreenArea
     internal float xph() => GetRatio();
     /// <summary>Wider than 4:3.</summary>
     internal bool xpf() => GetExtraWidth() > 0;
-    internal float GetHeightPixels() => HeightPixels;
 }
 
 /// <summary>Moves sprites by their velocity every frame (pixels per second, pulled down by gravity).</summary>
