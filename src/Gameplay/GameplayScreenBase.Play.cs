@@ -277,7 +277,8 @@ internal abstract partial class GameplayScreenBase
         InputManager.ueg = (pressed & pButtonState.Left2) != 0;
         InputManager.ufg = (pressed & pButtonState.Right1) != 0;
         InputManager.ufi = (pressed & pButtonState.Right2) != 0;
-        HitObject target = hitObjectManager.HitObjects.Find(h => !h.IsHit && time >= h.StartTime - hitObjectManager.HitWindow50 && time <= h.EndTime + hitObjectManager.HitWindow50);
+        // A note takes presses within its window, a roll or swell from its start to its end.
+        HitObject target = hitObjectManager.HitObjects.Find(h => !h.IsHit && (h is Circle ? Math.Abs(time - h.StartTime) <= hitObjectManager.HitWindow50 : time >= h.StartTime && time <= h.EndTime));
         if (target is Circle circle)
         {
             bool centre = InputManager.uee || InputManager.ueg, rim = InputManager.ufg || InputManager.ufi;

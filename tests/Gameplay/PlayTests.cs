@@ -90,7 +90,8 @@ public class PlayTests : IDisposable
     [Fact]
     public void DrumKeysJudgeCentreAndRim()
     {
-        // At each note's time its key goes down for a frame: centre (F), rim (D) on the second centre note, rim (K).
+        // At each note's time its key goes down for a frame: centre (F), rim (D) on the second centre note, rim (K) on
+        // the note just after a roll's end, which takes no presses once it has ended.
         int[] times = { 1000, 1500, 2000 };
         Keys[] keys = { Keys.F, Keys.D, Keys.K };
         int next = 0;
@@ -101,7 +102,7 @@ public class PlayTests : IDisposable
             if (next < times.Length && GameClock.CurrentTime >= times[next] - 8)
                 KeyboardHandler.Press(keys[next++]);
         };
-        GameplayScreenBase play = Play(frame, "Play", Beatmap(1, 5, "256,192,1000,1,0", "256,192,1500,1,0", "256,192,2000,1,8"));
+        GameplayScreenBase play = Play(frame, "Play", Beatmap(1, 5, "256,192,1000,1,0", "256,192,1500,1,0", "256,192,1800,2,0,L|300:192,1,70", "256,192,2000,1,8"));
 
         ScoreBase score = GameContext2.CurrentScore;
         Assert.True(play.HasPassed);
