@@ -59,6 +59,8 @@ public class CursorPlayTests : IDisposable
         Assert.True(play.stageTiming.Rate > 0);
         Assert.Single(inBreak.Distinct());
         Assert.True(after.Last() < inBreak[0]);
+        // The error meter has a tick (beside its 6 sprites) for each press on a circle or slider head, all on time.
+        Assert.Equal(6 + 4, play.errorMeter.DrawQueue.SpriteList.Count);
         // The key overlay counted each press of the replay's left button (M1, its third counter).
         Assert.Equal("5", counters[2].GetText());
     }

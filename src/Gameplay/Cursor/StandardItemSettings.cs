@@ -174,8 +174,8 @@ internal class DefaultItemSettings : ItemSettings
     private const osu_common.Bancho.Objects.pButtonState pButtonStateLeft = osu_common.Bancho.Objects.pButtonState.Left1 | osu_common.Bancho.Objects.pButtonState.Left2;
     private const osu_common.Bancho.Objects.pButtonState pButtonStateRight = osu_common.Bancho.Objects.pButtonState.Right1 | osu_common.Bancho.Objects.pButtonState.Right2;
 
-    /// <summary>A judgement of <paramref name="h"/>; a slider's parts are judged on its head, so only its end judges the slider.</summary>
-    private static void Judge(GameplayScreenBase screen, HitResult result, HitContext h, double offset = 0) => screen?.OnObjectResult(result, offset, offset != 0, h);
+    /// <summary>A judgement of <paramref name="h"/>, timed when a press gives it an <paramref name="offset"/>; a slider's parts are judged on its head, so only its end judges the slider.</summary>
+    private static void Judge(GameplayScreenBase screen, HitResult result, HitContext h, double? offset = null) => screen?.OnObjectResult(result, offset ?? 0, offset != null, h);
 }
 
 /// <summary>The cursor mode's manager for play, with the spacing its automatic cursor measures jumps by.</summary>
