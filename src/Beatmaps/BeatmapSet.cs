@@ -42,6 +42,7 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
         Title = data.GetField("Title", string.Empty);
         Breaks = data.GetBreaks();
         SearchableText = string.Join(" ", data.GetField("Artist", ""), data.GetField("Title", ""), data.GetField("Creator", ""), data.GetField("Version", ""), data.GetField("Tags", ""));
+        ReadHeaders(data);
     }
 
     internal string ContainingFolder => Path.GetDirectoryName(Filename);

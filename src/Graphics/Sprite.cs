@@ -139,6 +139,7 @@ internal partial class Sprite : Drawable2
     {
         if (!force && !TakesInput)
             return false;
+        PlayClickEffect();
         clicked?.Invoke(this, EventArgs.Empty);
         return clicked != null;
     }

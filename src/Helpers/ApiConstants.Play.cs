@@ -123,24 +123,11 @@ internal static class ResourcesStore
     internal static System.Resources.ResourceManager ResourceManager => Resources2.GetResourceManager();
 }
 
-/// <summary>The online match client: no match is joined here.</summary>
+/// <summary>The online match client: the match being played.</summary>
 internal static class MultiplayerClient
 {
-    internal sealed class MatchRoom
-    {
-        internal MatchTeamTypes matchTeamType;
-    }
-
-    internal static MatchRoom Room;
+    internal static MatchState Room => MultiplayerPlay.CurrentMatch;
     internal static object CurrentStoryboard;
-}
-
-internal enum MatchTeamTypes
-{
-    HeadToHead,
-    TagCoop,
-    TeamVs,
-    TagTeamVs
 }
 
 /// <summary>The audio state the play reads.</summary>

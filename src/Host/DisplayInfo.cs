@@ -45,8 +45,9 @@ internal static partial class DisplayInfo
 
         Settings = new SettingsFile(SettingsPath, true);
         bool library = args.Length > 0 && args[0] == nameof(CollectionScreen);
-        // The updater and the library dialog open on the beatmap folder given (else the setting).
-        if (mode == OsuModes.PackageUpdater || library)
+        // The updater, the match room and the library dialog open on the beatmap folder given (else the setting).
+        bool onLibrary = mode == OsuModes.PackageUpdater || mode == OsuModes.MatchSetup;
+        if (onLibrary || library)
             AppState.OpenLibrary(args.Length > 1 ? args[1] : Settings.GetValue("LibraryFolder", AppState.LibraryFolder));
         // The editor opens on the beatmap file given.
         if (mode == OsuModes.Edit && args.Length > 1)
@@ -63,8 +64,11 @@ internal static partial class DisplayInfo
         new ProcessWatcher().Start();
         StartFramework();
 
-        // The updater opens on the current beatmap; with none, the empty screen.
-        if (known && (mode != OsuModes.PackageUpdater || AppState.GetCurrentBeatmap() != null))
+        // The updater opens on the current beatmap; with none, the empty screen. The match room opens once the
+        // server's match is joined, over the empty screen meanwhile.
+        if (mode == OsuModes.MatchSetup)
+            LobbyHandlers.Start();
+        if (known && mode != OsuModes.MatchSetup && (mode != OsuModes.PackageUpdater || AppState.GetCurrentBeatmap() != null))
             ChangeMode(mode, true);
         else
             Screen = new ScreenBase(new ScreenContext());
@@ -72,7 +76,7 @@ internal static partial class DisplayInfo
         // The library dialog opens over the empty screen; a second argument after a mode names an achievement.
         if (library)
             ShowDialog(new CollectionScreen());
-        else if (args.Length > 1 && mode != OsuModes.PackageUpdater && mode != OsuModes.Play && mode != OsuModes.Edit)
+        else if (args.Length > 1 && !onLibrary && mode != OsuModes.Play && mode != OsuModes.Edit)
             ShowDialog(new AchievementLoadScreen(new Achievement(args[1], args[1], string.Empty)));
 
         while (!Window.IsDisposed)
@@ -87,6 +91,7 @@ internal static partial class DisplayInfo
         GameContext2.QuitThreads = true;
         ApiConstants.Exiting.Value = true;
         Screen?.Dispose();
+        EventBus.Disconnect();
         Settings.Dispose();
     }
 
@@ -119,6 +124,7 @@ internal static partial class DisplayInfo
             previousMode = CurrentMode;
         CurrentMode = mode;
         Screen = CreateScreen(mode, new ScreenContext());
+        Screen.Initialize();
     }
 
     private static ScreenBase CreateScreen(OsuModes mode, ScreenContext context)
@@ -127,6 +133,8 @@ internal static partial class DisplayInfo
         {
             case OsuModes.PackageUpdater:
                 return new PackageUpdater(context);
+            case OsuModes.MatchSetup:
+                return new MatchSetup(context);
             case OsuModes.Edit:
                 return new Editor(context);
             case OsuModes.Play when AppState.GetCurrentBeatmap() != null:

@@ -42,6 +42,18 @@ internal static partial class InputManager
 
     internal static bool IsSpectating() => Spectating;
 
+    /// <summary>A replay is being shown.</summary>
+    internal static bool ReplayActive;
+
+    /// <summary>Turned off, the player's keys drive the play again: the replay's score is let go.</summary>
+    internal static void SetReplayMode(bool value)
+    {
+        if (!value)
+            CurrentScore = null;
+    }
+
+    internal static ButtonState RightButton => InputState.RightButton;
+
     internal static Vector2 CursorPosition => InputState.MousePosition;
     internal static Vector2 udr => CursorPosition;
 
