@@ -112,7 +112,7 @@ internal sealed class Slider2 : HitObject
     internal Slider2(HitObject line, BeatmapData data) : base(line)
     {
         qpa = new Circle(line);
-        tickSpacing = data.GetPointAt(StartTime).BeatLength > 0 ? data.GetPointAt(StartTime).BeatLength / 4 : 125;
+        tickSpacing = data.GetBeatLength(StartTime, false) / 4;
         for (double t = StartTime; t <= EndTime; t += tickSpacing)
             Ticks.Add((int)t);
     }
