@@ -338,7 +338,8 @@ internal abstract partial class GameplayScreenBase
             else if ((held & bit) == 0 && (columns & bit) != 0 && holding.TryGetValue(c, out HoldNote hold))
             {
                 holding.Remove(c);
-                OnObjectResult(time >= hold.EndTime - m.HitWindow50 ? hold.HeadResult : HitResult.ManiaBad, time - hold.EndTime, true, hold);
+                // Let go early, a hold gives a 50 at best: a missed press stays a miss.
+                OnObjectResult(time >= hold.EndTime - m.HitWindow50 || hold.HeadResult < 0 ? hold.HeadResult : HitResult.ManiaBad, time - hold.EndTime, true, hold);
             }
         }
         columns = held;
