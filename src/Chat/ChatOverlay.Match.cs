@@ -1,16 +1,12 @@
 using osu_common.Bancho.Objects;
 
-/// <summary>
-/// The chat overlay's part that the match room calls. The overlay itself (ChatOverlay.cs) joins the build with
-/// issue 13, which fills these in; until then no chat is shown (<see cref="DisplayInfo.Chat"/> stays null).
-/// </summary>
+/// <summary>The chat overlay's part that the match room calls.</summary>
 internal sealed partial class ChatOverlay
 {
-    /// <summary>The match's channel is left when the room closes.</summary>
-    internal static void Reset()
-    {
-    }
+    /// <summary>The room's name for <see cref="Refresh"/>; the chat keeps nothing of the room to drop.</summary>
+    internal static void Reset() => Refresh();
 
+    /// <summary>The room's match changed; nothing of it shows in the chat here.</summary>
     internal void UpdateMatch(MatchState match)
     {
     }

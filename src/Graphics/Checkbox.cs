@@ -5,7 +5,7 @@ using osu.Graphics.Sprites;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 /// <summary>A box and its caption; a click, while enabled, checks or unchecks it and tells the handlers.</summary>
-internal sealed class Checkbox
+internal sealed partial class Checkbox
 {
     internal readonly List<Sprite> Sprites = new List<Sprite>();
     private readonly Sprite box;

@@ -53,6 +53,7 @@ internal abstract class Drawable2 : IDisposable
     }
 
     internal ref Vector2 isz => ref Position;
+    internal ref Vector2 isp => ref InitialPosition;
     internal ref Vector2 adxe => ref OriginPosition;
     internal float isx { get => Scale; set => Scale = value; }
     internal float isy { get => Alpha; set => Alpha = value; }
@@ -125,6 +126,11 @@ internal abstract class Drawable2 : IDisposable
     internal void iua(int duration, EasingType easing, int delay) => FadeOut(duration, easing, delay);
     internal void iui(float alpha, int duration, EasingType easing) => FadeTo(alpha, duration, easing);
     internal void iue(float x, int duration, EasingType easing) => MoveToX(x, duration, easing);
+    internal void iuf(float y, int duration, EasingType easing) => MoveToY(y, duration, easing);
+    internal void adyk(Color colour, int duration, bool fromWhite, EasingType easing) => FadeColour(colour, duration, fromWhite, easing);
+
+    /// <summary>Shows it fully at once and fades it out over <paramref name="duration"/>.</summary>
+    internal void iub(int duration) => TransformFloat(AnimationType.Fade, 1, 0, duration, EasingType.None);
     internal void iud(Vector2 position, int duration, EasingType easing) => MoveTo(position, duration, easing);
 
     /// <summary>

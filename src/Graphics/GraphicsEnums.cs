@@ -32,6 +32,7 @@ internal enum Anchor
     BottomLeft,
     /// <summary>Playfield units: the sprite stands where the playfield puts the point.</summary>
     Gamefield,
+    ScreenScaled,
     Absolute = TopLeft,
     Relative = TopRight
 }
@@ -52,7 +53,9 @@ internal enum AnchorMode
 {
     Normal,
     Bold,
-    Large
+    Large,
+    Left,
+    Right
 }
 
 /// <summary>How the lines of a text sprite are placed inside its bounds.</summary>
@@ -86,6 +89,8 @@ internal enum EasingType
     OutCirc,
     OutElastic,
     Gravity,
+    OutCubic,
+    InCubic,
     OutQuint,
     InOutCubic,
     FadeIn,
@@ -112,6 +117,7 @@ internal enum TextureKind
     osz,
     oszNewstyle,
     External,
+    Emoji,
     Any = All
 }
 

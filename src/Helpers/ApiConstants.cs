@@ -24,6 +24,7 @@ internal static partial class ApiConstants
         Keep(settings, GameServer);
         Keep(settings, Credentials.UserName);
         Keep(settings, Credentials.Password);
+        KeepChat(settings);
     }
 
     private static void Keep<T>(SettingsFile settings, Bindable<T> setting)

@@ -17,7 +17,16 @@ internal enum EventKind
     MatchChangePassword,
     MatchChangeMods,
     MatchTransferHost,
-    MatchStart
+    MatchStart,
+    UserStatsRequest,
+    ReceiveUpdates,
+    FriendAdd,
+    FriendRemove,
+    SetAwayMessage,
+    MatchInvite,
+    SendPrivateMessage,
+    SendPublicMessage,
+    UserStatus
 }
 
 /// <summary>

@@ -8,7 +8,7 @@ internal partial class SelectableItem
     private bool highlighted;
 
     /// <summary>A text box <paramref name="width"/> units wide holding <paramref name="text"/>; a click on it, unless read-only, makes it the active box.</summary>
-    internal SelectableItem(string text, int textSize, Vector2 position, int width, float depth, bool unused)
+    internal SelectableItem(string text, float textSize, Vector2 position, float width, float depth, bool unused)
         : this(int.MaxValue, position, textSize, ListAlignment.Left)
     {
         Text.TextBounds = new Vector2(width, 0);

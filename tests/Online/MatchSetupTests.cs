@@ -29,6 +29,7 @@ public class MatchSetupTests : IDisposable
         checksum = new BeatmapSet(Map("a", 0)).Checksum;
         match = server.AddMatch("Room", "Band - Song", checksum, 1);
         File.WriteAllText(DisplayInfo.SettingsPath, "GameServer=127.0.0.1:" + port + "\nUsername=alice\n");
+        DisplayInfo.Scheduler = null; // a test before may leave one that no start runs
     }
 
     public void Dispose()

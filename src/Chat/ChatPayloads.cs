@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using osu_common;
+
+/// <summary>What a request to the server or a reply from it carries; its public fields go on the wire.</summary>
+internal abstract class EventPayload
+{
+}
+
+/// <summary>A chat message: who sent it (a name, or nothing for the local user), its target (a '#' channel or a user's name) and its text.</summary>
+internal sealed class cfd : EventPayload
+{
+    public object Sender;
+    public string Target;
+    public string Text;
+    public int SenderId;
+
+    internal cfd(object sender, string target, string text)
+    {
+        Sender = sender;
+        Target = target;
+        Text = text;
+    }
+
+    internal object aejn => Sender;
+    internal string aejo => Text;
+    internal string aejp => Target;
+    internal int aejq { get => SenderId; set => SenderId = value; }
+
+    /// <summary>Sent to a user, not to a channel.</summary>
+    internal bool IsPrivate() => Target != null && !Target.StartsWith("#");
+    internal bool aejr() => IsPrivate();
+}
+
+/// <summary>A list of user ids.</summary>
+internal sealed class bds : EventPayload
+{
+    public readonly List<int> Ids;
+
+    internal bds(List<int> ids)
+    {
+        Ids = ids;
+    }
+}
+
+/// <summary>One user id.</summary>
+internal sealed class cjn : EventPayload
+{
+    public readonly int Id;
+
+    internal cjn(int id)
+    {
+        Id = id;
+    }
+}
+
+/// <summary>A request to the server: its kind and payload.</summary>
+internal sealed class nv
+{
+    internal readonly EventKind Kind;
+    internal readonly object Payload;
+
+    internal nv(EventKind kind, object payload, bool unused)
+    {
+        Kind = kind;
+        Payload = payload;
+    }
+}
+
+/// <summary>A user's stats as the server tells them.</summary>
+internal sealed class bzw : EventPayload
+{
+    public int acwo;
+    public string Name;
+    public int Country;
+    public bjy Rights;
+    public PlayModes PlayMode;
+    public int Rank;
+    public int TimeZone;
+    public float Longitude;
+    public float Latitude;
+}
+
+/// <summary>What a user is doing, as they tell the server.</summary>
+internal sealed class adp : EventPayload
+{
+    public int mpc;
+    public string Status;
+    public PlayModes PlayMode;
+}

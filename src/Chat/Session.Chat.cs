@@ -1,0 +1,59 @@
+/// <summary>The chat's view of the connection and the match session.</summary>
+internal static partial class EventBus
+{
+    internal static bool wqg => IsConnected;
+
+    /// <summary>A game server is set, so the chat may send.</summary>
+    internal static bool wqj => !string.IsNullOrEmpty(ApiConstants.GameServer.Value);
+
+    /// <summary>Logged in; if not, with <paramref name="tell"/> a notice says so.</summary>
+    internal static bool wsw(bool tell)
+    {
+        if (!DisplayInfo.tjj() && tell)
+            DebugConsole.zcw(osu_common.Helpers.Localization.omc(osu_common.Helpers.OsuString.ChatEngine_NotConnected));
+        return DisplayInfo.tjj();
+    }
+}
+
+internal static partial class DisplayInfo
+{
+    internal static OnlineUser tge => LocalUser;
+    internal static bool tjj() => EventBus.IsConnected && LocalUser.Id > 0;
+
+    private static int lastConnect = -10000;
+
+    /// <summary>Not logged in: connects, as at the start (tried again 10 s after a failed try at the soonest).</summary>
+    internal static void tkj(bool quiet)
+    {
+        if (Time - lastConnect >= 10000)
+            ConnectAtStart();
+    }
+
+    internal static void ConnectAtStart()
+    {
+        if (EventBus.IsConnected)
+            return;
+        lastConnect = Time;
+        try
+        {
+            EventBus.Connect();
+        }
+        catch (System.Net.Sockets.SocketException e)
+        {
+            Logger.Log(e.Message, LogTarget.Runtime, LogLevel.Normal);
+        }
+    }
+}
+
+internal static partial class cqe
+{
+    internal static void OnLeaveRequested() => MatchSetup.OnLeaveRequested();
+}
+
+/// <summary>Where the multiplayer session is, and joining a match.</summary>
+internal static class akj
+{
+    internal static adr pbx => MatchSession.State == SessionState.Playing ? adr.Playing : MatchSession.State == SessionState.Waiting ? adr.Match : DisplayInfo.CurrentMode == osu.OsuModes.Lobby ? adr.Menu : adr.None;
+
+    internal static void pdd(int id, string password) => EventBus.Send(EventKind.MatchJoin, new MatchJoinPayload(id, password));
+}
