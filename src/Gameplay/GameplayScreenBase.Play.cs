@@ -143,7 +143,6 @@ internal abstract partial class GameplayScreenBase
             OnKiaiChanged(kiai = GameClock.Kiai);
         if (scoreText != null)
             scoreText.SetText(score.GetTotalScore().ToString());
-        keyCounter?.Update();
         judgementStrip.Update();
         errorMeter.Update();
         DisplayInfo.Physics.Update();
@@ -260,6 +259,8 @@ internal abstract partial class GameplayScreenBase
         InputManager.LeftRimDown = (state & pButtonState.Right1) != 0;
         InputManager.RightRimDown = (state & pButtonState.Right2) != 0;
         buttons = state;
+        // The key overlay sees every state, also those of replay frames that come between two updates.
+        keyCounter?.Update();
         if (hitObjectManager is BackgroundLayer && pressed != 0)
             JudgeDrum(time, pressed);
         if (hitObjectManager.Stage != null && held != columns)
@@ -276,7 +277,8 @@ internal abstract partial class GameplayScreenBase
         InputManager.ueg = (pressed & pButtonState.Left2) != 0;
         InputManager.ufg = (pressed & pButtonState.Right1) != 0;
         InputManager.ufi = (pressed & pButtonState.Right2) != 0;
-        HitObject target = hitObjectManager.HitObjects.Find(h => !h.IsHit && time >= h.StartTime - hitObjectManager.HitWindow50 && time <= h.EndTime + hitObjectManager.HitWindow50);
+        // A note takes presses within its window, a roll or swell from its start to its end.
+        HitObject target = hitObjectManager.HitObjects.Find(h => !h.IsHit && (h is Circle ? Math.Abs(time - h.StartTime) <= hitObjectManager.HitWindow50 : time >= h.StartTime && time <= h.EndTime));
         if (target is Circle circle)
         {
             bool centre = InputManager.uee || InputManager.ueg, rim = InputManager.ufg || InputManager.ufi;
@@ -336,7 +338,8 @@ internal abstract partial class GameplayScreenBase
             else if ((held & bit) == 0 && (columns & bit) != 0 && holding.TryGetValue(c, out HoldNote hold))
             {
                 holding.Remove(c);
-                OnObjectResult(time >= hold.EndTime - m.HitWindow50 ? hold.HeadResult : HitResult.ManiaBad, time - hold.EndTime, true, hold);
+                // Let go early, a hold gives a 50 at best: a missed press stays a miss.
+                OnObjectResult(time >= hold.EndTime - m.HitWindow50 || hold.HeadResult < 0 ? hold.HeadResult : HitResult.ManiaBad, time - hold.EndTime, true, hold);
             }
         }
         columns = held;
