@@ -56,22 +56,12 @@ public class MatchSetupTests : IDisposable
         Directory.Delete(songs, true);
     }
 
-    /// <summary>A beatmap with one circle, beside 0.1 s of silence as its audio.</summary>
+    /// <summary>A beatmap with one circle, beside an empty WAVE file as its audio.</summary>
     private string Map(string name, int mode)
     {
         string path = BeatmapFiles.Write(Path.Combine(songs, name, name + ".txt"), mode, 1, 4, new[] { "256,192," + (1000 + name.Length) + ",1,0" });
         File.WriteAllText(path, File.ReadAllText(path).Replace("[General]\n", "[General]\nAudioFilename: a.wav\n"));
-        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(songs, name, "a.wav"))))
-        {
-            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + 1600);
-            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-            foreach (int field in new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 })
-                w.Write(field);
-            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-            w.Write(1600);
-            w.Write(new byte[1600]);
-        }
+        File.WriteAllBytes(Path.Combine(songs, name, "a.wav"), Convert.FromBase64String("UklGRiQAAABXQVZFZm10IBAAAAABAAEAQB8AAIA+AAACABAAZGF0YQAAAAA="));
         return path;
     }
 
