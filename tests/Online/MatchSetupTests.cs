@@ -56,7 +56,14 @@ public class MatchSetupTests : IDisposable
         Directory.Delete(songs, true);
     }
 
-    private string Map(string name, int mode) => BeatmapFiles.Write(Path.Combine(songs, name, name + ".txt"), mode, 1, 4, new[] { "256,192," + (1000 + name.Length) + ",1,0" });
+    /// <summary>A beatmap with one circle, beside an empty WAVE file as its audio.</summary>
+    private string Map(string name, int mode)
+    {
+        string path = BeatmapFiles.Write(Path.Combine(songs, name, name + ".txt"), mode, 1, 4, new[] { "256,192," + (1000 + name.Length) + ",1,0" });
+        File.WriteAllText(path, File.ReadAllText(path).Replace("[General]\n", "[General]\nAudioFilename: a.wav\n"));
+        File.WriteAllBytes(Path.Combine(songs, name, "a.wav"), Convert.FromBase64String("UklGRiQAAABXQVZFZm10IBAAAAABAAEAQB8AAIA+AAACABAAZGF0YQAAAAA="));
+        return path;
+    }
 
     /// <summary>Starts the program in the match room; waits until the room shows the joined match.</summary>
     private MatchSetup Open()
@@ -197,7 +204,12 @@ public class MatchSetupTests : IDisposable
 
         Click(Field<Sprite[]>("playerSlots")[1]);
         On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_TransferHostPrivileges"));
-        Until(() => match.hostId == 2 && !MatchSetup.IsHost && Field<TextSprite>("tbHostStatus").GetText() == "MatchSetup_YouAreAPlayer");
+        Until(() => match.hostId == 2 && !MatchSetup.IsHost && Field<TextSprite>("tbHostStatus").GetText() == "MatchSetup_YouAreAPlayer" && DisplayInfo.Dialogs.Count == 0);
+
+        // Escape, twice, leaves for the lobby: the match is parted.
+        On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.Escape));
+        On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.Escape));
+        Until(() => match.slotId[4] == -1 && DisplayInfo.CurrentMode == OsuModes.Lobby && MatchSession.State == SessionState.Lobby);
     }
 
     [Fact]
@@ -211,14 +223,16 @@ public class MatchSetupTests : IDisposable
         Until(() => DisplayInfo.CurrentMode == OsuModes.Play && match.inProgress && MatchSession.State == SessionState.Playing
             && MultiplayerPlay.CurrentMatch.slotStatus[0] == SlotStatus.Playing && ModUtils.ModStatus == Mods.None);
         Assert.Equal(checksum, AppState.GetCurrentBeatmap().Checksum);
-        Assert.NotEqual(typeof(ScreenBase), On(() => DisplayInfo.Screen.GetType()));
+        Assert.IsAssignableFrom<GameplayScreenBase>(On(() => DisplayInfo.Screen));
     }
 
     [Fact]
     public void LeavingPartsTheMatchAndAMissingBeatmapIsReported()
     {
         Bob();
-        match.beatmapChecksum = "0123456789abcdef0123456789abcdef";
+        string file = Map("later", 0), away = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        match.beatmapChecksum = new BeatmapSet(file).Checksum;
+        File.Move(file, away);
         match.beatmapName = "Other";
         match.beatmapId = 9;
         Open();
@@ -226,6 +240,11 @@ public class MatchSetupTests : IDisposable
         Until(() => match.slotStatus[1] == S.SlotStatus.NoMap && Name(1) == "alice" + StringTable.Get(-1423690172) + "MatchSetup_NoMap");
         Assert.Equal("Other", On(() => Field<BeatmapPanel>("beatmapPanel").Title.GetText()));
         Assert.Equal(0, On(() => Field<Layer>("tbReady").Sprites[0].Alpha));
+
+        // F5 rescans the library: the map found there is reported.
+        File.Move(away, file);
+        On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.F5));
+        Until(() => match.slotStatus[1] == S.SlotStatus.NotReady && Field<Layer>("tbReady").Sprites[0].Alpha > 0);
 
         Click("tbReadyDisabled");
         Until(() => match.slotId[1] == -1 && DisplayInfo.CurrentMode == OsuModes.Lobby && MatchSession.State == SessionState.Lobby);
