@@ -2973,12 +2973,12 @@ internal sealed partial class ChatOverlay : cak
             else if (command == StringTable.hzm(-1423555841))
             {
                 // Unlike the other commands, this one rewrites the message and falls through to be
-                // sent, using the text from index 4.
-                if (message.Trim().Length < 5)
+                // sent, using the text after the command.
+                if (message.Trim().Length < 5 || argument == null)
                 {
                     return;
                 }
-                message = StringTable.hzm(-1423574844) + message.Substring(4) + StringTable.hzm(-1423574825);
+                message = StringTable.hzm(-1423574844) + message.Substring(space + 1) + StringTable.hzm(-1423574825);
             }
             else if (command == StringTable.hzm(-1423555852) || command == StringTable.hzm(-1423555892))
             {

@@ -238,6 +238,8 @@ public partial class ChatOverlayTests
             () => Assert.Equal("bob", ChatOverlay.CurrentChannel.afyd),
             () => bob.Say("alice", "there?"),
             () => Assert.NotNull(bob.Got("Message", m => (string)m["Sender"] == "alice" && (string)m["Text"] == "brb")),
+            () => Enter(Command(-1423555841, "waves")),
+            () => Assert.NotNull(bob.Got("Message", m => (string)m["Text"] == StringTable.Get(-1423574844) + "waves" + StringTable.Get(-1423574825))),
             () => Enter(Command(-1423555968)),
             () => Assert.True(Shows("ChatEngine_Help1")),
             () => Enter(Command(-1423555945)),
