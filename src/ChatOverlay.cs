@@ -3863,7 +3863,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (text.StartsWith(StringTable.hzm(-1423574844)) && text.Length >= 8)
         {
-            text = text.Substring(8).Trim(new char[] { '\u0001' });
+            text = text.Substring(StringTable.hzm(-1423574844).Length).Trim(new char[] { '\u0001' });
             displayName = StringTable.hzm(-1423695636) + displayName;
             isAction = true;
         }

@@ -256,8 +256,8 @@ public partial class ChatOverlayTests
         Peer bob = Join("bob", "#lobby");
         Run(OpenLobby.Concat(new Action[]
         {
-            () => { bob.Say("#lobby", "alice: look"); bob.Say("#lobby", "**b**"); bob.Say("#lobby", "12345"); },
-            () => Assert.True(Shows("<b>b</b>") && Shows("<blockquote>12345<br />")),
+            () => { bob.Say("#lobby", "alice: look"); bob.Say("#lobby", "**b**"); bob.Say("#lobby", "12345"); bob.Say("#lobby", StringTable.Get(-1423574844) + "waves"); },
+            () => Assert.True(Shows("<b>b</b>") && Shows("<blockquote>12345<br />") && Shows("waves")),
             () => Assert.Equal(Microsoft.Xna.Framework.Graphics.Color.YellowGreen, ChatOverlay.CurrentMessages.Single(m => m.Text == "alice: look").Colour),
             () => bob.Say("alice", "psst"),
             () => Assert.Contains(ChatOverlay.ChannelList.Single(c => c.afyd == "bob").messages, m => m.Text == "psst"),
