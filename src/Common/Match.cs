@@ -99,7 +99,6 @@ namespace osu_common.Bancho.Objects
     [Flags]
     public enum MultiSpecialModes
     {
-        None = 0,
         FreeMod = 1
     }
 }

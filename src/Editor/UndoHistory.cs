@@ -20,9 +20,6 @@ internal sealed class UndoHistory
         this.context = context;
     }
 
-    internal int UndoCount => undoSteps.Count;
-    internal int RedoCount => redoSteps.Count;
-
     /// <summary>Begins a change: closes the open step and, given a kind, opens a step of it. Every caller passes null as the last argument.</summary>
     internal void pwg(ads flags, bux? kind = null, bool? unused = null)
     {

@@ -224,6 +224,5 @@ internal enum bux
 [Flags]
 internal enum ads
 {
-    None = 0,
     AlwaysRepaint = 1
 }

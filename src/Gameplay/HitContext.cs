@@ -67,6 +67,5 @@ internal enum SampleVariant
     Normal = 1,
     Slider = 2,
     NewCombo = 4,
-    Spinner = 8,
-    Hold = 128
+    Spinner = 8
 }

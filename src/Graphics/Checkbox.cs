@@ -30,8 +30,6 @@ internal sealed partial class Checkbox
         SetChecked(isChecked);
     }
 
-    internal bool Checked => isChecked;
-
     internal void AddCheckedChanged(Action<object, bool> handler) => checkedChanged += handler;
 
     /// <summary>Checks or unchecks it without telling the handlers.</summary>

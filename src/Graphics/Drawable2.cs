@@ -53,7 +53,6 @@ internal abstract class Drawable2 : IDisposable
     }
 
     internal ref Vector2 isz => ref Position;
-    internal ref Vector2 isp => ref InitialPosition;
     internal ref Vector2 adxe => ref OriginPosition;
     internal float isx { get => Scale; set => Scale = value; }
     internal float isy { get => Alpha; set => Alpha = value; }

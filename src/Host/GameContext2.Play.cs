@@ -48,7 +48,6 @@ internal partial class GameContext2
 [Flags]
 internal enum ClientFlags
 {
-    None = 0,
     AssetModified = 1,
     ModsChanged = 2,
     HighFrameRate = 4,

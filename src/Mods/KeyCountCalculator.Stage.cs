@@ -19,7 +19,6 @@ internal partial class KeyCountCalculator : IEnumerable<KeyCountCalculator>
     internal readonly StageSkin Skin = new StageSkin();
     private readonly float left;
     private KeyCountCalculator next;
-    private bool paused;
     private float displayArea = 1;
 
     internal KeyCountCalculator(int keys, float left)
@@ -56,10 +55,9 @@ internal partial class KeyCountCalculator : IEnumerable<KeyCountCalculator>
     internal float GetHitY() => 400 * displayArea;
     internal KeyCountCalculator GetNextStage() => next;
     internal bool IsShifted() => false;
-    internal bool IsPaused() => paused;
     internal void UpdateBuffer() { }
-    internal void Pause() => paused = true;
-    internal void Resume() => paused = false;
+    internal void Pause() { }
+    internal void Resume() { }
     internal void SetDisplayArea(float percentage) => displayArea = percentage;
 
     public IEnumerator<KeyCountCalculator> GetEnumerator()

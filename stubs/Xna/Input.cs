@@ -39,7 +39,6 @@ namespace Microsoft.Xna.Framework.Input
         P = 80,
         R = 82,
         S = 83,
-        V = 86,
         W = 87,
         X = 88,
         Y = 89,

@@ -114,7 +114,8 @@ public class EditorTests : IDisposable
 
         Assert.True(editor.History.Redo());
         Assert.Equal(new[] { 0.5f, 0.2f }, new[] { fade.StartFloat, fade.EndFloat });
-        Assert.Equal(1, editor.History.RedoCount);
+        Assert.True(editor.History.Redo());
+        Assert.False(editor.History.Redo());
     }
 
     private static TextSprite Row(Editor editor, string text) =>
@@ -199,7 +200,9 @@ public class EditorTests : IDisposable
         Check(() => editor.ReverseSlider(slider()));
         Check(() => editor.FitRepeats(slider(), slider().EndTime + 1000));
         Check(() => editor.ApplyHitSound(slider(), HitSoundSet.Whistle, true));
-        Assert.Equal(6, editor.History.UndoCount);
+        for (int i = 0; i < 6; i++)
+            Assert.True(editor.History.Undo());
+        Assert.False(editor.History.Undo());
     }
 
     [Fact]
