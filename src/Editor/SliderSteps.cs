@@ -52,7 +52,6 @@ internal sealed class HitObjectStep : SelectableItemsBase
 {
     internal HitObjectStep(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
     {
-        adqd(bux.HitObjectChange);
     }
 }
 
@@ -68,7 +67,6 @@ internal sealed class ControlPointInsert : SelectableItemsBase
 
     internal ControlPointInsert(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
     {
-        adqd(bux.ControlPointAdd);
     }
 
     protected override void OnItemAdded(object item)

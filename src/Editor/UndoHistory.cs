@@ -122,9 +122,7 @@ internal sealed class UndoHistory
             case bux.HitObjectChange:
                 return new HitObjectStep(context, descriptor);
             case bux.HitSounds:
-                SampleSetSync step = new SampleSetSync(context, descriptor);
-                step.adqd(kind);
-                return step;
+                return new SampleSetSync(context, descriptor);
             default:
                 return null;
         }

@@ -11,8 +11,6 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 public abstract class ComponentBase
 {
     internal readonly ViewContext adpt;
-    internal readonly ContentDescriptor Descriptor;
-    internal bux Kind;
 
     /// <summary>How the editor is refreshed when the step is undone or redone.</summary>
     internal ads Flags;
@@ -28,10 +26,9 @@ public abstract class ComponentBase
     internal ComponentBase(ViewContext context, ContentDescriptor descriptor)
     {
         adpt = context;
-        Descriptor = descriptor;
     }
 
-    internal void adqd(bux kind) => Kind = kind;
+    internal void adqd(bux kind) { }
 
     /// <summary>Whether the step has a target to read.</summary>
     internal bool adqk() => adpx.Count > 0;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 internal abstract class Drawable
 {
     internal readonly SpriteContainer DrawQueue = new SpriteContainer(true);
-    protected readonly ItemSettings Settings;
     /// <summary>Shown until this audio time.</summary>
     internal int VisibleUntil;
 
@@ -17,7 +16,6 @@ internal abstract class Drawable
 
     protected Drawable(ScreenContext context, ItemSettings settings)
     {
-        Settings = settings;
         Build();
         CreateSprites();
     }

@@ -66,14 +66,9 @@ internal enum HudState
 /// </summary>
 internal class NumberSprite : TextSprite
 {
-    internal readonly string Font;
-    internal readonly int Overlap;
-
     internal NumberSprite(string text, string font, int overlap, Anchor field, Origins origin, Alignment alignment, Vector2 position, float depth, bool alwaysDraw, Color colour, bool shadow, TextureKind kind)
         : base(text, 12, position, depth, alwaysDraw, colour)
     {
-        Font = font;
-        Overlap = overlap;
         Field = field;
         Origin = origin;
     }

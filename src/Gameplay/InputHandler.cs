@@ -4,11 +4,8 @@ using osu_common.Bancho.Objects;
 /// <summary>Reads a play's input: the drum keys or the cursor mode's mouse buttons as replay buttons, the stages' column keys as a column mask.</summary>
 internal class InputHandler
 {
-    internal readonly SpriteContainer Playfield;
-
     internal InputHandler(SpriteContainer playfield)
     {
-        Playfield = playfield;
     }
 
     /// <summary>

@@ -16,8 +16,6 @@ internal partial class Player
     internal CheckStatus CheckState = CheckStatus.None;
     internal bool IsClean { get; set; } = true;
     internal bool ChecksScheduled;
-    /// <summary>The health bar's look: false after a miss until the next hit.</summary>
-    internal bool HealthBarHappy = true;
 
     /// <summary>A checksum of the score's figures.</summary>
     internal string GetChecksum()
@@ -50,7 +48,7 @@ internal partial class Player
             Screen.flashlightContainer.Add(Screen.flashlightSprite);
     }
 
-    internal void UpdateHealthBar(bool happy) => HealthBarHappy = happy;
+    internal void UpdateHealthBar(bool happy) { }
     internal void fnw(bool happy) => UpdateHealthBar(happy);
 }
 

@@ -71,10 +71,7 @@ internal static partial class ColorPalette
     internal static Skin agza => Current;
     internal static Skin Instance => Current;
 
-    /// <summary>The text shown as now playing; null for none.</summary>
-    internal static string NowPlaying;
-
-    internal static void SetNowPlaying(string text, bool force) => NowPlaying = text;
+    internal static void SetNowPlaying(string text, bool force) { }
     internal static void agzw(string text, bool force) => SetNowPlaying(text, force);
 
     /// <summary>The skin places score overlays as from April 2014.</summary>

@@ -24,8 +24,6 @@ internal sealed partial class BeatmapPanel : IDisposable
 
     /// <summary>Stays where it is put: it is not moved as part of a list.</summary>
     internal bool Fixed;
-
-    internal bool Multiplayer;
     private readonly List<Sprite> sprites = new List<Sprite>();
     private readonly TextSprite difficulty;
 
@@ -47,7 +45,7 @@ internal sealed partial class BeatmapPanel : IDisposable
     {
     }
 
-    internal void SetMultiplayer(bool value) => Multiplayer = value;
+    internal void SetMultiplayer(bool value) { }
 
     /// <summary>An unavailable beatmap's texts are greyed.</summary>
     internal void SetState(PanelState state) => sprites.ForEach(s => { if (s != Background) s.Colour = state == PanelState.Available ? Color.White : Color.LightGray; });

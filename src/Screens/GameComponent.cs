@@ -6,16 +6,12 @@ using System;
 /// </summary>
 internal class GameComponent : IDisposable
 {
-    /// <summary>What the component belongs to (the play, for a play's components).</summary>
-    internal readonly object Owner;
-
     internal GameComponent()
     {
     }
 
     internal GameComponent(object owner)
     {
-        Owner = owner;
     }
 
     public virtual void Load()

@@ -172,14 +172,13 @@ internal static class bar
     }
 }
 
-/// <summary>The renderer's state: whether sprites are batched, the viewport and the scissor box.</summary>
+/// <summary>The renderer's state: whether sprites are batched.</summary>
 internal static class bfz
 {
     internal static bool wxi = true;
-    internal static System.Drawing.Rectangle Viewport, Scissor;
 
-    internal static void wyb(System.Drawing.Rectangle area) => Viewport = area;
-    internal static void wyc(System.Drawing.Rectangle area) => Scissor = area;
+    internal static void wyb(System.Drawing.Rectangle area) { }
+    internal static void wyc(System.Drawing.Rectangle area) { }
 }
 
 /// <summary>A render target on a texture: while bound, drawing goes into the texture.</summary>

@@ -79,14 +79,9 @@ internal sealed class ayd : HitCircle
 /// <summary>The turning point at a span's end of a slider: a circle with the reverse arrow while spans follow.</summary>
 internal sealed class SliderRepeat : HitCircle
 {
-    private readonly Slider slider;
-    /// <summary>The slider is being followed: its repeats are shown as reached when passed.</summary>
-    internal bool Following;
-
     internal SliderRepeat(ItemSettings manager, Vector2 position, int time, int appearTime, bool first, bool notLast, float angle, Slider slider)
         : base(manager, position, time, false, slider.ackl, 0)
     {
-        this.slider = slider;
         if (pxu == null)
             return;
         foreach (Sprite sprite in Sprites)
@@ -100,13 +95,7 @@ internal sealed class SliderRepeat : HitCircle
             Sprites.ForEach(s => s.Alpha = 0);
     }
 
-    internal void __n107b6af02df5eb901f328c33(bool following) => Following = following;
-
-    internal override void Reset()
-    {
-        base.Reset();
-        Following = false;
-    }
+    internal void __n107b6af02df5eb901f328c33(bool following) { }
 }
 
 /// <summary>

@@ -64,28 +64,23 @@ internal static class ckp
 /// <summary>A child object of a slider at a place on its path; its scalar is its time.</summary>
 internal abstract class SliderChild : ScalarHolder
 {
-    internal Vector2 Position;
-    internal int SpanIndex;
-
     protected SliderChild(Slider slider) : base(slider)
     {
     }
 
-    internal void SetPosition(Vector2 position) => Position = position;
+    internal void SetPosition(Vector2 position) { }
     internal void __ndef854e9850ad4b3a5eb3efc(Vector2 position) => SetPosition(position);
 }
 
 /// <summary>A tick of a slider.</summary>
 internal sealed class cdq : SliderChild
 {
-    internal double SpanStartTime;
-
     internal cdq(Slider slider) : base(slider)
     {
     }
 
-    internal void aedc(int span) => SpanIndex = span;
-    internal void aede(double spanStartTime) => SpanStartTime = spanStartTime;
+    internal void aedc(int span) { }
+    internal void aede(double spanStartTime) { }
 }
 
 /// <summary>The head of a slider.</summary>
@@ -103,7 +98,7 @@ internal sealed class awo : SliderChild
     {
     }
 
-    internal void szy(int span) => SpanIndex = span;
+    internal void szy(int span) { }
 }
 
 /// <summary>A repeat (a span's end where the path turns back) of a slider.</summary>
@@ -113,5 +108,5 @@ internal sealed class aia : SliderChild
     {
     }
 
-    internal void ojn(int span) => SpanIndex = span;
+    internal void ojn(int span) { }
 }
