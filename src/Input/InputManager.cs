@@ -27,7 +27,7 @@ internal static partial class InputManager
     private static readonly List<Registration> handlers = new List<Registration>();
     private static List<SpriteContainer> drawn = new List<SpriteContainer>();
     private static List<SpriteContainer> drawnLastFrame = new List<SpriteContainer>();
-    private static readonly Queue<Keys> keys = new Queue<Keys>();
+    private static readonly Queue<KeyValuePair<Keys, bool>> keys = new Queue<KeyValuePair<Keys, bool>>();
     private static readonly Queue<char> typed = new Queue<char>();
     private static Form hooked;
     private static int wheel;
@@ -151,7 +151,8 @@ internal static partial class InputManager
         if (hooked != window)
         {
             hooked = window;
-            window.KeyDown += (sender, e) => keys.Enqueue((Keys)e.KeyCode);
+            // A key's first press is told apart from its repeats as it comes, before its release.
+            window.KeyDown += (sender, e) => keys.Enqueue(new KeyValuePair<Keys, bool>((Keys)e.KeyCode, held.Add((Keys)e.KeyCode)));
             window.KeyUp += (sender, e) => held.Remove((Keys)e.KeyCode);
             window.KeyPress += (sender, e) => typed.Enqueue(e.KeyChar);
             window.MouseWheel += (sender, e) => wheel += e.Delta / 120;
@@ -175,8 +176,8 @@ internal static partial class InputManager
             Type(typed.Dequeue());
         while (keys.Count > 0)
         {
-            Keys key = keys.Dequeue();
-            DisplayInfo.HandleKey(key, held.Add(key));
+            KeyValuePair<Keys, bool> key = keys.Dequeue();
+            DisplayInfo.HandleKey(key.Key, key.Value);
         }
     }
 }

@@ -151,6 +151,13 @@ public partial class ChatOverlayTests : IDisposable
         DisplayInfo.HandleKey(Keys.Enter);
     }
 
+    private static void F8(params string[] raises)
+    {
+        foreach (string raise in raises)
+            typeof(System.Windows.Forms.Control).GetMethod(raise, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(DisplayInfo.Window, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.F8) });
+    }
+
     private static string Command(int id, string argument = null) => "/" + StringTable.Get(id) + (argument == null ? string.Empty : " " + argument);
 
     private static bool Shows(string text) => ChatOverlay.CurrentMessages.Any(m => m.Text == text || m.Name == text);
@@ -161,11 +168,12 @@ public partial class ChatOverlayTests : IDisposable
         Peer bob = Join("bob", "#lobby");
         Run(new Action[]
         {
-            () => { ChatOverlay.SetDisplayMode(ckk.Hidden); DisplayInfo.HandleKey(Keys.F8); },
+            // As the window tells it: pressed and let go between two frames, then pressed across frames.
+            () => { ChatOverlay.SetDisplayMode(ckk.Hidden); F8("OnKeyDown", "OnKeyUp"); },
             () => Assert.True(ChatOverlay.IsChatVisible()),
-            () => DisplayInfo.HandleKey(Keys.F8),
+            () => F8("OnKeyDown"),
             () => Assert.False(ChatOverlay.IsChatVisible()),
-            () => DisplayInfo.HandleKey(Keys.F8),
+            () => { F8("OnKeyUp"); DisplayInfo.HandleKey(Keys.F8); },
             () => Assert.True(ChatOverlay.IsChatVisible())
         // The new-channel button opens the channel dialog, whose #lobby joins the channel and shows its tab.
         }.Concat(OpenLobby).Concat(new Action[]
