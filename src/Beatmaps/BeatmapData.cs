@@ -93,7 +93,7 @@ internal sealed partial class BeatmapData
         return data;
     }
 
-    /// <summary>A line with a value that is no number, or too few values, is passed over.</summary>
+    /// <summary>A line with a value that is no number, or too few values, or a slider with no beat length in force, is passed over.</summary>
     private static bool Unreadable(Exception e) => e is FormatException || e is OverflowException || e is IndexOutOfRangeException;
 
     private HitObject ParseHitObject(string[] p)
@@ -110,7 +110,7 @@ internal sealed partial class BeatmapData
     /// <summary>The slider velocity and beat length in force at <paramref name="time"/>.</summary>
     private double VelocityAt(double time, out double beatLength)
     {
-        beatLength = timingPoints.Find(t => t.BeatLength > 0).BeatLength;
+        beatLength = (timingPoints.Find(t => t.BeatLength > 0) ?? throw new FormatException()).BeatLength;
         double velocity = 1;
         foreach (TimingPoint t in timingPoints)
         {

@@ -30,14 +30,18 @@ public class LibraryTests
         string good = BeatmapFiles.Write(Path.Combine(folder, "a", "good.txt"), 0, 1, 4, new[] { "64,192,0,1,0,0:0:0:0:" });
         string bad = BeatmapFiles.Write(Path.Combine(folder, "b", "bad.txt"), 0, 2, 4, new[] { "64,192,0,1,0,0:0:0:0:", "256,192,oops,1,0", "0,0,500,2,0,B|100:0,1,140" });
         File.WriteAllText(bad, File.ReadAllText(bad).Replace("[TimingPoints]\n", "[TimingPoints]\n0,oops\n"));
+        // With its one timing line unreadable, a slider has no beat length: the slider is passed over.
+        string timeless = BeatmapFiles.Write(Path.Combine(folder, "c", "c.txt"), 0, 3, 4, new[] { "0,0,500,2,0,B|100:0,1,140", "64,192,0,1,0,0:0:0:0:" });
+        File.WriteAllText(timeless, File.ReadAllText(timeless).Replace("\n0,500,", "\n0,oops,"));
         // A set's package file: the archive, then the beatmap files.
         File.WriteAllText(good + ".pkg", "\a\a\a" + File.ReadAllText(good) + "ID3\n");
         AppState.LibraryFolder = folder;
 
         AppState.LoadBeatmaps();
 
-        Assert.Equal(new[] { good, bad }, AppState.Beatmaps.ConvertAll(b => b.Filename).OrderBy(f => f));
+        Assert.Equal(new[] { good, bad, timeless }, AppState.Beatmaps.ConvertAll(b => b.Filename).OrderBy(f => f));
         Assert.Equal(new[] { 0, 1000 }, AppState.Beatmaps.Find(b => b.Filename == bad).GetData().GetHitObjects().ConvertAll(h => h.EndTime));
+        Assert.Equal(new[] { 0 }, AppState.Beatmaps.Find(b => b.Filename == timeless).GetData().GetHitObjects().ConvertAll(h => h.EndTime));
     }
 
     [Fact]
