@@ -69,4 +69,7 @@ internal static partial class KeyboardHandler
     }
 
     internal static void Release(Keys key) => held.Remove(key);
+
+    /// <summary>A key another part took (the chat) is not seen as pressed by the play.</summary>
+    internal static void Take(Keys key) => pressed.Remove(key);
 }

@@ -73,7 +73,9 @@ internal static partial class DisplayInfo
     {
         if (Dialogs.Count > 0)
             Dialogs[Dialogs.Count - 1].OnKeyDown(key);
-        else if ((Chat == null || !ChatOverlay.HandleKey(null, key, firstPress)) && !(Screen is Editor editor && editor.HandleKey(key)) && !KeyboardHandler.Handle(key))
+        else if (Chat != null && ChatOverlay.HandleKey(null, key, firstPress))
+            KeyboardHandler.Take(key);
+        else if (!(Screen is Editor editor && editor.HandleKey(key)) && !KeyboardHandler.Handle(key))
             Input.HandleGlobalKey(null, key);
     }
 

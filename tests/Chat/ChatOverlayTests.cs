@@ -211,6 +211,29 @@ public partial class ChatOverlayTests : IDisposable
         }
     }
 
+    [Fact]
+    public void EscapeThatClosesTheChatOverAPlayDoesNotPauseIt()
+    {
+        using (PlayTests maps = new PlayTests())
+        {
+            string map = (string)typeof(PlayTests).GetMethod("Beatmap", Private).Invoke(maps, new object[] { 1, 5.0, new[] { "256,192,1000,1,0" } });
+            bool closed = false;
+            GameplayScreenBase play = PlayTests.Play(() =>
+            {
+                if (closed)
+                    return;
+                ChatOverlay.SetDisplayMode(ckk.Visible);
+                if (!ChatOverlay.IsChatVisible())
+                    return;
+                KeyboardHandler.Press(Keys.Escape);
+                DisplayInfo.HandleKey(Keys.Escape);
+                KeyboardHandler.Release(Keys.Escape);
+                closed = !ChatOverlay.IsChatVisible();
+            }, "Play", map, "Autoplay");
+            Assert.True(closed && play.HasPassed);
+        }
+    }
+
     private const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 
     private static Sprite DialogButton(string text)
