@@ -37,11 +37,11 @@ internal enum DownloadKind
 /// <summary>Downloads beatmaps from the web server into the library folder.</summary>
 internal static class BeatmapDownloader
 {
-    /// <summary>Fetches <c>&lt;ServerUrl&gt;/d/&lt;id&gt;</c> into the library as &lt;id&gt;.osu; <paramref name="done"/> runs on the main thread after.</summary>
+    /// <summary>Fetches <c>&lt;ServerUrl&gt;/d/&lt;id&gt;</c> into the library as &lt;id&gt;.txt; <paramref name="done"/> runs on the main thread after.</summary>
     internal static void Download(DownloadKind kind, int id, EventHandler done, object owner, bool silent)
     {
         Directory.CreateDirectory(AppState.LibraryFolder);
-        FileDownload download = new FileDownload(Path.Combine(AppState.LibraryFolder, id + ".osu"), ApiConstants.ServerUrl.Value + "/d/" + id);
+        FileDownload download = new FileDownload(Path.Combine(AppState.LibraryFolder, id + ".txt"), ApiConstants.ServerUrl.Value + "/d/" + id);
         download.AddFinishedHandler((request, error) => DisplayInfo.Scheduler.Add(() => done?.Invoke(request, EventArgs.Empty), true));
         download.Start();
     }

@@ -15,7 +15,7 @@ public class EditorTests : IDisposable
     /// kind) and, in the foreground, one that turns blue and that a whistle fades.</summary>
     internal static string Map()
     {
-        string path = BeatmapFiles.Write(Path.Combine(BeatmapFiles.NewFolder(), "map.osu"), 0, 1, 4, new[] { "256,192,500,1,2", "100,100,1000,2,0,L|300:100,1,200" });
+        string path = BeatmapFiles.Write(Path.Combine(BeatmapFiles.NewFolder(), "map.txt"), 0, 1, 4, new[] { "256,192,500,1,2", "100,100,1000,2,0,L|300:100,1,200" });
         File.WriteAllText(path, File.ReadAllText(path).Replace("[TimingPoints]", "[Events]\nSprite,Background,Centre,\"bg.png\",320,240\n F,0,0,1000,0,1\n T,Passing\n  F,0,0,200,1,0\n"
             + "Sprite,Foreground,Centre,\"star.png\",320,240\n C,0,0,1000,255,0,0,0,0,255\n T,HitSoundWhistle\n  F,0,0,200,1,0\n\n[TimingPoints]"));
         return path;
