@@ -8,11 +8,14 @@ internal static partial class ModUtils
 {
     internal static Mods ModStatus { get => ActiveMods; set => ActiveMods = value; }
 
+    /// <summary>The mods the match room offers and shows, in their order.</summary>
+    internal static readonly Mods[] MatchMods = { Mods.Easy, Mods.NoFail, Mods.HalfTime, Mods.HardRock, Mods.SuddenDeath, Mods.DoubleTime, Mods.Hidden, Mods.Flashlight };
+
     /// <summary>One icon a mod of <paramref name="mods"/>, left to right from <paramref name="position"/>, each tagged <paramref name="tag"/>.</summary>
     internal static List<Sprite> CreateModSprites(Mods mods, Vector2 position, float scale, string tag)
     {
         List<Sprite> sprites = new List<Sprite>();
-        foreach (Mods mod in new[] { Mods.Easy, Mods.NoFail, Mods.HalfTime, Mods.HardRock, Mods.SuddenDeath, Mods.DoubleTime, Mods.Hidden, Mods.Flashlight })
+        foreach (Mods mod in MatchMods)
         {
             if ((mods & mod) == 0)
                 continue;

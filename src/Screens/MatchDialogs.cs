@@ -51,13 +51,11 @@ internal enum ModSelectMode
 /// </summary>
 internal sealed class ModSelectDialog : GameScreen
 {
-    private static readonly Mods[] choices = { Mods.Easy, Mods.NoFail, Mods.HalfTime, Mods.HardRock, Mods.SuddenDeath, Mods.DoubleTime, Mods.Hidden, Mods.Flashlight };
-
     internal ModSelectDialog(ModSelectMode mode)
         : base(Localization.GetString(OsuString.MatchSetup_Mods), true)
     {
         bool own = (mode & ModSelectMode.FreeMod) > 0 && (mode & ModSelectMode.Host) == 0;
-        foreach (Mods mod in choices)
+        foreach (Mods mod in ModUtils.MatchMods)
         {
             if (own && (mod & Mods.FreeModAllowed) == 0)
                 continue;
