@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 
 internal enum EventKind
 {
@@ -43,7 +44,10 @@ internal static partial class EventBus
     internal static void Send(EventKind kind, object payload)
     {
         lock (Outgoing)
+        {
             Outgoing.Enqueue(new KeyValuePair<EventKind, object>(kind, payload));
+            Monitor.PulseAll(Outgoing);
+        }
     }
 
     internal static void wtp(EventKind kind, object payload) => Send(kind, payload);

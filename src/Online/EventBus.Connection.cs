@@ -49,26 +49,29 @@ internal static partial class EventBus
         writer.WriteLine(line.ToString(Formatting.None));
     }
 
-    /// <summary>Sends the queued requests while <paramref name="connection"/> is the open one.</summary>
+    /// <summary>Sends the queued requests while <paramref name="connection"/> is the open one; waits for <see cref="Send"/> meanwhile.</summary>
     private static void SendQueued(TcpClient connection, StreamWriter writer)
     {
         while (IsConnected && client == connection)
         {
-            KeyValuePair<EventKind, object>? next = null;
+            KeyValuePair<EventKind, object> next;
             lock (Outgoing)
-                if (Outgoing.Count > 0)
-                    next = Outgoing.Dequeue();
-            if (next == null)
-                Thread.Sleep(5);
-            else
-                try
+            {
+                if (Outgoing.Count == 0)
                 {
-                    Write(writer, next.Value.Key.ToString(), next.Value.Value);
+                    Monitor.Wait(Outgoing, 100);
+                    continue;
                 }
-                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
-                {
-                    return;
-                }
+                next = Outgoing.Dequeue();
+            }
+            try
+            {
+                Write(writer, next.Key.ToString(), next.Value);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                return;
+            }
         }
     }
 
