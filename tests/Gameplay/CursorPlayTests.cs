@@ -12,18 +12,7 @@ public class CursorPlayTests : IDisposable
     /// <summary>A cursor-mode beatmap with a break and the objects given, beside 7 s of silence as its audio.</summary>
     private string Beatmap(params string[] objects)
     {
-        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "audio.wav"))))
-        {
-            int bytes = 8000 * 2 * 7;
-            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + bytes);
-            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-            foreach (int v in new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 })
-                w.Write(v);
-            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-            w.Write(bytes);
-            w.Write(new byte[bytes]);
-        }
+        PlayTests.Silence(folder, 7);
         string path = Path.Combine(folder, "map.txt");
         File.WriteAllText(path, "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Difficulty]\nHPDrainRate:5\nCircleSize:4\nOverallDifficulty:5\n"
             + "ApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[Events]\n2,3000,4400\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n" + string.Join("\n", objects) + "\n");

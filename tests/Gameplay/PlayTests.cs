@@ -17,9 +17,16 @@ public class PlayTests : IDisposable
     {
         string path = BeatmapFiles.Write(Path.Combine(folder, "map.txt"), mode, 1, keys, objects);
         File.WriteAllText(path, File.ReadAllText(path).Replace("[General]\n", "[General]\nAudioFilename: audio.wav\n"));
+        Silence(folder, 4);
+        return path;
+    }
+
+    /// <summary>Writes <paramref name="seconds"/> of 16-bit mono silence at 8 kHz as audio.wav in <paramref name="folder"/>.</summary>
+    internal static void Silence(string folder, int seconds)
+    {
         using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "audio.wav"))))
         {
-            int bytes = 8000 * 2 * 4;
+            int bytes = 8000 * 2 * seconds;
             w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
             w.Write(36 + bytes);
             w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
@@ -34,7 +41,6 @@ public class PlayTests : IDisposable
             w.Write(bytes);
             w.Write(new byte[bytes]);
         }
-        return path;
     }
 
     /// <summary>Starts the program on a play of the file; gives the play screen once the play passed (ranking opened) or failed.</summary>
