@@ -26,11 +26,10 @@ internal partial class GameContext2
     internal static PlayModes GetMode() => GetPlayMode();
 
     /// <summary>How fast the play runs for the current mods.</summary>
-    internal static double GetClockRate()
-    {
-        Mods mods = CurrentScore == null ? ModUtils.ActiveMods : CurrentScore.enabledMods;
-        return (mods & (Mods.DoubleTime | Mods.Nightcore)) > 0 ? 1.5 : (mods & Mods.HalfTime) > 0 ? 0.75 : 1;
-    }
+    internal static double GetClockRate() => GetClockRate(CurrentScore == null ? ModUtils.ActiveMods : CurrentScore.enabledMods);
+
+    /// <summary>How fast a play with <paramref name="mods"/> runs.</summary>
+    internal static double GetClockRate(Mods mods) => (mods & (Mods.DoubleTime | Mods.Nightcore)) > 0 ? 1.5 : (mods & Mods.HalfTime) > 0 ? 0.75 : 1;
 
     /// <summary>The checks run after a mismatch of the play's score.</summary>
     internal sealed class Callbacks

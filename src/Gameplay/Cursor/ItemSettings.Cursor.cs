@@ -53,15 +53,12 @@ internal partial class ItemSettings
 
     internal static void nab(SampleInfo sample) => SamplePlayed?.Invoke(sample);
 
-    /// <summary>The clock rate of the speed mods of the play.</summary>
-    private static double Rate(Mods mods) => (mods & (Mods.DoubleTime | Mods.Nightcore)) > 0 ? 1.5 : (mods & Mods.HalfTime) > 0 ? 0.75 : 1;
-
     /// <summary>A span of real time as clock time under the play's speed mods.</summary>
-    internal static double ScaleDuration(double duration) => duration * Rate(ModUtils.ActiveMods);
+    internal static double ScaleDuration(double duration) => duration * GameContext2.GetClockRate(ModUtils.ActiveMods);
 
     internal static double UnscaleDuration(double duration) => UnscaleDuration(duration, ModUtils.ActiveMods);
 
-    internal static double UnscaleDuration(double duration, Mods mods) => duration / Rate(mods);
+    internal static double UnscaleDuration(double duration, Mods mods) => duration / GameContext2.GetClockRate(mods);
 
     /// <summary>The playfield was laid out anew: slider bodies, drawn at the old scale, are drawn again.</summary>
     internal static void Refresh(bool force)
