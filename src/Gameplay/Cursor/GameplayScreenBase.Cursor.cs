@@ -75,7 +75,7 @@ internal partial class Player
     internal SpriteContainer SpriteManager => BurstLayer;
 
     /// <summary>The end of the play's last object.</summary>
-    internal int fie => Screen.hitObjectManager.HitObjects.Count == 0 ? 0 : Screen.hitObjectManager.HitObjects.FindLast(h => true).EndTime;
+    internal int fie => Screen.hitObjectManager.HitObjects.Count == 0 ? 0 : Screen.hitObjectManager.LastObject().EndTime;
 
     /// <summary>The health bar shows a hit as good and a miss as bad.</summary>
     internal void HandleHitResult(HitResult result) => UpdateHealthBar(result > 0);
