@@ -97,7 +97,6 @@ internal class DefaultItemSettings : ItemSettings
             // Every frame up to now counts: a tap pressed and released between two updates is still a press, where it was made.
             down = 0;
             buttons = lastButtons;
-            pressTime = null;
             for (; nextFrame < frames.Count && frames[nextFrame].Time <= time; nextFrame++)
             {
                 ReplayFrame f = frames[nextFrame];
