@@ -17,7 +17,7 @@ internal static class aho
 {
     internal static bool oez => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Alt) != 0;
     internal static bool ofa => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift) != 0;
-    internal static bool oey => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) != 0;
+    internal static bool oey => InputState.ControlPressed;
 }
 
 /// <summary>The program's start: when it began taking links, and whether the menu was passed.</summary>
