@@ -160,9 +160,11 @@ internal partial class SpriteContainer : IDisposable
     {
         if (IsDisposed)
             return;
-        Update();
         // Clicks go to the hover of the content as drawn, also where it was emptied and filled again since the update.
-        UpdateHover();
+        if (updatedFrame == DisplayInfo.FrameCount)
+            UpdateHover();
+        else
+            Update();
         if (Alpha <= 0)
             return;
 
