@@ -25,7 +25,7 @@ internal static partial class AppState
 {
     internal static BeatmapSet kyc(int setId) => Beatmaps.Find(b => b.BeatmapSetId == setId);
 
-    internal static BeatmapSet kyb(int beatmapId) => Beatmaps.Find(b => b.nhp == beatmapId);
+    internal static BeatmapSet kyb(int beatmapId) => GetBeatmapById(beatmapId);
 }
 
 /// <summary>A beatmap's title, version and ids.</summary>
