@@ -39,7 +39,6 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
         CircleSize = data.GetNumber("CircleSize", 5);
         OverallDifficulty = data.GetNumber("OverallDifficulty", 5);
         HpDrainRate = data.GetNumber("HPDrainRate", 5);
-        Title = data.GetField("Title", string.Empty);
         Breaks = data.GetBreaks();
         SearchableText = string.Join(" ", data.GetField("Artist", ""), data.GetField("Title", ""), data.GetField("Creator", ""), data.GetField("Version", ""), data.GetField("Tags", ""));
         ReadHeaders(data);
