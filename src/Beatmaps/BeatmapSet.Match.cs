@@ -85,8 +85,7 @@ internal partial class BeatmapSet
     /// <summary>Reads the file again: its checksum and header values.</summary>
     internal void Reload()
     {
-        using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
-            BeatmapChecksum = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(Filename))).Replace("-", string.Empty).ToLowerInvariant();
+        ReadChecksum();
         difficulty = null;
         ProcessHeaders();
     }

@@ -30,8 +30,7 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
     {
         Filename = path;
         DateModified = File.GetLastWriteTime(path);
-        using (MD5 md5 = MD5.Create())
-            BeatmapChecksum = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(path))).Replace("-", string.Empty).ToLowerInvariant();
+        ReadChecksum();
 
         BeatmapData data = GetData();
         BeatmapSetId = (int)data.GetNumber("BeatmapSetID", -1);
@@ -42,6 +41,13 @@ internal partial class BeatmapSet : IComparable<BeatmapSet>
         Breaks = data.GetBreaks();
         SearchableText = string.Join(" ", data.GetField("Artist", ""), data.GetField("Title", ""), data.GetField("Creator", ""), data.GetField("Version", ""), data.GetField("Tags", ""));
         ReadHeaders(data);
+    }
+
+    /// <summary>The file's MD5, in lower-case hex.</summary>
+    private void ReadChecksum()
+    {
+        using (MD5 md5 = MD5.Create())
+            BeatmapChecksum = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(Filename))).Replace("-", string.Empty).ToLowerInvariant();
     }
 
     internal string ContainingFolder => Path.GetDirectoryName(Filename);
