@@ -11,14 +11,10 @@ public class GameClockTests
     {
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
         int samples = (int)(8000 * seconds);
-        using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-        {
-            w.Write("RIFF".ToCharArray()); w.Write(36 + samples * 2); w.Write("WAVEfmt ".ToCharArray());
-            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-            w.Write("data".ToCharArray()); w.Write(samples * 2);
-            for (int i = 0; i < samples; i++)
-                w.Write((short)(Math.Sin(i * 0.1) * 10000));
-        }
+        byte[] data = new byte[samples * 2];
+        for (int i = 0; i < samples; i++)
+            BitConverter.GetBytes((short)(Math.Sin(i * 0.1) * 10000)).CopyTo(data, i * 2);
+        BeatmapFiles.Wave(path, 16, data);
         return path;
     }
 

@@ -21,4 +21,25 @@ internal static class BeatmapFiles
             + string.Join("\n", objects) + "\n");
         return path;
     }
+
+    /// <summary>Writes <paramref name="data"/> as a mono WAVE file of 8 kHz and <paramref name="bits"/> bits a sample.</summary>
+    internal static void Wave(string path, short bits, byte[] data)
+    {
+        using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+        {
+            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + data.Length);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(16);
+            w.Write((short)1);
+            w.Write((short)1);
+            w.Write(8000);
+            w.Write(8000 * bits / 8);
+            w.Write((short)(bits / 8));
+            w.Write(bits);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            w.Write(data.Length);
+            w.Write(data);
+        }
+    }
 }

@@ -22,26 +22,7 @@ public class PlayTests : IDisposable
     }
 
     /// <summary>Writes <paramref name="seconds"/> of 16-bit mono silence at 8 kHz as audio.wav in <paramref name="folder"/>.</summary>
-    internal static void Silence(string folder, int seconds)
-    {
-        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "audio.wav"))))
-        {
-            int bytes = 8000 * 2 * seconds;
-            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + bytes);
-            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-            w.Write(16);
-            w.Write((short)1);
-            w.Write((short)1);
-            w.Write(8000);
-            w.Write(16000);
-            w.Write((short)2);
-            w.Write((short)16);
-            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-            w.Write(bytes);
-            w.Write(new byte[bytes]);
-        }
-    }
+    internal static void Silence(string folder, int seconds) => BeatmapFiles.Wave(Path.Combine(folder, "audio.wav"), 16, new byte[8000 * 2 * seconds]);
 
     /// <summary>Starts the program on a play of the file; gives the play screen once the play passed (ranking opened) or failed.</summary>
     internal static GameplayScreenBase Play(params string[] args) => Play(null, args);

@@ -39,22 +39,7 @@ public class CollectionScreenTests : IDisposable
         byte[] tone = new byte[2400];
         for (int i = 0; i < tone.Length; i++)
             tone[i] = (byte)(i % 20 < 10 ? 200 : 56);
-        using (BinaryWriter wave = new BinaryWriter(File.Create(Path.Combine(folder, title, "tone.wav"))))
-        {
-            wave.Write(Encoding.ASCII.GetBytes("RIFF"));
-            wave.Write(36 + tone.Length);
-            wave.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            wave.Write(16);
-            wave.Write((short)1);
-            wave.Write((short)1);
-            wave.Write(8000);
-            wave.Write(8000);
-            wave.Write((short)1);
-            wave.Write((short)8);
-            wave.Write(Encoding.ASCII.GetBytes("data"));
-            wave.Write(tone.Length);
-            wave.Write(tone);
-        }
+        BeatmapFiles.Wave(Path.Combine(folder, title, "tone.wav"), 8, tone);
         return path;
     }
 
