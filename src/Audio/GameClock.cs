@@ -60,6 +60,17 @@ internal static partial class GameClock
 
     internal static double GetBeatLength() => BeatLength;
 
+    /// <summary>Takes the beat from the first timing point of <paramref name="data"/> that sets a tempo, if any.</summary>
+    internal static void SetTempo(BeatmapData data)
+    {
+        TimingPoint tempo = data.GetTimingPoints().Find(t => t.BeatLength > 0);
+        if (tempo != null)
+        {
+            BeatLength = tempo.BeatLength;
+            BeatOffset = tempo.Time;
+        }
+    }
+
     internal static bool rol() => Kiai;
 
     /// <summary>

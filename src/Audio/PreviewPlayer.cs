@@ -57,12 +57,7 @@ internal static class PreviewPlayer
 
         GameClock.rkr = track;
         Playing = beatmap;
-        TimingPoint tempo = data.GetTimingPoints().Find(t => t.BeatLength > 0);
-        if (tempo != null)
-        {
-            GameClock.BeatLength = tempo.BeatLength;
-            GameClock.BeatOffset = tempo.Time;
-        }
+        GameClock.SetTempo(data);
         double preview = data.GetNumber("PreviewTime", -1);
         if (preview > 0)
             Bass.BASS_ChannelSetPosition(track.zee(), Bass.BASS_ChannelSeconds2Bytes(track.zee(), preview / 1000));

@@ -100,12 +100,7 @@ internal abstract partial class GameplayScreenBase
         BeatmapData data = hitObjectManager.Data;
         track = new AudioTrack(Path.Combine(beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty)));
         GameClock.rkr = track;
-        TimingPoint tempo = data.GetTimingPoints().Find(t => t.BeatLength > 0);
-        if (tempo != null)
-        {
-            GameClock.BeatLength = tempo.BeatLength;
-            GameClock.BeatOffset = tempo.Time;
-        }
+        GameClock.SetTempo(data);
         Bass.BASS_ChannelPlay(track.zee(), false);
         hudReady = true;
     }
