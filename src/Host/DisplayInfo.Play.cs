@@ -79,7 +79,7 @@ internal sealed class WindowSize
 
 internal static partial class DisplayInfo
 {
-    /// <summary>Makes the beatmap file current, its mode the one played and the named mods the active ones.</summary>
+    /// <summary>Makes the beatmap file current, its mode the one played and the named mods the active ones; a name that is no mod is passed over.</summary>
     internal static void SetUpPlay(string path, System.Collections.Generic.IEnumerable<string> mods)
     {
         BeatmapSet beatmap = new BeatmapSet(path);
@@ -87,7 +87,8 @@ internal static partial class DisplayInfo
         GameContext2.PlayMode = beatmap.GetPlayMode();
         ModUtils.ActiveMods = osu_common.Mods.None;
         foreach (string name in mods)
-            ModUtils.ActiveMods |= (osu_common.Mods)System.Enum.Parse(typeof(osu_common.Mods), name, true);
+            if (System.Enum.TryParse(name, true, out osu_common.Mods mod))
+                ModUtils.ActiveMods |= mod;
     }
 
     /// <summary>The play screen of the mode played; a mode whose screen is not part of this code gets the empty screen.</summary>
