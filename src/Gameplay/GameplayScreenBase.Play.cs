@@ -98,7 +98,18 @@ internal abstract partial class GameplayScreenBase
 
         PreviewPlayer.Stop(true, true);
         BeatmapData data = hitObjectManager.Data;
-        track = new AudioTrack(Path.Combine(beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty)));
+        try
+        {
+            track = new AudioTrack(Path.Combine(beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty)));
+        }
+        catch (IOException e)
+        {
+            // With no track the play does not start: the program goes back to the menu.
+            Logger.Log(e.Message, LogTarget.Runtime, LogLevel.Important);
+            ended = true;
+            DisplayInfo.Scheduler.Add(() => DisplayInfo.ChangeMode(OsuModes.Menu, false), true);
+            return;
+        }
         GameClock.rkr = track;
         GameClock.SetTempo(data);
         Bass.BASS_ChannelPlay(track.zee(), false);
