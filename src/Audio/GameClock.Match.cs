@@ -19,6 +19,9 @@ internal static partial class GameClock
 
     internal static bool IsPaused() => State == PlaybackState.Paused;
 
+    /// <summary>The track has played to its end: it stands there, neither playing nor paused.</summary>
+    internal static bool HasEnded => State == PlaybackState.Stopped && rkr != null && Bass.BASS_ChannelGetPosition(rkr.zee()) >= Bass.BASS_ChannelGetLength(rkr.zee());
+
     /// <summary>Stops the current track where it is, or plays it on from there.</summary>
     internal static void TogglePause()
     {

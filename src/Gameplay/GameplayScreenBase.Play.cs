@@ -375,9 +375,12 @@ internal abstract partial class GameplayScreenBase
     /// <summary>A judgement of <paramref name="h"/>: scored through the screen's hooks, then shown on the HUD.</summary>
     private void RecordResult(HitResult result, double offset, bool timed, HitContext h)
     {
+        // Only a whole object's judgement is its result: a slider's parts, judged on its head, leave the head's own.
         if (Counts(result))
+        {
             h.IsHit = true;
-        h.Result = result;
+            h.Result = result;
+        }
         OnFlagsApplied(result, h);
         // The play's own change of the score is what the next frame's check expects.
         context.EndUpdate();

@@ -169,6 +169,13 @@ namespace Un4seen.Bass
             return channel == null ? -1 : Ok(channel.Position);
         }
 
+        /// <summary>The bytes of a file or sample channel's data; -1 over a read callback.</summary>
+        public static long BASS_ChannelGetLength(int handle)
+        {
+            Channel channel = Find(handle);
+            return channel == null ? -1 : Ok(channel.Length);
+        }
+
         /// <summary>Goes on from byte <paramref name="pos"/> of a file or sample channel.</summary>
         public static bool BASS_ChannelSetPosition(int handle, long pos)
         {

@@ -67,6 +67,8 @@ namespace Un4seen.Bass
 
         internal int Queued => queued;
 
+        internal long Length => data?.Length ?? -1;
+
         /// <summary>Takes out what has played since the last call; the channel stops when its source is used up.</summary>
         internal void Advance(int bufferBytes)
         {

@@ -86,9 +86,8 @@ internal static partial class GameClock
     private static int lastReadTime;
     private static string slideSound;
 
-    internal static aqt rks => rkr == null ? aqt.Stopped : Un4seen.Bass.Bass.BASS_ChannelIsActive(rkr.zee()) == Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING ? aqt.Playing : aqt.Paused;
-    /// <summary>The track has played to its end.</summary>
-    internal static bool rmd => rkr != null && rks == aqt.Stopped;
+    internal static aqt rks => (aqt)State;
+    internal static bool rmd => HasEnded;
     /// <summary>The clock went back since the last time this was asked (a seek).</summary>
     internal static bool rob()
     {
