@@ -194,16 +194,11 @@ internal abstract partial class GameplayScreenBase
     internal void SetPaused(bool paused)
     {
         IsPaused = paused;
+        GameClock.TogglePause();
         if (paused)
-        {
-            Bass.BASS_ChannelStop(track.zee());
             OnPause();
-        }
         else
-        {
-            Bass.BASS_ChannelPlay(track.zee(), false);
             OnResume();
-        }
     }
 
     /// <summary>The play fails: the music stops and the score, not passed, stays the current one.</summary>
@@ -403,7 +398,7 @@ internal abstract partial class GameplayScreenBase
     }
 
     /// <summary>A judgement of a whole object (not of a tick, roll hit or swell hit).</summary>
-    private static bool Counts(HitResult result) => result < 0 || (result & (HitResult.Hit50 | HitResult.Hit100 | HitResult.Hit300 | HitResult.Simulated
+    private static bool Counts(HitResult result) => result == HitResult.Miss || result > 0 && (result & (HitResult.Hit50 | HitResult.Hit100 | HitResult.Hit300 | HitResult.Simulated
         | HitResult.ManiaPerfect | HitResult.ManiaGreat | HitResult.ManiaGood | HitResult.ManiaOk | HitResult.ManiaBad)) != 0;
 
     private string PopupName(HitResult result)
