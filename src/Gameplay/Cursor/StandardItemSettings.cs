@@ -16,6 +16,7 @@ internal class DefaultItemSettings : ItemSettings
     private double turnsPerSecond;
     private ButtonSet lastButtons;
     private int nextFrame;
+    private int judgedTime;
 
     [Flags]
     private enum ButtonSet
@@ -82,10 +83,29 @@ internal class DefaultItemSettings : ItemSettings
 
     /// <summary>
     /// Judges what the frame at <paramref name="time"/> brings: a press on the first open circle or slider head in its
-    /// windows, slider ticks and ends, spinner turns, and misses of what has passed.
+    /// windows, slider ticks and ends, spinner turns, and misses of what has passed. A slider part that came since the
+    /// last frame is judged first, at its own time, with the input up to it.
     /// </summary>
     internal override void UpdateObjects(int time)
     {
+        for (int part; (part = NextPart()) < time; GameClock.CurrentTime = time)
+            JudgeAt(GameClock.CurrentTime = part);
+        JudgeAt(time);
+    }
+
+    /// <summary>The time of the first slider part after the last judged time that still waits to be judged.</summary>
+    private int NextPart()
+    {
+        int next = int.MaxValue;
+        foreach (HitObject h in HitObjects)
+            if (h is Slider s && !s.IsHit && s.HitTicks + s.missedTicks < s.TickTimes.Count && s.TickTimes[s.HitTicks + s.missedTicks] > judgedTime)
+                next = Math.Min(next, s.TickTimes[s.HitTicks + s.missedTicks]);
+        return next;
+    }
+
+    private void JudgeAt(int time)
+    {
+        judgedTime = time;
         GameplayScreenBase screen = DisplayInfo.Screen as GameplayScreenBase;
         List<ReplayFrame> frames = InputManager.CurrentScore?.ReplayFrames;
         int? pressTime = null;
