@@ -101,30 +101,10 @@ internal sealed partial class BeatmapData
         HitObject h = new HitObject { X = (float)Number(p[0]), StartTime = (int)Number(p[2]), Type = int.Parse(p[3]), HitSound = int.Parse(p[4]), Fields = p };
         h.EndTime = h.StartTime;
         if (h.IsType(HitObject.Slider))
-            h.EndTime += (int)(Number(p[7]) * int.Parse(p[6]) / (GetNumber("SliderMultiplier", 1.4) * 100 * VelocityAt(h.StartTime, out double beatLength)) * beatLength);
+            h.EndTime += (int)(Number(p[7]) * int.Parse(p[6]) / (GetNumber("SliderMultiplier", 1.4) * 100) * (timingPoints.Exists(t => t.BeatLength > 0) ? GetBeatLength(h.StartTime, true) : throw new FormatException()));
         else if (h.IsType(HitObject.Spinner) || h.IsType(HitObject.Hold))
             h.EndTime = (int)Number(p[5].Split(':')[0]);
         return h;
-    }
-
-    /// <summary>The slider velocity and beat length in force at <paramref name="time"/>.</summary>
-    private double VelocityAt(double time, out double beatLength)
-    {
-        beatLength = (timingPoints.Find(t => t.BeatLength > 0) ?? throw new FormatException()).BeatLength;
-        double velocity = 1;
-        foreach (TimingPoint t in timingPoints)
-        {
-            if (t.Time > time)
-                break;
-            if (t.BeatLength > 0)
-            {
-                beatLength = t.BeatLength;
-                velocity = 1;
-            }
-            else
-                velocity = -100 / t.BeatLength;
-        }
-        return velocity;
     }
 
     private static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);

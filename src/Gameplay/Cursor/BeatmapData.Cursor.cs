@@ -17,13 +17,15 @@ internal sealed partial class BeatmapData
     {
         double beatLength = 1000;
         double multiplier = 1;
+        bool found = false;
         foreach (TimingPoint t in timingPoints)
         {
-            if (t.Time > time && beatLength != 1000)
+            if (t.Time > time && found)
                 break;
             if (t.BeatLength > 0)
             {
                 beatLength = t.BeatLength;
+                found = true;
                 multiplier = 1;
             }
             else if (t.Time <= time)
