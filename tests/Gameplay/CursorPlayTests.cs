@@ -95,4 +95,58 @@ public class CursorPlayTests : IDisposable
         aside.Hit(new Microsoft.Xna.Framework.Vector2(100 + play.hitObjectManager.CircleRadius / 2, 100));
         Assert.Equal(0.5f, aside.gyt, 3);
     }
+
+    [Theory]
+    [InlineData(false, 512)]
+    [InlineData(true, 256)]
+    public void ASlidersHeadCountsByItsOwnResult(bool tap, int expected)
+    {
+        // A slider with two parts (a tick at 1500 ms, its last at 1964 ms): its head tapped alone, or missed and the ball
+        // followed from 1300 ms to the end.
+        Action frame = () =>
+        {
+            if (!(DisplayInfo.Screen is GameplayScreenBase screen) || !screen.hudReady)
+                return;
+            int now = GameClock.CurrentTime;
+            Slider slider = screen.hitObjectManager.HitObjects.OfType<Slider>().Single();
+            InputManager.SetMouse(DisplayInfo.Playfield.ToScreen(slider.GetPositionAtTime(now)), tap ? now >= 990 && now < 1030 : now >= 1300, false, true, true);
+        };
+        GameplayScreenBase play = PlayTests.Play(frame, "Play", Beatmap("100,100,1000,2,0,L|380:100,1,280"));
+
+        Assert.Equal((HitResult)expected, play.hitObjectManager.HitObjects[0].Result);
+    }
+
+    [Fact]
+    public void ALongFrameBeforeASlidersEndJudgesEachPartAtItsTime()
+    {
+        // Under Autoplay one frame of 70 ms leaps over the slider's last part (1964 ms) and its end (2000 ms).
+        bool slept = false;
+        Action frame = () =>
+        {
+            if (slept || GameClock.CurrentTime < 1940 || !(DisplayInfo.Screen is GameplayScreenBase))
+                return;
+            slept = true;
+            System.Threading.Thread.Sleep(70);
+        };
+        GameplayScreenBase play = PlayTests.Play(frame, "Play", Beatmap("100,100,1000,2,0,L|380:100,1,280"), "Autoplay");
+
+        Assert.True(slept);
+        Assert.Equal(new[] { 1500, 1964 }, play.hitObjectManager.HitObjects.OfType<Slider>().Single().TickTimes);
+        Assert.Equal(1, GameContext2.CurrentScore.count300);
+    }
+
+    [Theory]
+    [InlineData("None")]
+    [InlineData("Autoplay")]
+    public void APlayWhoseMusicEndsBeforeItsLastObjectIsJudgedEnds(string mod)
+    {
+        // The music lasts 2 s; the last circle's window closes after it.
+        string map = Beatmap("100,100,1000,5,0", "200,100,1850,1,0");
+        PlayTests.Silence(folder, 2);
+        GameplayScreenBase play = PlayTests.Play("Play", map, mod);
+
+        Assert.True(play.HasPassed || play.HasFailed);
+        Assert.Equal(mod == "None" ? 2 : 0, GameContext2.CurrentScore.countMiss);
+        Assert.True(play.hitObjectManager.HitObjects.TrueForAll(h => h.IsHit));
+    }
 }
