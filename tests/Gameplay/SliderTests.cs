@@ -103,7 +103,7 @@ public class SliderTests : System.IDisposable
     {
         // 140 units at 140 units a beat: one beat of the 1000 ms section, before the 500 ms one.
         string path = Path.Combine(folder, "map.txt");
-        File.WriteAllText(path, "osu file format v14\n\n[General]\nMode: 0\n\n[Difficulty]\nSliderMultiplier:1.4\n\n[TimingPoints]\n0,1000,4,1,0,100,1,0\n3000,500,4,1,0,100,1,0\n\n"
+        File.WriteAllText(path, "file format v14\n\n[General]\nMode: 0\n\n[Difficulty]\nSliderMultiplier:1.4\n\n[TimingPoints]\n0,1000,4,1,0,100,1,0\n3000,500,4,1,0,100,1,0\n\n"
             + "[HitObjects]\n0,0,1000,2,0,L|200:0,1,140\n");
         ItemSettings items = new StandardItemSettings(true);
         items.Load(new BeatmapSet(path), Mods.None);
