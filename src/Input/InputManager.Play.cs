@@ -43,7 +43,8 @@ internal static partial class KeyboardHandler
     private static readonly HashSet<Keys> pressedNow = new HashSet<Keys>();
     private static Form hooked;
 
-    internal static bool IsKeyDown(Keys key) => held.Contains(key);
+    /// <summary>Held, or pressed since the last frame and already let go: a short press counts for one frame.</summary>
+    internal static bool IsKeyDown(Keys key) => held.Contains(key) || pressedNow.Contains(key);
 
     internal static bool WasPressed(Keys key) => pressedNow.Contains(key);
 
