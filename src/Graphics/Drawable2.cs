@@ -134,7 +134,7 @@ internal abstract class Drawable2 : IDisposable
 
     /// <summary>
     /// Sets every value a started transformation holds at <paramref name="time"/>, in start order so the later
-    /// one wins, and drops the ones that have ended.
+    /// one wins, and drops the ones that have ended. Before the first of a kind starts, its starting value holds.
     /// </summary>
     internal void ApplyTransformations(int time)
     {
@@ -143,7 +143,7 @@ internal abstract class Drawable2 : IDisposable
         Transformations.Sort((a, b) => a.StartTime.CompareTo(b.StartTime));
         foreach (Transformation t in Transformations)
         {
-            if (t.StartTime > time)
+            if (t.StartTime > time && Transformations.Exists(o => o.Type == t.Type && o.StartTime < t.StartTime))
                 continue;
             switch (t.Type)
             {

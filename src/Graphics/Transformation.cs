@@ -69,7 +69,7 @@ internal sealed partial class Transformation
     internal float Progress(int time)
     {
         if (Duration <= 0)
-            return 1;
+            return time < StartTime ? 0 : 1;
         double elapsed = time - StartTime;
         if (Loop)
             elapsed %= Duration;
