@@ -26,6 +26,9 @@ internal sealed partial class Editor : ScreenBase
     private readonly SampleSet sampleSet = SampleSet.Normal;
     private int lastTime;
 
+    /// <summary>The storyboard's shown layers, back to front, on the audio clock.</summary>
+    private readonly SpriteContainer storyboard = new SpriteContainer(false) { AudioClock = true };
+
     internal Editor(ScreenContext context) : base(context)
     {
         Instance = this;
@@ -82,6 +85,11 @@ internal sealed partial class Editor : ScreenBase
 
     public override void Draw()
     {
+        // The storyboard's shown layers go behind the objects: the base draws the container of the field.
+        storyboard.Clear(false);
+        for (int i = 0; i < Events.EventsByLayer.Length; i++)
+            if (Events.LayerVisible[i])
+                storyboard.Add(Events.EventsByLayer[i].ConvertAll(frame => frame.Sprite));
         base.Draw();
         xep?.ObjectLayer.Draw();
         Design.Panel.Draw();
