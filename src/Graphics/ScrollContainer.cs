@@ -107,7 +107,7 @@ internal partial class ScrollContainer : IDisposable
             container.Masking = true;
         }
 
-        scrollbar.Alpha = ScrollbarVisible && MaxScroll > 0 ? 1 : 0;
+        scrollbar.Alpha = ScrollbarVisible && MaxScroll > 0 && content.Exists(c => c.Alpha > 0) ? 1 : 0;
         if (MaxScroll > 0)
         {
             scrollbar.Scale = area.Height / ContentDimensions.Y * area.Height * Drawable2.TextureDensity / scrollbar.Height;
