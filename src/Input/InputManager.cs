@@ -29,6 +29,8 @@ internal static partial class InputManager
     private static List<SpriteContainer> drawnLastFrame = new List<SpriteContainer>();
     private static readonly Queue<KeyValuePair<Keys, bool>> keys = new Queue<KeyValuePair<Keys, bool>>();
     private static readonly Queue<char> typed = new Queue<char>();
+    private static readonly List<Keys> typing = new List<Keys>();
+    private static Keys lastDown;
     private static Form hooked;
     private static int wheel;
     private static MouseButtons pressedBetweenFrames;
@@ -152,9 +154,11 @@ internal static partial class InputManager
         {
             hooked = window;
             // A key's first press is told apart from its repeats as it comes, before its release.
-            window.KeyDown += (sender, e) => keys.Enqueue(new KeyValuePair<Keys, bool>((Keys)e.KeyCode, held.Add((Keys)e.KeyCode)));
+            window.KeyDown += (sender, e) => keys.Enqueue(new KeyValuePair<Keys, bool>(lastDown = (Keys)e.KeyCode, held.Add((Keys)e.KeyCode)));
             window.KeyUp += (sender, e) => held.Remove((Keys)e.KeyCode);
             window.KeyPress += (sender, e) => typed.Enqueue(e.KeyChar);
+            // The key that typed a character the chat's line takes (a letter, a space, a backspace).
+            window.KeyPress += (sender, e) => { if (e.KeyChar == '\b' || !char.IsControl(e.KeyChar)) typing.Add(lastDown); };
             window.MouseWheel += (sender, e) => wheel += e.Delta / 120;
             window.MouseDown += (sender, e) => pressedBetweenFrames |= e.Button;
         }
@@ -177,7 +181,15 @@ internal static partial class InputManager
         while (keys.Count > 0)
         {
             KeyValuePair<Keys, bool> key = keys.Dequeue();
-            DisplayInfo.HandleKey(key.Key, key.Value);
+            // While the chat takes the typing, a key that typed a character goes to the chat alone.
+            if (typing.Remove(key.Key) && chatInput)
+            {
+                ChatOverlay.HandleKey(null, key.Key, key.Value);
+                KeyboardHandler.Take(key.Key);
+                KeyboardHandler.Release(key.Key);
+            }
+            else
+                DisplayInfo.HandleKey(key.Key, key.Value);
         }
     }
 }

@@ -158,6 +158,13 @@ public partial class ChatOverlayTests : IDisposable
                 .Invoke(DisplayInfo.Window, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.F8) });
     }
 
+    /// <summary>The window tells of <paramref name="key"/> going down, typing <paramref name="c"/>, and going up.</summary>
+    private static void Type(System.Windows.Forms.Keys key, char c)
+    {
+        foreach ((string raise, EventArgs e) in new (string, EventArgs)[] { ("OnKeyDown", new System.Windows.Forms.KeyEventArgs(key)), ("OnKeyPress", new System.Windows.Forms.KeyPressEventArgs(c)), ("OnKeyUp", new System.Windows.Forms.KeyEventArgs(key)) })
+            typeof(System.Windows.Forms.Control).GetMethod(raise, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(DisplayInfo.Window, new object[] { e });
+    }
+
     private static string Command(int id, string argument = null) => "/" + StringTable.Get(id) + (argument == null ? string.Empty : " " + argument);
 
     private static bool Shows(string text) => ChatOverlay.CurrentMessages.Any(m => m.Text == text || m.Name == text);
@@ -166,6 +173,8 @@ public partial class ChatOverlayTests : IDisposable
     public void ChatOpensAndClosesByItsKeySwitchesTabsSendsAndRecallsAndCompletesNames()
     {
         Peer bob = Join("bob", "#lobby");
+        List<Keys> screenKeys = new List<Keys>();
+        Func<object, Keys, bool> screen = (sender, key) => { screenKeys.Add(key); return true; };
         Run(new Action[]
         {
             // As the window tells it: pressed and let go between two frames, then pressed across frames.
@@ -184,6 +193,16 @@ public partial class ChatOverlayTests : IDisposable
             () => Assert.True(Shows("hi bob")),
             () => bob.Say("#lobby", "hi alice"),
             () => Assert.True(Shows("hi alice")),
+            // A letter typed into the open chat goes to it alone, not to the screen's keys.
+            () =>
+            {
+                typeof(SelectableItem).GetField("active", Private).SetValue(null, null); // a text box an earlier test left active
+                InputManager.ugu(string.Empty, false);
+                KeyboardHandler.Register(screen);
+                Type(System.Windows.Forms.Keys.W, 'w');
+            },
+            () => Assert.Equal("w", InputManager.ChatInput.Text),
+            () => { KeyboardHandler.Unregister(screen); Assert.Empty(screenKeys); },
             () => Enter("hi again"),
             () => { InputManager.ugu("draft", false); DisplayInfo.HandleKey(Keys.Up); },
             () => Assert.Equal("hi again", InputManager.ChatInput.Text),
