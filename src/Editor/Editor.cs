@@ -27,7 +27,7 @@ internal sealed partial class Editor : ScreenBase
     private int lastTime;
 
     /// <summary>The storyboard's shown layers, back to front, on the audio clock.</summary>
-    private readonly SpriteContainer storyboard = new SpriteContainer(false) { AudioClock = true };
+    private readonly SpriteContainer storyboard = new SpriteContainer(false) { AudioClock = true, KeepTransformations = true };
 
     internal Editor(ScreenContext context) : base(context)
     {

@@ -134,7 +134,7 @@ internal abstract class Drawable2 : IDisposable
 
     /// <summary>
     /// Sets every value a started transformation holds at <paramref name="time"/>, in start order so the later
-    /// one wins, and drops the ones that have ended. Before the first of a kind starts, its starting value holds.
+    /// one wins, and drops the ones that have ended (unless its container keeps them). Before the first of a kind starts, its starting value holds.
     /// </summary>
     internal void ApplyTransformations(int time)
     {
@@ -170,7 +170,8 @@ internal abstract class Drawable2 : IDisposable
                     break;
             }
         }
-        Transformations.RemoveAll(t => t.IsFinished(time));
+        if (Container == null || !Container.KeepTransformations)
+            Transformations.RemoveAll(t => t.IsFinished(time));
     }
 
     #endregion

@@ -169,6 +169,11 @@ public class EditorTests : IDisposable
         Frame(Vector2.Zero);
         Transformation fired = star.Transformations.Single(t => t.Type == AnimationType.Fade);
         Assert.Equal(new[] { 600, 800 }, new[] { fired.StartTime, fired.EndTime });
+
+        // Drawn past their ends, the storyboard's transformations stay, for a seek back (a row click) to find.
+        GameClock.CurrentTime = 1500;
+        Frame(Vector2.Zero);
+        Assert.Equal(2, star.Transformations.Count);
     }
 
     [Fact]
