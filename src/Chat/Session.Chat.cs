@@ -34,14 +34,7 @@ internal static partial class DisplayInfo
         if (EventBus.IsConnected)
             return;
         lastConnect = Time;
-        try
-        {
-            EventBus.Connect();
-        }
-        catch (System.Net.Sockets.SocketException e)
-        {
-            Logger.Log(e.Message, LogTarget.Runtime, LogLevel.Normal);
-        }
+        EventBus.Connect(e => Logger.Log(e.Message, LogTarget.Runtime, LogLevel.Normal));
     }
 }
 

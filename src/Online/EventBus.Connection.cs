@@ -30,17 +30,33 @@ internal static partial class EventBus
             handlers[kind] = handlers.TryGetValue(kind, out Action<JToken> present) ? present + handler : handler;
     }
 
-    /// <summary>Connects and logs in with the user name setting; the server's answers come as messages.</summary>
-    internal static void Connect()
+    /// <summary>
+    /// Connects, on the connection's own thread, and logs in with the user name setting; the server's answers come
+    /// as messages, a failed connect goes to <paramref name="failed"/> on the main thread.
+    /// </summary>
+    internal static void Connect(Action<Exception> failed)
     {
         string[] address = ApiConstants.GameServer.Value.Split(':');
-        TcpClient connection = client = new TcpClient(address[0], int.Parse(address[1]));
-        StreamWriter writer = new StreamWriter(connection.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
-        StreamReader reader = new StreamReader(connection.GetStream(), Encoding.UTF8);
-        Write(writer, "Login", new JObject { ["Name"] = ApiConstants.Credentials.UserName.Value });
+        TcpClient connection = client = new TcpClient();
         IsConnected = true;
-        DisplayInfo.StartThread(() => SendQueued(connection, writer));
-        DisplayInfo.StartThread(() => Receive(connection, reader));
+        DisplayInfo.StartThread(() =>
+        {
+            try
+            {
+                connection.Connect(address[0], int.Parse(address[1]));
+            }
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+            {
+                IsConnected = false;
+                DisplayInfo.Scheduler.Add(() => failed(e));
+                return;
+            }
+            StreamWriter writer = new StreamWriter(connection.GetStream(), new UTF8Encoding(false)) { AutoFlush = true };
+            StreamReader reader = new StreamReader(connection.GetStream(), Encoding.UTF8);
+            Write(writer, "Login", new JObject { ["Name"] = ApiConstants.Credentials.UserName.Value });
+            DisplayInfo.StartThread(() => SendQueued(connection, writer));
+            Receive(connection, reader);
+        });
     }
 
     private static void Write(StreamWriter writer, string kind, object payload)

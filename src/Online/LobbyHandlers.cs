@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Net.Sockets;
 using osu;
 using osu_common.Helpers;
 
@@ -20,15 +19,11 @@ internal static class LobbyHandlers
     {
         Register();
         JoinFirstMatch = true;
-        try
-        {
-            EventBus.Connect();
-        }
-        catch (SocketException e)
+        EventBus.Connect(e =>
         {
             Logger.Log(e.Message, LogTarget.Runtime, LogLevel.Important);
             DebugConsole.ShowMessage(Localization.GetString(OsuString.MatchSetup_NeedsBancho));
-        }
+        });
     }
 
     internal static void Register()
