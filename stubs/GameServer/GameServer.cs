@@ -339,7 +339,7 @@ public sealed partial class GameServer : IDisposable
                 s.Writer.BaseStream.Close();
     }
 
-    /// <summary>Serves on the port given, holding one match named as given, on the beatmap file given (by its MD5).</summary>
+    /// <summary>Serves on the port given, holding one match named as given, on the beatmap file given (by its MD5) in its mode.</summary>
     public static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 13381;
@@ -351,7 +351,9 @@ public sealed partial class GameServer : IDisposable
             if (beatmap != null)
                 using (MD5 md5 = MD5.Create())
                     checksum = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(beatmap))).Replace("-", string.Empty).ToLowerInvariant();
-            server.AddMatch(name, beatmap == null ? string.Empty : Path.GetFileNameWithoutExtension(beatmap), checksum, -1);
+            string mode = beatmap == null ? null : Array.Find(File.ReadAllLines(beatmap), l => l.StartsWith("Mode:"));
+            server.AddMatch(name, beatmap == null ? string.Empty : Path.GetFileNameWithoutExtension(beatmap), checksum, -1).playMode =
+                mode == null ? PlayModes.Osu : (PlayModes)int.Parse(mode.Substring(5));
             Console.WriteLine("Game server on 127.0.0.1:" + port + ", match '" + name + "'");
             Thread.Sleep(Timeout.Infinite);
         }
