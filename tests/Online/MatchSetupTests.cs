@@ -173,7 +173,7 @@ public class MatchSetupTests : IDisposable
         Until(() => match.slotStatus[6] == S.SlotStatus.Locked && Name(6) == "MatchSetup_Locked");
 
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TeamVs, false));
-        Until(() => match.matchTeamType == server::MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red);
+        Until(() => match.matchTeamType == server::MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red && Field<Sprite[]>("playerBars")[4].TakesInput);
         Click(Field<Sprite[]>("playerBars")[4]);
         Until(() => match.slotTeam[4] == S.SlotTeams.Blue && Field<Sprite[]>("playerBars")[4].Colour == Microsoft.Xna.Framework.Graphics.Color.Blue);
 
