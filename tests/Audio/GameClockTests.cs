@@ -34,7 +34,6 @@ public class GameClockTests
             Assert.InRange(GameClock.CurrentTime - start, 250, 2000);
             Assert.True(GameClock.NewBeat);
 
-            GameClock.rms(null, "no-such-sample", 1f, false);
             GameClock.Stop();
             GameClock.Update();
             int stopped = GameClock.CurrentTime;

@@ -14,7 +14,7 @@ public class CursorPlayTests : IDisposable
     {
         PlayTests.Silence(folder, 7);
         string path = Path.Combine(folder, "map.txt");
-        File.WriteAllText(path, "osu file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Difficulty]\nHPDrainRate:5\nCircleSize:4\nOverallDifficulty:5\n"
+        File.WriteAllText(path, "file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Difficulty]\nHPDrainRate:5\nCircleSize:4\nOverallDifficulty:5\n"
             + "ApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[Events]\n2,3000,4400\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n" + string.Join("\n", objects) + "\n");
         return path;
     }

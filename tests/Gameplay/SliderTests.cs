@@ -14,7 +14,7 @@ public class SliderTests : System.IDisposable
     private ItemSettings Load(params string[] objects)
     {
         string path = Path.Combine(folder, "map.txt");
-        File.WriteAllText(path, "osu file format v14\n\n[General]\nMode: 0\n\n[Difficulty]\nCircleSize:4\nOverallDifficulty:5\nSliderMultiplier:1.4\nSliderTickRate:2\n\n"
+        File.WriteAllText(path, "file format v14\n\n[General]\nMode: 0\n\n[Difficulty]\nCircleSize:4\nOverallDifficulty:5\nSliderMultiplier:1.4\nSliderTickRate:2\n\n"
             + "[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n" + string.Join("\n", objects) + "\n");
         ItemSettings items = new StandardItemSettings(true);
         items.Load(new BeatmapSet(path), Mods.None);
