@@ -165,7 +165,7 @@ internal sealed class MatchSetup : ScreenBase
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.BlueViolet, ColorUtility.Lighten(Color.BlueViolet, 0.1f));
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.YellowGreen, ColorUtility.Lighten(Color.YellowGreen, 0.1f));
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.Yellow, ColorUtility.Lighten(Color.Yellow, 0.1f));
-        ddComboColour.AddItem(StringTable.Get(-1423690172), Color.LightPink, ColorUtility.Lighten(Color.LightPink, 0.1f));
+        ddComboColour.AddItem(StringTable.Get(-1423690172), Color.LightPink, ColorUtility.Lighten(Color.PeachPuff, 0.1f));
         // The static TeamColourOverride keeps the chosen colour across visits. TransparentWhite
         // matches the Default item.
         ddComboColour.TrySelect(TeamColourOverride, true);
