@@ -10,7 +10,6 @@ namespace Un4seen.Bass
     {
         BASS_DEFAULT = 0,
         BASS_SAMPLE_8BITS = 1,
-        BASS_SAMPLE_MONO = 2,
         BASS_SAMPLE_FLOAT = 256,
         BASS_STREAM_AUTOFREE = 0x40000,
         BASS_STREAM_DECODE = 0x200000,
@@ -21,7 +20,6 @@ namespace Un4seen.Bass
         BASS_OK = 0,
         BASS_ERROR_FILEOPEN = 2,
         BASS_ERROR_HANDLE = 5,
-        BASS_ERROR_FORMAT = 6,
         BASS_ERROR_POSITION = 7,
         BASS_ERROR_ILLTYPE = 19,
         BASS_ERROR_ILLPARAM = 20,
