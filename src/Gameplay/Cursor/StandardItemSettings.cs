@@ -88,9 +88,9 @@ internal class DefaultItemSettings : ItemSettings
     /// </summary>
     internal override void UpdateObjects(int time)
     {
-        for (int part; (part = NextPart()) < time; GameClock.CurrentTime = time)
+        for (int part = NextPart(); part < time; part = NextPart())
             JudgeAt(GameClock.CurrentTime = part);
-        JudgeAt(time);
+        JudgeAt(GameClock.CurrentTime = time);
     }
 
     /// <summary>The time of the first slider part after the last judged time that still waits to be judged.</summary>
