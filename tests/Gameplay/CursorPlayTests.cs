@@ -102,14 +102,17 @@ public class CursorPlayTests : IDisposable
     public void ASlidersHeadCountsByItsOwnResult(bool tap, int expected)
     {
         // A slider with two parts (a tick at 1500 ms, its last at 1964 ms): its head tapped alone, or missed and the ball
-        // followed from 1300 ms to the end.
+        // followed from 1200 ms (past its window) to the end. The tap holds for one frame, however long.
+        int tapped = -1;
         Action frame = () =>
         {
             if (!(DisplayInfo.Screen is GameplayScreenBase screen) || !screen.hudReady)
                 return;
             int now = GameClock.CurrentTime;
+            if (tapped < 0 && now >= 990)
+                tapped = now;
             Slider slider = screen.hitObjectManager.HitObjects.OfType<Slider>().Single();
-            InputManager.SetMouse(DisplayInfo.Playfield.ToScreen(slider.GetPositionAtTime(now)), tap ? now >= 990 && now < 1030 : now >= 1300, false, true, true);
+            InputManager.SetMouse(DisplayInfo.Playfield.ToScreen(slider.GetPositionAtTime(now)), tap ? now == tapped : now >= 1200, false, true, true);
         };
         GameplayScreenBase play = PlayTests.Play(frame, "Play", Beatmap("100,100,1000,2,0,L|380:100,1,280"));
 
