@@ -186,8 +186,8 @@ public class MatchSetupTests : IDisposable
         On(() => DisplayInfo.Dialogs[0].Close(true));
         Until(() => match.gamePassword == "pw");
 
-        On(() => Field<Checkbox>("cbFreeMods").Sprites[0].Click(false));
-        Until(() => match.specialModes == S.MultiSpecialModes.FreeMod);
+        MatchState sent = On(() => { Field<Checkbox>("cbFreeMods").Sprites[0].Click(false); return MatchSetup.CurrentMatch; });
+        Until(() => MatchSetup.CurrentMatch != sent && MatchSetup.CurrentMatch.specialModes == MultiSpecialModes.FreeMod && !Field<bool>("playersDirty"));
         Click("tbMods");
         On(() => ClickOption(DisplayInfo.Dialogs[0], "HardRock"));
         On(() => DisplayInfo.Dialogs[0].Close(true));
@@ -200,7 +200,7 @@ public class MatchSetupTests : IDisposable
             AppState.SetCurrentBeatmap(AppState.GetBeatmapByChecksum(other));
             DisplayInfo.ChangeMode(OsuModes.MatchSetup, false);
         });
-        Until(() => match.beatmapChecksum == other && Field<BeatmapPanel>("beatmapPanel").Title.GetText() == "Song");
+        Until(() => match.beatmapChecksum == other && Field<BeatmapPanel>("beatmapPanel")?.Title.GetText() == "Song");
 
         Click(Field<Sprite[]>("playerSlots")[1]);
         On(() => ClickOption(DisplayInfo.Dialogs[0], "MatchSetup_TransferHostPrivileges"));
