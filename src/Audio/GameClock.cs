@@ -12,7 +12,7 @@ internal static partial class GameClock
     /// <summary>The current track; null when none is loaded.</summary>
     internal static AudioTrack rkr;
 
-    /// <summary>Clock time in ms: the current track's playback position at the last Update (past its end, it goes on by the frames' time).</summary>
+    /// <summary>Clock time in ms: the current track's playback position at the last Update (past its end in a play, it goes on by the frames' time).</summary>
     internal static int CurrentTime;
 
     /// <summary>Beat length in ms of the current timing section; one beat a second until a section sets it.</summary>
@@ -39,7 +39,7 @@ internal static partial class GameClock
     /// <summary>True for the frame in which a new beat of the current timing section began.</summary>
     internal static bool NewBeat { get; private set; }
 
-    /// <summary>Runs once a frame: takes the time from the track (or, past its end, the frame), sees whether a beat has begun and moves the previews on.</summary>
+    /// <summary>Runs once a frame: takes the time from the track (or, past its end in a play, the frame), sees whether a beat has begun and moves the previews on.</summary>
     internal static void Update()
     {
         long memory = GC.GetTotalMemory(false);
@@ -49,8 +49,9 @@ internal static partial class GameClock
         // The track may be stopped or freed from a worker thread meanwhile: one read of it serves the frame.
         AudioTrack track = rkr;
         long position = track == null ? -1 : Bass.BASS_ChannelGetPosition(track.zee());
-        // A track played to its end no longer moves: the clock goes on by the frames' time; a pause holds it.
-        if (HasEnded)
+        // A track played to its end no longer moves: in a play the clock goes on by the frames' time, so its last objects
+        // are judged; a pause holds it. Elsewhere it stands at the track's end.
+        if (HasEnded && DisplayInfo.CurrentMode == osu.OsuModes.Play)
             CurrentTime += (int)DisplayInfo.ElapsedTime;
         else if (position >= 0 && !IsPaused())
             CurrentTime = (int)(Bass.BASS_ChannelBytes2Seconds(track.zee(), position) * 1000);

@@ -71,8 +71,14 @@ internal abstract class Drawable2 : IDisposable
     internal void its(bool value) => SetBypass(value);
     internal bool itr() => IsBypassed();
 
+    /// <summary>Not <see cref="AlwaysDraw"/>, and none of its transformations had started at the last update.</summary>
+    private bool waiting;
+
+    /// <summary>The first start of its transformations, once ended ones were dropped.</summary>
+    private int droppedStart = int.MaxValue;
+
     /// <summary>Whether it is drawn now.</summary>
-    internal bool IsVisible => !bypass && !IsDisposed && Alpha > 0;
+    internal bool IsVisible => !bypass && !IsDisposed && !waiting && Alpha > 0;
 
     /// <summary>Its size in texture pixels, before scale.</summary>
     internal abstract Vector2 GetSize();
@@ -135,12 +141,15 @@ internal abstract class Drawable2 : IDisposable
     /// <summary>
     /// Sets every value a started transformation holds at <paramref name="time"/>, in start order so the later
     /// one wins, and drops the ones that have ended (unless its container keeps them). Before the first of a kind starts, its starting value holds.
+    /// One that is not <see cref="AlwaysDraw"/> lives as long as its transformations: before the first starts it is not shown.
     /// </summary>
     internal void ApplyTransformations(int time)
     {
         if (Transformations.Count == 0)
             return;
         Transformations.Sort((a, b) => a.StartTime.CompareTo(b.StartTime));
+        int firstStart = Math.Min(droppedStart, Transformations[0].StartTime);
+        waiting = !AlwaysDraw && time < firstStart;
         foreach (Transformation t in Transformations)
         {
             if (t.StartTime > time && Transformations.Exists(o => o.Type == t.Type && o.StartTime < t.StartTime))
@@ -170,8 +179,8 @@ internal abstract class Drawable2 : IDisposable
                     break;
             }
         }
-        if (Container == null || !Container.KeepTransformations)
-            Transformations.RemoveAll(t => t.IsFinished(time));
+        if ((Container == null || !Container.KeepTransformations) && Transformations.RemoveAll(t => t.IsFinished(time)) > 0)
+            droppedStart = firstStart;
     }
 
     #endregion

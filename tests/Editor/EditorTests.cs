@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using osu;
 using osu.Audio;
 using osu.GameplayElements.Events;
+using Un4seen.Bass;
 using Xunit;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
@@ -26,6 +27,8 @@ public class EditorTests : IDisposable
     private static Editor Open()
     {
         DisplayInfo.Window = new ScreenWindow(OpenTK.Graphics.GraphicsContextFlags.Default) { ClientSize = new System.Drawing.Size(800, 600) };
+        // A track that another test left would set the clock.
+        GameClock.Reset();
         AppState.SetCurrentBeatmap(new BeatmapSet(Map()));
         DisplayInfo.ChangeMode(OsuModes.Edit, true);
         Frame(Vector2.Zero);
@@ -36,6 +39,8 @@ public class EditorTests : IDisposable
     private static void Frame(Vector2 mouse, bool down = false)
     {
         DisplayInfo.Time += 20;
+        DisplayInfo.ElapsedTime = 20;
+        GameClock.Update();
         DisplayInfo.FrameCount++;
         InputManager.Update();
         InputManager.SetMouse(mouse, down, false, true, true);
@@ -216,6 +221,16 @@ public class EditorTests : IDisposable
         Editor editor = Open();
         HitObjectBase circle = editor.xep.HitObjects.OfType<HitCircle>().Single();
         Vector2 at = DisplayInfo.Playfield.ToScreen(new Vector2(256, 192));
+        // A 600 ms track played to its end: the clock stands there, where the circle at 500 ms still shows.
+        string audio = Path.Combine(BeatmapFiles.NewFolder(), "end.wav");
+        BeatmapFiles.Wave(audio, 16, new byte[9600]);
+        GameClock.rkr = new AudioTrack(audio);
+        Bass.BASS_ChannelPlay(GameClock.rkr.zee(), true);
+        Thread.Sleep(700);
+        Frame(Vector2.Zero);
+        Frame(Vector2.Zero);
+        Frame(Vector2.Zero);
+        Assert.Equal(600, GameClock.CurrentTime);
         // A press that only selects leaves no step.
         Frame(at, true);
         Frame(at);

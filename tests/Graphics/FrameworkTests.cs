@@ -60,6 +60,18 @@ public class FrameworkTests : IDisposable
         DisplayInfo.Time = 100;
         NextFrame(container);
         Assert.Equal(new Drawable2[] { back, front }, container.SpriteList);
+
+        // One that is not AlwaysDraw shows from its first transformation's start, also once that one has ended.
+        Sprite later = Box(Vector2.Zero, 0.3f);
+        later.AlwaysDraw = false;
+        later.Transformations.Add(new Transformation(AnimationType.Fade, 0.5f, 1, 200, 300));
+        later.Transformations.Add(new Transformation(AnimationType.Scale, 1, 2, 400, 500));
+        container.Add(later);
+        NextFrame(container);
+        Assert.False(later.Draw());
+        DisplayInfo.Time = 350;
+        NextFrame(container);
+        Assert.True(later.Draw());
     }
 
     [Fact]
@@ -99,5 +111,12 @@ public class FrameworkTests : IDisposable
         NextFrame(container);
         Assert.Null(container.HoveredSprite);
         Assert.False(over.IsHovered());
+
+        // Before its first transformation starts, one that is not AlwaysDraw takes no input: the one under it does.
+        over.AlwaysDraw = false;
+        over.Transformations.Add(new Transformation(AnimationType.MovementX, 110, 120, 100, 200));
+        InputManager.SetMouse(new Vector2(140, 130), false, false, true, true);
+        NextFrame(container);
+        Assert.Same(under, container.HoveredSprite);
     }
 }
