@@ -59,6 +59,12 @@ public static class AsyncLockTracker
                 }
             }
             Monitor.Enter(o);
+            // The thread that got the lock owns it from here, also when it was only waiting before.
+            lock (ExceptionLoggingSyncObject)
+            {
+                ea.owner = Thread.CurrentThread;
+                ea.holds++;
+            }
         }
         finally
         {
@@ -76,8 +82,9 @@ public static class AsyncLockTracker
         lock (ExceptionLoggingSyncObject)
         {
             LockInfo el;
-            // The entry is dropped only when no thread waits on it.
-            if (syncObjects.TryGetValue(o, out el) && el.waiters.Count == 0)
+            // The entry is dropped only when its owner took it back as often as it took it and no
+            // thread waits on it.
+            if (syncObjects.TryGetValue(o, out el) && --el.holds == 0 && el.waiters.Count == 0)
                 syncObjects.Remove(o);
         }
         Monitor.Exit(o);
@@ -240,6 +247,7 @@ public static class AsyncLockTracker
         public Thread owner;
         public object lockObj;
         public bool reported;
+        public int holds;
         public List<Thread> waiters = new List<Thread>();
 
         public LockInfo(object o)

@@ -99,9 +99,11 @@ public sealed partial class BlockTransformStream : Stream
 
     public override void Close()
     {
-        // Handlers run before Stream.Close disposes the stream.
-        if (closeHandlers != null)
-            closeHandlers(this);
+        // Handlers run before Stream.Close disposes the stream. The field is read once, as another
+        // thread may remove the last handler meanwhile.
+        CloseHandler handlers = closeHandlers;
+        if (handlers != null)
+            handlers(this);
         base.Close();
     }
 

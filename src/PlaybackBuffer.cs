@@ -141,11 +141,11 @@ public sealed class PlaybackBuffer : AudioStream
             return length;
         }
 
-        if (readPosition + length > bufferSize)
-            length = bufferSize - readPosition;
-
         lock (this)
         {
+            // Clamped under the lock, so a looping change or a clear cannot move readPosition in between.
+            if (readPosition + length > bufferSize)
+                length = bufferSize - readPosition;
             Marshal.Copy(buffer, readPosition, target, length);
             readPosition += length;
             if (readPosition > bufferSize)
@@ -181,6 +181,9 @@ public sealed class PlaybackBuffer : AudioStream
 
         lock (this)
         {
+            // While the latency changes the buffer is made again, and the data is passed over.
+            if (buffer == null || length > bufferSize)
+                return;
             Array.Copy(buffer, length, buffer, 0, bufferSize - length);
             Marshal.Copy(data, buffer, bufferSize - length, length);
             readPosition -= length;
@@ -241,7 +244,8 @@ public sealed class PlaybackBuffer : AudioStream
             handle = 0;
         }
 
-        buffer = null;
+        lock (this)
+            buffer = null;
     }
 
     public override string ToString()

@@ -48,7 +48,8 @@ public sealed class SettingsFile : IDisposable
 
     public void Dispose()
     {
-        if (modified)
+        // String-forced configs are never saved, so a default stored on a read stays in memory.
+        if (modified && !forceString)
             Save();
     }
 
@@ -84,14 +85,12 @@ public sealed class SettingsFile : IDisposable
             switch (typeName)
             {
                 case "Boolean":
-                    // A flag is true only when its text starts with '1', so "true" reads as false.
-                    // The value needs at least one character here.
-                    typed = value[0] == '1';
+                    // A flag is true only when its text starts with '1', so "true" and "" read as false.
+                    typed = value.StartsWith("1", StringComparison.Ordinal);
                     break;
                 case nameof(Int32):
-                    // Invariant parsing reads "0.5" the same in any locale, while the other branch
-                    // follows the current culture. Bad or out-of-range text throws and nothing is
-                    // cached.
+                    // Invariant parsing reads "0.5" the same in any locale. Bad or out-of-range text
+                    // throws and nothing is cached.
                     typed = Int32.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
                     break;
                 case nameof(Int64):
@@ -114,7 +113,7 @@ public sealed class SettingsFile : IDisposable
             switch (typeName)
             {
                 case "Boolean":
-                    typed = value[0] == '1';
+                    typed = value.StartsWith("1", StringComparison.Ordinal);
                     break;
                 case nameof(Int32):
                     typed = Int32.Parse(value);
@@ -123,7 +122,7 @@ public sealed class SettingsFile : IDisposable
                     typed = Int64.Parse(value);
                     break;
                 case nameof(Double):
-                    typed = Double.Parse(value);
+                    typed = Double.Parse(value, System.Globalization.NumberFormatInfo.InvariantInfo);
                     break;
                 case nameof(String):
                     typed = value;
@@ -146,9 +145,10 @@ public sealed class SettingsFile : IDisposable
     /// <param name="value">The value to assign to this entry</param>
     public void SetValue<T>(string key, T value)
     {
-        // Flags are stored as "1" or "0" to match the read rule. Other values use ToString.
+        // Flags are stored as "1" or "0" to match the read rule. Other values are written in the
+        // invariant culture, as decimals are read.
         if (typeof(T).Name != "Boolean")
-            config[key] = value == null ? null : value.ToString();
+            config[key] = value == null ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         else
             config[key] = value.ToString() == "True" ? "1" : "0";
 
@@ -220,8 +220,9 @@ public sealed class SettingsFile : IDisposable
         if (fileName == null)
             return;
 
-        Save(fileName);
-        this.modified = false;
+        // A failed write keeps the changes marked, so a later save tries again.
+        if (Save(fileName))
+            this.modified = false;
     }
 
     /// <summary>

@@ -33,9 +33,13 @@ internal sealed class ShaderUniform
                 GL.Uniform1(location, (float)value);
                 return;
             case ActiveUniformType.FloatVec2:
-            case ActiveUniformType.IntVec2:
             case ActiveUniformType.BoolVec2:
                 GL.Uniform2(location, (Vector2)value);
+                return;
+            case ActiveUniformType.IntVec2:
+                // An integer vector takes integers; its value comes as a float vector.
+                Vector2 vector2 = (Vector2)value;
+                GL.Uniform2(location, (int)vector2.X, (int)vector2.Y);
                 return;
             case ActiveUniformType.FloatMat2:
                 Matrix2 matrix2 = (Matrix2)value;
@@ -43,18 +47,24 @@ internal sealed class ShaderUniform
                 GL.UniformMatrix2(location, false, ref matrix2);
                 return;
             case ActiveUniformType.FloatVec3:
-            case ActiveUniformType.IntVec3:
             case ActiveUniformType.BoolVec3:
                 GL.Uniform3(location, (Vector3)value);
+                return;
+            case ActiveUniformType.IntVec3:
+                Vector3 vector3 = (Vector3)value;
+                GL.Uniform3(location, (int)vector3.X, (int)vector3.Y, (int)vector3.Z);
                 return;
             case ActiveUniformType.FloatMat3:
                 Matrix3 matrix3 = (Matrix3)value;
                 GL.UniformMatrix3(location, false, ref matrix3);
                 return;
             case ActiveUniformType.FloatVec4:
-            case ActiveUniformType.IntVec4:
             case ActiveUniformType.BoolVec4:
                 GL.Uniform4(location, (Vector4)value);
+                return;
+            case ActiveUniformType.IntVec4:
+                Vector4 vector4 = (Vector4)value;
+                GL.Uniform4(location, (int)vector4.X, (int)vector4.Y, (int)vector4.Z, (int)vector4.W);
                 return;
             case ActiveUniformType.FloatMat4:
                 Matrix4 matrix4 = (Matrix4)value;

@@ -54,8 +54,8 @@ public static class TextMarkup
             string retrievedText = String.Format(later, m.Groups[0], m.Groups.Count > 1 ? m.Groups[1].Value : String.Empty, m.Groups.Count > 2 ? m.Groups[2].Value : String.Empty).Trim();
 
             // Skips a match when either text is empty after trimming or its range overlaps an
-            // already tagged pair.
-            if (replacedText.Length == 0 || retrievedText.Length == 0 || inputTuple.FeedBackPair.Find(t2 => (t2.Position <= positionInInput && t2.Position + t2.Length >= positionInInput + m.Length) || (positionInInput <= t2.Position && !(positionInInput + m.Length < t2.Position + t2.Length))) != null)
+            // already tagged pair, in whole or in part.
+            if (replacedText.Length == 0 || retrievedText.Length == 0 || inputTuple.FeedBackPair.Find(t2 => (t2.Position <= positionInInput && t2.Position + t2.Length >= positionInInput + m.Length) || (positionInInput <= t2.Position && !(positionInInput + m.Length < t2.Position + t2.Length)) || (t2.Position < positionInInput + m.Length && positionInInput < t2.Position + t2.Length)) != null)
                 continue;
 
             inputTuple.Output = inputTuple.Output.Remove(positionInInput, m.Length).Insert(positionInInput, replacedText);

@@ -19,6 +19,10 @@ public class TextMarkupTests
         MessageParse parsed = TextMarkup.Parse("*i* **b**", 0, 0);
         Assert.Equal("<u>i</u> <b>b</b>", parsed.Output);
         Assert.Equal("**b**@9+8 _i_@0+8", Tags(parsed));
+        // A later match that crosses an earlier tag's end is left as typed.
+        parsed = TextMarkup.Parse("a _b **c_ d**", 0, 0);
+        Assert.Equal("a <u>b **c</u> d**", parsed.Output);
+        Assert.Equal("_b **c_@2+12", Tags(parsed));
     }
 
     [Fact]

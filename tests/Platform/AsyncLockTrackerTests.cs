@@ -16,8 +16,11 @@ public class AsyncLockTrackerTests
         }
     }
 
-    [Fact]
-    public void LogsBothThreadsOfADeadlockOnce()
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void LogsBothThreadsOfADeadlockOnce(bool retakenOnce, bool handedOver)
     {
         long start = File.Exists("exception.log") ? new FileInfo("exception.log").Length : 0;
         object a = new object(), b = new object();
@@ -28,6 +31,9 @@ public class AsyncLockTrackerTests
         {
             using (AsyncLockTracker.TrackLock(a))
             {
+                // Taking the lock again and giving that back leaves the thread its owner.
+                if (retakenOnce)
+                    using (AsyncLockTracker.TrackLock(a)) { }
                 aHeld.Set();
                 bHeld.WaitOne();
                 using (AsyncLockTracker.TrackLock(b)) { }
@@ -50,6 +56,13 @@ public class AsyncLockTrackerTests
                 }
             }
         });
+        if (handedOver)
+        {
+            // The first thread waits for a, which another thread holds a while and then gives up.
+            ManualResetEvent taken = new ManualResetEvent(false);
+            new Thread(() => { using (AsyncLockTracker.TrackLock(a)) { taken.Set(); Thread.Sleep(300); } }).Start();
+            taken.WaitOne();
+        }
         first.Start();
         second.Start();
 
