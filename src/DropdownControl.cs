@@ -381,6 +381,7 @@ internal sealed class DropdownControl
         selectedTag = 0;
         selectedValue = null;
         selectedText = null;
+        selectedItem = null;
     }
 
     private void SetNextItemPosition(int column)
@@ -537,11 +538,15 @@ internal sealed class DropdownControl
     public void ClearSelection()
     {
         if (selectedItem != null)
+        {
+            selectedItem.yti(false);
             selectedItem.yta = true;
+        }
 
         header.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423690172));
         selectedTag = -1;
         selectedValue = null;
+        selectedText = null;
     }
 
     private bool ResetSuppressOpen(object sender, EventArgs e)

@@ -165,7 +165,7 @@ internal sealed class MatchSetup : ScreenBase
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.BlueViolet, ColorUtility.Lighten(Color.BlueViolet, 0.1f));
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.YellowGreen, ColorUtility.Lighten(Color.YellowGreen, 0.1f));
         ddComboColour.AddItem(StringTable.Get(-1423690172), Color.Yellow, ColorUtility.Lighten(Color.Yellow, 0.1f));
-        ddComboColour.AddItem(StringTable.Get(-1423690172), Color.LightPink, ColorUtility.Lighten(Color.PeachPuff, 0.1f));
+        ddComboColour.AddItem(StringTable.Get(-1423690172), Color.LightPink, ColorUtility.Lighten(Color.LightPink, 0.1f));
         // The static TeamColourOverride keeps the chosen colour across visits. TransparentWhite
         // matches the Default item.
         ddComboColour.TrySelect(TeamColourOverride, true);
@@ -1231,7 +1231,7 @@ internal sealed class MatchSetup : ScreenBase
             {
                 // Reports the map as found only when the server still has this player marked
                 // NoMap.
-                if (CurrentMatch.slotStatus[CurrentMatch.FindSlot(DisplayInfo.LocalUser.Id)] == SlotStatus.NoMap)
+                if (getUserSlotStatus() == SlotStatus.NoMap)
                     EventBus.Send(EventKind.MatchHasBeatmap, null);
 
                 tbReady.Show();

@@ -146,7 +146,7 @@ sealed class SnowfallOverlay : bdv
                         this.pileHeights[num] = drawable.isz.Y + drawable.isx * (sprite.adwq / 1.6f / 4f);
                     }
                 }
-                if (drawable.isr != 0 || (int)drawable.isq != 0)
+                if (drawable.isn)
                 {
                     // isq steadily changes the sideways speed isr. X and rotation follow isr, and
                     // Y falls by tcl on each update.
