@@ -42,7 +42,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color LightPink { get; } = new Color(255, 182, 193);
         public static Color Orange { get; } = new Color(255, 165, 0);
         public static Color OrangeRed { get; } = new Color(255, 69, 0);
-        public static Color PeachPuff { get; } = new Color(255, 218, 185);
         public static Color Pink { get; } = new Color(255, 192, 203);
         public static Color Red { get; } = new Color(255, 0, 0);
         public static Color SkyBlue { get; } = new Color(135, 206, 235);
