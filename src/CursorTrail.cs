@@ -533,8 +533,8 @@ internal class CursorTrail : GameplayScreenBase
                     if (breakPeriod.EndTime >= previousTime && breakPeriod.StartTime <= h.StartTime)
                     {
                         // Beatmap versions below 8 subtract the whole break length. Later ones
-                        // subtract from the previous object's end to the break start.
-                        breakTime = AppState.Current().BeatmapVersion < 8 ? breakPeriod.Length() : breakPeriod.StartTime - previousTime;
+                        // subtract from the previous object's end to the break end.
+                        breakTime = AppState.Current().BeatmapVersion < 8 ? breakPeriod.Length() : breakPeriod.EndTime - previousTime;
                         breakIndex++;
                     }
                 }
@@ -561,8 +561,8 @@ internal class CursorTrail : GameplayScreenBase
                 if (h.IsType(SampleVariant.Slider))
                 {
                     Slider slider = (Slider)h;
-                    int tickCount = slider.RepeatStartTimes.Count + 2;
-                    int repeatCount = slider.TickTimes.Count - slider.RepeatStartTimes.Count - 1;
+                    int tickCount = slider.TickTimes.Count - slider.RepeatStartTimes.Count - 1;
+                    int repeatCount = slider.RepeatStartTimes.Count + 2;
                     TotalHitCount += tickCount + repeatCount - 1;
                     for (int j = 0; j < tickCount; j++)
                     {

@@ -73,7 +73,7 @@ internal sealed class LayerListPanel : ScrollContainer
 
     protected override bool IsHoverHandled(object sender, EventArgs e)
     {
-        return base.IsHoverHandled(sender, e) || pressHandled;
+        return base.IsHoverHandled(sender, e) || pressHandled && InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed;
     }
 
     protected override bool TryStartDrag(object sender, EventArgs e)
@@ -131,8 +131,9 @@ internal sealed class LayerListPanel : ScrollContainer
             }
         }
 
-        // The counter is raised at the first header, so layer - 1 is the zero-based layer index.
-        Design.MoveEvent((Frame)draggedSprite.Tag, (StoryLayer)(layer - 1), index);
+        // The counter is raised at the first header, so layer - 1 is the zero-based layer index. A
+        // drop above the first header goes to the first layer.
+        Design.MoveEvent((Frame)draggedSprite.Tag, (StoryLayer)Math.Max(0, layer - 1), index);
         draggedSprite = null;
         needsRebuild = true;
         return handled;

@@ -744,7 +744,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
                         frames.Add(new ReplayFrame(time, hitObject.ackr.X, hitObject.ackr.Y, buttons));
                         buttonIndex = (buttonIndex + 1) % 4;
-                        if (++presses > pressCount) break;
+                        if (++presses >= pressCount) break;
                     }
                 }
                 else if (hitObject is Slider2 slider)

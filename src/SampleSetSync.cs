@@ -50,7 +50,7 @@ internal class SampleSetSync : SelectableItemsBase
 		}
 		if (list.Count == 0)
 		{
-			for (int i = 0; i < slider.NormalSamples.Count; i = ++i)
+			for (int i = 0; i < samples.Count; i = ++i)
 			{
 				list.Add(slider.acfz);
 				slider.HitSounds.Add(slider.ackl);

@@ -2330,6 +2330,10 @@ internal class Slider : HitObjectBase
 		{
 			ControlPoints[index + 1] = point;
 		}
+		else if (index > 0 && ControlPoints[index - 1] == ControlPoints[index])
+		{
+			ControlPoints[index - 1] = point;
+		}
 		ControlPoints[index] = point;
 		if (index == 0)
 		{

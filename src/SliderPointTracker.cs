@@ -112,7 +112,7 @@ controlPoints[pointIndex] = restored;
 
 if(point.wwx())
 {
-    if(pointIndex >= 1 && controlPoints[pointIndex - 1] == point.wwq)
+    if(pointIndex >= 1 && controlPoints[pointIndex - 1] == current)
     {
         controlPoints[pointIndex - 1] = restored;
     }

@@ -158,6 +158,17 @@ public class EditorTests : IDisposable
         Assert.Equal(new[] { bg, star }, editor.Events.EventsByLayer[3]);
         Assert.Empty(editor.Events.EventsByLayer[0]);
         Assert.Equal(StoryLayer.Foreground, bg.Layer);
+
+        // Dragged onto the first header, the star row shifts every header down: its event goes first in the first layer.
+        from = ControlsTests.Centre(Row(editor, "star"));
+        to = ControlsTests.Centre(Row(editor, "Background"));
+        Frame(from);
+        Frame(from, true);
+        Frame(from - new Vector2(0, 4), true);
+        Frame(to, true);
+        Frame(to);
+        Assert.Equal(new[] { star }, editor.Events.EventsByLayer[0]);
+        Assert.Equal(StoryLayer.Background, star.Layer);
     }
 
     [Fact]
@@ -200,6 +211,16 @@ public class EditorTests : IDisposable
             Assert.Equal(after, state());
         }
 
+        // The last point doubled with the one before it: a drag of the last moves both, and undo and redo move both.
+        Check(() => slider().InsertControlPoint(2, new Vector2(300, 100)));
+        Check(() =>
+        {
+            editor.BeginPointDrag(slider(), 2);
+            editor.DragPoint(slider(), 2, new Vector2(350, 150));
+        });
+        Assert.Equal(new Vector2(350, 150), slider().ControlPoints[1]);
+        Assert.True(editor.History.Undo());
+        Assert.True(editor.History.Undo());
         Check(() => editor.MoveObject(slider(), new Vector2(150, 150)));
         Check(() =>
         {

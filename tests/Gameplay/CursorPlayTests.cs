@@ -52,6 +52,13 @@ public class CursorPlayTests : IDisposable
         Assert.Equal(6 + 4, play.errorMeter.DrawQueue.SpriteList.Count);
         // The key overlay counted each press of the replay's left button (M1, its third counter).
         Assert.Equal("5", counters[2].GetText());
+        // The drain rate's simulation drains nothing from the slider's end (2800 ms) to the break's end: a break that
+        // starts at the slider's end gives the same rate.
+        play.HealthGainMultiplier = play.ComboHealthMultiplier = 1;
+        double rate = ((CursorTrail)play).ComputeRate();
+        play.context.Beatmap.Breaks[0].StartTime = 2800;
+        play.HealthGainMultiplier = play.ComboHealthMultiplier = 1;
+        Assert.Equal(rate, ((CursorTrail)play).ComputeRate());
     }
 
     /// <summary>The key overlay's counters: K1, K2, M1, M2.</summary>
