@@ -73,7 +73,7 @@ internal sealed class LayerListPanel : ScrollContainer
 
     protected override bool IsHoverHandled(object sender, EventArgs e)
     {
-        return base.IsHoverHandled(sender, e) || pressHandled && InputState.LeftButton == Microsoft.Xna.Framework.Input.ButtonState.Pressed;
+        return base.IsHoverHandled(sender, e) || pressHandled && InputManager.LeftButtonDown;
     }
 
     protected override bool TryStartDrag(object sender, EventArgs e)
