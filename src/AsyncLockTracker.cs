@@ -59,9 +59,11 @@ public static class AsyncLockTracker
                 }
             }
             Monitor.Enter(o);
-            // The thread that got the lock owns it from here, also when it was only waiting before.
+            // The thread that got the lock owns it from here, also when it was only waiting before,
+            // and is no longer one of its waiters.
             lock (ExceptionLoggingSyncObject)
             {
+                ea.waiters.Remove(Thread.CurrentThread);
                 ea.owner = Thread.CurrentThread;
                 ea.holds++;
             }

@@ -78,4 +78,25 @@ public class AsyncLockTrackerTests
         Assert.Single(logged.Split(new[] { "Reason of deadlock:" }, StringSplitOptions.None), s => s.Contains("#1.") && s.Contains("#2."));
         Assert.DoesNotContain("#3.", logged);
     }
+
+    [Fact]
+    public void ThreadsTakingOneLockInTurnLogNothing()
+    {
+        long start = File.Exists("exception.log") ? new FileInfo("exception.log").Length : 0;
+        object gate = new object();
+        Thread[] threads = new Thread[4];
+        for (int t = 0; t < threads.Length; t++)
+        {
+            threads[t] = new Thread(() =>
+            {
+                for (int n = 0; n < 20000; n++)
+                    using (AsyncLockTracker.TrackLock(gate)) { }
+            });
+            threads[t].Start();
+        }
+        foreach (Thread thread in threads)
+            Assert.True(thread.Join(30000));
+
+        Assert.DoesNotContain("Reason of deadlock:", NewLogText(start));
+    }
 }
