@@ -196,7 +196,7 @@ internal sealed partial class ChatOverlay : cak
     internal static bool ChatInitialized = false;
 
     /// <summary>
-    /// Indexed by `(int)PlayModes`; the filter buttons hold the same index in `isr`.
+    /// Indexed by `(int)PlayModes`; the filter buttons hold the same index in `TagNumeric`.
     /// </summary>
     private static bool[] playModeFilters = new bool[] { true, true, true, true };
 
@@ -217,15 +217,15 @@ internal sealed partial class ChatOverlay : cak
         tickerPosition = new Vector2(0f, 467f);
         worldMap = new xf(context);
         ChatContainer = DisplayInfo.tde;
-        ChatContainer.mga((Drawable2)InputManager.ufo.vxj);
+        ChatContainer.Add((Drawable2)InputManager.ufo.vxj);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
         // `DrawChat` shrinks the height by the tab strip height.
-        userListScroll = new ScrollContainer(new Rectangle(10, 60, DisplayInfo.tfa.xoz() - 15, 259), new Vector2(630f, 600f), true, 0f, osu.Input.InputTargetPriority.Chat);
+        userListScroll = new ScrollContainer(new Rectangle(10, 60, DisplayInfo.Area.GetWidth() - 15, 259), new Vector2(630f, 600f), true, 0f, osu.Input.InputTargetPriority.Chat);
         userListScroll.htj(new ActionWrapper(OnUserListScrolled));
         userListScroll.hsj.mec = false;
-        userListScroll.hsj.mfl = true;
+        userListScroll.hsj.Masking = true;
         userListScroll.htx();
-        filterContainer = new SpriteContainer(true) { mfl = true };
+        filterContainer = new SpriteContainer(true) { Masking = true };
         sortDropdown = new bea(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
         sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortName), (object)(int)adz.Name, false);
         sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortRank), (object)(int)adz.Rank, false);
@@ -234,10 +234,10 @@ internal sealed partial class ChatOverlay : cak
         sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortWorldMap), (object)(int)adz.WorldMap, false);
         sortDropdown.wha(new EventHandler(OnSortChanged));
         TextSprite label = new TextSprite(Localization.omc(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
-        label.adxf = osu.Graphics.Sprites.Origins.TopRight;
-        label.isq = StringTable.hzm(-1423552936);
-        label.isy = 0f;
-        ChatContainer.mga(label);
+        label.Origin = osu.Graphics.Sprites.Origins.TopRight;
+        label.Tag = StringTable.hzm(-1423552936);
+        label.Alpha = 0f;
+        ChatContainer.Add(label);
         userFilterDropdown = new DropdownControl(filterContainer, string.Empty, new Vector2(220f, 5f), 98f, 0.995f);
         userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_All), agr.All, 0, Color.Black, true);
         userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Friends), agr.Friends, 1, Color.Black, true);
@@ -249,62 +249,62 @@ internal sealed partial class ChatOverlay : cak
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
         lockPanelsCheckbox = new bqd(Localization.omc(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
         lockPanelsCheckbox.aaaw(new ru(OnLockPanelsChanged));
-        ChatContainer.mga<Sprite>(lockPanelsCheckbox.zzz);
+        ChatContainer.Add<Sprite>(lockPanelsCheckbox.Sprites);
         Transformation hoverEffect;
-        foreach (Sprite sprite in lockPanelsCheckbox.zzz)
+        foreach (Sprite sprite in lockPanelsCheckbox.Sprites)
         {
-            sprite.isy = 0f;
-            sprite.adxi = Localization.omc(OsuString.ChatEngine_LockPanels_Tooltip);
-            sprite.isq = StringTable.hzm(-1423552936);
+            sprite.Alpha = 0f;
+            sprite.HoverText = Localization.omc(OsuString.ChatEngine_LockPanels_Tooltip);
+            sprite.Tag = StringTable.hzm(-1423552936);
         }
         label = new TextSprite(Localization.omc(OsuString.SongSelection_Search), 12f, new Vector2(220f, 25f), 0.97f, true, Color.White);
-        label.adxf = osu.Graphics.Sprites.Origins.TopRight;
-        label.isq = StringTable.hzm(-1423552936);
-        label.isy = 0f;
-        ChatContainer.mga(label);
+        label.Origin = osu.Graphics.Sprites.Origins.TopRight;
+        label.Tag = StringTable.hzm(-1423552936);
+        label.Alpha = 0f;
+        ChatContainer.Add(label);
         searchBox = new SelectableItem(string.Empty, 12f, new Vector2(220f, 25f), 100f, 0.98f, false);
         searchBox.vws = 14;
         searchBox.vxt(new SelectableItem.SelectionChangedHandler((item, selected) => InvalidateUserList()));
         searchBox.vwq.ForEach(sprite =>
         {
-            sprite.isq = StringTable.hzm(-1423552936);
-            sprite.isy = 0f;
+            sprite.Tag = StringTable.hzm(-1423552936);
+            sprite.Alpha = 0f;
         });
-        ChatContainer.mga<Sprite>(searchBox.vwq);
-        osuFilterButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423598755), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(340f, 32f)) { isn = true };
-        osuFilterButton.isy = 0f;
-        osuFilterButton.iss = true;
-        osuFilterButton.adyg(new EventHandler(OnButtonHover));
-        osuFilterButton.itl(new EventHandler(OnPlayModeFilterClicked));
-        osuFilterButton.isq = StringTable.hzm(-1423552936);
-        // `isr` holds the play-mode index read by `OnPlayModeFilterClicked`: 0 to 3 for these four
+        ChatContainer.Add<Sprite>(searchBox.vwq);
+        osuFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598755), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(340f, 32f)) { AlwaysDraw = true };
+        osuFilterButton.Alpha = 0f;
+        osuFilterButton.HandleInput = true;
+        osuFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        osuFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
+        osuFilterButton.Tag = StringTable.hzm(-1423552936);
+        // `TagNumeric` holds the play-mode index read by `OnPlayModeFilterClicked`: 0 to 3 for these four
         // buttons.
-        osuFilterButton.isr = 0;
-        taikoFilterButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423598741), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(370f, 32f)) { isn = true };
-        taikoFilterButton.isy = 0f;
-        taikoFilterButton.iss = true;
-        taikoFilterButton.adyg(new EventHandler(OnButtonHover));
-        taikoFilterButton.itl(new EventHandler(OnPlayModeFilterClicked));
-        taikoFilterButton.isq = StringTable.hzm(-1423552936);
-        taikoFilterButton.isr = 1;
-        catchFilterButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423598845), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(400f, 32f)) { isn = true };
-        catchFilterButton.isy = 0f;
-        catchFilterButton.adyg(new EventHandler(OnButtonHover));
-        catchFilterButton.iss = true;
-        catchFilterButton.itl(new EventHandler(OnPlayModeFilterClicked));
-        catchFilterButton.isq = StringTable.hzm(-1423552936);
-        catchFilterButton.isr = 2;
-        maniaFilterButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423598734), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(430f, 32f)) { isn = true };
-        maniaFilterButton.isy = 0f;
-        maniaFilterButton.adyg(new EventHandler(OnButtonHover));
-        maniaFilterButton.iss = true;
-        maniaFilterButton.itl(new EventHandler(OnPlayModeFilterClicked));
-        maniaFilterButton.isq = StringTable.hzm(-1423552936);
-        maniaFilterButton.isr = 3;
-        ChatContainer.mga(osuFilterButton);
-        ChatContainer.mga(taikoFilterButton);
-        ChatContainer.mga(catchFilterButton);
-        ChatContainer.mga(maniaFilterButton);
+        osuFilterButton.TagNumeric = 0;
+        taikoFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598741), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(370f, 32f)) { AlwaysDraw = true };
+        taikoFilterButton.Alpha = 0f;
+        taikoFilterButton.HandleInput = true;
+        taikoFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        taikoFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
+        taikoFilterButton.Tag = StringTable.hzm(-1423552936);
+        taikoFilterButton.TagNumeric = 1;
+        catchFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598845), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(400f, 32f)) { AlwaysDraw = true };
+        catchFilterButton.Alpha = 0f;
+        catchFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        catchFilterButton.HandleInput = true;
+        catchFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
+        catchFilterButton.Tag = StringTable.hzm(-1423552936);
+        catchFilterButton.TagNumeric = 2;
+        maniaFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598734), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(430f, 32f)) { AlwaysDraw = true };
+        maniaFilterButton.Alpha = 0f;
+        maniaFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        maniaFilterButton.HandleInput = true;
+        maniaFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
+        maniaFilterButton.Tag = StringTable.hzm(-1423552936);
+        maniaFilterButton.TagNumeric = 3;
+        ChatContainer.Add(osuFilterButton);
+        ChatContainer.Add(taikoFilterButton);
+        ChatContainer.Add(catchFilterButton);
+        ChatContainer.Add(maniaFilterButton);
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
         if (sortDropdown.whd((object)(int)ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb()) == null)
         {
@@ -312,8 +312,8 @@ internal sealed partial class ChatOverlay : cak
         }
         foreach (Sprite sprite in sortDropdown.wgs)
         {
-            sprite.isy = 0f;
-            sprite.isq = StringTable.hzm(-1423552936);
+            sprite.Alpha = 0f;
+            sprite.Tag = StringTable.hzm(-1423552936);
         }
         if ((bool)ApiConstants.abmq)
         {
@@ -332,121 +332,121 @@ internal sealed partial class ChatOverlay : cak
         int inputOffset = 0;
         InputLabel = new TextSprite(string.Empty, 12f, new Vector2((float)(3 + inputOffset), 465f), 0.97f, true, Color.White);
         chatSprites.Add(InputLabel);
-        ChatContainer.mga(InputLabel);
-        InputLabel.isy = 0f;
+        ChatContainer.Add(InputLabel);
+        InputLabel.Alpha = 0f;
         InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423552795));
-        float narrowWidth = InputLabel.yud().X;
+        float narrowWidth = InputLabel.MeasureText().X;
         InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423552774));
-        float wideWidth = InputLabel.yud().X;
+        float wideWidth = InputLabel.MeasureText().X;
         // Derived from the width difference between two measured strings, clamped to at least 1.
         // Example: a difference of 4 gives ceil(2.5) = 3; under 1 gives 10.
         emojiWidth = (int)Math.Ceiling(10d / Math.Max(1f, wideWidth - narrowWidth));
         InputLabel.__n224070812bd55c020ba46ff5(string.Empty);
         inputBackground = new Sprite(DisplayInfo.tdk, new Vector2(0f, (float)(480 - ChatHeight())), 0.961f, true, new Color((byte)200, (byte)200, (byte)200, (byte)50));
         chatSprites.Add(inputBackground);
-        inputBackground.itb = new Vector2((float)DisplayInfo.tfa.xow, 22f);
-        ChatContainer.mga(inputBackground);
-        inputBackground.isy = 0f;
+        inputBackground.VectorScale = new Vector2((float)DisplayInfo.Area.WidthPixels, 22f);
+        ChatContainer.Add(inputBackground);
+        inputBackground.Alpha = 0f;
         // Runs before `chatScroll` exists; `RefreshChat` returns early in that case.
         ApplyUserListMode();
         InputCursor = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2((float)(11 + inputOffset), 466f), 0.974f, true, Color.White, (object)null);
         chatSprites.Add(InputCursor);
-        InputCursor.itb = new Vector2(2f, 18f);
-        InputCursor.isy = 0f;
-        ChatContainer.mga(InputCursor);
+        InputCursor.VectorScale = new Vector2(2f, 18f);
+        InputCursor.Alpha = 0f;
+        ChatContainer.Add(InputCursor);
         selectionHighlight = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 320f), 0.974f, true, new Color((byte)255, (byte)255, (byte)255, (byte)100), (object)null);
         chatSprites.Add(selectionHighlight);
-        selectionHighlight.itb = new Vector2(0f, 32f);
-        ChatContainer.mga(selectionHighlight);
+        selectionHighlight.VectorScale = new Vector2(0f, 32f);
+        ChatContainer.Add(selectionHighlight);
         chatBackground = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, (float)(480 - ChatHeight())), 0.96f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), (object)null);
         chatSprites.Add(chatBackground);
-        chatBackground.isy = 0f;
-        chatBackground.iss = true;
+        chatBackground.Alpha = 0f;
+        chatBackground.HandleInput = true;
         // The same 1.6 factor is applied in `UpdateLayout`; keep both in step.
-        chatBackground.itb = new Vector2((float)DisplayInfo.tfa.xoz(), (float)ChatHeight()) * 1.6f;
-        ChatContainer.mga(chatBackground);
+        chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), (float)ChatHeight()) * 1.6f;
+        ChatContainer.Add(chatBackground);
         chatScroll = new ScrollContainer(ChatArea(), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Chat);
         chatScroll.htl(new ActionWrapper(() => DisplayInfo.tcm.tdq.jvu(chatScroll, chatScroll.hua() ? 10 : 0)));
-        chatScroll.hsj.mfl = true;
+        chatScroll.hsj.Masking = true;
         chatScroll.hsr = 0.36f;
         chatScroll.hsv.Y = 1f;
         chatScroll.htx();
         userListBackground = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.hzm(-1423552936));
-        userListBackground.isy = 0f;
-        ChatContainer.mga(userListBackground);
-        userListBackground.isr = 12;
-        userListBackground.iss = true;
-        userListBackground.itb = new Vector2((float)DisplayInfo.tfa.xoz(), 320f) * 1.6f;
+        userListBackground.Alpha = 0f;
+        ChatContainer.Add(userListBackground);
+        userListBackground.TagNumeric = 12;
+        userListBackground.HandleInput = true;
+        userListBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
         // One hover effect is shared by the toggle and online-users buttons. The ticker and
         // auto-hide buttons get their own from their settings.
         hoverEffect = new Transformation(Color.White, Color.Pink, 0, 100);
-        toggleChatButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423552783), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(30f, 474f), 0.98f, true, Color.White, (object)null);
-        toggleChatButton.isy = 0f;
-        toggleChatButton.adwy = hoverEffect;
-        toggleChatButton.isr = 14;
-        toggleChatButton.adxi = Localization.omc(OsuString.ChatEngine_ToggleChat_Tooltip);
-        toggleChatButton.iss = true;
-        toggleChatButton.adyg(new EventHandler(OnButtonHover));
-        toggleChatButton.itl(new EventHandler(OnChatButtonClicked));
-        ChatContainer.mga(toggleChatButton);
-        onlineUsersButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ckk.Extended ? Color.White : Color.Gray, (object)null);
-        onlineUsersButton.isy = 0f;
-        onlineUsersButton.adwy = hoverEffect;
-        onlineUsersButton.isr = 12;
-        onlineUsersButton.adxi = Localization.omc(OsuString.ChatEngine_ToggleOnlineUsers_Tooltip);
-        onlineUsersButton.iss = true;
-        onlineUsersButton.adyg(new EventHandler(OnButtonHover));
-        onlineUsersButton.itl(new EventHandler((sender, e) =>
+        toggleChatButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552783), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(30f, 474f), 0.98f, true, Color.White, (object)null);
+        toggleChatButton.Alpha = 0f;
+        toggleChatButton.HoverEffect = hoverEffect;
+        toggleChatButton.TagNumeric = 14;
+        toggleChatButton.HoverText = Localization.omc(OsuString.ChatEngine_ToggleChat_Tooltip);
+        toggleChatButton.HandleInput = true;
+        toggleChatButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        toggleChatButton.AddClickHandler(new EventHandler(OnChatButtonClicked));
+        ChatContainer.Add(toggleChatButton);
+        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ckk.Extended ? Color.White : Color.Gray, (object)null);
+        onlineUsersButton.Alpha = 0f;
+        onlineUsersButton.HoverEffect = hoverEffect;
+        onlineUsersButton.TagNumeric = 12;
+        onlineUsersButton.HoverText = Localization.omc(OsuString.ChatEngine_ToggleOnlineUsers_Tooltip);
+        onlineUsersButton.HandleInput = true;
+        onlineUsersButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        onlineUsersButton.AddClickHandler(new EventHandler((sender, e) =>
         {
             GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
             DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(ToggleExtendedChat), false);
         }));
-        ChatContainer.mga(onlineUsersButton);
+        ChatContainer.Add(onlineUsersButton);
         hoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
-        tickerButton = new Sprite(TextureLoader.suc((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.abot ? Color.White : Color.Gray, (object)null);
+        tickerButton = new Sprite(TextureLoader.Load((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.abot ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(tickerButton);
-        tickerButton.isy = 0f;
-        tickerButton.adwy = hoverEffect;
-        tickerButton.adxi = Localization.omc(OsuString.ChatEngine_Ticker_Tooltip);
-        tickerButton.isr = 12;
-        tickerButton.iss = true;
-        tickerButton.adyg(new EventHandler(OnButtonHover));
-        tickerButton.itl(new EventHandler(OnTickerClicked));
-        ChatContainer.mga(tickerButton);
+        tickerButton.Alpha = 0f;
+        tickerButton.HoverEffect = hoverEffect;
+        tickerButton.HoverText = Localization.omc(OsuString.ChatEngine_Ticker_Tooltip);
+        tickerButton.TagNumeric = 12;
+        tickerButton.HandleInput = true;
+        tickerButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        tickerButton.AddClickHandler(new EventHandler(OnTickerClicked));
+        ChatContainer.Add(tickerButton);
         hoverEffect = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
-        autoHideButton = new Sprite(TextureLoader.suc((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.abmi ? Color.White : Color.Gray, (object)null);
+        autoHideButton = new Sprite(TextureLoader.Load((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.abmi ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(autoHideButton);
-        autoHideButton.isy = 0f;
-        autoHideButton.adwy = hoverEffect;
-        autoHideButton.isr = 12;
-        autoHideButton.adxi = Localization.omc(OsuString.ChatEngine_AutoHide_Tooltip);
-        autoHideButton.iss = true;
-        autoHideButton.adyg(new EventHandler(OnButtonHover));
-        autoHideButton.itl(new EventHandler(OnAutoHideClicked));
-        ChatContainer.mga(autoHideButton);
+        autoHideButton.Alpha = 0f;
+        autoHideButton.HoverEffect = hoverEffect;
+        autoHideButton.TagNumeric = 12;
+        autoHideButton.HoverText = Localization.omc(OsuString.ChatEngine_AutoHide_Tooltip);
+        autoHideButton.HandleInput = true;
+        autoHideButton.AddHoverHandler(new EventHandler(OnButtonHover));
+        autoHideButton.AddClickHandler(new EventHandler(OnAutoHideClicked));
+        ChatContainer.Add(autoHideButton);
         foreach (Sprite sprite in chatSprites)
         {
             // Every chat sprite starts 80 below its rest position, the hidden state
             // `UpdateDisplayMode` slides from.
-            sprite.isz = sprite.isp + new Vector2(0f, 80f);
+            sprite.Position = sprite.InitialPosition + new Vector2(0f, 80f);
         }
         userCountText = new TextSprite(StringTable.hzm(-1423556273), 30f, new Vector2(0f, 0f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
-        userCountText.isq = StringTable.hzm(-1423552936);
-        userCountText.isy = 0f;
-        userCountText.isr = 12;
-        ChatContainer.mga(userCountText);
+        userCountText.Tag = StringTable.hzm(-1423552936);
+        userCountText.Alpha = 0f;
+        userCountText.TagNumeric = 12;
+        ChatContainer.Add(userCountText);
         userCountText = new TextSprite(Localization.omc(OsuString.BanchoClient_Connecting), 16f, new Vector2(4f, 26f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
-        userCountText.isq = StringTable.hzm(-1423552936);
-        userCountText.isy = 0f;
-        userCountText.isr = 12;
-        ChatContainer.mga(userCountText);
+        userCountText.Tag = StringTable.hzm(-1423552936);
+        userCountText.Alpha = 0f;
+        userCountText.TagNumeric = 12;
+        ChatContainer.Add(userCountText);
         NowPlayingLabel = new TextSprite(string.Empty, 12f, tickerPosition, 0.975f, true, Color.White);
-        NowPlayingLabel.ysp = new Vector2((float)DisplayInfo.tfa.xoz(), 13.5f);
-        NowPlayingLabel.isq = StringTable.hzm(-1423556260);
-        NowPlayingLabel.ysn = ListAlignment.Right;
-        NowPlayingLabel.ytm(Color.Black);
-        NowPlayingLabel.isy = 0f;
-        ChatContainer.mga(NowPlayingLabel);
+        NowPlayingLabel.TextBounds = new Vector2((float)DisplayInfo.Area.GetWidth(), 13.5f);
+        NowPlayingLabel.Tag = StringTable.hzm(-1423556260);
+        NowPlayingLabel.TextAlignment = ListAlignment.Right;
+        NowPlayingLabel.SetBackgroundColour(Color.Black);
+        NowPlayingLabel.Alpha = 0f;
+        ChatContainer.Add(NowPlayingLabel);
         // The composition box follows the cursor x each frame in `UpdateInput`.
         inputComposition = new bnq(ChatContainer, new Vector2(2f, 466f), InputManager.ufn);
         inputComposition.zfr = false;
@@ -572,7 +572,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static float ChatTop()
     {
-        return chatBackground.isz.Y + 14f;
+        return chatBackground.Position.Y + 14f;
     }
 
     /// <summary>
@@ -580,12 +580,12 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static osu.Graphics.Primitives.RectangleF ChatArea()
     {
-        return new osu.Graphics.Primitives.RectangleF(2f, ChatTop(), (float)(DisplayInfo.tfa.xoz() - 2), (float)(ChatHeight() - 29));
+        return new osu.Graphics.Primitives.RectangleF(2f, ChatTop(), (float)(DisplayInfo.Area.GetWidth() - 2), (float)(ChatHeight() - 29));
     }
 
     internal static bool IsMouseOverChat()
     {
-        return IsChatVisible() && chatBackground.adxg.ajkh(InputState.abfx());
+        return IsChatVisible() && chatBackground.GetScreenRectangle().ajkh(InputState.abfx());
     }
 
     internal static int ChatHeight()
@@ -605,7 +605,7 @@ internal sealed partial class ChatOverlay : cak
     internal static void ApplyUserListMode()
     {
         UserListMode = ApiConstants.abro.aehu() ? AnchorMode.Right : AnchorMode.Left;
-        InputLabel.yty(UserListMode);
+        InputLabel.SetTypeface(UserListMode);
         RefreshChat();
     }
 
@@ -619,10 +619,10 @@ internal sealed partial class ChatOverlay : cak
     private void OnPlayModeFilterClicked(object sender, EventArgs e)
     {
         Sprite button = sender as Sprite;
-        // The button's `isr` is the play-mode index.
-        int mode = button.isr;
+        // The button's `TagNumeric` is the play-mode index.
+        int mode = button.TagNumeric;
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        SetPlayModeFilter((PlayModes)mode, !playModeFilters[button.isr]);
+        SetPlayModeFilter((PlayModes)mode, !playModeFilters[button.TagNumeric]);
     }
 
     /// <summary>
@@ -800,10 +800,10 @@ internal sealed partial class ChatOverlay : cak
         ChannelTabs.wgs.ForEach(sprite =>
         {
             chatSprites.Add(sprite);
-            sprite.isz.Y = sprite.isp.Y;
+            sprite.Position.Y = sprite.InitialPosition.Y;
             if (!IsChatVisible())
             {
-                sprite.isy = 0f;
+                sprite.Alpha = 0f;
             }
         });
         // Restores the saved channel once. After `InitialChannelSelected` is set, later adds never
@@ -1007,23 +1007,23 @@ internal sealed partial class ChatOverlay : cak
         // The list height shrinks by the tab strip's height.
         if (GetDisplayMode() == ckk.Extended)
         {
-            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.tfa.xoz() - 15), (float)(259 - ChannelTabs.wjm())));
+            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.Area.GetWidth() - 15), (float)(259 - ChannelTabs.wjm())));
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
         if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() == adz.WorldMap)
         {
-            worldMap.kds.mdx = userCountText.isy;
-            userListScroll.hsj.mdx = 0f;
+            worldMap.kds.Alpha = userCountText.Alpha;
+            userListScroll.hsj.Alpha = 0f;
             worldMap.Suspend();
         }
         else
         {
-            userListScroll.hsj.mdx = userCountText.isy;
+            userListScroll.hsj.Alpha = userCountText.Alpha;
             userListScroll.hty();
         }
-        filterContainer.mgi();
-        filterContainer.mdx = userCountText.isy;
+        filterContainer.Draw();
+        filterContainer.Alpha = userCountText.Alpha;
     }
 
     internal static void OnAutoHideClicked(object sender, EventArgs e)
@@ -1045,15 +1045,15 @@ internal sealed partial class ChatOverlay : cak
     {
         if (tickerButton != null)
         {
-            tickerButton.adwy = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
+            tickerButton.HoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
             tickerButton.adyk((bool)ApiConstants.abot ? Color.White : Color.Gray, 100, false, EasingType.None);
-            tickerButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
+            tickerButton.__n774f671ba4e1d33bab2f1776(TextureLoader.Load((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
-            autoHideButton.adwy = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
+            autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
             autoHideButton.adyk((bool)ApiConstants.abmi ? Color.White : Color.Gray, 100, false, EasingType.None);
-            autoHideButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
+            autoHideButton.__n774f671ba4e1d33bab2f1776(TextureLoader.Load((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
         }
     }
 
@@ -1383,7 +1383,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        // Shown sprites slide from 80 below up to their rest position `isp.Y`.
+        // Shown sprites slide from 80 below up to their rest position `InitialPosition.Y`.
         // `selectionHighlight` is left out so it stays hidden until text is selected.
         if (previousDisplayMode == ckk.Hidden || GetDisplayMode() == ckk.Hidden)
         {
@@ -1398,59 +1398,59 @@ internal sealed partial class ChatOverlay : cak
                     {
                         if (sprite != selectionHighlight)
                         {
-                            sprite.ity(300, EasingType.None, 0);
-                            sprite.iuf(sprite.isp.Y, 400, EasingType.OutCubic);
+                            sprite.FadeIn(300, EasingType.None, 0);
+                            sprite.MoveToY(sprite.InitialPosition.Y, 400, EasingType.OutCubic);
                         }
                     }
                 }
-                NowPlayingLabel.iua(20, EasingType.None, 0);
-                emojiButtons.ForEach(sprite => sprite.its(true));
+                NowPlayingLabel.FadeOut(20, EasingType.None, 0);
+                emojiButtons.ForEach(sprite => sprite.SetBypass(true));
                 chatScroll.htw();
             }
             else
             {
-                lock (ChatContainer.mes)
+                lock (ChatContainer.SpriteList)
                 {
                     foreach (Sprite sprite in chatSprites)
                     {
-                        sprite.iua(300, EasingType.None, 0);
+                        sprite.FadeOut(300, EasingType.None, 0);
                         // Hiding slides the same sprites 80 below their rest position, where the
                         // constructor first placed them.
-                        sprite.iuf(sprite.isp.Y + 80f, 400, EasingType.InCubic);
+                        sprite.MoveToY(sprite.InitialPosition.Y + 80f, 400, EasingType.InCubic);
                     }
                 }
                 chatScroll.htx();
             }
             // `Update` waits 400 after this time before updating the user list and tabs.
             lastToggleTime = DisplayInfo.tdj;
-            toggleChatButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
+            toggleChatButton.__n774f671ba4e1d33bab2f1776(TextureLoader.Load(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
             InputManager.ugq(IsChatVisible());
             GameClock.rnp(StringTable.hzm(-1423599897), 100, TextureKind.All);
         }
         if (previousDisplayMode == ckk.Extended || GetDisplayMode() == ckk.Extended)
         {
-            // Sprites tagged with this `isq` value, in both containers, fade in and out with the
+            // Sprites tagged with this `Tag` value, in both containers, fade in and out with the
             // extended list.
             foreach (Sprite sprite in ChatContainer.mgd(StringTable.hzm(-1423552936)))
             {
                 if (GetDisplayMode() == ckk.Extended)
                 {
-                    sprite.ity(300, EasingType.None, 0);
+                    sprite.FadeIn(300, EasingType.None, 0);
                 }
                 else
                 {
-                    sprite.iua(300, EasingType.None, 0);
+                    sprite.FadeOut(300, EasingType.None, 0);
                 }
             }
             foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.hzm(-1423552936)))
             {
                 if (GetDisplayMode() == ckk.Extended)
                 {
-                    sprite.ity(300, EasingType.None, 0);
+                    sprite.FadeIn(300, EasingType.None, 0);
                 }
                 else
                 {
-                    sprite.iua(300, EasingType.None, 0);
+                    sprite.FadeOut(300, EasingType.None, 0);
                 }
             }
             if (GetDisplayMode() == ckk.Extended)
@@ -1486,7 +1486,7 @@ internal sealed partial class ChatOverlay : cak
     private static void UpdateOnlineUsersButton()
     {
         bool extended = GetDisplayMode() == ckk.Extended;
-        onlineUsersButton.adwy = new Transformation(extended ? Color.White : Color.Gray, extended ? Color.White : Color.Pink, 0, 100);
+        onlineUsersButton.HoverEffect = new Transformation(extended ? Color.White : Color.Gray, extended ? Color.White : Color.Pink, 0, 100);
         onlineUsersButton.adyk(extended ? Color.White : Color.Gray, 100, false, EasingType.None);
     }
 
@@ -1647,7 +1647,7 @@ internal sealed partial class ChatOverlay : cak
         // The chat area is recomputed every frame because `ChatTop` follows the background's
         // animated position.
         chatScroll.htu(ChatArea());
-        chatScroll.htf(chatBackground.isy);
+        chatScroll.htf(chatBackground.Alpha);
         UpdateChat();
         if (IsChatVisible())
         {
@@ -1694,7 +1694,7 @@ internal sealed partial class ChatOverlay : cak
     private int UsersPerRow()
     {
         // Rounded, not floored. Example: width 800 gives 3.9, so 4 per row.
-        return (int)Math.Round((double)(DisplayInfo.tfa.xoz() / 205f));
+        return (int)Math.Round((double)(DisplayInfo.Area.GetWidth() / 205f));
     }
 
     private void CreateUserPanel(aqk user, int index)
@@ -1706,12 +1706,12 @@ internal sealed partial class ChatOverlay : cak
         // the user, and placed again after its sprites are hidden.
         if (user.qzk(position, true, index))
         {
-            user.qxy.iss = true;
-            user.qxy.ist = true;
-            user.qxy.itl(new EventHandler(OnUserPanelClicked));
-            user.qxy.isq = user;
+            user.qxy.HandleInput = true;
+            user.qxy.HandleClicks = true;
+            user.qxy.AddClickHandler(new EventHandler(OnUserPanelClicked));
+            user.qxy.Tag = user;
             user.qyb = userListScroll.hsj;
-            user.qye.ForEach(sprite => sprite.its(false));
+            user.qye.ForEach(sprite => sprite.SetBypass(false));
             user.qzk(position, true, index);
         }
     }
@@ -1729,7 +1729,7 @@ internal sealed partial class ChatOverlay : cak
             int perRow = UsersPerRow();
             // With other than 3 panels per row, the list is scaled so the row fits the width.
             // Example: 4 per row on 860 gives 860 / 845 ≈ 1.02.
-            userListScroll.hsj.mef = perRow != 3 ? DisplayInfo.tfa.xoz() / (25f + perRow * 205f) : 1f;
+            userListScroll.hsj.ContentScale = perRow != 3 ? DisplayInfo.Area.GetWidth() / (25f + perRow * 205f) : 1f;
             // The refresh period is 5000, or 20000 while idle. `lastUserListUpdate == 0` forces a
             // refresh now.
             bool idle = !DisplayInfo.tcm.yvn() || DisplayInfo.tky() > 60000;
@@ -1755,10 +1755,10 @@ internal sealed partial class ChatOverlay : cak
                     // A search ignores the dropdown filter and the mode buttons. The friends
                     // filter ignores the mode buttons too.
                     bool ignoreModes = (agr)ApiConstants.abrg == agr.Friends | searching;
-                    osuFilterButton.its(ignoreModes);
-                    taikoFilterButton.its(ignoreModes);
-                    catchFilterButton.its(ignoreModes);
-                    maniaFilterButton.its(ignoreModes);
+                    osuFilterButton.SetBypass(ignoreModes);
+                    taikoFilterButton.SetBypass(ignoreModes);
+                    catchFilterButton.SetBypass(ignoreModes);
+                    maniaFilterButton.SetBypass(ignoreModes);
                     loadedCount = 0;
                     lock (EventBus.wrc)
                     {
@@ -1819,7 +1819,7 @@ internal sealed partial class ChatOverlay : cak
                     CreateUserPanel(user, index);
                 }
                 visibleUsers.Add(user);
-                userListScroll.hsj.mga<Sprite>(user.qye);
+                userListScroll.hsj.Add<Sprite>(user.qye);
             }
             return;
         }
@@ -1841,8 +1841,8 @@ internal sealed partial class ChatOverlay : cak
         inputChanged = false;
         if (!EventBus.wse())
         {
-            InputLabel.iso = Color.Red;
-            InputCursor.iua(0, EasingType.None, 0);
+            InputLabel.InitialColour = Color.Red;
+            InputCursor.FadeOut(0, EasingType.None, 0);
             // Minutes of silence left, rounded up. Example: 90 seconds shows 2.
             int minutes = (int)Math.Ceiling(EventBus.wre.Subtract(DateTime.Now).TotalMinutes);
             string silenceText;
@@ -1850,7 +1850,7 @@ internal sealed partial class ChatOverlay : cak
             lastInputText = silenceText;
             return;
         }
-        InputLabel.iso = Color.White;
+        InputLabel.InitialColour = Color.White;
         string input = InputManager.ufn.Text;
         if (input != lastInputText)
         {
@@ -1862,7 +1862,7 @@ internal sealed partial class ChatOverlay : cak
             inputEmojiSprites.ForEach(sprite =>
             {
                 chatSprites.Remove(sprite);
-                ChatContainer.mgf(sprite);
+                ChatContainer.Remove(sprite);
                 sprite.Dispose();
             });
             inputEmojiSprites.Clear();
@@ -1876,26 +1876,26 @@ internal sealed partial class ChatOverlay : cak
                         input = formatted.gzc;
                         InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423670710) + input);
                     }
-                    Vector2 offset = new Vector2(InputLabel.yud(0, fragment.res + 1).X - 2f, 0f);
+                    Vector2 offset = new Vector2(InputLabel.MeasureText(0, fragment.res + 1).X - 2f, 0f);
                     int code = fragment.rer[1];
                     string codeText = code.ToString();
-                    Sprite emoji = new Sprite(TextureLoader.suc(StringTable.hzm(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.isz + offset, 0.975f, true, Color.White, (object)null);
+                    Sprite emoji = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.Position + offset, 0.975f, true, Color.White, (object)null);
                     chatSprites.Add(emoji);
                     inputEmojiSprites.Add(emoji);
-                    ChatContainer.mga(emoji);
+                    ChatContainer.Add(emoji);
                 }
             });
             if (!showedPrefix)
             {
                 InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423670710) + input);
             }
-            inputTextWidth = InputLabel.yud(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
+            inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
             // Drops 4 characters at a time from the front until the text fits within the width
             // minus 60.
-            while (inputTextWidth > DisplayInfo.tfa.xoz() - 60)
+            while (inputTextWidth > DisplayInfo.Area.GetWidth() - 60)
             {
                 inputScrollOffset += 4;
-                inputTextWidth = InputLabel.yud(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
+                inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
             }
             if (inputScrollOffset > 0)
             {
@@ -1910,19 +1910,19 @@ internal sealed partial class ChatOverlay : cak
         int selectionLength = Math.Min(InputManager.ufn.SelectionLength, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - cursorIndex);
         if (selectionLength > 0)
         {
-            selectionHighlight.isp = InputLabel.isz;
+            selectionHighlight.InitialPosition = InputLabel.Position;
             // Measuring can throw. The highlight then keeps its previous position and size.
             try
             {
-                selectionHighlight.isp.X += InputLabel.yud(0, cursorIndex).X - 2f;
-                selectionHighlight.itb = new Vector2(InputLabel.yud(cursorIndex, selectionLength).X - 4f, 32f) * 1.6f;
+                selectionHighlight.InitialPosition.X += InputLabel.MeasureText(0, cursorIndex).X - 2f;
+                selectionHighlight.VectorScale = new Vector2(InputLabel.MeasureText(cursorIndex, selectionLength).X - 4f, 32f) * 1.6f;
             }
             catch (Exception)
             {
             }
-            selectionHighlight.isz = selectionHighlight.isp;
-            InputCursor.iua(50, EasingType.None, 0);
-            selectionHighlight.ity(50, EasingType.None, 0);
+            selectionHighlight.Position = selectionHighlight.InitialPosition;
+            InputCursor.FadeOut(50, EasingType.None, 0);
+            selectionHighlight.FadeIn(50, EasingType.None, 0);
             // Both indices go to -1, so the cursor is placed again on the first frame after the
             // selection ends.
             lastCursorIndex = -1;
@@ -1930,18 +1930,18 @@ internal sealed partial class ChatOverlay : cak
         }
         else
         {
-            selectionHighlight.iua(50, EasingType.None, 0);
-            if (InputCursor.isl.Count == 0)
+            selectionHighlight.FadeOut(50, EasingType.None, 0);
+            if (InputCursor.Transformations.Count == 0)
             {
-                InputCursor.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.4f, DisplayInfo.tdj, DisplayInfo.tdj + 1000, EasingType.None) { vqi = EasingType.Out, vqk = true });
+                InputCursor.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.4f, DisplayInfo.tdj, DisplayInfo.tdj + 1000, EasingType.None) { Easing = EasingType.Out, Loop = true });
             }
             if (lastCursorIndex != cursorIndex)
             {
-                InputCursor.isz.X = (cursorIndex == InputLabel.__nf5db48821cb28f3ef3d10a71().Length ? 2 : 1) + InputLabel.isz.X + InputLabel.yud(0, Math.Min(InputLabel.__nf5db48821cb28f3ef3d10a71().Length, cursorIndex)).X - 3.5f;
-                InputCursor.isp.X = InputCursor.isz.X;
+                InputCursor.Position.X = (cursorIndex == InputLabel.__nf5db48821cb28f3ef3d10a71().Length ? 2 : 1) + InputLabel.Position.X + InputLabel.MeasureText(0, Math.Min(InputLabel.__nf5db48821cb28f3ef3d10a71().Length, cursorIndex)).X - 3.5f;
+                InputCursor.InitialPosition.X = InputCursor.Position.X;
             }
         }
-        inputComposition.zfq.X = InputCursor.isz.X;
+        inputComposition.zfq.X = InputCursor.Position.X;
         inputComposition.zft();
     }
 
@@ -2039,7 +2039,7 @@ internal sealed partial class ChatOverlay : cak
         if ((bool)ApiConstants.abot && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
-            NowPlayingLabel.isz = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
+            NowPlayingLabel.Position = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
             if (lastTickerMessage != null && lastTickerMessage.abls.Length > 0)
             {
                 NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.ablt + StringTable.hzm(-1423690172) + lastTickerMessage.abls);
@@ -2047,7 +2047,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     // With the chat hidden, the ticker takes the message's colour and fades over
                     // 8000.
-                    NowPlayingLabel.iso = lastTickerMessage.ablr;
+                    NowPlayingLabel.InitialColour = lastTickerMessage.ablr;
                     NowPlayingLabel.iub(8000);
                 }
             }
@@ -2097,7 +2097,7 @@ internal sealed partial class ChatOverlay : cak
 
     /// <summary>
     /// Requests stats in batches of 32. Example: 70 users send 32, 32 and 6. Users are included
-    /// only if their panel exists and `ita` is set, unless `force` is true.
+    /// only if their panel exists and `IsDrawn` is set, unless `force` is true.
     /// </summary>
     internal static void RequestStats(List<aqk> users, bool force)
     {
@@ -2108,7 +2108,7 @@ internal sealed partial class ChatOverlay : cak
         List<int> ids = new List<int>(users.Count);
         foreach (aqk user in users)
         {
-            if ((user.qxy != null && user.qxy.ita) | force)
+            if ((user.qxy != null && user.qxy.IsDrawn) | force)
             {
                 ids.Add(user.qxg);
                 user.qzx(true, false);
@@ -2269,15 +2269,15 @@ internal sealed partial class ChatOverlay : cak
             buttonsShown = !hideButtons;
             if (!buttonsShown)
             {
-                toggleChatButton.iua(50, EasingType.None, 0);
-                onlineUsersButton.iua(50, EasingType.None, 0);
+                toggleChatButton.FadeOut(50, EasingType.None, 0);
+                onlineUsersButton.FadeOut(50, EasingType.None, 0);
                 DisplayInfo.tcm.tdq.jvt(this, 0);
                 return;
             }
-            toggleChatButton.ity(50, EasingType.None, 0);
+            toggleChatButton.FadeIn(50, EasingType.None, 0);
             if (!IsChatVisible() || !overlapping)
             {
-                onlineUsersButton.ity(50, EasingType.None, 0);
+                onlineUsersButton.FadeIn(50, EasingType.None, 0);
             }
             DisplayInfo.tcm.tdq.jvt(this, 12);
         }
@@ -2287,15 +2287,15 @@ internal sealed partial class ChatOverlay : cak
     {
         // A button overlaps when the input text is wider than the width minus the button's x minus
         // 30. It fades back in only after the input changes.
-        bool overlapping = inputTextWidth > DisplayInfo.tfa.xoz() - (button.isz.X + 30f);
+        bool overlapping = inputTextWidth > DisplayInfo.Area.GetWidth() - (button.Position.X + 30f);
         if (overlapping)
         {
-            button.iua(duration, EasingType.None, 0);
+            button.FadeOut(duration, EasingType.None, 0);
             return overlapping;
         }
         if (inputChanged)
         {
-            button.ity(duration, EasingType.None, 0);
+            button.FadeIn(duration, EasingType.None, 0);
         }
         return overlapping;
     }
@@ -2331,7 +2331,7 @@ internal sealed partial class ChatOverlay : cak
             chatScroll.hts(chatScroll.hse + new Vector2(0f, -line.ojy().Y));
             line.ojz(new Vector2(line.ojy().X, 0f));
         }
-        chatScroll.hsj.mga<Sprite>(line.ojt);
+        chatScroll.hsj.Add<Sprite>(line.ojt);
         // Only bottom placement extends the content height; lines placed above fill space that
         // `RefreshChat` already reserved.
         if (atBottom)
@@ -2649,11 +2649,11 @@ internal sealed partial class ChatOverlay : cak
     internal static void OnUserPanelClicked(object sender, EventArgs e)
     {
         Sprite panel = sender as Sprite;
-        if (panel == null || panel.isq == null)
+        if (panel == null || panel.Tag == null)
         {
             return;
         }
-        aqk user = panel.isq as aqk;
+        aqk user = panel.Tag as aqk;
         if (user == null)
         {
             return;
@@ -3576,13 +3576,13 @@ internal sealed partial class ChatOverlay : cak
                             // once.
                             if (user.qyl)
                             {
-                                sprite.iua(500, EasingType.None, 0);
+                                sprite.FadeOut(500, EasingType.None, 0);
                             }
                             else
                             {
-                                sprite.isy = 0f;
+                                sprite.Alpha = 0f;
                             }
-                            sprite.isn = false;
+                            sprite.AlwaysDraw = false;
                         }
                     }
                     EventBus.wtt(user);
@@ -3721,12 +3721,12 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void UpdateLayout()
     {
-        inputBackground.itb = new Vector2(DisplayInfo.tfa.xoz() * 1.6f, 22f);
+        inputBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth() * 1.6f, 22f);
         // Tab count is the width over 74 scaled units. Example: 1024 at scale 1 gives 13.
-        ChannelTabs.whc((int)(DisplayInfo.tfa.xow / (74f * DisplayInfo.tfa.xpb())));
-        userListBackground.itb = new Vector2((float)DisplayInfo.tfa.xoz(), 320f) * 1.6f;
-        NowPlayingLabel.ysp = new Vector2((float)DisplayInfo.tfa.xoz(), 13.5f);
-        chatBackground.itb = new Vector2((float)DisplayInfo.tfa.xoz(), 160f) * 1.6f;
+        ChannelTabs.whc((int)(DisplayInfo.Area.WidthPixels / (74f * DisplayInfo.Area.GetRatio())));
+        userListBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
+        NowPlayingLabel.TextBounds = new Vector2((float)DisplayInfo.Area.GetWidth(), 13.5f);
+        chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 160f) * 1.6f;
         RefreshChat();
     }
 

@@ -17,17 +17,17 @@ this.zzc();
 Frame frame = (Frame)this.adpx[0];
 
 // The colour is captured here so that RestoreState can write it back.
-this.savedColour = frame.sys.iso;
-this.acbt = frame.sys.isl.FindAll(delegate(Transformation transformation) {
-return transformation.vqh == AnimationType.Colour;
+this.savedColour = frame.sys.InitialColour;
+this.acbt = frame.sys.Transformations.FindAll(delegate(Transformation transformation) {
+return transformation.Type == AnimationType.Colour;
 });
 // Four fields of each colour transformation go into four lists in the same order, so one index
 // reads all four together.
 this.acbt.ForEach(delegate(Transformation transformation) {
-    this.acbw.Add(transformation.vqc);
-    this.acbx.Add(transformation.vqd);
-    this.zza.Add(transformation.vpw);
-    this.zzb.Add(transformation.vqa);
+    this.acbw.Add(transformation.StartTime);
+    this.acbx.Add(transformation.EndTime);
+    this.zza.Add(transformation.StartColour);
+    this.zzb.Add(transformation.EndColour);
 });
 
 return true;
@@ -42,7 +42,7 @@ internal override void RestoreState(RenderContext context)
 base.RestoreState(context);
 Frame frame = (Frame)this.adpx[0];
 
-frame.sys.iso = this.savedColour;
+frame.sys.InitialColour = this.savedColour;
 this.accb(frame);
 }
 

@@ -62,23 +62,23 @@ internal sealed class DropdownControl
         SetNextItemPosition(0);
 
         header = new TextSprite(text, 13f, position, new Vector2(width + 2f, 15f), depth + 0.001f, true, Color.White, false);
-        header.ytm(new Color((byte)0, (byte)0, (byte)0, (byte)128));
-        header.ysq = Vector4.airq() * 5f;
-        header.ysn = compact ? ListAlignment.Centre : ListAlignment.Left;
-        header.yts(true);
-        header.adyg(new EventHandler(OnHover));
-        header.adyi(new EventHandler(OnHoverLost));
-        header.iss = true;
-        header.itl(new EventHandler(OnClick));
+        header.SetBackgroundColour(new Color((byte)0, (byte)0, (byte)0, (byte)128));
+        header.CornerRadius = Vector4.airq() * 5f;
+        header.TextAlignment = compact ? ListAlignment.Centre : ListAlignment.Left;
+        header.SetBorder(true);
+        header.AddHoverHandler(new EventHandler(OnHover));
+        header.OnHoverLost(new EventHandler(OnHoverLost));
+        header.HandleInput = true;
+        header.AddClickHandler(new EventHandler(OnClick));
         sprites.Add(header);
 
         chevron = new ChevronIcon(IconKind.chevron_down, 14f, new Vector2(position.X + width - 8f, position.Y + 8f));
-        chevron.isk = depth + 0.002f;
+        chevron.Depth = depth + 0.002f;
         sprites.Add(chevron);
 
         // host may be null, in which case no sprites are added to a container here or in AddItem.
         if (host != null)
-            host.mga<Sprite>(sprites);
+            host.Add<Sprite>(sprites);
     }
 
     internal void AddSelectionChanged(EventHandler handler)
@@ -113,13 +113,13 @@ internal sealed class DropdownControl
 
     internal bool IsChevronActive()
     {
-        return chevron.itr();
+        return chevron.IsBypassed();
     }
 
     internal void SetActive(bool value)
     {
-        header.its(value);
-        chevron.its(value);
+        header.SetBypass(value);
+        chevron.SetBypass(value);
     }
 
     public bool IsEnabled()
@@ -142,14 +142,14 @@ internal sealed class DropdownControl
         if (!enabled)
             header.__nef50c69c751110fb3f294e8a(false);
 
-        header.iss = enabled;
-        header.ytm(enabled ? Color.Black : Color.DarkGray);
-        header.yta = true;
+        header.HandleInput = enabled;
+        header.SetBackgroundColour(enabled ? Color.Black : Color.DarkGray);
+        header.TextChanged = true;
     }
 
     private bool HandleClickOutside(object sender, EventArgs e)
     {
-        if (host != null && host.mfg)
+        if (host != null && host.IsDisposed)
             ReleaseInput();
 
         if (!InputState.abfd)
@@ -190,9 +190,9 @@ internal sealed class DropdownControl
             if (!IsOpen())
                 return false;
 
-            if (host != null && host.mep != null && host.mep != header)
+            if (host != null && host.HoveredSprite != null && host.HoveredSprite != header)
             {
-                host.mep.itj(true);
+                host.HoveredSprite.Click(true);
                 return true;
             }
 
@@ -202,22 +202,22 @@ internal sealed class DropdownControl
         GameClock.rms(null, StringTable.hzm(-1423599897), 1f, false);
 
         // Any non-empty list holds at least one pair, so Count - 2 is never negative here. Which
-        // ysq components count as the outer edge flips with openUpwards.
+        // CornerRadius components count as the outer edge flips with openUpwards.
         if (items.Count > 0)
         {
             if (openUpwards)
             {
-                items[0].ysq.X = 5f;
-                items[0].ysq.Y = 5f;
-                items[items.Count - 2].ysq.Z = 5f;
-                items[items.Count - 2].ysq.W = 5f;
+                items[0].CornerRadius.X = 5f;
+                items[0].CornerRadius.Y = 5f;
+                items[items.Count - 2].CornerRadius.Z = 5f;
+                items[items.Count - 2].CornerRadius.W = 5f;
             }
             else
             {
-                items[0].ysq.Z = 5f;
-                items[0].ysq.W = 5f;
-                items[items.Count - 2].ysq.X = 5f;
-                items[items.Count - 2].ysq.Y = 5f;
+                items[0].CornerRadius.Z = 5f;
+                items[0].CornerRadius.W = 5f;
+                items[items.Count - 2].CornerRadius.X = 5f;
+                items[items.Count - 2].CornerRadius.Y = 5f;
             }
         }
 
@@ -236,17 +236,17 @@ internal sealed class DropdownControl
             // overlap by half a unit. A marker reuses the offset of the text entry before it, plus
             // (6, 9), so it lands on that text.
             if (!isChevron)
-                offset.Y += (openUpwards ? -1 : 1) * item.yud().Y + (openUpwards ? 0.5f : -0.5f);
+                offset.Y += (openUpwards ? -1 : 1) * item.MeasureText().Y + (openUpwards ? 0.5f : -0.5f);
 
             int startTime = DisplayInfo.tdj + itemIndex * stagger;
 
-            item.its(false);
-            item.isl.Clear();
-            item.isz = header.isz + (isChevron ? new Vector2(6f, 9f) : Vector2.Zero);
+            item.SetBypass(false);
+            item.Transformations.Clear();
+            item.Position = header.Position + (isChevron ? new Vector2(6f, 9f) : Vector2.Zero);
             // The first entry moves into place at once; later ones slide over 200 plus their
             // stagger.
-            item.iud(item.isz + offset, (itemIndex > 0 ? 200 : 0) + itemIndex * stagger, EasingType.OutCirc);
-            item.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, startTime, startTime + 200, EasingType.Out));
+            item.MoveTo(item.Position + offset, (itemIndex > 0 ? 200 : 0) + itemIndex * stagger, EasingType.OutCirc);
+            item.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, startTime, startTime + 200, EasingType.Out));
             itemIndex++;
         }
 
@@ -269,12 +269,12 @@ internal sealed class DropdownControl
         {
             if (item is ChevronIcon)
             {
-                item.iua(0, EasingType.None, 0);
+                item.FadeOut(0, EasingType.None, 0);
             }
             else
             {
-                item.iud(header.isz, 200 + itemIndex * 10, EasingType.In);
-                item.iua(100 + itemIndex++ * 10, EasingType.None, 0);
+                item.MoveTo(header.Position, 200 + itemIndex * 10, EasingType.In);
+                item.FadeOut(100 + itemIndex++ * 10, EasingType.None, 0);
             }
         }
 
@@ -286,13 +286,13 @@ internal sealed class DropdownControl
         DisplayInfo.tft.zen(new ActionWrapper(() =>
         {
             if (!IsOpen())
-                items.ForEach(item => item.its(true));
+                items.ForEach(item => item.SetBypass(true));
         }), 100 + itemIndex * 10, false);
     }
 
     internal Sprite AddItem(MenuSource source)
     {
-        return AddItem(source.lsa, source.lsb, 0, itemBackground, true);
+        return AddItem(source.Text, source.Value, 0, itemBackground, true);
     }
 
     internal Sprite AddItem(string text, object value)
@@ -307,40 +307,40 @@ internal sealed class DropdownControl
 
     internal Sprite AddItem(string text, object value, int tag, Color colour, bool clickable)
     {
-        TextSprite item = new TextSprite(text, header.ytv() - 1f, nextItemPosition, new Vector2(width + 2f, 17f), depth + 0.003f, true, Color.TransparentWhite, true);
-        item.ysn = compact ? ListAlignment.Centre : ListAlignment.Left;
+        TextSprite item = new TextSprite(text, header.GetTextSize() - 1f, nextItemPosition, new Vector2(width + 2f, 17f), depth + 0.003f, true, Color.TransparentWhite, true);
+        item.TextAlignment = compact ? ListAlignment.Centre : ListAlignment.Left;
 
         ChevronIcon marker = new ChevronIcon(IconKind.chevron_right, 10f, nextItemPosition + new Vector2(6f, 9f));
-        marker.isk = depth + 0.004f;
-        marker.iso = Color.TransparentBlack;
-        marker.isy = 0f;
-        marker.yts(false);
+        marker.Depth = depth + 0.004f;
+        marker.InitialColour = Color.TransparentBlack;
+        marker.Alpha = 0f;
+        marker.SetBorder(false);
 
-        item.ytm(colour);
-        item.ysr = new Vector2(12f, 3f);
-        item.its(true);
-        marker.its(true);
+        item.SetBackgroundColour(colour);
+        item.Padding = new Vector2(12f, 3f);
+        item.SetBypass(true);
+        marker.SetBypass(true);
 
         if (clickable)
         {
-            item.iss = true;
-            item.ist = true;
+            item.HandleInput = true;
+            item.HandleClicks = true;
 
             // Entries without a value never get OnClick, so they cannot be selected.
             if (value != null)
             {
-                item.itl(new EventHandler(OnClick));
+                item.AddClickHandler(new EventHandler(OnClick));
 
                 // Items tagged 400 take clicks but get no hover handlers.
                 if (tag != 400)
                 {
-                    item.adyg(new EventHandler(OnHover));
-                    item.adyi(new EventHandler(OnHoverLost));
+                    item.AddHoverHandler(new EventHandler(OnHover));
+                    item.OnHoverLost(new EventHandler(OnHoverLost));
                 }
             }
 
-            item.isq = value;
-            item.isr = tag;
+            item.Tag = value;
+            item.TagNumeric = tag;
             item.adxb = -1000f;
         }
 
@@ -353,8 +353,8 @@ internal sealed class DropdownControl
 
         if (host != null)
         {
-            host.mga((Drawable2)item);
-            host.mga((Drawable2)marker);
+            host.Add((Drawable2)item);
+            host.Add((Drawable2)marker);
         }
 
         return item;
@@ -371,7 +371,7 @@ internal sealed class DropdownControl
             sprites.Remove(item);
 
             if (host != null)
-                host.mgf(item);
+                host.Remove(item);
 
             item.Dispose();
         }
@@ -427,27 +427,27 @@ internal sealed class DropdownControl
         Close();
 
         if (item.__nf5db48821cb28f3ef3d10a71() != header.__nf5db48821cb28f3ef3d10a71())
-            header.yta = true;
+            header.TextChanged = true;
 
         if (selectedItem != null && item != header)
         {
-            selectedItem.yti(false);
-            selectedItem.yta = true;
+            selectedItem.SetBold(false);
+            selectedItem.TextChanged = true;
         }
 
         if (item != null)
         {
-            item.yti(true);
-            header.isq = item.isq;
+            item.SetBold(true);
+            header.Tag = item.Tag;
         }
 
         // An entry with no value closes the menu but leaves the selection unchanged.
-        if (item.isq == null)
+        if (item.Tag == null)
             return;
 
-        selectedValue = item.isq;
+        selectedValue = item.Tag;
         selectedText = item.__nf5db48821cb28f3ef3d10a71();
-        selectedTag = item.isr;
+        selectedTag = item.TagNumeric;
 
         if (item != header)
             selectedItem = item;
@@ -458,20 +458,20 @@ internal sealed class DropdownControl
         if (!silent)
             GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
 
-        if (item.isq is Color)
+        if (item.Tag is Color)
         {
-            Color colour = (Color)item.isq;
+            Color colour = (Color)item.Tag;
             // An alpha of 0 would hide the header, so black is used instead.
             if (colour.A < 1)
-                header.ytm(Color.Black);
+                header.SetBackgroundColour(Color.Black);
             else
-                header.ytm(colour);
+                header.SetBackgroundColour(colour);
         }
 
         // Handlers get the selected value as sender and null event args. Silent selections never
         // raise the event.
-        if (item.isq != null && item != header && !silent && selectionChanged != null)
-            selectionChanged(item.isq, null);
+        if (item.Tag != null && item != header && !silent && selectionChanged != null)
+            selectionChanged(item.Tag, null);
     }
 
     private void OnHoverLost(object sender, EventArgs e)
@@ -479,14 +479,14 @@ internal sealed class DropdownControl
         TextSprite item = sender as TextSprite;
         if (item != null)
         {
-            if (item.isq is Color)
-                item.ytm(ColorUtility.afws(item.ytl(), 0.1f));
+            if (item.Tag is Color)
+                item.SetBackgroundColour(ColorUtility.afws(item.GetBackgroundColour(), 0.1f));
             else if (item == header)
-                item.ytm(new Color((byte)0, (byte)0, (byte)0, (byte)128));
+                item.SetBackgroundColour(new Color((byte)0, (byte)0, (byte)0, (byte)128));
             else
-                item.ytm(itemBackground);
+                item.SetBackgroundColour(itemBackground);
 
-            item.yta = true;
+            item.TextChanged = true;
         }
     }
 
@@ -495,13 +495,13 @@ internal sealed class DropdownControl
         TextSprite item = sender as TextSprite;
         if (item != null)
         {
-            if (item.isq is Color)
-                item.ytm(ColorUtility.afwq(item.ytl(), 0.1f));
+            if (item.Tag is Color)
+                item.SetBackgroundColour(ColorUtility.afwq(item.GetBackgroundColour(), 0.1f));
             else
-                item.ytm(hoverColour);
+                item.SetBackgroundColour(hoverColour);
 
             GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
-            item.yta = true;
+            item.TextChanged = true;
         }
     }
 
@@ -528,7 +528,7 @@ internal sealed class DropdownControl
         {
             // The first entry whose value is Equal wins, so with duplicate values the earlier item
             // is selected.
-            if (item.isq != null && item.isq.Equals(value))
+            if (item.Tag != null && item.Tag.Equals(value))
                 return item;
         }
 
@@ -539,8 +539,8 @@ internal sealed class DropdownControl
     {
         if (selectedItem != null)
         {
-            selectedItem.yti(false);
-            selectedItem.yta = true;
+            selectedItem.SetBold(false);
+            selectedItem.TextChanged = true;
         }
 
         header.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423690172));

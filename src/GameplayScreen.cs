@@ -194,7 +194,7 @@ internal sealed class GameplayScreen : GameplayScreenBase
             return;
         }
 
-        if (flashlightContainer.Sprites.Count == 0)
+        if (flashlightContainer.SpriteList.Count == 0)
             context.Refresh();
     }
 

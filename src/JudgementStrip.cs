@@ -16,13 +16,13 @@ internal class JudgementStrip : Drawable
 
 	internal override void Build()
 	{
-		float stripWidth = DisplayInfo.tfa.xoz() / 3 * this.__n83ff35f514c2540a4dbd0972();
-		Sprite background = new Sprite(DisplayInfo.tdk, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2((DisplayInfo.tfa.xoz() - stripWidth) / 2f, 480f), 0.8f, true, Color.Black, null)
+		float stripWidth = DisplayInfo.Area.GetWidth() / 3 * this.__n83ff35f514c2540a4dbd0972();
+		Sprite background = new Sprite(DisplayInfo.tdk, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2((DisplayInfo.Area.GetWidth() - stripWidth) / 2f, 480f), 0.8f, true, Color.Black, null)
 		{
-			isy = 0.6f,
-			itb = new Vector2(stripWidth, this.CellSize() + 1f) * 1.6f
+			Alpha = 0.6f,
+			VectorScale = new Vector2(stripWidth, this.CellSize() + 1f) * 1.6f
 		};
-		DrawQueue.mga(background);
+		DrawQueue.Add(background);
 		int count = (int)(stripWidth / (this.CellSize() + 1f));
 		// Spreads the width left after the cells and their 1-unit gaps evenly over the gaps. With
 		// a width of 300 and 9-unit cells, count is 30 and spacing is (300 - 270 - 29) / 29, about
@@ -33,14 +33,14 @@ internal class JudgementStrip : Drawable
 			spacing *= 3f;
 		}
 		this.Sprites = new Sprite[count];
-		float x = (DisplayInfo.tfa.xoz() - stripWidth) / 2f;
+		float x = (DisplayInfo.Area.GetWidth() - stripWidth) / 2f;
 		for (int i = 0; i < count; i++)
 		{
 			Sprite cell = new Sprite(DisplayInfo.tdk, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2(x, 480f), 0.9f, true, Color.Black, null)
 			{
-				itb = new Vector2(this.CellSize(), this.CellSize()) * 1.6f
+				VectorScale = new Vector2(this.CellSize(), this.CellSize()) * 1.6f
 			};
-			DrawQueue.mga(cell);
+			DrawQueue.Add(cell);
 			this.Sprites[i] = cell;
 			x += this.CellSize() + 1f + spacing;
 		}
@@ -51,7 +51,7 @@ internal class JudgementStrip : Drawable
 		Sprite[] array = this.Sprites;
 		for (int i = 0; i < array.Length; i++)
 		{
-			array[i].isy -= 0.08f;
+			array[i].Alpha -= 0.08f;
 		}
 	}
 
@@ -117,8 +117,8 @@ internal class JudgementStrip : Drawable
 		}
 		// Fade before lighting the new cell so it keeps full opacity.
 		this.FadeStrip();
-		this.Sprites[this.NextIndex].iso = color;
-		this.Sprites[this.NextIndex].isy = 1f;
+		this.Sprites[this.NextIndex].InitialColour = color;
+		this.Sprites[this.NextIndex].Alpha = 1f;
 		this.NextIndex++;
 	}
 

@@ -35,7 +35,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
             Rotation = MathHelper.PiOver2,
             VectorScale = new Vector2(1.05f, 1f),
             AlwaysDraw = true,
-            AlphaValue = 0.9f
+            Depth = 0.9f
         };
         pool.Add(buttonBg);
         float y = 0;
@@ -113,7 +113,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
             background = new Sprite(TextureLoader.Load("menu-button-background", TextureKind.All, null), Anchor.Screen, Origins.Centre, Alignment.Default, p)
             {
                 AlwaysDraw = true,
-                AlphaValue = 0.98f
+                Depth = 0.98f
             };
             sprites.Add(background);
 
@@ -126,8 +126,8 @@ internal sealed class KeyCounterDisplay : GameComponent {
             // counter. Update never presses M2 in catch mode.
             if (String.IsNullOrEmpty(GetSubText()))
             {
-                background.Colour = Color.LightGray;
-                background.AdditiveValue = 0.5f;
+                background.InitialColour = Color.LightGray;
+                background.Alpha = 0.5f;
             }
             else
             {
@@ -141,7 +141,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
 
                 counter = new NumberSprite(string.Empty, "Arial", 1, Anchor.Screen, Origins.Centre, Alignment.Default, p, 1, true, ColorPalette.Instance.Colours["4"], true, TextureKind.All)
                 {
-                    AdditiveValue = 0
+                    Alpha = 0
                 };
 
                 sprites.Add(counter);
@@ -215,7 +215,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
                 // Earlier scale transforms are dropped first, so a quick re-press restarts the 160
                 // ms shrink from 1 to 0.8 rather than stacking on the old one.
                 sprites.ForEach(s => {
-                    s.Transformations.RemoveAll(t => t.TransformType == AnimationType.Scale);
+                    s.Transformations.RemoveAll(t => t.Type == AnimationType.Scale);
                     s.Transformations.Add(new Transformation(AnimationType.Scale, 1, 0.8f, DisplayInfo.Time, DisplayInfo.Time + 160, EasingType.Out));
                 });
             }
@@ -225,7 +225,7 @@ internal sealed class KeyCounterDisplay : GameComponent {
                 // to 1.
                 background.ColourTo(buttonUpColour, 100, false, EasingType.None);
                 sprites.ForEach(i => {
-                    i.Transformations.Add(new Transformation(AnimationType.Scale, background.ScaleFactor, 1, DisplayInfo.Time, DisplayInfo.Time + 160, EasingType.Out));
+                    i.Transformations.Add(new Transformation(AnimationType.Scale, background.Scale, 1, DisplayInfo.Time, DisplayInfo.Time + 160, EasingType.Out));
                 });
             }
         }

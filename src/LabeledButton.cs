@@ -20,18 +20,18 @@ internal class LabeledButton
 	internal List<Sprite> children = new List<Sprite>();
 	internal LabeledButton(string text, object tag, Microsoft.Xna.Framework.Vector2 position, float depth, bool extraEffect, bool alternateSource, Transformation transformation, float scale = 1f)
 	{
-		this.Button = new Sprite(alternateSource ? TextureLoader.suc(StringTable.hzm(-1423566431), TextureKind.All, null) : TextureLoader.suc(StringTable.hzm(-1423566431), TextureKind.Osu, null), Anchor.TopLeft, Origins.TopLeft, Alignment.Default, position, depth, true, transformation.vpw, null);
+		this.Button = new Sprite(alternateSource ? TextureLoader.Load(StringTable.hzm(-1423566431), TextureKind.All, null) : TextureLoader.Load(StringTable.hzm(-1423566431), TextureKind.Osu, null), Anchor.TopLeft, Origins.TopLeft, Alignment.Default, position, depth, true, transformation.StartColour, null);
 		if (extraEffect)
 		{
-			this.Button.adyp(true);
+			this.Button.SetFlipHorizontal(true);
 		}
-		this.Button.adwy = transformation;
-		this.Button.adyg(delegate(object sender, EventArgs e)
+		this.Button.HoverEffect = transformation;
+		this.Button.AddHoverHandler(delegate(object sender, EventArgs e)
 		{
 			GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
 		});
-		this.Button.adxe = new Microsoft.Xna.Framework.Vector2(70f, 12f);
-		this.Button.isq = this;
+		this.Button.OriginPosition = new Microsoft.Xna.Framework.Vector2(70f, 12f);
+		this.Button.Tag = this;
 		this.Tag = (tag ?? this);
 		// Scale 1 allows 13 characters, scale 2 only 6; longer text is cut there and the suffix
 		// appended.
@@ -39,20 +39,20 @@ internal class LabeledButton
 		if (!string.IsNullOrEmpty(text))
 		{
 			text = ((text.Length <= maxLength) ? text : (text.Remove(maxLength) + StringTable.hzm(-1423566451)));
-			this.Button.iss = true;
-			this.Button.itl(new EventHandler(this.OnClicked));
+			this.Button.HandleInput = true;
+			this.Button.AddClickHandler(new EventHandler(this.OnClicked));
 		}
 		else
 		{
 			// Without a caption no click handler is attached, so listeners never fire.
-			this.Button.iso = new Microsoft.Xna.Framework.Graphics.Color(160, 8, 42);
+			this.Button.InitialColour = new Microsoft.Xna.Framework.Graphics.Color(160, 8, 42);
 		}
 		// Depth offset keeps the label from tying with the button.
 		this.Label = new TextSprite(text, 12f * scale, position, new Microsoft.Xna.Framework.Vector2(82f, 12f) * scale, depth + 0.0001f, true, Microsoft.Xna.Framework.Graphics.Color.White, false);
-		this.Label.yti(true);
-		this.Label.yts(true);
-		this.Label.adxf = Origins.Centre;
-		this.Label.ysn = ListAlignment.Centre;
+		this.Label.SetBold(true);
+		this.Label.SetBorder(true);
+		this.Label.Origin = Origins.Centre;
+		this.Label.TextAlignment = ListAlignment.Centre;
 		this.children.Add(this.Button);
 		this.children.Add(this.Label);
 	}

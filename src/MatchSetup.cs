@@ -1062,32 +1062,32 @@ internal sealed class MatchSetup : ScreenBase
                         playerNames[i].SetText(Localization.GetString(OsuString.MatchSetup_SlotOpen));
                         playerLocks[i].SetTexture(TextureLoader.Load(StringTable.Get(-1423598108), TextureKind.Skin, null));
                         playerLocks[i].ToolTip = Localization.GetString(OsuString.MatchSetup_LockThisSlot);
-                        playerBars[i].Colour = Color.White;
-                        playerSlots[i].Colour = Color.White;
+                        playerBars[i].InitialColour = Color.White;
+                        playerSlots[i].InitialColour = Color.White;
                         break;
                     case SlotStatus.Locked:
                         playerNames[i].SetText(Localization.GetString(OsuString.MatchSetup_Locked));
                         playerLocks[i].SetTexture(TextureLoader.Load(StringTable.Get(-1423598467), TextureKind.Skin, null));
                         playerLocks[i].ToolTip = Localization.GetString(OsuString.MatchSetup_UnlockThisSlot);
-                        playerBars[i].Colour = Color.Black;
-                        playerSlots[i].Colour = Color.Black;
+                        playerBars[i].InitialColour = Color.Black;
+                        playerSlots[i].InitialColour = Color.Black;
                         break;
                     case SlotStatus.NotReady:
-                        playerBars[i].Colour = Color.White;
-                        playerSlots[i].Colour = new Color(214, 255, 151);
+                        playerBars[i].InitialColour = Color.White;
+                        playerSlots[i].InitialColour = new Color(214, 255, 151);
                         break;
                     case SlotStatus.Ready:
-                        playerBars[i].Colour = Color.YellowGreen;
-                        playerSlots[i].Colour = Color.YellowGreen;
+                        playerBars[i].InitialColour = Color.YellowGreen;
+                        playerSlots[i].InitialColour = Color.YellowGreen;
                         break;
                     case SlotStatus.NoMap:
-                        playerBars[i].Colour = Color.OrangeRed;
-                        playerSlots[i].Colour = Color.OrangeRed;
+                        playerBars[i].InitialColour = Color.OrangeRed;
+                        playerSlots[i].InitialColour = Color.OrangeRed;
                         playerNames[i].SetText(playerNames[i].GetText() + StringTable.Get(-1423690172) + Localization.GetString(OsuString.MatchSetup_NoMap));
                         break;
                     case SlotStatus.Playing:
-                        playerBars[i].Colour = Color.LightBlue;
-                        playerSlots[i].Colour = Color.LightBlue;
+                        playerBars[i].InitialColour = Color.LightBlue;
+                        playerSlots[i].InitialColour = Color.LightBlue;
                         playerNames[i].SetText(playerNames[i].GetText() + StringTable.Get(-1423690172) + Localization.GetString(OsuString.MatchSetup_Playing));
                         break;
                 }
@@ -1099,7 +1099,7 @@ internal sealed class MatchSetup : ScreenBase
                     {
                         // In team mode, occupied rows show the team colour. Only the local
                         // player's bar takes clicks to switch team.
-                        playerBars[i].Colour = CurrentMatch.slotTeam[i] == SlotTeams.Blue ? Color.Blue : Color.Red;
+                        playerBars[i].InitialColour = CurrentMatch.slotTeam[i] == SlotTeams.Blue ? Color.Blue : Color.Red;
                         playerBars[i].HandleInput = isSelf;
                     }
                 }

@@ -76,9 +76,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
         {
             Sprite flashlightCover = new Sprite(DisplayInfo.tdk, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
-            flashlightCover.isx = 1.6f;
-            flashlightCover.itb = new Vector2((float) (DisplayInfo.tfa.xoz() - 640), (float) DisplayInfo.tfa.xpa());
-            this.mra.mga((Drawable2) flashlightCover);
+            flashlightCover.Scale = 1.6f;
+            flashlightCover.VectorScale = new Vector2((float) (DisplayInfo.Area.GetWidth() - 640), (float) DisplayInfo.Area.GetHeight());
+            this.mra.Add((Drawable2) flashlightCover);
         }
     }
 
@@ -108,7 +108,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (!this.mqu)
             return;
         base.UpdateScrollSprites();
-        this._triangleFadingHandler.rvh.mdx = this.mqo.mdx;
+        this._triangleFadingHandler.rvh.Alpha = this.mqo.Alpha;
         this._triangleFadingHandler.__n9969a3b00a52b635eca84648();
         this.AppendScrollingSprites();
     }
@@ -119,25 +119,25 @@ internal sealed class PlayScreen : GameplayScreenBase
         // Drop strips whose first transformation has ended. Skipped while only one strip is
         // tracked.
         if (this._warningKiai.Count > 1)
-            this._warningKiai.RemoveAll(scrolling => scrolling.isl[0].vqd < GameClock.rkc);
+            this._warningKiai.RemoveAll(scrolling => scrolling.Transformations[0].EndTime < GameClock.rkc);
         if (DisplayInfo.tcz)
         {
             // Flying notes move once per update. X eases 6.5% of the way toward its target, scale
-            // shrinks by 3.5%, and isr acts as an upward speed that loses 7 each update. Starting
-            // from 169, isr falls below 70 after 15 updates, which starts a 300 ms fade. It falls
+            // shrinks by 3.5%, and TagNumeric acts as an upward speed that loses 7 each update. Starting
+            // from 169, TagNumeric falls below 70 after 15 updates, which starts a 300 ms fade. It falls
             // below -32 after 29 updates, and the note is then hidden and removed.
             foreach (Sprite sprite in this._warningStart)
             {
-                sprite.isz.X += (sprite.isp.X - sprite.isz.X + 2f) * 0.065f;
-                sprite.isx *= 0.965f;
-                sprite.isz.Y -= (float) sprite.isr / 11.5f;
-                sprite.isr -= 7;
-                if (sprite.isr < 70 && sprite.isl.Count < 1)
-                    sprite.iua(300, (EasingType)0, 0);
-                if (sprite.isr < -32)
-                    sprite.isn = false;
+                sprite.Position.X += (sprite.InitialPosition.X - sprite.Position.X + 2f) * 0.065f;
+                sprite.Scale *= 0.965f;
+                sprite.Position.Y -= (float) sprite.TagNumeric / 11.5f;
+                sprite.TagNumeric -= 7;
+                if (sprite.TagNumeric < 70 && sprite.Transformations.Count < 1)
+                    sprite.FadeOut(300, (EasingType)0, 0);
+                if (sprite.TagNumeric < -32)
+                    sprite.AlwaysDraw = false;
             }
-            this._warningStart.RemoveAll(flying => !flying.isn);
+            this._warningStart.RemoveAll(flying => !flying.AlwaysDraw);
         }
         if (this.mqq.__nfb427bb36b41e72e78bead9f() >= 50)
         {
@@ -164,27 +164,27 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         // A width under 50 would need many copies to fill the screen, and a width of zero would
         // never move the edge forward.
-        if (this._lastWarning == null || this._lastWarning.adwr < 50)
+        if (this._lastWarning == null || this._lastWarning.DrawWidth < 50)
             return;
         float edge = 0.0f;
         // Keep adding copies until the right edge of the last strip, in screen pixels, passes the
         // display width. Each copy starts where the previous one ends.
-        while ((edge = (this._lastWarning.isz.X + this._lastWarning.adwr * this._lastWarning.isx * 0.625f) * DisplayInfo.tfa.xpb()) <= (double)DisplayInfo.tfa.xow)
+        while ((edge = (this._lastWarning.Position.X + this._lastWarning.DrawWidth * this._lastWarning.Scale * 0.625f) * DisplayInfo.Area.GetRatio()) <= (double)DisplayInfo.Area.WidthPixels)
         {
             Sprite lastWarning = this._lastWarning;
             this._lastWarning = this._lastWarning.__n11ea44717cb55426037e49e1();
             this._warningKiai.Add(this._lastWarning);
-            float start = edge / DisplayInfo.tfa.xpb();
-            float end = lastWarning.isl[0].vpz.X;
-            this._lastWarning.isz.X = start;
-            this._lastWarning.isl[0].vpv.X = start;
-            this._lastWarning.isl[0].vpz.X = end;
-            this._lastWarning.isl[0].vqc = GameClock.rkc;
+            float start = edge / DisplayInfo.Area.GetRatio();
+            float end = lastWarning.Transformations[0].EndVector.X;
+            this._lastWarning.Position.X = start;
+            this._lastWarning.Transformations[0].StartVector.X = start;
+            this._lastWarning.Transformations[0].EndVector.X = end;
+            this._lastWarning.Transformations[0].StartTime = GameClock.rkc;
             // The copy keeps the same speed as the strip it follows, because its duration scales
             // with its distance. If the original moves from 0 to -1400 and a copy starts at 800,
             // the copy travels 2200 and needs 2200/1400 of the original duration.
-            this._lastWarning.isl[0].vqd = (int) (GameClock.rkc + (end - (double) start) / (lastWarning.isl[0].vpz.X - (double) lastWarning.isl[0].vpv.X) * lastWarning.isl[0].vqm());
-            this.mqv.fik.mga(this._lastWarning);
+            this._lastWarning.Transformations[0].EndTime = (int) (GameClock.rkc + (end - (double) start) / (lastWarning.Transformations[0].EndVector.X - (double) lastWarning.Transformations[0].StartVector.X) * lastWarning.Transformations[0].Duration);
+            this.mqv.fik.Add(this._lastWarning);
         }
     }
 
@@ -209,38 +209,38 @@ internal sealed class PlayScreen : GameplayScreenBase
             Texture tex2;
             if (circle != null)
             {
-                tex = circle.pxu.__nd03cacb593348f409f2c98bd();
-                tex2 = circle.pxv.__nd03cacb593348f409f2c98bd();
+                tex = circle.pxu.GetTexture();
+                tex2 = circle.pxv.GetTexture();
             }
             else
             {
-                tex = slider.qpa.pxu.__nd03cacb593348f409f2c98bd();
-                tex2 = slider.qpa.pxv.__nd03cacb593348f409f2c98bd();
+                tex = slider.qpa.pxu.GetTexture();
+                tex2 = slider.qpa.pxv.GetTexture();
             }
-            float z = 1f - 0.03f * SpriteContainer.mgs(hitObject != null ? hitObject.acki : 0.1f) / 0.8f;
+            float z = 1f - 0.03f * SpriteContainer.DepthAtTime(hitObject != null ? hitObject.acki : 0.1f) / 0.8f;
             var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z, true, hitObject?.ackq ?? new Color(252, 184, 6), null)
             {
-                isx = hitObject?.acft[0].isx ?? 0.7f
+                Scale = hitObject?.acft[0].Scale ?? 0.7f
             };
-            this.mqp.mga(flying);
-            flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
-            flying.isr = 169;
+            this.mqp.Add(flying);
+            flying.InitialPosition.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.TagNumeric = 169;
             this._warningStart.Add(flying);
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
             flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z + 0.000600f, true, Color.White, null)
             {
-                isx = hitObject?.acft[0].isx ?? 0.7f
+                Scale = hitObject?.acft[0].Scale ?? 0.7f
             };
-            flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
-            flying.isr = 169;
-            this.mqp.mga(flying);
+            flying.InitialPosition.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.TagNumeric = 169;
+            this.mqp.Add(flying);
             this._warningStart.Add(flying);
             if (GameContext2.fjp)
             {
                 // Any earlier scale pulse is removed first, so a rapid hit restarts the pulse
                 // instead of stacking a second one.
-                this._bottomMask.isl.RemoveAll(d => d.vqh == AnimationType.Scale);
-                this._bottomMask.isl.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 80, (EasingType)1));
+                this._bottomMask.Transformations.RemoveAll(d => d.Type == AnimationType.Scale);
+                this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 80, (EasingType)1));
             }
         }
         var leftCentre = false;
@@ -273,17 +273,17 @@ internal sealed class PlayScreen : GameplayScreenBase
                 // Clearing first restarts the flash on every hit. The fade-in length scales with
                 // the missing opacity: from 0.5 it takes 40 ms, from 0 it takes 80 ms. It then
                 // fades out between 100 and 150 ms after now.
-                this._coverLeft.isl.Clear();
-                this._coverLeft.isl.Add(new Transformation(AnimationType.Fade, this._coverLeft.isy, 1f, DisplayInfo.tdj,
-                    DisplayInfo.tdj + (int) ((1f - this._coverLeft.isy) * 80f), (EasingType)1));
-                this._coverLeft.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._coverLeft.Transformations.Clear();
+                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._coverLeft.Alpha, 1f, DisplayInfo.tdj,
+                    DisplayInfo.tdj + (int) ((1f - this._coverLeft.Alpha) * 80f), (EasingType)1));
+                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
             }
             if (InputManager.ueg)
             {
-                this._coverRight.isl.Clear();
-                this._coverRight.isl.Add(new Transformation(AnimationType.Fade, this._coverRight.isy, 1f, DisplayInfo.tdj,
-                    DisplayInfo.tdj + (int) ((1f - this._coverRight.isy) * 80f), (EasingType)1));
-                this._coverRight.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._coverRight.Transformations.Clear();
+                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, this._coverRight.Alpha, 1f, DisplayInfo.tdj,
+                    DisplayInfo.tdj + (int) ((1f - this._coverRight.Alpha) * 80f), (EasingType)1));
+                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
             }
         }
         if (InputManager.ufg || InputManager.ufi)
@@ -293,17 +293,17 @@ internal sealed class PlayScreen : GameplayScreenBase
             GameClock.rns(sample, (InputManager.ufg ? -0.2f : 0.2f), true);
             if (InputManager.ufg)
             {
-                this._scoreHitBounceLeft.isl.Clear();
-                this._scoreHitBounceLeft.isl.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceLeft.isy, 1f, DisplayInfo.tdj,
-                    DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceLeft.isy) * 80f), (EasingType)1));
-                this._scoreHitBounceLeft.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._scoreHitBounceLeft.Transformations.Clear();
+                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceLeft.Alpha, 1f, DisplayInfo.tdj,
+                    DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceLeft.Alpha) * 80f), (EasingType)1));
+                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
             }
             if (InputManager.ufi)
             {
-                this._scoreHitBounceRight.isl.Clear();
-                this._scoreHitBounceRight.isl.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceRight.isy, 1f,
-                    DisplayInfo.tdj, DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceRight.isy) * 80f), (EasingType)1));
-                this._scoreHitBounceRight.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._scoreHitBounceRight.Transformations.Clear();
+                this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceRight.Alpha, 1f,
+                    DisplayInfo.tdj, DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceRight.Alpha) * 80f), (EasingType)1));
+                this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
             }
         }
         // This must run after the sounds and flashes above, which read the remapped keys.
@@ -363,7 +363,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void __n0c40cfce10382a21c7e9b962()
     {
         if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
-            this.mre.isz = new Vector2(208f, 208f);
+            this.mre.Position = new Vector2(208f, 208f);
         base.__n0c40cfce10382a21c7e9b962();
     }
 
@@ -391,17 +391,17 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         if (visible)
         {
-            this._bottomMask.isl.Clear();
-            this._bottomMask.ity(100, 0, 0);
-            this._bottomMask.isl.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 120, (EasingType)1));
-            this._fullComboMask.ity(150, 0, 0);
+            this._bottomMask.Transformations.Clear();
+            this._bottomMask.FadeIn(100, 0, 0);
+            this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 120, (EasingType)1));
+            this._fullComboMask.FadeIn(150, 0, 0);
             this._triangleFadingHandler.lct((HudState)3, false);
         }
         else
         {
-            this._bottomMask.isl.Clear();
-            this._bottomMask.iua(600, 0, 0);
-            this._fullComboMask.iua(150, 0, 0);
+            this._bottomMask.Transformations.Clear();
+            this._bottomMask.FadeOut(600, 0, 0);
+            this._fullComboMask.FadeOut(150, 0, 0);
             this._triangleFadingHandler.lct((HudState)1, false);
         }
         base.__n05e704d5f228bf351cc8cedb(visible);
@@ -409,74 +409,74 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void LoadSprites()
     {
-        this.mqs.mzr.mer = false;
+        this.mqs.mzr.Masking = false;
         this._triangleFadingHandler = new GameplayHud();
         this._triangleFadingHandler.__n74224afb761f9a533f9fb221();
         this._triangleFadingHandler.lcs(new Vector2(0.0f, 160f));
-        this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
             BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
         {
-            isx = 0.73f
+            Scale = 0.73f
         };
-        this.mqs.mzr.mga(this._scoreMultBouncer);
+        this.mqs.mzr.Add(this._scoreMultBouncer);
         if (this._scoreMultBouncer != null)
         {
             // Width is capped at 256.
-            this._scoreMultBouncer.adwv = Math.Min(256, this._scoreMultBouncer.adwv);
-            this._scoreMultBouncer.__n0cef78c91a7078c3fe07f44e();
+            this._scoreMultBouncer.DrawWidth = Math.Min(256, this._scoreMultBouncer.DrawWidth);
+            this._scoreMultBouncer.RefreshSize();
         }
-        this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
             BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
         {
-            isx = 0.7f
+            Scale = 0.7f
         };
-        this.mqs.mzr.mga(this._scoreMultBouncer);
+        this.mqs.mzr.Add(this._scoreMultBouncer);
         if (this._scoreMultBouncer != null)
         {
-            this._scoreMultBouncer.adwv = Math.Min(256, this._scoreMultBouncer.adwv);
-            this._scoreMultBouncer.__n0cef78c91a7078c3fe07f44e();
+            this._scoreMultBouncer.DrawWidth = Math.Min(256, this._scoreMultBouncer.DrawWidth);
+            this._scoreMultBouncer.RefreshSize();
         }
 
-        this._bottomMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._bottomMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
             BackgroundLayer.aehp, 0.02f, true, new Color(255, 228, 0, 0), null)
         {
-            isx = 0.7f
+            Scale = 0.7f
         };
-        this.mqs.mzr.mga(this._bottomMask);
+        this.mqs.mzr.Add(this._bottomMask);
         this._drumBase =
-            new Sprite(TextureLoader.suc(StringTable.hzm(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
+            new Sprite(TextureLoader.Load(StringTable.hzm(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
                 0.95f, true, Color.White, null);
         this.ClampWidth(this._drumBase);
-        this.mqs.mzr.mga(this._drumBase);
+        this.mqs.mzr.Add(this._drumBase);
         Sprite laneBackground = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
             0.0003f, true, Color.Black, null);
-        laneBackground.isx = 1.6f;
-        laneBackground.itb = new Vector2(1024f, 109f);
+        laneBackground.Scale = 1.6f;
+        laneBackground.VectorScale = new Vector2(1024f, 109f);
         // From skin version 2.1 the lane pieces start at x 0; older skins start them at x 113.
         if (ColorPalette.agza.Version >= 2.1)
         {
-            this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(0.0f, 135f), 0.0004f, true, Color.White, null);
-            this._fullComboMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(0.0f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
         else
         {
-            this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(113f, 135f), 0.0004f, true, Color.White, null);
-            this._fullComboMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(113f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
-        if (DisplayInfo.tfa.xpf())
+        if (DisplayInfo.Area.xpf())
         {
-            laneBackground.itb *= this._scoreMultBouncer.itb;
+            laneBackground.VectorScale *= this._scoreMultBouncer.VectorScale;
             // On wide displays the lane bar is stretched horizontally to fill the extra width.
-            this._fullComboMask.itb = this._scoreMultBouncer.itb =
-                new Vector2(2f + 2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xph() / this._scoreMultBouncer.__nd03cacb593348f409f2c98bd().gaz(), 1f);
+            this._fullComboMask.VectorScale = this._scoreMultBouncer.VectorScale =
+                new Vector2(2f + 2 * DisplayInfo.Area.xpc() / DisplayInfo.Area.xph() / this._scoreMultBouncer.GetTexture().Width, 1f);
         }
-        this.mqs.mzr.mga(laneBackground);
-        this.mqs.mzr.mga(this._scoreMultBouncer);
-        this.mqs.mzr.mga(this._fullComboMask);
+        this.mqs.mzr.Add(laneBackground);
+        this.mqs.mzr.Add(this._scoreMultBouncer);
+        this.mqs.mzr.Add(this._fullComboMask);
         // Without Cinema, a dark band is drawn under the lane, with the text sprite right-aligned
         // over it.
         if ((ModUtils.ahau & Mods.Cinema) <= 0)
@@ -484,118 +484,118 @@ internal sealed class PlayScreen : GameplayScreenBase
             var bottomMaskDark = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 253f),
                 0.0f, true, Color.Black, null)
             {
-                adxw = false,
-                isy = 0.9f
+                HandleInput = false,
+                Alpha = 0.9f
             };
-            bottomMaskDark.itb = new Vector2(DisplayInfo.tfa.xow, 36 * DisplayInfo.tfa.xpb());
-            this.mqv.fil.mga(bottomMaskDark);
+            bottomMaskDark.VectorScale = new Vector2(DisplayInfo.Area.WidthPixels, 36 * DisplayInfo.Area.GetRatio());
+            this.mqv.fil.Add(bottomMaskDark);
             this._cinemaText = new TextSprite(AppState.kxo().noj(), 19f, new Vector2(-20f, 271f), 8E-05f, true,
                 Color.TransparentWhite)
             {
-                adxf = Origins.CentreRight,
-                adwx = (Anchor)8
+                Origin = Origins.CentreRight,
+                Field = (Anchor)8
             };
-            this._cinemaText.yti(true);
-            this._cinemaText.yty((AnchorMode)12);
-            this.mqv.fil.mga(this._cinemaText);
+            this._cinemaText.SetBold(true);
+            this._cinemaText.SetTypeface((AnchorMode)12);
+            this.mqv.fil.Add(this._cinemaText);
         }
-        if (DisplayInfo.tfa.xpf())
+        if (DisplayInfo.Area.xpf())
         {
             if (((Mods) GameContext2.fiz.zpl & Mods.Hidden) > 0)
             {
-                var hiddenCover = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                var hiddenCover = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                     (Alignment)0,
-                    new Vector2(DisplayInfo.tfa.xoz() - 2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xpb(), 135f), 0.1f,
+                    new Vector2(DisplayInfo.Area.GetWidth() - 2 * DisplayInfo.Area.xpc() / DisplayInfo.Area.GetRatio(), 135f), 0.1f,
                     true, new Color(0, 0, 0, 255), null)
                 {
-                    adwr = (int) (2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xph()) + 1
+                    DrawWidth = (int) (2 * DisplayInfo.Area.xpc() / DisplayInfo.Area.xph()) + 1
                 };
-                this.mqv.fik.mga(hiddenCover);
+                this.mqv.fik.Add(hiddenCover);
             }
         }
         // Key labels move right by 5 for skin version 2.1 and later, and fade out over 5000 ms.
         int offset = ColorPalette.agza.Version >= 2.1 ? 5 : 0;
         TextSprite keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerLeft), 18f,
             new Vector2(25 + offset, 185f), Vector2.Zero, 0.98f, false, Color.White, true);
-        keyLabel.yti(true);
-        keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        keyLabel.SetBold(true);
+        keyLabel.FadeOut(5000, 0, 0);
+        this.mqs.mzr.Add(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerRight), 18f, new Vector2(64 + offset, 185f),
             Vector2.Zero, 0.98f, false, Color.White, true);
-        keyLabel.yti(true);
-        keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        keyLabel.SetBold(true);
+        keyLabel.FadeOut(5000, 0, 0);
+        this.mqs.mzr.Add(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterLeft), 18f, new Vector2(8 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
-        keyLabel.yti(true);
-        keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        keyLabel.SetBold(true);
+        keyLabel.FadeOut(5000, 0, 0);
+        this.mqs.mzr.Add(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterRight), 18f, new Vector2(75 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
-        keyLabel.yti(true);
-        keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        keyLabel.SetBold(true);
+        keyLabel.FadeOut(5000, 0, 0);
+        this.mqs.mzr.Add(keyLabel);
         if (ColorPalette.agza.Version >= 2.1)
         {
-            this._coverLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
-            this.mqs.mzr.mga(this._coverLeft);
-            this._coverRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this.mqs.mzr.Add(this._coverLeft);
+            this._coverRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
-            this._coverRight.adyr(true);
-            this.mqs.mzr.mga(this._coverRight);
-            this._scoreHitBounceLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._coverRight.SetFlipped(true);
+            this.mqs.mzr.Add(this._coverRight);
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
-            this._scoreHitBounceLeft.adyr(true);
-            this.mqs.mzr.mga(this._scoreHitBounceLeft);
-            this._scoreHitBounceRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._scoreHitBounceLeft.SetFlipped(true);
+            this.mqs.mzr.Add(this._scoreHitBounceLeft);
+            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
-            this.mqs.mzr.mga(this._scoreHitBounceRight);
+            this.mqs.mzr.Add(this._scoreHitBounceRight);
         }
         else
         {
-            this._coverLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(18f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
-            this.mqs.mzr.mga(this._coverLeft);
-            this._coverRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this.mqs.mzr.Add(this._coverLeft);
+            this._coverRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(54f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
-            this._coverRight.adyr(true);
-            this.mqs.mzr.mga(this._coverRight);
-            this._scoreHitBounceLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._coverRight.SetFlipped(true);
+            this.mqs.mzr.Add(this._coverRight);
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
-            this._scoreHitBounceLeft.adyr(true);
-            this.mqs.mzr.mga(this._scoreHitBounceLeft);
-            this._scoreHitBounceRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._scoreHitBounceLeft.SetFlipped(true);
+            this.mqs.mzr.Add(this._scoreHitBounceLeft);
+            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
-            this.mqs.mzr.mga(this._scoreHitBounceRight);
+            this.mqs.mzr.Add(this._scoreHitBounceRight);
         }
         // Scrolling strips are added only when admb is off or the two counters total under 10.
         // Without them, _lastWarning stays null and no tiling happens.
         if (!this.mqv.fgu.admb || (this.mqv.fgu.adll.mfs() + this.mqv.fgu.adln.mfs()) < 10)
         {
-            this._lastWarning = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._lastWarning = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
-            this.mqv.fik.mga(this._lastWarning);
-            this._lastWarning.isx = 1.4f;
+            this.mqv.fik.Add(this._lastWarning);
+            this._lastWarning.Scale = 1.4f;
             // The first strip scrolls 1400 units left over 34400 ms, about 0.04 units per ms, from
             // time -fky.
-            this._lastWarning.isl.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.mqv.fky,
+            this._lastWarning.Transformations.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.mqv.fky,
                 -this.mqv.fky + 34400, (EasingType)0));
             this._warningKiai.Add(this._lastWarning);
         }
         if ((bool)ApiConstants.abmu)
-            this.mrd = TextureLoader.sud(StringTable.hzm(-1423575625), (TextureKind)7, true);
-        TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null);
-        this._lyrical = TextureLoader.suc(StringTable.hzm(-1423575640), (TextureKind)3, null);
-        this._lyricalBold = TextureLoader.suc(StringTable.hzm(-1423575652), (TextureKind)3, null);
+            this.mrd = TextureLoader.LoadAnimation(StringTable.hzm(-1423575625), (TextureKind)7, true);
+        TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null);
+        this._lyrical = TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null);
+        this._lyricalBold = TextureLoader.Load(StringTable.hzm(-1423575652), (TextureKind)3, null);
         base.LoadSprites();
     }
 
@@ -603,7 +603,7 @@ internal sealed class PlayScreen : GameplayScreenBase
        Sprite sprite)
     {
         // Width is capped at 220.
-        sprite.adwr = Math.Min(220, sprite.adwr);
+        sprite.DrawWidth = Math.Min(220, sprite.DrawWidth);
     }
 
     internal override void __n03aed35abbf5a3f8a3bd2f8c()
@@ -611,8 +611,8 @@ internal sealed class PlayScreen : GameplayScreenBase
         base.__n03aed35abbf5a3f8a3bd2f8c();
         if (this._cinemaText == null)
             return;
-        this._cinemaText.itz(200);
-        this._cinemaText.iud(this._cinemaText.isz + new Vector2(25f, 0.0f), 500, (EasingType)1);
+        this._cinemaText.FadeInFromZero(200);
+        this._cinemaText.MoveTo(this._cinemaText.Position + new Vector2(25f, 0.0f), 500, (EasingType)1);
     }
 
     internal override void PositionScoreSprite(Sprite sprite)
@@ -622,11 +622,11 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (this.mqv.fgu.adku == null || this.mqv.fgu.adku.sys == null)
             return;
         Sprite reference = this.mqv.fgu.adku.sys;
-        // Vertical shift: with xpa() at 480 this adds 480 - 95.5 - 240 = 144.5.
-        sprite.isz.Y += DisplayInfo.tfa.xpa() - ((float) DisplayInfo.tfa.xpa() - 289f) / 2f - 240f;
-        // With adwv/adwu at 1.333 the sprite sits 15 below the reference; a larger ratio moves it
+        // Vertical shift: with GetHeight() at 480 this adds 480 - 95.5 - 240 = 144.5.
+        sprite.Position.Y += DisplayInfo.Area.GetHeight() - ((float) DisplayInfo.Area.GetHeight() - 289f) / 2f - 240f;
+        // With DrawWidth/DrawHeight at 1.333 the sprite sits 15 below the reference; a larger ratio moves it
         // further down.
-        sprite.adxe.Y = reference.adxe.Y + 15f * ((float) sprite.adwv / (float) sprite.adwu / 1.333f);
+        sprite.OriginPosition.Y = reference.OriginPosition.Y + 15f * ((float) sprite.DrawWidth / (float) sprite.DrawHeight / 1.333f);
     }
 
     internal override void OnFlagsApplied(
@@ -652,10 +652,10 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             Sprite burst = new Sprite(this.mrd[this.mrc], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
                 Color.White);
-            burst.isl.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 200, (EasingType)0));
-            burst.isl.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 800, (EasingType)1));
-            burst.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.tdj + 1600, DisplayInfo.tdj + 1900, (EasingType)2));
-            this.mqv.fik.mga(burst);
+            burst.Transformations.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 200, (EasingType)0));
+            burst.Transformations.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 800, (EasingType)1));
+            burst.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.tdj + 1600, DisplayInfo.tdj + 1900, (EasingType)2));
+            this.mqv.fik.Add(burst);
             // Burst textures are used in turn and wrap after the last one.
             this.mrc = (this.mrc + 1) % this.mrd.Length;
         }
@@ -676,16 +676,16 @@ internal sealed class PlayScreen : GameplayScreenBase
         this._warningKiai.ForEach(sprite =>
         {
             Sprite copy = sprite.__n11ea44717cb55426037e49e1();
-            copy.isk += 6E-4f;
-            copy.itz(200);
-            sprite.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.rkc + 200, GameClock.rkc + 200, (EasingType)0));
+            copy.Depth += 6E-4f;
+            copy.FadeInFromZero(200);
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.rkc + 200, GameClock.rkc + 200, (EasingType)0));
             if (active)
                 copy.__n774f671ba4e1d33bab2f1776(this._lyrical);
             else
                 copy.__n774f671ba4e1d33bab2f1776(this._lyricalBold);
             spriteList.Add(copy);
         });
-        this.mqv.fik.mga(spriteList);
+        this.mqv.fik.Add(spriteList);
         // The copies become the tracked list, and tiling continues from the newest copy. With no
         // strips, _lastWarning is left as it was.
         this._warningKiai = spriteList;

@@ -33,12 +33,12 @@ internal sealed class ScorePopup
         // For 300 units from startTime + delay, scale eases from 1 to 0.5 while alpha eases from 0
         // to 1.
         Transformation t = new Transformation(AnimationType.Scale, 1, 0.5f, startTime + delay, startTime + delay + duration, EasingType.None);
-        t.easing = EasingType.In;
-        sp.transformations.Add(t);
+        t.Easing = EasingType.In;
+        sp.Transformations.Add(t);
 
         t = new Transformation(AnimationType.Fade, 0, 1, startTime + delay, startTime + delay + duration, EasingType.None);
-        t.easing = EasingType.In;
-        sp.transformations.Add(t);
+        t.Easing = EasingType.In;
+        sp.Transformations.Add(t);
 
         textSprite = sp;
 
@@ -58,17 +58,17 @@ internal sealed class ScorePopup
 
         Sprite sp = new ScoreSpriteText(key, ColorPalette.Current.FontScore, ColorPalette.Current.FontScoreOverlap, Anchor.Standard, Origins.TopLeft,
                                         Alignment.Default, pos, 0.8f, true, Color.TransparentWhite, true, TextureKind.Skin);
-        sp.scale = 1.12f;
+        sp.Scale = 1.12f;
 
         // The overlay ignores delay and always begins 200 after startTime. Its width grows from 40
         // below vectorScale back up to vectorScale.
-        Transformation o = new Transformation(sp.vectorScale - t, sp.vectorScale, startTime + 200, startTime + 200 + 300, EasingType.None);
-        o.easing = EasingType.Out;
-        sp.transformations.Add(o);
+        Transformation o = new Transformation(sp.VectorScale - t, sp.VectorScale, startTime + 200, startTime + 200 + 300, EasingType.None);
+        o.Easing = EasingType.Out;
+        sp.Transformations.Add(o);
 
         o = new Transformation(AnimationType.Fade, 0, 1, startTime + 200, startTime + 200 + 300, EasingType.None);
-        o.easing = EasingType.Out;
-        sp.transformations.Add(o);
+        o.Easing = EasingType.Out;
+        sp.Transformations.Add(o);
 
         overlaySprite = sp;
     }
@@ -78,7 +78,7 @@ internal sealed class ScorePopup
         if (textSprite == null)
             return;
 
-        textSprite.alpha = delta;
+        textSprite.Alpha = delta;
     }
 
     internal void SetScale(float i, float d)
@@ -88,12 +88,12 @@ internal sealed class ScorePopup
 
         // Only the first Scale transformation is changed. If there is none, this call does
         // nothing.
-        Transformation t = textSprite.transformations.Find(x => x.type == AnimationType.Scale);
+        Transformation t = textSprite.Transformations.Find(x => x.Type == AnimationType.Scale);
 
         if (t == null)
             return;
 
-        t.startFloat = i;
-        t.endFloat = d;
+        t.StartFloat = i;
+        t.EndFloat = d;
     }
 }

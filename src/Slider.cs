@@ -108,7 +108,7 @@ internal class Slider : HitObjectBase
 
 	/// <summary>
 	/// Disposes every pooled texture and refills the pool with eight new ones sized from the
-	/// current DisplayInfo.tfa values.
+	/// current DisplayInfo.Area values.
 	/// </summary>
 	private static void RebuildTexturePool()
 	{
@@ -182,9 +182,9 @@ internal class Slider : HitObjectBase
 		if (DisplayContainer != null)
 		{
 			CreateHeadObject();
-			FollowCircle = new Sprite2(TextureLoader.sud(StringTable.hzm(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
+			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.hzm(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
 			FollowCircle.ixc();
-			Texture[] ballTextures = TextureLoader.sud(StringTable.hzm(-1423598444), (TextureKind)7, false);
+			Texture[] ballTextures = TextureLoader.LoadAnimation(StringTable.hzm(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
 			bool isDefaultBall = ballTextures[0].gan == (TextureKind)1;
@@ -192,12 +192,12 @@ internal class Slider : HitObjectBase
 			SliderBall.adxj = true;
 			if (isDefaultBall)
 			{
-				Sprite reverseArrow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
-				reverseArrow.adwk = true;
+				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
+				reverseArrow.Additive = true;
 				ReverseArrow = reverseArrow;
-				ReverseArrowShadow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
+				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
 			}
-			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.mgs(ackj + 10), false, Color.White, null)
+			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.DepthAtTime(ackj + 10), false, Color.White, null)
 			{
 				iti = false
 			};
@@ -554,7 +554,7 @@ internal class Slider : HitObjectBase
 			// odd.
 			int ticksPerSpan = TickTimes.Count / ackm;
 			SliderBall.__nb83b4aa25a3d36e95d76e70c((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
-			SliderBall.adyr((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.agza.SliderBallFlip);
+			SliderBall.SetFlipped((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.agza.SliderBallFlip);
 			// Scales with 1 / BeatLength but is never below 1000 / 60. Example: BeatLength 300
 			// gives 8.3, so 16.7 is used.
 			SliderBall.iwu(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
@@ -584,15 +584,15 @@ internal class Slider : HitObjectBase
 					{
 						PlayTickSound(false, (lastTickIndex + 1) / (TickTimes.Count / ackm));
 					}
-					// Tick sprites are matched by isr, which Recalculate sets to the tick time.
+					// Tick sprites are matched by TagNumeric, which Recalculate sets to the tick time.
 					Sprite tickSprite = acft.Find(IsTickAtLastIndex);
-					if (tickSprite != null && tickSprite.isl.Count > 1)
+					if (tickSprite != null && tickSprite.Transformations.Count > 1)
 					{
-						Transformation fade = tickSprite.isl.Find((Transformation t) => t.vqh == AnimationType.Fade && t.vpy == 0f);
+						Transformation fade = tickSprite.Transformations.Find((Transformation t) => t.Type == AnimationType.Fade && t.vpy == 0f);
 						if (fade != null)
 						{
-							fade.vqc = TickTimes[lastTickIndex];
-							fade.vqd = TickTimes[lastTickIndex];
+							fade.StartTime = TickTimes[lastTickIndex];
+							fade.EndTime = TickTimes[lastTickIndex];
 						}
 					}
 					lastTickIndex = currentTick;
@@ -950,15 +950,15 @@ internal class Slider : HitObjectBase
 			{
 				DisplayContainer.mgg(acft);
 			}
-			FollowCircle.isl.Clear();
-			SliderBall.isl.Clear();
+			FollowCircle.Transformations.Clear();
+			SliderBall.Transformations.Clear();
 			if (ReverseArrow != null)
 			{
-				ReverseArrow.isl.Clear();
+				ReverseArrow.Transformations.Clear();
 			}
 			if (ReverseArrowShadow != null)
 			{
-				ReverseArrowShadow.isl.Clear();
+				ReverseArrowShadow.Transformations.Clear();
 			}
 			TickTimes.Clear();
 			Repeats.Clear();
@@ -971,11 +971,11 @@ internal class Slider : HitObjectBase
 		{
 			acft.Clear();
 			acfs.Clear();
-			// Head sprites are taken over (isq set to this) and listed first.
+			// Head sprites are taken over (Tag set to this) and listed first.
 			for (int h = 0; h < Head.acft.Count; h++)
 			{
 				Sprite headSprite = Head.acft[h];
-				headSprite.isq = this;
+				headSprite.Tag = this;
 				acft.Add(headSprite);
 			}
 			acfs.AddRange(Head.acfs);
@@ -994,7 +994,7 @@ internal class Slider : HitObjectBase
 			if (list.Count > 2)
 			{
 				float ballAngle = (float)Math.Atan2(list[0].acyz.Y - list[0].acza.Y, list[0].acyz.X - list[0].acza.X);
-				SliderBall.adyp(ballAngle >= -(float)Math.PI / 2f && ballAngle <= (float)Math.PI / 2f);
+				SliderBall.SetFlipHorizontal(ballAngle >= -(float)Math.PI / 2f && ballAngle <= (float)Math.PI / 2f);
 			}
 		}
 		bool isFirstSpan = true;
@@ -1043,15 +1043,15 @@ internal class Slider : HitObjectBase
 					// One Transformation instance is shared by the ball, the follow circle and the
 					// arrows.
 					Transformation movement = new Transformation(from, to, (int)currentTime, (int)(currentTime + segmentDuration), EasingType.None);
-					FollowCircle.isl.Add(movement);
-					SliderBall.isl.Add(movement);
+					FollowCircle.Transformations.Add(movement);
+					SliderBall.Transformations.Add(movement);
 					if (ReverseArrow != null)
 					{
-						ReverseArrow.isl.Add(movement);
+						ReverseArrow.Transformations.Add(movement);
 					}
 					if (ReverseArrowShadow != null)
 					{
-						ReverseArrowShadow.isl.Add(movement);
+						ReverseArrowShadow.Transformations.Add(movement);
 					}
 				}
 				currentTime += segmentDuration;
@@ -1078,10 +1078,10 @@ internal class Slider : HitObjectBase
 					// segment with 3 carried gives ratio 0.7.
 					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
 					Vector2 tickPosition = from + (to - from) * ratio;
-					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(acki - 5), false, Color.White, this);
-					if (tick.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1)
+					Sprite tick = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.DepthAtTime(acki - 5), false, Color.White, this);
+					if (tick.GetTexture().gan == (TextureKind)1)
 					{
-						tick.adwk = true;
+						tick.Additive = true;
 					}
 					if (isFirstSpan)
 					{
@@ -1090,15 +1090,15 @@ internal class Slider : HitObjectBase
 						// mzg 600 give 600 to 750.
 						int fadeInStart = (tickTime - acki) / 2 + acki - acfr.mzg;
 						int fadeInEnd = fadeInStart + 150;
-						tick.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, fadeInStart, fadeInEnd, EasingType.None));
+						tick.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, fadeInStart, fadeInEnd, EasingType.None));
 						if (hidden)
 						{
 							// The hidden fade-out ends at the tick, lasts at most 1000 ms, and
 							// never starts before the fade-in has finished.
-							tick.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, Math.Max(fadeInEnd, tickTime - 1000), tickTime, EasingType.None));
+							tick.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, Math.Max(fadeInEnd, tickTime - 1000), tickTime, EasingType.None));
 						}
-						tick.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, fadeInStart, fadeInEnd, EasingType.None));
-						tick.isl.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, fadeInEnd, fadeInEnd + 150, EasingType.FadeIn));
+						tick.Transformations.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, fadeInStart, fadeInEnd, EasingType.None));
+						tick.Transformations.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, fadeInEnd, fadeInEnd + 150, EasingType.FadeIn));
 					}
 					else
 					{
@@ -1106,13 +1106,13 @@ internal class Slider : HitObjectBase
 						// tick time. Example: span start 2000 and tick 2400 fade from 2000 to
 						// 2200.
 						int appearTime = spanStartTime + (tickTime - spanStartTime) / 2;
-						tick.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, appearTime - 200, appearTime, EasingType.None));
+						tick.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, appearTime - 200, appearTime, EasingType.None));
 						if (hidden)
 						{
-							tick.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, Math.Max(appearTime, tickTime - 1000), tickTime, EasingType.None));
+							tick.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, Math.Max(appearTime, tickTime - 1000), tickTime, EasingType.None));
 						}
-						tick.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, appearTime - 200, appearTime - 50, EasingType.None));
-						tick.isl.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, appearTime - 50, appearTime + 150, EasingType.FadeIn));
+						tick.Transformations.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, appearTime - 200, appearTime - 50, EasingType.None));
+						tick.Transformations.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, appearTime - 50, appearTime + 150, EasingType.FadeIn));
 					}
 					float radiusSquared = (acfr.ahzw * acfr.ahzw);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
@@ -1122,7 +1122,7 @@ internal class Slider : HitObjectBase
 						acft.Add(tick);
 						spanTicks.Add(tick);
 					}
-					tick.isr = tickTime;
+					tick.TagNumeric = tickTime;
 				}
 			}
 			distanceTravelled += carried;
@@ -1148,7 +1148,7 @@ internal class Slider : HitObjectBase
 				{
 					// A 0-to-0 fade at the span end hides this span's ticks once the ball has
 					// passed.
-					spanTick.isl.Add(new Transformation(AnimationType.Fade, 0f, 0f, (int)currentTime, (int)currentTime, EasingType.None));
+					spanTick.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 0f, (int)currentTime, (int)currentTime, EasingType.None));
 				}
 			}
 			float arrowAngle = (float)Math.Atan2(from.Y - to.Y, from.X - to.X);
@@ -1158,7 +1158,7 @@ internal class Slider : HitObjectBase
 			if (DisplayContainer != null)
 			{
 				SliderRepeat repeat = new SliderRepeat(acfr, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < ackm - 1, arrowAngle, this);
-				repeat.SetTint(Head.pxu.iso);
+				repeat.SetTint(Head.pxu.InitialColour);
 				Repeats.Add(repeat);
 				if (isFirstSpan)
 				{
@@ -1178,10 +1178,10 @@ internal class Slider : HitObjectBase
 		ackj = (int)currentTime;
 		if (DisplayContainer != null)
 		{
-			FadeOverlay.isk = SpriteContainer.mgs(ackj + 10);
-			FadeOverlay.isl.Clear();
-			FadeOverlay.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, acki - acfr.ahzx, acki - acfr.ahzx + (int)ItemSettings.myr, EasingType.None));
-			FadeOverlay.isl.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, acki - acfr.ahzx + (int)ItemSettings.myr, ackj, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + (int)ItemSettings.mys, EasingType.None)));
+			FadeOverlay.Depth = SpriteContainer.DepthAtTime(ackj + 10);
+			FadeOverlay.Transformations.Clear();
+			FadeOverlay.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, acki - acfr.ahzx, acki - acfr.ahzx + (int)ItemSettings.myr, EasingType.None));
+			FadeOverlay.Transformations.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, acki - acfr.ahzx + (int)ItemSettings.myr, ackj, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + (int)ItemSettings.mys, EasingType.None)));
 			acft.Add(FadeOverlay);
 			acfs.Add(FadeOverlay);
 		}
@@ -1213,7 +1213,7 @@ internal class Slider : HitObjectBase
 		}
 		if (DisplayContainer != null)
 		{
-			DisplayContainer.mga(acft);
+			DisplayContainer.Add(acft);
 		}
 		__nb5705b345c7efff2e043629a();
 		// Only for objects in acfr.mzm. acfr.nah runs when the duration was below myk before or
@@ -1245,7 +1245,7 @@ internal class Slider : HitObjectBase
 		{
 			return;
 		}
-		if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null && !DisplayInfo.tcz)
+		if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !DisplayInfo.tcz)
 		{
 			return;
 		}
@@ -1263,7 +1263,7 @@ internal class Slider : HitObjectBase
 		{
 			if (ackr == lastDrawPosition || !drawClipped)
 			{
-				if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null && !FadeOverlay.__nd03cacb593348f409f2c98bd().gbb())
+				if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !FadeOverlay.GetTexture().gbb())
 				{
 					return;
 				}
@@ -1390,14 +1390,14 @@ internal class Slider : HitObjectBase
 		{
 			comboIndex = acfp;
 		}
-		if (Head.pxu.__nd03cacb593348f409f2c98bd() != null)
+		if (Head.pxu.GetTexture() != null)
 		{
-			TextureLoader.suc(Head.pxu.__nd03cacb593348f409f2c98bd().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(Head.pxu.GetTexture().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
 		}
-		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].pxu.__nd03cacb593348f409f2c98bd() : null);
+		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].pxu.GetTexture() : null);
 		if (repeatTexture != null)
 		{
-			TextureLoader.suc(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
 		}
 		width = bar.vaz(width);
 		height = bar.vaz(height);
@@ -1411,11 +1411,11 @@ internal class Slider : HitObjectBase
 		}
 		bool previousState = bfz.wxi;
 		bfz.wxi = false;
-		if (FadeOverlay.__nd03cacb593348f409f2c98bd() == null)
+		if (FadeOverlay.GetTexture() == null)
 		{
 			FadeOverlay.__n774f671ba4e1d33bab2f1776(AcquireTexture());
 		}
-		using (cel target = new cel(FadeOverlay.__nd03cacb593348f409f2c98bd().gao, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
+		using (cel target = new cel(FadeOverlay.GetTexture().gao, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
 		{
 			target.aehf();
 			// The height is negative, so the rectangle runs up from top + height.
@@ -1430,12 +1430,12 @@ internal class Slider : HitObjectBase
 			{
 				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, colour);
 			}
-			FadeOverlay.isz = new Vector2(left + offsetX, top + offsetY);
+			FadeOverlay.Position = new Vector2(left + offsetX, top + offsetY);
 			// Every sprite in acgg shows the same rendered texture at the same offset.
 			acgg?.ForEach(delegate(Sprite sprite)
 			{
-				sprite.isz = FadeOverlay.isz;
-				sprite.__n774f671ba4e1d33bab2f1776(FadeOverlay.__nd03cacb593348f409f2c98bd());
+				sprite.Position = FadeOverlay.Position;
+				sprite.__n774f671ba4e1d33bab2f1776(FadeOverlay.GetTexture());
 			});
 		}
 		bfz.wxi = previousState;
@@ -1459,7 +1459,7 @@ internal class Slider : HitObjectBase
 
 	private static void CreatePooledTexture()
 	{
-		Texture texture = new Texture(bar.vaz(DisplayInfo.tfa.xow), bar.vaz(DisplayInfo.tfa.xox));
+		Texture texture = new Texture(bar.vaz(DisplayInfo.Area.WidthPixels), bar.vaz(DisplayInfo.Area.HeightPixels));
 		texture.gai = StringTable.hzm(-1423563611);
 		texture.gbo();
 		texturePool.Push(texture);
@@ -1485,9 +1485,9 @@ internal class Slider : HitObjectBase
 	/// </summary>
 	internal void ClearCache()
 	{
-		if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null)
+		if (FadeOverlay != null && FadeOverlay.GetTexture() != null)
 		{
-			ReleaseTexture(FadeOverlay.__nd03cacb593348f409f2c98bd());
+			ReleaseTexture(FadeOverlay.GetTexture());
 			FadeOverlay.__n774f671ba4e1d33bab2f1776(null);
 		}
 		drawnSegmentCount = 0;
@@ -1519,9 +1519,9 @@ internal class Slider : HitObjectBase
 			}
 			ClearCache();
 			ackq = color;
-			if ((SliderBall.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
+			if ((SliderBall.GetTexture().gan == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
 			{
-				SliderBall.iso = color;
+				SliderBall.InitialColour = color;
 			}
 			base.SetTint(color);
 			__nb5705b345c7efff2e043629a();
@@ -1533,12 +1533,12 @@ internal class Slider : HitObjectBase
 		ClearCache();
 		if (!Head.acgp())
 		{
-			Head.pxx.iso = Color.White;
+			Head.pxx.InitialColour = Color.White;
 			Head.ResetColor();
 		}
 		if (Repeats.Count > 0 && !Repeats[0].acgp())
 		{
-			Repeats[0].pxx.iso = Color.White;
+			Repeats[0].pxx.InitialColour = Color.White;
 			Repeats[0].ResetColor();
 		}
 	}
@@ -1593,16 +1593,16 @@ internal class Slider : HitObjectBase
 		}
 		foreach (Sprite sprite in acft)
 		{
-			if (sprite.adwx == Anchor.Gamefield)
+			if (sprite.Field == Anchor.Gamefield)
 			{
-				sprite.isp += offset;
-				sprite.isz += offset;
+				sprite.InitialPosition += offset;
+				sprite.Position += offset;
 			}
 			else
 			{
 				// Sprites not on anchor 1 are moved in scaled units.
-				sprite.isp += offset * DisplayInfo.tfa.xpb() * DisplayInfo.tez.aify();
-				sprite.isz += offset * DisplayInfo.tfa.xpb() * DisplayInfo.tez.aify();
+				sprite.InitialPosition += offset * DisplayInfo.Area.GetRatio() * DisplayInfo.tez.aify();
+				sprite.Position += offset * DisplayInfo.Area.GetRatio() * DisplayInfo.tez.aify();
 			}
 		}
 		// These movement transformations are the same instances added to FollowCircle and the
@@ -1610,12 +1610,12 @@ internal class Slider : HitObjectBase
 		// sprite would double the offset.
 		if (SliderBall != null)
 		{
-			foreach (Transformation transformation in SliderBall.isl)
+			foreach (Transformation transformation in SliderBall.Transformations)
 			{
-				if (transformation.vqh == AnimationType.Movement)
+				if (transformation.Type == AnimationType.Movement)
 				{
-					transformation.vpv += offset;
-					transformation.vpz += offset;
+					transformation.StartVector += offset;
+					transformation.EndVector += offset;
 				}
 			}
 		}
@@ -1929,7 +1929,7 @@ internal class Slider : HitObjectBase
 	protected override float GetPan()
 	{
 		// Maps ball X 0..512 to pan -0.4..0.4. Example: X 384 gives 0.2.
-		return (SliderBall.isz.X / 512f - 0.5f) * 0.8f;
+		return (SliderBall.Position.X / 512f - 0.5f) * 0.8f;
 	}
 
 	private static bool IsSnakingEnabled()
@@ -2061,12 +2061,12 @@ internal class Slider : HitObjectBase
 	internal void StartSnaking()
 	{
 		trackingStartTime = GameClock.rkc;
-		FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
+		FollowCircle.Transformations.RemoveAll((Transformation t) => t.Type != AnimationType.Movement);
 		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? acki : Math.Max(GameClock.rkc, acki));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(ackj, start + 60), EasingType.None));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(ackj, start + 180), EasingType.FadeIn));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + 200, EasingType.FadeOut));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, ackj, ackj + 200, EasingType.FadeIn));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(ackj, start + 60), EasingType.None));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(ackj, start + 180), EasingType.FadeIn));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + 200, EasingType.FadeOut));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, ackj, ackj + 200, EasingType.FadeIn));
 		// Non-movement transformations are replaced; the path movement stays.
 		int count = TickTimes.Count;
 		int maxPulse = 200;
@@ -2078,7 +2078,7 @@ internal class Slider : HitObjectBase
 		{
 			foreach (int tickTime in TickTimes.GetRange(0, count - 1))
 			{
-				FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(ackj, tickTime + pulse), EasingType.None));
+				FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(ackj, tickTime + pulse), EasingType.None));
 			}
 		}
 		Repeats.ForEach(delegate(SliderRepeat repeat)
@@ -2092,7 +2092,7 @@ internal class Slider : HitObjectBase
 	{
 		if (IsSnaking)
 		{
-			FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
+			FollowCircle.Transformations.RemoveAll((Transformation t) => t.Type != AnimationType.Movement);
 			// The follow circle fades and grows over the 100 ms before the next tick, or before
 			// ackj.
 			int nextTick = ackj;
@@ -2104,8 +2104,8 @@ internal class Slider : HitObjectBase
 					break;
 				}
 			}
-			FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, nextTick - 100, nextTick, EasingType.None));
-			FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 2f, nextTick - 100, nextTick, EasingType.None));
+			FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, nextTick - 100, nextTick, EasingType.None));
+			FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1f, 2f, nextTick - 100, nextTick, EasingType.None));
 			// Repeats are reset only while acfj is false.
 			if (!acfj)
 			{
@@ -2155,21 +2155,21 @@ internal class Slider : HitObjectBase
 			float radius = (IsSnaking ? ((float)acfr.ahzw * 2.4f) : ((float)acfr.ahzw));
 			// Under kp input without uhk(), the ball is tested abqe ms in the past.
 			int time = GameClock.rkc - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
-			Transformation current = SliderBall.isl.Find((Transformation t) => t.vqc <= time && t.vqd >= time);
+			Transformation current = SliderBall.Transformations.Find((Transformation t) => t.StartTime <= time && t.EndTime >= time);
 			// After the last movement, the ball rests at its final point.
-			if (current == null && time > SliderBall.isl[SliderBall.isl.Count - 1].vqd)
+			if (current == null && time > SliderBall.Transformations[SliderBall.Transformations.Count - 1].EndTime)
 			{
-				current = SliderBall.isl[SliderBall.isl.Count - 1];
+				current = SliderBall.Transformations[SliderBall.Transformations.Count - 1];
 			}
 			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < acki && GameClock.rkc >= acki)
 			{
-				current = SliderBall.isl[0];
+				current = SliderBall.Transformations[0];
 			}
 			if (current != null)
 			{
 				// Linear interpolation along the current movement; a zero-length one gives its
 				// end.
-				Vector2 ballPosition = ((current.vqd != current.vqc) ? (current.vpv + (current.vpz - current.vpv) * (1f - (float)(current.vqd - time) / (float)(current.vqd - current.vqc))) : current.vpz);
+				Vector2 ballPosition = ((current.EndTime != current.StartTime) ? (current.StartVector + (current.EndVector - current.StartVector) * (1f - (float)(current.EndTime - time) / (float)(current.EndTime - current.StartTime))) : current.EndVector);
 				following = Vector2.DistanceSquared(DisplayInfo.tez.aige(cursor), ballPosition) < radius * radius;
 			}
 		}
@@ -2423,6 +2423,6 @@ internal class Slider : HitObjectBase
 
 	private bool IsTickAtLastIndex(Sprite sprite)
 	{
-		return sprite.isr == TickTimes[lastTickIndex];
+		return sprite.TagNumeric == TickTimes[lastTickIndex];
 	}
 }

@@ -9,9 +9,9 @@ sealed class SnowfallOverlay : bdv
     public SnowfallOverlay()
     {
         this.flakes = new SpriteContainer(true);
-        this.flakes.meo = false;
-        // One pile column per unit of xoz() width, plus one so that index xoz() stays in range.
-        this.columnCount = DisplayInfo.tfa.xoz() + 1;
+        this.flakes.HandleInput = false;
+        // One pile column per unit of GetWidth() width, plus one so that index GetWidth() stays in range.
+        this.columnCount = DisplayInfo.Area.GetWidth() + 1;
     }
 
     public override void Load()
@@ -20,30 +20,30 @@ sealed class SnowfallOverlay : bdv
         this.pileHeights = new float[this.columnCount];
         base.Load();
         new aal();
-        this.flakeTexture = TextureLoader.suc(StringTable.hzm(-1423598797), TextureKind.oszNewstyle, null);
+        this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598797), TextureKind.oszNewstyle, null);
         // Falls back to a texture chosen by play mode when the first lookup returns null.
         if (this.flakeTexture == null)
         {
             switch (GameContext2.flr())
             {
                 case PlayModes.CatchTheBeat:
-                    this.flakeTexture = TextureLoader.suc(StringTable.hzm(-1423598845), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598845), TextureKind.osz, null);
                     break;
                 case PlayModes.Taiko:
-                    this.flakeTexture = TextureLoader.suc(StringTable.hzm(-1423598741), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598741), TextureKind.osz, null);
                     break;
                 case PlayModes.OsuMania:
-                    this.flakeTexture = TextureLoader.suc(StringTable.hzm(-1423598734), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598734), TextureKind.osz, null);
                     break;
                 default:
-                    this.flakeTexture = TextureLoader.suc(StringTable.hzm(-1423598755), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598755), TextureKind.osz, null);
                     break;
             }
         }
         this.flakeTemplate = new Sprite(this.flakeTexture, osu.Graphics.Sprites.Origins.Centre, Vector2.Zero, 1f, true, Color.White);
-        this.flakeTemplate.adxf = osu.Graphics.Sprites.Origins.Centre;
-        this.flakeTemplate.adwk = true;
-        this.flakeTemplate.isn = true;
+        this.flakeTemplate.Origin = osu.Graphics.Sprites.Origins.Centre;
+        this.flakeTemplate.Additive = true;
+        this.flakeTemplate.AlwaysDraw = true;
     }
 
     protected override void __n3a649ed879dfcad4080fad15(bool disposing)
@@ -54,7 +54,7 @@ sealed class SnowfallOverlay : bdv
 
     public override void Reset()
     {
-        this.flakes.mgi();
+        this.flakes.Draw();
         base.Reset();
     }
 
@@ -62,28 +62,28 @@ sealed class SnowfallOverlay : bdv
     {
         if (DisplayInfo.tcz)
         {
-            if (this.flakes.mes.Count > 0)
+            if (this.flakes.SpriteList.Count > 0)
             {
-                Vector2 vector = InputManager.udr / DisplayInfo.tfa.xpb();
+                Vector2 vector = InputManager.udr / DisplayInfo.Area.GetRatio();
                 // When the scale changes, flakes that are still falling get a sideways push of 10
                 // per unit of change in X scale.
                 if (this.previousScale != Vector2.Zero && this.previousScale != vector)
                 {
-                    this.flakes.mes.ForEach(delegate(Drawable2 drawable)
+                    this.flakes.SpriteList.ForEach(delegate(Drawable2 drawable)
                     {
-                        if (drawable.isn)
+                        if (drawable.AlwaysDraw)
                         {
                             int num = (int)((vector.X - this.previousScale.X) * 10f);
-                            drawable.isr += num;
+                            drawable.TagNumeric += num;
                         }
                     });
                 }
                 this.previousScale = vector;
                 for (int i = 0; i < this.columnCount; i++)
                 {
-                    // Only columns that already have a pile move, 0.05 per update toward xpa();
+                    // Only columns that already have a pile move, 0.05 per update toward GetHeight();
                     // empty columns stay at 0.
-                    if (this.pileHeights[i] > 0f && this.pileHeights[i] < DisplayInfo.tfa.xpa())
+                    if (this.pileHeights[i] > 0f && this.pileHeights[i] < DisplayInfo.Area.GetHeight())
                     {
                         this.pileHeights[i] += 0.05f;
                     }
@@ -110,50 +110,50 @@ sealed class SnowfallOverlay : bdv
                 {
                     Sprite flake = this.flakeTemplate.__n11ea44717cb55426037e49e1();
                     // New flakes start at a random X across the width, 50 above the top.
-                    flake.isz = new Vector2(brh.aagf((float)DisplayInfo.tfa.xoz()), -50f);
-                    flake.isy = brh.aagf(0.7f);
-                    flake.isx = brh.aagf(0.1f, 0.6f);
-                    flake.isr = brh.aagd(-500, 500);
-                    flake.isq = brh.aagd(-2, 2);
-                    this.flakes.mga(flake);
+                    flake.Position = new Vector2(brh.aagf((float)DisplayInfo.Area.GetWidth()), -50f);
+                    flake.Alpha = brh.aagf(0.7f);
+                    flake.Scale = brh.aagf(0.1f, 0.6f);
+                    flake.TagNumeric = brh.aagd(-500, 500);
+                    flake.Tag = brh.aagd(-2, 2);
+                    this.flakes.Add(flake);
                 }
             }
         }
-        this.flakes.mes.ForEach(delegate(Drawable2 drawable)
+        this.flakes.SpriteList.ForEach(delegate(Drawable2 drawable)
         {
             Sprite sprite = drawable as Sprite;
-            if (drawable.isn)
+            if (drawable.AlwaysDraw)
             {
-                // Flakes outside the width still stop at xpa(), but they never read or raise a
+                // Flakes outside the width still stop at GetHeight(), but they never read or raise a
                 // pile.
-                bool flag = drawable.isz.X >= 0f && drawable.isz.X < DisplayInfo.tfa.xoz();
-                int num = (int)Math.Min((float)(this.columnCount - 1), Math.Max(0f, drawable.isz.X / 1f));
+                bool flag = drawable.Position.X >= 0f && drawable.Position.X < DisplayInfo.Area.GetWidth();
+                int num = (int)Math.Min((float)(this.columnCount - 1), Math.Max(0f, drawable.Position.X / 1f));
                 float num2 = flag ? this.pileHeights[num] : 0f;
-                // num3 is the flake's lower edge: its centre plus half the scaled height adwq /
+                // num3 is the flake's lower edge: its centre plus half the scaled height Height /
                 // 1.6.
-                float num3 = drawable.isz.Y + drawable.isx * (sprite.adwq / 1.6f / 2f);
-                // Landing stops all drift, clears isn and starts iua with 60000 and
+                float num3 = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 2f);
+                // Landing stops all drift, clears AlwaysDraw and starts FadeOut with 60000 and
                 // EasingType.Gravity. Inside the width, the column's level becomes the flake's
                 // centre plus a quarter of its height, so later flakes stack on it.
-                if (num3 >= DisplayInfo.tfa.xpa() || (num2 > 0f && num2 <= num3))
+                if (num3 >= DisplayInfo.Area.GetHeight() || (num2 > 0f && num2 <= num3))
                 {
-                    drawable.isq = 0;
-                    drawable.isr = 0;
-                    drawable.isn = false;
-                    drawable.iua(60000, EasingType.Gravity, 0);
+                    drawable.Tag = 0;
+                    drawable.TagNumeric = 0;
+                    drawable.AlwaysDraw = false;
+                    drawable.FadeOut(60000, EasingType.Gravity, 0);
                     if (flag)
                     {
-                        this.pileHeights[num] = drawable.isz.Y + drawable.isx * (sprite.adwq / 1.6f / 4f);
+                        this.pileHeights[num] = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 4f);
                     }
                 }
-                if (drawable.isn)
+                if (drawable.AlwaysDraw)
                 {
-                    // isq steadily changes the sideways speed isr. X and rotation follow isr, and
+                    // Tag steadily changes the sideways speed TagNumeric. X and rotation follow TagNumeric, and
                     // Y falls by tcl on each update.
-                    drawable.isr += (int)drawable.isq;
-                    drawable.isz.X += (float)drawable.isr / 5000f * (float)DisplayInfo.tcl;
-                    drawable.isz.Y += (float)DisplayInfo.tcl;
-                    drawable.isw += (float)drawable.isr / 10000f * (float)DisplayInfo.tcl * 0.4f;
+                    drawable.TagNumeric += (int)drawable.Tag;
+                    drawable.Position.X += (float)drawable.TagNumeric / 5000f * (float)DisplayInfo.tcl;
+                    drawable.Position.Y += (float)DisplayInfo.tcl;
+                    drawable.Rotation += (float)drawable.TagNumeric / 10000f * (float)DisplayInfo.tcl * 0.4f;
                 }
             }
         });

@@ -21,7 +21,7 @@ internal class TaikoHitErrorMeter : Drawable
 
     internal virtual Vector2 GetCentrePosition()
     {
-        return new Vector2((float)(DisplayInfo.tfa.xoz() / 2), DisplayInfo.tfa.xpa() - GetMarkerHeight() * 2f);
+        return new Vector2((float)(DisplayInfo.Area.GetWidth() / 2), DisplayInfo.Area.GetHeight() - GetMarkerHeight() * 2f);
     }
 
     internal virtual float GetWidth()
@@ -38,28 +38,28 @@ internal class TaikoHitErrorMeter : Drawable
     {
         float num2 = GetWidth();
         Sprite cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.79f, true, Color.Black, null);
-        cct.isy = 0.6f;
-        cct.itb = new Vector2(num2, GetMarkerHeight() * 4f) * 1.6f;
-        DrawQueue.mga(cct);
+        cct.Alpha = 0.6f;
+        cct.VectorScale = new Vector2(num2, GetMarkerHeight() * 4f) * 1.6f;
+        DrawQueue.Add(cct);
         // Band widths scale against ahzy, which fills the whole meter width.
         num2 = HitWindowConstants.aiaa / GetBaseWidth() * GetWidth();
         cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.82f, true, ahfm, null);
-        cct.itb = new Vector2(num2, GetMarkerHeight()) * 1.6f;
-        DrawQueue.mga(cct);
+        cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
+        DrawQueue.Add(cct);
         num2 = HitWindowConstants.ahzz / GetBaseWidth() * GetWidth();
         cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.81f, true, ahfn, null);
-        cct.itb = new Vector2(num2, GetMarkerHeight()) * 1.6f;
-        DrawQueue.mga(cct);
+        cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
+        DrawQueue.Add(cct);
         num2 = HitWindowConstants.ahzy / GetBaseWidth() * GetWidth();
         cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.8f, true, ahfo, null);
-        cct.itb = new Vector2(num2, GetMarkerHeight()) * 1.6f;
-        DrawQueue.mga(cct);
+        cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
+        DrawQueue.Add(cct);
         centreLine = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.83f, true, Color.White, null);
-        centreLine.itb = new Vector2(1.5f, GetMarkerHeight() * 4f) * 1.6f;
-        DrawQueue.mga(centreLine);
-        pointer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423637574), TextureKind.Skin, null), Anchor.Screen, osu.Graphics.Sprites.Origins.BottomCentre, Alignment.Standard, GetCentrePosition() + new Vector2(0f, -3f), 0.84f, true, Color.White, null);
-        pointer.isx = 0.6f * __n83ff35f514c2540a4dbd0972();
-        DrawQueue.mga(pointer);
+        centreLine.VectorScale = new Vector2(1.5f, GetMarkerHeight() * 4f) * 1.6f;
+        DrawQueue.Add(centreLine);
+        pointer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423637574), TextureKind.Skin, null), Anchor.Screen, osu.Graphics.Sprites.Origins.BottomCentre, Alignment.Standard, GetCentrePosition() + new Vector2(0f, -3f), 0.84f, true, Color.White, null);
+        pointer.Scale = 0.6f * __n83ff35f514c2540a4dbd0972();
+        DrawQueue.Add(pointer);
     }
 
     internal override void ApplyHitOffset(HitContext hitContext, int? nullable)
@@ -82,21 +82,21 @@ internal class TaikoHitErrorMeter : Drawable
         // Exponential average: each hit moves the pointer a fifth of the way to its own offset.
         // From 0, a hit at +10 px gives 2, then another gives 3.6.
         smoothedOffset = smoothedOffset * 0.8f + num * 0.2f;
-        pointer.iud(new Vector2(GetCentrePosition().X + smoothedOffset, pointer.isp.Y), 800, EasingType.Out);
+        pointer.MoveTo(new Vector2(GetCentrePosition().X + smoothedOffset, pointer.InitialPosition.Y), 800, EasingType.Out);
         // Colour depends only on how far off the hit was, not its direction.
         value = Math.Abs(value);
         Sprite cct = centreLine.__n11ea44717cb55426037e49e1();
-        cct.isj = Alignment.Continuous;
-        cct.isn = false;
-        cct.isk = 0.85f;
+        cct.TextureAlignment = Alignment.Continuous;
+        cct.AlwaysDraw = false;
+        cct.Depth = 0.85f;
         // Below aiaa takes ahfm, at or above ahzz takes ahfo, anything between takes ahfn.
-        cct.iso = (((value < HitWindowConstants.aiaa) ? ahfm : ((value >= HitWindowConstants.ahzz) ? ahfo : ahfn)));
+        cct.InitialColour = (((value < HitWindowConstants.aiaa) ? ahfm : ((value >= HitWindowConstants.ahzz) ? ahfo : ahfn)));
         // The tick uses the raw offset, not the smoothed one, so it marks this single hit.
-        cct.isz.X = GetCentrePosition().X + num;
-        cct.itb.X = 3f;
-        cct.isy = 0.4f;
-        cct.adwk = true;
-        cct.iua(10000, EasingType.None, 0);
-        DrawQueue.mga(cct);
+        cct.Position.X = GetCentrePosition().X + num;
+        cct.VectorScale.X = 3f;
+        cct.Alpha = 0.4f;
+        cct.Additive = true;
+        cct.FadeOut(10000, EasingType.None, 0);
+        DrawQueue.Add(cct);
     }
 }

@@ -52,70 +52,70 @@ internal sealed class CountSelector
     internal CountSelector(SpriteContainer container, Vector2 position, Side screenSide)
     {
         side = screenSide;
-        valueText = new TextSprite(string.Empty, 20f, new Vector2(480f, 946f) / (Metrics.hjn * DisplayInfo.tfa.xpb()), 1.01f, true, Color.White)
+        valueText = new TextSprite(string.Empty, 20f, new Vector2(480f, 946f) / (Metrics.hjn * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
         {
-            adwx = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
-            adxf = osu.Graphics.Sprites.Origins.Centre
+            Field = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
+            Origin = osu.Graphics.Sprites.Origins.Centre
         };
-        valueText.yty(AnchorMode.Normal);
-        valueText.ytk(true);
-        valueText.yts(false);
-        container.mga(valueText);
-        titleText = new TextSprite(string.Empty, 16f, new Vector2(110f, 78f) / (Metrics.hjn * DisplayInfo.tfa.xpb()), 1.01f, true, Color.White)
+        valueText.SetTypeface(AnchorMode.Normal);
+        valueText.SetFixedWidth(true);
+        valueText.SetBorder(false);
+        container.Add(valueText);
+        titleText = new TextSprite(string.Empty, 16f, new Vector2(110f, 78f) / (Metrics.hjn * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
         {
-            adwx = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
-            adxf = ((screenSide == Side.Right) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft)
+            Field = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
+            Origin = ((screenSide == Side.Right) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft)
         };
-        titleText.yty(AnchorMode.Bold);
-        titleText.yti(true);
-        titleText.yts(false);
-        container.mga(titleText);
-        Sprite image = (titleImage = new Sprite(null, new Vector2(57f, 78f) / (Metrics.hjn * DisplayInfo.tfa.xpb()), 1.01f, true, Color.White)
+        titleText.SetTypeface(AnchorMode.Bold);
+        titleText.SetBold(true);
+        titleText.SetBorder(false);
+        container.Add(titleText);
+        Sprite image = (titleImage = new Sprite(null, new Vector2(57f, 78f) / (Metrics.hjn * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
         {
-            adwx = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
-            adxf = osu.Graphics.Sprites.Origins.Centre,
-            isx = 0.3f
+            Field = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
+            Origin = osu.Graphics.Sprites.Origins.Centre,
+            Scale = 0.3f
         });
-        container.mga(image);
+        container.Add(image);
         counterTexts.Add(countText = new TextSprite(StringTable.hzm(-1423699155), 60f / Metrics.hjn / 1.6f, position - new Vector2(0f, 6f), 1.01f, true, Color.White)
         {
-            adxf = osu.Graphics.Sprites.Origins.Centre
+            Origin = osu.Graphics.Sprites.Origins.Centre
         });
-        countText.yty(AnchorMode.Large);
-        countText.yts(false);
+        countText.SetTypeface(AnchorMode.Large);
+        countText.SetBorder(false);
         counterTexts.Add(separatorText = new TextSprite(StringTable.hzm(-1423577750), 20f / Metrics.hjn / 1.6f, position, 1.01f, true, Color.White)
         {
-            adxf = osu.Graphics.Sprites.Origins.TopLeft
+            Origin = osu.Graphics.Sprites.Origins.TopLeft
         });
-        separatorText.yty(AnchorMode.Normal);
-        separatorText.isy = 0f;
-        separatorText.yts(false);
+        separatorText.SetTypeface(AnchorMode.Normal);
+        separatorText.Alpha = 0f;
+        separatorText.SetBorder(false);
         counterTexts.Add(maxText = new TextSprite(StringTable.hzm(-1423699155), 20f / Metrics.hjn / 1.6f, position, 1.01f, true, Color.White)
         {
-            adxf = osu.Graphics.Sprites.Origins.TopLeft
+            Origin = osu.Graphics.Sprites.Origins.TopLeft
         });
-        maxText.yty(AnchorMode.Normal);
-        maxText.isy = 0f;
-        maxText.yti(true);
-        maxText.yts(false);
-        container.mga(counterTexts);
+        maxText.SetTypeface(AnchorMode.Normal);
+        maxText.Alpha = 0f;
+        maxText.SetBold(true);
+        maxText.SetBorder(false);
+        container.Add(counterTexts);
         for (int i = 0; i < 7; i++)
         {
-            ChevronIcon item = new ChevronIcon(IconKind.star_o, 25f, position) { isk = 1.01f, adxf = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), isy = 1f };
-            item.yts(false);
-            ChevronIcon item2 = new ChevronIcon(IconKind.star, 25f, position) { isk = 1.01f, adxf = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), isy = 0f };
-            item2.yts(false);
+            ChevronIcon item = new ChevronIcon(IconKind.star_o, 25f, position) { Depth = 1.01f, Origin = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), Alpha = 1f };
+            item.SetBorder(false);
+            ChevronIcon item2 = new ChevronIcon(IconKind.star, 25f, position) { Depth = 1.01f, Origin = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), Alpha = 0f };
+            item2.SetBorder(false);
             emptyStars.Add(item);
-            container.mga(item);
+            container.Add(item);
             filledStars.Add(item2);
-            container.mga(item2);
+            container.Add(item2);
             if (i != 0)
             {
                 // Each star sits one step away from the one before it: its width divided by 1.5,
                 // plus 4. The stars run rightwards on the right side and leftwards on the left
                 // side, starting from the shared position.
-                emptyStars[i].isz.X = emptyStars[i - 1].isz.X + (float)(((screenSide == Side.Right) ? 1 : (-1)) * ((emptyStars[i].yud().X / 1.5f) + 4f));
-                filledStars[i].isz.X = filledStars[i - 1].isz.X + (float)(((screenSide == Side.Right) ? 1 : (-1)) * ((filledStars[i].yud().X / 1.5f) + 4f));
+                emptyStars[i].Position.X = emptyStars[i - 1].Position.X + (float)(((screenSide == Side.Right) ? 1 : (-1)) * ((emptyStars[i].MeasureText().X / 1.5f) + 4f));
+                filledStars[i].Position.X = filledStars[i - 1].Position.X + (float)(((screenSide == Side.Right) ? 1 : (-1)) * ((filledStars[i].MeasureText().X / 1.5f) + 4f));
             }
         }
         UpdateVisibility();
@@ -167,15 +167,15 @@ internal sealed class CountSelector
         {
             maxLimit = limit;
             maxText.__n224070812bd55c020ba46ff5(ComputeMaxValue().ToString());
-            float width = ((separatorText.yud().X + maxText.yud().X) / 1.6f) + 4f;
-            float top = countText.isz.Y + (countText.yud().Y / 1.6f / 2f);
+            float width = ((separatorText.MeasureText().X + maxText.MeasureText().X) / 1.6f) + 4f;
+            float top = countText.Position.Y + (countText.MeasureText().Y / 1.6f / 2f);
             // The count digits are centred on the first star. The separator and max text are laid
             // out around that point, and both are aligned to the vertical middle of the count
             // text.
-            countText.isz.X = emptyStars[0].isz.X + (float)(((side == Side.Right) ? 1 : (-1)) * (emptyStars[0].yud().X / 2f));
-            separatorText.isz.X = countText.isz.X - (width / 2f) - 2f;
-            maxText.isz.X = separatorText.isz.X + 4f + (separatorText.yud().X / 1.6f);
-            separatorText.isz.Y = (maxText.isz.Y = top);
+            countText.Position.X = emptyStars[0].Position.X + (float)(((side == Side.Right) ? 1 : (-1)) * (emptyStars[0].MeasureText().X / 2f));
+            separatorText.Position.X = countText.Position.X - (width / 2f) - 2f;
+            maxText.Position.X = separatorText.Position.X + 4f + (separatorText.MeasureText().X / 1.6f);
+            separatorText.Position.Y = (maxText.Position.Y = top);
             UpdateVisibility();
         }
     }
@@ -208,11 +208,11 @@ internal sealed class CountSelector
             {
                 // Turning the mouse off fades the value text out, and turning it back on fades it
                 // in.
-                valueText.iua(100, EasingType.None, 0);
+                valueText.FadeOut(100, EasingType.None, 0);
             }
             else
             {
-                valueText.ity(100, EasingType.None, 0);
+                valueText.FadeIn(100, EasingType.None, 0);
             }
         }
     }
@@ -228,7 +228,7 @@ internal sealed class CountSelector
         titleText.__n224070812bd55c020ba46ff5(name);
         try
         {
-            titleImage.__n774f671ba4e1d33bab2f1776(TextureLoader.suc(Path.Combine(Storage.xuc(), ByteEncoder.uqb(name)), TextureKind.External, null));
+            titleImage.__n774f671ba4e1d33bab2f1776(TextureLoader.Load(Path.Combine(Storage.xuc(), ByteEncoder.uqb(name)), TextureKind.External, null));
         }
         catch (Exception ex)
         {
@@ -236,15 +236,15 @@ internal sealed class CountSelector
         }
         // The scale is applied whether or not the texture load succeeded. A failed load is only
         // logged, and the title text has already been set.
-        titleImage.isx = 74f / Metrics.hjn / titleImage.adwv;
+        titleImage.Scale = 74f / Metrics.hjn / titleImage.DrawWidth;
     }
 
     internal void SetTitlePosition(Vector2 offset)
     {
-        if (!(offset == titleText.ysp))
+        if (!(offset == titleText.TextBounds))
         {
-            titleText.ysp = offset;
-            titleText.yta = true;
+            titleText.TextBounds = offset;
+            titleText.TextChanged = true;
         }
     }
 
@@ -253,9 +253,9 @@ internal sealed class CountSelector
         // Null and zero both display as empty text. The stored displayed value is 0 for null.
         valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.hzm(-1423577686), DisplayInfo.tcu) : string.Empty);
         SetDisplayedValue(value.GetValueOrDefault());
-        valueText.yty((!highlighted) ? AnchorMode.Normal : AnchorMode.Bold);
-        valueText.yti(highlighted);
-        valueText.ytw(highlighted ? 25 : 20);
+        valueText.SetTypeface((!highlighted) ? AnchorMode.Normal : AnchorMode.Bold);
+        valueText.SetBold(highlighted);
+        valueText.SetTextSize(highlighted ? 25 : 20);
     }
 
     internal void Increment()
@@ -268,13 +268,13 @@ internal sealed class CountSelector
             SetCurrentValue(GetCurrentValue() + 1);
             totalCount++;
             countText.__n224070812bd55c020ba46ff5(GetCurrentValue().ToString());
-            countText.isl.RemoveAll((Transformation transformation) => transformation.vqh == AnimationType.Scale);
-            countText.isl.Add(new Transformation(AnimationType.Scale, 1.5f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 100, EasingType.None));
+            countText.Transformations.RemoveAll((Transformation transformation) => transformation.Type == AnimationType.Scale);
+            countText.Transformations.Add(new Transformation(AnimationType.Scale, 1.5f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 100, EasingType.None));
             // The index is the new count minus one. The bound keeps it inside the seven stars even
             // when the count goes past them.
             if (ShowsStars() && GetCurrentValue() <= 7)
             {
-                filledStars[GetCurrentValue() - 1].ity(200, EasingType.None, 0);
+                filledStars[GetCurrentValue() - 1].FadeIn(200, EasingType.None, 0);
             }
         }
     }
@@ -289,7 +289,7 @@ internal sealed class CountSelector
             // After the decrement, the new count is the index of the star that was just emptied.
             if (ShowsStars() && GetCurrentValue() < 7)
             {
-                filledStars[GetCurrentValue()].iua(200, EasingType.None, 0);
+                filledStars[GetCurrentValue()].FadeOut(200, EasingType.None, 0);
             }
         }
     }
@@ -322,22 +322,22 @@ internal sealed class CountSelector
             {
                 counterTexts.ForEach(delegate (TextSprite text)
                 {
-                    text.ity(200, EasingType.None, 0);
+                    text.FadeIn(200, EasingType.None, 0);
                 });
                 emptyStars.ForEach(delegate (ChevronIcon star)
                 {
-                    star.iua(200, EasingType.None, 0);
+                    star.FadeOut(200, EasingType.None, 0);
                 });
                 filledStars.ForEach(delegate (ChevronIcon star)
                 {
-                    star.iua(200, EasingType.None, 0);
+                    star.FadeOut(200, EasingType.None, 0);
                 });
             }
             else
             {
                 counterTexts.ForEach(delegate (TextSprite text)
                 {
-                    text.iua(200, EasingType.None, 0);
+                    text.FadeOut(200, EasingType.None, 0);
                 });
                 // Slots above the max hide both stars. Slots within it show the filled star only
                 // up to the current count, and the empty star is passed 0.25.
@@ -345,19 +345,19 @@ internal sealed class CountSelector
                 {
                     if (num > ComputeMaxValue())
                     {
-                        emptyStars[num - 1].iua(200, EasingType.None, 0);
-                        filledStars[num - 1].iua(200, EasingType.None, 0);
+                        emptyStars[num - 1].FadeOut(200, EasingType.None, 0);
+                        filledStars[num - 1].FadeOut(200, EasingType.None, 0);
                         continue;
                     }
                     if (num > GetCurrentValue())
                     {
-                        filledStars[num - 1].iua(200, EasingType.None, 0);
+                        filledStars[num - 1].FadeOut(200, EasingType.None, 0);
                     }
                     else
                     {
-                        filledStars[num - 1].ity(200, EasingType.None, 0);
+                        filledStars[num - 1].FadeIn(200, EasingType.None, 0);
                     }
-                    emptyStars[num - 1].iui(0.25f, 200, EasingType.None);
+                    emptyStars[num - 1].FadeTo(0.25f, 200, EasingType.None);
                 }
             }
         }
@@ -365,15 +365,15 @@ internal sealed class CountSelector
         {
             counterTexts.ForEach(delegate (TextSprite text)
             {
-                text.iua(200, EasingType.None, 0);
+                text.FadeOut(200, EasingType.None, 0);
             });
             emptyStars.ForEach(delegate (ChevronIcon star)
             {
-                star.iua(200, EasingType.None, 0);
+                star.FadeOut(200, EasingType.None, 0);
             });
             filledStars.ForEach(delegate (ChevronIcon star)
             {
-                star.iua(200, EasingType.None, 0);
+                star.FadeOut(200, EasingType.None, 0);
             });
         }
     }
@@ -524,12 +524,12 @@ internal sealed class FadingTooltip : TextSprite
     internal FadingTooltip(string text, float textSize, Vector2 position, Vector2 bounds, float depth, bool alwaysDraw, Color colour, bool shadow = true)
         : base(text, textSize, position, bounds, depth, alwaysDraw, colour, shadow)
     {
-        adxf = osu.Graphics.Sprites.Origins.TopLeft;
-        isy = 0f;
-        ysq = new Vector4(4f, 4f, 4f, 4f);
-        adwx = Anchor.TopLeft;
-        ytm(new Color(10, 10, 10, 230));
-        yto(new Color(80, 80, 80, 255));
+        Origin = osu.Graphics.Sprites.Origins.TopLeft;
+        Alpha = 0f;
+        CornerRadius = new Vector4(4f, 4f, 4f, 4f);
+        Field = Anchor.TopLeft;
+        SetBackgroundColour(new Color(10, 10, 10, 230));
+        SetBorderColour(new Color(80, 80, 80, 255));
     }
 
     internal bool IsVisible()
@@ -552,8 +552,8 @@ internal sealed class FadingTooltip : TextSprite
         // Hover is only on for non-empty text while one of the two input flags is set.
         isHovered = !string.IsNullOrEmpty(text) && (InputState.abfg || InputState.abfe);
         // Clearing while the tooltip is still visible is deferred. The text stays during the fade,
-        // and the update clears it once isy reaches 0.
-        if (string.IsNullOrEmpty(text) && isy > 0f)
+        // and the update clears it once Alpha reaches 0.
+        if (string.IsNullOrEmpty(text) && Alpha > 0f)
         {
             clearPending = true;
         }
@@ -567,10 +567,10 @@ internal sealed class FadingTooltip : TextSprite
             }
             clearPending = false;
             base.__n224070812bd55c020ba46ff5(text);
-            ysp = Vector2.Zero;
-            if (yud().X > 400f)
+            TextBounds = Vector2.Zero;
+            if (MeasureText().X > 400f)
             {
-                ysp = new Vector2(400f, 0f);
+                TextBounds = new Vector2(400f, 0f);
             }
         }
     }
@@ -586,7 +586,7 @@ internal sealed class FadingTooltip : TextSprite
         // the same guard.
         if (transition != TransitionMode.Visible)
         {
-            ity(showDuration, EasingType.None, 0);
+            FadeIn(showDuration, EasingType.None, 0);
             transition = TransitionMode.Visible;
             SetVisible(true);
         }
@@ -596,7 +596,7 @@ internal sealed class FadingTooltip : TextSprite
     {
         if (transition != TransitionMode.Hidden)
         {
-            iua(hideDuration, EasingType.None, 0);
+            FadeOut(hideDuration, EasingType.None, 0);
             transition = TransitionMode.Hidden;
             SetVisible(false);
         }
@@ -604,38 +604,38 @@ internal sealed class FadingTooltip : TextSprite
 
     public override UpdateResult __n940f0300e5adbb251b1eef87()
     {
-        if (isy > 0f || isHovered)
+        if (Alpha > 0f || isHovered)
         {
             // The text size shrinks as screen height grows. A height of 768 gives 10, 1024 gives
             // 9, and 1280 gives 8.
-            ytw(9f - ((float)(DisplayInfo.tfa.xox - 1024) / 256f));
-            Vector2 size = yud() * DisplayInfo.tfa.xpb();
-            Vector2 overflow = InputState.abgb() + size - new Vector2(DisplayInfo.tfa.xow, DisplayInfo.tfa.xox) + cursorOffset * DisplayInfo.tfa.xpb() * 2f;
-            Vector2 target = (InputState.abgb() + cursorOffset) / DisplayInfo.tfa.xpb();
+            SetTextSize(9f - ((float)(DisplayInfo.Area.HeightPixels - 1024) / 256f));
+            Vector2 size = MeasureText() * DisplayInfo.Area.GetRatio();
+            Vector2 overflow = InputState.abgb() + size - new Vector2(DisplayInfo.Area.WidthPixels, DisplayInfo.Area.HeightPixels) + cursorOffset * DisplayInfo.Area.GetRatio() * 2f;
+            Vector2 target = (InputState.abgb() + cursorOffset) / DisplayInfo.Area.GetRatio();
             // Near the right edge (within 120), the tooltip flips to the left of the cursor if it
             // fits. Otherwise it is pushed back by however far it overflows the screen.
-            if (target.X > (float)(DisplayInfo.tfa.xow - 120) && size.X < (float)(DisplayInfo.tfa.xow - 120))
+            if (target.X > (float)(DisplayInfo.Area.WidthPixels - 120) && size.X < (float)(DisplayInfo.Area.WidthPixels - 120))
             {
-                target.X -= (size.X + 20f) / DisplayInfo.tfa.xpb();
+                target.X -= (size.X + 20f) / DisplayInfo.Area.GetRatio();
             }
             else if (overflow.X > 0f)
             {
-                target.X -= overflow.X / DisplayInfo.tfa.xpb();
+                target.X -= overflow.X / DisplayInfo.Area.GetRatio();
             }
             // The same rule applies vertically, with an 80 margin.
-            if (target.Y > (float)(DisplayInfo.tfa.xox - 80) && size.Y < (float)(DisplayInfo.tfa.xox - 80))
+            if (target.Y > (float)(DisplayInfo.Area.HeightPixels - 80) && size.Y < (float)(DisplayInfo.Area.HeightPixels - 80))
             {
-                target.Y -= (size.Y + 20f) / DisplayInfo.tfa.xpb();
+                target.Y -= (size.Y + 20f) / DisplayInfo.Area.GetRatio();
             }
             else if (overflow.Y > 0f)
             {
-                target.Y -= overflow.Y / DisplayInfo.tfa.xpb();
+                target.Y -= overflow.Y / DisplayInfo.Area.GetRatio();
             }
-            isz = target;
+            Position = target;
         }
         else
         {
-            if (clearPending && isy == 0f)
+            if (clearPending && Alpha == 0f)
             {
                 __n224070812bd55c020ba46ff5(null);
             }
@@ -817,7 +817,7 @@ internal sealed class DebugOverlay : OverlayScreen
         base.__n940f0300e5adbb251b1eef87();
         if (rvh != null)
         {
-            rvh.mdx = IsShown() ? 1 : 0;
+            rvh.Alpha = IsShown() ? 1 : 0;
         }
         foreach (string item in listener.aclk())
         {
@@ -828,35 +828,35 @@ internal sealed class DebugOverlay : OverlayScreen
             Logger.zng(item, LogTarget.Debug, LogLevel.Verbose);
             TextSprite sprite = new TextSprite(item, 9f, lineOffset, 1f, true, Color.White)
             {
-                adwx = Anchor.Debug,
-                adxf = osu.Graphics.Sprites.Origins.BottomLeft,
-                ysx = false
+                Field = Anchor.Debug,
+                Origin = osu.Graphics.Sprites.Origins.BottomLeft,
+                TextSmooth = false
             };
-            sprite.ytm(highlightColour);
-            sprite.ysm = false;
-            sprite.yts(true);
+            sprite.SetBackgroundColour(highlightColour);
+            sprite.TextShadow = false;
+            sprite.SetBorder(true);
             // Every existing line moves down by the height of the new line, so the newest line
             // always sits at the offset.
-            rvh.mes.ForEach(delegate (Drawable2 line)
+            rvh.SpriteList.ForEach(delegate (Drawable2 line)
             {
-                line.isz.Y += lineOffset.Y + sprite.yud().Y / 0.625f / DisplayInfo.tfa.xpb();
+                line.Position.Y += lineOffset.Y + sprite.MeasureText().Y / 0.625f / DisplayInfo.Area.GetRatio();
             });
             // Once the oldest line passes 480, it is dropped. At most one line is removed per new
             // line.
-            if (rvh.mes.Count > 0 && rvh.mes[0].isz.Y > 480f)
+            if (rvh.SpriteList.Count > 0 && rvh.SpriteList[0].Position.Y > 480f)
             {
-                rvh.mgf(rvh.mes[0]);
+                rvh.Remove(rvh.SpriteList[0]);
             }
-            rvh.mga(sprite);
+            rvh.Add(sprite);
             DisplayInfo.tft.zen(new ActionWrapper(delegate
             {
-                sprite.isn = false;
-                sprite.iua(200, EasingType.OutQuad, 0);
-                sprite.iue(0f - sprite.yud().X, 200, EasingType.OutQuad);
+                sprite.AlwaysDraw = false;
+                sprite.FadeOut(200, EasingType.OutQuad, 0);
+                sprite.MoveToX(0f - sprite.MeasureText().X, 200, EasingType.OutQuad);
             }), sprite.__nf5db48821cb28f3ef3d10a71().Length * 100, false);
             DisplayInfo.tft.zen(new ActionWrapper(delegate
             {
-                sprite.ytm(fadedColour);
+                sprite.SetBackgroundColour(fadedColour);
             }), 320, false);
         }
     }

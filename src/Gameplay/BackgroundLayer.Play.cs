@@ -88,8 +88,8 @@ internal sealed class Circle : HitObject
     {
         Colour = IsRim() ? new Color(68, 141, 171) : new Color(235, 69, 44);
         float size = IsLarge() ? 1 : 0.7f;
-        pxu = new AnimatedSprite(IsLarge() ? "taiko-bigcircle" : "taiko-hitcircle", Colour, SpriteContainer.mgs(StartTime) * 0.5f) { Scale = size };
-        pxv = new AnimatedSprite(IsLarge() ? "taiko-bigcircle-overlay" : "taiko-hitcircle-overlay", Color.White, SpriteContainer.mgs(StartTime) * 0.5f + 0.0001f) { Scale = size };
+        pxu = new AnimatedSprite(IsLarge() ? "taiko-bigcircle" : "taiko-hitcircle", Colour, SpriteContainer.DepthAtTime(StartTime) * 0.5f) { Scale = size };
+        pxv = new AnimatedSprite(IsLarge() ? "taiko-bigcircle-overlay" : "taiko-hitcircle-overlay", Color.White, SpriteContainer.DepthAtTime(StartTime) * 0.5f + 0.0001f) { Scale = size };
     }
 
     /// <summary>A centre note.</summary>

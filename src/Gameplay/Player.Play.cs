@@ -44,7 +44,7 @@ internal partial class Player
     /// <summary>Brings the flashlight's layer back.</summary>
     internal void Refresh()
     {
-        if (Screen.flashlightContainer != null && Screen.flashlightSprite != null && Screen.flashlightContainer.Sprites.Count == 0)
+        if (Screen.flashlightContainer != null && Screen.flashlightSprite != null && Screen.flashlightContainer.SpriteList.Count == 0)
             Screen.flashlightContainer.Add(Screen.flashlightSprite);
     }
 

@@ -36,7 +36,7 @@ internal sealed partial class Checkbox
     internal void SetChecked(bool value)
     {
         isChecked = value;
-        box.Colour = value ? Color.YellowGreen : Color.Gray;
+        box.InitialColour = value ? Color.YellowGreen : Color.Gray;
     }
 
     /// <summary>A disabled box takes no clicks.</summary>

@@ -52,24 +52,8 @@ internal abstract class Drawable2 : IDisposable
         InitialColour = colour;
     }
 
-    internal ref Vector2 isz => ref Position;
-    internal ref Vector2 adxe => ref OriginPosition;
-    internal float isx { get => Scale; set => Scale = value; }
-    internal float isy { get => Alpha; set => Alpha = value; }
-    internal float isw { get => Rotation; set => Rotation = value; }
-    internal float isk { get => Depth; set => Depth = value; }
-    internal Color iso { get => InitialColour; set => InitialColour = value; }
-    internal Anchor adwx { get => Field; set => Field = value; }
-    internal Origins adxf { get => Origin; set => Origin = value; }
-    internal object isq { get => Tag; set => Tag = value; }
-    internal int isr { get => TagNumeric; set => TagNumeric = value; }
-    internal bool isn { get => AlwaysDraw; set => AlwaysDraw = value; }
-    internal List<Transformation> isl => Transformations;
-
     internal void SetBypass(bool value) => bypass = value;
     internal bool IsBypassed() => bypass;
-    internal void its(bool value) => SetBypass(value);
-    internal bool itr() => IsBypassed();
 
     /// <summary>Not <see cref="AlwaysDraw"/>, and none of its transformations had started at the last update.</summary>
     private bool waiting;
@@ -127,16 +111,10 @@ internal abstract class Drawable2 : IDisposable
         Transform(new Transformation(colour, InitialColour, DisplayInfo.Time, DisplayInfo.Time + duration));
     }
 
-    internal void ity(int duration, EasingType easing, int delay) => FadeIn(duration, easing, delay);
-    internal void iua(int duration, EasingType easing, int delay) => FadeOut(duration, easing, delay);
-    internal void iui(float alpha, int duration, EasingType easing) => FadeTo(alpha, duration, easing);
-    internal void iue(float x, int duration, EasingType easing) => MoveToX(x, duration, easing);
-    internal void iuf(float y, int duration, EasingType easing) => MoveToY(y, duration, easing);
     internal void adyk(Color colour, int duration, bool fromWhite, EasingType easing) => FadeColour(colour, duration, fromWhite, easing);
 
     /// <summary>Shows it fully at once and fades it out over <paramref name="duration"/>.</summary>
     internal void iub(int duration) => TransformFloat(AnimationType.Fade, 1, 0, duration, EasingType.None);
-    internal void iud(Vector2 position, int duration, EasingType easing) => MoveTo(position, duration, easing);
 
     /// <summary>
     /// Sets every value a started transformation holds at <paramref name="time"/>, in start order so the later

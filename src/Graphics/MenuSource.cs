@@ -10,6 +10,4 @@ internal sealed class MenuSource
         Value = value;
     }
 
-    internal string lsa => Text;
-    internal object lsb => Value;
 }

@@ -12,17 +12,12 @@ internal sealed partial class ScreenArea
 
     internal int WidthPixels => Pixels.Width;
     internal int HeightPixels => Pixels.Height;
-    internal int xow => WidthPixels;
-    internal int xox => HeightPixels;
 
     internal float GetRatio() => HeightPixels > 0 ? HeightPixels / HeightUnits : 1;
-    internal float xpb() => GetRatio();
 
     internal int GetWidth() => (int)(WidthPixels / GetRatio());
-    internal int xoz() => GetWidth();
 
     internal float GetHeight() => HeightUnits;
-    internal float xpa() => GetHeight();
 
     /// <summary>How much wider than 4:3 the screen is.</summary>
     internal float GetWidthScale() => GetWidth() / 640f;

@@ -73,23 +73,12 @@ internal partial class Sprite : Drawable2
         return new Sprite(texture, Vector2.Zero, 0, true, colour);
     }
 
-    internal bool iss { get => HandleInput; set => HandleInput = value; }
-    internal bool ist { get => HandleClicks; set => HandleClicks = value; }
-    internal bool adwk { get => Additive; set => Additive = value; }
-    internal Transformation adwy { get => HoverEffect; set => HoverEffect = value; }
-    internal string adxi { get => HoverText; set => HoverText = value; }
-
-    /// <summary>The area it covers on the screen now, in pixels.</summary>
-    internal RectangleF adxg => GetScreenRectangle();
-
     /// <summary>Drawn by a container now.</summary>
-    internal bool ita => Container != null && IsVisible;
+    internal bool IsDrawn => Container != null && IsVisible;
 
     /// <summary>Texture width and height in pixels (0 with no texture).</summary>
     internal float Width => GetSize().X;
     internal float Height => GetSize().Y;
-    internal float adwv { get => adwr; set => adwr = (int)value; }
-    internal float adwq => Height;
 
     internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width * VectorScale.X, Texture.Height * VectorScale.Y);
 
@@ -97,7 +86,6 @@ internal partial class Sprite : Drawable2
     internal void __n774f671ba4e1d33bab2f1776(Texture texture) => SetTexture(texture);
 
     internal void SetFlipHorizontal(bool flip) => FlipHorizontal = flip;
-    internal void adyp(bool flip) => SetFlipHorizontal(flip);
 
     internal Sprite Clone() => (Sprite)CloneDrawable();
     internal Sprite __n11ea44717cb55426037e49e1() => Clone();
@@ -124,11 +112,8 @@ internal partial class Sprite : Drawable2
 
     internal void AddClickHandler(EventHandler handler) => Add(ref clicked, handler);
     internal void OnClick(EventHandler handler) => AddClickHandler(handler);
-    internal void itl(EventHandler handler) => AddClickHandler(handler);
     internal void AddHoverHandler(EventHandler handler) => Add(ref hover, handler);
-    internal void adyg(EventHandler handler) => AddHoverHandler(handler);
     internal void OnHoverLost(EventHandler handler) => Add(ref hoverLost, handler);
-    internal void adyi(EventHandler handler) => OnHoverLost(handler);
 
     private static void Add(ref EventHandler field, EventHandler handler)
     {
@@ -151,8 +136,6 @@ internal partial class Sprite : Drawable2
         clicked?.Invoke(this, EventArgs.Empty);
         return clicked != null;
     }
-
-    internal bool itj(bool force) => Click(force);
 
     internal bool IsHovered() => hovered;
     internal bool __n0d05e74b37963029cb482714() => IsHovered();

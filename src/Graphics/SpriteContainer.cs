@@ -52,14 +52,6 @@ internal partial class SpriteContainer : IDisposable
         Widescreen = widescreen;
     }
 
-    internal List<Drawable2> mes => SpriteList;
-    internal float mdx { get => Alpha; set => Alpha = value; }
-    internal bool meo { get => HandleInput; set => HandleInput = value; }
-    internal bool mfg => IsDisposed;
-    internal Sprite mep => HoveredSprite;
-    internal bool mfl { get => Masking; set => Masking = value; }
-    internal float mef { get => ContentScale; set => ContentScale = value; }
-
     /// <summary>Pixels per unit for its content; by default the window's.</summary>
     internal float GetScale() => (scale > 0 ? scale : DisplayInfo.Area.GetRatio()) * ContentScale;
 
@@ -80,9 +72,6 @@ internal partial class SpriteContainer : IDisposable
             Add(drawable);
     }
 
-    internal void mga(Drawable2 drawable) => Add(drawable);
-    internal void mga<T>(IEnumerable<T> drawables) where T : Drawable2 => Add(drawables);
-
     internal void Remove(Drawable2 drawable)
     {
         SpriteList.Remove(drawable);
@@ -91,8 +80,6 @@ internal partial class SpriteContainer : IDisposable
         if (drawable.Container == this)
             drawable.Container = null;
     }
-
-    internal void mgf(Drawable2 drawable) => Remove(drawable);
 
     /// <summary>The sprites whose tag is <paramref name="tag"/>.</summary>
     internal List<Sprite> mgd(string tag) => SpriteList.OfType<Sprite>().Where(s => Equals(s.Tag, tag)).ToList();
@@ -175,8 +162,6 @@ internal partial class SpriteContainer : IDisposable
 
         InputManager.ContainerDrawn(this);
     }
-
-    internal void mgi() => Draw();
 
     /// <summary>Draws the containers that <paramref name="owner"/>'s own class keeps in its fields.</summary>
     internal static void DrawHeld(object owner)

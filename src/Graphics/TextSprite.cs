@@ -53,14 +53,6 @@ internal partial class TextSprite : Sprite
     {
     }
 
-    internal Vector2 ysp { get => TextBounds; set => TextBounds = value; }
-    internal bool yta { get => TextChanged; set => TextChanged = value; }
-    internal ref Vector4 ysq => ref CornerRadius;
-    internal ListAlignment ysn { get => TextAlignment; set => TextAlignment = value; }
-    internal Vector2 ysr { get => Padding; set => Padding = value; }
-    internal bool ysm { get => TextShadow; set => TextShadow = value; }
-    internal bool ysx { get => TextSmooth; set => TextSmooth = value; }
-
     /// <summary>GetText under its hashed name, overridden by some sprites: a one-line alias.</summary>
     internal virtual string __nf5db48821cb28f3ef3d10a71() => GetText();
 
@@ -78,7 +70,6 @@ internal partial class TextSprite : Sprite
     }
 
     internal float GetTextSize() => textSize;
-    internal float ytv() => GetTextSize();
 
     internal void SetTextSize(float size)
     {
@@ -86,15 +77,11 @@ internal partial class TextSprite : Sprite
         textSize = size;
     }
 
-    internal void ytw(float size) => SetTextSize(size);
-
     internal void SetTypeface(AnchorMode value)
     {
         TextChanged |= value != typeface;
         typeface = value;
     }
-
-    internal void yty(AnchorMode value) => SetTypeface(value);
 
     internal void SetShadow(bool value) => TextShadow = value;
 
@@ -104,21 +91,14 @@ internal partial class TextSprite : Sprite
         bold = value;
     }
 
-    internal void yti(bool value) => SetBold(value);
-
     internal void SetFixedWidth(bool value) => FixedWidth = value;
-    internal void ytk(bool value) => SetFixedWidth(value);
 
     /// <summary>Draws the background's border in the border colour.</summary>
     internal void SetBorder(bool value) => border = value;
-    internal void yts(bool value) => SetBorder(value);
 
     internal Color GetBackgroundColour() => backgroundColour;
-    internal Color ytl() => GetBackgroundColour();
     internal void SetBackgroundColour(Color colour) => backgroundColour = colour;
-    internal void ytm(Color colour) => SetBackgroundColour(colour);
     internal void SetBorderColour(Color colour) => borderColour = colour;
-    internal void yto(Color colour) => SetBorderColour(colour);
 
     /// <summary>The share of the text size one character advances.</summary>
     protected virtual float Advance(char c)
@@ -158,10 +138,8 @@ internal partial class TextSprite : Sprite
         return measured;
     }
 
-    internal Vector2 yud() => MeasureText();
-
     /// <summary>The size of <paramref name="length"/> characters of the text from <paramref name="start"/>, in texture pixels.</summary>
-    internal Vector2 yud(int start, int length)
+    internal Vector2 MeasureText(int start, int length)
     {
         TextSprite part = new TextSprite((text ?? string.Empty).Substring(start, length), textSize, Vector2.Zero, 0, false, Color.White) { FixedWidth = FixedWidth };
         part.SetBold(bold);

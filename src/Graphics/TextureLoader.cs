@@ -28,8 +28,6 @@ internal static partial class TextureLoader
         }
     }
 
-    internal static Texture suc(string name, TextureKind kind, object source) => Load(name, kind, source);
-
     private static string Find(string name)
     {
         foreach (string extension in new[] { ".png", ".jpg" })

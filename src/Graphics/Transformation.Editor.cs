@@ -10,5 +10,4 @@ internal sealed partial class Transformation
     internal ref Vector2 AnchoredPosition => ref EndVector;
     internal ref int SyncStatus => ref StartTime;
     internal ref int InactiveState => ref EndTime;
-    internal Color vqa => EndColour;
 }

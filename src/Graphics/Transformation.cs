@@ -52,12 +52,6 @@ internal sealed partial class Transformation
         Easing = easing;
     }
 
-    internal AnimationType vqh => Type;
-
-    internal Color vpw => StartColour;
-    internal EasingType vqi { get => Easing; set => Easing = value; }
-    internal bool vqk { get => Loop; set => Loop = value; }
-
     internal int Duration => EndTime - StartTime;
 
     internal Transformation Clone() => (Transformation)MemberwiseClone();

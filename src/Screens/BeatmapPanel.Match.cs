@@ -48,7 +48,7 @@ internal sealed partial class BeatmapPanel : IDisposable
     internal void SetMultiplayer(bool value) { }
 
     /// <summary>An unavailable beatmap's texts are greyed.</summary>
-    internal void SetState(PanelState state) => sprites.ForEach(s => { if (s != Background) s.Colour = state == PanelState.Available ? Color.White : Color.LightGray; });
+    internal void SetState(PanelState state) => sprites.ForEach(s => { if (s != Background) s.InitialColour = state == PanelState.Available ? Color.White : Color.LightGray; });
 
     internal void SetBackgroundAlpha(float alpha) => Background.Alpha = alpha;
 

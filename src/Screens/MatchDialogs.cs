@@ -63,7 +63,7 @@ internal sealed class ModSelectDialog : GameScreen
             AddOption(m.ToString(), (ModUtils.ModStatus & m) > 0 ? Color.YellowGreen : Color.Gray, (sender, e) =>
             {
                 ModUtils.ModStatus ^= m;
-                ((Sprite)sender).Colour = (ModUtils.ModStatus & m) > 0 ? Color.YellowGreen : Color.Gray;
+                ((Sprite)sender).InitialColour = (ModUtils.ModStatus & m) > 0 ? Color.YellowGreen : Color.Gray;
             }, false, false, false);
         }
         AddOption(Localization.GetString(OsuString.General_Cancel), Color.Gray, null, true, false, true);

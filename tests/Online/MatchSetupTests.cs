@@ -175,7 +175,7 @@ public class MatchSetupTests : IDisposable
         On(() => Field<DropdownControl>("tcTeamMode").TrySelect(MatchTeamTypes.TeamVs, false));
         Until(() => match.matchTeamType == server::MatchTeamTypes.TeamVs && MatchSetup.CurrentMatch.slotTeam[4] == SlotTeams.Red && Field<Sprite[]>("playerBars")[4].TakesInput);
         Click(Field<Sprite[]>("playerBars")[4]);
-        Until(() => match.slotTeam[4] == S.SlotTeams.Blue && Field<Sprite[]>("playerBars")[4].Colour == Microsoft.Xna.Framework.Graphics.Color.Blue);
+        Until(() => match.slotTeam[4] == S.SlotTeams.Blue && Field<Sprite[]>("playerBars")[4].InitialColour == Microsoft.Xna.Framework.Graphics.Color.Blue);
 
         On(() => Field<SelectableItem>("tbGameName").Activate(true));
         On(() => SelectableItem.Type('!'));

@@ -25,8 +25,8 @@ internal class HitCircle : HitObjectBase
         if (manager.mzr == null)
             return;
         int appear = time - manager.PreEmpt;
-        pxu = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time), false, Colour, this);
-        pxx = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time) - 0.0001f, false, Color.White, this);
+        pxu = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.DepthAtTime(time), false, Colour, this);
+        pxx = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.DepthAtTime(time) - 0.0001f, false, Color.White, this);
         foreach (Sprite sprite in new[] { pxu, pxx })
         {
             sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.mzg));
@@ -57,7 +57,7 @@ internal class HitCircle : HitObjectBase
     {
         base.SetTint(colour);
         if (pxu != null)
-            pxu.iso = colour;
+            pxu.InitialColour = colour;
     }
 
     internal override void SetPosition(Vector2 position, bool immediate = false)
