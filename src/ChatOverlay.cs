@@ -149,7 +149,7 @@ internal sealed partial class ChatOverlay : cak
     private static Sprite maniaFilterButton;
 
     /// <summary>
-    /// Window in `DisplayInfo.tdj` units after a keystroke during which `HandleKey` consumes all
+    /// Window in `DisplayInfo.Time` units after a keystroke during which `HandleKey` consumes all
     /// keys.
     /// </summary>
     internal static readonly int TypingIdleThreshold = 80;
@@ -217,60 +217,60 @@ internal sealed partial class ChatOverlay : cak
         tickerPosition = new Vector2(0f, 467f);
         worldMap = new xf(context);
         ChatContainer = DisplayInfo.tde;
-        ChatContainer.Add((Drawable2)InputManager.ufo.vxj);
+        ChatContainer.Add((Drawable2)InputManager.Tooltip.vxj);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
         // `DrawChat` shrinks the height by the tab strip height.
         userListScroll = new ScrollContainer(new Rectangle(10, 60, DisplayInfo.Area.GetWidth() - 15, 259), new Vector2(630f, 600f), true, 0f, osu.Input.InputTargetPriority.Chat);
         userListScroll.htj(new ActionWrapper(OnUserListScrolled));
-        userListScroll.hsj.mec = false;
-        userListScroll.hsj.Masking = true;
-        userListScroll.htx();
+        userListScroll.Content.mec = false;
+        userListScroll.Content.Masking = true;
+        userListScroll.ReleaseFocus();
         filterContainer = new SpriteContainer(true) { Masking = true };
         sortDropdown = new bea(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortName), (object)(int)adz.Name, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortRank), (object)(int)adz.Rank, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortLocation), (object)(int)adz.Country, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortTimeZone), (object)(int)adz.Timezone, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortWorldMap), (object)(int)adz.WorldMap, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortName), (object)(int)adz.Name, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortRank), (object)(int)adz.Rank, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortLocation), (object)(int)adz.Country, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortTimeZone), (object)(int)adz.Timezone, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortWorldMap), (object)(int)adz.WorldMap, false);
         sortDropdown.wha(new EventHandler(OnSortChanged));
-        TextSprite label = new TextSprite(Localization.omc(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
+        TextSprite label = new TextSprite(Localization.GetString(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
         label.Origin = osu.Graphics.Sprites.Origins.TopRight;
         label.Tag = StringTable.hzm(-1423552936);
         label.Alpha = 0f;
         ChatContainer.Add(label);
         userFilterDropdown = new DropdownControl(filterContainer, string.Empty, new Vector2(220f, 5f), 98f, 0.995f);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_All), agr.All, 0, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Friends), agr.Friends, 1, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Near), agr.Near, 3, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Country), agr.Country, 2, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_All), agr.All, 0, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Friends), agr.Friends, 1, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Near), agr.Near, 3, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Country), agr.Country, 2, Color.Black, true);
         // The saved filter is selected before the change handler is attached, so restoring it
         // doesn't run `OnUserFilterChanged`.
-        userFilterDropdown.TrySelect(ApiConstants.abrg.__nd8fb0b8fd4cbf3de198a46bb(), true);
+        userFilterDropdown.TrySelect(ApiConstants.abrg.Value, true);
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
-        lockPanelsCheckbox = new bqd(Localization.omc(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
+        lockPanelsCheckbox = new bqd(Localization.GetString(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
         lockPanelsCheckbox.aaaw(new ru(OnLockPanelsChanged));
         ChatContainer.Add<Sprite>(lockPanelsCheckbox.Sprites);
         Transformation hoverEffect;
         foreach (Sprite sprite in lockPanelsCheckbox.Sprites)
         {
             sprite.Alpha = 0f;
-            sprite.HoverText = Localization.omc(OsuString.ChatEngine_LockPanels_Tooltip);
+            sprite.HoverText = Localization.GetString(OsuString.ChatEngine_LockPanels_Tooltip);
             sprite.Tag = StringTable.hzm(-1423552936);
         }
-        label = new TextSprite(Localization.omc(OsuString.SongSelection_Search), 12f, new Vector2(220f, 25f), 0.97f, true, Color.White);
+        label = new TextSprite(Localization.GetString(OsuString.SongSelection_Search), 12f, new Vector2(220f, 25f), 0.97f, true, Color.White);
         label.Origin = osu.Graphics.Sprites.Origins.TopRight;
         label.Tag = StringTable.hzm(-1423552936);
         label.Alpha = 0f;
         ChatContainer.Add(label);
         searchBox = new SelectableItem(string.Empty, 12f, new Vector2(220f, 25f), 100f, 0.98f, false);
-        searchBox.vws = 14;
-        searchBox.vxt(new SelectableItem.SelectionChangedHandler((item, selected) => InvalidateUserList()));
-        searchBox.vwq.ForEach(sprite =>
+        searchBox.MaxLength = 14;
+        searchBox.AddChangedHandler(new SelectableItem.SelectionChangedHandler((item, selected) => InvalidateUserList()));
+        searchBox.Sprites.ForEach(sprite =>
         {
             sprite.Tag = StringTable.hzm(-1423552936);
             sprite.Alpha = 0f;
         });
-        ChatContainer.Add<Sprite>(searchBox.vwq);
+        ChatContainer.Add<Sprite>(searchBox.Sprites);
         osuFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598755), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(340f, 32f)) { AlwaysDraw = true };
         osuFilterButton.Alpha = 0f;
         osuFilterButton.HandleInput = true;
@@ -306,7 +306,7 @@ internal sealed partial class ChatOverlay : cak
         ChatContainer.Add(catchFilterButton);
         ChatContainer.Add(maniaFilterButton);
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
-        if (sortDropdown.whd((object)(int)ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb()) == null)
+        if (sortDropdown.whd((object)(int)ApiConstants.abrh.Value) == null)
         {
             sortDropdown.whd((object)(int)adz.Rank);
         }
@@ -342,23 +342,23 @@ internal sealed partial class ChatOverlay : cak
         // Example: a difference of 4 gives ceil(2.5) = 3; under 1 gives 10.
         emojiWidth = (int)Math.Ceiling(10d / Math.Max(1f, wideWidth - narrowWidth));
         InputLabel.__n224070812bd55c020ba46ff5(string.Empty);
-        inputBackground = new Sprite(DisplayInfo.tdk, new Vector2(0f, (float)(480 - ChatHeight())), 0.961f, true, new Color((byte)200, (byte)200, (byte)200, (byte)50));
+        inputBackground = new Sprite(DisplayInfo.WhitePixel, new Vector2(0f, (float)(480 - ChatHeight())), 0.961f, true, new Color((byte)200, (byte)200, (byte)200, (byte)50));
         chatSprites.Add(inputBackground);
         inputBackground.VectorScale = new Vector2((float)DisplayInfo.Area.WidthPixels, 22f);
         ChatContainer.Add(inputBackground);
         inputBackground.Alpha = 0f;
         // Runs before `chatScroll` exists; `RefreshChat` returns early in that case.
         ApplyUserListMode();
-        InputCursor = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2((float)(11 + inputOffset), 466f), 0.974f, true, Color.White, (object)null);
+        InputCursor = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2((float)(11 + inputOffset), 466f), 0.974f, true, Color.White, (object)null);
         chatSprites.Add(InputCursor);
         InputCursor.VectorScale = new Vector2(2f, 18f);
         InputCursor.Alpha = 0f;
         ChatContainer.Add(InputCursor);
-        selectionHighlight = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 320f), 0.974f, true, new Color((byte)255, (byte)255, (byte)255, (byte)100), (object)null);
+        selectionHighlight = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 320f), 0.974f, true, new Color((byte)255, (byte)255, (byte)255, (byte)100), (object)null);
         chatSprites.Add(selectionHighlight);
         selectionHighlight.VectorScale = new Vector2(0f, 32f);
         ChatContainer.Add(selectionHighlight);
-        chatBackground = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, (float)(480 - ChatHeight())), 0.96f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), (object)null);
+        chatBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, (float)(480 - ChatHeight())), 0.96f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), (object)null);
         chatSprites.Add(chatBackground);
         chatBackground.Alpha = 0f;
         chatBackground.HandleInput = true;
@@ -366,12 +366,12 @@ internal sealed partial class ChatOverlay : cak
         chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), (float)ChatHeight()) * 1.6f;
         ChatContainer.Add(chatBackground);
         chatScroll = new ScrollContainer(ChatArea(), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Chat);
-        chatScroll.htl(new ActionWrapper(() => DisplayInfo.tcm.tdq.jvu(chatScroll, chatScroll.hua() ? 10 : 0)));
-        chatScroll.hsj.Masking = true;
+        chatScroll.htl(new ActionWrapper(() => DisplayInfo.tcm.tdq.jvu(chatScroll, chatScroll.MouseInside ? 10 : 0)));
+        chatScroll.Content.Masking = true;
         chatScroll.hsr = 0.36f;
         chatScroll.hsv.Y = 1f;
-        chatScroll.htx();
-        userListBackground = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.hzm(-1423552936));
+        chatScroll.ReleaseFocus();
+        userListBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.hzm(-1423552936));
         userListBackground.Alpha = 0f;
         ChatContainer.Add(userListBackground);
         userListBackground.TagNumeric = 12;
@@ -384,7 +384,7 @@ internal sealed partial class ChatOverlay : cak
         toggleChatButton.Alpha = 0f;
         toggleChatButton.HoverEffect = hoverEffect;
         toggleChatButton.TagNumeric = 14;
-        toggleChatButton.HoverText = Localization.omc(OsuString.ChatEngine_ToggleChat_Tooltip);
+        toggleChatButton.HoverText = Localization.GetString(OsuString.ChatEngine_ToggleChat_Tooltip);
         toggleChatButton.HandleInput = true;
         toggleChatButton.AddHoverHandler(new EventHandler(OnButtonHover));
         toggleChatButton.AddClickHandler(new EventHandler(OnChatButtonClicked));
@@ -393,13 +393,13 @@ internal sealed partial class ChatOverlay : cak
         onlineUsersButton.Alpha = 0f;
         onlineUsersButton.HoverEffect = hoverEffect;
         onlineUsersButton.TagNumeric = 12;
-        onlineUsersButton.HoverText = Localization.omc(OsuString.ChatEngine_ToggleOnlineUsers_Tooltip);
+        onlineUsersButton.HoverText = Localization.GetString(OsuString.ChatEngine_ToggleOnlineUsers_Tooltip);
         onlineUsersButton.HandleInput = true;
         onlineUsersButton.AddHoverHandler(new EventHandler(OnButtonHover));
         onlineUsersButton.AddClickHandler(new EventHandler((sender, e) =>
         {
             GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-            DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(ToggleExtendedChat), false);
+            DisplayInfo.Scheduler.Dispatch(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.Add(onlineUsersButton);
         hoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
@@ -407,7 +407,7 @@ internal sealed partial class ChatOverlay : cak
         chatSprites.Add(tickerButton);
         tickerButton.Alpha = 0f;
         tickerButton.HoverEffect = hoverEffect;
-        tickerButton.HoverText = Localization.omc(OsuString.ChatEngine_Ticker_Tooltip);
+        tickerButton.HoverText = Localization.GetString(OsuString.ChatEngine_Ticker_Tooltip);
         tickerButton.TagNumeric = 12;
         tickerButton.HandleInput = true;
         tickerButton.AddHoverHandler(new EventHandler(OnButtonHover));
@@ -419,7 +419,7 @@ internal sealed partial class ChatOverlay : cak
         autoHideButton.Alpha = 0f;
         autoHideButton.HoverEffect = hoverEffect;
         autoHideButton.TagNumeric = 12;
-        autoHideButton.HoverText = Localization.omc(OsuString.ChatEngine_AutoHide_Tooltip);
+        autoHideButton.HoverText = Localization.GetString(OsuString.ChatEngine_AutoHide_Tooltip);
         autoHideButton.HandleInput = true;
         autoHideButton.AddHoverHandler(new EventHandler(OnButtonHover));
         autoHideButton.AddClickHandler(new EventHandler(OnAutoHideClicked));
@@ -435,7 +435,7 @@ internal sealed partial class ChatOverlay : cak
         userCountText.Alpha = 0f;
         userCountText.TagNumeric = 12;
         ChatContainer.Add(userCountText);
-        userCountText = new TextSprite(Localization.omc(OsuString.BanchoClient_Connecting), 16f, new Vector2(4f, 26f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
+        userCountText = new TextSprite(Localization.GetString(OsuString.BanchoClient_Connecting), 16f, new Vector2(4f, 26f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
         userCountText.Tag = StringTable.hzm(-1423552936);
         userCountText.Alpha = 0f;
         userCountText.TagNumeric = 12;
@@ -448,7 +448,7 @@ internal sealed partial class ChatOverlay : cak
         NowPlayingLabel.Alpha = 0f;
         ChatContainer.Add(NowPlayingLabel);
         // The composition box follows the cursor x each frame in `UpdateInput`.
-        inputComposition = new bnq(ChatContainer, new Vector2(2f, 466f), InputManager.ufn);
+        inputComposition = new bnq(ChatContainer, new Vector2(2f, 466f), InputManager.ChatInput);
         inputComposition.zfr = false;
         UpdateLayout();
         DisplayInfo.tin(new ActionWrapper(UpdateLayout));
@@ -458,7 +458,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool IsChatAvailable()
     {
-        return EventBus.wqg && (DisplayInfo.tfw == null || DisplayInfo.tfw.__nb74fc0d3ac7f708f52ce34dc());
+        return EventBus.wqg && (DisplayInfo.tfw == null || DisplayInfo.tfw.IsClosing);
     }
 
     /// <summary>
@@ -525,16 +525,16 @@ internal sealed partial class ChatOverlay : cak
         }
         lastLoggedChannel = CurrentChannel;
         lastLoggedMessage = CurrentChannel.messages.LastOrDefault();
-        // No post when the newest message's `ablt` contains the local user's name (`qyx`).
-        if (lastLoggedMessage?.ablt.Contains(DisplayInfo.tge.qyx()) ?? false)
+        // No post when the newest message's `Name` contains the local user's name (`qyx`).
+        if (lastLoggedMessage?.Name.Contains(DisplayInfo.tge.qyx()) ?? false)
         {
             return;
         }
-        postLogTask?.vai();
+        postLogTask?.Cancel();
         // The lambda reads `CurrentChannel` when it fires, 1500 after scheduling, not when it was
         // scheduled. Any earlier pending post is cancelled just above, so rapid channel switches
         // send at most one.
-        postLogTask = DisplayInfo.tft.zen(new ActionWrapper(() => PostChannelLog(CurrentChannel)), 1500, false);
+        postLogTask = DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() => PostChannelLog(CurrentChannel)), 1500, false);
     }
 
     /// <summary>
@@ -547,7 +547,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { ry.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { ry.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.Name }), new object[0]);
         request.ohq();
     }
 
@@ -585,7 +585,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool IsMouseOverChat()
     {
-        return IsChatVisible() && chatBackground.GetScreenRectangle().ajkh(InputState.abfx());
+        return IsChatVisible() && chatBackground.GetScreenRectangle().ajkh(InputState.GetMousePosition());
     }
 
     internal static int ChatHeight()
@@ -604,14 +604,14 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void ApplyUserListMode()
     {
-        UserListMode = ApiConstants.abro.aehu() ? AnchorMode.Right : AnchorMode.Left;
+        UserListMode = ApiConstants.abro.Value ? AnchorMode.Right : AnchorMode.Left;
         InputLabel.SetTypeface(UserListMode);
         RefreshChat();
     }
 
     private void OnUserFilterChanged(object sender, EventArgs e)
     {
-        ApiConstants.abrg.__n4efdce951783301d4e9fe8e0((agr)userFilterDropdown.aicn);
+        ApiConstants.abrg.Value = (agr)userFilterDropdown.aicn;
         lastUserListUpdate = 0;
         InvalidateUserList();
     }
@@ -693,7 +693,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool HasPendingPlayCommands()
     {
-        return EventBus.wqg && !InputManager.ugm() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
+        return EventBus.wqg && !InputManager.IsWatching() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
     }
 
     private void OnLockPanelsChanged(object sender, bool locked)
@@ -745,42 +745,42 @@ internal sealed partial class ChatOverlay : cak
     {
         // This special channel is refused unless `ApiConstants.abol` is set or `aps.qtc` is
         // non-null. Callers then get null.
-        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && aps.qtc == null)
+        if (channel.Name == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && aps.qtc == null)
         {
             return null;
         }
         // A name listed in `HiddenChannelNames` is opened even when the caller only asked for
         // neither join nor open.
-        open |= HiddenChannelNames.Contains(channel.afyd) && !join;
+        open |= HiddenChannelNames.Contains(channel.Name) && !join;
         // Channels are matched by name. A second add returns the first instance, updating only
         // `afye` and the count, and only when the incoming entry has either.
-        ReportEntry existing = ChannelList.Find(c => c.afyd == channel.afyd);
+        ReportEntry existing = ChannelList.Find(c => c.Name == channel.Name);
         if (existing == null)
         {
             existing = channel;
             existing.isReported = join;
             ChannelList.Add(existing);
         }
-        else if (!string.IsNullOrEmpty(channel.afye) || channel.__n2828b1f56297dee1c53f7963() > 0)
+        else if (!string.IsNullOrEmpty(channel.Topic) || channel.__n2828b1f56297dee1c53f7963() > 0)
         {
-            existing.afye = channel.afye;
+            existing.Topic = channel.Topic;
             existing.__n2227402de0208a9a08f046aa(channel.__n2828b1f56297dee1c53f7963());
         }
         // The name must be non-empty. Names not starting with '#' are pinned, so `RemoveChannel`
         // drops them from `ChannelList`.
-        if (existing.afyd[0] != '#')
+        if (existing.Name[0] != '#')
         {
             existing.IsPinned = true;
         }
         // Every channel except this one special name counts as temporary. Only temporary channels
         // accept the part command in `SendMessage`.
-        existing.IsTemporary = existing.afyd != StringTable.hzm(-1423578420);
+        existing.IsTemporary = existing.Name != StringTable.hzm(-1423578420);
         // The two special channels are always pinned, added and selected, whatever `join` and
         // `open` say.
-        if (existing.afyd == StringTable.hzm(-1423578420) || existing.afyd == StringTable.hzm(-1423574225))
+        if (existing.Name == StringTable.hzm(-1423578420) || existing.Name == StringTable.hzm(-1423574225))
         {
             existing.IsPinned = true;
-            ChannelTabs.__n222049c17986d266081a54f7(existing.afyd, (object)existing, true);
+            ChannelTabs.__n222049c17986d266081a54f7(existing.Name, (object)existing, true);
             ChannelTabs.whd(existing);
         }
         else if (open)
@@ -791,11 +791,11 @@ internal sealed partial class ChatOverlay : cak
             {
                 return null;
             }
-            ChannelTabs.__n222049c17986d266081a54f7(existing.afyd, (object)existing, false);
+            ChannelTabs.__n222049c17986d266081a54f7(existing.Name, (object)existing, false);
         }
         else if (join)
         {
-            ChannelTabs.__n222049c17986d266081a54f7(existing.afyd, (object)existing, false);
+            ChannelTabs.__n222049c17986d266081a54f7(existing.Name, (object)existing, false);
         }
         ChannelTabs.wgs.ForEach(sprite =>
         {
@@ -808,7 +808,7 @@ internal sealed partial class ChatOverlay : cak
         });
         // Restores the saved channel once. After `InitialChannelSelected` is set, later adds never
         // steal the selection.
-        if (!InitialChannelSelected && (string)ApiConstants.abqs == existing.afyd)
+        if (!InitialChannelSelected && (string)ApiConstants.abqs == existing.Name)
         {
             ChannelTabs.whd(existing);
             InitialChannelSelected = true;
@@ -818,7 +818,7 @@ internal sealed partial class ChatOverlay : cak
 
     public static void RemoveChannel(string name)
     {
-        ReportEntry channel = ChannelList.Find(c => c.afyd == name);
+        ReportEntry channel = ChannelList.Find(c => c.Name == name);
         if (channel == null)
         {
             return;
@@ -830,17 +830,17 @@ internal sealed partial class ChatOverlay : cak
     {
         // Without `force`, this special channel is only retracted and its tab removed; it stays in
         // `ChannelList`.
-        if (channel.afyd == StringTable.hzm(-1423574225) && !force)
+        if (channel.Name == StringTable.hzm(-1423574225) && !force)
         {
             channel.Retract();
-            HiddenChannelNames.Remove(channel.afyd);
+            HiddenChannelNames.Remove(channel.Name);
             ChannelTabs.whf(channel);
             return;
         }
         // The log post goes out before `Retract`, while the channel still holds its state.
         PostChannelLog(channel);
         channel.Retract();
-        HiddenChannelNames.Remove(channel.afyd);
+        HiddenChannelNames.Remove(channel.Name);
         // Only pinned channels, or pending ones that were never reported, leave `ChannelList`.
         // Others stay in the list, with their messages, after their tab closes.
         if (channel.IsPinned || channel.isPending && !channel.isReported)
@@ -849,7 +849,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (forget)
         {
-            ApiConstants.abqr.__n4efdce951783301d4e9fe8e0(ApiConstants.abqr.__nd8fb0b8fd4cbf3de198a46bb().Replace(channel.afyd, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty));
+            ApiConstants.abqr.Value = ApiConstants.abqr.Value.Replace(channel.Name, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty);
         }
         ChannelTabs.whf(channel);
         // Closing the active tab moves the selection one tab along.
@@ -867,12 +867,12 @@ internal sealed partial class ChatOverlay : cak
         }
         if (CurrentChannel != null)
         {
-            string text = InputManager.ufn.Text;
+            string text = InputManager.ChatInput.Text;
             // The input box text is kept as the channel's draft unless it starts with either of
             // these prefixes.
             if (!text.StartsWith(StringTable.hzm(-1423683389)) && !text.StartsWith(StringTable.hzm(-1423697340)))
             {
-                CurrentChannel.statusText = InputManager.ufn.Text;
+                CurrentChannel.statusText = InputManager.ChatInput.Text;
             }
         }
         CurrentChannel = sender as ReportEntry;
@@ -889,15 +889,15 @@ internal sealed partial class ChatOverlay : cak
         CurrentMessages = CurrentChannel.messages;
         RefreshChat();
         // The saved channel setting is written only after the initial selection has happened,
-        // after 20000 on the `DisplayInfo.tdj` clock, or when nothing is stored yet. Tabs opened
+        // after 20000 on the `DisplayInfo.Time` clock, or when nothing is stored yet. Tabs opened
         // during start-up therefore don't overwrite the stored channel before `AddChannel`
         // restores it.
-        if (InitialChannelSelected || DisplayInfo.tdj > 20000 || ApiConstants.abqs.__nd8fb0b8fd4cbf3de198a46bb().Length == 0)
+        if (InitialChannelSelected || DisplayInfo.Time > 20000 || ApiConstants.abqs.Value.Length == 0)
         {
             // Only '#' channels are stored; private chats are never restored this way.
-            if (CurrentChannel.afyd[0] == '#')
+            if (CurrentChannel.Name[0] == '#')
             {
-                ApiConstants.abqs.__n4efdce951783301d4e9fe8e0(CurrentChannel.afyd);
+                ApiConstants.abqs.Value = CurrentChannel.Name;
             }
         }
         SchedulePostChannelLog();
@@ -906,10 +906,10 @@ internal sealed partial class ChatOverlay : cak
     private void OnSortChanged(object sender, EventArgs e)
     {
         sortMode = (adz)sender;
-        ApiConstants.abrh.__n4efdce951783301d4e9fe8e0(sortMode);
+        ApiConstants.abrh.Value = sortMode;
         lastUserListUpdate = 0;
-        userListScroll.htv(Vector2.Zero, 0f);
-        userListScroll.hsg = -1;
+        userListScroll.ScrollTo(Vector2.Zero, 0f);
+        userListScroll.LastScrollTime = -1;
         InvalidateUserList();
         switch (sortMode)
         {
@@ -1003,7 +1003,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        chatScroll.hty();
+        chatScroll.Draw();
         // The list height shrinks by the tab strip's height.
         if (GetDisplayMode() == ckk.Extended)
         {
@@ -1011,16 +1011,16 @@ internal sealed partial class ChatOverlay : cak
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
-        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() == adz.WorldMap)
+        if (ApiConstants.abrh.Value == adz.WorldMap)
         {
             worldMap.kds.Alpha = userCountText.Alpha;
-            userListScroll.hsj.Alpha = 0f;
+            userListScroll.Content.Alpha = 0f;
             worldMap.Suspend();
         }
         else
         {
-            userListScroll.hsj.Alpha = userCountText.Alpha;
-            userListScroll.hty();
+            userListScroll.Content.Alpha = userCountText.Alpha;
+            userListScroll.Draw();
         }
         filterContainer.Draw();
         filterContainer.Alpha = userCountText.Alpha;
@@ -1029,13 +1029,13 @@ internal sealed partial class ChatOverlay : cak
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        ApiConstants.abmi.aehv(!(bool)ApiConstants.abmi);
+        ApiConstants.abmi.Value = !(bool)ApiConstants.abmi;
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
     {
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        ApiConstants.abot.aehx();
+        ApiConstants.abot.Toggle();
     }
 
     /// <summary>
@@ -1047,13 +1047,13 @@ internal sealed partial class ChatOverlay : cak
         {
             tickerButton.HoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
             tickerButton.adyk((bool)ApiConstants.abot ? Color.White : Color.Gray, 100, false, EasingType.None);
-            tickerButton.__n774f671ba4e1d33bab2f1776(TextureLoader.Load((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
+            tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
             autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
             autoHideButton.adyk((bool)ApiConstants.abmi ? Color.White : Color.Gray, 100, false, EasingType.None);
-            autoHideButton.__n774f671ba4e1d33bab2f1776(TextureLoader.Load((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
+            autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
         }
     }
 
@@ -1068,8 +1068,8 @@ internal sealed partial class ChatOverlay : cak
         if (IsChatVisible())
         {
             // While the text box is busy (`aiwl`) or a key was typed within `TypingIdleThreshold`
-            // on the `DisplayInfo.tdj` clock, every key is consumed.
-            if (InputManager.ufn.aiwl || InputManager.ufn.aiwm > 0 && DisplayInfo.tdj - InputManager.ufn.aiwm < TypingIdleThreshold)
+            // on the `DisplayInfo.Time` clock, every key is consumed.
+            if (InputManager.ChatInput.aiwl || InputManager.ChatInput.aiwm > 0 && DisplayInfo.Time - InputManager.ChatInput.aiwm < TypingIdleThreshold)
             {
                 return true;
             }
@@ -1152,14 +1152,14 @@ internal sealed partial class ChatOverlay : cak
                         CompleteUsername();
                         return true;
                     case Keys.Enter:
-                        if (InputManager.ufn.Text.Length == 0 || !EventBus.wse())
+                        if (InputManager.ChatInput.Text.Length == 0 || !EventBus.wse())
                         {
                             return true;
                         }
                         // With a single tab open the text is cleared without being sent.
                         if (ChannelTabs.wgw.Count != 1)
                         {
-                            SendMessage(InputManager.ufn.Text, true);
+                            SendMessage(InputManager.ChatInput.Text, true);
                         }
                         InputManager.ugu(string.Empty, false);
                         GameClock.rnp(StringTable.hzm(-1423566358), 100, TextureKind.All);
@@ -1199,13 +1199,13 @@ internal sealed partial class ChatOverlay : cak
                 case Keys.PageUp:
                     // Held PageUp repeats only while above the limit `hsf`, and held PageDown only
                     // while above the bottom. One page is 12 × `pageScrollLines`: 72 or 132.
-                    if (firstPress || chatScroll.hud() > chatScroll.hsf)
+                    if (firstPress || chatScroll.ScrollPosition.Y > chatScroll.MinScroll)
                     {
                         chatScroll.hue(-12 * pageScrollLines, 0f);
                     }
                     return true;
                 case Keys.PageDown:
-                    if (firstPress || chatScroll.hud() < chatScroll.hse.Y - chatScroll.htc())
+                    if (firstPress || chatScroll.ScrollPosition.Y < chatScroll.ContentDimensions.Y - chatScroll.htc())
                     {
                         chatScroll.hue(12 * pageScrollLines, 0f);
                     }
@@ -1237,12 +1237,12 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static void CompleteUsername()
     {
-        string text = InputManager.ufn.Text;
+        string text = InputManager.ChatInput.Text;
         if (text.Length == 0)
         {
             return;
         }
-        int cursor = InputManager.ufn.SelectionStart;
+        int cursor = InputManager.ChatInput.SelectionStart;
         // Moves the cursor to the end of the current word first, so completion works from anywhere
         // inside it.
         while (cursor < text.Length && text[cursor] != ' ')
@@ -1285,11 +1285,11 @@ internal sealed partial class ChatOverlay : cak
             // With exactly one match the whole name is inserted, followed by one of two suffixes
             // depending on whether the word starts the line.
             string completion = matches[0].qxi + (start == 0 ? StringTable.hzm(-1423577835) : StringTable.hzm(-1423690172));
-            InputManager.ufn.Text = InputManager.ufn.Text.Remove(start, end - start).Insert(start, completion);
+            InputManager.ChatInput.Text = InputManager.ChatInput.Text.Remove(start, end - start).Insert(start, completion);
             // The cursor moves by the length difference from the end of the word. Example: "jo"
             // completed to a 6-character result moves it 4 to the right.
-            InputManager.ufn.SelectionStart = cursor + (completion.Length - partial.Length);
-            InputManager.ufn.SelectionLength = 0;
+            InputManager.ChatInput.SelectionStart = cursor + (completion.Length - partial.Length);
+            InputManager.ChatInput.SelectionLength = 0;
             return;
         }
         if (matches.Count > 1)
@@ -1321,9 +1321,9 @@ internal sealed partial class ChatOverlay : cak
                 position++;
             }
             common = common.Replace(' ', '_');
-            InputManager.ufn.Text = InputManager.ufn.Text.Remove(start, end - start).Insert(start, common);
-            InputManager.ufn.SelectionStart = cursor + (common.Length - partial.Length);
-            InputManager.ufn.SelectionLength = 0;
+            InputManager.ChatInput.Text = InputManager.ChatInput.Text.Remove(start, end - start).Insert(start, common);
+            InputManager.ChatInput.SelectionStart = cursor + (common.Length - partial.Length);
+            InputManager.ChatInput.SelectionLength = 0;
             string names = string.Empty;
             for (int j = 0; j < matches.Count; j++)
             {
@@ -1335,7 +1335,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 names = names + matches[j].qxi + StringTable.hzm(-1423690172);
             }
-            CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_TabComplete) + names, string.Empty, Color.YellowGreen));
+            CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_TabComplete) + names, string.Empty, Color.YellowGreen));
         }
     }
 
@@ -1405,7 +1405,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 NowPlayingLabel.FadeOut(20, EasingType.None, 0);
                 emojiButtons.ForEach(sprite => sprite.SetBypass(true));
-                chatScroll.htw();
+                chatScroll.Focus();
             }
             else
             {
@@ -1419,11 +1419,11 @@ internal sealed partial class ChatOverlay : cak
                         sprite.MoveToY(sprite.InitialPosition.Y + 80f, 400, EasingType.InCubic);
                     }
                 }
-                chatScroll.htx();
+                chatScroll.ReleaseFocus();
             }
             // `Update` waits 400 after this time before updating the user list and tabs.
-            lastToggleTime = DisplayInfo.tdj;
-            toggleChatButton.__n774f671ba4e1d33bab2f1776(TextureLoader.Load(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
+            lastToggleTime = DisplayInfo.Time;
+            toggleChatButton.SetTexture(TextureLoader.Load(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
             InputManager.ugq(IsChatVisible());
             GameClock.rnp(StringTable.hzm(-1423599897), 100, TextureKind.All);
         }
@@ -1456,12 +1456,12 @@ internal sealed partial class ChatOverlay : cak
             if (GetDisplayMode() == ckk.Extended)
             {
                 DisplayInfo.tgi.oas(false);
-                userListScroll.htw();
+                userListScroll.Focus();
                 InvalidateUserList();
             }
             else
             {
-                userListScroll.htx();
+                userListScroll.ReleaseFocus();
                 userListScroll.hti(false);
             }
         }
@@ -1496,7 +1496,7 @@ internal sealed partial class ChatOverlay : cak
         ReportEntry channel = AddChannel(StringTable.hzm(-1423556102), true, false);
         channel.SetLocked(true);
         ChannelTabs.whd(channel);
-        QueueMessage(new cfd(StringTable.hzm(-1423552835), channel.afyd, message), false, true);
+        QueueMessage(new cfd(StringTable.hzm(-1423552835), channel.Name, message), false, true);
     }
 
     /// <summary>
@@ -1527,7 +1527,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return true;
         }
-        if (ApiConstants.abre.__nd8fb0b8fd4cbf3de198a46bb().IndexOf(' ') > 0 && ContainsWord(ApiConstants.abre.__nd8fb0b8fd4cbf3de198a46bb().Replace(' ', '_'), text))
+        if (ApiConstants.abre.Value.IndexOf(' ') > 0 && ContainsWord(ApiConstants.abre.Value.Replace(' ', '_'), text))
         {
             return true;
         }
@@ -1631,7 +1631,7 @@ internal sealed partial class ChatOverlay : cak
         // laid out in the same frame.
         ProcessPendingActions();
         CleanupUsers();
-        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() != adz.WorldMap)
+        if (ApiConstants.abrh.Value != adz.WorldMap)
         {
             userListScroll.Update();
         }
@@ -1651,9 +1651,9 @@ internal sealed partial class ChatOverlay : cak
         UpdateChat();
         if (IsChatVisible())
         {
-            // The user list and tabs are not updated until 400 `DisplayInfo.tdj` units after the
+            // The user list and tabs are not updated until 400 `DisplayInfo.Time` units after the
             // last open or close.
-            if (DisplayInfo.tdj - lastToggleTime > 400)
+            if (DisplayInfo.Time - lastToggleTime > 400)
             {
                 UpdateUserList();
                 ChannelTabs.wjn();
@@ -1671,7 +1671,7 @@ internal sealed partial class ChatOverlay : cak
     {
         if (CurrentMessages.Count == 0)
         {
-            chatScroll.hsf = -chatScroll.htc();
+            chatScroll.MinScroll = -chatScroll.htc();
             return;
         }
         NotificationMessage last = CurrentMessages[CurrentMessages.Count - 1];
@@ -1684,9 +1684,9 @@ internal sealed partial class ChatOverlay : cak
             float limit = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
             // The limit moves only when `hsi` is negative or the view is already at or past it, so
             // a user scrolled above it isn't pulled away.
-            if (chatScroll.hsi < 0f || chatScroll.hsh.Y >= limit)
+            if (chatScroll.hsi < 0f || chatScroll.ScrollPosition.Y >= limit)
             {
-                chatScroll.hsf = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+                chatScroll.MinScroll = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
             }
         }
     }
@@ -1710,7 +1710,7 @@ internal sealed partial class ChatOverlay : cak
             user.qxy.HandleClicks = true;
             user.qxy.AddClickHandler(new EventHandler(OnUserPanelClicked));
             user.qxy.Tag = user;
-            user.qyb = userListScroll.hsj;
+            user.qyb = userListScroll.Content;
             user.qye.ForEach(sprite => sprite.SetBypass(false));
             user.qzk(position, true, index);
         }
@@ -1721,21 +1721,21 @@ internal sealed partial class ChatOverlay : cak
         if (GetDisplayMode() == ckk.Extended)
         {
             SetPresenceFilter((agr)ApiConstants.abrg == agr.Friends ? cqc.Friends : cqc.All);
-            lastStatsRequestTime = DisplayInfo.tdj;
+            lastStatsRequestTime = DisplayInfo.Time;
             // `hsg` is a scroll timestamp. Within 10000 of it, or while panels are locked, the
             // list is not re-sorted, so panels don't jump under the user. -1 means no recent
             // scroll.
-            bool scrolling = userListScroll.hsg > 0 && !(DisplayInfo.tdj - userListScroll.hsg > 10000);
+            bool scrolling = userListScroll.LastScrollTime > 0 && !(DisplayInfo.Time - userListScroll.LastScrollTime > 10000);
             int perRow = UsersPerRow();
             // With other than 3 panels per row, the list is scaled so the row fits the width.
             // Example: 4 per row on 860 gives 860 / 845 ≈ 1.02.
-            userListScroll.hsj.ContentScale = perRow != 3 ? DisplayInfo.Area.GetWidth() / (25f + perRow * 205f) : 1f;
+            userListScroll.Content.ContentScale = perRow != 3 ? DisplayInfo.Area.GetWidth() / (25f + perRow * 205f) : 1f;
             // The refresh period is 5000, or 20000 while idle. `lastUserListUpdate == 0` forces a
             // refresh now.
             bool idle = !DisplayInfo.tcm.yvn() || DisplayInfo.tky() > 60000;
-            if (DisplayInfo.tdj - lastUserListUpdate > userListUpdateInterval * (idle ? 4 : 1) || lastUserListUpdate == 0)
+            if (DisplayInfo.Time - lastUserListUpdate > userListUpdateInterval * (idle ? 4 : 1) || lastUserListUpdate == 0)
             {
-                lastUserListUpdate = DisplayInfo.tdj;
+                lastUserListUpdate = DisplayInfo.Time;
                 userListUpdateInterval = 5000;
                 if (!scrolling && !panelsLocked)
                 {
@@ -1749,7 +1749,7 @@ internal sealed partial class ChatOverlay : cak
                 while (true)
                 {
                     total = 0;
-                    string filter = searchBox.vwp.__nf5db48821cb28f3ef3d10a71().ToLower();
+                    string filter = searchBox.Text.__nf5db48821cb28f3ef3d10a71().ToLower();
                     bool searching = filter.Length > 0;
                     filteredUsers.Clear();
                     // A search ignores the dropdown filter and the mode buttons. The friends
@@ -1794,8 +1794,8 @@ internal sealed partial class ChatOverlay : cak
                     }
                     nearDistance += 0.01f;
                 }
-                DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(() => RequestStats(visibleUsers, false)), true);
-                userCountText.__n224070812bd55c020ba46ff5(string.Format(Localization.omc(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.hzm(-1423577686), DisplayInfo.tcu)));
+                DisplayInfo.Scheduler.Dispatch(new ActionWrapper(() => RequestStats(visibleUsers, false)), true);
+                userCountText.__n224070812bd55c020ba46ff5(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.hzm(-1423577686), DisplayInfo.Culture)));
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
@@ -1809,8 +1809,8 @@ internal sealed partial class ChatOverlay : cak
             visibleUsers.Clear();
             // Only panels from 200 above to 400 below the scroll position are attached. Example:
             // scroll 520 at 3 per row gives indices 18 to 53.
-            int first = (int)Math.Max(0f, (userListScroll.hsh.Y - 200f) / 52f * perRow);
-            int last = (int)Math.Min((float)filteredUsers.Count, (userListScroll.hsh.Y + 400f) / 52f * perRow);
+            int first = (int)Math.Max(0f, (userListScroll.ScrollPosition.Y - 200f) / 52f * perRow);
+            int last = (int)Math.Min((float)filteredUsers.Count, (userListScroll.ScrollPosition.Y + 400f) / 52f * perRow);
             for (int index = first; index < last; index++)
             {
                 aqk user = filteredUsers[index];
@@ -1819,13 +1819,13 @@ internal sealed partial class ChatOverlay : cak
                     CreateUserPanel(user, index);
                 }
                 visibleUsers.Add(user);
-                userListScroll.hsj.Add<Sprite>(user.qye);
+                userListScroll.Content.Add<Sprite>(user.qye);
             }
             return;
         }
         // When the list has stayed closed for 40000 since its last update, the presence filter
         // drops to None and the filtered list is emptied.
-        if (lastStatsRequestTime > 0 && lastStatsRequestTime + 40000 < DisplayInfo.tdj)
+        if (lastStatsRequestTime > 0 && lastStatsRequestTime + 40000 < DisplayInfo.Time)
         {
             lastStatsRequestTime = 0;
             SetPresenceFilter(cqc.None);
@@ -1846,12 +1846,12 @@ internal sealed partial class ChatOverlay : cak
             // Minutes of silence left, rounded up. Example: 90 seconds shows 2.
             int minutes = (int)Math.Ceiling(EventBus.wre.Subtract(DateTime.Now).TotalMinutes);
             string silenceText;
-            InputLabel.__n224070812bd55c020ba46ff5(silenceText = string.Format(Localization.omc(OsuString.ChatEngine_SilenceNotification), minutes));
+            InputLabel.__n224070812bd55c020ba46ff5(silenceText = string.Format(Localization.GetString(OsuString.ChatEngine_SilenceNotification), minutes));
             lastInputText = silenceText;
             return;
         }
         InputLabel.InitialColour = Color.White;
-        string input = InputManager.ufn.Text;
+        string input = InputManager.ChatInput.Text;
         if (input != lastInputText)
         {
             lastInputText = input;
@@ -1906,8 +1906,8 @@ internal sealed partial class ChatOverlay : cak
         lastCursorIndex = cursorIndex;
         // The +1 skips the prefix placed before the text. Once scrolled, the label has no prefix
         // and starts `inputScrollOffset` characters into the input.
-        cursorIndex = Math.Max(0, InputManager.ufn.SelectionStart + (inputScrollOffset == 0 ? 1 : -inputScrollOffset));
-        int selectionLength = Math.Min(InputManager.ufn.SelectionLength, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - cursorIndex);
+        cursorIndex = Math.Max(0, InputManager.ChatInput.SelectionStart + (inputScrollOffset == 0 ? 1 : -inputScrollOffset));
+        int selectionLength = Math.Min(InputManager.ChatInput.SelectionLength, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - cursorIndex);
         if (selectionLength > 0)
         {
             selectionHighlight.InitialPosition = InputLabel.Position;
@@ -1933,7 +1933,7 @@ internal sealed partial class ChatOverlay : cak
             selectionHighlight.FadeOut(50, EasingType.None, 0);
             if (InputCursor.Transformations.Count == 0)
             {
-                InputCursor.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.4f, DisplayInfo.tdj, DisplayInfo.tdj + 1000, EasingType.None) { Easing = EasingType.Out, Loop = true });
+                InputCursor.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.4f, DisplayInfo.Time, DisplayInfo.Time + 1000, EasingType.None) { Easing = EasingType.Out, Loop = true });
             }
             if (lastCursorIndex != cursorIndex)
             {
@@ -1957,16 +1957,16 @@ internal sealed partial class ChatOverlay : cak
         first++;
         if (first < messages.Count)
         {
-            float previousBottom = chatScroll.hse.Y - chatScroll.htc();
+            float previousBottom = chatScroll.ContentDimensions.Y - chatScroll.htc();
             for (int index = first; index < messages.Count; index++)
             {
                 LayoutMessage(index, true);
             }
-            float bottom = chatScroll.hse.Y - chatScroll.htc();
+            float bottom = chatScroll.ContentDimensions.Y - chatScroll.htc();
             float height = messages[messages.Count - 1].abma().ojx();
             // Follows new messages only if the view was within one message height of the old
             // bottom. A user who has scrolled up stays where they are.
-            if (previousBottom - chatScroll.hud() < height && chatScroll.hsh.Y < bottom)
+            if (previousBottom - chatScroll.ScrollPosition.Y < height && chatScroll.ScrollPosition.Y < bottom)
             {
                 chatScroll.huf(nudge ? -0.01f : 0f);
             }
@@ -1978,14 +1978,14 @@ internal sealed partial class ChatOverlay : cak
         // Walks back from the newest message while messages are either not laid out yet or laid
         // out below the scroll position. This lays out older messages only until one reaches the
         // top of the view, so a long history isn't built all at once.
-        for (int index = messages.Count - 1; index >= 0 && (!messages[index].abmc() || messages[index].abma().ojy().Y > chatScroll.hsh.Y); index--)
+        for (int index = messages.Count - 1; index >= 0 && (!messages[index].abmc() || messages[index].abma().ojy().Y > chatScroll.ScrollPosition.Y); index--)
         {
             NotificationMessage message = messages[index];
             if (!message.abmc())
             {
                 LayoutMessage(index, false);
                 // This line now reaches the top of the view; anything older stays unlaid for now.
-                if (message.abma().ojy().Y <= chatScroll.hsh.Y)
+                if (message.abma().ojy().Y <= chatScroll.ScrollPosition.Y)
                 {
                     break;
                 }
@@ -2040,14 +2040,14 @@ internal sealed partial class ChatOverlay : cak
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
             NowPlayingLabel.Position = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
-            if (lastTickerMessage != null && lastTickerMessage.abls.Length > 0)
+            if (lastTickerMessage != null && lastTickerMessage.Text.Length > 0)
             {
-                NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.ablt + StringTable.hzm(-1423690172) + lastTickerMessage.abls);
+                NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.Name + StringTable.hzm(-1423690172) + lastTickerMessage.Text);
                 if (!IsChatVisible())
                 {
                     // With the chat hidden, the ticker takes the message's colour and fades over
                     // 8000.
-                    NowPlayingLabel.InitialColour = lastTickerMessage.ablr;
+                    NowPlayingLabel.InitialColour = lastTickerMessage.Colour;
                     NowPlayingLabel.iub(8000);
                 }
             }
@@ -2114,14 +2114,14 @@ internal sealed partial class ChatOverlay : cak
                 user.qzx(true, false);
                 if (ids.Count == 32)
                 {
-                    EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
+                    EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
                     ids = new List<int>();
                 }
             }
         }
         if (ids.Count > 0)
         {
-            EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
+            EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
         }
     }
 
@@ -2140,7 +2140,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        EventBus.wtp(EventKind.ReceiveUpdates, (int)filter);
+        EventBus.Send(EventKind.ReceiveUpdates, (int)filter);
         presenceFilter = filter;
     }
 
@@ -2154,7 +2154,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (friendsOnlineTime > 0 && DisplayInfo.tdj - friendsOnlineTime > 1000 && friendsOnline.Count > 0)
+        if (friendsOnlineTime > 0 && DisplayInfo.Time - friendsOnlineTime > 1000 && friendsOnline.Count > 0)
         {
             friendsOnlineTime = 0;
             string names = friendsOnline[0];
@@ -2165,7 +2165,7 @@ internal sealed partial class ChatOverlay : cak
             // For a single friend, clicking the notice opens a private chat; for several it opens
             // the extended list filtered to friends.
             aqk friend = friendsOnline.Count == 1 ? EventBus.wtk(friendsOnline[0]) : null;
-            DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
+            DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
             {
                 if (friend != null)
                 {
@@ -2178,7 +2178,7 @@ internal sealed partial class ChatOverlay : cak
             }));
             friendsOnline.Clear();
         }
-        if (friendsOfflineTime > 0 && DisplayInfo.tdj - friendsOfflineTime > 1000 && friendsOffline.Count > 0)
+        if (friendsOfflineTime > 0 && DisplayInfo.Time - friendsOfflineTime > 1000 && friendsOffline.Count > 0)
         {
             friendsOfflineTime = 0;
             string names = friendsOffline[0];
@@ -2186,7 +2186,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 names = names + StringTable.hzm(-1423692582) + friendsOffline[index];
             }
-            DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_FriendsOffline), names), Color.OrangeRed, 8000, (ActionWrapper)null);
+            DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOffline), names), Color.OrangeRed, 8000, (ActionWrapper)null);
             friendsOffline.Clear();
         }
     }
@@ -2194,13 +2194,13 @@ internal sealed partial class ChatOverlay : cak
     private void UpdateVisibility()
     {
         bool hideButtons = true;
-        bool cinema = (ModUtils.ahau & Mods.Cinema) > 0;
+        bool cinema = (ModUtils.ActiveMods & Mods.Cinema) > 0;
         if (!EventBus.wqg || DisplayInfo.tdx && !DisplayInfo.tdy)
         {
             CloseChat();
             hideButtons = true;
         }
-        else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.ugm() || cinema))
+        else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.IsWatching() || cinema))
         {
             bool hide;
             if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.fiu))
@@ -2301,7 +2301,7 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// Places message `index` either at the bottom of the content (`hse.Y`) or directly above the
+    /// Places message `index` either at the bottom of the content (`ContentDimensions.Y`) or directly above the
     /// next message. So when `atBottom` is false, message `index + 1` must already have a line.
     /// `DrawOlderMessages` and `RefreshChat` keep to this by laying out from the newest message
     /// backwards.
@@ -2311,11 +2311,11 @@ internal sealed partial class ChatOverlay : cak
         aic line = CurrentMessages[index].abma();
         // The newest message has no following line to sit above, so it always goes to the bottom.
         atBottom |= index == CurrentMessages.Count - 1;
-        line.ojz(new Vector2(0f, atBottom ? chatScroll.hse.Y : CurrentMessages[index + 1].abma().ojy().Y - line.ojx()));
+        line.ojz(new Vector2(0f, atBottom ? chatScroll.ContentDimensions.Y : CurrentMessages[index + 1].abma().ojy().Y - line.ojx()));
         // There is no room above the top of the content. Every laid-out message after this one
         // moves down by the overflow, the scroll position and content height grow by the same
         // amount so the view doesn't jump, and this line is pinned at 0. Example: y = -12 moves
-        // later lines, `hsh.Y` and `hse.Y` all by +12.
+        // later lines, `ScrollPosition.Y` and `ContentDimensions.Y` all by +12.
         if (line.ojy().Y < 0f)
         {
             for (int i = index + 1; i < CurrentMessages.Count; i++)
@@ -2327,16 +2327,16 @@ internal sealed partial class ChatOverlay : cak
                     other.ojz(other.ojy() + new Vector2(0f, -line.ojy().Y));
                 }
             }
-            chatScroll.hsh.Y += -line.ojy().Y;
-            chatScroll.hts(chatScroll.hse + new Vector2(0f, -line.ojy().Y));
+            chatScroll.ScrollPosition.Y += -line.ojy().Y;
+            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, -line.ojy().Y));
             line.ojz(new Vector2(line.ojy().X, 0f));
         }
-        chatScroll.hsj.Add<Sprite>(line.ojt);
+        chatScroll.Content.Add<Sprite>(line.Sprites);
         // Only bottom placement extends the content height; lines placed above fill space that
         // `RefreshChat` already reserved.
         if (atBottom)
         {
-            chatScroll.hts(chatScroll.hse + new Vector2(0f, line.ojx()));
+            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, line.ojx()));
         }
     }
 
@@ -2356,7 +2356,7 @@ internal sealed partial class ChatOverlay : cak
         // Reserves 12 units per message above the newest one before any of them is laid out.
         // Example: 10 messages give 108. Only the last message is laid out here; older ones are
         // laid out lazily by `DrawOlderMessages` as they scroll into view.
-        chatScroll.hse.Y = Math.Max(0, (CurrentMessages.Count - 1) * 12);
+        chatScroll.ContentDimensions.Y = Math.Max(0, (CurrentMessages.Count - 1) * 12);
         if (CurrentMessages.Count > 0)
         {
             ReleaseSprites(CurrentMessages);
@@ -2364,7 +2364,7 @@ internal sealed partial class ChatOverlay : cak
         }
         UpdateScrollLimit();
         // Jumps to the bottom, but never above the limit that `UpdateScrollLimit` just set.
-        chatScroll.hsh.Y = (float)Math.Max(chatScroll.hsf, chatScroll.hse.Y - chatScroll.htc());
+        chatScroll.ScrollPosition.Y = (float)Math.Max(chatScroll.MinScroll, chatScroll.ContentDimensions.Y - chatScroll.htc());
         chatScroll.hug();
     }
 
@@ -2377,7 +2377,7 @@ internal sealed partial class ChatOverlay : cak
             aic line = message.abma();
             offset.Y = line.ojx();
             line.okb();
-            chatScroll.hsj.mgg<Sprite>(line.ojt);
+            chatScroll.Content.mgg<Sprite>(line.Sprites);
         }
         else
         {
@@ -2387,11 +2387,11 @@ internal sealed partial class ChatOverlay : cak
         // A removal above the bottom of the view moves the scroll position up by the same height,
         // so the visible lines stay in place. A message without a line counts as 12 tall, matching
         // the estimate in `RefreshChat`.
-        if ((index >= CurrentMessages.Count ? chatScroll.hse.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.hsh.Y + chatScroll.htc())
+        if ((index >= CurrentMessages.Count ? chatScroll.ContentDimensions.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.ScrollPosition.Y + chatScroll.htc())
         {
-            chatScroll.hsh -= offset;
+            chatScroll.ScrollPosition -= offset;
         }
-        chatScroll.hts(chatScroll.hse - offset);
+        chatScroll.hts(chatScroll.ContentDimensions - offset);
         // Every later line moves up by the removed height, keeping the stack contiguous.
         for (int i = index; i < CurrentMessages.Count; i++)
         {
@@ -2409,9 +2409,9 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (!HiddenChannelNames.Contains(channel.afyd))
+        if (!HiddenChannelNames.Contains(channel.Name))
         {
-            AddChannel(channel.afyd, false, true);
+            AddChannel(channel.Name, false, true);
         }
         ChannelTabs.whd(channel);
     }
@@ -2419,9 +2419,9 @@ internal sealed partial class ChatOverlay : cak
     internal static void OpenLink(string url, bool force)
     {
         // Links opened before `ye.knp` are rescheduled to run 170 after it.
-        if (DisplayInfo.tdj < ye.knp)
+        if (DisplayInfo.Time < ye.knp)
         {
-            DisplayInfo.tft.zen(new ActionWrapper(() => OpenLink(url, force)), ye.knp - DisplayInfo.tdj + 170, false);
+            DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() => OpenLink(url, force)), ye.knp - DisplayInfo.Time + 170, false);
             return;
         }
         // Any exception in this block, for example `int.Parse` on a malformed id, is swallowed,
@@ -2510,12 +2510,12 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (DisplayInfo.tfi != osu.OsuModes.Edit)
                     {
-                        DebugConsole.zcu(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, awh.Default);
+                        DebugConsole.zcu(Localization.GetString(OsuString.ChatEngine_MustBeEditMode), 2000, awh.Default);
                         return;
                     }
                     if (DisplayInfo.tcn && DisplayInfo.tho().Visible)
                     {
-                        DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(() =>
+                        DisplayInfo.Scheduler.Dispatch(new ActionWrapper(() =>
                         {
                             DisplayInfo.tho().WindowState = System.Windows.Forms.FormWindowState.Normal;
                         }), false);
@@ -2544,7 +2544,7 @@ internal sealed partial class ChatOverlay : cak
                     }
                     else
                     {
-                        DebugConsole.zcw(Localization.omc(OsuString.ChatEngine_UserNotOnline));
+                        DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_UserNotOnline));
                     }
                 }
                 return;
@@ -2618,7 +2618,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void OnBeatmapNotFound(object sender, EventArgs e)
     {
-        DebugConsole.zcw(Localization.omc(OsuString.ChatEngine_CouldntFindThisBeatmap));
+        DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_CouldntFindThisBeatmap));
     }
 
     public static void JoinMatch(string matchId, string password)
@@ -2630,7 +2630,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (cqe.CurrentMatch != null)
         {
-            DebugConsole.zcw(Localization.omc(OsuString.ChatEngine_AlreadyInMatch));
+            DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_AlreadyInMatch));
             return;
         }
         if (DisplayInfo.tfi == osu.OsuModes.Edit)
@@ -2679,17 +2679,17 @@ internal sealed partial class ChatOverlay : cak
         {
             DebugConsole.zcu(StringTable.hzm(-1423555697) + user.qyx() + StringTable.hzm(-1423692362), 2000, awh.Default);
             FriendIds.Add(user.qxg);
-            EventBus.wtp(EventKind.FriendAdd, (EventPayload)new cjn(user.qxg));
+            EventBus.Send(EventKind.FriendAdd, (EventPayload)new cjn(user.qxg));
             return;
         }
         DebugConsole.zcu(StringTable.hzm(-1423555601) + user.qyx() + StringTable.hzm(-1423692362), 2000, awh.Default);
         FriendIds.Remove(user.qxg);
-        EventBus.wtp(EventKind.FriendRemove, (EventPayload)new cjn(user.qxg));
+        EventBus.Send(EventKind.FriendRemove, (EventPayload)new cjn(user.qxg));
     }
 
     internal static void SendMessage(string message, bool addToHistory)
     {
-        SendMessage(message, CurrentChannel.afyd, addToHistory);
+        SendMessage(message, CurrentChannel.Name, addToHistory);
     }
 
     internal static void SendMessage(string message, string target, bool addToHistory)
@@ -2727,7 +2727,7 @@ internal sealed partial class ChatOverlay : cak
         // locally.
         if (!EventBus.wqg)
         {
-            CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_NotConnected), string.Empty, Color.Red));
+            CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_NotConnected), string.Empty, Color.Red));
         }
         bool isCommand = message[0] == '/';
         bool isPrivate = !(target[0] == '#');
@@ -2743,7 +2743,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        ReportEntry targetChannel = ChannelList.Find(c => c.afyd == target);
+        ReportEntry targetChannel = ChannelList.Find(c => c.Name == target);
         if (isCommand)
         {
             int space = message.IndexOf(' ');
@@ -2781,7 +2781,7 @@ internal sealed partial class ChatOverlay : cak
             else if (command == StringTable.hzm(-1423556086))
             {
                 cfd awayMessage = new cfd((object)null, (string)null, argument);
-                EventBus.wtp(EventKind.SetAwayMessage, (EventPayload)awayMessage);
+                EventBus.Send(EventKind.SetAwayMessage, (EventPayload)awayMessage);
                 return;
             }
             else if (command == StringTable.hzm(-1423557269))
@@ -2801,7 +2801,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 if (DisplayInfo.tfi == osu.OsuModes.Edit || DisplayInfo.tfi == osu.OsuModes.Play && DisplayInfo.tfo)
                 {
-                    CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
+                    CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;
                 }
                 aqk spectateTarget = EventBus.wtk(argument);
@@ -2810,7 +2810,7 @@ internal sealed partial class ChatOverlay : cak
                     aps.qtx(spectateTarget);
                     return;
                 }
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                 return;
             }
             else if (command == StringTable.hzm(-1423556075))
@@ -2828,7 +2828,7 @@ internal sealed partial class ChatOverlay : cak
                 aqk newFriend = EventBus.wtk(argument);
                 if (newFriend == DisplayInfo.tge)
                 {
-                    CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_FriendAddSelf), string.Empty, Color.Red));
+                    CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_FriendAddSelf), string.Empty, Color.Red));
                     return;
                 }
                 if (newFriend != null)
@@ -2836,7 +2836,7 @@ internal sealed partial class ChatOverlay : cak
                     SetFriend(newFriend, true);
                     return;
                 }
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                 return;
             }
             else if (command == StringTable.hzm(-1423555977))
@@ -2844,7 +2844,7 @@ internal sealed partial class ChatOverlay : cak
                 aqk oldFriend = EventBus.wtk(argument);
                 if (oldFriend == DisplayInfo.tge)
                 {
-                    CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_FriendRemoveSelf), string.Empty, Color.Red));
+                    CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_FriendRemoveSelf), string.Empty, Color.Red));
                     return;
                 }
                 if (oldFriend != null)
@@ -2852,7 +2852,7 @@ internal sealed partial class ChatOverlay : cak
                     SetFriend(oldFriend, false);
                     return;
                 }
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                 return;
             }
             else if (command == StringTable.hzm(-1423556025))
@@ -2860,13 +2860,13 @@ internal sealed partial class ChatOverlay : cak
                 aqk invitee = EventBus.wtk(argument);
                 if (invitee == null || !invitee.qxk)
                 {
-                    CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
+                    CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                     return;
                 }
                 if (cqe.CurrentMatch != null)
                 {
                     EventBus.wtp(new nv(EventKind.MatchInvite, (object)new cjn(invitee.qxg), false));
-                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UserInvited), invitee.qyx()), string.Empty, Color.YellowGreen));
+                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UserInvited), invitee.qyx()), string.Empty, Color.YellowGreen));
                 }
                 return;
             }
@@ -2906,30 +2906,30 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423555955))
             {
-                ApiConstants.abme.aehx();
+                ApiConstants.abme.Toggle();
                 return;
             }
             else if (command == StringTable.hzm(-1423555968))
             {
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_Help1), string.Empty, Color.YellowGreen));
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_Help2), string.Empty, Color.LightGray));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555322), Localization.omc(OsuString.ChatEngine_Help3), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555227), Localization.omc(OsuString.ChatEngine_Help4), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555249), Localization.omc(OsuString.ChatEngine_Help5), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555259), Localization.omc(OsuString.ChatEngine_Help6), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555248), Localization.omc(OsuString.ChatEngine_Help7), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555163), Localization.omc(OsuString.ChatEngine_Help8), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555143), Localization.omc(OsuString.ChatEngine_Help9), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_Help1), string.Empty, Color.YellowGreen));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_Help2), string.Empty, Color.LightGray));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555322), Localization.GetString(OsuString.ChatEngine_Help3), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555227), Localization.GetString(OsuString.ChatEngine_Help4), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555249), Localization.GetString(OsuString.ChatEngine_Help5), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555259), Localization.GetString(OsuString.ChatEngine_Help6), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555248), Localization.GetString(OsuString.ChatEngine_Help7), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555163), Localization.GetString(OsuString.ChatEngine_Help8), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555143), Localization.GetString(OsuString.ChatEngine_Help9), Color.OrangeRed));
                 CurrentMessages.Add(new NotificationMessage(string.Empty, StringTable.hzm(-1423555172), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555584), Localization.omc(OsuString.ChatEngine_Help10), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555477), Localization.omc(OsuString.ChatEngine_Help11), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555457), Localization.omc(OsuString.ChatEngine_Help12), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555510), Localization.omc(OsuString.ChatEngine_HelpNowPlaying), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555520), Localization.omc(OsuString.ChatEngine_HelpReply), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555409), Localization.omc(OsuString.ChatEngine_HelpSavelog), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555394), Localization.omc(OsuString.ChatEngine_HelpSpectate), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555446), Localization.omc(OsuString.ChatEngine_HelpDisablePrivateMessage), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555426), Localization.omc(OsuString.ChatEngine_HelpInvite), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555584), Localization.GetString(OsuString.ChatEngine_Help10), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555477), Localization.GetString(OsuString.ChatEngine_Help11), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555457), Localization.GetString(OsuString.ChatEngine_Help12), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555510), Localization.GetString(OsuString.ChatEngine_HelpNowPlaying), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555520), Localization.GetString(OsuString.ChatEngine_HelpReply), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555409), Localization.GetString(OsuString.ChatEngine_HelpSavelog), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555394), Localization.GetString(OsuString.ChatEngine_HelpSpectate), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555446), Localization.GetString(OsuString.ChatEngine_HelpDisablePrivateMessage), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555426), Localization.GetString(OsuString.ChatEngine_HelpInvite), Color.OrangeRed));
                 return;
             }
             else if (command == StringTable.hzm(-1423555945))
@@ -2939,13 +2939,13 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423581826))
             {
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_HelpKeys), string.Empty, Color.YellowGreen));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555440), Localization.omc(OsuString.ChatEngine_HelpPageUpDown), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555334), Localization.omc(OsuString.ChatEngine_HelpAutocomplete), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555344), Localization.omc(OsuString.ChatEngine_HelpToggleChat), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555383), Localization.omc(OsuString.ChatEngine_HelpToggleOnlineUsers), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555362), Localization.omc(OsuString.ChatEngine_HelpCopyPaste), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555375), Localization.omc(OsuString.ChatEngine_HelpJumpTab), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_HelpKeys), string.Empty, Color.YellowGreen));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555440), Localization.GetString(OsuString.ChatEngine_HelpPageUpDown), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555334), Localization.GetString(OsuString.ChatEngine_HelpAutocomplete), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555344), Localization.GetString(OsuString.ChatEngine_HelpToggleChat), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555383), Localization.GetString(OsuString.ChatEngine_HelpToggleOnlineUsers), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555362), Localization.GetString(OsuString.ChatEngine_HelpCopyPaste), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555375), Localization.GetString(OsuString.ChatEngine_HelpJumpTab), Color.OrangeRed));
                 return;
             }
             else if (command == StringTable.hzm(-1423657875) || command == StringTable.hzm(-1423555861))
@@ -2960,14 +2960,14 @@ internal sealed partial class ChatOverlay : cak
                     if (EventBus.wtk(lastPrivateMessageSender) != null)
                     {
                         cfd privateMessage = new cfd((object)null, lastPrivateMessageSender, reply);
-                        EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
+                        EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
                         QueueMessage(privateMessage, true, true);
                         return;
                     }
-                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_LastPrivateMessageWentOffline), lastPrivateMessageSender), string.Empty, Color.Red));
+                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_LastPrivateMessageWentOffline), lastPrivateMessageSender), string.Empty, Color.Red));
                     return;
                 }
-                CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_LastPrivateMessageNotExist), string.Empty, Color.Red));
+                CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_LastPrivateMessageNotExist), string.Empty, Color.Red));
                 return;
             }
             else if (command == StringTable.hzm(-1423555841))
@@ -3026,7 +3026,7 @@ internal sealed partial class ChatOverlay : cak
         // below.
         if (isPrivate && target != DisplayInfo.tge.qyx())
         {
-            EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)new cfd((object)null, target, message));
+            EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)new cfd((object)null, target, message));
             if ((bool)ApiConstants.abnw && target != StringTable.hzm(-1423552835))
             {
                 AppendLog(target, message, true);
@@ -3034,7 +3034,7 @@ internal sealed partial class ChatOverlay : cak
         }
         else if (!isPrivate && target != StringTable.hzm(-1423554781))
         {
-            EventBus.wtp(EventKind.SendPublicMessage, (EventPayload)new cfd((object)null, target, message));
+            EventBus.Send(EventKind.SendPublicMessage, (EventPayload)new cfd((object)null, target, message));
         }
         // The local echo is queued even when no send was made, as for the target excluded above.
         QueueMessage(new cfd((object)ApiConstants.abre, target, message), true, true);
@@ -3070,13 +3070,13 @@ internal sealed partial class ChatOverlay : cak
             string name = user.qyx().Replace(' ', '_').ToLower();
             if (ignoredInChannels.Remove(name) | ignoredHighlights.Remove(name) | ignoredPrivate.Remove(name))
             {
-                CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_Unignore), user.qyx()), string.Empty, Color.Yellow));
+                CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_Unignore), user.qyx()), string.Empty, Color.Yellow));
                 return;
             }
-            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UnignoreFailed), user.qyx()), string.Empty, Color.Yellow));
+            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UnignoreFailed), user.qyx()), string.Empty, Color.Yellow));
             return;
         }
-        CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
+        CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
     }
 
     internal static void Ignore(aqk user, string scopes)
@@ -3109,10 +3109,10 @@ internal sealed partial class ChatOverlay : cak
                 CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.hzm(-1423554689), user.qyx()), StringTable.hzm(-1423554726) + description.Substring(2) + StringTable.hzm(-1423686694), Color.Yellow));
                 return;
             }
-            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_IgnoreFailed), user.qyx()), string.Empty, Color.Yellow));
+            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_IgnoreFailed), user.qyx()), string.Empty, Color.Yellow));
             return;
         }
-        CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
+        CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
     }
 
     internal static void OpenPrivateChat(aqk user)
@@ -3128,7 +3128,7 @@ internal sealed partial class ChatOverlay : cak
         if (!user.qyq && user.qyx() == aqk.qyp)
         {
             user.qzx(true, false);
-            DisplayInfo.tft.zen(new ActionWrapper(() => OpenPrivateChat(user)), 500, false);
+            DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() => OpenPrivateChat(user)), 500, false);
             return;
         }
         ReportEntry channel = AddChannel(user.qyx(), true, false);
@@ -3136,7 +3136,7 @@ internal sealed partial class ChatOverlay : cak
         {
             channel.SetLocked(true);
             ChannelTabs.whd(channel);
-            CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_CloseTab), string.Empty, Color.Wheat));
+            CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_CloseTab), string.Empty, Color.Wheat));
         }
     }
 
@@ -3147,7 +3147,7 @@ internal sealed partial class ChatOverlay : cak
     internal static void InvalidateUserList()
     {
         userListUpdateInterval = 0;
-        userListScroll.hsg = -1;
+        userListScroll.LastScrollTime = -1;
     }
 
     /// <summary>
@@ -3156,7 +3156,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool IsKeyMash(string message)
     {
-        if (DisplayInfo.tfi != osu.OsuModes.Play || InputManager.ugm())
+        if (DisplayInfo.tfi != osu.OsuModes.Play || InputManager.IsWatching())
         {
             return false;
         }
@@ -3167,7 +3167,7 @@ internal sealed partial class ChatOverlay : cak
         if (KeyBindingLabels == null)
         {
             KeyBindingLabels = new string[9];
-            switch (GameContext2.flr())
+            switch (GameContext2.GetPlayMode())
             {
                 case PlayModes.Osu:
                     KeyBindingLabels[0] = BindingLocalizer.hfm(osu.Input.Bindings.OsuLeft).ToString();
@@ -3214,9 +3214,9 @@ internal sealed partial class ChatOverlay : cak
             string previous = string.Empty;
             foreach (NotificationMessage message in CurrentMessages)
             {
-                if (message.ablw != null)
+                if (message.Parsed != null)
                 {
-                    string line = string.Format(StringTable.hzm(-1423692171), message.ablt, message.ablw.gzd);
+                    string line = string.Format(StringTable.hzm(-1423692171), message.Name, message.Parsed.gzd);
                     // Consecutive identical lines are written once. Only messages with parsed text
                     // `ablw` are saved.
                     if (!(line == previous))
@@ -3227,7 +3227,7 @@ internal sealed partial class ChatOverlay : cak
                 }
             }
         }
-        DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_ExportChat), path), Color.YellowGreen, 3000, new ActionWrapper(() => DisplayInfo.tkx(path, null)));
+        DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_ExportChat), path), Color.YellowGreen, 3000, new ActionWrapper(() => DisplayInfo.tkx(path, null)));
     }
 
     private static void AppendLog(string channelName, string message, bool isOutgoing)
@@ -3252,9 +3252,9 @@ internal sealed partial class ChatOverlay : cak
     internal static string[] GetNowPlayingParts()
     {
         string[] parts = new string[3];
-        if (AppState.kxo() != null)
+        if (AppState.GetBeatmap() != null)
         {
-            parts[0] = AppState.kxo().njs + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.kxo().nka + StringTable.hzm(-1423669871) : string.Empty);
+            parts[0] = AppState.GetBeatmap().njs + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.GetBeatmap().nka + StringTable.hzm(-1423669871) : string.Empty);
         }
         parts[1] = string.Empty;
         parts[2] = StringTable.hzm(-1423554947);
@@ -3265,7 +3265,7 @@ internal sealed partial class ChatOverlay : cak
         }
         else if (mode == osu.OsuModes.Play)
         {
-            switch (GameContext2.flr())
+            switch (GameContext2.GetPlayMode())
             {
                 case PlayModes.Taiko:
                     parts[1] += StringTable.hzm(-1423555000);
@@ -3279,89 +3279,89 @@ internal sealed partial class ChatOverlay : cak
                 case PlayModes.Osu:
                     break;
             }
-            if (GameContext2.fiz != null)
+            if (GameContext2.CurrentScore != null)
             {
-                if (((Mods)GameContext2.fiz.zpl & Mods.Easy) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Easy) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554896);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.NoFail) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.NoFail) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554939);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Hidden) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554924);
                 }
                 // Perfect suppresses SuddenDeath, Nightcore suppresses DoubleTime and Cinema
                 // suppresses Autoplay, so only one of each pair is listed.
-                if (((Mods)GameContext2.fiz.zpl & Mods.Perfect) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Perfect) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554841);
                 }
-                else if (((Mods)GameContext2.fiz.zpl & Mods.SuddenDeath) > 0)
+                else if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.SuddenDeath) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554825);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.HardRock) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.HardRock) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554877);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Nightcore) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Nightcore) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423554864);
                 }
-                else if (((Mods)GameContext2.fiz.zpl & Mods.DoubleTime) > 0)
+                else if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.DoubleTime) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550146);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.HalfTime) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.HalfTime) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550195);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Flashlight) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550182);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.SpunOut) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.SpunOut) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550103);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Cinema) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Cinema) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550087);
                 }
-                else if (((Mods)GameContext2.fiz.zpl & Mods.Autoplay) > 0)
+                else if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Autoplay) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550135);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Target) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Target) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550121);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Relax) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Relax) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550041);
                 }
-                if (((Mods)GameContext2.fiz.zpl & Mods.Relax2) > 0)
+                if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Relax2) > 0)
                 {
                     parts[1] += StringTable.hzm(-1423550026);
                 }
                 // For mania the key count from `KeyCountCalculator.aavi` is appended.
-                if (GameContext2.fiz.zpm == PlayModes.OsuMania)
+                if (GameContext2.CurrentScore.zpm == PlayModes.OsuMania)
                 {
-                    int keyCount = KeyCountCalculator.aavi(AppState.kxo(), (Mods)GameContext2.fiz.zpl);
+                    int keyCount = KeyCountCalculator.aavi(AppState.GetBeatmap(), (Mods)GameContext2.CurrentScore.EnabledMods);
                     parts[1] += StringTable.hzm(-1423550075) + keyCount.ToString() + StringTable.hzm(-1423550054);
                 }
             }
-            parts[2] = InputManager.ugm() ? StringTable.hzm(-1423549979) : StringTable.hzm(-1423550061);
+            parts[2] = InputManager.IsWatching() ? StringTable.hzm(-1423549979) : StringTable.hzm(-1423550061);
         }
         return parts;
     }
 
     internal static string FormatNowPlaying(string[] parts)
     {
-        if (AppState.kxo() == null)
+        if (AppState.GetBeatmap() == null)
         {
             return null;
         }
@@ -3375,13 +3375,13 @@ internal sealed partial class ChatOverlay : cak
         string link;
         // The link uses the beatmap id `nhp` when positive, else the set id `nht`, else plain
         // title and mods.
-        if (AppState.kxo().nhp > 0)
+        if (AppState.GetBeatmap().nhp > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550010), new object[] { ry.inm, AppState.kxo().nht, AppState.kxo().nhp, title, mods });
+            link = string.Format(StringTable.hzm(-1423550010), new object[] { ry.inm, AppState.GetBeatmap().nht, AppState.GetBeatmap().nhp, title, mods });
         }
-        else if (AppState.kxo().nht > 0)
+        else if (AppState.GetBeatmap().nht > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550402), new object[] { ry.inm, AppState.kxo().nht, title, mods });
+            link = string.Format(StringTable.hzm(-1423550402), new object[] { ry.inm, AppState.GetBeatmap().nht, title, mods });
         }
         else
         {
@@ -3392,21 +3392,21 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void UpdateNowPlaying(bool announce, bool quiet)
     {
-        if (AppState.kxo() == null)
+        if (AppState.GetBeatmap() == null)
         {
             return;
         }
         string[] parts = GetNowPlayingParts();
         // Presence is updated on every call; the chat announcement below is optional.
-        adi.mlq(true, parts[2], AppState.kxo().qat, AppState.kxo().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.kxo().nka : string.Empty);
+        adi.mlq(true, parts[2], AppState.GetBeatmap().qat, AppState.GetBeatmap().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.GetBeatmap().nka : string.Empty);
         if (announce)
         {
             // Re-announcing the same title is suppressed for 60000.
-            if (lastNowPlaying != parts[0] || DisplayInfo.tdj - lastNowPlayingTime > 60000)
+            if (lastNowPlaying != parts[0] || DisplayInfo.Time - lastNowPlayingTime > 60000)
             {
                 lastNowPlaying = parts[0];
                 SendMessage(FormatNowPlaying(parts), false);
-                lastNowPlayingTime = DisplayInfo.tdj;
+                lastNowPlayingTime = DisplayInfo.Time;
             }
         }
     }
@@ -3418,15 +3418,15 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         // Typed text is kept in history before moving, so it isn't lost.
-        if (InputManager.ufn.Text.Length > 0)
+        if (InputManager.ChatInput.Text.Length > 0)
         {
-            if (historyIndex == 0 && InputManager.ufn.Text != InputHistory[historyIndex])
+            if (historyIndex == 0 && InputManager.ChatInput.Text != InputHistory[historyIndex])
             {
-                InputHistory.Insert(historyIndex, InputManager.ufn.Text);
+                InputHistory.Insert(historyIndex, InputManager.ChatInput.Text);
             }
             else
             {
-                InputHistory[historyIndex] = InputManager.ufn.Text;
+                InputHistory[historyIndex] = InputManager.ChatInput.Text;
             }
         }
         else
@@ -3440,7 +3440,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (InputHistory[historyIndex] != InputManager.ufn.Text)
+        if (InputHistory[historyIndex] != InputManager.ChatInput.Text)
         {
             InputManager.ugu(InputHistory[historyIndex], false);
         }
@@ -3448,15 +3448,15 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void HistoryDown()
     {
-        if (InputManager.ufn.Text.Length > 0)
+        if (InputManager.ChatInput.Text.Length > 0)
         {
-            if (historyIndex == 0 && (InputHistory.Count == 0 || InputManager.ufn.Text != InputHistory[historyIndex]))
+            if (historyIndex == 0 && (InputHistory.Count == 0 || InputManager.ChatInput.Text != InputHistory[historyIndex]))
             {
-                InputHistory.Insert(historyIndex, InputManager.ufn.Text);
+                InputHistory.Insert(historyIndex, InputManager.ChatInput.Text);
             }
             else
             {
-                InputHistory[historyIndex] = InputManager.ufn.Text;
+                InputHistory[historyIndex] = InputManager.ChatInput.Text;
             }
         }
         // Going down from the newest entry clears the box.
@@ -3470,7 +3470,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (InputHistory[historyIndex] != InputManager.ufn.Text)
+        if (InputHistory[historyIndex] != InputManager.ChatInput.Text)
         {
             InputManager.ugu(InputHistory[historyIndex], false);
         }
@@ -3515,7 +3515,7 @@ internal sealed partial class ChatOverlay : cak
         if (FriendIds.Contains(user.qxg))
         {
             user.qxj = true;
-            friendsOnlineTime = DisplayInfo.tdj;
+            friendsOnlineTime = DisplayInfo.Time;
             // A friend who left and came back before the offline notice went out cancels that
             // notice instead of being announced online.
             if (friendsOffline.Contains(user.qyx()))
@@ -3558,7 +3558,7 @@ internal sealed partial class ChatOverlay : cak
                     // an offline one queued.
                     if (user.qxj)
                     {
-                        friendsOfflineTime = DisplayInfo.tdj;
+                        friendsOfflineTime = DisplayInfo.Time;
                         if (friendsOnline.Contains(user.qyx()))
                         {
                             friendsOnline.Remove(user.qyx());
@@ -3623,7 +3623,7 @@ internal sealed partial class ChatOverlay : cak
         for (int i = channels.Length - 1; i >= 0; i--)
         {
             ReportEntry channel = channels[i];
-            if (channel.afyd == StringTable.hzm(-1423578420) || channel.afyd == StringTable.hzm(-1423574225))
+            if (channel.Name == StringTable.hzm(-1423578420) || channel.Name == StringTable.hzm(-1423574225))
             {
                 ChannelTabs.whf(channel);
                 ChannelList.Remove(channel);
@@ -3655,7 +3655,7 @@ internal sealed partial class ChatOverlay : cak
     {
         highlightWords.Clear();
         // Space-separated; empty and duplicate words are skipped.
-        foreach (string word in ApiConstants.abqx.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
+        foreach (string word in ApiConstants.abqx.Value.Split(new char[] { ' ' }))
         {
             if (word.Length > 0 && !highlightWords.Contains(word))
             {
@@ -3669,7 +3669,7 @@ internal sealed partial class ChatOverlay : cak
         ignoredInChannels.Clear();
         ignoredHighlights.Clear();
         ignoredPrivate.Clear();
-        foreach (string entry in ApiConstants.abqy.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
+        foreach (string entry in ApiConstants.abqy.Value.Split(new char[] { ' ' }))
         {
             if (entry.Length != 0)
             {
@@ -3701,7 +3701,7 @@ internal sealed partial class ChatOverlay : cak
     {
         LoadHighlightWords();
         HiddenChannelNames.Clear();
-        foreach (string name in ApiConstants.abqr.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
+        foreach (string name in ApiConstants.abqr.Value.Split(new char[] { ' ' }))
         {
             if (name.Length > 0 && !HiddenChannelNames.Contains(name))
             {
@@ -3763,7 +3763,7 @@ internal sealed partial class ChatOverlay : cak
                 for (int index = 0; index < CurrentMessages.Count; index++)
                 {
                     NotificationMessage message = CurrentMessages[index];
-                    if (message.ablv != null && message.ablv.qxg == userId)
+                    if (message.Sender != null && message.Sender.qxg == userId)
                     {
                         // `RemoveMessage` shifts later entries down by one index, so the same
                         // index is checked again.
@@ -3776,7 +3776,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 // Lists not on screen have no layout to maintain, so a plain `RemoveAll` is
                 // enough.
-                channel.messages.RemoveAll(message => message.ablv != null && message.ablv.qxg == userId);
+                channel.messages.RemoveAll(message => message.Sender != null && message.Sender.qxg == userId);
             }
         }
     }
@@ -3840,7 +3840,7 @@ internal sealed partial class ChatOverlay : cak
             // A private chat is keyed by the other party: the target when outgoing, the sender
             // when incoming. It is created and locked if missing.
             string privateChannelName = isOutgoing ? channelName : senderName;
-            channel = ChannelList.Find(c => c.afyd == privateChannelName);
+            channel = ChannelList.Find(c => c.Name == privateChannelName);
             if (channel == null)
             {
                 channel = AddChannel(privateChannelName, true, false);
@@ -3849,7 +3849,7 @@ internal sealed partial class ChatOverlay : cak
         }
         else
         {
-            channel = ChannelList.Find(c => c.afyd == channelName);
+            channel = ChannelList.Find(c => c.Name == channelName);
         }
         // A public message for a channel not in `ChannelList` is dropped.
         if (channel == null)
@@ -3880,7 +3880,7 @@ internal sealed partial class ChatOverlay : cak
         {
             formatted = TextMarkup.Parse(text, 0, emojiWidth);
             // Link fragments that name a channel not in `ChannelList` are removed.
-            formatted.gzb.RemoveAll(fragment => fragment.rer.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.afyd == fragment.rer.Substring(11)) == null);
+            formatted.gzb.RemoveAll(fragment => fragment.rer.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.Name == fragment.rer.Substring(11)) == null);
         }
         catch
         {
@@ -3894,7 +3894,7 @@ internal sealed partial class ChatOverlay : cak
         {
             if (!IsChatVisible() && (bool)ApiConstants.abms)
             {
-                DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
+                DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                 {
                     if (sender != null)
                     {
@@ -3909,7 +3909,7 @@ internal sealed partial class ChatOverlay : cak
             }
             lastPrivateMessageSender = message.aejn.ToString();
         }
-        allowHighlight &= ApiConstants.absb.aehu() || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
+        allowHighlight &= ApiConstants.absb.Value || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
         Color colour;
         // The user's own messages are white and never highlighted, even when they contain a
         // highlight word.
@@ -3924,7 +3924,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (!IsChatVisible())
                 {
-                    DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_Mention), message.aejn), Color.DarkOrchid, 6000, new ActionWrapper(() =>
+                    DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_Mention), message.aejn), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                     {
                         if (channel != null)
                         {
@@ -3986,7 +3986,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // Without a known sender, a placeholder user is built from the name. Handlers receive the
         // result of `Clone()`, not the stored entry.
-        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.tge : new aqk(senderName)), displayName, text, colour) { ablw = formatted };
+        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.tge : new aqk(senderName)), displayName, text, colour) { Parsed = formatted };
         messages.Add(entry);
         MessageReceived?.Invoke(channelName, message.aejq, (NotificationMessage)entry.Clone());
         // Incoming private messages are logged with the raw `aejo` text, not the filtered text

@@ -19,7 +19,7 @@ internal sealed class DropdownControl
     internal TextSprite header;
     internal TextSprite Header => header;
     internal List<Sprite> Sprites => sprites;
-    internal Color hoverColour = ColorPalette.agzk;
+    internal Color hoverColour = ColorPalette.Hover;
     private Vector2 position;
     private Vector2 nextItemPosition;
     private bool openUpwards;
@@ -63,7 +63,7 @@ internal sealed class DropdownControl
 
         header = new TextSprite(text, 13f, position, new Vector2(width + 2f, 15f), depth + 0.001f, true, Color.White, false);
         header.SetBackgroundColour(new Color((byte)0, (byte)0, (byte)0, (byte)128));
-        header.CornerRadius = Vector4.airq() * 5f;
+        header.CornerRadius = Vector4.One * 5f;
         header.TextAlignment = compact ? ListAlignment.Centre : ListAlignment.Left;
         header.SetBorder(true);
         header.AddHoverHandler(new EventHandler(OnHover));
@@ -140,7 +140,7 @@ internal sealed class DropdownControl
         enabled = value;
 
         if (!enabled)
-            header.__nef50c69c751110fb3f294e8a(false);
+            header.SetHovered(false);
 
         header.HandleInput = enabled;
         header.SetBackgroundColour(enabled ? Color.Black : Color.DarkGray);
@@ -152,24 +152,24 @@ internal sealed class DropdownControl
         if (host != null && host.IsDisposed)
             ReleaseInput();
 
-        if (!InputState.abfd)
+        if (!InputState.AnyButtonDown)
             return false;
 
         foreach (TextSprite item in items)
         {
-            if (item.__n0d05e74b37963029cb482714())
+            if (item.IsHovered())
                 return false;
         }
 
         // Clicks on an entry or on the header are left to their own OnClick handlers.
-        if (header.__n0d05e74b37963029cb482714())
+        if (header.IsHovered())
             return false;
 
         Close();
         // The click that closed the menu must not reopen it. suppressOpen blocks Open until the
         // next click-up, where a one-shot handler clears it.
         suppressOpen = true;
-        InputManager.uhy(InputLayer.OnClickUp, new InputHandler2(ResetSuppressOpen), osu.Input.InputTargetPriority.Highest, InputFlags.Once | InputFlags.Exclusive);
+        InputManager.Register(InputLayer.OnClickUp, new InputHandler2(ResetSuppressOpen), osu.Input.InputTargetPriority.Highest, InputFlags.Once | InputFlags.Exclusive);
         return true;
     }
 
@@ -182,8 +182,8 @@ internal sealed class DropdownControl
 
         // This handler has no Once flag, so it stays registered while open; Close and ReleaseInput
         // remove it.
-        InputManager.uhy(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest, InputFlags.Exclusive);
-        InputManager.uhy(InputLayer.OnClickUp, new InputHandler2((sender, e) =>
+        InputManager.Register(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest, InputFlags.Exclusive);
+        InputManager.Register(InputLayer.OnClickUp, new InputHandler2((sender, e) =>
         {
             // This handler is one-shot and does nothing if the menu closed before the click-up
             // arrived.
@@ -238,7 +238,7 @@ internal sealed class DropdownControl
             if (!isChevron)
                 offset.Y += (openUpwards ? -1 : 1) * item.MeasureText().Y + (openUpwards ? 0.5f : -0.5f);
 
-            int startTime = DisplayInfo.tdj + itemIndex * stagger;
+            int startTime = DisplayInfo.Time + itemIndex * stagger;
 
             item.SetBypass(false);
             item.Transformations.Clear();
@@ -260,7 +260,7 @@ internal sealed class DropdownControl
             return;
 
         SetOpen(false);
-        InputManager.uhz(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest);
+        InputManager.Unregister(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest);
 
         // Only text entries advance itemIndex, so close timing scales with the number of items,
         // not entries.
@@ -283,7 +283,7 @@ internal sealed class DropdownControl
 
         // Runs once the last entry has faded, after 100 plus 10 per text item. It is skipped if
         // the menu was reopened in between.
-        DisplayInfo.tft.zen(new ActionWrapper(() =>
+        DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() =>
         {
             if (!IsOpen())
                 items.ForEach(item => item.SetBypass(true));
@@ -480,7 +480,7 @@ internal sealed class DropdownControl
         if (item != null)
         {
             if (item.Tag is Color)
-                item.SetBackgroundColour(ColorUtility.afws(item.GetBackgroundColour(), 0.1f));
+                item.SetBackgroundColour(ColorUtility.Darken(item.GetBackgroundColour(), 0.1f));
             else if (item == header)
                 item.SetBackgroundColour(new Color((byte)0, (byte)0, (byte)0, (byte)128));
             else
@@ -496,7 +496,7 @@ internal sealed class DropdownControl
         if (item != null)
         {
             if (item.Tag is Color)
-                item.SetBackgroundColour(ColorUtility.afwq(item.GetBackgroundColour(), 0.1f));
+                item.SetBackgroundColour(ColorUtility.Lighten(item.GetBackgroundColour(), 0.1f));
             else
                 item.SetBackgroundColour(hoverColour);
 
@@ -507,7 +507,7 @@ internal sealed class DropdownControl
 
     public void ReleaseInput()
     {
-        InputManager.uhz(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest);
+        InputManager.Unregister(InputLayer.OnClick, new InputHandler2(HandleClickOutside), osu.Input.InputTargetPriority.Highest);
     }
 
     public bool TrySelect(object value, bool silent)

@@ -17,7 +17,7 @@ internal class JudgementStrip : Drawable
 	internal override void Build()
 	{
 		float stripWidth = DisplayInfo.Area.GetWidth() / 3 * this.__n83ff35f514c2540a4dbd0972();
-		Sprite background = new Sprite(DisplayInfo.tdk, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2((DisplayInfo.Area.GetWidth() - stripWidth) / 2f, 480f), 0.8f, true, Color.Black, null)
+		Sprite background = new Sprite(DisplayInfo.WhitePixel, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2((DisplayInfo.Area.GetWidth() - stripWidth) / 2f, 480f), 0.8f, true, Color.Black, null)
 		{
 			Alpha = 0.6f,
 			VectorScale = new Vector2(stripWidth, this.CellSize() + 1f) * 1.6f
@@ -36,7 +36,7 @@ internal class JudgementStrip : Drawable
 		float x = (DisplayInfo.Area.GetWidth() - stripWidth) / 2f;
 		for (int i = 0; i < count; i++)
 		{
-			Sprite cell = new Sprite(DisplayInfo.tdk, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2(x, 480f), 0.9f, true, Color.Black, null)
+			Sprite cell = new Sprite(DisplayInfo.WhitePixel, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2(x, 480f), 0.9f, true, Color.Black, null)
 			{
 				VectorScale = new Vector2(this.CellSize(), this.CellSize()) * 1.6f
 			};

@@ -38,10 +38,10 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override bool IsStoryboardEnabled() => false;
 
     /// <summary>
-    /// Content width depends on input flags: 0 when ued or uff is set, otherwise 640 when uef or
-    /// ufh is set, otherwise 320. Height 9999 leaves the vertical size effectively unbounded.
+    /// Content width depends on input flags: 0 when LeftCentreDown or LeftRimDown is set, otherwise 640 when RightCentreDown or
+    /// RightRimDown is set, otherwise 320. Height 9999 leaves the vertical size effectively unbounded.
     /// </summary>
-    internal override Vector2 ContentSize() => new Vector2(InputManager.ued || InputManager.uff ? 0 : InputManager.uef || InputManager.ufh ? 640 : 320, 9999);
+    internal override Vector2 ContentSize() => new Vector2(InputManager.LeftCentreDown || InputManager.LeftRimDown ? 0 : InputManager.RightCentreDown || InputManager.RightRimDown ? 640 : 320, 9999);
 
     internal override bool ShowsComboBurst() => true;
 
@@ -57,14 +57,14 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override bool IsBreakActive() => false;
 
     /// <summary>
-    /// Completion test. With zqp present, the count must reach mrb, the total set by
+    /// Completion test. With Replay present, the count must reach mrb, the total set by
     /// ComputeHitRate. Otherwise it must equal the number of Circle objects.
     /// </summary>
     internal override bool __n8bd8ceae102ae59d1aa4f21d() =>
-        mqr?.zqp != null ? mqr.__n4dca73212cc38e1f56330189() == mrb : mqs.mzm.FindAll(x => x is Circle).Count == mqr.__n4dca73212cc38e1f56330189();
+        mqr?.Replay != null ? mqr.GetTotalHits() == mrb : mqs.mzm.FindAll(x => x is Circle).Count == mqr.GetTotalHits();
 
     internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
-                                                InputManager.ugm();
+                                                InputManager.IsWatching();
 
     protected override void CreateInputHandler() => mqx = new InputHandler(mqp);
 
@@ -73,9 +73,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         base.AddFlashlightLayer();
         // Flashlight adds a black cover from x 640 to the right edge, stretched to fill the rest
         // of the display.
-        if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
+        if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
         {
-            Sprite flashlightCover = new Sprite(DisplayInfo.tdk, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
+            Sprite flashlightCover = new Sprite(DisplayInfo.WhitePixel, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
             flashlightCover.Scale = 1.6f;
             flashlightCover.VectorScale = new Vector2((float) (DisplayInfo.Area.GetWidth() - 640), (float) DisplayInfo.Area.GetHeight());
             this.mra.Add((Drawable2) flashlightCover);
@@ -120,7 +120,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // tracked.
         if (this._warningKiai.Count > 1)
             this._warningKiai.RemoveAll(scrolling => scrolling.Transformations[0].EndTime < GameClock.rkc);
-        if (DisplayInfo.tcz)
+        if (DisplayInfo.IsFixedTick)
         {
             // Flying notes move once per update. X eases 6.5% of the way toward its target, scale
             // shrinks by 3.5%, and TagNumeric acts as an upward speed that loses 7 each update. Starting
@@ -172,7 +172,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         while ((edge = (this._lastWarning.Position.X + this._lastWarning.DrawWidth * this._lastWarning.Scale * 0.625f) * DisplayInfo.Area.GetRatio()) <= (double)DisplayInfo.Area.WidthPixels)
         {
             Sprite lastWarning = this._lastWarning;
-            this._lastWarning = this._lastWarning.__n11ea44717cb55426037e49e1();
+            this._lastWarning = this._lastWarning.Clone();
             this._warningKiai.Add(this._lastWarning);
             float start = edge / DisplayInfo.Area.GetRatio();
             float end = lastWarning.Transformations[0].EndVector.X;
@@ -201,9 +201,9 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         var circle = hitObject as Circle;
         var slider = hitObject as Slider2;
-        // A flying note is made for a Circle with acgf above 0 (when zqp exists, acfm must also be
+        // A flying note is made for a Circle with acgf above 0 (when Replay exists, acfm must also be
         // above 0), or for a Slider2 with iay set.
-        if (circle != null && circle.acgf > 0 && (GameContext2.fiz?.zqp == null || (int) hitObject.acfm > 0) || slider != null && slider.iay)
+        if (circle != null && circle.acgf > 0 && (GameContext2.CurrentScore?.Replay == null || (int) hitObject.acfm > 0) || slider != null && slider.iay)
         {
             Texture tex;
             Texture tex2;
@@ -223,7 +223,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 Scale = hitObject?.acft[0].Scale ?? 0.7f
             };
             this.mqp.Add(flying);
-            flying.InitialPosition.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.InitialPosition.X = DisplayInfo.tez.GetHealthBarX(this.mqt.lxj());
             flying.TagNumeric = 169;
             this._warningStart.Add(flying);
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
@@ -231,7 +231,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 Scale = hitObject?.acft[0].Scale ?? 0.7f
             };
-            flying.InitialPosition.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.InitialPosition.X = DisplayInfo.tez.GetHealthBarX(this.mqt.lxj());
             flying.TagNumeric = 169;
             this.mqp.Add(flying);
             this._warningStart.Add(flying);
@@ -240,7 +240,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 // Any earlier scale pulse is removed first, so a rapid hit restarts the pulse
                 // instead of stacking a second one.
                 this._bottomMask.Transformations.RemoveAll(d => d.Type == AnimationType.Scale);
-                this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 80, (EasingType)1));
+                this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 80, (EasingType)1));
             }
         }
         var leftCentre = false;
@@ -252,67 +252,67 @@ internal sealed class PlayScreen : GameplayScreenBase
         // real key state is restored at the end of the method.
         if (GameContext2.fge && circle != null)
         {
-            leftCentre = InputManager.uee;
-            rightCentre = InputManager.ueg;
-            leftRim = InputManager.ufg;
-            rightRim = InputManager.ufi;
-            InputManager.uee = circle.afvk() && leftRim | leftCentre;
-            InputManager.ueg = circle.afvk() && rightRim | rightCentre;
-            InputManager.ufg = !circle.afvk() && leftRim | leftCentre;
-            InputManager.ufi = !circle.afvk() && rightRim | rightCentre;
+            leftCentre = InputManager.LeftCentrePressed;
+            rightCentre = InputManager.RightCentrePressed;
+            leftRim = InputManager.LeftRimPressed;
+            rightRim = InputManager.RightRimPressed;
+            InputManager.LeftCentrePressed = circle.afvk() && leftRim | leftCentre;
+            InputManager.RightCentrePressed = circle.afvk() && rightRim | rightCentre;
+            InputManager.LeftRimPressed = !circle.afvk() && leftRim | leftCentre;
+            InputManager.RightRimPressed = !circle.afvk() && rightRim | rightCentre;
         }
-        if (InputManager.uee || InputManager.ueg)
+        if (InputManager.LeftCentrePressed || InputManager.RightCentrePressed)
         {
             // The control point is taken 2 ms after the current time.
             var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
-            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
+            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.rkl, GameClock.roe(), controlPoint.SampleIndex, GameClock.rkl);
             // Pan: -0.2 for the left side, 0.2 for the right.
-            GameClock.rns(sample, (InputManager.uee ? -0.2f : 0.2f), true);
-            if (InputManager.uee)
+            GameClock.rns(sample, (InputManager.LeftCentrePressed ? -0.2f : 0.2f), true);
+            if (InputManager.LeftCentrePressed)
             {
                 // Clearing first restarts the flash on every hit. The fade-in length scales with
                 // the missing opacity: from 0.5 it takes 40 ms, from 0 it takes 80 ms. It then
                 // fades out between 100 and 150 ms after now.
                 this._coverLeft.Transformations.Clear();
-                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._coverLeft.Alpha, 1f, DisplayInfo.tdj,
-                    DisplayInfo.tdj + (int) ((1f - this._coverLeft.Alpha) * 80f), (EasingType)1));
-                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._coverLeft.Alpha, 1f, DisplayInfo.Time,
+                    DisplayInfo.Time + (int) ((1f - this._coverLeft.Alpha) * 80f), (EasingType)1));
+                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
             }
-            if (InputManager.ueg)
+            if (InputManager.RightCentrePressed)
             {
                 this._coverRight.Transformations.Clear();
-                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, this._coverRight.Alpha, 1f, DisplayInfo.tdj,
-                    DisplayInfo.tdj + (int) ((1f - this._coverRight.Alpha) * 80f), (EasingType)1));
-                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, this._coverRight.Alpha, 1f, DisplayInfo.Time,
+                    DisplayInfo.Time + (int) ((1f - this._coverRight.Alpha) * 80f), (EasingType)1));
+                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
             }
         }
-        if (InputManager.ufg || InputManager.ufi)
+        if (InputManager.LeftRimPressed || InputManager.RightRimPressed)
         {
             var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
-            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
-            GameClock.rns(sample, (InputManager.ufg ? -0.2f : 0.2f), true);
-            if (InputManager.ufg)
+            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.rkl, GameClock.roe(), controlPoint.SampleIndex, GameClock.rkl);
+            GameClock.rns(sample, (InputManager.LeftRimPressed ? -0.2f : 0.2f), true);
+            if (InputManager.LeftRimPressed)
             {
                 this._scoreHitBounceLeft.Transformations.Clear();
-                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceLeft.Alpha, 1f, DisplayInfo.tdj,
-                    DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceLeft.Alpha) * 80f), (EasingType)1));
-                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceLeft.Alpha, 1f, DisplayInfo.Time,
+                    DisplayInfo.Time + (int) ((1f - this._scoreHitBounceLeft.Alpha) * 80f), (EasingType)1));
+                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
             }
-            if (InputManager.ufi)
+            if (InputManager.RightRimPressed)
             {
                 this._scoreHitBounceRight.Transformations.Clear();
                 this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceRight.Alpha, 1f,
-                    DisplayInfo.tdj, DisplayInfo.tdj + (int) ((1f - this._scoreHitBounceRight.Alpha) * 80f), (EasingType)1));
-                this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.tdj + 100, DisplayInfo.tdj + 150, (EasingType)0));
+                    DisplayInfo.Time, DisplayInfo.Time + (int) ((1f - this._scoreHitBounceRight.Alpha) * 80f), (EasingType)1));
+                this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
             }
         }
         // This must run after the sounds and flashes above, which read the remapped keys.
         if (GameContext2.fge && circle != null)
         {
-            InputManager.uee = leftCentre;
-            InputManager.ueg = rightCentre;
-            InputManager.ufg = leftRim;
-            InputManager.ufi = rightRim;
+            InputManager.LeftCentrePressed = leftCentre;
+            InputManager.RightCentrePressed = rightCentre;
+            InputManager.LeftRimPressed = leftRim;
+            InputManager.RightRimPressed = rightRim;
         }
     }
 
@@ -336,8 +336,8 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         // zpt is set when lxd() exceeds 100. Failing also goes ahead under NoFail or Relax, or
         // when tfo is set. Otherwise health is reset to 0 and play continues.
-        this.mqr.zpt = this.mqt.lxd() > 100.0;
-        if (this.mqr.zpt || ((Mods) this.mqr.zpl & (Mods.NoFail | Mods.Relax)) > 0 ||
+        this.mqr.pass = this.mqt.lxd() > 100.0;
+        if (this.mqr.pass || ((Mods) this.mqr.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
             DisplayInfo.tfo)
         {
             this._triangleFadingHandler.lct((HudState)4, true);
@@ -351,23 +351,23 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         // Failing is possible only once the first Normal-sample object (if any) is judged, and
         // either mzy() is judged or SuddenDeath is on.
-        if (!((this._normalHit == null || this._normalHit.acfj) && (this.mqs.mzy().acfj || ((Mods) this.mqr.zpl & Mods.SuddenDeath) > 0)))
+        if (!((this._normalHit == null || this._normalHit.acfj) && (this.mqs.mzy().acfj || ((Mods) this.mqr.EnabledMods & Mods.SuddenDeath) > 0)))
             return false;
-        // Fails when objects were counted but none scored, or when zqk is under 100 without
+        // Fails when objects were counted but none scored, or when Health is under 100 without
         // NoFail.
-        bool noneHit = this.mqr.__n4dca73212cc38e1f56330189() > 0 && this.mqr.__nf0ea2b91dd811697a5262a63() == 0;
-        bool healthFailed = this.mqr.zqk < 100.0 && ((Mods) this.mqr.zpl & Mods.NoFail) <= 0;
+        bool noneHit = this.mqr.GetTotalHits() > 0 && this.mqr.GetHitCount() == 0;
+        bool healthFailed = this.mqr.Health < 100.0 && ((Mods) this.mqr.EnabledMods & Mods.NoFail) <= 0;
         return (noneHit | healthFailed) && base.ShouldFailNow(immediate);
     }
 
     internal override void __n0c40cfce10382a21c7e9b962()
     {
-        if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
+        if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
             this.mre.Position = new Vector2(208f, 208f);
         base.__n0c40cfce10382a21c7e9b962();
     }
 
-    internal override bool IsHealthAboveThreshold() => this.mqr.__n13017246a826d84559605b27() > 0.8f;
+    internal override bool IsHealthAboveThreshold() => this.mqr.GetAccuracy() > 0.8f;
 
     internal override void OnPlayfieldReady()
     {
@@ -382,9 +382,9 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void UpdateNowPlaying()
     {
         if ((bool)ApiConstants.abox)
-            ColorPalette.agzw(StringTable.hzm(-1423576370), false);
+            ColorPalette.SetNowPlaying(StringTable.hzm(-1423576370), false);
         else
-            ColorPalette.agzw(null, false);
+            ColorPalette.SetNowPlaying(null, false);
     }
 
     internal override void __n05e704d5f228bf351cc8cedb(bool visible)
@@ -393,7 +393,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             this._bottomMask.Transformations.Clear();
             this._bottomMask.FadeIn(100, 0, 0);
-            this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 120, (EasingType)1));
+            this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 120, (EasingType)1));
             this._fullComboMask.FadeIn(150, 0, 0);
             this._triangleFadingHandler.lct((HudState)3, false);
         }
@@ -448,12 +448,12 @@ internal sealed class PlayScreen : GameplayScreenBase
                 0.95f, true, Color.White, null);
         this.ClampWidth(this._drumBase);
         this.mqs.mzr.Add(this._drumBase);
-        Sprite laneBackground = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
+        Sprite laneBackground = new Sprite(DisplayInfo.WhitePixel, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
             0.0003f, true, Color.Black, null);
         laneBackground.Scale = 1.6f;
         laneBackground.VectorScale = new Vector2(1024f, 109f);
         // From skin version 2.1 the lane pieces start at x 0; older skins start them at x 113.
-        if (ColorPalette.agza.Version >= 2.1)
+        if (ColorPalette.Current.Version >= 2.1)
         {
             this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(0.0f, 135f), 0.0004f, true, Color.White, null);
@@ -472,16 +472,16 @@ internal sealed class PlayScreen : GameplayScreenBase
             laneBackground.VectorScale *= this._scoreMultBouncer.VectorScale;
             // On wide displays the lane bar is stretched horizontally to fill the extra width.
             this._fullComboMask.VectorScale = this._scoreMultBouncer.VectorScale =
-                new Vector2(2f + 2 * DisplayInfo.Area.xpc() / DisplayInfo.Area.xph() / this._scoreMultBouncer.GetTexture().Width, 1f);
+                new Vector2(2f + 2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio() / this._scoreMultBouncer.GetTexture().Width, 1f);
         }
         this.mqs.mzr.Add(laneBackground);
         this.mqs.mzr.Add(this._scoreMultBouncer);
         this.mqs.mzr.Add(this._fullComboMask);
         // Without Cinema, a dark band is drawn under the lane, with the text sprite right-aligned
         // over it.
-        if ((ModUtils.ahau & Mods.Cinema) <= 0)
+        if ((ModUtils.ActiveMods & Mods.Cinema) <= 0)
         {
-            var bottomMaskDark = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 253f),
+            var bottomMaskDark = new Sprite(DisplayInfo.WhitePixel, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 253f),
                 0.0f, true, Color.Black, null)
             {
                 HandleInput = false,
@@ -489,7 +489,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             };
             bottomMaskDark.VectorScale = new Vector2(DisplayInfo.Area.WidthPixels, 36 * DisplayInfo.Area.GetRatio());
             this.mqv.fil.Add(bottomMaskDark);
-            this._cinemaText = new TextSprite(AppState.kxo().noj(), 19f, new Vector2(-20f, 271f), 8E-05f, true,
+            this._cinemaText = new TextSprite(AppState.GetBeatmap().Title, 19f, new Vector2(-20f, 271f), 8E-05f, true,
                 Color.TransparentWhite)
             {
                 Origin = Origins.CentreRight,
@@ -501,41 +501,41 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
         if (DisplayInfo.Area.xpf())
         {
-            if (((Mods) GameContext2.fiz.zpl & Mods.Hidden) > 0)
+            if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
             {
                 var hiddenCover = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                     (Alignment)0,
-                    new Vector2(DisplayInfo.Area.GetWidth() - 2 * DisplayInfo.Area.xpc() / DisplayInfo.Area.GetRatio(), 135f), 0.1f,
+                    new Vector2(DisplayInfo.Area.GetWidth() - 2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio(), 135f), 0.1f,
                     true, new Color(0, 0, 0, 255), null)
                 {
-                    DrawWidth = (int) (2 * DisplayInfo.Area.xpc() / DisplayInfo.Area.xph()) + 1
+                    DrawWidth = (int) (2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio()) + 1
                 };
                 this.mqv.fik.Add(hiddenCover);
             }
         }
         // Key labels move right by 5 for skin version 2.1 and later, and fade out over 5000 ms.
-        int offset = ColorPalette.agza.Version >= 2.1 ? 5 : 0;
-        TextSprite keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerLeft), 18f,
+        int offset = ColorPalette.Current.Version >= 2.1 ? 5 : 0;
+        TextSprite keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoInnerLeft), 18f,
             new Vector2(25 + offset, 185f), Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
         this.mqs.mzr.Add(keyLabel);
-        keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerRight), 18f, new Vector2(64 + offset, 185f),
+        keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoInnerRight), 18f, new Vector2(64 + offset, 185f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
         this.mqs.mzr.Add(keyLabel);
-        keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterLeft), 18f, new Vector2(8 + offset, 158f),
+        keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoOuterLeft), 18f, new Vector2(8 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
         this.mqs.mzr.Add(keyLabel);
-        keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterRight), 18f, new Vector2(75 + offset, 158f),
+        keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoOuterRight), 18f, new Vector2(75 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
         this.mqs.mzr.Add(keyLabel);
-        if (ColorPalette.agza.Version >= 2.1)
+        if (ColorPalette.Current.Version >= 2.1)
         {
             this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
@@ -591,7 +591,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 -this.mqv.fky + 34400, (EasingType)0));
             this._warningKiai.Add(this._lastWarning);
         }
-        if ((bool)ApiConstants.abmu)
+        if ((bool)ApiConstants.ComboBursts)
             this.mrd = TextureLoader.LoadAnimation(StringTable.hzm(-1423575625), (TextureKind)7, true);
         TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null);
         this._lyrical = TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null);
@@ -617,7 +617,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void PositionScoreSprite(Sprite sprite)
     {
-        if ((ModUtils.ahau & Mods.Cinema) > 0)
+        if ((ModUtils.ActiveMods & Mods.Cinema) > 0)
             return;
         if (this.mqv.fgu.adku == null || this.mqv.fgu.adku.sys == null)
             return;
@@ -652,9 +652,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             Sprite burst = new Sprite(this.mrd[this.mrc], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
                 Color.White);
-            burst.Transformations.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 200, (EasingType)0));
-            burst.Transformations.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 800, (EasingType)1));
-            burst.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.tdj + 1600, DisplayInfo.tdj + 1900, (EasingType)2));
+            burst.Transformations.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.Time, DisplayInfo.Time + 200, (EasingType)0));
+            burst.Transformations.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.Time, DisplayInfo.Time + 800, (EasingType)1));
+            burst.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.Time + 1600, DisplayInfo.Time + 1900, (EasingType)2));
             this.mqv.fik.Add(burst);
             // Burst textures are used in turn and wrap after the last one.
             this.mrc = (this.mrc + 1) % this.mrd.Length;
@@ -675,14 +675,14 @@ internal sealed class PlayScreen : GameplayScreenBase
         // and _lyricalBold otherwise.
         this._warningKiai.ForEach(sprite =>
         {
-            Sprite copy = sprite.__n11ea44717cb55426037e49e1();
+            Sprite copy = sprite.Clone();
             copy.Depth += 6E-4f;
             copy.FadeInFromZero(200);
             sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.rkc + 200, GameClock.rkc + 200, (EasingType)0));
             if (active)
-                copy.__n774f671ba4e1d33bab2f1776(this._lyrical);
+                copy.SetTexture(this._lyrical);
             else
-                copy.__n774f671ba4e1d33bab2f1776(this._lyricalBold);
+                copy.SetTexture(this._lyricalBold);
             spriteList.Add(copy);
         });
         this.mqv.fik.Add(spriteList);
@@ -696,8 +696,8 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void BuildReplayFrames()
     {
-        InputManager.ufa.zqb = new List<ReplayFrame>();
-        var frames = InputManager.ufa.zqb;
+        InputManager.CurrentScore.ReplayFrames = new List<ReplayFrame>();
+        var frames = InputManager.CurrentScore.ReplayFrames;
         // Precondition: mzm holds at least one object. The opening idle frames sit far before the
         // start and 1000 ms before the first object.
         frames.Add(new ReplayFrame(-100000, 320f, 240f, pButtonState.None));
@@ -706,8 +706,8 @@ internal sealed class PlayScreen : GameplayScreenBase
         for (var i = 0; i < mqs.mzn; i++)
         {
             var hitObject = mqs.mzm[i];
-            // Objects that end before ufc are marked judged and get no input.
-            if (hitObject.ackj < InputManager.ufc)
+            // Objects that end before SkipTime are marked judged and get no input.
+            if (hitObject.ackj < InputManager.SkipTime)
             {
                 hitObject.acfj = true;
             }
@@ -790,7 +790,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                         frames.Add(new ReplayFrame(nextTime, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y, pButtonState.None));
                 }
 
-                if (this.mqr?.zqp != null && i == (mqs.mzn - 1))
+                if (this.mqr?.Replay != null && i == (mqs.mzn - 1))
                 {
                     frames.Add(new ReplayFrame(mqs.mzm[i].ackj + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
                         pButtonState.None));
@@ -801,10 +801,10 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
         }
 
-        GameContext2.fiz.zqb = InputManager.ufa.zqb;
-        GameContext2.fiz.zpy = StringTable.hzm(-1423575580);
+        GameContext2.CurrentScore.ReplayFrames = InputManager.CurrentScore.ReplayFrames;
+        GameContext2.CurrentScore.PlayerName = StringTable.hzm(-1423575580);
         // Every frame gets jjh and jji set to -150 after the list is stored.
-        InputManager.ufa.zqb.ForEach(x => { x.jjh = x.jji = -150f; });
+        InputManager.CurrentScore.ReplayFrames.ForEach(x => { x.jjh = x.jji = -150f; });
     }
 
     internal double ComputeHitRate()
@@ -816,14 +816,14 @@ internal sealed class PlayScreen : GameplayScreenBase
         mrh = 0.0;
         // Every object is reset to 200 before scoring.
         mqs.mzm.ForEach(x => x.acfl = 200.0);
-        // Without zqp, nothing is simulated, and mrb counts the objects that are not Slider2.
-        if (this.mqr?.zqp == null)
+        // Without Replay, nothing is simulated, and mrb counts the objects that are not Slider2.
+        if (this.mqr?.Replay == null)
         {
             this.mrb = this.mqs.mzm.FindAll(x => !(x is Slider2)).Count;
             return 0.0;
         }
 
-        GameContext2.fiz.__n5dae80e9c88ad383efd8167e(false);
+        GameContext2.CurrentScore.Reset(false);
         // Applies a full-score result for each part of each object in order: each slider tick,
         // then the slider end, and each spinner press, then the spinner end. mrb counts one per
         // object.

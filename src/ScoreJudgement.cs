@@ -37,7 +37,7 @@ if((int) maskedResult > 0)
 
 if((int) result < 0)
 {
-    if(((int) ModUtils.ahau & (int) osu_common.Mods.NoFail) > 0)
+    if(((int) ModUtils.ActiveMods & (int) osu_common.Mods.NoFail) > 0)
     {
     this.mqq.__nd76b25141d5cfad0db0a5c96(0);
     this.mqr.zql = 0;

@@ -233,7 +233,7 @@ internal class Slider : HitObjectBase
 		});
 		List<Sprite> result = (acgg = new List<Sprite>
 		{
-			FadeOverlay.__n11ea44717cb55426037e49e1()
+			FadeOverlay.Clone()
 		});
 		return result;
 	}
@@ -554,7 +554,7 @@ internal class Slider : HitObjectBase
 			// odd.
 			int ticksPerSpan = TickTimes.Count / ackm;
 			SliderBall.__nb83b4aa25a3d36e95d76e70c((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
-			SliderBall.SetFlipped((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.agza.SliderBallFlip);
+			SliderBall.SetFlipped((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.Current.SliderBallFlip);
 			// Scales with 1 / BeatLength but is never below 1000 / 60. Example: BeatLength 300
 			// gives 8.3, so 16.7 is used.
 			SliderBall.iwu(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
@@ -1245,7 +1245,7 @@ internal class Slider : HitObjectBase
 		{
 			return;
 		}
-		if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !DisplayInfo.tcz)
+		if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !DisplayInfo.IsFixedTick)
 		{
 			return;
 		}
@@ -1368,7 +1368,7 @@ internal class Slider : HitObjectBase
 		}
 		bool useSkinColour = ColorPalette.ahaf(StringTable.hzm(-1423563681), true).A > 0;
 		// Taiko uses a fixed colour; an acfp outside mzf falls back to white.
-		Color colour = ((AppState.kxo().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((acfp >= acfr.mzf.Count) ? new Color(255, 255, 255) : acfr.mzf[acfp]));
+		Color colour = ((AppState.GetBeatmap().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((acfp >= acfr.mzf.Count) ? new Color(255, 255, 255) : acfr.mzf[acfp]));
 		int comboIndex;
 		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
 		// tint, else the combo index.
@@ -1413,7 +1413,7 @@ internal class Slider : HitObjectBase
 		bfz.wxi = false;
 		if (FadeOverlay.GetTexture() == null)
 		{
-			FadeOverlay.__n774f671ba4e1d33bab2f1776(AcquireTexture());
+			FadeOverlay.SetTexture(AcquireTexture());
 		}
 		using (cel target = new cel(FadeOverlay.GetTexture().gao, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
 		{
@@ -1435,7 +1435,7 @@ internal class Slider : HitObjectBase
 			acgg?.ForEach(delegate(Sprite sprite)
 			{
 				sprite.Position = FadeOverlay.Position;
-				sprite.__n774f671ba4e1d33bab2f1776(FadeOverlay.GetTexture());
+				sprite.SetTexture(FadeOverlay.GetTexture());
 			});
 		}
 		bfz.wxi = previousState;
@@ -1488,7 +1488,7 @@ internal class Slider : HitObjectBase
 		if (FadeOverlay != null && FadeOverlay.GetTexture() != null)
 		{
 			ReleaseTexture(FadeOverlay.GetTexture());
-			FadeOverlay.__n774f671ba4e1d33bab2f1776(null);
+			FadeOverlay.SetTexture(null);
 		}
 		drawnSegmentCount = 0;
 		lastDrawProgress = 0f;
@@ -1519,7 +1519,7 @@ internal class Slider : HitObjectBase
 			}
 			ClearCache();
 			ackq = color;
-			if ((SliderBall.GetTexture().gan == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
+			if ((SliderBall.GetTexture().gan == (TextureKind)1 || ColorPalette.Current.AllowSliderBallTint) && (bool)ApiConstants.abmp)
 			{
 				SliderBall.InitialColour = color;
 			}
@@ -1885,8 +1885,8 @@ internal class Slider : HitObjectBase
 		{
 			PlayHitSound();
 		}
-		// When fiz?.zqp is set, the head's own result also limits the slider result.
-		if (GameContext2.fiz?.zqp != null)
+		// When CurrentScore?.Replay is set, the head's own result also limits the slider result.
+		if (GameContext2.CurrentScore?.Replay != null)
 		{
 			if (ratio == 1.0 && Head.acfm == (HitResult)1024)
 			{
@@ -1955,7 +1955,7 @@ internal class Slider : HitObjectBase
 		{
 			// Tick samples use the control point 2 ms after the tick.
 			TimingPoint controlPoint = acfr.myz.nmu(TickTimes[index] + 2);
-			SampleSet sampleSet = (((int)acfz == 0) ? controlPoint.nen : acfz);
+			SampleSet sampleSet = (((int)acfz == 0) ? controlPoint.SampleSet : acfz);
 			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)acga == 0) ? sampleSet : acga), GetPan());
 		}
 		else
@@ -2017,7 +2017,7 @@ internal class Slider : HitObjectBase
 			// set then follows the normal set.
 			if ((int)sampleSet == 0)
 			{
-				sampleSet = controlPoint.nen;
+				sampleSet = controlPoint.SampleSet;
 			}
 			resolvedSet = sampleSet;
 			sampleType = controlPoint.nel;
@@ -2050,7 +2050,7 @@ internal class Slider : HitObjectBase
 			sampleSet = acfz;
 			additionSet = acga;
 		}
-		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.agza.LayeredHitSounds, GetPan() * 0.4f);
+		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
 	}
 
 	internal override void __nfab1d1421209db4019c62d3c()

@@ -19,12 +19,12 @@ sealed class SnowfallOverlay : bdv
         // Load must run before Update, which indexes pileHeights.
         this.pileHeights = new float[this.columnCount];
         base.Load();
-        new aal();
+        RandomHelper.Reseed();
         this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598797), TextureKind.oszNewstyle, null);
         // Falls back to a texture chosen by play mode when the first lookup returns null.
         if (this.flakeTexture == null)
         {
-            switch (GameContext2.flr())
+            switch (GameContext2.GetPlayMode())
             {
                 case PlayModes.CatchTheBeat:
                     this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598845), TextureKind.osz, null);
@@ -60,11 +60,11 @@ sealed class SnowfallOverlay : bdv
 
     public override void Update()
     {
-        if (DisplayInfo.tcz)
+        if (DisplayInfo.IsFixedTick)
         {
             if (this.flakes.SpriteList.Count > 0)
             {
-                Vector2 vector = InputManager.udr / DisplayInfo.Area.GetRatio();
+                Vector2 vector = InputManager.CursorPosition / DisplayInfo.Area.GetRatio();
                 // When the scale changes, flakes that are still falling get a sideways push of 10
                 // per unit of change in X scale.
                 if (this.previousScale != Vector2.Zero && this.previousScale != vector)
@@ -89,7 +89,7 @@ sealed class SnowfallOverlay : bdv
                     }
                 }
             }
-            if (ApiConstants.abql.aehu())
+            if (ApiConstants.abql.Value)
             {
                 int num2 = 0;
                 // If the read fails, num2 stays 0.
@@ -106,15 +106,15 @@ sealed class SnowfallOverlay : bdv
                 // 30000) / 35536, clamped to 0.1–0.5 and then multiplied by 0.4, giving 0.04–0.2.
                 // For example, a sum of 47768 gives 0.5 × 0.4 = 0.2.
                 float num5 = GameClock.rol() ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (float)(num3 + num4 - 30000) / 35536f)) * 0.4f;
-                if (brh.aage() > 1f - num5)
+                if (RandomHelper.NextFloat() > 1f - num5)
                 {
-                    Sprite flake = this.flakeTemplate.__n11ea44717cb55426037e49e1();
+                    Sprite flake = this.flakeTemplate.Clone();
                     // New flakes start at a random X across the width, 50 above the top.
-                    flake.Position = new Vector2(brh.aagf((float)DisplayInfo.Area.GetWidth()), -50f);
-                    flake.Alpha = brh.aagf(0.7f);
-                    flake.Scale = brh.aagf(0.1f, 0.6f);
-                    flake.TagNumeric = brh.aagd(-500, 500);
-                    flake.Tag = brh.aagd(-2, 2);
+                    flake.Position = new Vector2(RandomHelper.NextFloat((float)DisplayInfo.Area.GetWidth()), -50f);
+                    flake.Alpha = RandomHelper.NextFloat(0.7f);
+                    flake.Scale = RandomHelper.NextFloat(0.1f, 0.6f);
+                    flake.TagNumeric = RandomHelper.Next(-500, 500);
+                    flake.Tag = RandomHelper.Next(-2, 2);
                     this.flakes.Add(flake);
                 }
             }
@@ -149,11 +149,11 @@ sealed class SnowfallOverlay : bdv
                 if (drawable.AlwaysDraw)
                 {
                     // Tag steadily changes the sideways speed TagNumeric. X and rotation follow TagNumeric, and
-                    // Y falls by tcl on each update.
+                    // Y falls by FrameRatio on each update.
                     drawable.TagNumeric += (int)drawable.Tag;
-                    drawable.Position.X += (float)drawable.TagNumeric / 5000f * (float)DisplayInfo.tcl;
-                    drawable.Position.Y += (float)DisplayInfo.tcl;
-                    drawable.Rotation += (float)drawable.TagNumeric / 10000f * (float)DisplayInfo.tcl * 0.4f;
+                    drawable.Position.X += (float)drawable.TagNumeric / 5000f * (float)DisplayInfo.FrameRatio;
+                    drawable.Position.Y += (float)DisplayInfo.FrameRatio;
+                    drawable.Rotation += (float)drawable.TagNumeric / 10000f * (float)DisplayInfo.FrameRatio * 0.4f;
                 }
             }
         });

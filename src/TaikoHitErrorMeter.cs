@@ -37,24 +37,24 @@ internal class TaikoHitErrorMeter : Drawable
     internal override void CreateSprites()
     {
         float num2 = GetWidth();
-        Sprite cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.79f, true, Color.Black, null);
+        Sprite cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.79f, true, Color.Black, null);
         cct.Alpha = 0.6f;
         cct.VectorScale = new Vector2(num2, GetMarkerHeight() * 4f) * 1.6f;
         DrawQueue.Add(cct);
         // Band widths scale against ahzy, which fills the whole meter width.
         num2 = HitWindowConstants.aiaa / GetBaseWidth() * GetWidth();
-        cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.82f, true, ahfm, null);
+        cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.82f, true, ahfm, null);
         cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
         DrawQueue.Add(cct);
         num2 = HitWindowConstants.ahzz / GetBaseWidth() * GetWidth();
-        cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.81f, true, ahfn, null);
+        cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.81f, true, ahfn, null);
         cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
         DrawQueue.Add(cct);
         num2 = HitWindowConstants.ahzy / GetBaseWidth() * GetWidth();
-        cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.8f, true, ahfo, null);
+        cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.8f, true, ahfo, null);
         cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
         DrawQueue.Add(cct);
-        centreLine = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.83f, true, Color.White, null);
+        centreLine = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.83f, true, Color.White, null);
         centreLine.VectorScale = new Vector2(1.5f, GetMarkerHeight() * 4f) * 1.6f;
         DrawQueue.Add(centreLine);
         pointer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423637574), TextureKind.Skin, null), Anchor.Screen, osu.Graphics.Sprites.Origins.BottomCentre, Alignment.Standard, GetCentrePosition() + new Vector2(0f, -3f), 0.84f, true, Color.White, null);
@@ -85,7 +85,7 @@ internal class TaikoHitErrorMeter : Drawable
         pointer.MoveTo(new Vector2(GetCentrePosition().X + smoothedOffset, pointer.InitialPosition.Y), 800, EasingType.Out);
         // Colour depends only on how far off the hit was, not its direction.
         value = Math.Abs(value);
-        Sprite cct = centreLine.__n11ea44717cb55426037e49e1();
+        Sprite cct = centreLine.Clone();
         cct.TextureAlignment = Alignment.Continuous;
         cct.AlwaysDraw = false;
         cct.Depth = 0.85f;

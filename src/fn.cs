@@ -52,7 +52,7 @@ internal sealed class CountSelector
     internal CountSelector(SpriteContainer container, Vector2 position, Side screenSide)
     {
         side = screenSide;
-        valueText = new TextSprite(string.Empty, 20f, new Vector2(480f, 946f) / (Metrics.hjn * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
+        valueText = new TextSprite(string.Empty, 20f, new Vector2(480f, 946f) / (Drawable2.TextureDensity * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
         {
             Field = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
             Origin = osu.Graphics.Sprites.Origins.Centre
@@ -61,7 +61,7 @@ internal sealed class CountSelector
         valueText.SetFixedWidth(true);
         valueText.SetBorder(false);
         container.Add(valueText);
-        titleText = new TextSprite(string.Empty, 16f, new Vector2(110f, 78f) / (Metrics.hjn * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
+        titleText = new TextSprite(string.Empty, 16f, new Vector2(110f, 78f) / (Drawable2.TextureDensity * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
         {
             Field = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
             Origin = ((screenSide == Side.Right) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft)
@@ -70,27 +70,27 @@ internal sealed class CountSelector
         titleText.SetBold(true);
         titleText.SetBorder(false);
         container.Add(titleText);
-        Sprite image = (titleImage = new Sprite(null, new Vector2(57f, 78f) / (Metrics.hjn * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
+        Sprite image = (titleImage = new Sprite(null, new Vector2(57f, 78f) / (Drawable2.TextureDensity * DisplayInfo.Area.GetRatio()), 1.01f, true, Color.White)
         {
             Field = (screenSide == Side.Right ? Anchor.TopRight : Anchor.TopLeft),
             Origin = osu.Graphics.Sprites.Origins.Centre,
             Scale = 0.3f
         });
         container.Add(image);
-        counterTexts.Add(countText = new TextSprite(StringTable.hzm(-1423699155), 60f / Metrics.hjn / 1.6f, position - new Vector2(0f, 6f), 1.01f, true, Color.White)
+        counterTexts.Add(countText = new TextSprite(StringTable.hzm(-1423699155), 60f / Drawable2.TextureDensity / 1.6f, position - new Vector2(0f, 6f), 1.01f, true, Color.White)
         {
             Origin = osu.Graphics.Sprites.Origins.Centre
         });
         countText.SetTypeface(AnchorMode.Large);
         countText.SetBorder(false);
-        counterTexts.Add(separatorText = new TextSprite(StringTable.hzm(-1423577750), 20f / Metrics.hjn / 1.6f, position, 1.01f, true, Color.White)
+        counterTexts.Add(separatorText = new TextSprite(StringTable.hzm(-1423577750), 20f / Drawable2.TextureDensity / 1.6f, position, 1.01f, true, Color.White)
         {
             Origin = osu.Graphics.Sprites.Origins.TopLeft
         });
         separatorText.SetTypeface(AnchorMode.Normal);
         separatorText.Alpha = 0f;
         separatorText.SetBorder(false);
-        counterTexts.Add(maxText = new TextSprite(StringTable.hzm(-1423699155), 20f / Metrics.hjn / 1.6f, position, 1.01f, true, Color.White)
+        counterTexts.Add(maxText = new TextSprite(StringTable.hzm(-1423699155), 20f / Drawable2.TextureDensity / 1.6f, position, 1.01f, true, Color.White)
         {
             Origin = osu.Graphics.Sprites.Origins.TopLeft
         });
@@ -119,7 +119,7 @@ internal sealed class CountSelector
             }
         }
         UpdateVisibility();
-        InputManager.uhy(InputLayer.Overlay, OnClick, osu.Input.InputTargetPriority.Highest, InputFlags.Mouse);
+        InputManager.Register(InputLayer.Overlay, OnClick, osu.Input.InputTargetPriority.Highest, InputFlags.Mouse);
     }
 
     internal int ComputeMaxValue()
@@ -228,15 +228,15 @@ internal sealed class CountSelector
         titleText.__n224070812bd55c020ba46ff5(name);
         try
         {
-            titleImage.__n774f671ba4e1d33bab2f1776(TextureLoader.Load(Path.Combine(Storage.xuc(), ByteEncoder.uqb(name)), TextureKind.External, null));
+            titleImage.SetTexture(TextureLoader.Load(Path.Combine(StoragePaths.GetImageDirectory(), ByteEncoder.EncodeFileName(name)), TextureKind.External, null));
         }
         catch (Exception ex)
         {
-            Logger.zng(string.Format(StringTable.hzm(-1423577757), name, ex), LogTarget.Runtime, LogLevel.Important);
+            Logger.Log(string.Format(StringTable.hzm(-1423577757), name, ex), LogTarget.Runtime, LogLevel.Important);
         }
         // The scale is applied whether or not the texture load succeeded. A failed load is only
         // logged, and the title text has already been set.
-        titleImage.Scale = 74f / Metrics.hjn / titleImage.DrawWidth;
+        titleImage.Scale = 74f / Drawable2.TextureDensity / titleImage.DrawWidth;
     }
 
     internal void SetTitlePosition(Vector2 offset)
@@ -251,7 +251,7 @@ internal sealed class CountSelector
     internal void SetValueText(int? value, bool highlighted)
     {
         // Null and zero both display as empty text. The stored displayed value is 0 for null.
-        valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.hzm(-1423577686), DisplayInfo.tcu) : string.Empty);
+        valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.hzm(-1423577686), DisplayInfo.Culture) : string.Empty);
         SetDisplayedValue(value.GetValueOrDefault());
         valueText.SetTypeface((!highlighted) ? AnchorMode.Normal : AnchorMode.Bold);
         valueText.SetBold(highlighted);
@@ -269,7 +269,7 @@ internal sealed class CountSelector
             totalCount++;
             countText.__n224070812bd55c020ba46ff5(GetCurrentValue().ToString());
             countText.Transformations.RemoveAll((Transformation transformation) => transformation.Type == AnimationType.Scale);
-            countText.Transformations.Add(new Transformation(AnimationType.Scale, 1.5f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 100, EasingType.None));
+            countText.Transformations.Add(new Transformation(AnimationType.Scale, 1.5f, 1f, DisplayInfo.Time, DisplayInfo.Time + 100, EasingType.None));
             // The index is the new count minus one. The bound keeps it inside the seven stars even
             // when the count goes past them.
             if (ShowsStars() && GetCurrentValue() <= 7)
@@ -382,25 +382,25 @@ internal sealed class CountSelector
     {
         // Returning false leaves the click to other handlers. That happens for clicks below the
         // first entry of Metrics.hji, and for clicks on the other half of the screen.
-        if (InputState.abgb().Y > Metrics.hji[0].Y)
+        if (InputState.GetMousePosition().Y > Metrics.hji[0].Y)
         {
             return false;
         }
-        if (side == Side.Left && InputState.abgb().X > Metrics.hjp.X / 2f)
+        if (side == Side.Left && InputState.GetMousePosition().X > Metrics.hjp.X / 2f)
         {
             return false;
         }
         // A click exactly on the midline belongs to the left side, because left rejects only X
         // greater than half.
-        if (side == Side.Right && InputState.abgb().X <= Metrics.hjp.X / 2f)
+        if (side == Side.Right && InputState.GetMousePosition().X <= Metrics.hjp.X / 2f)
         {
             return false;
         }
-        if (InputState.abfi() == ButtonState.Pressed)
+        if (InputState.GetLeftButton() == ButtonState.Pressed)
         {
             Increment();
         }
-        else if (InputState.abfk() == ButtonState.Pressed)
+        else if (InputState.GetRightButton() == ButtonState.Pressed)
         {
             Decrement();
         }
@@ -550,7 +550,7 @@ internal sealed class FadingTooltip : TextSprite
     internal override void __n224070812bd55c020ba46ff5(string text)
     {
         // Hover is only on for non-empty text while one of the two input flags is set.
-        isHovered = !string.IsNullOrEmpty(text) && (InputState.abfg || InputState.abfe);
+        isHovered = !string.IsNullOrEmpty(text) && (InputState.WindowFocused || InputState.MouseInWindow);
         // Clearing while the tooltip is still visible is deferred. The text stays during the fade,
         // and the update clears it once Alpha reaches 0.
         if (string.IsNullOrEmpty(text) && Alpha > 0f)
@@ -610,8 +610,8 @@ internal sealed class FadingTooltip : TextSprite
             // 9, and 1280 gives 8.
             SetTextSize(9f - ((float)(DisplayInfo.Area.HeightPixels - 1024) / 256f));
             Vector2 size = MeasureText() * DisplayInfo.Area.GetRatio();
-            Vector2 overflow = InputState.abgb() + size - new Vector2(DisplayInfo.Area.WidthPixels, DisplayInfo.Area.HeightPixels) + cursorOffset * DisplayInfo.Area.GetRatio() * 2f;
-            Vector2 target = (InputState.abgb() + cursorOffset) / DisplayInfo.Area.GetRatio();
+            Vector2 overflow = InputState.GetMousePosition() + size - new Vector2(DisplayInfo.Area.WidthPixels, DisplayInfo.Area.HeightPixels) + cursorOffset * DisplayInfo.Area.GetRatio() * 2f;
+            Vector2 target = (InputState.GetMousePosition() + cursorOffset) / DisplayInfo.Area.GetRatio();
             // Near the right edge (within 120), the tooltip flips to the left of the cursor if it
             // fits. Otherwise it is pushed back by however far it overflows the screen.
             if (target.X > (float)(DisplayInfo.Area.WidthPixels - 120) && size.X < (float)(DisplayInfo.Area.WidthPixels - 120))
@@ -646,7 +646,7 @@ internal sealed class FadingTooltip : TextSprite
         {
             // Frame time is added only while the tooltip is hovered and not yet shown. It appears
             // once the total passes hoverDelay, which defaults to 120.
-            hoverTime += DisplayInfo.tfm;
+            hoverTime += DisplayInfo.ElapsedTime;
             if (hoverTime > hoverDelay)
             {
                 Show();
@@ -680,7 +680,7 @@ internal sealed class ReportEntry : ReportBase
 
     internal ReportEntry(string name, bool temporary)
     {
-        afyd = name;
+        Name = name;
         IsTemporary = temporary;
     }
 
@@ -691,7 +691,7 @@ internal sealed class ReportEntry : ReportBase
 
     public bool IsRemote()
     {
-        return !afyd.StartsWith(StringTable.hzm(-1423699491));
+        return !Name.StartsWith(StringTable.hzm(-1423699491));
     }
 
     public bool IsLocked()
@@ -713,7 +713,7 @@ internal sealed class ReportEntry : ReportBase
     public bool TryReport(bool force)
     {
         // One specific name always forces the send, which bypasses the throttle.
-        force |= afyd == StringTable.hzm(-1423598176);
+        force |= Name == StringTable.hzm(-1423598176);
         // An entry that is already reported counts as success without sending again. A pending
         // entry reports failure.
         if (isReported)
@@ -726,12 +726,12 @@ internal sealed class ReportEntry : ReportBase
         }
         // Sends are throttled to one per 10000 ms unless forced. The first attempt is never
         // throttled, because lastReportTime starts at 0.
-        if (!force && lastReportTime > 0 && DisplayInfo.tdj - lastReportTime < 10000)
+        if (!force && lastReportTime > 0 && DisplayInfo.Time - lastReportTime < 10000)
         {
             return false;
         }
-        lastReportTime = DisplayInfo.tdj;
-        EventBus.wtp(EventKind.ReportSubmit, new ReportPayload(afyd));
+        lastReportTime = DisplayInfo.Time;
+        EventBus.Send(EventKind.ReportSubmit, new ReportPayload(Name));
         messages.Add(new NotificationMessage(StringTable.hzm(-1423553001), string.Empty, Color.LightCoral));
         isPending = true;
         return true;
@@ -743,7 +743,7 @@ internal sealed class ReportEntry : ReportBase
         // retracted.
         if (isReported)
         {
-            EventBus.wtp(EventKind.ReportRetract, new ReportPayload(afyd));
+            EventBus.Send(EventKind.ReportRetract, new ReportPayload(Name));
             isReported = false;
             isPending = false;
             statusText = string.Empty;
@@ -758,7 +758,7 @@ internal sealed class ReportEntry : ReportBase
             isReported = true;
             isPending = false;
             statusText = string.Empty;
-            messages.Add(new NotificationMessage(StringTable.hzm(-1423552909) + afyd + StringTable.hzm(-1423683389), string.Empty, Color.YellowGreen));
+            messages.Add(new NotificationMessage(StringTable.hzm(-1423552909) + Name + StringTable.hzm(-1423683389), string.Empty, Color.YellowGreen));
         }
     }
 
@@ -819,13 +819,13 @@ internal sealed class DebugOverlay : OverlayScreen
         {
             rvh.Alpha = IsShown() ? 1 : 0;
         }
-        foreach (string item in listener.aclk())
+        foreach (string item in listener.DrainLines())
         {
             if (string.IsNullOrEmpty(item))
             {
                 continue;
             }
-            Logger.zng(item, LogTarget.Debug, LogLevel.Verbose);
+            Logger.Log(item, LogTarget.Debug, LogLevel.Verbose);
             TextSprite sprite = new TextSprite(item, 9f, lineOffset, 1f, true, Color.White)
             {
                 Field = Anchor.Debug,
@@ -848,13 +848,13 @@ internal sealed class DebugOverlay : OverlayScreen
                 rvh.Remove(rvh.SpriteList[0]);
             }
             rvh.Add(sprite);
-            DisplayInfo.tft.zen(new ActionWrapper(delegate
+            DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(delegate
             {
                 sprite.AlwaysDraw = false;
                 sprite.FadeOut(200, EasingType.OutQuad, 0);
                 sprite.MoveToX(0f - sprite.MeasureText().X, 200, EasingType.OutQuad);
             }), sprite.__nf5db48821cb28f3ef3d10a71().Length * 100, false);
-            DisplayInfo.tft.zen(new ActionWrapper(delegate
+            DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(delegate
             {
                 sprite.SetBackgroundColour(fadedColour);
             }), 320, false);
@@ -879,7 +879,7 @@ internal sealed class IndexFilter : PathFilter
         {
             foreach (int index in indices)
             {
-                JToken match = PathFilter.ahlh(token, errorWhenNoMatch, index);
+                JToken match = PathFilter.GetTokenIndex(token, errorWhenNoMatch, index);
                 if (match != null)
                 {
                     yield return match;
@@ -903,11 +903,11 @@ public sealed class ExpandoObjectConverter : JsonConverter
 
     private object ReadValue(JsonReader reader)
     {
-        if (!reader.zci())
+        if (!reader.MoveToContent())
         {
             throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
         }
-        switch (reader.__nc595f69cda36c25db0834886())
+        switch (reader.TokenType)
         {
             case JsonToken.StartObject:
                 return ReadObject(reader);
@@ -916,20 +916,20 @@ public sealed class ExpandoObjectConverter : JsonConverter
             default:
                 // Any other primitive token is returned as the reader's raw value, and any
                 // remaining token type throws.
-                if (JsonTokens.agdd(reader.__nc595f69cda36c25db0834886()))
+                if (JsonTokens.IsPrimitiveToken(reader.TokenType))
                 {
-                    return reader.__nd8fb0b8fd4cbf3de198a46bb();
+                    return reader.Value;
                 }
-                throw JsonExceptions.pjt(reader, StringFormatter.vcl(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.__nc595f69cda36c25db0834886()));
+                throw JsonExceptions.pjt(reader, StringFormatter.vcl(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
         }
     }
 
     private object ReadList(JsonReader reader)
     {
         IList<object> list = new List<object>();
-        while (reader.__n41e9e4c0e0b43f009bfef272())
+        while (reader.Read())
         {
-            switch (reader.__nc595f69cda36c25db0834886())
+            switch (reader.TokenType)
             {
                 case JsonToken.EndArray:
                     return list;
@@ -954,16 +954,16 @@ public sealed class ExpandoObjectConverter : JsonConverter
         // The ExpandoObject is filled through its dictionary interface. A repeated property name
         // keeps the last value.
         IDictionary<string, object> dictionary = new ExpandoObject();
-        while (reader.__n41e9e4c0e0b43f009bfef272())
+        while (reader.Read())
         {
-            switch (reader.__nc595f69cda36c25db0834886())
+            switch (reader.TokenType)
             {
                 case JsonToken.PropertyName:
                     {
-                        string key = reader.__nd8fb0b8fd4cbf3de198a46bb().ToString();
+                        string key = reader.Value.ToString();
                         // A property name must be followed by a value. Input that ends here
                         // throws.
-                        if (!reader.__n41e9e4c0e0b43f009bfef272())
+                        if (!reader.Read())
                         {
                             throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
                         }

@@ -13,10 +13,7 @@ internal sealed class TimingPoint
     internal SampleSet SampleSet;
     internal int Volume = 100;
 
-    internal SampleSet nen => SampleSet;
     internal osu.Audio.qc nel => (osu.Audio.qc)SampleIndex;
     /// <summary>A highlight (kiai) section starts here.</summary>
     internal bool Kiai;
-
-    internal int nep => SampleIndex;
 }

@@ -278,12 +278,12 @@ internal sealed class bgp : GameScreen
         int row = 0;
         foreach (ReportEntry channel in ChatOverlay.ChannelList.ToArray())
         {
-            if (!channel.afyd.StartsWith("#"))
+            if (!channel.Name.StartsWith("#"))
                 continue;
-            LabeledButton button = new LabeledButton(channel.afyd, channel, new Vector2(100 + row % 5 * 90, 60 + row / 5 * 30), 1, false, false, new Transformation(Color.White, Color.Pink, 0, 100));
+            LabeledButton button = new LabeledButton(channel.Name, channel, new Vector2(100 + row % 5 * 90, 60 + row / 5 * 30), 1, false, false, new Transformation(Color.White, Color.Pink, 0, 100));
             button.AddClickHandler((sender, e) =>
             {
-                ChatOverlay.ShowChannel(ChatOverlay.AddChannel(channel.afyd, false, true));
+                ChatOverlay.ShowChannel(ChatOverlay.AddChannel(channel.Name, false, true));
                 Close(false);
             });
             button.children.ForEach(AddSprite);

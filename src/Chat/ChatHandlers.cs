@@ -12,7 +12,7 @@ internal static class ChatHandlers
             return;
         registered = true;
         EventBus.AddHandler("ChannelAvailable", p => ChatOverlay.AddChannel(new ReportEntry((string)p["Name"], true) { UserCount = (int)p["UserCount"] }, false, false));
-        EventBus.AddHandler("ChannelJoinSuccess", p => ChatOverlay.ChannelList.Find(c => c.afyd == (string)p["Name"])?.MarkReported());
+        EventBus.AddHandler("ChannelJoinSuccess", p => ChatOverlay.ChannelList.Find(c => c.Name == (string)p["Name"])?.MarkReported());
         EventBus.AddHandler("Message", p => ChatOverlay.QueueMessage(new cfd((string)p["Sender"], (string)p["Target"], (string)p["Text"]) { SenderId = (int)p["SenderId"] }, false, true));
         EventBus.AddHandler("UserStats", p => ChatOverlay.AddUser(p.ToObject<bzw>()));
         EventBus.AddHandler("UserStatus", p => ChatOverlay.UpdateUserPresence(p.ToObject<adp>()));

@@ -10,7 +10,7 @@ internal static partial class EventBus
     internal static bool wsw(bool tell)
     {
         if (!DisplayInfo.tjj() && tell)
-            DebugConsole.zcw(osu_common.Helpers.Localization.omc(osu_common.Helpers.OsuString.ChatEngine_NotConnected));
+            DebugConsole.zcw(osu_common.Helpers.Localization.GetString(osu_common.Helpers.OsuString.ChatEngine_NotConnected));
         return DisplayInfo.tjj();
     }
 }

@@ -274,18 +274,18 @@ internal abstract partial class GameplayScreenBase
 
     private void JudgeDrum(int time, pButtonState pressed)
     {
-        InputManager.uee = (pressed & pButtonState.Left1) != 0;
-        InputManager.ueg = (pressed & pButtonState.Left2) != 0;
-        InputManager.ufg = (pressed & pButtonState.Right1) != 0;
-        InputManager.ufi = (pressed & pButtonState.Right2) != 0;
+        InputManager.LeftCentrePressed = (pressed & pButtonState.Left1) != 0;
+        InputManager.RightCentrePressed = (pressed & pButtonState.Left2) != 0;
+        InputManager.LeftRimPressed = (pressed & pButtonState.Right1) != 0;
+        InputManager.RightRimPressed = (pressed & pButtonState.Right2) != 0;
         // A note takes presses within its window, a roll or swell from its start to its end.
         HitObject target = hitObjectManager.HitObjects.Find(h => !h.IsHit && (h is Circle ? Math.Abs(time - h.StartTime) <= hitObjectManager.HitWindow50 : time >= h.StartTime && time <= h.EndTime));
         if (target is Circle circle)
         {
-            bool centre = InputManager.uee || InputManager.ueg, rim = InputManager.ufg || InputManager.ufi;
+            bool centre = InputManager.LeftCentrePressed || InputManager.RightCentrePressed, rim = InputManager.LeftRimPressed || InputManager.RightRimPressed;
             int offset = time - circle.StartTime;
             HitResult result = !(circle.IsCentre() ? centre : rim) ? HitResult.Miss : Math.Abs(offset) <= hitObjectManager.HitWindow300 ? HitResult.Hit300 : HitResult.Hit100;
-            if (result > 0 && circle.IsLarge() && (circle.IsCentre() ? InputManager.uee && InputManager.ueg : InputManager.ufg && InputManager.ufi))
+            if (result > 0 && circle.IsLarge() && (circle.IsCentre() ? InputManager.LeftCentrePressed && InputManager.RightCentrePressed : InputManager.LeftRimPressed && InputManager.RightRimPressed))
                 result |= HitResult.LargeHitBoth;
             circle.Points = result > 0 ? 1 : 0;
             OnObjectResult(result, offset, true, circle);

@@ -28,25 +28,15 @@ internal partial class ScrollContainer
 
     private static Rectangle ToRectangle(osu.Graphics.Primitives.RectangleF r) => new Rectangle((int)r.X, (int)r.Y, (int)r.Width, (int)r.Height);
 
-    internal SpriteContainer hsj => Content;
-
-    internal ref Vector2 hse => ref ContentDimensions;
-    internal ref Vector2 hsh => ref ScrollPosition;
-    internal float hsf { get => MinScroll; set => MinScroll = value; }
-    internal int hsg { get => LastScrollTime; set => LastScrollTime = value; }
-
     /// <summary>How far it has yet to ease: below 0 while scrolling up.</summary>
     internal float hsi => target - ScrollPosition.Y;
 
     internal float htc() => area.Height;
-    internal float hud() => ScrollPosition.Y;
-    internal bool hua() => MouseInside;
     internal void hue(float distance, float duration) => ScrollTo(new Vector2(0, target + distance), duration);
 
     /// <summary>Scrolls to the end of the content, moved by <paramref name="offset"/>.</summary>
     internal void huf(float offset) => ScrollTo(new Vector2(0, ContentDimensions.Y - area.Height + offset), 1);
 
-    internal void htv(Vector2 position, float duration) => ScrollTo(position, duration);
     internal void hts(Vector2 dimensions) => ContentDimensions = dimensions;
     internal void htu(osu.Graphics.Primitives.RectangleF view) => area = ToRectangle(view);
 
@@ -62,9 +52,6 @@ internal partial class ScrollContainer
 
     internal void htj(ActionWrapper handler) => scrolled += handler;
     internal void htl(ActionWrapper handler) => hoverChanged += handler;
-    internal void htw() => Focus();
-    internal void htx() => ReleaseFocus();
-    internal void hty() => Draw();
     internal void htf(float alpha) => content.ForEach(c => c.Alpha = alpha);
 
     /// <summary>With false, drops the hover of the content.</summary>

@@ -83,12 +83,10 @@ internal partial class Sprite : Drawable2
     internal override Vector2 GetSize() => Texture == null ? Vector2.Zero : new Vector2(Texture.Width * VectorScale.X, Texture.Height * VectorScale.Y);
 
     internal void SetTexture(Texture texture) => Texture = texture;
-    internal void __n774f671ba4e1d33bab2f1776(Texture texture) => SetTexture(texture);
 
     internal void SetFlipHorizontal(bool flip) => FlipHorizontal = flip;
 
     internal Sprite Clone() => (Sprite)CloneDrawable();
-    internal Sprite __n11ea44717cb55426037e49e1() => Clone();
 
     internal override Drawable2 CloneDrawable()
     {
@@ -138,7 +136,6 @@ internal partial class Sprite : Drawable2
     }
 
     internal bool IsHovered() => hovered;
-    internal bool __n0d05e74b37963029cb482714() => IsHovered();
 
     /// <summary>Sets the hover state; a change runs the hover or hover-lost handlers and plays the hover effect.</summary>
     internal void SetHovered(bool value)
@@ -157,8 +154,6 @@ internal partial class Sprite : Drawable2
         }
         (value ? hover : hoverLost)?.Invoke(this, EventArgs.Empty);
     }
-
-    internal void __nef50c69c751110fb3f294e8a(bool value) => SetHovered(value);
 
     #endregion
 

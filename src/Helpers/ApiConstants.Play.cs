@@ -12,8 +12,6 @@ internal static partial class ApiConstants
     internal static readonly Bindable<BackgroundStyle> PlayfieldBackground = new Bindable<BackgroundStyle>("PlayfieldBackground", BackgroundStyle.Beatmap);
     private static readonly HashSet<TipKind> tipsShown = new HashSet<TipKind>();
 
-    internal static BindableBool abmu => ComboBursts;
-
     internal static bool HasShownTip(TipKind tip) => tipsShown.Contains(tip);
 
     internal static void SetTipShown(TipKind tip, bool shown)
@@ -68,11 +66,9 @@ internal static partial class ColorPalette
     }
 
     internal static readonly Skin Current = new Skin();
-    internal static Skin agza => Current;
     internal static Skin Instance => Current;
 
     internal static void SetNowPlaying(string text, bool force) { }
-    internal static void agzw(string text, bool force) => SetNowPlaying(text, force);
 
     /// <summary>The skin places score overlays as from April 2014.</summary>
     internal static bool IsApril2014() => Current.Version >= 2.2;
@@ -85,8 +81,6 @@ internal static partial class ModUtils
     /// <summary>The mods of the play as it was started.</summary>
     internal static Mods SubmittedMods;
 
-    internal static Mods ahau => ActiveMods;
-
     /// <summary>The key mode's scroll speed: the beatmap's multiplier over the clock rate.</summary>
     internal static double GetScrollSpeed(Mods mods, double clockRate, double multiplier) => multiplier / clockRate;
 }
@@ -94,12 +88,10 @@ internal static partial class ModUtils
 internal static partial class AppState
 {
     internal static BeatmapSet GetBeatmap() => GetCurrentBeatmap();
-    internal static BeatmapSet kxo() => GetBeatmap();
 }
 
 internal partial class BeatmapSet
 {
-    internal string noj() => Title;
 }
 
 internal static partial class RandomHelper
@@ -149,7 +141,6 @@ internal static partial class BindingLocalizer
 
     internal static Keys GetKey(osu.Input.Bindings binding) => keys.TryGetValue(binding, out Keys key) ? key : Keys.None;
     internal static string GetKeyName(osu.Input.Bindings binding) => GetKey(binding).ToString();
-    internal static string hfn(osu.Input.Bindings binding) => GetKeyName(binding);
 }
 
 namespace osu.Input

@@ -26,9 +26,6 @@ internal class Bindable<T>
         }
     }
 
-    internal T __nd8fb0b8fd4cbf3de198a46bb() => Value;
-    internal void __n4efdce951783301d4e9fe8e0(T value) => Value = value;
-
     internal void AddChangedHandler(EventHandler handler) => changed += handler;
     internal void AddHandler(EventHandler handler) => AddChangedHandler(handler);
 
@@ -44,9 +41,5 @@ internal sealed class BindableBool : Bindable<bool>
     {
     }
 
-    internal bool aehu() => Value;
-
     internal void Toggle() => Value = !Value;
-    internal void aehx() => Toggle();
-    internal void aehv(bool value) => Value = value;
 }

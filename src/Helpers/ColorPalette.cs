@@ -6,7 +6,5 @@ internal static partial class ColorPalette
     internal static readonly Color Accent = new Color(255, 204, 34);
     internal static readonly Color Hover = new Color(50, 176, 255);
 
-    internal static Color agzk => Hover;
-
     internal static Color GetAccent() => Accent;
 }

@@ -11,8 +11,5 @@ internal static partial class ColorUtility
     internal static Color Darken(Color colour, float amount) =>
         new Color(Channel(colour.R * (1 - amount)), Channel(colour.G * (1 - amount)), Channel(colour.B * (1 - amount)), colour.A);
 
-    internal static Color afwq(Color colour, float amount) => Lighten(colour, amount);
-    internal static Color afws(Color colour, float amount) => Darken(colour, amount);
-
     private static byte Channel(float value) => (byte)Math.Max(0, Math.Min(255, Math.Round(value)));
 }

@@ -33,6 +33,4 @@ internal sealed class DebugLogListener : TraceListener
             return taken;
         }
     }
-
-    internal IEnumerable<string> aclk() => DrainLines();
 }

@@ -49,8 +49,6 @@ internal static partial class EventBus
             Monitor.PulseAll(Outgoing);
         }
     }
-
-    internal static void wtp(EventKind kind, object payload) => Send(kind, payload);
 }
 
 /// <summary>A request's payload that is one name.</summary>

@@ -19,11 +19,6 @@ internal static class JsonReaderMembers
         }
         return true;
     }
-
-    internal static bool zci(this JsonReader reader) => reader.MoveToContent();
-    internal static JsonToken __nc595f69cda36c25db0834886(this JsonReader reader) => reader.TokenType;
-    internal static object __nd8fb0b8fd4cbf3de198a46bb(this JsonReader reader) => reader.Value;
-    internal static bool __n41e9e4c0e0b43f009bfef272(this JsonReader reader) => reader.Read();
 }
 
 internal static partial class JsonTokens
@@ -46,8 +41,6 @@ internal static partial class JsonTokens
                 return false;
         }
     }
-
-    internal static bool agdd(JsonToken token) => IsPrimitiveToken(token);
 }
 
 /// <summary>One step of a JSON path: picks tokens out of the current ones.</summary>
@@ -71,6 +64,4 @@ internal abstract class PathFilter
             throw new JsonException(string.Format(CultureInfo.InvariantCulture, "Index {0} not valid on {1}.", index, token.GetType().Name));
         return null;
     }
-
-    internal static JToken ahlh(JToken token, bool errorWhenNoMatch, int index) => GetTokenIndex(token, errorWhenNoMatch, index);
 }

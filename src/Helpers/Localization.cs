@@ -161,6 +161,5 @@ namespace osu_common.Helpers
     {
         internal static string GetString(OsuString key) => key.ToString();
 
-        internal static string omc(OsuString key) => GetString(key);
     }
 }

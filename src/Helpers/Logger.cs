@@ -64,6 +64,4 @@ internal sealed class Logger
                 shared[target] = logger = Create(target, true);
         logger.Log(text, level);
     }
-
-    internal static void zng(string text, LogTarget target, LogLevel level) => Log(text, target, level);
 }

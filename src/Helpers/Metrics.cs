@@ -3,9 +3,6 @@ using Microsoft.Xna.Framework;
 /// <summary>Layout figures of the window, for screens laid out in texture pixels.</summary>
 internal static partial class Metrics
 {
-    /// <summary>Texture pixels per screen unit: layout figures are divided by it (and the window ratio) to get units.</summary>
-    internal static float hjn => Drawable2.TextureDensity;
-
     /// <summary>The window's size in pixels.</summary>
     internal static Vector2 hjp => new Vector2(DisplayInfo.Area.WidthPixels, DisplayInfo.Area.HeightPixels);
 

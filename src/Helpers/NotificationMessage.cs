@@ -29,12 +29,6 @@ internal sealed class NotificationMessage : ICloneable
         Colour = colour;
     }
 
-    internal string ablt => Name;
-    internal string abls => Text;
-    internal Color ablr => Colour;
-    internal OnlineUser ablv => Sender;
-    internal MessageParse ablw { get => Parsed; set => Parsed = value; }
-
     internal bool abmc() => line != null;
     internal ChatLine abma() => line ?? (line = new ChatLine(this));
     internal void abmb(ChatLine value) => line = value;
@@ -67,7 +61,6 @@ internal sealed class ChatLine
         height = Math.Max(name.MeasureText().Y, text.MeasureText().Y) / Drawable2.TextureDensity;
     }
 
-    internal List<Sprite> ojt => Sprites;
     internal Vector2 ojy() => position;
     internal float ojx() => height;
 

@@ -20,21 +20,3 @@ internal static partial class RandomHelper
     /// <summary>In [<paramref name="min"/>, <paramref name="max"/>).</summary>
     internal static int Next(int min, int max) => random.Next(min, max);
 }
-
-/// <summary>RandomHelper under its hashed name.</summary>
-internal static class brh
-{
-    internal static float aage() => RandomHelper.NextFloat();
-    internal static float aagf(float max) => RandomHelper.NextFloat(max);
-    internal static float aagf(float min, float max) => RandomHelper.NextFloat(min, max);
-    internal static int aagd(int min, int max) => RandomHelper.Next(min, max);
-}
-
-/// <summary>A new seed: making one starts the shared random numbers over from the clock.</summary>
-internal sealed class aal
-{
-    internal aal()
-    {
-        RandomHelper.Reseed();
-    }
-}

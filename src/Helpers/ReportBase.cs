@@ -17,8 +17,6 @@ internal class ReportBase
         UserCount = reader.ReadInt16();
     }
 
-    internal string afyd { get => Name; set => Name = value; }
-    internal string afye { get => Topic; set => Topic = value; }
     internal int __n2828b1f56297dee1c53f7963() => UserCount;
     internal void __n2227402de0208a9a08f046aa(int count) => UserCount = count;
 }

@@ -18,15 +18,8 @@ internal static partial class StoragePaths
     internal static string GetImageDirectory() => GetFolder("Images");
 }
 
-internal static partial class Storage
-{
-    internal static string xuc() => StoragePaths.GetImageDirectory();
-}
-
 internal static partial class ByteEncoder
 {
     /// <summary>A name as a file name: the hex digits of its UTF-8 bytes, so any name is safe and two never meet.</summary>
     internal static string EncodeFileName(string name) => BitConverter.ToString(System.Text.Encoding.UTF8.GetBytes(name)).Replace("-", string.Empty);
-
-    internal static string uqb(string name) => EncodeFileName(name);
 }

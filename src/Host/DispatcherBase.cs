@@ -26,7 +26,6 @@ public class DispatcherBase
     }
 
     public bool Add(ActionWrapper action, bool force = false) => Dispatch(action, force);
-    public bool __n222049c17986d266081a54f7(ActionWrapper action, bool force) => Dispatch(action, force);
 
     /// <summary>As <see cref="Add"/>, unless the same action is queued already.</summary>
     public bool AddOnce(ActionWrapper action, bool force)
@@ -47,8 +46,6 @@ public class DispatcherBase
     }
 
     public ScheduledTask ScheduleDelayed(ActionWrapper action, int delay, bool repeat) => AddDelayed(action, delay, repeat);
-
-    public ScheduledTask zen(ActionWrapper action, int delay, bool repeat) => AddDelayed(action, delay, repeat);
 
     protected bool IsCurrentThread() => Thread.CurrentThread == owner;
 
@@ -92,5 +89,4 @@ public sealed class ScheduledTask
 
     /// <summary>Keeps it from running (again).</summary>
     internal void Cancel() => Cancelled = true;
-    internal void vai() => Cancel();
 }

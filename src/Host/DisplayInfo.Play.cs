@@ -14,7 +14,6 @@ internal static partial class DisplayInfo
     internal static readonly WindowSize WindowManager = new WindowSize();
     internal static readonly ParticlePhysics Physics = new ParticlePhysics();
 
-    internal static Texture tdk => WhitePixel;
     internal static int AudioTime => GameClock.CurrentTime;
     internal static bool IsReplayMode => InputManager.IsReplayMode();
 
@@ -27,15 +26,12 @@ internal sealed partial class PlayfieldTransform
 {
     /// <summary>The x of the health bar's end for a gauge fill of <paramref name="fill"/> (0..1).</summary>
     internal float GetHealthBarX(float fill) => 10 + 300 * fill;
-    internal float aigb(float fill) => GetHealthBarX(fill);
 }
 
 internal sealed partial class ScreenArea
 {
     /// <summary>The pixels of width beyond 4:3 on each side.</summary>
     internal float GetExtraWidth() => System.Math.Max(0, (WidthPixels - HeightPixels * 4 / 3f) / 2);
-    internal float xpc() => GetExtraWidth();
-    internal float xph() => GetRatio();
     /// <summary>Wider than 4:3.</summary>
     internal bool xpf() => GetExtraWidth() > 0;
 }

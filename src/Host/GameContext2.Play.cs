@@ -20,7 +20,6 @@ internal partial class GameContext2
     internal static bool fge;
     internal static Ruleset Ruleset = new Ruleset();
 
-    internal static ScoreBase fiz => CurrentScore;
     internal static bool IsAutoplay => Autoplay;
 
     internal static PlayModes GetMode() => GetPlayMode();

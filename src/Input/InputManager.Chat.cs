@@ -15,9 +15,6 @@ internal static partial class InputManager
     internal static readonly ChatInputBox ChatInput = new ChatInputBox();
     internal static readonly TooltipHost Tooltip = new TooltipHost();
 
-    internal static ChatInputBox ufn => ChatInput;
-    internal static TooltipHost ufo => Tooltip;
-
     /// <summary>Sets the chat's input line, the caret at its end.</summary>
     internal static void ugu(string text, bool keepSelection)
     {

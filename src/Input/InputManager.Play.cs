@@ -16,23 +16,10 @@ internal static partial class InputManager
     internal static bool LeftCentreDown, RightCentreDown, LeftRimDown, RightRimDown;
     internal static bool M1Down, M1DownPrev, M2Down, M2DownPrev;
 
-    internal static ScoreBase ufa => CurrentScore;
-    internal static int ufc => SkipTime;
-    internal static bool uee { get => LeftCentrePressed; set => LeftCentrePressed = value; }
-    internal static bool ueg { get => RightCentrePressed; set => RightCentrePressed = value; }
-    internal static bool ufg { get => LeftRimPressed; set => LeftRimPressed = value; }
-    internal static bool ufi { get => RightRimPressed; set => RightRimPressed = value; }
-    internal static bool ued => LeftCentreDown;
-    internal static bool uef => RightCentreDown;
-    internal static bool uff => LeftRimDown;
-    internal static bool ufh => RightRimDown;
-
     /// <summary>A replay drives the play.</summary>
     internal static bool IsReplayMode() => CurrentScore != null;
     internal static bool IsWatching() => IsReplayMode() || Spectating;
     internal static bool IsMinimized() => DisplayInfo.Window != null && DisplayInfo.Window.WindowState == FormWindowState.Minimized;
-
-    internal static bool ugm() => IsWatching();
 }
 
 /// <summary>The keys held down in the main window, and those that went down since the last frame.</summary>

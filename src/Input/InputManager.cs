@@ -57,7 +57,6 @@ internal static partial class InputManager
     internal static ButtonState RightButton => InputState.RightButton;
 
     internal static Vector2 CursorPosition => InputState.MousePosition;
-    internal static Vector2 udr => CursorPosition;
 
     internal static void Register(InputLayer layer, InputHandler2 handler, InputTargetPriority priority, InputFlags flags)
     {
@@ -71,9 +70,6 @@ internal static partial class InputManager
     {
         handlers.Remove(Find(layer, handler, priority));
     }
-
-    internal static void uhy(InputLayer layer, InputHandler2 handler, InputTargetPriority priority, InputFlags flags) => Register(layer, handler, priority, flags);
-    internal static void uhz(InputLayer layer, InputHandler2 handler, InputTargetPriority priority) => Unregister(layer, handler, priority);
 
     private static Registration Find(InputLayer layer, InputHandler2 handler, InputTargetPriority priority) =>
         handlers.Find(r => r.Layer == layer && r.Priority == priority && r.Handler.Equals(handler));

@@ -17,17 +17,10 @@ internal static partial class InputState
     internal static int WheelDelta;
 
     internal static Vector2 GetMousePosition() => MousePosition;
-    internal static Vector2 abgb() => GetMousePosition();
-    internal static Vector2 abfx() => GetMousePosition();
     internal static ButtonState GetLeftButton() => LeftButton;
-    internal static ButtonState abfi() => GetLeftButton();
     internal static ButtonState GetRightButton() => RightButton;
-    internal static ButtonState abfk() => GetRightButton();
 
     /// <summary>A mouse button is down.</summary>
     internal static bool AnyButtonDown => LeftButton == ButtonState.Pressed || RightButton == ButtonState.Pressed;
-    internal static bool abfd => AnyButtonDown;
-    internal static bool abfe => MouseInWindow;
-    internal static bool abfg => WindowFocused;
 
 }

@@ -18,14 +18,8 @@ internal abstract partial class ScoreBase
     internal bool Submittable = true;
 
     internal ProtectedValue<Mods> EnabledMods { get => (ProtectedValue<Mods>)enabledMods; set => enabledMods = (Mods)value; }
-    internal ProtectedValue<Mods> zpl => EnabledMods;
-    internal List<ReplayFrame> zqb { get => ReplayFrames; set => ReplayFrames = value; }
-    internal object zqp => Replay;
     internal string ReplayName { get => playerName; set => playerName = value; }
     internal string PlayerName { get => playerName; set => playerName = value; }
-    internal string zpy { get => playerName; set => playerName = value; }
-    internal bool zpt { get => pass; set => pass = value; }
-    internal double zqk => Health;
     internal int MaxCombo => maxCombo;
     internal int MissCount => countMiss;
     internal int BadCount => count50;
@@ -34,10 +28,6 @@ internal abstract partial class ScoreBase
 
     /// <summary>Judgements that gave points: 300s, 100s and 50s.</summary>
     internal int GetHitCount() => count300 + count100 + count50;
-
-    internal int __n4dca73212cc38e1f56330189() => GetTotalHits();
-    internal int __nf0ea2b91dd811697a5262a63() => GetHitCount();
-    internal float __n13017246a826d84559605b27() => GetAccuracy();
 
     internal void Invalidate() => Submittable = false;
 
@@ -51,8 +41,6 @@ internal abstract partial class ScoreBase
         if (!keepReplay)
             ReplayFrames = null;
     }
-
-    internal void __n5dae80e9c88ad383efd8167e(bool keepReplay) => Reset(keepReplay);
 }
 
 /// <summary>A value kept apart from its plain form, changed only through its casts.</summary>

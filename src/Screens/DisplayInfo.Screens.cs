@@ -48,13 +48,6 @@ internal static partial class DisplayInfo
     /// <summary>How the next new screen comes in; Instant shows it at once, else it fades in.</summary>
     internal static TransitionMode Transition = TransitionMode.None;
 
-    internal static int tdj => Time;
-    internal static double tfm => ElapsedTime;
-    internal static IFormatProvider tcu => Culture;
-    internal static MainThreadDispatcher tft => Scheduler;
-    internal static bool tcz => IsFixedTick;
-    internal static double tcl => FrameRatio;
-
     /// <summary>Opens a dialog over the screen and any dialog already open.</summary>
     internal static void ShowDialog(GameScreen dialog)
     {

@@ -16,6 +16,5 @@ internal partial class GameContext2
 
     internal static PlayModes GetPlayMode() => PlayMode;
     internal static void SetPlayMode(PlayModes mode) => PlayMode = mode;
-    internal static PlayModes flr() => GetPlayMode();
     internal static int GetShortening() => Shortening;
 }

@@ -34,7 +34,6 @@ internal partial class GameScreen : IDisposable
     internal bool IsClosed => IsClosing && DisplayInfo.Time >= closeTime;
 
     /// <summary>On its way out, it no longer keeps the chat from coming up.</summary>
-    internal bool __nb74fc0d3ac7f708f52ce34dc() => IsClosing;
 
     internal void AddSprite(Drawable2 sprite) => spriteManager.Add(sprite);
 

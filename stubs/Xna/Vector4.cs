@@ -22,7 +22,6 @@ namespace Microsoft.Xna.Framework
         public static Vector4 One => new Vector4(1f, 1f, 1f, 1f);
 
         /// <summary><see cref="One"/> under the name the program calls it by.</summary>
-        public static Vector4 airq() => One;
 
         public static Vector4 operator *(Vector4 value, float scaleFactor)
         {

@@ -103,7 +103,7 @@ public partial class ChatOverlayTests : IDisposable
             {
                 while (DisplayInfo.Chat == null)
                     Thread.Sleep(10);
-                IEnumerable<Action> all = new Action[] { () => Assert.True(DisplayInfo.LocalUser.Name == "alice" && ChatOverlay.ChannelList.Any(c => c.afyd == "#lobby")) }
+                IEnumerable<Action> all = new Action[] { () => Assert.True(DisplayInfo.LocalUser.Name == "alice" && ChatOverlay.ChannelList.Any(c => c.Name == "#lobby")) }
                     .Concat(steps).Concat(new Action[] { () => ChatOverlay.SetDisplayMode(ckk.Hidden), EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
                 foreach (Action step in all)
                 {
@@ -212,8 +212,8 @@ public partial class ChatOverlayTests : IDisposable
             () => Assert.StartsWith("bob", InputManager.ChatInput.Text),
             // The first tab's click shows its channel; the close button of #lobby parts it.
             () => ChatOverlay.ChannelTabs.Tabs[0].Button.Click(true),
-            () => Assert.NotEqual("#lobby", ChatOverlay.CurrentChannel.afyd),
-            () => ((va)ChatOverlay.ChannelTabs.Tabs.Single(t => t.Tag is ReportEntry c && c.afyd == "#lobby")).CloseButton.Click(true),
+            () => Assert.NotEqual("#lobby", ChatOverlay.CurrentChannel.Name),
+            () => ((va)ChatOverlay.ChannelTabs.Tabs.Single(t => t.Tag is ReportEntry c && c.Name == "#lobby")).CloseButton.Click(true),
             () => Assert.DoesNotContain(server.Channels["#lobby"], s => s.Name == "alice")
         }).ToArray());
     }
@@ -269,7 +269,7 @@ public partial class ChatOverlayTests
         () => ChatOverlay.SetDisplayMode(ckk.Visible),
         () => ChatOverlay.ChannelTabs.NewTabButton.Click(true),
         () => DialogButton("#lobby").Click(true),
-        () => Assert.True(ChatOverlay.CurrentChannel.afyd == "#lobby" && DisplayInfo.Dialogs.Count == 0)
+        () => Assert.True(ChatOverlay.CurrentChannel.Name == "#lobby" && DisplayInfo.Dialogs.Count == 0)
     };
 
     [Fact]
@@ -285,7 +285,7 @@ public partial class ChatOverlayTests
             () => Assert.Empty(server.Channels[dev]),
             () => Enter(Command(-1423556086, "brb")),
             () => Enter(Command(-1423556008, "bob")),
-            () => Assert.Equal("bob", ChatOverlay.CurrentChannel.afyd),
+            () => Assert.Equal("bob", ChatOverlay.CurrentChannel.Name),
             () => bob.Say("alice", "there?"),
             () => Assert.NotNull(bob.Got("Message", m => (string)m["Sender"] == "alice" && (string)m["Text"] == "brb")),
             () => Enter(Command(-1423555841, "waves")),
@@ -310,7 +310,7 @@ public partial class ChatOverlayTests
             () => Assert.True(Shows("<b>b</b>") && Shows("<blockquote>12345<br />") && Shows("waves")),
             () => Assert.Equal(Microsoft.Xna.Framework.Graphics.Color.YellowGreen, ChatOverlay.CurrentMessages.Single(m => m.Text == "alice: look").Colour),
             () => bob.Say("alice", "psst"),
-            () => Assert.Contains(ChatOverlay.ChannelList.Single(c => c.afyd == "bob").messages, m => m.Text == "psst"),
+            () => Assert.Contains(ChatOverlay.ChannelList.Single(c => c.Name == "bob").messages, m => m.Text == "psst"),
             () => Enter(Command(-1423556058, "bob@" + StringTable.Get(-1423554765))),
             () => bob.Say("#lobby", "ignored"),
             () => ChatOverlay.Unignore(EventBus.FindUser("bob")),
@@ -325,7 +325,7 @@ public partial class ChatOverlayTests
         Join("carol");
         Join("bob");
         Func<string, OnlineUser> user = name => EventBus.FindUser(name);
-        Func<SpriteContainer> list = () => ((ScrollContainer)typeof(ChatOverlay).GetField("userListScroll", Private).GetValue(null)).hsj;
+        Func<SpriteContainer> list = () => ((ScrollContainer)typeof(ChatOverlay).GetField("userListScroll", Private).GetValue(null)).Content;
         Run(
             () => DisplayInfo.HandleKey(Keys.F9),
             () => Assert.True(user("bob").HasStats && user("carol").HasStats && list().SpriteList.Contains(user("carol").Panel)),
