@@ -8,12 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using osu_common;
 using osu_common.Helpers;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
-using aic = ChatLine;
-using aqk = OnlineUser;
-using awh = ToastKind;
-using bao = ScheduledTask;
-using bqd = Checkbox;
-using lm = MessageParse;
 
 /// <summary>
 /// Chat overlay shared through static state. The constructor builds the sprites and wires the
@@ -52,7 +46,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static NotificationMessage lastLoggedMessage;
 
-    private static bao postLogTask;
+    private static ScheduledTask postLogTask;
 
     private static int lastToggleTime;
 
@@ -104,7 +98,7 @@ internal sealed partial class ChatOverlay : cak
 
     private bool inputChanged;
 
-    private Comparison<aqk> userComparison;
+    private Comparison<OnlineUser> userComparison;
 
     private int cursorIndex;
 
@@ -112,7 +106,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static int lastNowPlayingTime;
 
-    private readonly bqd lockPanelsCheckbox;
+    private readonly Checkbox lockPanelsCheckbox;
 
     private static bool panelsLocked;
 
@@ -170,9 +164,9 @@ internal sealed partial class ChatOverlay : cak
 
     internal static List<string> InputHistory = new List<string>();
 
-    private static List<aqk> filteredUsers = new List<aqk>();
+    private static List<OnlineUser> filteredUsers = new List<OnlineUser>();
 
-    private static List<aqk> visibleUsers = new List<aqk>();
+    private static List<OnlineUser> visibleUsers = new List<OnlineUser>();
 
     private static readonly List<string> highlightWords = new List<string>();
 
@@ -247,7 +241,7 @@ internal sealed partial class ChatOverlay : cak
         // doesn't run `OnUserFilterChanged`.
         userFilterDropdown.TrySelect(ApiConstants.abrg.__nd8fb0b8fd4cbf3de198a46bb(), true);
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
-        lockPanelsCheckbox = new bqd(Localization.omc(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
+        lockPanelsCheckbox = new Checkbox(Localization.omc(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
         lockPanelsCheckbox.aaaw(new ru(OnLockPanelsChanged));
         ChatContainer.mga<Sprite>(lockPanelsCheckbox.zzz);
         Transformation hoverEffect;
@@ -971,7 +965,7 @@ internal sealed partial class ChatOverlay : cak
         }
     }
 
-    private static int CompareByName(aqk x, aqk y)
+    private static int CompareByName(OnlineUser x, OnlineUser y)
     {
         return x.qyx().CompareTo(y.qyx());
     }
@@ -979,7 +973,7 @@ internal sealed partial class ChatOverlay : cak
     /// <summary>
     /// Users with a null `qxo` on either side compare by name only.
     /// </summary>
-    private static int CompareByCountry(aqk x, aqk y)
+    private static int CompareByCountry(OnlineUser x, OnlineUser y)
     {
         int result = 0;
         if (x.qxo != null && y.qxo != null)
@@ -1274,7 +1268,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        List<aqk> matches;
+        List<OnlineUser> matches;
         // `EventBus.wrc` is locked wherever this class reads or changes it.
         lock (EventBus.wrc)
         {
@@ -1677,7 +1671,7 @@ internal sealed partial class ChatOverlay : cak
         NotificationMessage last = CurrentMessages[CurrentMessages.Count - 1];
         if (last.abmc())
         {
-            aic line = last.abma();
+            ChatLine line = last.abma();
             // For content shorter than the view this is negative; otherwise it is clamped to 0.
             // Example: last line at y = 100 with height 12 and a view of 131 gives min(0, -19) =
             // -19.
@@ -1697,7 +1691,7 @@ internal sealed partial class ChatOverlay : cak
         return (int)Math.Round((double)(DisplayInfo.tfa.xoz() / 205f));
     }
 
-    private void CreateUserPanel(aqk user, int index)
+    private void CreateUserPanel(OnlineUser user, int index)
     {
         int perRow = UsersPerRow();
         // Panels sit on a 205 × 52 grid. Example: index 7 at 3 per row lands at (205, 104).
@@ -1762,7 +1756,7 @@ internal sealed partial class ChatOverlay : cak
                     loadedCount = 0;
                     lock (EventBus.wrc)
                     {
-                        foreach (aqk user in EventBus.wrc)
+                        foreach (OnlineUser user in EventBus.wrc)
                         {
                             // Only users with `qxg` ≥ 1 and `qyv` set are counted; `loadedCount`
                             // covers those with `qyq`.
@@ -1813,7 +1807,7 @@ internal sealed partial class ChatOverlay : cak
             int last = (int)Math.Min((float)filteredUsers.Count, (userListScroll.hsh.Y + 400f) / 52f * perRow);
             for (int index = first; index < last; index++)
             {
-                aqk user = filteredUsers[index];
+                OnlineUser user = filteredUsers[index];
                 if (user.qxy == null)
                 {
                     CreateUserPanel(user, index);
@@ -1857,7 +1851,7 @@ internal sealed partial class ChatOverlay : cak
             lastInputText = input;
             inputChanged = true;
             inputScrollOffset = 0;
-            lm formatted = TextMarkup.Parse(input, 0, emojiWidth);
+            MessageParse formatted = TextMarkup.Parse(input, 0, emojiWidth);
             bool showedPrefix = false;
             inputEmojiSprites.ForEach(sprite =>
             {
@@ -2099,14 +2093,14 @@ internal sealed partial class ChatOverlay : cak
     /// Requests stats in batches of 32. Example: 70 users send 32, 32 and 6. Users are included
     /// only if their panel exists and `ita` is set, unless `force` is true.
     /// </summary>
-    internal static void RequestStats(List<aqk> users, bool force)
+    internal static void RequestStats(List<OnlineUser> users, bool force)
     {
         if (users.Count == 0)
         {
             return;
         }
         List<int> ids = new List<int>(users.Count);
-        foreach (aqk user in users)
+        foreach (OnlineUser user in users)
         {
             if ((user.qxy != null && user.qxy.ita) | force)
             {
@@ -2164,7 +2158,7 @@ internal sealed partial class ChatOverlay : cak
             }
             // For a single friend, clicking the notice opens a private chat; for several it opens
             // the extended list filtered to friends.
-            aqk friend = friendsOnline.Count == 1 ? EventBus.wtk(friendsOnline[0]) : null;
+            OnlineUser friend = friendsOnline.Count == 1 ? EventBus.wtk(friendsOnline[0]) : null;
             DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
             {
                 if (friend != null)
@@ -2308,7 +2302,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static void LayoutMessage(int index, bool atBottom)
     {
-        aic line = CurrentMessages[index].abma();
+        ChatLine line = CurrentMessages[index].abma();
         // The newest message has no following line to sit above, so it always goes to the bottom.
         atBottom |= index == CurrentMessages.Count - 1;
         line.ojz(new Vector2(0f, atBottom ? chatScroll.hse.Y : CurrentMessages[index + 1].abma().ojy().Y - line.ojx()));
@@ -2323,7 +2317,7 @@ internal sealed partial class ChatOverlay : cak
                 NotificationMessage message = CurrentMessages[i];
                 if (message.abmc())
                 {
-                    aic other = message.abma();
+                    ChatLine other = message.abma();
                     other.ojz(other.ojy() + new Vector2(0f, -line.ojy().Y));
                 }
             }
@@ -2374,7 +2368,7 @@ internal sealed partial class ChatOverlay : cak
         Vector2 offset = Vector2.Zero;
         if (message.abmc())
         {
-            aic line = message.abma();
+            ChatLine line = message.abma();
             offset.Y = line.ojx();
             line.okb();
             chatScroll.hsj.mgg<Sprite>(line.ojt);
@@ -2397,7 +2391,7 @@ internal sealed partial class ChatOverlay : cak
         {
             if (CurrentMessages[i].abmc())
             {
-                aic line = CurrentMessages[i].abma();
+                ChatLine line = CurrentMessages[i].abma();
                 line.ojz(line.ojy() - offset);
             }
         }
@@ -2510,7 +2504,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (DisplayInfo.tfi != osu.OsuModes.Edit)
                     {
-                        DebugConsole.zcu(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, awh.Default);
+                        DebugConsole.zcu(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, ToastKind.Default);
                         return;
                     }
                     if (DisplayInfo.tcn && DisplayInfo.tho().Visible)
@@ -2528,7 +2522,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 else if (action == StringTable.hzm(-1423555839))
                 {
-                    aqk user;
+                    OnlineUser user;
                     int userId;
                     if (int.TryParse(parts[1], out userId))
                     {
@@ -2653,7 +2647,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        aqk user = panel.isq as aqk;
+        OnlineUser user = panel.isq as OnlineUser;
         if (user == null)
         {
             return;
@@ -2667,7 +2661,7 @@ internal sealed partial class ChatOverlay : cak
         all.pld(user, !(sender is TextSprite));
     }
 
-    internal static void SetFriend(aqk user, bool isFriend)
+    internal static void SetFriend(OnlineUser user, bool isFriend)
     {
         // No message or server event when the state is unchanged.
         if (user.qxj == isFriend)
@@ -2677,12 +2671,12 @@ internal sealed partial class ChatOverlay : cak
         user.qxj = isFriend;
         if (user.qxj)
         {
-            DebugConsole.zcu(StringTable.hzm(-1423555697) + user.qyx() + StringTable.hzm(-1423692362), 2000, awh.Default);
+            DebugConsole.zcu(StringTable.hzm(-1423555697) + user.qyx() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
             FriendIds.Add(user.qxg);
             EventBus.wtp(EventKind.FriendAdd, (EventPayload)new cjn(user.qxg));
             return;
         }
-        DebugConsole.zcu(StringTable.hzm(-1423555601) + user.qyx() + StringTable.hzm(-1423692362), 2000, awh.Default);
+        DebugConsole.zcu(StringTable.hzm(-1423555601) + user.qyx() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
         FriendIds.Remove(user.qxg);
         EventBus.wtp(EventKind.FriendRemove, (EventPayload)new cjn(user.qxg));
     }
@@ -2804,7 +2798,7 @@ internal sealed partial class ChatOverlay : cak
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;
                 }
-                aqk spectateTarget = EventBus.wtk(argument);
+                OnlineUser spectateTarget = EventBus.wtk(argument);
                 if (spectateTarget != null)
                 {
                     aps.qtx(spectateTarget);
@@ -2825,7 +2819,7 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
                 argument = argument.Replace('_', ' ');
-                aqk newFriend = EventBus.wtk(argument);
+                OnlineUser newFriend = EventBus.wtk(argument);
                 if (newFriend == DisplayInfo.tge)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_FriendAddSelf), string.Empty, Color.Red));
@@ -2841,7 +2835,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423555977))
             {
-                aqk oldFriend = EventBus.wtk(argument);
+                OnlineUser oldFriend = EventBus.wtk(argument);
                 if (oldFriend == DisplayInfo.tge)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_FriendRemoveSelf), string.Empty, Color.Red));
@@ -2857,7 +2851,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423556025))
             {
-                aqk invitee = EventBus.wtk(argument);
+                OnlineUser invitee = EventBus.wtk(argument);
                 if (invitee == null || !invitee.qxk)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
@@ -2885,13 +2879,13 @@ internal sealed partial class ChatOverlay : cak
                         return;
                     }
                 }
-                aqk queryUser = EventBus.wtk(argument);
+                OnlineUser queryUser = EventBus.wtk(argument);
                 if (queryUser != null)
                 {
                     OpenPrivateChat(queryUser);
                     return;
                 }
-                OpenPrivateChat(new aqk(argument));
+                OpenPrivateChat(new OnlineUser(argument));
                 return;
             }
             else if (command == StringTable.hzm(-1423555911))
@@ -3040,7 +3034,7 @@ internal sealed partial class ChatOverlay : cak
         QueueMessage(new cfd((object)ApiConstants.abre, target, message), true, true);
     }
 
-    internal static bool IsIgnored(aqk user)
+    internal static bool IsIgnored(OnlineUser user)
     {
         if (user == null)
         {
@@ -3063,7 +3057,7 @@ internal sealed partial class ChatOverlay : cak
         return false;
     }
 
-    internal static void Unignore(aqk user)
+    internal static void Unignore(OnlineUser user)
     {
         if (user != null)
         {
@@ -3079,7 +3073,7 @@ internal sealed partial class ChatOverlay : cak
         CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
     }
 
-    internal static void Ignore(aqk user, string scopes)
+    internal static void Ignore(OnlineUser user, string scopes)
     {
         if (user != null)
         {
@@ -3115,7 +3109,7 @@ internal sealed partial class ChatOverlay : cak
         CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
     }
 
-    internal static void OpenPrivateChat(aqk user)
+    internal static void OpenPrivateChat(OnlineUser user)
     {
         // The user with id 2 opens a fixed link instead of a chat.
         if (user.qxg == 2)
@@ -3125,7 +3119,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // A placeholder user without data is requested and retried every 500 until it has data or
         // its name changes.
-        if (!user.qyq && user.qyx() == aqk.qyp)
+        if (!user.qyq && user.qyx() == OnlineUser.qyp)
         {
             user.qzx(true, false);
             DisplayInfo.tft.zen(new ActionWrapper(() => OpenPrivateChat(user)), 500, false);
@@ -3480,12 +3474,12 @@ internal sealed partial class ChatOverlay : cak
     {
         lock (EventBus.wrc)
         {
-            aqk user = EventBus.wtj(userId, false);
+            OnlineUser user = EventBus.wtj(userId, false);
             if (user == null)
             {
                 // Unknown ids get a placeholder user; friends have their data requested right
                 // away.
-                EventBus.wts(user = new aqk(userId, (string)null));
+                EventBus.wts(user = new OnlineUser(userId, (string)null));
             }
             if (FriendIds.Contains(user.qxg))
             {
@@ -3500,17 +3494,17 @@ internal sealed partial class ChatOverlay : cak
         lock (EventBus.wrc)
         {
             // Existing users are updated in place; otherwise a new user is added.
-            aqk user = EventBus.wtj(stats.acwo, true);
+            OnlineUser user = EventBus.wtj(stats.acwo, true);
             if (user != null)
             {
                 user.qzf(stats);
                 return;
             }
-            EventBus.wts(new aqk(stats));
+            EventBus.wts(new OnlineUser(stats));
         }
     }
 
-    public static void OnFriendOnline(aqk user)
+    public static void OnFriendOnline(OnlineUser user)
     {
         if (FriendIds.Contains(user.qxg))
         {
@@ -3532,7 +3526,7 @@ internal sealed partial class ChatOverlay : cak
 
     public static void UpdateUserPresence(adp presence)
     {
-        aqk user = EventBus.wtj(presence.mpc, true);
+        OnlineUser user = EventBus.wtj(presence.mpc, true);
         if (user != null)
         {
             user.qzg(presence);
@@ -3541,7 +3535,7 @@ internal sealed partial class ChatOverlay : cak
 
     public static void OnUserQuit(int userId, amn state)
     {
-        aqk user = EventBus.wtj(userId, false);
+        OnlineUser user = EventBus.wtj(userId, false);
         if (user != null)
         {
             switch (state)
@@ -3641,7 +3635,7 @@ internal sealed partial class ChatOverlay : cak
                 // announced again.
                 if (FriendIds.Add(id))
                 {
-                    aqk user = EventBus.wtj(id, true);
+                    OnlineUser user = EventBus.wtj(id, true);
                     if (user != null)
                     {
                         OnFriendOnline(user);
@@ -3819,7 +3813,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        aqk sender = null;
+        OnlineUser sender = null;
         if (!isOutgoing)
         {
             sender = EventBus.wtj(message.aejq, true);
@@ -3875,7 +3869,7 @@ internal sealed partial class ChatOverlay : cak
             }
             displayName += StringTable.hzm(-1423683497);
         }
-        lm formatted;
+        MessageParse formatted;
         try
         {
             formatted = TextMarkup.Parse(text, 0, emojiWidth);
@@ -3885,7 +3879,7 @@ internal sealed partial class ChatOverlay : cak
         catch
         {
             // If parsing throws, the message is still added, with empty text.
-            formatted = new lm(string.Empty);
+            formatted = new MessageParse(string.Empty);
         }
         text = formatted.gzc;
         List<NotificationMessage> messages = channel.messages;
@@ -3986,7 +3980,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // Without a known sender, a placeholder user is built from the name. Handlers receive the
         // result of `Clone()`, not the stored entry.
-        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.tge : new aqk(senderName)), displayName, text, colour) { ablw = formatted };
+        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.tge : new OnlineUser(senderName)), displayName, text, colour) { ablw = formatted };
         messages.Add(entry);
         MessageReceived?.Invoke(channelName, message.aejq, (NotificationMessage)entry.Clone());
         // Incoming private messages are logged with the raw `aejo` text, not the filtered text
