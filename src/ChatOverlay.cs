@@ -32,9 +32,9 @@ internal sealed partial class ChatOverlay : cak
 
     private static Sprite tickerButton;
 
-    internal static beo ChannelTabs;
+    internal static ChannelTabBar ChannelTabs;
 
-    private static adz sortMode;
+    private static UserListSort sortMode;
 
     private static int friendsOnlineTime;
 
@@ -80,7 +80,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static Sprite selectionHighlight;
 
-    private readonly bea sortDropdown;
+    private readonly TabBar sortDropdown;
 
     private readonly Vector2 editorTickerPosition;
 
@@ -110,11 +110,11 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool panelsLocked;
 
-    private static xf worldMap;
+    private static WorldMapPanel worldMap;
 
     private static SpriteContainer filterContainer;
 
-    private static bnq inputComposition;
+    private static InputComposition inputComposition;
 
     private DropdownControl userFilterDropdown;
 
@@ -122,7 +122,7 @@ internal sealed partial class ChatOverlay : cak
 
     private int lastStatsRequestTime;
 
-    private cqc presenceFilter;
+    private PresenceFilter presenceFilter;
 
     private bool buttonsShown;
 
@@ -156,9 +156,9 @@ internal sealed partial class ChatOverlay : cak
 
     internal static HashSet<int> FriendIds = new HashSet<int>();
 
-    private static ckk previousDisplayMode = ckk.Hidden;
+    private static ChatDisplayMode previousDisplayMode = ChatDisplayMode.Hidden;
 
-    private static ckk displayMode = ckk.Hidden;
+    private static ChatDisplayMode displayMode = ChatDisplayMode.Hidden;
 
     internal static List<string> PendingPlayCommands = new List<string>();
 
@@ -209,7 +209,7 @@ internal sealed partial class ChatOverlay : cak
     {
         editorTickerPosition = new Vector2(0f, 447f);
         tickerPosition = new Vector2(0f, 467f);
-        worldMap = new xf(context);
+        worldMap = new WorldMapPanel(context);
         ChatContainer = DisplayInfo.tde;
         ChatContainer.mga((Drawable2)InputManager.ufo.vxj);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
@@ -220,12 +220,12 @@ internal sealed partial class ChatOverlay : cak
         userListScroll.hsj.mfl = true;
         userListScroll.htx();
         filterContainer = new SpriteContainer(true) { mfl = true };
-        sortDropdown = new bea(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortName), (object)(int)adz.Name, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortRank), (object)(int)adz.Rank, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortLocation), (object)(int)adz.Country, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortTimeZone), (object)(int)adz.Timezone, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortWorldMap), (object)(int)adz.WorldMap, false);
+        sortDropdown = new TabBar(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortName), (object)(int)UserListSort.Name, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortRank), (object)(int)UserListSort.Rank, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortLocation), (object)(int)UserListSort.Country, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortTimeZone), (object)(int)UserListSort.Timezone, false);
+        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortWorldMap), (object)(int)UserListSort.WorldMap, false);
         sortDropdown.wha(new EventHandler(OnSortChanged));
         TextSprite label = new TextSprite(Localization.omc(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
         label.adxf = osu.Graphics.Sprites.Origins.TopRight;
@@ -233,16 +233,16 @@ internal sealed partial class ChatOverlay : cak
         label.isy = 0f;
         ChatContainer.mga(label);
         userFilterDropdown = new DropdownControl(filterContainer, string.Empty, new Vector2(220f, 5f), 98f, 0.995f);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_All), agr.All, 0, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Friends), agr.Friends, 1, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Near), agr.Near, 3, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Country), agr.Country, 2, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_All), UserListFilter.All, 0, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Friends), UserListFilter.Friends, 1, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Near), UserListFilter.Near, 3, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Country), UserListFilter.Country, 2, Color.Black, true);
         // The saved filter is selected before the change handler is attached, so restoring it
         // doesn't run `OnUserFilterChanged`.
         userFilterDropdown.TrySelect(ApiConstants.abrg.__nd8fb0b8fd4cbf3de198a46bb(), true);
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
         lockPanelsCheckbox = new Checkbox(Localization.omc(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
-        lockPanelsCheckbox.aaaw(new ru(OnLockPanelsChanged));
+        lockPanelsCheckbox.aaaw(new CheckedChangedHandler(OnLockPanelsChanged));
         ChatContainer.mga<Sprite>(lockPanelsCheckbox.zzz);
         Transformation hoverEffect;
         foreach (Sprite sprite in lockPanelsCheckbox.zzz)
@@ -302,7 +302,7 @@ internal sealed partial class ChatOverlay : cak
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
         if (sortDropdown.whd((object)(int)ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb()) == null)
         {
-            sortDropdown.whd((object)(int)adz.Rank);
+            sortDropdown.whd((object)(int)UserListSort.Rank);
         }
         foreach (Sprite sprite in sortDropdown.wgs)
         {
@@ -311,10 +311,10 @@ internal sealed partial class ChatOverlay : cak
         }
         if ((bool)ApiConstants.abmq)
         {
-            cnu.agwh();
+            WordFilter.agwh();
         }
         // The tab strip's y depends on chat height. Example: 482 - 160 + 12 = 334.
-        ChannelTabs = new beo(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
+        ChannelTabs = new ChannelTabBar(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
         ChannelTabs.wha(new EventHandler(OnChannelChanged));
         ChannelTabs.wjh(new EventHandler(OnNewChannelClicked));
         ChannelTabs.wjf(new EventHandler(OnChannelTabClosed));
@@ -383,7 +383,7 @@ internal sealed partial class ChatOverlay : cak
         toggleChatButton.adyg(new EventHandler(OnButtonHover));
         toggleChatButton.itl(new EventHandler(OnChatButtonClicked));
         ChatContainer.mga(toggleChatButton);
-        onlineUsersButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ckk.Extended ? Color.White : Color.Gray, (object)null);
+        onlineUsersButton = new Sprite(TextureLoader.suc(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ChatDisplayMode.Extended ? Color.White : Color.Gray, (object)null);
         onlineUsersButton.isy = 0f;
         onlineUsersButton.adwy = hoverEffect;
         onlineUsersButton.isr = 12;
@@ -442,7 +442,7 @@ internal sealed partial class ChatOverlay : cak
         NowPlayingLabel.isy = 0f;
         ChatContainer.mga(NowPlayingLabel);
         // The composition box follows the cursor x each frame in `UpdateInput`.
-        inputComposition = new bnq(ChatContainer, new Vector2(2f, 466f), InputManager.ufn);
+        inputComposition = new InputComposition(ChatContainer, new Vector2(2f, 466f), InputManager.ufn);
         inputComposition.zfr = false;
         UpdateLayout();
         DisplayInfo.tin(new ActionWrapper(UpdateLayout));
@@ -466,15 +466,15 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool IsChatVisible()
     {
-        return GetDisplayMode() != ckk.Hidden;
+        return GetDisplayMode() != ChatDisplayMode.Hidden;
     }
 
-    internal static ckk GetDisplayMode()
+    internal static ChatDisplayMode GetDisplayMode()
     {
         return displayMode;
     }
 
-    internal static void SetDisplayMode(ckk mode)
+    internal static void SetDisplayMode(ChatDisplayMode mode)
     {
         // Ignored before the constructor finishes and when the mode is unchanged.
         if (!ChatInitialized || mode == displayMode)
@@ -485,9 +485,9 @@ internal sealed partial class ChatOverlay : cak
         {
             // A refused hide from the extended list falls back to the normal chat instead of doing
             // nothing. Any other refused switch is dropped.
-            if (mode == ckk.Hidden && displayMode == ckk.Extended)
+            if (mode == ChatDisplayMode.Hidden && displayMode == ChatDisplayMode.Extended)
             {
-                mode = ckk.Visible;
+                mode = ChatDisplayMode.Visible;
             }
             else
             {
@@ -498,7 +498,7 @@ internal sealed partial class ChatOverlay : cak
         previousDisplayMode = displayMode;
         displayMode = mode;
         // Posting the channel log is scheduled only when the chat comes up from hidden.
-        if (previousDisplayMode == ckk.Hidden)
+        if (previousDisplayMode == ChatDisplayMode.Hidden)
         {
             SchedulePostChannelLog();
         }
@@ -541,27 +541,27 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { ry.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
         request.ohq();
     }
 
     /// <summary>
     /// Extended mode is never allowed while `DisplayInfo.tdx` is set. Hiding follows `CanHideChat`.
     /// </summary>
-    private static bool CanSwitchTo(ckk mode)
+    private static bool CanSwitchTo(ChatDisplayMode mode)
     {
-        if (DisplayInfo.tdx && mode == ckk.Extended)
+        if (DisplayInfo.tdx && mode == ChatDisplayMode.Extended)
         {
             return false;
         }
-        if (mode == ckk.Hidden)
+        if (mode == ChatDisplayMode.Hidden)
         {
             return CanHideChat();
         }
         // Any switch is allowed while the chat is already shown. Coming up from hidden needs a
         // connection, and `EnsureConnected` runs first because it may call `DisplayInfo.tkj` as a
         // side effect.
-        return displayMode != ckk.Hidden || EnsureConnected() && IsChatAvailable();
+        return displayMode != ChatDisplayMode.Hidden || EnsureConnected() && IsChatAvailable();
     }
 
     private static float ChatTop()
@@ -605,7 +605,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnUserFilterChanged(object sender, EventArgs e)
     {
-        ApiConstants.abrg.__n4efdce951783301d4e9fe8e0((agr)userFilterDropdown.aicn);
+        ApiConstants.abrg.__n4efdce951783301d4e9fe8e0((UserListFilter)userFilterDropdown.aicn);
         lastUserListUpdate = 0;
         InvalidateUserList();
     }
@@ -668,7 +668,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnNewChannelClicked(object sender, EventArgs e)
     {
-        DisplayInfo.tjr(new bgp());
+        DisplayInfo.tjr(new ChannelPicker());
     }
 
     private void OnChannelTabClosed(object sender, EventArgs e)
@@ -737,9 +737,9 @@ internal sealed partial class ChatOverlay : cak
 
     internal static ReportEntry AddChannel(ReportEntry channel, bool join, bool open)
     {
-        // This special channel is refused unless `ApiConstants.abol` is set or `aps.qtc` is
+        // This special channel is refused unless `ApiConstants.abol` is set or `SpectatorSession.qtc` is
         // non-null. Callers then get null.
-        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && aps.qtc == null)
+        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && SpectatorSession.qtc == null)
         {
             return null;
         }
@@ -899,7 +899,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnSortChanged(object sender, EventArgs e)
     {
-        sortMode = (adz)sender;
+        sortMode = (UserListSort)sender;
         ApiConstants.abrh.__n4efdce951783301d4e9fe8e0(sortMode);
         lastUserListUpdate = 0;
         userListScroll.htv(Vector2.Zero, 0f);
@@ -907,7 +907,7 @@ internal sealed partial class ChatOverlay : cak
         InvalidateUserList();
         switch (sortMode)
         {
-            case adz.Rank:
+            case UserListSort.Rank:
                 // Users with `qxk` unset sort last, by name. Among the rest, `qxt` 0 sorts after
                 // non-zero values, with name breaking ties.
                 userComparison = (x, y) =>
@@ -944,10 +944,10 @@ internal sealed partial class ChatOverlay : cak
                     return result;
                 };
                 break;
-            case adz.Country:
+            case UserListSort.Country:
                 userComparison = CompareByCountry;
                 break;
-            case adz.Timezone:
+            case UserListSort.Timezone:
                 // Sorts by `qyk`, then by name.
                 userComparison = (x, y) =>
                 {
@@ -999,13 +999,13 @@ internal sealed partial class ChatOverlay : cak
         }
         chatScroll.hty();
         // The list height shrinks by the tab strip's height.
-        if (GetDisplayMode() == ckk.Extended)
+        if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
             userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.tfa.xoz() - 15), (float)(259 - ChannelTabs.wjm())));
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
-        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() == adz.WorldMap)
+        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() == UserListSort.WorldMap)
         {
             worldMap.kds.mdx = userCountText.isy;
             userListScroll.hsj.mdx = 0f;
@@ -1090,7 +1090,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (IsChatVisible())
         {
-            if (aho.oez && !aho.ofa && !aho.oey && key >= Keys.D0 && key <= Keys.D9)
+            if (HeldModifiers.oez && !HeldModifiers.ofa && !HeldModifiers.oey && key >= Keys.D0 && key <= Keys.D9)
             {
                 // Maps D1 to tab 0 through D9 to tab 8, and D0 to tab 9.
                 int index = key == Keys.D0 ? 9 : (int)key - (int)Keys.D1;
@@ -1102,12 +1102,12 @@ internal sealed partial class ChatOverlay : cak
             }
             if (firstPress)
             {
-                if (aho.oey)
+                if (HeldModifiers.oey)
                 {
                     switch (key)
                     {
                         case Keys.Tab:
-                            if (aho.ofa)
+                            if (HeldModifiers.ofa)
                             {
                                 ChannelTabs.wjl(-1);
                             }
@@ -1117,7 +1117,7 @@ internal sealed partial class ChatOverlay : cak
                             }
                             break;
                         case Keys.W:
-                            ChannelTabs.__n43112f294554a4006dedf98c((object)ChannelTabs.wgn as va);
+                            ChannelTabs.__n43112f294554a4006dedf98c((object)ChannelTabs.wgn as ChannelTab);
                             break;
                         case Keys.N:
                             ChannelTabs.wjl(1);
@@ -1127,7 +1127,7 @@ internal sealed partial class ChatOverlay : cak
                             break;
                     }
                 }
-                if (aho.oez)
+                if (HeldModifiers.oez)
                 {
                     if (key == Keys.Left)
                     {
@@ -1137,7 +1137,7 @@ internal sealed partial class ChatOverlay : cak
                     {
                         ChannelTabs.wjl(1);
                     }
-                    // With `aho.oez` held, every first press is consumed, not only Left and Right.
+                    // With `HeldModifiers.oez` held, every first press is consumed, not only Left and Right.
                     return true;
                 }
                 switch (key)
@@ -1161,20 +1161,20 @@ internal sealed partial class ChatOverlay : cak
                     case Keys.Escape:
                         if (IsChatVisible())
                         {
-                            if (akj.pbx != adr.None && akj.pbx != adr.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
+                            if (MultiplayerSession.pbx != MultiplayerState.None && MultiplayerSession.pbx != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
                             {
-                                if (GetDisplayMode() == ckk.Extended)
+                                if (GetDisplayMode() == ChatDisplayMode.Extended)
                                 {
                                     CloseChat();
                                 }
                                 else
                                 {
-                                    switch (akj.pbx)
+                                    switch (MultiplayerSession.pbx)
                                     {
-                                        case adr.Menu:
+                                        case MultiplayerState.Menu:
                                             DisplayInfo.tjy(osu.OsuModes.Menu, false);
                                             break;
-                                        case adr.Match:
+                                        case MultiplayerState.Match:
                                             cqe.OnLeaveRequested();
                                             break;
                                     }
@@ -1218,12 +1218,12 @@ internal sealed partial class ChatOverlay : cak
     internal static void ShowChat()
     {
         // Returns to the mode used before the last hide, such as the extended list.
-        if (previousDisplayMode != ckk.Hidden)
+        if (previousDisplayMode != ChatDisplayMode.Hidden)
         {
             SetDisplayMode(previousDisplayMode);
             return;
         }
-        SetDisplayMode(ckk.Visible);
+        SetDisplayMode(ChatDisplayMode.Visible);
     }
 
     /// <summary>
@@ -1339,7 +1339,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        SetDisplayMode(ckk.Visible);
+        SetDisplayMode(ChatDisplayMode.Visible);
     }
 
     internal static void CloseChat()
@@ -1348,7 +1348,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        SetDisplayMode(ckk.Hidden);
+        SetDisplayMode(ChatDisplayMode.Hidden);
     }
 
     internal static void ToggleChat()
@@ -1363,12 +1363,12 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void ToggleExtendedChat()
     {
-        if (GetDisplayMode() == ckk.Extended)
+        if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            SetDisplayMode(ckk.Visible);
+            SetDisplayMode(ChatDisplayMode.Visible);
             return;
         }
-        SetDisplayMode(ckk.Extended);
+        SetDisplayMode(ChatDisplayMode.Extended);
     }
 
     private static void UpdateDisplayMode()
@@ -1379,7 +1379,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // Shown sprites slide from 80 below up to their rest position `isp.Y`.
         // `selectionHighlight` is left out so it stays hidden until text is selected.
-        if (previousDisplayMode == ckk.Hidden || GetDisplayMode() == ckk.Hidden)
+        if (previousDisplayMode == ChatDisplayMode.Hidden || GetDisplayMode() == ChatDisplayMode.Hidden)
         {
             if (IsChatVisible())
             {
@@ -1421,13 +1421,13 @@ internal sealed partial class ChatOverlay : cak
             InputManager.ugq(IsChatVisible());
             GameClock.rnp(StringTable.hzm(-1423599897), 100, TextureKind.All);
         }
-        if (previousDisplayMode == ckk.Extended || GetDisplayMode() == ckk.Extended)
+        if (previousDisplayMode == ChatDisplayMode.Extended || GetDisplayMode() == ChatDisplayMode.Extended)
         {
             // Sprites tagged with this `isq` value, in both containers, fade in and out with the
             // extended list.
             foreach (Sprite sprite in ChatContainer.mgd(StringTable.hzm(-1423552936)))
             {
-                if (GetDisplayMode() == ckk.Extended)
+                if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
                     sprite.ity(300, EasingType.None, 0);
                 }
@@ -1438,7 +1438,7 @@ internal sealed partial class ChatOverlay : cak
             }
             foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.hzm(-1423552936)))
             {
-                if (GetDisplayMode() == ckk.Extended)
+                if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
                     sprite.ity(300, EasingType.None, 0);
                 }
@@ -1447,7 +1447,7 @@ internal sealed partial class ChatOverlay : cak
                     sprite.iua(300, EasingType.None, 0);
                 }
             }
-            if (GetDisplayMode() == ckk.Extended)
+            if (GetDisplayMode() == ChatDisplayMode.Extended)
             {
                 DisplayInfo.tgi.oas(false);
                 userListScroll.htw();
@@ -1479,7 +1479,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void UpdateOnlineUsersButton()
     {
-        bool extended = GetDisplayMode() == ckk.Extended;
+        bool extended = GetDisplayMode() == ChatDisplayMode.Extended;
         onlineUsersButton.adwy = new Transformation(extended ? Color.White : Color.Gray, extended ? Color.White : Color.Pink, 0, 100);
         onlineUsersButton.adyk(extended ? Color.White : Color.Gray, 100, false, EasingType.None);
     }
@@ -1490,14 +1490,14 @@ internal sealed partial class ChatOverlay : cak
         ReportEntry channel = AddChannel(StringTable.hzm(-1423556102), true, false);
         channel.SetLocked(true);
         ChannelTabs.whd(channel);
-        QueueMessage(new cfd(StringTable.hzm(-1423552835), channel.afyd, message), false, true);
+        QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), channel.afyd, message), false, true);
     }
 
     /// <summary>
     /// Delivery is deferred to `Update` through `pendingActions`. The queue is locked on both
     /// enqueue and dequeue.
     /// </summary>
-    internal static void QueueMessage(cfd message, bool isOutgoing, bool allowHighlight)
+    internal static void QueueMessage(ChatMessage message, bool isOutgoing, bool allowHighlight)
     {
         lock (pendingActions)
         {
@@ -1508,7 +1508,7 @@ internal sealed partial class ChatOverlay : cak
     internal static void ShowNotice(string message)
     {
         AddChannel(StringTable.hzm(-1423556147), true, false).SetLocked(true);
-        QueueMessage(new cfd(StringTable.hzm(-1423552835), StringTable.hzm(-1423556147), message), false, false);
+        QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), StringTable.hzm(-1423556147), message), false, false);
     }
 
     /// <summary>
@@ -1625,7 +1625,7 @@ internal sealed partial class ChatOverlay : cak
         // laid out in the same frame.
         ProcessPendingActions();
         CleanupUsers();
-        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() != adz.WorldMap)
+        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() != UserListSort.WorldMap)
         {
             userListScroll.Update();
         }
@@ -1712,9 +1712,9 @@ internal sealed partial class ChatOverlay : cak
 
     private void UpdateUserList()
     {
-        if (GetDisplayMode() == ckk.Extended)
+        if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            SetPresenceFilter((agr)ApiConstants.abrg == agr.Friends ? cqc.Friends : cqc.All);
+            SetPresenceFilter((UserListFilter)ApiConstants.abrg == UserListFilter.Friends ? PresenceFilter.Friends : PresenceFilter.All);
             lastStatsRequestTime = DisplayInfo.tdj;
             // `hsg` is a scroll timestamp. Within 10000 of it, or while panels are locked, the
             // list is not re-sorted, so panels don't jump under the user. -1 means no recent
@@ -1748,7 +1748,7 @@ internal sealed partial class ChatOverlay : cak
                     filteredUsers.Clear();
                     // A search ignores the dropdown filter and the mode buttons. The friends
                     // filter ignores the mode buttons too.
-                    bool ignoreModes = (agr)ApiConstants.abrg == agr.Friends | searching;
+                    bool ignoreModes = (UserListFilter)ApiConstants.abrg == UserListFilter.Friends | searching;
                     osuFilterButton.its(ignoreModes);
                     taikoFilterButton.its(ignoreModes);
                     catchFilterButton.its(ignoreModes);
@@ -1767,9 +1767,9 @@ internal sealed partial class ChatOverlay : cak
                                     loadedCount++;
                                 }
                                 if ((!searching || user.qyq && user.qyx().ToLower().Contains(filter))
-                                    && (searching || (agr)ApiConstants.abrg != agr.Friends || user.qxj)
-                                    && (searching || (agr)ApiConstants.abrg != agr.Near || Math.Abs(user.qys - DisplayInfo.tge.qys) < nearDistance && Math.Abs(user.qyr - DisplayInfo.tge.qyr) < nearDistance)
-                                    && (searching || (agr)ApiConstants.abrg != agr.Country || user.qyt == DisplayInfo.tge.qyt)
+                                    && (searching || (UserListFilter)ApiConstants.abrg != UserListFilter.Friends || user.qxj)
+                                    && (searching || (UserListFilter)ApiConstants.abrg != UserListFilter.Near || Math.Abs(user.qys - DisplayInfo.tge.qys) < nearDistance && Math.Abs(user.qyr - DisplayInfo.tge.qyr) < nearDistance)
+                                    && (searching || (UserListFilter)ApiConstants.abrg != UserListFilter.Country || user.qyt == DisplayInfo.tge.qyt)
                                     && (ignoreModes || playModeFilters[(int)user.qxs]))
                                 {
                                     CreateUserPanel(user, filteredUsers.Count);
@@ -1782,7 +1782,7 @@ internal sealed partial class ChatOverlay : cak
                     // For the Near filter, with more than 1000 loaded users and fewer than 5
                     // results, the radius grows by 0.01 and the list is rebuilt, up to 5.
                     // `nearDistance` is never reduced, so it carries over to later refreshes.
-                    if ((agr)ApiConstants.abrg != agr.Near || loadedCount <= 1000 || filteredUsers.Count >= 5 || !(nearDistance < 5f))
+                    if ((UserListFilter)ApiConstants.abrg != UserListFilter.Near || loadedCount <= 1000 || filteredUsers.Count >= 5 || !(nearDistance < 5f))
                     {
                         break;
                     }
@@ -1793,10 +1793,10 @@ internal sealed partial class ChatOverlay : cak
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
-                // More than 500 counted users without `qyq` set trigger `cpv.ahmf()`.
+                // More than 500 counted users without `qyq` set trigger `UserStatsRequests.ahmf()`.
                 if (total - loadedCount > 500)
                 {
-                    cpv.ahmf();
+                    UserStatsRequests.ahmf();
                 }
             }
             userListScroll.hui(false, false);
@@ -1822,7 +1822,7 @@ internal sealed partial class ChatOverlay : cak
         if (lastStatsRequestTime > 0 && lastStatsRequestTime + 40000 < DisplayInfo.tdj)
         {
             lastStatsRequestTime = 0;
-            SetPresenceFilter(cqc.None);
+            SetPresenceFilter(PresenceFilter.None);
             if (filteredUsers.Count > 0)
             {
                 filteredUsers.Clear();
@@ -2108,14 +2108,14 @@ internal sealed partial class ChatOverlay : cak
                 user.qzx(true, false);
                 if (ids.Count == 32)
                 {
-                    EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
+                    EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
                     ids = new List<int>();
                 }
             }
         }
         if (ids.Count > 0)
         {
-            EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
+            EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
         }
     }
 
@@ -2123,11 +2123,11 @@ internal sealed partial class ChatOverlay : cak
     /// A request goes out only when the filter changes. While disconnected the filter is reset to
     /// None, so it is sent again after reconnecting.
     /// </summary>
-    private void SetPresenceFilter(cqc filter)
+    private void SetPresenceFilter(PresenceFilter filter)
     {
         if (!EventBus.wqg)
         {
-            presenceFilter = cqc.None;
+            presenceFilter = PresenceFilter.None;
             return;
         }
         if (presenceFilter == filter)
@@ -2167,8 +2167,8 @@ internal sealed partial class ChatOverlay : cak
                     OpenChat();
                     return;
                 }
-                SetDisplayMode(ckk.Extended);
-                userFilterDropdown.TrySelect(agr.Friends, false);
+                SetDisplayMode(ChatDisplayMode.Extended);
+                userFilterDropdown.TrySelect(UserListFilter.Friends, false);
             }));
             friendsOnline.Clear();
         }
@@ -2231,7 +2231,7 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.tfw == null)
             {
                 if (!IsChatVisible()
-                    && (DisplayInfo.tfi != osu.OsuModes.Menu || ye.kmy)
+                    && (DisplayInfo.tfi != osu.OsuModes.Menu || StartupState.kmy)
                     && DisplayInfo.tfi != osu.OsuModes.Rank
                     && DisplayInfo.tfi != osu.OsuModes.RankingVs
                     && DisplayInfo.tfi != osu.OsuModes.RankingTagCoop
@@ -2412,10 +2412,10 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void OpenLink(string url, bool force)
     {
-        // Links opened before `ye.knp` are rescheduled to run 170 after it.
-        if (DisplayInfo.tdj < ye.knp)
+        // Links opened before `StartupState.knp` are rescheduled to run 170 after it.
+        if (DisplayInfo.tdj < StartupState.knp)
         {
-            DisplayInfo.tft.zen(new ActionWrapper(() => OpenLink(url, force)), ye.knp - DisplayInfo.tdj + 170, false);
+            DisplayInfo.tft.zen(new ActionWrapper(() => OpenLink(url, force)), StartupState.knp - DisplayInfo.tdj + 170, false);
             return;
         }
         // Any exception in this block, for example `int.Parse` on a malformed id, is swallowed,
@@ -2427,7 +2427,7 @@ internal sealed partial class ChatOverlay : cak
             Match match;
             // Each pattern starts with the escaped host. Patterns are tried in order until one
             // sets `linkType`.
-            string host = Regex.Escape(ry.inm).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
+            string host = Regex.Escape(WebServerAddress.inm).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
             Regex pattern = new Regex(host + StringTable.hzm(-1423556557));
             match = pattern.Match(link);
             if (match.Success)
@@ -2490,11 +2490,11 @@ internal sealed partial class ChatOverlay : cak
                 string action = parts[0];
                 if (action == StringTable.hzm(-1423631683))
                 {
-                    cfl.aelz(bjx.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.aelz(WebLinkKind.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
                 else if (action == StringTable.hzm(-1423680374) || action == StringTable.hzm(-1423555780))
                 {
-                    cfl.aelz(bjx.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.aelz(WebLinkKind.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
                 else if (action == StringTable.hzm(-1423555787))
                 {
@@ -2534,7 +2534,7 @@ internal sealed partial class ChatOverlay : cak
                     }
                     if (user != null)
                     {
-                        aps.qtx(user);
+                        SpectatorSession.qtx(user);
                     }
                     else
                     {
@@ -2553,7 +2553,7 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
             }
-            bbc browser = (object)DisplayInfo.tfj as bbc;
+            SongSelectScreen browser = (object)DisplayInfo.tfj as SongSelectScreen;
             if (browser != null)
             {
                 BeatmapSet beatmapSet = null;
@@ -2575,26 +2575,26 @@ internal sealed partial class ChatOverlay : cak
             }
             // Beatmap, set, topic and post links open in-game only with the Supporter flag.
             // Otherwise they fall through to `DisplayInfo.tkw`.
-            if (linkType != null && ((bjy)EventBus.wqn & bjy.Supporter) > 0)
+            if (linkType != null && ((UserRights)EventBus.wqn & UserRights.Supporter) > 0)
             {
                 if (linkType == StringTable.hzm(-1423680374))
                 {
-                    cfl.aelz(bjx.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.aelz(WebLinkKind.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423631683))
                 {
-                    cfl.aelz(bjx.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.aelz(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423654347))
                 {
-                    cfl.aelz(bjx.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.aelz(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423631707))
                 {
-                    cfl.aelz(bjx.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.aelz(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
             }
@@ -2637,7 +2637,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        akj.pdd(id, password);
+        MultiplayerSession.pdd(id, password);
     }
 
     internal static void OnUserPanelClicked(object sender, EventArgs e)
@@ -2658,7 +2658,7 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         // The second argument is true unless the clicked sprite is a `TextSprite`.
-        all.pld(user, !(sender is TextSprite));
+        UserMenu.pld(user, !(sender is TextSprite));
     }
 
     internal static void SetFriend(OnlineUser user, bool isFriend)
@@ -2673,12 +2673,12 @@ internal sealed partial class ChatOverlay : cak
         {
             DebugConsole.zcu(StringTable.hzm(-1423555697) + user.qyx() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
             FriendIds.Add(user.qxg);
-            EventBus.wtp(EventKind.FriendAdd, (EventPayload)new cjn(user.qxg));
+            EventBus.wtp(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.qxg));
             return;
         }
         DebugConsole.zcu(StringTable.hzm(-1423555601) + user.qyx() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
         FriendIds.Remove(user.qxg);
-        EventBus.wtp(EventKind.FriendRemove, (EventPayload)new cjn(user.qxg));
+        EventBus.wtp(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.qxg));
     }
 
     internal static void SendMessage(string message, bool addToHistory)
@@ -2774,7 +2774,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423556086))
             {
-                cfd awayMessage = new cfd((object)null, (string)null, argument);
+                ChatMessage awayMessage = new ChatMessage((object)null, (string)null, argument);
                 EventBus.wtp(EventKind.SetAwayMessage, (EventPayload)awayMessage);
                 return;
             }
@@ -2784,7 +2784,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), ry.inm, argument, DisplayInfo.tep));
+                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), WebServerAddress.inm, argument, DisplayInfo.tep));
                 return;
             }
             else if (command == StringTable.hzm(-1423556095))
@@ -2801,7 +2801,7 @@ internal sealed partial class ChatOverlay : cak
                 OnlineUser spectateTarget = EventBus.wtk(argument);
                 if (spectateTarget != null)
                 {
-                    aps.qtx(spectateTarget);
+                    SpectatorSession.qtx(spectateTarget);
                     return;
                 }
                 CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
@@ -2859,7 +2859,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 if (cqe.CurrentMatch != null)
                 {
-                    EventBus.wtp(new nv(EventKind.MatchInvite, (object)new cjn(invitee.qxg), false));
+                    EventBus.wtp(new ServerRequest(EventKind.MatchInvite, (object)new UserIdPayload(invitee.qxg), false));
                     CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UserInvited), invitee.qyx()), string.Empty, Color.YellowGreen));
                 }
                 return;
@@ -2953,7 +2953,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (EventBus.wtk(lastPrivateMessageSender) != null)
                     {
-                        cfd privateMessage = new cfd((object)null, lastPrivateMessageSender, reply);
+                        ChatMessage privateMessage = new ChatMessage((object)null, lastPrivateMessageSender, reply);
                         EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
                         QueueMessage(privateMessage, true, true);
                         return;
@@ -2978,7 +2978,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (argument == null)
                 {
-                    DisplayInfo.tjr(new bgp());
+                    DisplayInfo.tjr(new ChannelPicker());
                     return;
                 }
                 // A missing channel prefix is added, for both joining and parting.
@@ -3020,7 +3020,7 @@ internal sealed partial class ChatOverlay : cak
         // below.
         if (isPrivate && target != DisplayInfo.tge.qyx())
         {
-            EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)new cfd((object)null, target, message));
+            EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)new ChatMessage((object)null, target, message));
             if ((bool)ApiConstants.abnw && target != StringTable.hzm(-1423552835))
             {
                 AppendLog(target, message, true);
@@ -3028,10 +3028,10 @@ internal sealed partial class ChatOverlay : cak
         }
         else if (!isPrivate && target != StringTable.hzm(-1423554781))
         {
-            EventBus.wtp(EventKind.SendPublicMessage, (EventPayload)new cfd((object)null, target, message));
+            EventBus.wtp(EventKind.SendPublicMessage, (EventPayload)new ChatMessage((object)null, target, message));
         }
         // The local echo is queued even when no send was made, as for the target excluded above.
-        QueueMessage(new cfd((object)ApiConstants.abre, target, message), true, true);
+        QueueMessage(new ChatMessage((object)ApiConstants.abre, target, message), true, true);
     }
 
     internal static bool IsIgnored(OnlineUser user)
@@ -3371,11 +3371,11 @@ internal sealed partial class ChatOverlay : cak
         // title and mods.
         if (AppState.kxo().nhp > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550010), new object[] { ry.inm, AppState.kxo().nht, AppState.kxo().nhp, title, mods });
+            link = string.Format(StringTable.hzm(-1423550010), new object[] { WebServerAddress.inm, AppState.kxo().nht, AppState.kxo().nhp, title, mods });
         }
         else if (AppState.kxo().nht > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550402), new object[] { ry.inm, AppState.kxo().nht, title, mods });
+            link = string.Format(StringTable.hzm(-1423550402), new object[] { WebServerAddress.inm, AppState.kxo().nht, title, mods });
         }
         else
         {
@@ -3392,7 +3392,7 @@ internal sealed partial class ChatOverlay : cak
         }
         string[] parts = GetNowPlayingParts();
         // Presence is updated on every call; the chat announcement below is optional.
-        adi.mlq(true, parts[2], AppState.kxo().qat, AppState.kxo().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.kxo().nka : string.Empty);
+        LocalPresence.mlq(true, parts[2], AppState.kxo().qat, AppState.kxo().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.kxo().nka : string.Empty);
         if (announce)
         {
             // Re-announcing the same title is suppressed for 60000.
@@ -3488,9 +3488,9 @@ internal sealed partial class ChatOverlay : cak
         }
     }
 
-    public static void AddUser(bzw stats)
+    public static void AddUser(UserStatsPayload stats)
     {
-        cpv.ahmb(stats);
+        UserStatsRequests.ahmb(stats);
         lock (EventBus.wrc)
         {
             // Existing users are updated in place; otherwise a new user is added.
@@ -3524,7 +3524,7 @@ internal sealed partial class ChatOverlay : cak
         }
     }
 
-    public static void UpdateUserPresence(adp presence)
+    public static void UpdateUserPresence(UserStatusPayload presence)
     {
         OnlineUser user = EventBus.wtj(presence.mpc, true);
         if (user != null)
@@ -3533,7 +3533,7 @@ internal sealed partial class ChatOverlay : cak
         }
     }
 
-    public static void OnUserQuit(int userId, amn state)
+    public static void OnUserQuit(int userId, QuitState state)
     {
         OnlineUser user = EventBus.wtj(userId, false);
         if (user != null)
@@ -3541,13 +3541,13 @@ internal sealed partial class ChatOverlay : cak
             switch (state)
             {
                 // `IrcRemaining` and `OsuRemaining` only set `qxk`; `Gone` removes the user.
-                case amn.IrcRemaining:
+                case QuitState.IrcRemaining:
                     user.qxk = false;
                     break;
-                case amn.OsuRemaining:
+                case QuitState.OsuRemaining:
                     user.qxk = true;
                     break;
-                case amn.Gone:
+                case QuitState.Gone:
                     // The reverse case: a pending online notice for this friend is withdrawn and
                     // an offline one queued.
                     if (user.qxj)
@@ -3582,14 +3582,14 @@ internal sealed partial class ChatOverlay : cak
                     EventBus.wtt(user);
                     break;
             }
-            // When the departing user is `aps.qtc`, `aps.qtw(true)` runs under the `aps.qte` lock.
-            if (state == amn.Gone || state == amn.IrcRemaining)
+            // When the departing user is `SpectatorSession.qtc`, `SpectatorSession.qtw(true)` runs under the `SpectatorSession.qte` lock.
+            if (state == QuitState.Gone || state == QuitState.IrcRemaining)
             {
-                if (aps.qtc == user)
+                if (SpectatorSession.qtc == user)
                 {
-                    lock (aps.qte)
+                    lock (SpectatorSession.qte)
                     {
-                        aps.qtw(true);
+                        SpectatorSession.qtw(true);
                     }
                 }
             }
@@ -3775,7 +3775,7 @@ internal sealed partial class ChatOverlay : cak
         }
     }
 
-    private static void DeliverMessage(cfd message, bool isOutgoing, bool allowHighlight)
+    private static void DeliverMessage(ChatMessage message, bool isOutgoing, bool allowHighlight)
     {
         string channelName = message.aejp;
         string senderName = isOutgoing ? DisplayInfo.tge.qyx() : message.aejn.ToString();
@@ -3787,7 +3787,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if ((bool)ApiConstants.abmq)
         {
-            text = cnu.agwg(text);
+            text = WordFilter.agwg(text);
         }
         // Each non-ASCII character (above '~') is blanked with `Replace`, which blanks every copy
         // of it, and `replaced` goes up once per call. When `replaced` exceeds half the length,
@@ -3809,7 +3809,7 @@ internal sealed partial class ChatOverlay : cak
             }
         }
         bool isAction = false;
-        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && aps.qtc == null)
+        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && SpectatorSession.qtc == null)
         {
             return;
         }
@@ -3938,7 +3938,7 @@ internal sealed partial class ChatOverlay : cak
             ReportEntry highlights = AddChannel(StringTable.hzm(-1423552893), true, false);
             highlights.SetLocked(true);
             ChannelTabs.whg(highlights);
-            cfd highlight = new cfd(message.aejn, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
+            ChatMessage highlight = new ChatMessage(message.aejn, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
             highlight.aejq = message.aejq;
             QueueMessage(highlight, false, true);
         }

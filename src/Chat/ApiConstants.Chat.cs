@@ -1,8 +1,8 @@
 /// <summary>The chat's settings.</summary>
 internal static partial class ApiConstants
 {
-    internal static readonly Bindable<agr> abrg = new Bindable<agr>("UserFilter", agr.All);
-    internal static readonly Bindable<adz> abrh = new Bindable<adz>("UserSortMode", adz.Rank);
+    internal static readonly Bindable<UserListFilter> abrg = new Bindable<UserListFilter>("UserFilter", UserListFilter.All);
+    internal static readonly Bindable<UserListSort> abrh = new Bindable<UserListSort>("UserSortMode", UserListSort.Rank);
     internal static readonly Bindable<string> abqs = new Bindable<string>("ChatLastChannel", string.Empty);
     internal static readonly Bindable<string> abqr = new Bindable<string>("ChatChannels", string.Empty);
     internal static readonly Bindable<string> abqx = new Bindable<string>("HighlightWords", string.Empty);

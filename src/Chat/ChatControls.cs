@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 /// <summary>A row of tabs, one selected; a click on a tab selects it and tells the listeners its value.</summary>
-internal class bea
+internal class TabBar
 {
     protected const float TabWidth = 74, TabHeight = 16;
 
@@ -18,12 +18,12 @@ internal class bea
     protected int tabsPerRow = 8;
     private EventHandler selectionChanged;
 
-    internal bea(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour, int rowOffset, bool compact)
+    internal TabBar(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour, int rowOffset, bool compact)
         : this(container, tabsPerRow, position, depth, colour)
     {
     }
 
-    protected bea(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, Color colour)
+    protected TabBar(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, Color colour)
     {
         this.container = container;
         this.tabsPerRow = tabsPerRow;
@@ -96,11 +96,11 @@ internal class bea
 }
 
 /// <summary>A channel's tab: a tab with a button that closes it.</summary>
-internal sealed class va : LabeledButton
+internal sealed class ChannelTab : LabeledButton
 {
     internal readonly Sprite CloseButton;
 
-    internal va(string text, object value, Vector2 position, float depth, Transformation colours, bool fixedTab)
+    internal ChannelTab(string text, object value, Vector2 position, float depth, Transformation colours, bool fixedTab)
         : base(text, value, position, depth, false, false, colours)
     {
         if (fixedTab)
@@ -113,14 +113,14 @@ internal sealed class va : LabeledButton
 }
 
 /// <summary>The channel tabs: tabs that close, a button for a new channel, unread tabs marked.</summary>
-internal sealed class beo : bea
+internal sealed class ChannelTabBar : TabBar
 {
     internal readonly Sprite NewTabButton;
     private readonly HashSet<object> unread = new HashSet<object>();
     private EventHandler newTab;
     private EventHandler closed;
 
-    internal beo(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour)
+    internal ChannelTabBar(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour)
         : base(container, tabsPerRow, position, depth, colour)
     {
         NewTabButton = new Sprite(DisplayInfo.WhitePixel, position, depth, true, Color.YellowGreen) { VectorScale = new Vector2(12, 12) * Drawable2.TextureDensity, HandleInput = true, HandleClicks = true };
@@ -134,19 +134,19 @@ internal sealed class beo : bea
 
     protected override LabeledButton MakeTab(string text, object value, bool fixedTab)
     {
-        va tab = new va(text, value, position, depth, new Transformation(colour, Color.White, 0, 100), fixedTab);
+        ChannelTab tab = new ChannelTab(text, value, position, depth, new Transformation(colour, Color.White, 0, 100), fixedTab);
         tab.CloseButton?.AddClickHandler((sender, e) => Close(tab));
         return tab;
     }
 
     /// <summary>Asks the listeners to close the tab's channel.</summary>
-    internal void Close(va tab)
+    internal void Close(ChannelTab tab)
     {
         if (tab != null)
             closed?.Invoke(tab.Tag, EventArgs.Empty);
     }
 
-    internal void __n43112f294554a4006dedf98c(va tab) => Close(tab);
+    internal void __n43112f294554a4006dedf98c(ChannelTab tab) => Close(tab);
 
     /// <summary>Drops the tab of <paramref name="value"/>.</summary>
     internal void Remove(object value)
@@ -215,16 +215,16 @@ internal sealed class beo : bea
     }
 }
 
-internal delegate void ru(object sender, bool value);
+internal delegate void CheckedChangedHandler(object sender, bool value);
 
 /// <summary>The input method's composition shown at the caret of a text line; this code has no input method, so it stays empty.</summary>
-internal sealed class bnq
+internal sealed class InputComposition
 {
     private readonly TextSprite composition;
     internal bool zfr;
     internal Vector2 zfq;
 
-    internal bnq(SpriteContainer container, Vector2 position, ChatInputBox input)
+    internal InputComposition(SpriteContainer container, Vector2 position, ChatInputBox input)
     {
         zfq = position;
         composition = new TextSprite(string.Empty, 12, position, 0.98f, true, Color.White);
@@ -239,13 +239,13 @@ internal sealed class bnq
 }
 
 /// <summary>The online users on a world map, a dot for each user whose stats tell where they are.</summary>
-internal sealed class xf
+internal sealed class WorldMapPanel
 {
     private static bool stale = true;
     internal readonly SpriteContainer kds = new SpriteContainer(true);
     private readonly Sprite map;
 
-    internal xf(ScreenContext context)
+    internal WorldMapPanel(ScreenContext context)
     {
         map = new Sprite(DisplayInfo.WhitePixel, new Vector2(10, 60), 0.95f, true, new Color(20, 40, 90, 255)) { VectorScale = new Vector2(360, 180) * Drawable2.TextureDensity };
     }
@@ -271,9 +271,9 @@ internal sealed class xf
 }
 
 /// <summary>The dialog that picks a channel to join from those the server told of.</summary>
-internal sealed class bgp : GameScreen
+internal sealed class ChannelPicker : GameScreen
 {
-    internal bgp() : base(null, true)
+    internal ChannelPicker() : base(null, true)
     {
         int row = 0;
         foreach (ReportEntry channel in ChatOverlay.ChannelList.ToArray())

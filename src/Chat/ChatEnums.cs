@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>How much of the chat shows: nothing, the chat, or the chat with the online users.</summary>
-internal enum ckk
+internal enum ChatDisplayMode
 {
     Hidden,
     Visible,
@@ -9,7 +9,7 @@ internal enum ckk
 }
 
 /// <summary>Which users the online-users panel lists.</summary>
-internal enum agr
+internal enum UserListFilter
 {
     All,
     Friends,
@@ -18,7 +18,7 @@ internal enum agr
 }
 
 /// <summary>The order of the online-users panel; the world map shows them on a map instead.</summary>
-internal enum adz
+internal enum UserListSort
 {
     Name,
     Rank,
@@ -28,7 +28,7 @@ internal enum adz
 }
 
 /// <summary>Whose presence the server sends unasked.</summary>
-internal enum cqc
+internal enum PresenceFilter
 {
     None,
     All,
@@ -36,7 +36,7 @@ internal enum cqc
 }
 
 /// <summary>What is left of a user who quit: the chat-only client, the game client, or nothing.</summary>
-internal enum amn
+internal enum QuitState
 {
     IrcRemaining,
     OsuRemaining,
@@ -44,7 +44,7 @@ internal enum amn
 }
 
 /// <summary>Where the multiplayer session is.</summary>
-internal enum adr
+internal enum MultiplayerState
 {
     None,
     Playing,
@@ -53,7 +53,7 @@ internal enum adr
 }
 
 /// <summary>What a web link opened in the game points at.</summary>
-internal enum bjx
+internal enum WebLinkKind
 {
     Beatmap,
     Set,
@@ -63,7 +63,7 @@ internal enum bjx
 
 /// <summary>A user's rights, as bits; the chat colours names by them.</summary>
 [Flags]
-internal enum bjy
+internal enum UserRights
 {
     Supporter = 4
 }

@@ -13,10 +13,10 @@ internal static class ChatHandlers
         registered = true;
         EventBus.AddHandler("ChannelAvailable", p => ChatOverlay.AddChannel(new ReportEntry((string)p["Name"], true) { UserCount = (int)p["UserCount"] }, false, false));
         EventBus.AddHandler("ChannelJoinSuccess", p => ChatOverlay.ChannelList.Find(c => c.afyd == (string)p["Name"])?.MarkReported());
-        EventBus.AddHandler("Message", p => ChatOverlay.QueueMessage(new cfd((string)p["Sender"], (string)p["Target"], (string)p["Text"]) { SenderId = (int)p["SenderId"] }, false, true));
-        EventBus.AddHandler("UserStats", p => ChatOverlay.AddUser(p.ToObject<bzw>()));
-        EventBus.AddHandler("UserStatus", p => ChatOverlay.UpdateUserPresence(p.ToObject<adp>()));
-        EventBus.AddHandler("UserQuit", p => ChatOverlay.OnUserQuit((int)p["Id"], amn.Gone));
+        EventBus.AddHandler("Message", p => ChatOverlay.QueueMessage(new ChatMessage((string)p["Sender"], (string)p["Target"], (string)p["Text"]) { SenderId = (int)p["SenderId"] }, false, true));
+        EventBus.AddHandler("UserStats", p => ChatOverlay.AddUser(p.ToObject<UserStatsPayload>()));
+        EventBus.AddHandler("UserStatus", p => ChatOverlay.UpdateUserPresence(p.ToObject<UserStatusPayload>()));
+        EventBus.AddHandler("UserQuit", p => ChatOverlay.OnUserQuit((int)p["Id"], QuitState.Gone));
         EventBus.AddHandler("FriendsList", p => ChatOverlay.AddFriends(p.Values<int>().ToList()));
         EventBus.AddHandler("UserPresence", p => ChatOverlay.OnFriendOnline(EventBus.GetUser((int)p["Id"], true)));
         // Without the connection no one is known online and no channel stays joined.

@@ -7,14 +7,14 @@ internal abstract class EventPayload
 }
 
 /// <summary>A chat message: who sent it (a name, or nothing for the local user), its target (a '#' channel or a user's name) and its text.</summary>
-internal sealed class cfd : EventPayload
+internal sealed class ChatMessage : EventPayload
 {
     public object Sender;
     public string Target;
     public string Text;
     public int SenderId;
 
-    internal cfd(object sender, string target, string text)
+    internal ChatMessage(object sender, string target, string text)
     {
         Sender = sender;
         Target = target;
@@ -32,34 +32,34 @@ internal sealed class cfd : EventPayload
 }
 
 /// <summary>A list of user ids.</summary>
-internal sealed class bds : EventPayload
+internal sealed class UserIdsPayload : EventPayload
 {
     public readonly List<int> Ids;
 
-    internal bds(List<int> ids)
+    internal UserIdsPayload(List<int> ids)
     {
         Ids = ids;
     }
 }
 
 /// <summary>One user id.</summary>
-internal sealed class cjn : EventPayload
+internal sealed class UserIdPayload : EventPayload
 {
     public readonly int Id;
 
-    internal cjn(int id)
+    internal UserIdPayload(int id)
     {
         Id = id;
     }
 }
 
 /// <summary>A request to the server: its kind and payload.</summary>
-internal sealed class nv
+internal sealed class ServerRequest
 {
     internal readonly EventKind Kind;
     internal readonly object Payload;
 
-    internal nv(EventKind kind, object payload, bool unused)
+    internal ServerRequest(EventKind kind, object payload, bool unused)
     {
         Kind = kind;
         Payload = payload;
@@ -67,12 +67,12 @@ internal sealed class nv
 }
 
 /// <summary>A user's stats as the server tells them.</summary>
-internal sealed class bzw : EventPayload
+internal sealed class UserStatsPayload : EventPayload
 {
     public int acwo;
     public string Name;
     public int Country;
-    public bjy Rights;
+    public UserRights Rights;
     public PlayModes PlayMode;
     public int Rank;
     public int TimeZone;
@@ -81,7 +81,7 @@ internal sealed class bzw : EventPayload
 }
 
 /// <summary>What a user is doing, as they tell the server.</summary>
-internal sealed class adp : EventPayload
+internal sealed class UserStatusPayload : EventPayload
 {
     public int mpc;
     public string Status;

@@ -13,7 +13,7 @@ internal static partial class BindingLocalizer
 }
 
 /// <summary>The modifier keys held now.</summary>
-internal static class aho
+internal static class HeldModifiers
 {
     internal static bool oez => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Alt) != 0;
     internal static bool ofa => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift) != 0;
@@ -21,20 +21,20 @@ internal static class aho
 }
 
 /// <summary>The program's start: when it began taking links, and whether the menu was passed.</summary>
-internal static class ye
+internal static class StartupState
 {
     internal static int knp;
     internal static bool kmy;
 }
 
 /// <summary>The web server's address.</summary>
-internal static class ry
+internal static class WebServerAddress
 {
     internal static string inm => ApiConstants.ServerUrl.Value;
 }
 
 /// <summary>Watching another user play: whom, and starting or stopping it.</summary>
-internal static class aps
+internal static class SpectatorSession
 {
     internal static OnlineUser qtc;
     internal static readonly object qte = new object();
@@ -53,7 +53,7 @@ internal static class aps
 }
 
 /// <summary>The word filter: listed words (one a line in chat-filter.txt beside the program) are starred out.</summary>
-internal static class cnu
+internal static class WordFilter
 {
     private static readonly List<Regex> words = new List<Regex>();
 
@@ -76,7 +76,7 @@ internal static class cnu
 }
 
 /// <summary>The stats of many users at once.</summary>
-internal static class cpv
+internal static class UserStatsRequests
 {
     /// <summary>Asks for the stats of every online user that has none.</summary>
     internal static void ahmf()
@@ -88,32 +88,32 @@ internal static class cpv
     }
 
     /// <summary>Stats came: the world map places the user again.</summary>
-    internal static void ahmb(bzw stats) => xf.Invalidate();
+    internal static void ahmb(UserStatsPayload stats) => WorldMapPanel.Invalidate();
 }
 
 /// <summary>The local user's presence: what they do, told to the server.</summary>
-internal static class adi
+internal static class LocalPresence
 {
     internal static void mlq(bool send, string action, string checksum, PlayModes mode, string version)
     {
         if (!send || DisplayInfo.LocalUser == null)
             return;
-        adp presence = new adp { mpc = DisplayInfo.LocalUser.Id, Status = action + " " + version, PlayMode = mode };
+        UserStatusPayload presence = new UserStatusPayload { mpc = DisplayInfo.LocalUser.Id, Status = action + " " + version, PlayMode = mode };
         DisplayInfo.LocalUser.UpdatePresence(presence);
         EventBus.Send(EventKind.UserStatus, presence);
     }
 }
 
 /// <summary>Beatmap, set, topic and post pages shown in the game; this code has none, so the fall-back runs.</summary>
-internal static class cfl
+internal static class WebPages
 {
-    internal static void aelz(bjx kind, int id, EventHandler found, EventHandler notFound, bool force) => notFound?.Invoke(kind, EventArgs.Empty);
+    internal static void aelz(WebLinkKind kind, int id, EventHandler found, EventHandler notFound, bool force) => notFound?.Invoke(kind, EventArgs.Empty);
 }
 
 /// <summary>The song selection screen; not part of this code.</summary>
-internal abstract class bbc : ScreenBase
+internal abstract class SongSelectScreen : ScreenBase
 {
-    protected bbc(ScreenContext context) : base(context)
+    protected SongSelectScreen(ScreenContext context) : base(context)
     {
     }
 
@@ -133,14 +133,14 @@ internal sealed partial class Editor
 }
 
 /// <summary>The menu of what to do with a user clicked in the online-users list: talk to them, befriend or unfriend them, watch them.</summary>
-internal sealed class all : GameScreen
+internal sealed class UserMenu : GameScreen
 {
-    private all(OnlineUser user) : base(user.GetDisplayName(), true)
+    private UserMenu(OnlineUser user) : base(user.GetDisplayName(), true)
     {
         // Each button is named as the chat command that does the same.
         Add(0, -1423556008, () => { ChatOverlay.OpenPrivateChat(user); ChatOverlay.OpenChat(); });
         Add(1, user.IsFriend ? -1423555977 : -1423555993, () => ChatOverlay.SetFriend(user, !user.IsFriend));
-        Add(2, -1423556095, () => aps.qtx(user));
+        Add(2, -1423556095, () => SpectatorSession.qtx(user));
     }
 
     private void Add(int index, int command, ActionWrapper action)
@@ -150,5 +150,5 @@ internal sealed class all : GameScreen
         button.children.ForEach(AddSprite);
     }
 
-    internal static void pld(OnlineUser user, bool fromPanel) => DisplayInfo.ShowDialog(new all(user));
+    internal static void pld(OnlineUser user, bool fromPanel) => DisplayInfo.ShowDialog(new UserMenu(user));
 }

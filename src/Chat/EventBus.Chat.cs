@@ -13,7 +13,7 @@ internal static partial class EventBus
     /// <summary>Until then the local user may not talk.</summary>
     internal static DateTime SilenceEnd = DateTime.MinValue;
 
-    /// <summary>The local user's rights (<see cref="bjy"/> bits).</summary>
+    /// <summary>The local user's rights (<see cref="UserRights"/> bits).</summary>
     internal static int Privileges;
 
     internal static List<OnlineUser> wrc => Users;
@@ -25,7 +25,7 @@ internal static partial class EventBus
     internal static bool IsSilenced() => DateTime.Now < SilenceEnd;
     internal static bool wse() => !IsSilenced();
 
-    internal static void wtp(nv request) => Send(request.Kind, request.Payload);
+    internal static void wtp(ServerRequest request) => Send(request.Kind, request.Payload);
 
     /// <summary>The known user with <paramref name="id"/>, none made; with <paramref name="onlineOnly"/> none for one gone offline.</summary>
     internal static OnlineUser FindUser(int id, bool onlineOnly)

@@ -13,7 +13,7 @@ internal partial class OnlineUser
     /// <summary>The name of a user whose name has not come yet.</summary>
     internal static readonly string PlaceholderName = string.Empty;
 
-    internal bjy Rights;
+    internal UserRights Rights;
     internal PlayModes PlayMode;
     internal int TimeZone;
     internal float Longitude;
@@ -50,7 +50,7 @@ internal partial class OnlineUser
         Name = name ?? PlaceholderName;
     }
 
-    internal OnlineUser(bzw stats) : this(stats.acwo, stats.Name)
+    internal OnlineUser(UserStatsPayload stats) : this(stats.acwo, stats.Name)
     {
         UpdateStats(stats);
     }
@@ -59,7 +59,7 @@ internal partial class OnlineUser
     internal int qxg => Id;
     internal int qxo => Country;
     internal int qyt => Country;
-    internal bjy qxq => Rights;
+    internal UserRights qxq => Rights;
     internal PlayModes qxs => PlayMode;
     internal int qxt => Rank;
     internal IComparable qyk => TimeZone;
@@ -96,7 +96,7 @@ internal partial class OnlineUser
         return made;
     }
 
-    internal void UpdateStats(bzw stats)
+    internal void UpdateStats(UserStatsPayload stats)
     {
         Name = stats.Name ?? Name;
         Country = stats.Country;
@@ -111,16 +111,16 @@ internal partial class OnlineUser
         Refresh();
     }
 
-    internal void qzf(bzw stats) => UpdateStats(stats);
+    internal void qzf(UserStatsPayload stats) => UpdateStats(stats);
 
-    internal void UpdatePresence(adp presence)
+    internal void UpdatePresence(UserStatusPayload presence)
     {
         Status = presence.Status;
         PlayMode = presence.PlayMode;
         Refresh();
     }
 
-    internal void qzg(adp presence) => UpdatePresence(presence);
+    internal void qzg(UserStatusPayload presence) => UpdatePresence(presence);
 
     /// <summary>Marks its stats as asked for and not yet come, or (<paramref name="answered"/>) as come.</summary>
     internal void SetStatsPending(bool pending, bool answered)

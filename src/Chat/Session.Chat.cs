@@ -44,9 +44,9 @@ internal static partial class cqe
 }
 
 /// <summary>Where the multiplayer session is, and joining a match.</summary>
-internal static class akj
+internal static class MultiplayerSession
 {
-    internal static adr pbx => MatchSession.State == SessionState.Playing ? adr.Playing : MatchSession.State == SessionState.Waiting ? adr.Match : DisplayInfo.CurrentMode == osu.OsuModes.Lobby ? adr.Menu : adr.None;
+    internal static MultiplayerState pbx => MatchSession.State == SessionState.Playing ? MultiplayerState.Playing : MatchSession.State == SessionState.Waiting ? MultiplayerState.Match : DisplayInfo.CurrentMode == osu.OsuModes.Lobby ? MultiplayerState.Menu : MultiplayerState.None;
 
     internal static void pdd(int id, string password) => EventBus.Send(EventKind.MatchJoin, new MatchJoinPayload(id, password));
 }

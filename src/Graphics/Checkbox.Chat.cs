@@ -10,5 +10,5 @@ internal sealed partial class Checkbox
     }
 
     internal List<Sprite> zzz => Sprites;
-    internal void aaaw(ru handler) => AddCheckedChanged((sender, value) => handler(sender, value));
+    internal void aaaw(CheckedChangedHandler handler) => AddCheckedChanged((sender, value) => handler(sender, value));
 }

@@ -104,7 +104,7 @@ public partial class ChatOverlayTests : IDisposable
                 while (DisplayInfo.Chat == null)
                     Thread.Sleep(10);
                 IEnumerable<Action> all = new Action[] { () => Assert.True(DisplayInfo.LocalUser.Name == "alice" && ChatOverlay.ChannelList.Any(c => c.afyd == "#lobby")) }
-                    .Concat(steps).Concat(new Action[] { () => ChatOverlay.SetDisplayMode(ckk.Hidden), EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
+                    .Concat(steps).Concat(new Action[] { () => ChatOverlay.SetDisplayMode(ChatDisplayMode.Hidden), EventBus.Disconnect, () => Assert.False(EventBus.IsConnected) });
                 foreach (Action step in all)
                 {
                     DateTime until = DateTime.Now.AddSeconds(5);
@@ -178,7 +178,7 @@ public partial class ChatOverlayTests : IDisposable
         Run(new Action[]
         {
             // As the window tells it: pressed and let go between two frames, then pressed across frames.
-            () => { ChatOverlay.SetDisplayMode(ckk.Hidden); F8("OnKeyDown", "OnKeyUp"); },
+            () => { ChatOverlay.SetDisplayMode(ChatDisplayMode.Hidden); F8("OnKeyDown", "OnKeyUp"); },
             () => Assert.True(ChatOverlay.IsChatVisible()),
             () => F8("OnKeyDown"),
             () => Assert.False(ChatOverlay.IsChatVisible()),
@@ -213,7 +213,7 @@ public partial class ChatOverlayTests : IDisposable
             // The first tab's click shows its channel; the close button of #lobby parts it.
             () => ChatOverlay.ChannelTabs.Tabs[0].Button.Click(true),
             () => Assert.NotEqual("#lobby", ChatOverlay.CurrentChannel.afyd),
-            () => ((va)ChatOverlay.ChannelTabs.Tabs.Single(t => t.Tag is ReportEntry c && c.afyd == "#lobby")).CloseButton.Click(true),
+            () => ((ChannelTab)ChatOverlay.ChannelTabs.Tabs.Single(t => t.Tag is ReportEntry c && c.afyd == "#lobby")).CloseButton.Click(true),
             () => Assert.DoesNotContain(server.Channels["#lobby"], s => s.Name == "alice")
         }).ToArray());
     }
@@ -241,7 +241,7 @@ public partial class ChatOverlayTests : IDisposable
             {
                 if (closed)
                     return;
-                ChatOverlay.SetDisplayMode(ckk.Visible);
+                ChatOverlay.SetDisplayMode(ChatDisplayMode.Visible);
                 if (!ChatOverlay.IsChatVisible())
                     return;
                 KeyboardHandler.Press(Keys.Escape);
@@ -266,7 +266,7 @@ public partial class ChatOverlayTests
 {
     private static readonly Action[] OpenLobby =
     {
-        () => ChatOverlay.SetDisplayMode(ckk.Visible),
+        () => ChatOverlay.SetDisplayMode(ChatDisplayMode.Visible),
         () => ChatOverlay.ChannelTabs.NewTabButton.Click(true),
         () => DialogButton("#lobby").Click(true),
         () => Assert.True(ChatOverlay.CurrentChannel.afyd == "#lobby" && DisplayInfo.Dialogs.Count == 0)
@@ -347,7 +347,7 @@ public partial class ChatOverlayTests
                 InputManager.SetMouse(InputState.MousePosition, true, false, true, true);
                 InputManager.SetMouse(InputState.MousePosition, false, false, true, true);
             },
-            () => Assert.IsType<all>(DisplayInfo.Dialogs.Last()));
+            () => Assert.IsType<UserMenu>(DisplayInfo.Dialogs.Last()));
     }
 
     [Fact]
