@@ -239,7 +239,7 @@ internal sealed partial class ChatOverlay : cak
         userFilterDropdown.AddItem(Localization.omc(OsuString.User_Filter_Country), UserListFilter.Country, 2, Color.Black, true);
         // The saved filter is selected before the change handler is attached, so restoring it
         // doesn't run `OnUserFilterChanged`.
-        userFilterDropdown.TrySelect(ApiConstants.abrg.__nd8fb0b8fd4cbf3de198a46bb(), true);
+        userFilterDropdown.TrySelect(ApiConstants.UserFilter.__nd8fb0b8fd4cbf3de198a46bb(), true);
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
         lockPanelsCheckbox = new Checkbox(Localization.omc(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
         lockPanelsCheckbox.aaaw(new CheckedChangedHandler(OnLockPanelsChanged));
@@ -300,7 +300,7 @@ internal sealed partial class ChatOverlay : cak
         ChatContainer.mga(catchFilterButton);
         ChatContainer.mga(maniaFilterButton);
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
-        if (sortDropdown.whd((object)(int)ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb()) == null)
+        if (sortDropdown.whd((object)(int)ApiConstants.UserSortMode.__nd8fb0b8fd4cbf3de198a46bb()) == null)
         {
             sortDropdown.whd((object)(int)UserListSort.Rank);
         }
@@ -309,7 +309,7 @@ internal sealed partial class ChatOverlay : cak
             sprite.isy = 0f;
             sprite.isq = StringTable.hzm(-1423552936);
         }
-        if ((bool)ApiConstants.abmq)
+        if ((bool)ApiConstants.ChatFilter)
         {
             WordFilter.agwh();
         }
@@ -396,8 +396,8 @@ internal sealed partial class ChatOverlay : cak
             DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.mga(onlineUsersButton);
-        hoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
-        tickerButton = new Sprite(TextureLoader.suc((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.abot ? Color.White : Color.Gray, (object)null);
+        hoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
+        tickerButton = new Sprite(TextureLoader.suc((bool)ApiConstants.Ticker ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.Ticker ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(tickerButton);
         tickerButton.isy = 0f;
         tickerButton.adwy = hoverEffect;
@@ -407,8 +407,8 @@ internal sealed partial class ChatOverlay : cak
         tickerButton.adyg(new EventHandler(OnButtonHover));
         tickerButton.itl(new EventHandler(OnTickerClicked));
         ChatContainer.mga(tickerButton);
-        hoverEffect = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
-        autoHideButton = new Sprite(TextureLoader.suc((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.abmi ? Color.White : Color.Gray, (object)null);
+        hoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
+        autoHideButton = new Sprite(TextureLoader.suc((bool)ApiConstants.AutoChatHide ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(autoHideButton);
         autoHideButton.isy = 0f;
         autoHideButton.adwy = hoverEffect;
@@ -532,7 +532,7 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// The request is fired and not awaited. The URL includes the host, user name, hashed `abrb`
+    /// The request is fired and not awaited. The URL includes the host, user name, hashed `Credentials`
     /// value and channel name.
     /// </summary>
     private static void PostChannelLog(ReportEntry channel)
@@ -541,7 +541,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.inm, ApiConstants.Credentials.UserName, ApiConstants.Credentials.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
         request.ohq();
     }
 
@@ -598,14 +598,14 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void ApplyUserListMode()
     {
-        UserListMode = ApiConstants.abro.aehu() ? AnchorMode.Right : AnchorMode.Left;
+        UserListMode = ApiConstants.ChatRightToLeft.aehu() ? AnchorMode.Right : AnchorMode.Left;
         InputLabel.yty(UserListMode);
         RefreshChat();
     }
 
     private void OnUserFilterChanged(object sender, EventArgs e)
     {
-        ApiConstants.abrg.__n4efdce951783301d4e9fe8e0((UserListFilter)userFilterDropdown.aicn);
+        ApiConstants.UserFilter.__n4efdce951783301d4e9fe8e0((UserListFilter)userFilterDropdown.aicn);
         lastUserListUpdate = 0;
         InvalidateUserList();
     }
@@ -737,9 +737,9 @@ internal sealed partial class ChatOverlay : cak
 
     internal static ReportEntry AddChannel(ReportEntry channel, bool join, bool open)
     {
-        // This special channel is refused unless `ApiConstants.abol` is set or `SpectatorSession.qtc` is
+        // This special channel is refused unless `ApiConstants.ShowSpectatorChat` is set or `SpectatorSession.qtc` is
         // non-null. Callers then get null.
-        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && SpectatorSession.qtc == null)
+        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.qtc == null)
         {
             return null;
         }
@@ -802,7 +802,7 @@ internal sealed partial class ChatOverlay : cak
         });
         // Restores the saved channel once. After `InitialChannelSelected` is set, later adds never
         // steal the selection.
-        if (!InitialChannelSelected && (string)ApiConstants.abqs == existing.afyd)
+        if (!InitialChannelSelected && (string)ApiConstants.ChatLastChannel == existing.afyd)
         {
             ChannelTabs.whd(existing);
             InitialChannelSelected = true;
@@ -843,7 +843,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (forget)
         {
-            ApiConstants.abqr.__n4efdce951783301d4e9fe8e0(ApiConstants.abqr.__nd8fb0b8fd4cbf3de198a46bb().Replace(channel.afyd, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty));
+            ApiConstants.ChatChannels.__n4efdce951783301d4e9fe8e0(ApiConstants.ChatChannels.__nd8fb0b8fd4cbf3de198a46bb().Replace(channel.afyd, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty));
         }
         ChannelTabs.whf(channel);
         // Closing the active tab moves the selection one tab along.
@@ -886,12 +886,12 @@ internal sealed partial class ChatOverlay : cak
         // after 20000 on the `DisplayInfo.tdj` clock, or when nothing is stored yet. Tabs opened
         // during start-up therefore don't overwrite the stored channel before `AddChannel`
         // restores it.
-        if (InitialChannelSelected || DisplayInfo.tdj > 20000 || ApiConstants.abqs.__nd8fb0b8fd4cbf3de198a46bb().Length == 0)
+        if (InitialChannelSelected || DisplayInfo.tdj > 20000 || ApiConstants.ChatLastChannel.__nd8fb0b8fd4cbf3de198a46bb().Length == 0)
         {
             // Only '#' channels are stored; private chats are never restored this way.
             if (CurrentChannel.afyd[0] == '#')
             {
-                ApiConstants.abqs.__n4efdce951783301d4e9fe8e0(CurrentChannel.afyd);
+                ApiConstants.ChatLastChannel.__n4efdce951783301d4e9fe8e0(CurrentChannel.afyd);
             }
         }
         SchedulePostChannelLog();
@@ -900,7 +900,7 @@ internal sealed partial class ChatOverlay : cak
     private void OnSortChanged(object sender, EventArgs e)
     {
         sortMode = (UserListSort)sender;
-        ApiConstants.abrh.__n4efdce951783301d4e9fe8e0(sortMode);
+        ApiConstants.UserSortMode.__n4efdce951783301d4e9fe8e0(sortMode);
         lastUserListUpdate = 0;
         userListScroll.htv(Vector2.Zero, 0f);
         userListScroll.hsg = -1;
@@ -1005,7 +1005,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
-        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() == UserListSort.WorldMap)
+        if (ApiConstants.UserSortMode.__nd8fb0b8fd4cbf3de198a46bb() == UserListSort.WorldMap)
         {
             worldMap.kds.mdx = userCountText.isy;
             userListScroll.hsj.mdx = 0f;
@@ -1023,13 +1023,13 @@ internal sealed partial class ChatOverlay : cak
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        ApiConstants.abmi.aehv(!(bool)ApiConstants.abmi);
+        ApiConstants.AutoChatHide.aehv(!(bool)ApiConstants.AutoChatHide);
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
     {
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        ApiConstants.abot.aehx();
+        ApiConstants.Ticker.aehx();
     }
 
     /// <summary>
@@ -1039,15 +1039,15 @@ internal sealed partial class ChatOverlay : cak
     {
         if (tickerButton != null)
         {
-            tickerButton.adwy = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
-            tickerButton.adyk((bool)ApiConstants.abot ? Color.White : Color.Gray, 100, false, EasingType.None);
-            tickerButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
+            tickerButton.adwy = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
+            tickerButton.adyk((bool)ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
+            tickerButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc((bool)ApiConstants.Ticker ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
-            autoHideButton.adwy = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
-            autoHideButton.adyk((bool)ApiConstants.abmi ? Color.White : Color.Gray, 100, false, EasingType.None);
-            autoHideButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
+            autoHideButton.adwy = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
+            autoHideButton.adyk((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
+            autoHideButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc((bool)ApiConstants.AutoChatHide ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
         }
     }
 
@@ -1517,11 +1517,11 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool ContainsHighlight(string text)
     {
-        if (ContainsWord((string)ApiConstants.abre, text))
+        if (ContainsWord((string)ApiConstants.Credentials.UserName, text))
         {
             return true;
         }
-        if (ApiConstants.abre.__nd8fb0b8fd4cbf3de198a46bb().IndexOf(' ') > 0 && ContainsWord(ApiConstants.abre.__nd8fb0b8fd4cbf3de198a46bb().Replace(' ', '_'), text))
+        if (ApiConstants.Credentials.UserName.__nd8fb0b8fd4cbf3de198a46bb().IndexOf(' ') > 0 && ContainsWord(ApiConstants.Credentials.UserName.__nd8fb0b8fd4cbf3de198a46bb().Replace(' ', '_'), text))
         {
             return true;
         }
@@ -1625,7 +1625,7 @@ internal sealed partial class ChatOverlay : cak
         // laid out in the same frame.
         ProcessPendingActions();
         CleanupUsers();
-        if (ApiConstants.abrh.__nd8fb0b8fd4cbf3de198a46bb() != UserListSort.WorldMap)
+        if (ApiConstants.UserSortMode.__nd8fb0b8fd4cbf3de198a46bb() != UserListSort.WorldMap)
         {
             userListScroll.Update();
         }
@@ -1714,7 +1714,7 @@ internal sealed partial class ChatOverlay : cak
     {
         if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            SetPresenceFilter((UserListFilter)ApiConstants.abrg == UserListFilter.Friends ? PresenceFilter.Friends : PresenceFilter.All);
+            SetPresenceFilter((UserListFilter)ApiConstants.UserFilter == UserListFilter.Friends ? PresenceFilter.Friends : PresenceFilter.All);
             lastStatsRequestTime = DisplayInfo.tdj;
             // `hsg` is a scroll timestamp. Within 10000 of it, or while panels are locked, the
             // list is not re-sorted, so panels don't jump under the user. -1 means no recent
@@ -1748,7 +1748,7 @@ internal sealed partial class ChatOverlay : cak
                     filteredUsers.Clear();
                     // A search ignores the dropdown filter and the mode buttons. The friends
                     // filter ignores the mode buttons too.
-                    bool ignoreModes = (UserListFilter)ApiConstants.abrg == UserListFilter.Friends | searching;
+                    bool ignoreModes = (UserListFilter)ApiConstants.UserFilter == UserListFilter.Friends | searching;
                     osuFilterButton.its(ignoreModes);
                     taikoFilterButton.its(ignoreModes);
                     catchFilterButton.its(ignoreModes);
@@ -1767,9 +1767,9 @@ internal sealed partial class ChatOverlay : cak
                                     loadedCount++;
                                 }
                                 if ((!searching || user.qyq && user.qyx().ToLower().Contains(filter))
-                                    && (searching || (UserListFilter)ApiConstants.abrg != UserListFilter.Friends || user.qxj)
-                                    && (searching || (UserListFilter)ApiConstants.abrg != UserListFilter.Near || Math.Abs(user.qys - DisplayInfo.tge.qys) < nearDistance && Math.Abs(user.qyr - DisplayInfo.tge.qyr) < nearDistance)
-                                    && (searching || (UserListFilter)ApiConstants.abrg != UserListFilter.Country || user.qyt == DisplayInfo.tge.qyt)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Friends || user.qxj)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Near || Math.Abs(user.qys - DisplayInfo.tge.qys) < nearDistance && Math.Abs(user.qyr - DisplayInfo.tge.qyr) < nearDistance)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Country || user.qyt == DisplayInfo.tge.qyt)
                                     && (ignoreModes || playModeFilters[(int)user.qxs]))
                                 {
                                     CreateUserPanel(user, filteredUsers.Count);
@@ -1782,7 +1782,7 @@ internal sealed partial class ChatOverlay : cak
                     // For the Near filter, with more than 1000 loaded users and fewer than 5
                     // results, the radius grows by 0.01 and the list is rebuilt, up to 5.
                     // `nearDistance` is never reduced, so it carries over to later refreshes.
-                    if ((UserListFilter)ApiConstants.abrg != UserListFilter.Near || loadedCount <= 1000 || filteredUsers.Count >= 5 || !(nearDistance < 5f))
+                    if ((UserListFilter)ApiConstants.UserFilter != UserListFilter.Near || loadedCount <= 1000 || filteredUsers.Count >= 5 || !(nearDistance < 5f))
                     {
                         break;
                     }
@@ -2030,7 +2030,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // The ticker changes only when it is enabled and the newest message differs from the last
         // one shown.
-        if ((bool)ApiConstants.abot && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
+        if ((bool)ApiConstants.Ticker && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
             NowPlayingLabel.isz = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
@@ -2059,11 +2059,11 @@ internal sealed partial class ChatOverlay : cak
 
     /// <summary>
     /// Delivers at most one queued message per frame. While `GameContext2.ffx` is set and the chat
-    /// is hidden, messages wait unless `ApiConstants.abog` is set.
+    /// is hidden, messages wait unless `ApiConstants.ChatDuringPlay` is set.
     /// </summary>
     private void ProcessPendingActions()
     {
-        if (IsChatVisible() || !GameContext2.ffx || (bool)ApiConstants.abog)
+        if (IsChatVisible() || !GameContext2.ffx || (bool)ApiConstants.ChatDuringPlay)
         {
             if (pendingActions.Count > 0)
             {
@@ -2144,7 +2144,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private void AnnounceFriends()
     {
-        if (!(bool)ApiConstants.abod)
+        if (!(bool)ApiConstants.NotifyFriends)
         {
             return;
         }
@@ -2208,7 +2208,7 @@ internal sealed partial class ChatOverlay : cak
             hideButtons = hide;
             // Auto-hide closes the chat while `GameContext2.ffx` is set. It reopens it only if
             // auto-hide closed it, never a chat the user closed.
-            if ((bool)ApiConstants.abmi)
+            if ((bool)ApiConstants.AutoChatHide)
             {
                 if (GameContext2.ffx && IsChatVisible())
                 {
@@ -2900,7 +2900,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423555955))
             {
-                ApiConstants.abme.aehx();
+                ApiConstants.BlockNonFriendPM.aehx();
                 return;
             }
             else if (command == StringTable.hzm(-1423555968))
@@ -3021,7 +3021,7 @@ internal sealed partial class ChatOverlay : cak
         if (isPrivate && target != DisplayInfo.tge.qyx())
         {
             EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)new ChatMessage((object)null, target, message));
-            if ((bool)ApiConstants.abnw && target != StringTable.hzm(-1423552835))
+            if ((bool)ApiConstants.LogPrivateMessages && target != StringTable.hzm(-1423552835))
             {
                 AppendLog(target, message, true);
             }
@@ -3031,7 +3031,7 @@ internal sealed partial class ChatOverlay : cak
             EventBus.wtp(EventKind.SendPublicMessage, (EventPayload)new ChatMessage((object)null, target, message));
         }
         // The local echo is queued even when no send was made, as for the target excluded above.
-        QueueMessage(new ChatMessage((object)ApiConstants.abre, target, message), true, true);
+        QueueMessage(new ChatMessage((object)ApiConstants.Credentials.UserName, target, message), true, true);
     }
 
     internal static bool IsIgnored(OnlineUser user)
@@ -3649,7 +3649,7 @@ internal sealed partial class ChatOverlay : cak
     {
         highlightWords.Clear();
         // Space-separated; empty and duplicate words are skipped.
-        foreach (string word in ApiConstants.abqx.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
+        foreach (string word in ApiConstants.HighlightWords.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
         {
             if (word.Length > 0 && !highlightWords.Contains(word))
             {
@@ -3663,7 +3663,7 @@ internal sealed partial class ChatOverlay : cak
         ignoredInChannels.Clear();
         ignoredHighlights.Clear();
         ignoredPrivate.Clear();
-        foreach (string entry in ApiConstants.abqy.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
+        foreach (string entry in ApiConstants.IgnoreList.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
         {
             if (entry.Length != 0)
             {
@@ -3695,7 +3695,7 @@ internal sealed partial class ChatOverlay : cak
     {
         LoadHighlightWords();
         HiddenChannelNames.Clear();
-        foreach (string name in ApiConstants.abqr.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
+        foreach (string name in ApiConstants.ChatChannels.__nd8fb0b8fd4cbf3de198a46bb().Split(new char[] { ' ' }))
         {
             if (name.Length > 0 && !HiddenChannelNames.Contains(name))
             {
@@ -3785,14 +3785,14 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if ((bool)ApiConstants.abmq)
+        if ((bool)ApiConstants.ChatFilter)
         {
             text = WordFilter.agwg(text);
         }
         // Each non-ASCII character (above '~') is blanked with `Replace`, which blanks every copy
         // of it, and `replaced` goes up once per call. When `replaced` exceeds half the length,
         // the message is dropped.
-        if ((bool)ApiConstants.abmt)
+        if ((bool)ApiConstants.ChatRemoveForeign)
         {
             int replaced = 0;
             for (int i = 0; i < text.Length; i++)
@@ -3809,7 +3809,7 @@ internal sealed partial class ChatOverlay : cak
             }
         }
         bool isAction = false;
-        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && SpectatorSession.qtc == null)
+        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.qtc == null)
         {
             return;
         }
@@ -3886,7 +3886,7 @@ internal sealed partial class ChatOverlay : cak
         displayName = DateTime.Now.ToString(StringTable.hzm(-1423650179)) + StringTable.hzm(-1423690172) + displayName;
         if (message.aejr() && !isOutgoing)
         {
-            if (!IsChatVisible() && (bool)ApiConstants.abms)
+            if (!IsChatVisible() && (bool)ApiConstants.PrivateMessageNotify)
             {
                 DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                 {
@@ -3903,7 +3903,7 @@ internal sealed partial class ChatOverlay : cak
             }
             lastPrivateMessageSender = message.aejn.ToString();
         }
-        allowHighlight &= ApiConstants.absb.aehu() || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
+        allowHighlight &= ApiConstants.HighlightActions.aehu() || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
         Color colour;
         // The user's own messages are white and never highlighted, even when they contain a
         // highlight word.
@@ -3914,7 +3914,7 @@ internal sealed partial class ChatOverlay : cak
         else if (allowHighlight && channelName != StringTable.hzm(-1423552893) && !message.aejr() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
         {
             colour = Color.YellowGreen;
-            if ((bool)ApiConstants.abmr)
+            if ((bool)ApiConstants.HighlightNotify)
             {
                 if (!IsChatVisible())
                 {
@@ -3985,7 +3985,7 @@ internal sealed partial class ChatOverlay : cak
         MessageReceived?.Invoke(channelName, message.aejq, (NotificationMessage)entry.Clone());
         // Incoming private messages are logged with the raw `aejo` text, not the filtered text
         // shown in chat.
-        if ((bool)ApiConstants.abnw && senderName != StringTable.hzm(-1423552835) && message.aejr() && !isOutgoing)
+        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.hzm(-1423552835) && message.aejr() && !isOutgoing)
         {
             AppendLog(senderName, message.aejo, false);
         }

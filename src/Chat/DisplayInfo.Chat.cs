@@ -37,11 +37,11 @@ internal static partial class DisplayInfo
         if (!chatSettingsHooked)
         {
             chatSettingsHooked = true;
-            ApiConstants.abot.AddChangedHandler((sender, e) => ChatOverlay.UpdateToggleButtons());
-            ApiConstants.abmi.AddChangedHandler((sender, e) => ChatOverlay.UpdateToggleButtons());
-            ApiConstants.abro.AddChangedHandler((sender, e) => ChatOverlay.ApplyUserListMode());
-            ApiConstants.abqx.AddChangedHandler((sender, e) => ChatOverlay.LoadHighlightWords());
-            ApiConstants.abqy.AddChangedHandler((sender, e) => ChatOverlay.LoadIgnoreList());
+            ApiConstants.Ticker.AddChangedHandler((sender, e) => ChatOverlay.UpdateToggleButtons());
+            ApiConstants.AutoChatHide.AddChangedHandler((sender, e) => ChatOverlay.UpdateToggleButtons());
+            ApiConstants.ChatRightToLeft.AddChangedHandler((sender, e) => ChatOverlay.ApplyUserListMode());
+            ApiConstants.HighlightWords.AddChangedHandler((sender, e) => ChatOverlay.LoadHighlightWords());
+            ApiConstants.IgnoreList.AddChangedHandler((sender, e) => ChatOverlay.LoadIgnoreList());
         }
         LobbyHandlers.Register();
         ChatHandlers.Register();
