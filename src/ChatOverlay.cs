@@ -221,12 +221,12 @@ internal sealed partial class ChatOverlay : cak
         userListScroll.htx();
         filterContainer = new SpriteContainer(true) { mfl = true };
         sortDropdown = new TabBar(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortName), (object)(int)UserListSort.Name, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortRank), (object)(int)UserListSort.Rank, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortLocation), (object)(int)UserListSort.Country, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortTimeZone), (object)(int)UserListSort.Timezone, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.omc(OsuString.ChatEngine_SortWorldMap), (object)(int)UserListSort.WorldMap, false);
-        sortDropdown.wha(new EventHandler(OnSortChanged));
+        sortDropdown.Add(Localization.omc(OsuString.ChatEngine_SortName), (object)(int)UserListSort.Name, false);
+        sortDropdown.Add(Localization.omc(OsuString.ChatEngine_SortRank), (object)(int)UserListSort.Rank, false);
+        sortDropdown.Add(Localization.omc(OsuString.ChatEngine_SortLocation), (object)(int)UserListSort.Country, false);
+        sortDropdown.Add(Localization.omc(OsuString.ChatEngine_SortTimeZone), (object)(int)UserListSort.Timezone, false);
+        sortDropdown.Add(Localization.omc(OsuString.ChatEngine_SortWorldMap), (object)(int)UserListSort.WorldMap, false);
+        sortDropdown.AddSelectionChangedHandler(new EventHandler(OnSortChanged));
         TextSprite label = new TextSprite(Localization.omc(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
         label.adxf = osu.Graphics.Sprites.Origins.TopRight;
         label.isq = StringTable.hzm(-1423552936);
@@ -300,11 +300,11 @@ internal sealed partial class ChatOverlay : cak
         ChatContainer.mga(catchFilterButton);
         ChatContainer.mga(maniaFilterButton);
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
-        if (sortDropdown.whd((object)(int)ApiConstants.UserSortMode.__nd8fb0b8fd4cbf3de198a46bb()) == null)
+        if (sortDropdown.Select((object)(int)ApiConstants.UserSortMode.__nd8fb0b8fd4cbf3de198a46bb()) == null)
         {
-            sortDropdown.whd((object)(int)UserListSort.Rank);
+            sortDropdown.Select((object)(int)UserListSort.Rank);
         }
-        foreach (Sprite sprite in sortDropdown.wgs)
+        foreach (Sprite sprite in sortDropdown.Sprites)
         {
             sprite.isy = 0f;
             sprite.isq = StringTable.hzm(-1423552936);
@@ -315,11 +315,11 @@ internal sealed partial class ChatOverlay : cak
         }
         // The tab strip's y depends on chat height. Example: 482 - 160 + 12 = 334.
         ChannelTabs = new ChannelTabBar(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
-        ChannelTabs.wha(new EventHandler(OnChannelChanged));
-        ChannelTabs.wjh(new EventHandler(OnNewChannelClicked));
-        ChannelTabs.wjf(new EventHandler(OnChannelTabClosed));
+        ChannelTabs.AddSelectionChangedHandler(new EventHandler(OnChannelChanged));
+        ChannelTabs.AddNewTabHandler(new EventHandler(OnNewChannelClicked));
+        ChannelTabs.AddCloseHandler(new EventHandler(OnChannelTabClosed));
         CurrentChannel = AddChannel(StringTable.hzm(-1423552955), true, false);
-        ChannelTabs.whd(CurrentChannel);
+        ChannelTabs.Select(CurrentChannel);
         // Lines per page for PageUp and PageDown. The smaller value matches the shorter 100-unit
         // chat.
         pageScrollLines = DisplayInfo.tdx ? 6 : 11;
@@ -443,7 +443,7 @@ internal sealed partial class ChatOverlay : cak
         ChatContainer.mga(NowPlayingLabel);
         // The composition box follows the cursor x each frame in `UpdateInput`.
         inputComposition = new InputComposition(ChatContainer, new Vector2(2f, 466f), InputManager.ufn);
-        inputComposition.zfr = false;
+        inputComposition.Visible = false;
         UpdateLayout();
         DisplayInfo.tin(new ActionWrapper(UpdateLayout));
         // `SetDisplayMode` does nothing until this is set.
@@ -679,7 +679,7 @@ internal sealed partial class ChatOverlay : cak
             RemoveChannel(channel, true, false);
         }
         // When one tab is left, the current messages are cleared.
-        if (ChannelTabs.wgw.Count == 1)
+        if (ChannelTabs.Tabs.Count == 1)
         {
             ClearMessages(CurrentMessages);
         }
@@ -774,8 +774,8 @@ internal sealed partial class ChatOverlay : cak
         if (existing.afyd == StringTable.hzm(-1423578420) || existing.afyd == StringTable.hzm(-1423574225))
         {
             existing.IsPinned = true;
-            ChannelTabs.__n222049c17986d266081a54f7(existing.afyd, (object)existing, true);
-            ChannelTabs.whd(existing);
+            ChannelTabs.Add(existing.afyd, (object)existing, true);
+            ChannelTabs.Select(existing);
         }
         else if (open)
         {
@@ -785,13 +785,13 @@ internal sealed partial class ChatOverlay : cak
             {
                 return null;
             }
-            ChannelTabs.__n222049c17986d266081a54f7(existing.afyd, (object)existing, false);
+            ChannelTabs.Add(existing.afyd, (object)existing, false);
         }
         else if (join)
         {
-            ChannelTabs.__n222049c17986d266081a54f7(existing.afyd, (object)existing, false);
+            ChannelTabs.Add(existing.afyd, (object)existing, false);
         }
-        ChannelTabs.wgs.ForEach(sprite =>
+        ChannelTabs.Sprites.ForEach(sprite =>
         {
             chatSprites.Add(sprite);
             sprite.isz.Y = sprite.isp.Y;
@@ -804,7 +804,7 @@ internal sealed partial class ChatOverlay : cak
         // steal the selection.
         if (!InitialChannelSelected && (string)ApiConstants.ChatLastChannel == existing.afyd)
         {
-            ChannelTabs.whd(existing);
+            ChannelTabs.Select(existing);
             InitialChannelSelected = true;
         }
         return existing;
@@ -828,7 +828,7 @@ internal sealed partial class ChatOverlay : cak
         {
             channel.Retract();
             HiddenChannelNames.Remove(channel.afyd);
-            ChannelTabs.whf(channel);
+            ChannelTabs.Remove(channel);
             return;
         }
         // The log post goes out before `Retract`, while the channel still holds its state.
@@ -845,11 +845,11 @@ internal sealed partial class ChatOverlay : cak
         {
             ApiConstants.ChatChannels.__n4efdce951783301d4e9fe8e0(ApiConstants.ChatChannels.__nd8fb0b8fd4cbf3de198a46bb().Replace(channel.afyd, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty));
         }
-        ChannelTabs.whf(channel);
+        ChannelTabs.Remove(channel);
         // Closing the active tab moves the selection one tab along.
         if (CurrentChannel == channel)
         {
-            ChannelTabs.wjl(1);
+            ChannelTabs.MoveSelection(1);
         }
     }
 
@@ -1001,15 +1001,15 @@ internal sealed partial class ChatOverlay : cak
         // The list height shrinks by the tab strip's height.
         if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.tfa.xoz() - 15), (float)(259 - ChannelTabs.wjm())));
+            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.tfa.xoz() - 15), (float)(259 - ChannelTabs.ExtraRowsHeight())));
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
         if (ApiConstants.UserSortMode.__nd8fb0b8fd4cbf3de198a46bb() == UserListSort.WorldMap)
         {
-            worldMap.kds.mdx = userCountText.isy;
+            worldMap.Sprites.mdx = userCountText.isy;
             userListScroll.hsj.mdx = 0f;
-            worldMap.Suspend();
+            worldMap.Draw();
         }
         else
         {
@@ -1094,9 +1094,9 @@ internal sealed partial class ChatOverlay : cak
             {
                 // Maps D1 to tab 0 through D9 to tab 8, and D0 to tab 9.
                 int index = key == Keys.D0 ? 9 : (int)key - (int)Keys.D1;
-                if (index < ChannelTabs.wgw.Count)
+                if (index < ChannelTabs.Tabs.Count)
                 {
-                    ChannelTabs.whd(ChannelTabs.wgw[index].Tag);
+                    ChannelTabs.Select(ChannelTabs.Tabs[index].Tag);
                     return true;
                 }
             }
@@ -1109,21 +1109,21 @@ internal sealed partial class ChatOverlay : cak
                         case Keys.Tab:
                             if (HeldModifiers.ofa)
                             {
-                                ChannelTabs.wjl(-1);
+                                ChannelTabs.MoveSelection(-1);
                             }
                             else
                             {
-                                ChannelTabs.wjl(1);
+                                ChannelTabs.MoveSelection(1);
                             }
                             break;
                         case Keys.W:
-                            ChannelTabs.__n43112f294554a4006dedf98c((object)ChannelTabs.wgn as ChannelTab);
+                            ChannelTabs.Close(ChannelTabs.Selected as ChannelTab);
                             break;
                         case Keys.N:
-                            ChannelTabs.wjl(1);
+                            ChannelTabs.MoveSelection(1);
                             break;
                         case Keys.P:
-                            ChannelTabs.wjl(-1);
+                            ChannelTabs.MoveSelection(-1);
                             break;
                     }
                 }
@@ -1131,11 +1131,11 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (key == Keys.Left)
                     {
-                        ChannelTabs.wjl(-1);
+                        ChannelTabs.MoveSelection(-1);
                     }
                     else if (key == Keys.Right)
                     {
-                        ChannelTabs.wjl(1);
+                        ChannelTabs.MoveSelection(1);
                     }
                     // With `HeldModifiers.oez` held, every first press is consumed, not only Left and Right.
                     return true;
@@ -1151,7 +1151,7 @@ internal sealed partial class ChatOverlay : cak
                             return true;
                         }
                         // With a single tab open the text is cleared without being sent.
-                        if (ChannelTabs.wgw.Count != 1)
+                        if (ChannelTabs.Tabs.Count != 1)
                         {
                             SendMessage(InputManager.ufn.Text, true);
                         }
@@ -1489,7 +1489,7 @@ internal sealed partial class ChatOverlay : cak
         // System messages go to a locked channel that is selected first.
         ReportEntry channel = AddChannel(StringTable.hzm(-1423556102), true, false);
         channel.SetLocked(true);
-        ChannelTabs.whd(channel);
+        ChannelTabs.Select(channel);
         QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), channel.afyd, message), false, true);
     }
 
@@ -1650,7 +1650,7 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.tdj - lastToggleTime > 400)
             {
                 UpdateUserList();
-                ChannelTabs.wjn();
+                ChannelTabs.Layout();
             }
             UpdateInput();
         }
@@ -1935,8 +1935,8 @@ internal sealed partial class ChatOverlay : cak
                 InputCursor.isp.X = InputCursor.isz.X;
             }
         }
-        inputComposition.zfq.X = InputCursor.isz.X;
-        inputComposition.zft();
+        inputComposition.Position.X = InputCursor.isz.X;
+        inputComposition.Update();
     }
 
     private static void DrawNewMessages(List<NotificationMessage> messages, bool nudge)
@@ -2407,7 +2407,7 @@ internal sealed partial class ChatOverlay : cak
         {
             AddChannel(channel.afyd, false, true);
         }
-        ChannelTabs.whd(channel);
+        ChannelTabs.Select(channel);
     }
 
     internal static void OpenLink(string url, bool force)
@@ -2989,7 +2989,7 @@ internal sealed partial class ChatOverlay : cak
                 ReportEntry joined = AddChannel(argument, false, true);
                 if (joined != null)
                 {
-                    ChannelTabs.whd(joined);
+                    ChannelTabs.Select(joined);
                 }
                 return;
             }
@@ -3129,7 +3129,7 @@ internal sealed partial class ChatOverlay : cak
         if (channel != null)
         {
             channel.SetLocked(true);
-            ChannelTabs.whd(channel);
+            ChannelTabs.Select(channel);
             CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_CloseTab), string.Empty, Color.Wheat));
         }
     }
@@ -3619,7 +3619,7 @@ internal sealed partial class ChatOverlay : cak
             ReportEntry channel = channels[i];
             if (channel.afyd == StringTable.hzm(-1423578420) || channel.afyd == StringTable.hzm(-1423574225))
             {
-                ChannelTabs.whf(channel);
+                ChannelTabs.Remove(channel);
                 ChannelList.Remove(channel);
             }
         }
@@ -3717,7 +3717,7 @@ internal sealed partial class ChatOverlay : cak
     {
         inputBackground.itb = new Vector2(DisplayInfo.tfa.xoz() * 1.6f, 22f);
         // Tab count is the width over 74 scaled units. Example: 1024 at scale 1 gives 13.
-        ChannelTabs.whc((int)(DisplayInfo.tfa.xow / (74f * DisplayInfo.tfa.xpb())));
+        ChannelTabs.SetTabsPerRow((int)(DisplayInfo.tfa.xow / (74f * DisplayInfo.tfa.xpb())));
         userListBackground.itb = new Vector2((float)DisplayInfo.tfa.xoz(), 320f) * 1.6f;
         NowPlayingLabel.ysp = new Vector2((float)DisplayInfo.tfa.xoz(), 13.5f);
         chatBackground.itb = new Vector2((float)DisplayInfo.tfa.xoz(), 160f) * 1.6f;
@@ -3731,21 +3731,21 @@ internal sealed partial class ChatOverlay : cak
         List<LabeledButton> tabs = new List<LabeledButton>();
         foreach (string name in HiddenChannelNames)
         {
-            LabeledButton tab = ChannelTabs.wgw.Find(t => t.Label.__nf5db48821cb28f3ef3d10a71() == name);
+            LabeledButton tab = ChannelTabs.Tabs.Find(t => t.Label.__nf5db48821cb28f3ef3d10a71() == name);
             if (tab != null)
             {
                 tabs.Add(tab);
             }
         }
-        foreach (LabeledButton tab in ChannelTabs.wgw)
+        foreach (LabeledButton tab in ChannelTabs.Tabs)
         {
             if (!tabs.Contains(tab))
             {
                 tabs.Add(tab);
             }
         }
-        ChannelTabs.wgw = tabs;
-        ChannelTabs.__ncd8f2c37b29954c4a0d022a9();
+        ChannelTabs.Tabs = tabs;
+        ChannelTabs.Layout();
     }
 
     internal static void RemoveMessagesFrom(int userId)
@@ -3850,7 +3850,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        ChannelTabs.whg(channel);
+        ChannelTabs.MarkUnread(channel);
         if (message.aejr() && senderName == StringTable.hzm(-1423552835))
         {
             ShowChannel(channel);
@@ -3922,7 +3922,7 @@ internal sealed partial class ChatOverlay : cak
                     {
                         if (channel != null)
                         {
-                            ChannelTabs.whd(channel);
+                            ChannelTabs.Select(channel);
                             OpenChat();
                         }
                     }));
@@ -3937,7 +3937,7 @@ internal sealed partial class ChatOverlay : cak
             // highlight again.
             ReportEntry highlights = AddChannel(StringTable.hzm(-1423552893), true, false);
             highlights.SetLocked(true);
-            ChannelTabs.whg(highlights);
+            ChannelTabs.MarkUnread(highlights);
             ChatMessage highlight = new ChatMessage(message.aejn, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
             highlight.aejq = message.aejq;
             QueueMessage(highlight, false, true);

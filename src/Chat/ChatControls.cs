@@ -32,11 +32,7 @@ internal class TabBar
         this.colour = colour;
     }
 
-    internal List<LabeledButton> wgw { get => Tabs; set => Tabs = value; }
-    internal List<Sprite> wgs => Sprites;
-    internal LabeledButton wgn => Selected;
-
-    internal void wha(EventHandler handler) => selectionChanged += handler;
+    internal void AddSelectionChangedHandler(EventHandler handler) => selectionChanged += handler;
 
     /// <summary>Adds a tab for <paramref name="value"/> unless it has one; <paramref name="fixedTab"/> tabs cannot be closed.</summary>
     internal void Add(string text, object value, bool fixedTab)
@@ -50,8 +46,6 @@ internal class TabBar
         container.Add(tab.children);
         Layout();
     }
-
-    internal void __n222049c17986d266081a54f7(string text, object value, bool fixedTab) => Add(text, value, fixedTab);
 
     protected virtual LabeledButton MakeTab(string text, object value, bool fixedTab) => new LabeledButton(text, value, position, depth, false, false, new Transformation(colour, Color.White, 0, 100));
 
@@ -70,8 +64,6 @@ internal class TabBar
         selectionChanged?.Invoke(value, EventArgs.Empty);
         return value;
     }
-
-    internal object whd(object value) => Select(value);
 
     protected virtual void OnSelected(LabeledButton tab)
     {
@@ -129,8 +121,8 @@ internal sealed class ChannelTabBar : TabBar
         container.Add(NewTabButton);
     }
 
-    internal void wjh(EventHandler handler) => newTab += handler;
-    internal void wjf(EventHandler handler) => closed += handler;
+    internal void AddNewTabHandler(EventHandler handler) => newTab += handler;
+    internal void AddCloseHandler(EventHandler handler) => closed += handler;
 
     protected override LabeledButton MakeTab(string text, object value, bool fixedTab)
     {
@@ -145,8 +137,6 @@ internal sealed class ChannelTabBar : TabBar
         if (tab != null)
             closed?.Invoke(tab.Tag, EventArgs.Empty);
     }
-
-    internal void __n43112f294554a4006dedf98c(ChannelTab tab) => Close(tab);
 
     /// <summary>Drops the tab of <paramref name="value"/>.</summary>
     internal void Remove(object value)
@@ -168,10 +158,8 @@ internal sealed class ChannelTabBar : TabBar
         Layout();
     }
 
-    internal void whf(object value) => Remove(value);
-
     /// <summary>Marks the tab of <paramref name="value"/> as having new messages, unless it is the one shown.</summary>
-    internal void whg(object value)
+    internal void MarkUnread(object value)
     {
         LabeledButton tab = Find(value);
         if (tab == null || tab == Selected)
@@ -187,7 +175,7 @@ internal sealed class ChannelTabBar : TabBar
     }
 
     /// <summary>Selects the tab <paramref name="step"/> along from the selected one, wrapping round.</summary>
-    internal void wjl(int step)
+    internal void MoveSelection(int step)
     {
         if (Tabs.Count == 0)
             return;
@@ -196,17 +184,13 @@ internal sealed class ChannelTabBar : TabBar
     }
 
     /// <summary>How much higher than one row the tabs stand.</summary>
-    internal float wjm() => (Math.Max(1, (Tabs.Count + tabsPerRow - 1) / tabsPerRow) - 1) * TabHeight;
+    internal float ExtraRowsHeight() => (Math.Max(1, (Tabs.Count + tabsPerRow - 1) / tabsPerRow) - 1) * TabHeight;
 
-    internal void wjn() => Layout();
-
-    internal void whc(int count)
+    internal void SetTabsPerRow(int count)
     {
         tabsPerRow = Math.Max(1, count);
         Layout();
     }
-
-    internal void __ncd8f2c37b29954c4a0d022a9() => Layout();
 
     internal override void Layout()
     {
@@ -221,20 +205,20 @@ internal delegate void CheckedChangedHandler(object sender, bool value);
 internal sealed class InputComposition
 {
     private readonly TextSprite composition;
-    internal bool zfr;
-    internal Vector2 zfq;
+    internal bool Visible;
+    internal Vector2 Position;
 
     internal InputComposition(SpriteContainer container, Vector2 position, ChatInputBox input)
     {
-        zfq = position;
+        Position = position;
         composition = new TextSprite(string.Empty, 12, position, 0.98f, true, Color.White);
         container.Add(composition);
     }
 
-    internal void zft()
+    internal void Update()
     {
-        composition.Position = zfq;
-        composition.Alpha = zfr ? 1 : 0;
+        composition.Position = Position;
+        composition.Alpha = Visible ? 1 : 0;
     }
 }
 
@@ -242,7 +226,7 @@ internal sealed class InputComposition
 internal sealed class WorldMapPanel
 {
     private static bool stale = true;
-    internal readonly SpriteContainer kds = new SpriteContainer(true);
+    internal readonly SpriteContainer Sprites = new SpriteContainer(true);
     private readonly Sprite map;
 
     internal WorldMapPanel(ScreenContext context)
@@ -258,16 +242,16 @@ internal sealed class WorldMapPanel
         if (!stale)
             return;
         stale = false;
-        kds.Clear(true);
-        kds.Add(map);
+        Sprites.Clear(true);
+        Sprites.Add(map);
         lock (EventBus.Users)
             foreach (OnlineUser user in EventBus.Users)
                 if (user.Online && user.HasStats)
-                    kds.Add(new Sprite(DisplayInfo.WhitePixel, map.Position + new Vector2(180 + user.Longitude, 90 - user.Latitude), 0.96f, true, Color.Yellow) { VectorScale = new Vector2(3, 3) });
+                    Sprites.Add(new Sprite(DisplayInfo.WhitePixel, map.Position + new Vector2(180 + user.Longitude, 90 - user.Latitude), 0.96f, true, Color.Yellow) { VectorScale = new Vector2(3, 3) });
     }
 
     /// <summary>Draws the map.</summary>
-    internal void Suspend() => kds.Draw();
+    internal void Draw() => Sprites.Draw();
 }
 
 /// <summary>The dialog that picks a channel to join from those the server told of.</summary>
