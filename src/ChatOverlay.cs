@@ -452,7 +452,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool IsChatAvailable()
     {
-        return EventBus.wqg && (DisplayInfo.tfw == null || DisplayInfo.tfw.__nb74fc0d3ac7f708f52ce34dc());
+        return EventBus.IsConnected && (DisplayInfo.tfw == null || DisplayInfo.tfw.__nb74fc0d3ac7f708f52ce34dc());
     }
 
     /// <summary>
@@ -507,7 +507,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void SchedulePostChannelLog()
     {
-        if (CurrentChannel == null || !EventBus.wqg)
+        if (CurrentChannel == null || !EventBus.IsConnected)
         {
             return;
         }
@@ -519,8 +519,8 @@ internal sealed partial class ChatOverlay : cak
         }
         lastLoggedChannel = CurrentChannel;
         lastLoggedMessage = CurrentChannel.messages.LastOrDefault();
-        // No post when the newest message's `ablt` contains the local user's name (`qyx`).
-        if (lastLoggedMessage?.ablt.Contains(DisplayInfo.tge.qyx()) ?? false)
+        // No post when the newest message's `ablt` contains the local user's name (`GetDisplayName`).
+        if (lastLoggedMessage?.ablt.Contains(DisplayInfo.LocalUser.GetDisplayName()) ?? false)
         {
             return;
         }
@@ -537,7 +537,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static void PostChannelLog(ReportEntry channel)
     {
-        if (CurrentChannel == null || !EventBus.wqg)
+        if (CurrentChannel == null || !EventBus.IsConnected)
         {
             return;
         }
@@ -559,7 +559,7 @@ internal sealed partial class ChatOverlay : cak
             return CanHideChat();
         }
         // Any switch is allowed while the chat is already shown. Coming up from hidden needs a
-        // connection, and `EnsureConnected` runs first because it may call `DisplayInfo.tkj` as a
+        // connection, and `EnsureConnected` runs first because it may call `DisplayInfo.Reconnect` as a
         // side effect.
         return displayMode != ChatDisplayMode.Hidden || EnsureConnected() && IsChatAvailable();
     }
@@ -687,7 +687,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool HasPendingPlayCommands()
     {
-        return EventBus.wqg && !InputManager.ugm() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
+        return EventBus.IsConnected && !InputManager.ugm() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
     }
 
     private void OnLockPanelsChanged(object sender, bool locked)
@@ -908,38 +908,38 @@ internal sealed partial class ChatOverlay : cak
         switch (sortMode)
         {
             case UserListSort.Rank:
-                // Users with `qxk` unset sort last, by name. Among the rest, `qxt` 0 sorts after
+                // Users with `InGame` unset sort last, by name. Among the rest, `Rank` 0 sorts after
                 // non-zero values, with name breaking ties.
                 userComparison = (x, y) =>
                 {
-                    if (!x.qxk && !y.qxk)
+                    if (!x.InGame && !y.InGame)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
-                    if (!x.qxk)
+                    if (!x.InGame)
                     {
                         return 1;
                     }
-                    if (!y.qxk)
+                    if (!y.InGame)
                     {
                         return -1;
                     }
-                    int result = x.qxt.CompareTo(y.qxt);
-                    if (x.qxt == 0 && y.qxt == 0)
+                    int result = x.Rank.CompareTo(y.Rank);
+                    if (x.Rank == 0 && y.Rank == 0)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
-                    if (x.qxt == 0)
+                    if (x.Rank == 0)
                     {
                         return 1;
                     }
-                    if (y.qxt == 0)
+                    if (y.Rank == 0)
                     {
                         return -1;
                     }
                     if (result == 0)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
                     return result;
                 };
@@ -948,13 +948,13 @@ internal sealed partial class ChatOverlay : cak
                 userComparison = CompareByCountry;
                 break;
             case UserListSort.Timezone:
-                // Sorts by `qyk`, then by name.
+                // Sorts by `TimeZone`, then by name.
                 userComparison = (x, y) =>
                 {
-                    int result = x.qyk.CompareTo(y.qyk);
+                    int result = x.TimeZone.CompareTo(y.TimeZone);
                     if (result == 0)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
                     return result;
                 };
@@ -967,22 +967,22 @@ internal sealed partial class ChatOverlay : cak
 
     private static int CompareByName(OnlineUser x, OnlineUser y)
     {
-        return x.qyx().CompareTo(y.qyx());
+        return x.GetDisplayName().CompareTo(y.GetDisplayName());
     }
 
     /// <summary>
-    /// Users with a null `qxo` on either side compare by name only.
+    /// Users with a null `Country` on either side compare by name only.
     /// </summary>
     private static int CompareByCountry(OnlineUser x, OnlineUser y)
     {
         int result = 0;
-        if (x.qxo != null && y.qxo != null)
+        if (x.Country != null && y.Country != null)
         {
-            result = x.qxo.CompareTo(y.qxo);
+            result = x.Country.CompareTo(y.Country);
         }
         if (result == 0)
         {
-            return x.qyx().CompareTo(y.qyx());
+            return x.GetDisplayName().CompareTo(y.GetDisplayName());
         }
         return result;
     }
@@ -1146,7 +1146,7 @@ internal sealed partial class ChatOverlay : cak
                         CompleteUsername();
                         return true;
                     case Keys.Enter:
-                        if (InputManager.ufn.Text.Length == 0 || !EventBus.wse())
+                        if (InputManager.ufn.Text.Length == 0 || !EventBus.CanTalk())
                         {
                             return true;
                         }
@@ -1161,7 +1161,7 @@ internal sealed partial class ChatOverlay : cak
                     case Keys.Escape:
                         if (IsChatVisible())
                         {
-                            if (MultiplayerSession.pbx != MultiplayerState.None && MultiplayerSession.pbx != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
+                            if (MultiplayerSession.State != MultiplayerState.None && MultiplayerSession.State != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
                             {
                                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                                 {
@@ -1169,7 +1169,7 @@ internal sealed partial class ChatOverlay : cak
                                 }
                                 else
                                 {
-                                    switch (MultiplayerSession.pbx)
+                                    switch (MultiplayerSession.State)
                                     {
                                         case MultiplayerState.Menu:
                                             DisplayInfo.tjy(osu.OsuModes.Menu, false);
@@ -1227,7 +1227,7 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// Completes the word under the cursor against names (`qxi`) of users with `qyv` set.
+    /// Completes the word under the cursor against names (`ChatName`) of users with `Online` set.
     /// </summary>
     private static void CompleteUsername()
     {
@@ -1269,16 +1269,16 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         List<OnlineUser> matches;
-        // `EventBus.wrc` is locked wherever this class reads or changes it.
-        lock (EventBus.wrc)
+        // `EventBus.Users` is locked wherever this class reads or changes it.
+        lock (EventBus.Users)
         {
-            matches = EventBus.wrc.FindAll(user => user.qxi.StartsWith(partial, StringComparison.InvariantCultureIgnoreCase) && user.qyv);
+            matches = EventBus.Users.FindAll(user => user.ChatName.StartsWith(partial, StringComparison.InvariantCultureIgnoreCase) && user.Online);
         }
         if (matches.Count == 1)
         {
             // With exactly one match the whole name is inserted, followed by one of two suffixes
             // depending on whether the word starts the line.
-            string completion = matches[0].qxi + (start == 0 ? StringTable.hzm(-1423577835) : StringTable.hzm(-1423690172));
+            string completion = matches[0].ChatName + (start == 0 ? StringTable.hzm(-1423577835) : StringTable.hzm(-1423690172));
             InputManager.ufn.Text = InputManager.ufn.Text.Remove(start, end - start).Insert(start, completion);
             // The cursor moves by the length difference from the end of the word. Example: "jo"
             // completed to a 6-character result moves it 4 to the right.
@@ -1295,14 +1295,14 @@ internal sealed partial class ChatOverlay : cak
             // match's casing. Example: "John" and "Joan" give "Jo".
             while (matching)
             {
-                if (position > matches[0].qxi.Length - 1)
+                if (position > matches[0].ChatName.Length - 1)
                 {
                     break;
                 }
-                char c = matches[0].qxi[position];
+                char c = matches[0].ChatName[position];
                 for (int i = 1; i < matches.Count; i++)
                 {
-                    if (matches[i].qxi.Length - 1 < position || char.ToLower(matches[i].qxi[position]) != char.ToLower(c))
+                    if (matches[i].ChatName.Length - 1 < position || char.ToLower(matches[i].ChatName[position]) != char.ToLower(c))
                     {
                         matching = false;
                         break;
@@ -1327,7 +1327,7 @@ internal sealed partial class ChatOverlay : cak
                     names += StringTable.hzm(-1423632008);
                     break;
                 }
-                names = names + matches[j].qxi + StringTable.hzm(-1423690172);
+                names = names + matches[j].ChatName + StringTable.hzm(-1423690172);
             }
             CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_TabComplete) + names, string.Empty, Color.YellowGreen));
         }
@@ -1464,13 +1464,13 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool EnsureConnected()
     {
-        // When not connected, `DisplayInfo.tkj(false)` is called outside `Play`; the result is
+        // When not connected, `DisplayInfo.Reconnect(false)` is called outside `Play`; the result is
         // false either way.
-        if (!DisplayInfo.tjj())
+        if (!DisplayInfo.IsLoggedIn())
         {
             if (DisplayInfo.tfi != osu.OsuModes.Play)
             {
-                DisplayInfo.tkj(false);
+                DisplayInfo.Reconnect(false);
             }
             return false;
         }
@@ -1696,17 +1696,17 @@ internal sealed partial class ChatOverlay : cak
         int perRow = UsersPerRow();
         // Panels sit on a 205 × 52 grid. Example: index 7 at 3 per row lands at (205, 104).
         Vector2 position = new Vector2((float)(index % perRow * 205), (float)(index / perRow * 52));
-        // `qzk` returning true means the panel was just built. It is wired for clicks, tagged with
+        // `PlacePanel` returning true means the panel was just built. It is wired for clicks, tagged with
         // the user, and placed again after its sprites are hidden.
-        if (user.qzk(position, true, index))
+        if (user.PlacePanel(position, true, index))
         {
-            user.qxy.iss = true;
-            user.qxy.ist = true;
-            user.qxy.itl(new EventHandler(OnUserPanelClicked));
-            user.qxy.isq = user;
-            user.qyb = userListScroll.hsj;
-            user.qye.ForEach(sprite => sprite.its(false));
-            user.qzk(position, true, index);
+            user.Panel.iss = true;
+            user.Panel.ist = true;
+            user.Panel.itl(new EventHandler(OnUserPanelClicked));
+            user.Panel.isq = user;
+            user.PanelContainer = userListScroll.hsj;
+            user.Sprites.ForEach(sprite => sprite.its(false));
+            user.PlacePanel(position, true, index);
         }
     }
 
@@ -1733,9 +1733,9 @@ internal sealed partial class ChatOverlay : cak
                 userListUpdateInterval = 5000;
                 if (!scrolling && !panelsLocked)
                 {
-                    lock (EventBus.wrc)
+                    lock (EventBus.Users)
                     {
-                        EventBus.wrc.Sort(userComparison);
+                        EventBus.Users.Sort(userComparison);
                     }
                 }
                 int total;
@@ -1754,23 +1754,23 @@ internal sealed partial class ChatOverlay : cak
                     catchFilterButton.its(ignoreModes);
                     maniaFilterButton.its(ignoreModes);
                     loadedCount = 0;
-                    lock (EventBus.wrc)
+                    lock (EventBus.Users)
                     {
-                        foreach (OnlineUser user in EventBus.wrc)
+                        foreach (OnlineUser user in EventBus.Users)
                         {
-                            // Only users with `qxg` ≥ 1 and `qyv` set are counted; `loadedCount`
-                            // covers those with `qyq`.
-                            if (user.qxg >= 1 && user.qyv)
+                            // Only users with `Id` ≥ 1 and `Online` set are counted; `loadedCount`
+                            // covers those with `HasStats`.
+                            if (user.Id >= 1 && user.Online)
                             {
-                                if (user.qyq)
+                                if (user.HasStats)
                                 {
                                     loadedCount++;
                                 }
-                                if ((!searching || user.qyq && user.qyx().ToLower().Contains(filter))
-                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Friends || user.qxj)
-                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Near || Math.Abs(user.qys - DisplayInfo.tge.qys) < nearDistance && Math.Abs(user.qyr - DisplayInfo.tge.qyr) < nearDistance)
-                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Country || user.qyt == DisplayInfo.tge.qyt)
-                                    && (ignoreModes || playModeFilters[(int)user.qxs]))
+                                if ((!searching || user.HasStats && user.GetDisplayName().ToLower().Contains(filter))
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Friends || user.IsFriend)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Near || Math.Abs(user.Latitude - DisplayInfo.LocalUser.Latitude) < nearDistance && Math.Abs(user.Longitude - DisplayInfo.LocalUser.Longitude) < nearDistance)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Country || user.Country == DisplayInfo.LocalUser.Country)
+                                    && (ignoreModes || playModeFilters[(int)user.PlayMode]))
                                 {
                                     CreateUserPanel(user, filteredUsers.Count);
                                     filteredUsers.Add(user);
@@ -1793,7 +1793,7 @@ internal sealed partial class ChatOverlay : cak
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
-                // More than 500 counted users without `qyq` set trigger `UserStatsRequests.ahmf()`.
+                // More than 500 counted users without `HasStats` set trigger `UserStatsRequests.ahmf()`.
                 if (total - loadedCount > 500)
                 {
                     UserStatsRequests.ahmf();
@@ -1808,12 +1808,12 @@ internal sealed partial class ChatOverlay : cak
             for (int index = first; index < last; index++)
             {
                 OnlineUser user = filteredUsers[index];
-                if (user.qxy == null)
+                if (user.Panel == null)
                 {
                     CreateUserPanel(user, index);
                 }
                 visibleUsers.Add(user);
-                userListScroll.hsj.mga<Sprite>(user.qye);
+                userListScroll.hsj.mga<Sprite>(user.Sprites);
             }
             return;
         }
@@ -1833,12 +1833,12 @@ internal sealed partial class ChatOverlay : cak
     private void UpdateInput()
     {
         inputChanged = false;
-        if (!EventBus.wse())
+        if (!EventBus.CanTalk())
         {
             InputLabel.iso = Color.Red;
             InputCursor.iua(0, EasingType.None, 0);
             // Minutes of silence left, rounded up. Example: 90 seconds shows 2.
-            int minutes = (int)Math.Ceiling(EventBus.wre.Subtract(DateTime.Now).TotalMinutes);
+            int minutes = (int)Math.Ceiling(EventBus.SilenceEnd.Subtract(DateTime.Now).TotalMinutes);
             string silenceText;
             InputLabel.__n224070812bd55c020ba46ff5(silenceText = string.Format(Localization.omc(OsuString.ChatEngine_SilenceNotification), minutes));
             lastInputText = silenceText;
@@ -1860,18 +1860,18 @@ internal sealed partial class ChatOverlay : cak
                 sprite.Dispose();
             });
             inputEmojiSprites.Clear();
-            formatted.gzb.ForEach(fragment =>
+            formatted.FeedBackPair.ForEach(fragment =>
             {
-                if (fragment.rer.IndexOf('\uD83D') == 0 && fragment.rer.Length == 2)
+                if (fragment.Text.IndexOf('\uD83D') == 0 && fragment.Text.Length == 2)
                 {
                     if (!showedPrefix)
                     {
                         showedPrefix = true;
-                        input = formatted.gzc;
+                        input = formatted.Output;
                         InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423670710) + input);
                     }
-                    Vector2 offset = new Vector2(InputLabel.yud(0, fragment.res + 1).X - 2f, 0f);
-                    int code = fragment.rer[1];
+                    Vector2 offset = new Vector2(InputLabel.yud(0, fragment.Position + 1).X - 2f, 0f);
+                    int code = fragment.Text[1];
                     string codeText = code.ToString();
                     Sprite emoji = new Sprite(TextureLoader.suc(StringTable.hzm(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.isz + offset, 0.975f, true, Color.White, (object)null);
                     chatSprites.Add(emoji);
@@ -2077,15 +2077,15 @@ internal sealed partial class ChatOverlay : cak
 
     private static void CleanupUsers()
     {
-        // Users without `qyv` are purged once the counter `wry` passes 100, outside
+        // Users without `Online` are purged once the counter `GoneCount` passes 100, outside
         // `GameContext2.ffx`.
-        if (EventBus.wry > 100 && !GameContext2.ffx)
+        if (EventBus.GoneCount > 100 && !GameContext2.ffx)
         {
-            lock (EventBus.wrc)
+            lock (EventBus.Users)
             {
-                EventBus.wrc.RemoveAll(user => !user.qyv);
+                EventBus.Users.RemoveAll(user => !user.Online);
             }
-            EventBus.wry = 0;
+            EventBus.GoneCount = 0;
         }
     }
 
@@ -2102,10 +2102,10 @@ internal sealed partial class ChatOverlay : cak
         List<int> ids = new List<int>(users.Count);
         foreach (OnlineUser user in users)
         {
-            if ((user.qxy != null && user.qxy.ita) | force)
+            if ((user.Panel != null && user.Panel.ita) | force)
             {
-                ids.Add(user.qxg);
-                user.qzx(true, false);
+                ids.Add(user.Id);
+                user.SetStatsPending(true, false);
                 if (ids.Count == 32)
                 {
                     EventBus.wtp(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
@@ -2125,7 +2125,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private void SetPresenceFilter(PresenceFilter filter)
     {
-        if (!EventBus.wqg)
+        if (!EventBus.IsConnected)
         {
             presenceFilter = PresenceFilter.None;
             return;
@@ -2158,7 +2158,7 @@ internal sealed partial class ChatOverlay : cak
             }
             // For a single friend, clicking the notice opens a private chat; for several it opens
             // the extended list filtered to friends.
-            OnlineUser friend = friendsOnline.Count == 1 ? EventBus.wtk(friendsOnline[0]) : null;
+            OnlineUser friend = friendsOnline.Count == 1 ? EventBus.FindUser(friendsOnline[0]) : null;
             DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
             {
                 if (friend != null)
@@ -2189,7 +2189,7 @@ internal sealed partial class ChatOverlay : cak
     {
         bool hideButtons = true;
         bool cinema = (ModUtils.ahau & Mods.Cinema) > 0;
-        if (!EventBus.wqg || DisplayInfo.tdx && !DisplayInfo.tdy)
+        if (!EventBus.IsConnected || DisplayInfo.tdx && !DisplayInfo.tdy)
         {
             CloseChat();
             hideButtons = true;
@@ -2526,11 +2526,11 @@ internal sealed partial class ChatOverlay : cak
                     int userId;
                     if (int.TryParse(parts[1], out userId))
                     {
-                        user = EventBus.wtj(userId, true);
+                        user = EventBus.FindUser(userId, true);
                     }
                     else
                     {
-                        user = EventBus.wtk(parts[1]);
+                        user = EventBus.FindUser(parts[1]);
                     }
                     if (user != null)
                     {
@@ -2575,7 +2575,7 @@ internal sealed partial class ChatOverlay : cak
             }
             // Beatmap, set, topic and post links open in-game only with the Supporter flag.
             // Otherwise they fall through to `DisplayInfo.tkw`.
-            if (linkType != null && ((UserRights)EventBus.wqn & UserRights.Supporter) > 0)
+            if (linkType != null && ((UserRights)EventBus.Privileges & UserRights.Supporter) > 0)
             {
                 if (linkType == StringTable.hzm(-1423680374))
                 {
@@ -2617,8 +2617,8 @@ internal sealed partial class ChatOverlay : cak
 
     public static void JoinMatch(string matchId, string password)
     {
-        // Joining needs `EventBus.wsw(true)`, no current match, no editor and a numeric id.
-        if (!EventBus.wsw(true))
+        // Joining needs `EventBus.CheckLoggedIn(true)`, no current match, no editor and a numeric id.
+        if (!EventBus.CheckLoggedIn(true))
         {
             return;
         }
@@ -2637,7 +2637,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        MultiplayerSession.pdd(id, password);
+        MultiplayerSession.Join(id, password);
     }
 
     internal static void OnUserPanelClicked(object sender, EventArgs e)
@@ -2652,7 +2652,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (user == DisplayInfo.tge)
+        if (user == DisplayInfo.LocalUser)
         {
             DisplayInfo.tjk(null, null);
             return;
@@ -2664,21 +2664,21 @@ internal sealed partial class ChatOverlay : cak
     internal static void SetFriend(OnlineUser user, bool isFriend)
     {
         // No message or server event when the state is unchanged.
-        if (user.qxj == isFriend)
+        if (user.IsFriend == isFriend)
         {
             return;
         }
-        user.qxj = isFriend;
-        if (user.qxj)
+        user.IsFriend = isFriend;
+        if (user.IsFriend)
         {
-            DebugConsole.zcu(StringTable.hzm(-1423555697) + user.qyx() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
-            FriendIds.Add(user.qxg);
-            EventBus.wtp(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.qxg));
+            DebugConsole.zcu(StringTable.hzm(-1423555697) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+            FriendIds.Add(user.Id);
+            EventBus.wtp(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.Id));
             return;
         }
-        DebugConsole.zcu(StringTable.hzm(-1423555601) + user.qyx() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
-        FriendIds.Remove(user.qxg);
-        EventBus.wtp(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.qxg));
+        DebugConsole.zcu(StringTable.hzm(-1423555601) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+        FriendIds.Remove(user.Id);
+        EventBus.wtp(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.Id));
     }
 
     internal static void SendMessage(string message, bool addToHistory)
@@ -2688,7 +2688,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void SendMessage(string message, string target, bool addToHistory)
     {
-        if (!EventBus.wqj)
+        if (!EventBus.HasGameServer)
         {
             return;
         }
@@ -2719,7 +2719,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // When disconnected, a notice is shown, but the message is still processed and echoed
         // locally.
-        if (!EventBus.wqg)
+        if (!EventBus.IsConnected)
         {
             CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_NotConnected), string.Empty, Color.Red));
         }
@@ -2755,7 +2755,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     parts = new string[] { parts[0], StringTable.hzm(-1423555882) };
                 }
-                Ignore(EventBus.wtk(parts[0]), parts[1]);
+                Ignore(EventBus.FindUser(parts[0]), parts[1]);
                 return;
             }
             else if (command == StringTable.hzm(-1423556037))
@@ -2764,7 +2764,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                Unignore(EventBus.wtk(argument));
+                Unignore(EventBus.FindUser(argument));
                 return;
             }
             else if (command == StringTable.hzm(-1423598808))
@@ -2798,7 +2798,7 @@ internal sealed partial class ChatOverlay : cak
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;
                 }
-                OnlineUser spectateTarget = EventBus.wtk(argument);
+                OnlineUser spectateTarget = EventBus.FindUser(argument);
                 if (spectateTarget != null)
                 {
                     SpectatorSession.qtx(spectateTarget);
@@ -2819,8 +2819,8 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
                 argument = argument.Replace('_', ' ');
-                OnlineUser newFriend = EventBus.wtk(argument);
-                if (newFriend == DisplayInfo.tge)
+                OnlineUser newFriend = EventBus.FindUser(argument);
+                if (newFriend == DisplayInfo.LocalUser)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_FriendAddSelf), string.Empty, Color.Red));
                     return;
@@ -2835,8 +2835,8 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423555977))
             {
-                OnlineUser oldFriend = EventBus.wtk(argument);
-                if (oldFriend == DisplayInfo.tge)
+                OnlineUser oldFriend = EventBus.FindUser(argument);
+                if (oldFriend == DisplayInfo.LocalUser)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_FriendRemoveSelf), string.Empty, Color.Red));
                     return;
@@ -2851,16 +2851,16 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423556025))
             {
-                OnlineUser invitee = EventBus.wtk(argument);
-                if (invitee == null || !invitee.qxk)
+                OnlineUser invitee = EventBus.FindUser(argument);
+                if (invitee == null || !invitee.InGame)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                     return;
                 }
                 if (cqe.CurrentMatch != null)
                 {
-                    EventBus.wtp(new ServerRequest(EventKind.MatchInvite, (object)new UserIdPayload(invitee.qxg), false));
-                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UserInvited), invitee.qyx()), string.Empty, Color.YellowGreen));
+                    EventBus.Send(new ServerRequest(EventKind.MatchInvite, (object)new UserIdPayload(invitee.Id), false));
+                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UserInvited), invitee.GetDisplayName()), string.Empty, Color.YellowGreen));
                 }
                 return;
             }
@@ -2879,7 +2879,7 @@ internal sealed partial class ChatOverlay : cak
                         return;
                     }
                 }
-                OnlineUser queryUser = EventBus.wtk(argument);
+                OnlineUser queryUser = EventBus.FindUser(argument);
                 if (queryUser != null)
                 {
                     OpenPrivateChat(queryUser);
@@ -2951,7 +2951,7 @@ internal sealed partial class ChatOverlay : cak
                 string reply = message.Remove(0, message.IndexOf(' ') + 1);
                 if (lastPrivateMessageSender != null)
                 {
-                    if (EventBus.wtk(lastPrivateMessageSender) != null)
+                    if (EventBus.FindUser(lastPrivateMessageSender) != null)
                     {
                         ChatMessage privateMessage = new ChatMessage((object)null, lastPrivateMessageSender, reply);
                         EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
@@ -3018,7 +3018,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // Private messages to oneself are not sent to the server, but are still echoed locally
         // below.
-        if (isPrivate && target != DisplayInfo.tge.qyx())
+        if (isPrivate && target != DisplayInfo.LocalUser.GetDisplayName())
         {
             EventBus.wtp(EventKind.SendPrivateMessage, (EventPayload)new ChatMessage((object)null, target, message));
             if ((bool)ApiConstants.LogPrivateMessages && target != StringTable.hzm(-1423552835))
@@ -3041,7 +3041,7 @@ internal sealed partial class ChatOverlay : cak
             return false;
         }
         // Names are compared lowercase with spaces as underscores.
-        string name = user.qyx().Replace(' ', '_').ToLower();
+        string name = user.GetDisplayName().Replace(' ', '_').ToLower();
         if (ignoredInChannels.Contains(name))
         {
             return true;
@@ -3061,13 +3061,13 @@ internal sealed partial class ChatOverlay : cak
     {
         if (user != null)
         {
-            string name = user.qyx().Replace(' ', '_').ToLower();
+            string name = user.GetDisplayName().Replace(' ', '_').ToLower();
             if (ignoredInChannels.Remove(name) | ignoredHighlights.Remove(name) | ignoredPrivate.Remove(name))
             {
-                CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_Unignore), user.qyx()), string.Empty, Color.Yellow));
+                CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_Unignore), user.GetDisplayName()), string.Empty, Color.Yellow));
                 return;
             }
-            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UnignoreFailed), user.qyx()), string.Empty, Color.Yellow));
+            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UnignoreFailed), user.GetDisplayName()), string.Empty, Color.Yellow));
             return;
         }
         CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
@@ -3079,7 +3079,7 @@ internal sealed partial class ChatOverlay : cak
         {
             bool added = false;
             string description = string.Empty;
-            string name = user.qyx().Replace(' ', '_').ToLower();
+            string name = user.GetDisplayName().Replace(' ', '_').ToLower();
             if (scopes.Contains(StringTable.hzm(-1423554765)) && !ignoredInChannels.Contains(name))
             {
                 added = true;
@@ -3100,10 +3100,10 @@ internal sealed partial class ChatOverlay : cak
             }
             if (added)
             {
-                CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.hzm(-1423554689), user.qyx()), StringTable.hzm(-1423554726) + description.Substring(2) + StringTable.hzm(-1423686694), Color.Yellow));
+                CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.hzm(-1423554689), user.GetDisplayName()), StringTable.hzm(-1423554726) + description.Substring(2) + StringTable.hzm(-1423686694), Color.Yellow));
                 return;
             }
-            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_IgnoreFailed), user.qyx()), string.Empty, Color.Yellow));
+            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_IgnoreFailed), user.GetDisplayName()), string.Empty, Color.Yellow));
             return;
         }
         CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
@@ -3112,20 +3112,20 @@ internal sealed partial class ChatOverlay : cak
     internal static void OpenPrivateChat(OnlineUser user)
     {
         // The user with id 2 opens a fixed link instead of a chat.
-        if (user.qxg == 2)
+        if (user.Id == 2)
         {
             DisplayInfo.tkw(StringTable.hzm(-1423554733));
             return;
         }
         // A placeholder user without data is requested and retried every 500 until it has data or
         // its name changes.
-        if (!user.qyq && user.qyx() == OnlineUser.qyp)
+        if (!user.HasStats && user.GetDisplayName() == OnlineUser.PlaceholderName)
         {
-            user.qzx(true, false);
+            user.SetStatsPending(true, false);
             DisplayInfo.tft.zen(new ActionWrapper(() => OpenPrivateChat(user)), 500, false);
             return;
         }
-        ReportEntry channel = AddChannel(user.qyx(), true, false);
+        ReportEntry channel = AddChannel(user.GetDisplayName(), true, false);
         if (channel != null)
         {
             channel.SetLocked(true);
@@ -3210,7 +3210,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (message.ablw != null)
                 {
-                    string line = string.Format(StringTable.hzm(-1423692171), message.ablt, message.ablw.gzd);
+                    string line = string.Format(StringTable.hzm(-1423692171), message.ablt, message.ablw.Input);
                     // Consecutive identical lines are written once. Only messages with parsed text
                     // `ablw` are saved.
                     if (!(line == previous))
@@ -3238,7 +3238,7 @@ internal sealed partial class ChatOverlay : cak
         }
         else
         {
-            line = string.Format(StringTable.hzm(-1423555069), DateTime.Now, isOutgoing ? DisplayInfo.tge.qyx() : channelName, message);
+            line = string.Format(StringTable.hzm(-1423555069), DateTime.Now, isOutgoing ? DisplayInfo.LocalUser.GetDisplayName() : channelName, message);
         }
         File.AppendAllText(path, line);
     }
@@ -3472,18 +3472,18 @@ internal sealed partial class ChatOverlay : cak
 
     public static void AddUser(int userId)
     {
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
-            OnlineUser user = EventBus.wtj(userId, false);
+            OnlineUser user = EventBus.FindUser(userId, false);
             if (user == null)
             {
                 // Unknown ids get a placeholder user; friends have their data requested right
                 // away.
-                EventBus.wts(user = new OnlineUser(userId, (string)null));
+                EventBus.AddUser(user = new OnlineUser(userId, (string)null));
             }
-            if (FriendIds.Contains(user.qxg))
+            if (FriendIds.Contains(user.Id))
             {
-                user.qzx(true, false);
+                user.SetStatsPending(true, false);
             }
         }
     }
@@ -3491,84 +3491,84 @@ internal sealed partial class ChatOverlay : cak
     public static void AddUser(UserStatsPayload stats)
     {
         UserStatsRequests.ahmb(stats);
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
             // Existing users are updated in place; otherwise a new user is added.
-            OnlineUser user = EventBus.wtj(stats.acwo, true);
+            OnlineUser user = EventBus.FindUser(stats.acwo, true);
             if (user != null)
             {
-                user.qzf(stats);
+                user.UpdateStats(stats);
                 return;
             }
-            EventBus.wts(new OnlineUser(stats));
+            EventBus.AddUser(new OnlineUser(stats));
         }
     }
 
     public static void OnFriendOnline(OnlineUser user)
     {
-        if (FriendIds.Contains(user.qxg))
+        if (FriendIds.Contains(user.Id))
         {
-            user.qxj = true;
+            user.IsFriend = true;
             friendsOnlineTime = DisplayInfo.tdj;
             // A friend who left and came back before the offline notice went out cancels that
             // notice instead of being announced online.
-            if (friendsOffline.Contains(user.qyx()))
+            if (friendsOffline.Contains(user.GetDisplayName()))
             {
-                friendsOffline.Remove(user.qyx());
+                friendsOffline.Remove(user.GetDisplayName());
                 return;
             }
-            if (!friendsOnline.Contains(user.qyx()))
+            if (!friendsOnline.Contains(user.GetDisplayName()))
             {
-                friendsOnline.Add(user.qyx());
+                friendsOnline.Add(user.GetDisplayName());
             }
         }
     }
 
     public static void UpdateUserPresence(UserStatusPayload presence)
     {
-        OnlineUser user = EventBus.wtj(presence.mpc, true);
+        OnlineUser user = EventBus.FindUser(presence.mpc, true);
         if (user != null)
         {
-            user.qzg(presence);
+            user.UpdatePresence(presence);
         }
     }
 
     public static void OnUserQuit(int userId, QuitState state)
     {
-        OnlineUser user = EventBus.wtj(userId, false);
+        OnlineUser user = EventBus.FindUser(userId, false);
         if (user != null)
         {
             switch (state)
             {
-                // `IrcRemaining` and `OsuRemaining` only set `qxk`; `Gone` removes the user.
+                // `IrcRemaining` and `OsuRemaining` only set `InGame`; `Gone` removes the user.
                 case QuitState.IrcRemaining:
-                    user.qxk = false;
+                    user.InGame = false;
                     break;
                 case QuitState.OsuRemaining:
-                    user.qxk = true;
+                    user.InGame = true;
                     break;
                 case QuitState.Gone:
                     // The reverse case: a pending online notice for this friend is withdrawn and
                     // an offline one queued.
-                    if (user.qxj)
+                    if (user.IsFriend)
                     {
                         friendsOfflineTime = DisplayInfo.tdj;
-                        if (friendsOnline.Contains(user.qyx()))
+                        if (friendsOnline.Contains(user.GetDisplayName()))
                         {
-                            friendsOnline.Remove(user.qyx());
+                            friendsOnline.Remove(user.GetDisplayName());
                         }
-                        if (!friendsOffline.Contains(user.qyx()))
+                        if (!friendsOffline.Contains(user.GetDisplayName()))
                         {
-                            friendsOffline.Add(user.qyx());
+                            friendsOffline.Add(user.GetDisplayName());
                         }
                     }
-                    if (user.qye != null)
+                    if (user.Sprites != null)
                     {
-                        foreach (Sprite sprite in user.qye)
+                        foreach (Sprite sprite in user.Sprites)
                         {
-                            // Panels fade out over 500 when `qyl` is set; otherwise they vanish at
+                            // Panels fade out over 500 when `IsListed` is set; otherwise they vanish at
                             // once.
-                            if (user.qyl)
+                            if (user.IsListed)
                             {
                                 sprite.iua(500, EasingType.None, 0);
                             }
@@ -3579,7 +3579,7 @@ internal sealed partial class ChatOverlay : cak
                             sprite.isn = false;
                         }
                     }
-                    EventBus.wtt(user);
+                    EventBus.RemoveUser(user);
                     break;
             }
             // When the departing user is `SpectatorSession.qtc`, `SpectatorSession.qtw(true)` runs under the `SpectatorSession.qte` lock.
@@ -3600,12 +3600,12 @@ internal sealed partial class ChatOverlay : cak
     {
         // Panels are cleared from the scroll container before the user list is emptied.
         userListScroll.hui(true, true);
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
-            EventBus.wrc.Clear();
+            EventBus.Users.Clear();
         }
-        EventBus.wry = 0;
-        EventBus.wrb.Clear();
+        EventBus.GoneCount = 0;
+        EventBus.PendingStats.Clear();
         lastUserListUpdate = 0;
     }
 
@@ -3627,7 +3627,7 @@ internal sealed partial class ChatOverlay : cak
 
     public static void AddFriends(List<int> ids)
     {
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
             foreach (int id in ids)
             {
@@ -3635,7 +3635,7 @@ internal sealed partial class ChatOverlay : cak
                 // announced again.
                 if (FriendIds.Add(id))
                 {
-                    OnlineUser user = EventBus.wtj(id, true);
+                    OnlineUser user = EventBus.FindUser(id, true);
                     if (user != null)
                     {
                         OnFriendOnline(user);
@@ -3757,7 +3757,7 @@ internal sealed partial class ChatOverlay : cak
                 for (int index = 0; index < CurrentMessages.Count; index++)
                 {
                     NotificationMessage message = CurrentMessages[index];
-                    if (message.ablv != null && message.ablv.qxg == userId)
+                    if (message.ablv != null && message.ablv.Id == userId)
                     {
                         // `RemoveMessage` shifts later entries down by one index, so the same
                         // index is checked again.
@@ -3770,16 +3770,16 @@ internal sealed partial class ChatOverlay : cak
             {
                 // Lists not on screen have no layout to maintain, so a plain `RemoveAll` is
                 // enough.
-                channel.messages.RemoveAll(message => message.ablv != null && message.ablv.qxg == userId);
+                channel.messages.RemoveAll(message => message.ablv != null && message.ablv.Id == userId);
             }
         }
     }
 
     private static void DeliverMessage(ChatMessage message, bool isOutgoing, bool allowHighlight)
     {
-        string channelName = message.aejp;
-        string senderName = isOutgoing ? DisplayInfo.tge.qyx() : message.aejn.ToString();
-        string text = message.aejo;
+        string channelName = message.Target;
+        string senderName = isOutgoing ? DisplayInfo.LocalUser.GetDisplayName() : message.Sender.ToString();
+        string text = message.Text;
         string displayName = senderName;
         if (text.Length == 0)
         {
@@ -3816,20 +3816,20 @@ internal sealed partial class ChatOverlay : cak
         OnlineUser sender = null;
         if (!isOutgoing)
         {
-            sender = EventBus.wtj(message.aejq, true);
+            sender = EventBus.FindUser(message.SenderId, true);
             // Ignored senders are matched lowercase with spaces as underscores, the same form
             // `Ignore` stores.
-            if (!message.aejr() && ignoredInChannels.Contains(senderName.ToLower().Replace(' ', '_')))
+            if (!message.IsPrivate() && ignoredInChannels.Contains(senderName.ToLower().Replace(' ', '_')))
             {
                 return;
             }
-            if (message.aejr() && ignoredPrivate.Contains(senderName.ToLower().Replace(' ', '_')))
+            if (message.IsPrivate() && ignoredPrivate.Contains(senderName.ToLower().Replace(' ', '_')))
             {
                 return;
             }
         }
         ReportEntry channel = null;
-        if (message.aejr())
+        if (message.IsPrivate())
         {
             // A private chat is keyed by the other party: the target when outgoing, the sender
             // when incoming. It is created and locked if missing.
@@ -3851,7 +3851,7 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         ChannelTabs.MarkUnread(channel);
-        if (message.aejr() && senderName == StringTable.hzm(-1423552835))
+        if (message.IsPrivate() && senderName == StringTable.hzm(-1423552835))
         {
             ShowChannel(channel);
         }
@@ -3874,17 +3874,17 @@ internal sealed partial class ChatOverlay : cak
         {
             formatted = TextMarkup.Parse(text, 0, emojiWidth);
             // Link fragments that name a channel not in `ChannelList` are removed.
-            formatted.gzb.RemoveAll(fragment => fragment.rer.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.afyd == fragment.rer.Substring(11)) == null);
+            formatted.FeedBackPair.RemoveAll(fragment => fragment.Text.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.afyd == fragment.Text.Substring(11)) == null);
         }
         catch
         {
             // If parsing throws, the message is still added, with empty text.
             formatted = new MessageParse(string.Empty);
         }
-        text = formatted.gzc;
+        text = formatted.Output;
         List<NotificationMessage> messages = channel.messages;
         displayName = DateTime.Now.ToString(StringTable.hzm(-1423650179)) + StringTable.hzm(-1423690172) + displayName;
-        if (message.aejr() && !isOutgoing)
+        if (message.IsPrivate() && !isOutgoing)
         {
             if (!IsChatVisible() && (bool)ApiConstants.PrivateMessageNotify)
             {
@@ -3901,24 +3901,24 @@ internal sealed partial class ChatOverlay : cak
             {
                 DisplayInfo.tkp();
             }
-            lastPrivateMessageSender = message.aejn.ToString();
+            lastPrivateMessageSender = message.Sender.ToString();
         }
         allowHighlight &= ApiConstants.HighlightActions.aehu() || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
         Color colour;
         // The user's own messages are white and never highlighted, even when they contain a
         // highlight word.
-        if (senderName == DisplayInfo.tge.qyx() || senderName == DisplayInfo.tge.qxi)
+        if (senderName == DisplayInfo.LocalUser.GetDisplayName() || senderName == DisplayInfo.LocalUser.ChatName)
         {
             colour = Color.White;
         }
-        else if (allowHighlight && channelName != StringTable.hzm(-1423552893) && !message.aejr() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
+        else if (allowHighlight && channelName != StringTable.hzm(-1423552893) && !message.IsPrivate() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
         {
             colour = Color.YellowGreen;
             if ((bool)ApiConstants.HighlightNotify)
             {
                 if (!IsChatVisible())
                 {
-                    DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_Mention), message.aejn), Color.DarkOrchid, 6000, new ActionWrapper(() =>
+                    DebugConsole.zcw(string.Format(Localization.omc(OsuString.ChatEngine_Mention), message.Sender), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                     {
                         if (channel != null)
                         {
@@ -3938,8 +3938,8 @@ internal sealed partial class ChatOverlay : cak
             ReportEntry highlights = AddChannel(StringTable.hzm(-1423552893), true, false);
             highlights.SetLocked(true);
             ChannelTabs.MarkUnread(highlights);
-            ChatMessage highlight = new ChatMessage(message.aejn, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
-            highlight.aejq = message.aejq;
+            ChatMessage highlight = new ChatMessage(message.Sender, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
+            highlight.SenderId = message.SenderId;
             QueueMessage(highlight, false, true);
         }
         else if (senderName == StringTable.hzm(-1423552835))
@@ -3950,7 +3950,7 @@ internal sealed partial class ChatOverlay : cak
         {
             colour = Color.White;
         }
-        else if (message.aejr())
+        else if (message.IsPrivate())
         {
             colour = new Color((byte)89, (byte)116, (byte)255);
         }
@@ -3958,19 +3958,19 @@ internal sealed partial class ChatOverlay : cak
         {
             colour = new Color((byte)255, (byte)240, (byte)154);
         }
-        else if (((int)sender.qxq & 16) > 0)
+        else if (((int)sender.Rights & 16) > 0)
         {
             colour = new Color((byte)116, (byte)208, (byte)255);
         }
-        else if (((int)sender.qxq & 2) > 0)
+        else if (((int)sender.Rights & 2) > 0)
         {
             colour = Color.OrangeRed;
         }
-        else if (((int)sender.qxq & 8) > 0)
+        else if (((int)sender.Rights & 8) > 0)
         {
             colour = new Color((byte)183, (byte)232, (byte)255);
         }
-        else if (((int)sender.qxq & 4) > 0)
+        else if (((int)sender.Rights & 4) > 0)
         {
             colour = new Color((byte)255, (byte)223, (byte)46);
         }
@@ -3980,14 +3980,14 @@ internal sealed partial class ChatOverlay : cak
         }
         // Without a known sender, a placeholder user is built from the name. Handlers receive the
         // result of `Clone()`, not the stored entry.
-        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.tge : new OnlineUser(senderName)), displayName, text, colour) { ablw = formatted };
+        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.LocalUser : new OnlineUser(senderName)), displayName, text, colour) { ablw = formatted };
         messages.Add(entry);
-        MessageReceived?.Invoke(channelName, message.aejq, (NotificationMessage)entry.Clone());
-        // Incoming private messages are logged with the raw `aejo` text, not the filtered text
+        MessageReceived?.Invoke(channelName, message.SenderId, (NotificationMessage)entry.Clone());
+        // Incoming private messages are logged with the raw `Text` text, not the filtered text
         // shown in chat.
-        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.hzm(-1423552835) && message.aejr() && !isOutgoing)
+        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.hzm(-1423552835) && message.IsPrivate() && !isOutgoing)
         {
-            AppendLog(senderName, message.aejo, false);
+            AppendLog(senderName, message.Text, false);
         }
     }
 }

@@ -21,14 +21,8 @@ internal sealed class ChatMessage : EventPayload
         Text = text;
     }
 
-    internal object aejn => Sender;
-    internal string aejo => Text;
-    internal string aejp => Target;
-    internal int aejq { get => SenderId; set => SenderId = value; }
-
     /// <summary>Sent to a user, not to a channel.</summary>
     internal bool IsPrivate() => Target != null && !Target.StartsWith("#");
-    internal bool aejr() => IsPrivate();
 }
 
 /// <summary>A list of user ids.</summary>

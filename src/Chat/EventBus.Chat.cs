@@ -16,16 +16,10 @@ internal static partial class EventBus
     /// <summary>The local user's rights (<see cref="UserRights"/> bits).</summary>
     internal static int Privileges;
 
-    internal static List<OnlineUser> wrc => Users;
-    internal static HashSet<int> wrb => PendingStats;
-    internal static int wry { get => GoneCount; set => GoneCount = value; }
-    internal static DateTime wre => SilenceEnd;
-    internal static int wqn => Privileges;
-
     internal static bool IsSilenced() => DateTime.Now < SilenceEnd;
-    internal static bool wse() => !IsSilenced();
+    internal static bool CanTalk() => !IsSilenced();
 
-    internal static void wtp(ServerRequest request) => Send(request.Kind, request.Payload);
+    internal static void Send(ServerRequest request) => Send(request.Kind, request.Payload);
 
     /// <summary>The known user with <paramref name="id"/>, none made; with <paramref name="onlineOnly"/> none for one gone offline.</summary>
     internal static OnlineUser FindUser(int id, bool onlineOnly)
@@ -34,18 +28,14 @@ internal static partial class EventBus
             return Users.Find(u => u.Id == id && (u.Online || !onlineOnly));
     }
 
-    internal static OnlineUser wtj(int id, bool onlineOnly) => FindUser(id, onlineOnly);
-
     /// <summary>The online user of that name; underscores stand for spaces and case does not count.</summary>
     internal static OnlineUser FindUser(string name)
     {
         if (string.IsNullOrEmpty(name))
             return null;
         lock (Users)
-            return Users.Find(u => u.Online && string.Equals(u.qxi, name.Replace(' ', '_'), StringComparison.OrdinalIgnoreCase));
+            return Users.Find(u => u.Online && string.Equals(u.ChatName, name.Replace(' ', '_'), StringComparison.OrdinalIgnoreCase));
     }
-
-    internal static OnlineUser wtk(string name) => FindUser(name);
 
     internal static void AddUser(OnlineUser user)
     {
@@ -53,14 +43,10 @@ internal static partial class EventBus
             Users.Add(user);
     }
 
-    internal static void wts(OnlineUser user) => AddUser(user);
-
     /// <summary>Marks a user gone; the chat drops such users from the list now and then.</summary>
     internal static void RemoveUser(OnlineUser user)
     {
         user.Online = false;
         GoneCount++;
     }
-
-    internal static void wtt(OnlineUser user) => RemoveUser(user);
 }

@@ -12,10 +12,6 @@ public class MessageParse
     /// <summary>The text as it was before formatting.</summary>
     public string Input { get; }
 
-    internal string gzc => Output;
-    internal string gzd => Input;
-    internal List<TaggedPair> gzb => FeedBackPair;
-
     public string Output { get; set; }
 
     public List<TaggedPair> FeedBackPair { get; } = new List<TaggedPair>();

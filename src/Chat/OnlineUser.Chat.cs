@@ -55,34 +55,14 @@ internal partial class OnlineUser
         UpdateStats(stats);
     }
 
-    internal static string qyp => PlaceholderName;
-    internal int qxg => Id;
-    internal int qxo => Country;
-    internal int qyt => Country;
-    internal UserRights qxq => Rights;
-    internal PlayModes qxs => PlayMode;
-    internal int qxt => Rank;
-    internal IComparable qyk => TimeZone;
-    internal float qyr => Longitude;
-    internal float qys => Latitude;
-    internal bool qxj { get => IsFriend; set => IsFriend = value; }
-    internal bool qxk { get => InGame; set => InGame = value; }
-    internal bool qyq => HasStats;
-    internal bool qyv => Online;
-    internal Sprite qxy => Panel;
-    internal SpriteContainer qyb { set => PanelContainer = value; }
-    internal List<Sprite> qye => Sprites;
-
     /// <summary>The panel fades out when it is shown in a list.</summary>
-    internal bool qyl => PanelContainer != null;
-
-    internal string qyx() => GetDisplayName();
+    internal bool IsListed => PanelContainer != null;
 
     /// <summary>The name as typed in chat: spaces as underscores.</summary>
-    internal string qxi => GetDisplayName().Replace(' ', '_');
+    internal string ChatName => GetDisplayName().Replace(' ', '_');
 
     /// <summary>Places its list panel (a background under <see cref="ShowPanel"/>'s sprites) at <paramref name="position"/>; true when the panel was made now.</summary>
-    internal bool qzk(Vector2 position, bool large, int index)
+    internal bool PlacePanel(Vector2 position, bool large, int index)
     {
         bool made = Panel == null;
         if (made)
@@ -111,16 +91,12 @@ internal partial class OnlineUser
         Refresh();
     }
 
-    internal void qzf(UserStatsPayload stats) => UpdateStats(stats);
-
     internal void UpdatePresence(UserStatusPayload presence)
     {
         Status = presence.Status;
         PlayMode = presence.PlayMode;
         Refresh();
     }
-
-    internal void qzg(UserStatusPayload presence) => UpdatePresence(presence);
 
     /// <summary>Marks its stats as asked for and not yet come, or (<paramref name="answered"/>) as come.</summary>
     internal void SetStatsPending(bool pending, bool answered)
@@ -133,8 +109,6 @@ internal partial class OnlineUser
                 EventBus.PendingStats.Remove(Id);
         }
     }
-
-    internal void qzx(bool pending, bool answered) => SetStatsPending(pending, answered);
 
     public override string ToString() => GetDisplayName();
 }

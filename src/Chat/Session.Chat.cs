@@ -1,29 +1,26 @@
 /// <summary>The chat's view of the connection and the match session.</summary>
 internal static partial class EventBus
 {
-    internal static bool wqg => IsConnected;
-
     /// <summary>A game server is set, so the chat may send.</summary>
-    internal static bool wqj => !string.IsNullOrEmpty(ApiConstants.GameServer.Value);
+    internal static bool HasGameServer => !string.IsNullOrEmpty(ApiConstants.GameServer.Value);
 
     /// <summary>Logged in; if not, with <paramref name="tell"/> a notice says so.</summary>
-    internal static bool wsw(bool tell)
+    internal static bool CheckLoggedIn(bool tell)
     {
-        if (!DisplayInfo.tjj() && tell)
+        if (!DisplayInfo.IsLoggedIn() && tell)
             DebugConsole.zcw(osu_common.Helpers.Localization.omc(osu_common.Helpers.OsuString.ChatEngine_NotConnected));
-        return DisplayInfo.tjj();
+        return DisplayInfo.IsLoggedIn();
     }
 }
 
 internal static partial class DisplayInfo
 {
-    internal static OnlineUser tge => LocalUser;
-    internal static bool tjj() => EventBus.IsConnected && LocalUser.Id > 0;
+    internal static bool IsLoggedIn() => EventBus.IsConnected && LocalUser.Id > 0;
 
     private static int lastConnect = -10000;
 
     /// <summary>Not logged in: connects, as at the start (tried again 10 s after a failed try at the soonest).</summary>
-    internal static void tkj(bool quiet)
+    internal static void Reconnect(bool quiet)
     {
         if (Time - lastConnect >= 10000)
             ConnectAtStart();
@@ -46,7 +43,7 @@ internal static partial class cqe
 /// <summary>Where the multiplayer session is, and joining a match.</summary>
 internal static class MultiplayerSession
 {
-    internal static MultiplayerState pbx => MatchSession.State == SessionState.Playing ? MultiplayerState.Playing : MatchSession.State == SessionState.Waiting ? MultiplayerState.Match : DisplayInfo.CurrentMode == osu.OsuModes.Lobby ? MultiplayerState.Menu : MultiplayerState.None;
+    internal static MultiplayerState State => MatchSession.State == SessionState.Playing ? MultiplayerState.Playing : MatchSession.State == SessionState.Waiting ? MultiplayerState.Match : DisplayInfo.CurrentMode == osu.OsuModes.Lobby ? MultiplayerState.Menu : MultiplayerState.None;
 
-    internal static void pdd(int id, string password) => EventBus.Send(EventKind.MatchJoin, new MatchJoinPayload(id, password));
+    internal static void Join(int id, string password) => EventBus.Send(EventKind.MatchJoin, new MatchJoinPayload(id, password));
 }

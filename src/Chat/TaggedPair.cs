@@ -13,7 +13,4 @@ public class TaggedPair
     public int Position { get; set; }
 
     public int Length { get; }
-
-    internal string rer => Text;
-    internal int res => Position;
 }
