@@ -311,7 +311,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if ((bool)ApiConstants.ChatFilter)
         {
-            WordFilter.agwh();
+            WordFilter.Load();
         }
         // The tab strip's y depends on chat height. Example: 482 - 160 + 12 = 334.
         ChannelTabs = new ChannelTabBar(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
@@ -541,7 +541,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.inm, ApiConstants.Credentials.UserName, ApiConstants.Credentials.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.Url, ApiConstants.Credentials.UserName, ApiConstants.Credentials.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
         request.ohq();
     }
 
@@ -579,7 +579,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool IsMouseOverChat()
     {
-        return IsChatVisible() && chatBackground.adxg.ajkh(InputState.abfx());
+        return IsChatVisible() && chatBackground.adxg.ContainsPoint(InputState.abfx());
     }
 
     internal static int ChatHeight()
@@ -737,9 +737,9 @@ internal sealed partial class ChatOverlay : cak
 
     internal static ReportEntry AddChannel(ReportEntry channel, bool join, bool open)
     {
-        // This special channel is refused unless `ApiConstants.ShowSpectatorChat` is set or `SpectatorSession.qtc` is
+        // This special channel is refused unless `ApiConstants.ShowSpectatorChat` is set or `SpectatorSession.Target` is
         // non-null. Callers then get null.
-        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.qtc == null)
+        if (channel.afyd == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return null;
         }
@@ -1070,7 +1070,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (firstPress)
         {
-            if (key == BindingLocalizer.hfm(osu.Input.Bindings.ToggleChat))
+            if (key == BindingLocalizer.GetKey(osu.Input.Bindings.ToggleChat))
             {
                 if (IsChatVisible())
                 {
@@ -1082,7 +1082,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 return true;
             }
-            if (key == BindingLocalizer.hfm(osu.Input.Bindings.ToggleExtendedChat))
+            if (key == BindingLocalizer.GetKey(osu.Input.Bindings.ToggleExtendedChat))
             {
                 ToggleExtendedChat();
                 return true;
@@ -1090,7 +1090,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (IsChatVisible())
         {
-            if (HeldModifiers.oez && !HeldModifiers.ofa && !HeldModifiers.oey && key >= Keys.D0 && key <= Keys.D9)
+            if (HeldModifiers.Alt && !HeldModifiers.Shift && !HeldModifiers.Control && key >= Keys.D0 && key <= Keys.D9)
             {
                 // Maps D1 to tab 0 through D9 to tab 8, and D0 to tab 9.
                 int index = key == Keys.D0 ? 9 : (int)key - (int)Keys.D1;
@@ -1102,12 +1102,12 @@ internal sealed partial class ChatOverlay : cak
             }
             if (firstPress)
             {
-                if (HeldModifiers.oey)
+                if (HeldModifiers.Control)
                 {
                     switch (key)
                     {
                         case Keys.Tab:
-                            if (HeldModifiers.ofa)
+                            if (HeldModifiers.Shift)
                             {
                                 ChannelTabs.MoveSelection(-1);
                             }
@@ -1127,7 +1127,7 @@ internal sealed partial class ChatOverlay : cak
                             break;
                     }
                 }
-                if (HeldModifiers.oez)
+                if (HeldModifiers.Alt)
                 {
                     if (key == Keys.Left)
                     {
@@ -1137,7 +1137,7 @@ internal sealed partial class ChatOverlay : cak
                     {
                         ChannelTabs.MoveSelection(1);
                     }
-                    // With `HeldModifiers.oez` held, every first press is consumed, not only Left and Right.
+                    // With `HeldModifiers.Alt` held, every first press is consumed, not only Left and Right.
                     return true;
                 }
                 switch (key)
@@ -1793,10 +1793,10 @@ internal sealed partial class ChatOverlay : cak
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
-                // More than 500 counted users without `HasStats` set trigger `UserStatsRequests.ahmf()`.
+                // More than 500 counted users without `HasStats` set trigger `UserStatsRequests.RequestMissing()`.
                 if (total - loadedCount > 500)
                 {
-                    UserStatsRequests.ahmf();
+                    UserStatsRequests.RequestMissing();
                 }
             }
             userListScroll.hui(false, false);
@@ -2197,9 +2197,9 @@ internal sealed partial class ChatOverlay : cak
         else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.ugm() || cinema))
         {
             bool hide;
-            if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.fiu))
+            if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.IsPaused))
             {
-                hide = (GameContext2.ffx || GameContext2.flu() || GameContext2.fkn) | cinema;
+                hide = (GameContext2.ffx || GameContext2.HasFailed || GameContext2.HasFailed) | cinema;
             }
             else
             {
@@ -2231,7 +2231,7 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.tfw == null)
             {
                 if (!IsChatVisible()
-                    && (DisplayInfo.tfi != osu.OsuModes.Menu || StartupState.kmy)
+                    && (DisplayInfo.tfi != osu.OsuModes.Menu || StartupState.MenuPassed)
                     && DisplayInfo.tfi != osu.OsuModes.Rank
                     && DisplayInfo.tfi != osu.OsuModes.RankingVs
                     && DisplayInfo.tfi != osu.OsuModes.RankingTagCoop
@@ -2412,10 +2412,10 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void OpenLink(string url, bool force)
     {
-        // Links opened before `StartupState.knp` are rescheduled to run 170 after it.
-        if (DisplayInfo.tdj < StartupState.knp)
+        // Links opened before `StartupState.LinkStartTime` are rescheduled to run 170 after it.
+        if (DisplayInfo.tdj < StartupState.LinkStartTime)
         {
-            DisplayInfo.tft.zen(new ActionWrapper(() => OpenLink(url, force)), StartupState.knp - DisplayInfo.tdj + 170, false);
+            DisplayInfo.tft.zen(new ActionWrapper(() => OpenLink(url, force)), StartupState.LinkStartTime - DisplayInfo.tdj + 170, false);
             return;
         }
         // Any exception in this block, for example `int.Parse` on a malformed id, is swallowed,
@@ -2427,7 +2427,7 @@ internal sealed partial class ChatOverlay : cak
             Match match;
             // Each pattern starts with the escaped host. Patterns are tried in order until one
             // sets `linkType`.
-            string host = Regex.Escape(WebServerAddress.inm).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
+            string host = Regex.Escape(WebServerAddress.Url).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
             Regex pattern = new Regex(host + StringTable.hzm(-1423556557));
             match = pattern.Match(link);
             if (match.Success)
@@ -2490,11 +2490,11 @@ internal sealed partial class ChatOverlay : cak
                 string action = parts[0];
                 if (action == StringTable.hzm(-1423631683))
                 {
-                    WebPages.aelz(WebLinkKind.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
                 else if (action == StringTable.hzm(-1423680374) || action == StringTable.hzm(-1423555780))
                 {
-                    WebPages.aelz(WebLinkKind.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.Open(WebLinkKind.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
                 else if (action == StringTable.hzm(-1423555787))
                 {
@@ -2504,7 +2504,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (DisplayInfo.tfi != osu.OsuModes.Edit)
                     {
-                        DebugConsole.zcu(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, ToastKind.Default);
+                        DebugConsole.ShowToast(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, ToastKind.Default);
                         return;
                     }
                     if (DisplayInfo.tcn && DisplayInfo.tho().Visible)
@@ -2514,7 +2514,7 @@ internal sealed partial class ChatOverlay : cak
                             DisplayInfo.tho().WindowState = System.Windows.Forms.FormWindowState.Normal;
                         }), false);
                     }
-                    bhb.xlc(System.Web.HttpUtility.UrlDecode(parts[1]));
+                    bhb.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
                 }
                 else if (action == StringTable.hzm(-1423555830))
                 {
@@ -2534,7 +2534,7 @@ internal sealed partial class ChatOverlay : cak
                     }
                     if (user != null)
                     {
-                        SpectatorSession.qtx(user);
+                        SpectatorSession.Start(user);
                     }
                     else
                     {
@@ -2561,15 +2561,15 @@ internal sealed partial class ChatOverlay : cak
                 {
                     // `match` still holds the pattern that set `linkType`, because later patterns
                     // run only while `linkType` is null.
-                    beatmapSet = AppState.kyc(int.Parse(match.Groups[2].Value));
+                    beatmapSet = AppState.FindBySetId(int.Parse(match.Groups[2].Value));
                 }
                 else if (linkType == StringTable.hzm(-1423631683))
                 {
-                    beatmapSet = AppState.kyb(int.Parse(match.Groups[2].Value));
+                    beatmapSet = AppState.GetBeatmapById(int.Parse(match.Groups[2].Value));
                 }
                 if (beatmapSet != null)
                 {
-                    browser.vhj(beatmapSet);
+                    browser.SelectBeatmap(beatmapSet);
                     return;
                 }
             }
@@ -2579,22 +2579,22 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (linkType == StringTable.hzm(-1423680374))
                 {
-                    WebPages.aelz(WebLinkKind.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.Open(WebLinkKind.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423631683))
                 {
-                    WebPages.aelz(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423654347))
                 {
-                    WebPages.aelz(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423631707))
                 {
-                    WebPages.aelz(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
             }
@@ -2658,7 +2658,7 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         // The second argument is true unless the clicked sprite is a `TextSprite`.
-        UserMenu.pld(user, !(sender is TextSprite));
+        UserMenu.Show(user, !(sender is TextSprite));
     }
 
     internal static void SetFriend(OnlineUser user, bool isFriend)
@@ -2671,12 +2671,12 @@ internal sealed partial class ChatOverlay : cak
         user.IsFriend = isFriend;
         if (user.IsFriend)
         {
-            DebugConsole.zcu(StringTable.hzm(-1423555697) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+            DebugConsole.ShowToast(StringTable.hzm(-1423555697) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
             FriendIds.Add(user.Id);
             EventBus.wtp(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.Id));
             return;
         }
-        DebugConsole.zcu(StringTable.hzm(-1423555601) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+        DebugConsole.ShowToast(StringTable.hzm(-1423555601) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
         FriendIds.Remove(user.Id);
         EventBus.wtp(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.Id));
     }
@@ -2784,7 +2784,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), WebServerAddress.inm, argument, DisplayInfo.tep));
+                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), WebServerAddress.Url, argument, DisplayInfo.tep));
                 return;
             }
             else if (command == StringTable.hzm(-1423556095))
@@ -2801,7 +2801,7 @@ internal sealed partial class ChatOverlay : cak
                 OnlineUser spectateTarget = EventBus.FindUser(argument);
                 if (spectateTarget != null)
                 {
-                    SpectatorSession.qtx(spectateTarget);
+                    SpectatorSession.Start(spectateTarget);
                     return;
                 }
                 CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
@@ -3164,19 +3164,19 @@ internal sealed partial class ChatOverlay : cak
             switch (GameContext2.flr())
             {
                 case PlayModes.Osu:
-                    KeyBindingLabels[0] = BindingLocalizer.hfm(osu.Input.Bindings.OsuLeft).ToString();
-                    KeyBindingLabels[1] = BindingLocalizer.hfm(osu.Input.Bindings.OsuRight).ToString();
+                    KeyBindingLabels[0] = BindingLocalizer.GetKey(osu.Input.Bindings.OsuLeft).ToString();
+                    KeyBindingLabels[1] = BindingLocalizer.GetKey(osu.Input.Bindings.OsuRight).ToString();
                     break;
                 case PlayModes.Taiko:
-                    KeyBindingLabels[2] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoInnerLeft).ToString();
-                    KeyBindingLabels[3] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoInnerRight).ToString();
-                    KeyBindingLabels[4] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoOuterLeft).ToString();
-                    KeyBindingLabels[5] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoOuterRight).ToString();
+                    KeyBindingLabels[2] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoInnerLeft).ToString();
+                    KeyBindingLabels[3] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoInnerRight).ToString();
+                    KeyBindingLabels[4] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoOuterLeft).ToString();
+                    KeyBindingLabels[5] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoOuterRight).ToString();
                     break;
                 case PlayModes.CatchTheBeat:
-                    KeyBindingLabels[6] = BindingLocalizer.hfm(osu.Input.Bindings.FruitsDash).ToString();
-                    KeyBindingLabels[7] = BindingLocalizer.hfm(osu.Input.Bindings.FruitsLeft).ToString();
-                    KeyBindingLabels[8] = BindingLocalizer.hfm(osu.Input.Bindings.FruitsRight).ToString();
+                    KeyBindingLabels[6] = BindingLocalizer.GetKey(osu.Input.Bindings.FruitsDash).ToString();
+                    KeyBindingLabels[7] = BindingLocalizer.GetKey(osu.Input.Bindings.FruitsLeft).ToString();
+                    KeyBindingLabels[8] = BindingLocalizer.GetKey(osu.Input.Bindings.FruitsRight).ToString();
                     break;
             }
         }
@@ -3248,7 +3248,7 @@ internal sealed partial class ChatOverlay : cak
         string[] parts = new string[3];
         if (AppState.kxo() != null)
         {
-            parts[0] = AppState.kxo().njs + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.kxo().nka + StringTable.hzm(-1423669871) : string.Empty);
+            parts[0] = AppState.kxo().Title + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.kxo().Version + StringTable.hzm(-1423669871) : string.Empty);
         }
         parts[1] = string.Empty;
         parts[2] = StringTable.hzm(-1423554947);
@@ -3342,9 +3342,9 @@ internal sealed partial class ChatOverlay : cak
                     parts[1] += StringTable.hzm(-1423550026);
                 }
                 // For mania the key count from `KeyCountCalculator.aavi` is appended.
-                if (GameContext2.fiz.zpm == PlayModes.OsuMania)
+                if (GameContext2.fiz.playMode == PlayModes.OsuMania)
                 {
-                    int keyCount = KeyCountCalculator.aavi(AppState.kxo(), (Mods)GameContext2.fiz.zpl);
+                    int keyCount = KeyCountCalculator.GetKeyCount(AppState.kxo(), (Mods)GameContext2.fiz.zpl);
                     parts[1] += StringTable.hzm(-1423550075) + keyCount.ToString() + StringTable.hzm(-1423550054);
                 }
             }
@@ -3369,13 +3369,13 @@ internal sealed partial class ChatOverlay : cak
         string link;
         // The link uses the beatmap id `nhp` when positive, else the set id `nht`, else plain
         // title and mods.
-        if (AppState.kxo().nhp > 0)
+        if (AppState.kxo().BeatmapId > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550010), new object[] { WebServerAddress.inm, AppState.kxo().nht, AppState.kxo().nhp, title, mods });
+            link = string.Format(StringTable.hzm(-1423550010), new object[] { WebServerAddress.Url, AppState.kxo().BeatmapSetId, AppState.kxo().BeatmapId, title, mods });
         }
-        else if (AppState.kxo().nht > 0)
+        else if (AppState.kxo().BeatmapSetId > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550402), new object[] { WebServerAddress.inm, AppState.kxo().nht, title, mods });
+            link = string.Format(StringTable.hzm(-1423550402), new object[] { WebServerAddress.Url, AppState.kxo().BeatmapSetId, title, mods });
         }
         else
         {
@@ -3392,7 +3392,7 @@ internal sealed partial class ChatOverlay : cak
         }
         string[] parts = GetNowPlayingParts();
         // Presence is updated on every call; the chat announcement below is optional.
-        LocalPresence.mlq(true, parts[2], AppState.kxo().qat, AppState.kxo().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.kxo().nka : string.Empty);
+        LocalPresence.Update(true, parts[2], AppState.kxo().Checksum, AppState.kxo().PlayMode, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.kxo().Version : string.Empty);
         if (announce)
         {
             // Re-announcing the same title is suppressed for 60000.
@@ -3490,7 +3490,7 @@ internal sealed partial class ChatOverlay : cak
 
     public static void AddUser(UserStatsPayload stats)
     {
-        UserStatsRequests.ahmb(stats);
+        UserStatsRequests.OnStats(stats);
         lock (EventBus.Users)
         {
             // Existing users are updated in place; otherwise a new user is added.
@@ -3582,14 +3582,14 @@ internal sealed partial class ChatOverlay : cak
                     EventBus.RemoveUser(user);
                     break;
             }
-            // When the departing user is `SpectatorSession.qtc`, `SpectatorSession.qtw(true)` runs under the `SpectatorSession.qte` lock.
+            // When the departing user is `SpectatorSession.Target`, `SpectatorSession.Stop(true)` runs under the `SpectatorSession.Lock` lock.
             if (state == QuitState.Gone || state == QuitState.IrcRemaining)
             {
-                if (SpectatorSession.qtc == user)
+                if (SpectatorSession.Target == user)
                 {
-                    lock (SpectatorSession.qte)
+                    lock (SpectatorSession.Lock)
                     {
-                        SpectatorSession.qtw(true);
+                        SpectatorSession.Stop(true);
                     }
                 }
             }
@@ -3787,7 +3787,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if ((bool)ApiConstants.ChatFilter)
         {
-            text = WordFilter.agwg(text);
+            text = WordFilter.Apply(text);
         }
         // Each non-ASCII character (above '~') is blanked with `Replace`, which blanks every copy
         // of it, and `replaced` goes up once per call. When `replaced` exceeds half the length,
@@ -3809,7 +3809,7 @@ internal sealed partial class ChatOverlay : cak
             }
         }
         bool isAction = false;
-        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.qtc == null)
+        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return;
         }

@@ -7,47 +7,42 @@ using Microsoft.Xna.Framework.Input;
 using osu_common;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
-internal static partial class BindingLocalizer
-{
-    internal static Keys hfm(osu.Input.Bindings binding) => GetKey(binding);
-}
-
 /// <summary>The modifier keys held now.</summary>
 internal static class HeldModifiers
 {
-    internal static bool oez => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Alt) != 0;
-    internal static bool ofa => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift) != 0;
-    internal static bool oey => InputState.ControlPressed;
+    internal static bool Alt => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Alt) != 0;
+    internal static bool Shift => (System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Shift) != 0;
+    internal static bool Control => InputState.ControlPressed;
 }
 
 /// <summary>The program's start: when it began taking links, and whether the menu was passed.</summary>
 internal static class StartupState
 {
-    internal static int knp;
-    internal static bool kmy;
+    internal static int LinkStartTime;
+    internal static bool MenuPassed;
 }
 
 /// <summary>The web server's address.</summary>
 internal static class WebServerAddress
 {
-    internal static string inm => ApiConstants.ServerUrl.Value;
+    internal static string Url => ApiConstants.ServerUrl.Value;
 }
 
 /// <summary>Watching another user play: whom, and starting or stopping it.</summary>
 internal static class SpectatorSession
 {
-    internal static OnlineUser qtc;
-    internal static readonly object qte = new object();
+    internal static OnlineUser Target;
+    internal static readonly object Lock = new object();
 
-    internal static void qtx(OnlineUser user)
+    internal static void Start(OnlineUser user)
     {
-        qtc = user;
+        Target = user;
         InputManager.Spectating = true;
     }
 
-    internal static void qtw(bool quiet)
+    internal static void Stop(bool quiet)
     {
-        qtc = null;
+        Target = null;
         InputManager.Spectating = false;
     }
 }
@@ -57,7 +52,7 @@ internal static class WordFilter
 {
     private static readonly List<Regex> words = new List<Regex>();
 
-    internal static void agwh()
+    internal static void Load()
     {
         words.Clear();
         string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "chat-filter.txt");
@@ -67,7 +62,7 @@ internal static class WordFilter
                     words.Add(new Regex(@"\b" + Regex.Escape(word.Trim()) + @"\b", RegexOptions.IgnoreCase));
     }
 
-    internal static string agwg(string text)
+    internal static string Apply(string text)
     {
         foreach (Regex word in words)
             text = word.Replace(text, m => new string('*', m.Length));
@@ -79,7 +74,7 @@ internal static class WordFilter
 internal static class UserStatsRequests
 {
     /// <summary>Asks for the stats of every online user that has none.</summary>
-    internal static void ahmf()
+    internal static void RequestMissing()
     {
         List<OnlineUser> missing;
         lock (EventBus.Users)
@@ -88,13 +83,13 @@ internal static class UserStatsRequests
     }
 
     /// <summary>Stats came: the world map places the user again.</summary>
-    internal static void ahmb(UserStatsPayload stats) => WorldMapPanel.Invalidate();
+    internal static void OnStats(UserStatsPayload stats) => WorldMapPanel.Invalidate();
 }
 
 /// <summary>The local user's presence: what they do, told to the server.</summary>
 internal static class LocalPresence
 {
-    internal static void mlq(bool send, string action, string checksum, PlayModes mode, string version)
+    internal static void Update(bool send, string action, string checksum, PlayModes mode, string version)
     {
         if (!send || DisplayInfo.LocalUser == null)
             return;
@@ -107,7 +102,7 @@ internal static class LocalPresence
 /// <summary>Beatmap, set, topic and post pages shown in the game; this code has none, so the fall-back runs.</summary>
 internal static class WebPages
 {
-    internal static void aelz(WebLinkKind kind, int id, EventHandler found, EventHandler notFound, bool force) => notFound?.Invoke(kind, EventArgs.Empty);
+    internal static void Open(WebLinkKind kind, int id, EventHandler found, EventHandler notFound, bool force) => notFound?.Invoke(kind, EventArgs.Empty);
 }
 
 /// <summary>The song selection screen; not part of this code.</summary>
@@ -117,14 +112,14 @@ internal abstract class SongSelectScreen : ScreenBase
     {
     }
 
-    internal abstract void vhj(BeatmapSet set);
+    internal abstract void SelectBeatmap(BeatmapSet set);
 }
 
 /// <summary>The editor as chat links reach it.</summary>
 internal sealed partial class Editor
 {
     /// <summary>Goes to the time a link names ("minutes:seconds:milliseconds", then the objects); other text is passed over.</summary>
-    internal static void xlc(string timestamp)
+    internal static void SeekToTimestamp(string timestamp)
     {
         Match time = Regex.Match(timestamp, @"^(\d+):(\d+):(\d+)");
         if (time.Success)
@@ -140,7 +135,7 @@ internal sealed class UserMenu : GameScreen
         // Each button is named as the chat command that does the same.
         Add(0, -1423556008, () => { ChatOverlay.OpenPrivateChat(user); ChatOverlay.OpenChat(); });
         Add(1, user.IsFriend ? -1423555977 : -1423555993, () => ChatOverlay.SetFriend(user, !user.IsFriend));
-        Add(2, -1423556095, () => SpectatorSession.qtx(user));
+        Add(2, -1423556095, () => SpectatorSession.Start(user));
     }
 
     private void Add(int index, int command, ActionWrapper action)
@@ -150,5 +145,5 @@ internal sealed class UserMenu : GameScreen
         button.children.ForEach(AddSprite);
     }
 
-    internal static void pld(OnlineUser user, bool fromPanel) => DisplayInfo.ShowDialog(new UserMenu(user));
+    internal static void Show(OnlineUser user, bool fromPanel) => DisplayInfo.ShowDialog(new UserMenu(user));
 }
