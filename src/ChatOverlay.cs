@@ -8,12 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using osu_common;
 using osu_common.Helpers;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
-using aic = ChatLine;
-using aqk = OnlineUser;
-using awh = ToastKind;
-using bao = ScheduledTask;
-using bqd = Checkbox;
-using lm = MessageParse;
 
 /// <summary>
 /// Chat overlay shared through static state. The constructor builds the sprites and wires the
@@ -38,9 +32,9 @@ internal sealed partial class ChatOverlay : cak
 
     private static Sprite tickerButton;
 
-    internal static beo ChannelTabs;
+    internal static ChannelTabBar ChannelTabs;
 
-    private static adz sortMode;
+    private static UserListSort sortMode;
 
     private static int friendsOnlineTime;
 
@@ -52,7 +46,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static NotificationMessage lastLoggedMessage;
 
-    private static bao postLogTask;
+    private static ScheduledTask postLogTask;
 
     private static int lastToggleTime;
 
@@ -86,7 +80,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static Sprite selectionHighlight;
 
-    private readonly bea sortDropdown;
+    private readonly TabBar sortDropdown;
 
     private readonly Vector2 editorTickerPosition;
 
@@ -104,7 +98,7 @@ internal sealed partial class ChatOverlay : cak
 
     private bool inputChanged;
 
-    private Comparison<aqk> userComparison;
+    private Comparison<OnlineUser> userComparison;
 
     private int cursorIndex;
 
@@ -112,15 +106,15 @@ internal sealed partial class ChatOverlay : cak
 
     private static int lastNowPlayingTime;
 
-    private readonly bqd lockPanelsCheckbox;
+    private readonly Checkbox lockPanelsCheckbox;
 
     private static bool panelsLocked;
 
-    private static xf worldMap;
+    private static WorldMapPanel worldMap;
 
     private static SpriteContainer filterContainer;
 
-    private static bnq inputComposition;
+    private static InputComposition inputComposition;
 
     private DropdownControl userFilterDropdown;
 
@@ -128,7 +122,7 @@ internal sealed partial class ChatOverlay : cak
 
     private int lastStatsRequestTime;
 
-    private cqc presenceFilter;
+    private PresenceFilter presenceFilter;
 
     private bool buttonsShown;
 
@@ -162,17 +156,17 @@ internal sealed partial class ChatOverlay : cak
 
     internal static HashSet<int> FriendIds = new HashSet<int>();
 
-    private static ckk previousDisplayMode = ckk.Hidden;
+    private static ChatDisplayMode previousDisplayMode = ChatDisplayMode.Hidden;
 
-    private static ckk displayMode = ckk.Hidden;
+    private static ChatDisplayMode displayMode = ChatDisplayMode.Hidden;
 
     internal static List<string> PendingPlayCommands = new List<string>();
 
     internal static List<string> InputHistory = new List<string>();
 
-    private static List<aqk> filteredUsers = new List<aqk>();
+    private static List<OnlineUser> filteredUsers = new List<OnlineUser>();
 
-    private static List<aqk> visibleUsers = new List<aqk>();
+    private static List<OnlineUser> visibleUsers = new List<OnlineUser>();
 
     private static readonly List<string> highlightWords = new List<string>();
 
@@ -215,7 +209,7 @@ internal sealed partial class ChatOverlay : cak
     {
         editorTickerPosition = new Vector2(0f, 447f);
         tickerPosition = new Vector2(0f, 467f);
-        worldMap = new xf(context);
+        worldMap = new WorldMapPanel(context);
         ChatContainer = DisplayInfo.tde;
         ChatContainer.Add((Drawable2)InputManager.Tooltip.vxj);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
@@ -226,29 +220,29 @@ internal sealed partial class ChatOverlay : cak
         userListScroll.Content.Masking = true;
         userListScroll.ReleaseFocus();
         filterContainer = new SpriteContainer(true) { Masking = true };
-        sortDropdown = new bea(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortName), (object)(int)adz.Name, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortRank), (object)(int)adz.Rank, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortLocation), (object)(int)adz.Country, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortTimeZone), (object)(int)adz.Timezone, false);
-        sortDropdown.__n222049c17986d266081a54f7(Localization.GetString(OsuString.ChatEngine_SortWorldMap), (object)(int)adz.WorldMap, false);
-        sortDropdown.wha(new EventHandler(OnSortChanged));
+        sortDropdown = new TabBar(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortName), (object)(int)UserListSort.Name, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortRank), (object)(int)UserListSort.Rank, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortLocation), (object)(int)UserListSort.Country, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortTimeZone), (object)(int)UserListSort.Timezone, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortWorldMap), (object)(int)UserListSort.WorldMap, false);
+        sortDropdown.AddSelectionChangedHandler(new EventHandler(OnSortChanged));
         TextSprite label = new TextSprite(Localization.GetString(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
         label.Origin = osu.Graphics.Sprites.Origins.TopRight;
         label.Tag = StringTable.hzm(-1423552936);
         label.Alpha = 0f;
         ChatContainer.Add(label);
         userFilterDropdown = new DropdownControl(filterContainer, string.Empty, new Vector2(220f, 5f), 98f, 0.995f);
-        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_All), agr.All, 0, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Friends), agr.Friends, 1, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Near), agr.Near, 3, Color.Black, true);
-        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Country), agr.Country, 2, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_All), UserListFilter.All, 0, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Friends), UserListFilter.Friends, 1, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Near), UserListFilter.Near, 3, Color.Black, true);
+        userFilterDropdown.AddItem(Localization.GetString(OsuString.User_Filter_Country), UserListFilter.Country, 2, Color.Black, true);
         // The saved filter is selected before the change handler is attached, so restoring it
         // doesn't run `OnUserFilterChanged`.
-        userFilterDropdown.TrySelect(ApiConstants.abrg.Value, true);
+        userFilterDropdown.TrySelect(ApiConstants.UserFilter.Value, true);
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
-        lockPanelsCheckbox = new bqd(Localization.GetString(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
-        lockPanelsCheckbox.aaaw(new ru(OnLockPanelsChanged));
+        lockPanelsCheckbox = new Checkbox(Localization.GetString(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
+        lockPanelsCheckbox.aaaw(new CheckedChangedHandler(OnLockPanelsChanged));
         ChatContainer.Add<Sprite>(lockPanelsCheckbox.Sprites);
         Transformation hoverEffect;
         foreach (Sprite sprite in lockPanelsCheckbox.Sprites)
@@ -306,26 +300,26 @@ internal sealed partial class ChatOverlay : cak
         ChatContainer.Add(catchFilterButton);
         ChatContainer.Add(maniaFilterButton);
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
-        if (sortDropdown.whd((object)(int)ApiConstants.abrh.Value) == null)
+        if (sortDropdown.Select((object)(int)ApiConstants.UserSortMode.Value) == null)
         {
-            sortDropdown.whd((object)(int)adz.Rank);
+            sortDropdown.Select((object)(int)UserListSort.Rank);
         }
-        foreach (Sprite sprite in sortDropdown.wgs)
+        foreach (Sprite sprite in sortDropdown.Sprites)
         {
             sprite.Alpha = 0f;
             sprite.Tag = StringTable.hzm(-1423552936);
         }
-        if ((bool)ApiConstants.abmq)
+        if ((bool)ApiConstants.ChatFilter)
         {
-            cnu.agwh();
+            WordFilter.Load();
         }
         // The tab strip's y depends on chat height. Example: 482 - 160 + 12 = 334.
-        ChannelTabs = new beo(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
-        ChannelTabs.wha(new EventHandler(OnChannelChanged));
-        ChannelTabs.wjh(new EventHandler(OnNewChannelClicked));
-        ChannelTabs.wjf(new EventHandler(OnChannelTabClosed));
+        ChannelTabs = new ChannelTabBar(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
+        ChannelTabs.AddSelectionChangedHandler(new EventHandler(OnChannelChanged));
+        ChannelTabs.AddNewTabHandler(new EventHandler(OnNewChannelClicked));
+        ChannelTabs.AddCloseHandler(new EventHandler(OnChannelTabClosed));
         CurrentChannel = AddChannel(StringTable.hzm(-1423552955), true, false);
-        ChannelTabs.whd(CurrentChannel);
+        ChannelTabs.Select(CurrentChannel);
         // Lines per page for PageUp and PageDown. The smaller value matches the shorter 100-unit
         // chat.
         pageScrollLines = DisplayInfo.tdx ? 6 : 11;
@@ -389,7 +383,7 @@ internal sealed partial class ChatOverlay : cak
         toggleChatButton.AddHoverHandler(new EventHandler(OnButtonHover));
         toggleChatButton.AddClickHandler(new EventHandler(OnChatButtonClicked));
         ChatContainer.Add(toggleChatButton);
-        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ckk.Extended ? Color.White : Color.Gray, (object)null);
+        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ChatDisplayMode.Extended ? Color.White : Color.Gray, (object)null);
         onlineUsersButton.Alpha = 0f;
         onlineUsersButton.HoverEffect = hoverEffect;
         onlineUsersButton.TagNumeric = 12;
@@ -402,8 +396,8 @@ internal sealed partial class ChatOverlay : cak
             DisplayInfo.Scheduler.Dispatch(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.Add(onlineUsersButton);
-        hoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
-        tickerButton = new Sprite(TextureLoader.Load((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.abot ? Color.White : Color.Gray, (object)null);
+        hoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
+        tickerButton = new Sprite(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.Ticker ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(tickerButton);
         tickerButton.Alpha = 0f;
         tickerButton.HoverEffect = hoverEffect;
@@ -413,8 +407,8 @@ internal sealed partial class ChatOverlay : cak
         tickerButton.AddHoverHandler(new EventHandler(OnButtonHover));
         tickerButton.AddClickHandler(new EventHandler(OnTickerClicked));
         ChatContainer.Add(tickerButton);
-        hoverEffect = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
-        autoHideButton = new Sprite(TextureLoader.Load((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.abmi ? Color.White : Color.Gray, (object)null);
+        hoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
+        autoHideButton = new Sprite(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(autoHideButton);
         autoHideButton.Alpha = 0f;
         autoHideButton.HoverEffect = hoverEffect;
@@ -448,8 +442,8 @@ internal sealed partial class ChatOverlay : cak
         NowPlayingLabel.Alpha = 0f;
         ChatContainer.Add(NowPlayingLabel);
         // The composition box follows the cursor x each frame in `UpdateInput`.
-        inputComposition = new bnq(ChatContainer, new Vector2(2f, 466f), InputManager.ChatInput);
-        inputComposition.zfr = false;
+        inputComposition = new InputComposition(ChatContainer, new Vector2(2f, 466f), InputManager.ChatInput);
+        inputComposition.Visible = false;
         UpdateLayout();
         DisplayInfo.tin(new ActionWrapper(UpdateLayout));
         // `SetDisplayMode` does nothing until this is set.
@@ -458,7 +452,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool IsChatAvailable()
     {
-        return EventBus.wqg && (DisplayInfo.tfw == null || DisplayInfo.tfw.IsClosing);
+        return EventBus.IsConnected && (DisplayInfo.tfw == null || DisplayInfo.tfw.IsClosing);
     }
 
     /// <summary>
@@ -472,15 +466,15 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool IsChatVisible()
     {
-        return GetDisplayMode() != ckk.Hidden;
+        return GetDisplayMode() != ChatDisplayMode.Hidden;
     }
 
-    internal static ckk GetDisplayMode()
+    internal static ChatDisplayMode GetDisplayMode()
     {
         return displayMode;
     }
 
-    internal static void SetDisplayMode(ckk mode)
+    internal static void SetDisplayMode(ChatDisplayMode mode)
     {
         // Ignored before the constructor finishes and when the mode is unchanged.
         if (!ChatInitialized || mode == displayMode)
@@ -491,9 +485,9 @@ internal sealed partial class ChatOverlay : cak
         {
             // A refused hide from the extended list falls back to the normal chat instead of doing
             // nothing. Any other refused switch is dropped.
-            if (mode == ckk.Hidden && displayMode == ckk.Extended)
+            if (mode == ChatDisplayMode.Hidden && displayMode == ChatDisplayMode.Extended)
             {
-                mode = ckk.Visible;
+                mode = ChatDisplayMode.Visible;
             }
             else
             {
@@ -504,7 +498,7 @@ internal sealed partial class ChatOverlay : cak
         previousDisplayMode = displayMode;
         displayMode = mode;
         // Posting the channel log is scheduled only when the chat comes up from hidden.
-        if (previousDisplayMode == ckk.Hidden)
+        if (previousDisplayMode == ChatDisplayMode.Hidden)
         {
             SchedulePostChannelLog();
         }
@@ -513,7 +507,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void SchedulePostChannelLog()
     {
-        if (CurrentChannel == null || !EventBus.wqg)
+        if (CurrentChannel == null || !EventBus.IsConnected)
         {
             return;
         }
@@ -525,8 +519,8 @@ internal sealed partial class ChatOverlay : cak
         }
         lastLoggedChannel = CurrentChannel;
         lastLoggedMessage = CurrentChannel.messages.LastOrDefault();
-        // No post when the newest message's `Name` contains the local user's name (`qyx`).
-        if (lastLoggedMessage?.Name.Contains(DisplayInfo.tge.qyx()) ?? false)
+        // No post when the newest message's `Name` contains the local user's name (`GetDisplayName`).
+        if (lastLoggedMessage?.Name.Contains(DisplayInfo.LocalUser.GetDisplayName()) ?? false)
         {
             return;
         }
@@ -538,36 +532,36 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// The request is fired and not awaited. The URL includes the host, user name, hashed `abrb`
+    /// The request is fired and not awaited. The URL includes the host, user name, hashed `Credentials`
     /// value and channel name.
     /// </summary>
     private static void PostChannelLog(ReportEntry channel)
     {
-        if (CurrentChannel == null || !EventBus.wqg)
+        if (CurrentChannel == null || !EventBus.IsConnected)
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { ry.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.Name }), new object[0]);
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.Url, ApiConstants.Credentials.UserName, ApiConstants.Credentials.jqb(HashMode.Hashed), channel.Name }), new object[0]);
         request.ohq();
     }
 
     /// <summary>
     /// Extended mode is never allowed while `DisplayInfo.tdx` is set. Hiding follows `CanHideChat`.
     /// </summary>
-    private static bool CanSwitchTo(ckk mode)
+    private static bool CanSwitchTo(ChatDisplayMode mode)
     {
-        if (DisplayInfo.tdx && mode == ckk.Extended)
+        if (DisplayInfo.tdx && mode == ChatDisplayMode.Extended)
         {
             return false;
         }
-        if (mode == ckk.Hidden)
+        if (mode == ChatDisplayMode.Hidden)
         {
             return CanHideChat();
         }
         // Any switch is allowed while the chat is already shown. Coming up from hidden needs a
-        // connection, and `EnsureConnected` runs first because it may call `DisplayInfo.tkj` as a
+        // connection, and `EnsureConnected` runs first because it may call `DisplayInfo.Reconnect` as a
         // side effect.
-        return displayMode != ckk.Hidden || EnsureConnected() && IsChatAvailable();
+        return displayMode != ChatDisplayMode.Hidden || EnsureConnected() && IsChatAvailable();
     }
 
     private static float ChatTop()
@@ -585,7 +579,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool IsMouseOverChat()
     {
-        return IsChatVisible() && chatBackground.GetScreenRectangle().ajkh(InputState.GetMousePosition());
+        return IsChatVisible() && chatBackground.GetScreenRectangle().ContainsPoint(InputState.GetMousePosition());
     }
 
     internal static int ChatHeight()
@@ -604,14 +598,14 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void ApplyUserListMode()
     {
-        UserListMode = ApiConstants.abro.Value ? AnchorMode.Right : AnchorMode.Left;
+        UserListMode = ApiConstants.ChatRightToLeft.Value ? AnchorMode.Right : AnchorMode.Left;
         InputLabel.SetTypeface(UserListMode);
         RefreshChat();
     }
 
     private void OnUserFilterChanged(object sender, EventArgs e)
     {
-        ApiConstants.abrg.Value = (agr)userFilterDropdown.aicn;
+        ApiConstants.UserFilter.Value = (UserListFilter)userFilterDropdown.aicn;
         lastUserListUpdate = 0;
         InvalidateUserList();
     }
@@ -674,7 +668,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnNewChannelClicked(object sender, EventArgs e)
     {
-        DisplayInfo.tjr(new bgp());
+        DisplayInfo.tjr(new ChannelPicker());
     }
 
     private void OnChannelTabClosed(object sender, EventArgs e)
@@ -685,7 +679,7 @@ internal sealed partial class ChatOverlay : cak
             RemoveChannel(channel, true, false);
         }
         // When one tab is left, the current messages are cleared.
-        if (ChannelTabs.wgw.Count == 1)
+        if (ChannelTabs.Tabs.Count == 1)
         {
             ClearMessages(CurrentMessages);
         }
@@ -693,7 +687,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool HasPendingPlayCommands()
     {
-        return EventBus.wqg && !InputManager.IsWatching() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
+        return EventBus.IsConnected && !InputManager.IsWatching() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
     }
 
     private void OnLockPanelsChanged(object sender, bool locked)
@@ -743,9 +737,9 @@ internal sealed partial class ChatOverlay : cak
 
     internal static ReportEntry AddChannel(ReportEntry channel, bool join, bool open)
     {
-        // This special channel is refused unless `ApiConstants.abol` is set or `aps.qtc` is
+        // This special channel is refused unless `ApiConstants.ShowSpectatorChat` is set or `SpectatorSession.Target` is
         // non-null. Callers then get null.
-        if (channel.Name == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && aps.qtc == null)
+        if (channel.Name == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return null;
         }
@@ -780,8 +774,8 @@ internal sealed partial class ChatOverlay : cak
         if (existing.Name == StringTable.hzm(-1423578420) || existing.Name == StringTable.hzm(-1423574225))
         {
             existing.IsPinned = true;
-            ChannelTabs.__n222049c17986d266081a54f7(existing.Name, (object)existing, true);
-            ChannelTabs.whd(existing);
+            ChannelTabs.Add(existing.Name, (object)existing, true);
+            ChannelTabs.Select(existing);
         }
         else if (open)
         {
@@ -791,13 +785,13 @@ internal sealed partial class ChatOverlay : cak
             {
                 return null;
             }
-            ChannelTabs.__n222049c17986d266081a54f7(existing.Name, (object)existing, false);
+            ChannelTabs.Add(existing.Name, (object)existing, false);
         }
         else if (join)
         {
-            ChannelTabs.__n222049c17986d266081a54f7(existing.Name, (object)existing, false);
+            ChannelTabs.Add(existing.Name, (object)existing, false);
         }
-        ChannelTabs.wgs.ForEach(sprite =>
+        ChannelTabs.Sprites.ForEach(sprite =>
         {
             chatSprites.Add(sprite);
             sprite.Position.Y = sprite.InitialPosition.Y;
@@ -808,9 +802,9 @@ internal sealed partial class ChatOverlay : cak
         });
         // Restores the saved channel once. After `InitialChannelSelected` is set, later adds never
         // steal the selection.
-        if (!InitialChannelSelected && (string)ApiConstants.abqs == existing.Name)
+        if (!InitialChannelSelected && (string)ApiConstants.ChatLastChannel == existing.Name)
         {
-            ChannelTabs.whd(existing);
+            ChannelTabs.Select(existing);
             InitialChannelSelected = true;
         }
         return existing;
@@ -834,7 +828,7 @@ internal sealed partial class ChatOverlay : cak
         {
             channel.Retract();
             HiddenChannelNames.Remove(channel.Name);
-            ChannelTabs.whf(channel);
+            ChannelTabs.Remove(channel);
             return;
         }
         // The log post goes out before `Retract`, while the channel still holds its state.
@@ -849,13 +843,13 @@ internal sealed partial class ChatOverlay : cak
         }
         if (forget)
         {
-            ApiConstants.abqr.Value = ApiConstants.abqr.Value.Replace(channel.Name, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty);
+            ApiConstants.ChatChannels.Value = ApiConstants.ChatChannels.Value.Replace(channel.Name, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty);
         }
-        ChannelTabs.whf(channel);
+        ChannelTabs.Remove(channel);
         // Closing the active tab moves the selection one tab along.
         if (CurrentChannel == channel)
         {
-            ChannelTabs.wjl(1);
+            ChannelTabs.MoveSelection(1);
         }
     }
 
@@ -892,12 +886,12 @@ internal sealed partial class ChatOverlay : cak
         // after 20000 on the `DisplayInfo.Time` clock, or when nothing is stored yet. Tabs opened
         // during start-up therefore don't overwrite the stored channel before `AddChannel`
         // restores it.
-        if (InitialChannelSelected || DisplayInfo.Time > 20000 || ApiConstants.abqs.Value.Length == 0)
+        if (InitialChannelSelected || DisplayInfo.Time > 20000 || ApiConstants.ChatLastChannel.Value.Length == 0)
         {
             // Only '#' channels are stored; private chats are never restored this way.
             if (CurrentChannel.Name[0] == '#')
             {
-                ApiConstants.abqs.Value = CurrentChannel.Name;
+                ApiConstants.ChatLastChannel.Value = CurrentChannel.Name;
             }
         }
         SchedulePostChannelLog();
@@ -905,62 +899,62 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnSortChanged(object sender, EventArgs e)
     {
-        sortMode = (adz)sender;
-        ApiConstants.abrh.Value = sortMode;
+        sortMode = (UserListSort)sender;
+        ApiConstants.UserSortMode.Value = sortMode;
         lastUserListUpdate = 0;
         userListScroll.ScrollTo(Vector2.Zero, 0f);
         userListScroll.LastScrollTime = -1;
         InvalidateUserList();
         switch (sortMode)
         {
-            case adz.Rank:
-                // Users with `qxk` unset sort last, by name. Among the rest, `qxt` 0 sorts after
+            case UserListSort.Rank:
+                // Users with `InGame` unset sort last, by name. Among the rest, `Rank` 0 sorts after
                 // non-zero values, with name breaking ties.
                 userComparison = (x, y) =>
                 {
-                    if (!x.qxk && !y.qxk)
+                    if (!x.InGame && !y.InGame)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
-                    if (!x.qxk)
+                    if (!x.InGame)
                     {
                         return 1;
                     }
-                    if (!y.qxk)
+                    if (!y.InGame)
                     {
                         return -1;
                     }
-                    int result = x.qxt.CompareTo(y.qxt);
-                    if (x.qxt == 0 && y.qxt == 0)
+                    int result = x.Rank.CompareTo(y.Rank);
+                    if (x.Rank == 0 && y.Rank == 0)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
-                    if (x.qxt == 0)
+                    if (x.Rank == 0)
                     {
                         return 1;
                     }
-                    if (y.qxt == 0)
+                    if (y.Rank == 0)
                     {
                         return -1;
                     }
                     if (result == 0)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
                     return result;
                 };
                 break;
-            case adz.Country:
+            case UserListSort.Country:
                 userComparison = CompareByCountry;
                 break;
-            case adz.Timezone:
-                // Sorts by `qyk`, then by name.
+            case UserListSort.Timezone:
+                // Sorts by `TimeZone`, then by name.
                 userComparison = (x, y) =>
                 {
-                    int result = x.qyk.CompareTo(y.qyk);
+                    int result = x.TimeZone.CompareTo(y.TimeZone);
                     if (result == 0)
                     {
-                        return x.qyx().CompareTo(y.qyx());
+                        return x.GetDisplayName().CompareTo(y.GetDisplayName());
                     }
                     return result;
                 };
@@ -971,24 +965,24 @@ internal sealed partial class ChatOverlay : cak
         }
     }
 
-    private static int CompareByName(aqk x, aqk y)
+    private static int CompareByName(OnlineUser x, OnlineUser y)
     {
-        return x.qyx().CompareTo(y.qyx());
+        return x.GetDisplayName().CompareTo(y.GetDisplayName());
     }
 
     /// <summary>
-    /// Users with a null `qxo` on either side compare by name only.
+    /// Users with a null `Country` on either side compare by name only.
     /// </summary>
-    private static int CompareByCountry(aqk x, aqk y)
+    private static int CompareByCountry(OnlineUser x, OnlineUser y)
     {
         int result = 0;
-        if (x.qxo != null && y.qxo != null)
+        if (x.Country != null && y.Country != null)
         {
-            result = x.qxo.CompareTo(y.qxo);
+            result = x.Country.CompareTo(y.Country);
         }
         if (result == 0)
         {
-            return x.qyx().CompareTo(y.qyx());
+            return x.GetDisplayName().CompareTo(y.GetDisplayName());
         }
         return result;
     }
@@ -1005,17 +999,17 @@ internal sealed partial class ChatOverlay : cak
         }
         chatScroll.Draw();
         // The list height shrinks by the tab strip's height.
-        if (GetDisplayMode() == ckk.Extended)
+        if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.Area.GetWidth() - 15), (float)(259 - ChannelTabs.wjm())));
+            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.Area.GetWidth() - 15), (float)(259 - ChannelTabs.ExtraRowsHeight())));
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
-        if (ApiConstants.abrh.Value == adz.WorldMap)
+        if (ApiConstants.UserSortMode.Value == UserListSort.WorldMap)
         {
-            worldMap.kds.Alpha = userCountText.Alpha;
+            worldMap.Sprites.Alpha = userCountText.Alpha;
             userListScroll.Content.Alpha = 0f;
-            worldMap.Suspend();
+            worldMap.Draw();
         }
         else
         {
@@ -1029,13 +1023,13 @@ internal sealed partial class ChatOverlay : cak
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        ApiConstants.abmi.Value = !(bool)ApiConstants.abmi;
+        ApiConstants.AutoChatHide.Value = !(bool)ApiConstants.AutoChatHide;
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
     {
         GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
-        ApiConstants.abot.Toggle();
+        ApiConstants.Ticker.Toggle();
     }
 
     /// <summary>
@@ -1045,15 +1039,15 @@ internal sealed partial class ChatOverlay : cak
     {
         if (tickerButton != null)
         {
-            tickerButton.HoverEffect = new Transformation((bool)ApiConstants.abot ? Color.White : Color.Gray, (bool)ApiConstants.abot ? Color.White : Color.Pink, 0, 100);
-            tickerButton.adyk((bool)ApiConstants.abot ? Color.White : Color.Gray, 100, false, EasingType.None);
-            tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.abot ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
+            tickerButton.HoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
+            tickerButton.adyk((bool)ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
+            tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
-            autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.abmi ? Color.White : Color.Gray, (bool)ApiConstants.abmi ? Color.White : Color.Pink, 0, 100);
-            autoHideButton.adyk((bool)ApiConstants.abmi ? Color.White : Color.Gray, 100, false, EasingType.None);
-            autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.abmi ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
+            autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
+            autoHideButton.adyk((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
+            autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
         }
     }
 
@@ -1076,7 +1070,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (firstPress)
         {
-            if (key == BindingLocalizer.hfm(osu.Input.Bindings.ToggleChat))
+            if (key == BindingLocalizer.GetKey(osu.Input.Bindings.ToggleChat))
             {
                 if (IsChatVisible())
                 {
@@ -1088,7 +1082,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 return true;
             }
-            if (key == BindingLocalizer.hfm(osu.Input.Bindings.ToggleExtendedChat))
+            if (key == BindingLocalizer.GetKey(osu.Input.Bindings.ToggleExtendedChat))
             {
                 ToggleExtendedChat();
                 return true;
@@ -1096,54 +1090,54 @@ internal sealed partial class ChatOverlay : cak
         }
         if (IsChatVisible())
         {
-            if (aho.oez && !aho.ofa && !aho.oey && key >= Keys.D0 && key <= Keys.D9)
+            if (HeldModifiers.Alt && !HeldModifiers.Shift && !HeldModifiers.Control && key >= Keys.D0 && key <= Keys.D9)
             {
                 // Maps D1 to tab 0 through D9 to tab 8, and D0 to tab 9.
                 int index = key == Keys.D0 ? 9 : (int)key - (int)Keys.D1;
-                if (index < ChannelTabs.wgw.Count)
+                if (index < ChannelTabs.Tabs.Count)
                 {
-                    ChannelTabs.whd(ChannelTabs.wgw[index].Tag);
+                    ChannelTabs.Select(ChannelTabs.Tabs[index].Tag);
                     return true;
                 }
             }
             if (firstPress)
             {
-                if (aho.oey)
+                if (HeldModifiers.Control)
                 {
                     switch (key)
                     {
                         case Keys.Tab:
-                            if (aho.ofa)
+                            if (HeldModifiers.Shift)
                             {
-                                ChannelTabs.wjl(-1);
+                                ChannelTabs.MoveSelection(-1);
                             }
                             else
                             {
-                                ChannelTabs.wjl(1);
+                                ChannelTabs.MoveSelection(1);
                             }
                             break;
                         case Keys.W:
-                            ChannelTabs.__n43112f294554a4006dedf98c((object)ChannelTabs.wgn as va);
+                            ChannelTabs.Close(ChannelTabs.Selected as ChannelTab);
                             break;
                         case Keys.N:
-                            ChannelTabs.wjl(1);
+                            ChannelTabs.MoveSelection(1);
                             break;
                         case Keys.P:
-                            ChannelTabs.wjl(-1);
+                            ChannelTabs.MoveSelection(-1);
                             break;
                     }
                 }
-                if (aho.oez)
+                if (HeldModifiers.Alt)
                 {
                     if (key == Keys.Left)
                     {
-                        ChannelTabs.wjl(-1);
+                        ChannelTabs.MoveSelection(-1);
                     }
                     else if (key == Keys.Right)
                     {
-                        ChannelTabs.wjl(1);
+                        ChannelTabs.MoveSelection(1);
                     }
-                    // With `aho.oez` held, every first press is consumed, not only Left and Right.
+                    // With `HeldModifiers.Alt` held, every first press is consumed, not only Left and Right.
                     return true;
                 }
                 switch (key)
@@ -1152,12 +1146,12 @@ internal sealed partial class ChatOverlay : cak
                         CompleteUsername();
                         return true;
                     case Keys.Enter:
-                        if (InputManager.ChatInput.Text.Length == 0 || !EventBus.wse())
+                        if (InputManager.ChatInput.Text.Length == 0 || !EventBus.CanTalk())
                         {
                             return true;
                         }
                         // With a single tab open the text is cleared without being sent.
-                        if (ChannelTabs.wgw.Count != 1)
+                        if (ChannelTabs.Tabs.Count != 1)
                         {
                             SendMessage(InputManager.ChatInput.Text, true);
                         }
@@ -1167,20 +1161,20 @@ internal sealed partial class ChatOverlay : cak
                     case Keys.Escape:
                         if (IsChatVisible())
                         {
-                            if (akj.pbx != adr.None && akj.pbx != adr.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
+                            if (MultiplayerSession.State != MultiplayerState.None && MultiplayerSession.State != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
                             {
-                                if (GetDisplayMode() == ckk.Extended)
+                                if (GetDisplayMode() == ChatDisplayMode.Extended)
                                 {
                                     CloseChat();
                                 }
                                 else
                                 {
-                                    switch (akj.pbx)
+                                    switch (MultiplayerSession.State)
                                     {
-                                        case adr.Menu:
+                                        case MultiplayerState.Menu:
                                             DisplayInfo.tjy(osu.OsuModes.Menu, false);
                                             break;
-                                        case adr.Match:
+                                        case MultiplayerState.Match:
                                             cqe.OnLeaveRequested();
                                             break;
                                     }
@@ -1224,16 +1218,16 @@ internal sealed partial class ChatOverlay : cak
     internal static void ShowChat()
     {
         // Returns to the mode used before the last hide, such as the extended list.
-        if (previousDisplayMode != ckk.Hidden)
+        if (previousDisplayMode != ChatDisplayMode.Hidden)
         {
             SetDisplayMode(previousDisplayMode);
             return;
         }
-        SetDisplayMode(ckk.Visible);
+        SetDisplayMode(ChatDisplayMode.Visible);
     }
 
     /// <summary>
-    /// Completes the word under the cursor against names (`qxi`) of users with `qyv` set.
+    /// Completes the word under the cursor against names (`ChatName`) of users with `Online` set.
     /// </summary>
     private static void CompleteUsername()
     {
@@ -1274,17 +1268,17 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        List<aqk> matches;
-        // `EventBus.wrc` is locked wherever this class reads or changes it.
-        lock (EventBus.wrc)
+        List<OnlineUser> matches;
+        // `EventBus.Users` is locked wherever this class reads or changes it.
+        lock (EventBus.Users)
         {
-            matches = EventBus.wrc.FindAll(user => user.qxi.StartsWith(partial, StringComparison.InvariantCultureIgnoreCase) && user.qyv);
+            matches = EventBus.Users.FindAll(user => user.ChatName.StartsWith(partial, StringComparison.InvariantCultureIgnoreCase) && user.Online);
         }
         if (matches.Count == 1)
         {
             // With exactly one match the whole name is inserted, followed by one of two suffixes
             // depending on whether the word starts the line.
-            string completion = matches[0].qxi + (start == 0 ? StringTable.hzm(-1423577835) : StringTable.hzm(-1423690172));
+            string completion = matches[0].ChatName + (start == 0 ? StringTable.hzm(-1423577835) : StringTable.hzm(-1423690172));
             InputManager.ChatInput.Text = InputManager.ChatInput.Text.Remove(start, end - start).Insert(start, completion);
             // The cursor moves by the length difference from the end of the word. Example: "jo"
             // completed to a 6-character result moves it 4 to the right.
@@ -1301,14 +1295,14 @@ internal sealed partial class ChatOverlay : cak
             // match's casing. Example: "John" and "Joan" give "Jo".
             while (matching)
             {
-                if (position > matches[0].qxi.Length - 1)
+                if (position > matches[0].ChatName.Length - 1)
                 {
                     break;
                 }
-                char c = matches[0].qxi[position];
+                char c = matches[0].ChatName[position];
                 for (int i = 1; i < matches.Count; i++)
                 {
-                    if (matches[i].qxi.Length - 1 < position || char.ToLower(matches[i].qxi[position]) != char.ToLower(c))
+                    if (matches[i].ChatName.Length - 1 < position || char.ToLower(matches[i].ChatName[position]) != char.ToLower(c))
                     {
                         matching = false;
                         break;
@@ -1333,7 +1327,7 @@ internal sealed partial class ChatOverlay : cak
                     names += StringTable.hzm(-1423632008);
                     break;
                 }
-                names = names + matches[j].qxi + StringTable.hzm(-1423690172);
+                names = names + matches[j].ChatName + StringTable.hzm(-1423690172);
             }
             CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_TabComplete) + names, string.Empty, Color.YellowGreen));
         }
@@ -1345,7 +1339,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        SetDisplayMode(ckk.Visible);
+        SetDisplayMode(ChatDisplayMode.Visible);
     }
 
     internal static void CloseChat()
@@ -1354,7 +1348,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        SetDisplayMode(ckk.Hidden);
+        SetDisplayMode(ChatDisplayMode.Hidden);
     }
 
     internal static void ToggleChat()
@@ -1369,12 +1363,12 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void ToggleExtendedChat()
     {
-        if (GetDisplayMode() == ckk.Extended)
+        if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            SetDisplayMode(ckk.Visible);
+            SetDisplayMode(ChatDisplayMode.Visible);
             return;
         }
-        SetDisplayMode(ckk.Extended);
+        SetDisplayMode(ChatDisplayMode.Extended);
     }
 
     private static void UpdateDisplayMode()
@@ -1385,7 +1379,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // Shown sprites slide from 80 below up to their rest position `InitialPosition.Y`.
         // `selectionHighlight` is left out so it stays hidden until text is selected.
-        if (previousDisplayMode == ckk.Hidden || GetDisplayMode() == ckk.Hidden)
+        if (previousDisplayMode == ChatDisplayMode.Hidden || GetDisplayMode() == ChatDisplayMode.Hidden)
         {
             if (IsChatVisible())
             {
@@ -1427,13 +1421,13 @@ internal sealed partial class ChatOverlay : cak
             InputManager.ugq(IsChatVisible());
             GameClock.rnp(StringTable.hzm(-1423599897), 100, TextureKind.All);
         }
-        if (previousDisplayMode == ckk.Extended || GetDisplayMode() == ckk.Extended)
+        if (previousDisplayMode == ChatDisplayMode.Extended || GetDisplayMode() == ChatDisplayMode.Extended)
         {
             // Sprites tagged with this `Tag` value, in both containers, fade in and out with the
             // extended list.
             foreach (Sprite sprite in ChatContainer.mgd(StringTable.hzm(-1423552936)))
             {
-                if (GetDisplayMode() == ckk.Extended)
+                if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
                     sprite.FadeIn(300, EasingType.None, 0);
                 }
@@ -1444,7 +1438,7 @@ internal sealed partial class ChatOverlay : cak
             }
             foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.hzm(-1423552936)))
             {
-                if (GetDisplayMode() == ckk.Extended)
+                if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
                     sprite.FadeIn(300, EasingType.None, 0);
                 }
@@ -1453,7 +1447,7 @@ internal sealed partial class ChatOverlay : cak
                     sprite.FadeOut(300, EasingType.None, 0);
                 }
             }
-            if (GetDisplayMode() == ckk.Extended)
+            if (GetDisplayMode() == ChatDisplayMode.Extended)
             {
                 DisplayInfo.tgi.oas(false);
                 userListScroll.Focus();
@@ -1470,13 +1464,13 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool EnsureConnected()
     {
-        // When not connected, `DisplayInfo.tkj(false)` is called outside `Play`; the result is
+        // When not connected, `DisplayInfo.Reconnect(false)` is called outside `Play`; the result is
         // false either way.
-        if (!DisplayInfo.tjj())
+        if (!DisplayInfo.IsLoggedIn())
         {
             if (DisplayInfo.tfi != osu.OsuModes.Play)
             {
-                DisplayInfo.tkj(false);
+                DisplayInfo.Reconnect(false);
             }
             return false;
         }
@@ -1485,7 +1479,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void UpdateOnlineUsersButton()
     {
-        bool extended = GetDisplayMode() == ckk.Extended;
+        bool extended = GetDisplayMode() == ChatDisplayMode.Extended;
         onlineUsersButton.HoverEffect = new Transformation(extended ? Color.White : Color.Gray, extended ? Color.White : Color.Pink, 0, 100);
         onlineUsersButton.adyk(extended ? Color.White : Color.Gray, 100, false, EasingType.None);
     }
@@ -1495,15 +1489,15 @@ internal sealed partial class ChatOverlay : cak
         // System messages go to a locked channel that is selected first.
         ReportEntry channel = AddChannel(StringTable.hzm(-1423556102), true, false);
         channel.SetLocked(true);
-        ChannelTabs.whd(channel);
-        QueueMessage(new cfd(StringTable.hzm(-1423552835), channel.Name, message), false, true);
+        ChannelTabs.Select(channel);
+        QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), channel.Name, message), false, true);
     }
 
     /// <summary>
     /// Delivery is deferred to `Update` through `pendingActions`. The queue is locked on both
     /// enqueue and dequeue.
     /// </summary>
-    internal static void QueueMessage(cfd message, bool isOutgoing, bool allowHighlight)
+    internal static void QueueMessage(ChatMessage message, bool isOutgoing, bool allowHighlight)
     {
         lock (pendingActions)
         {
@@ -1514,7 +1508,7 @@ internal sealed partial class ChatOverlay : cak
     internal static void ShowNotice(string message)
     {
         AddChannel(StringTable.hzm(-1423556147), true, false).SetLocked(true);
-        QueueMessage(new cfd(StringTable.hzm(-1423552835), StringTable.hzm(-1423556147), message), false, false);
+        QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), StringTable.hzm(-1423556147), message), false, false);
     }
 
     /// <summary>
@@ -1523,11 +1517,11 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool ContainsHighlight(string text)
     {
-        if (ContainsWord((string)ApiConstants.abre, text))
+        if (ContainsWord((string)ApiConstants.Credentials.UserName, text))
         {
             return true;
         }
-        if (ApiConstants.abre.Value.IndexOf(' ') > 0 && ContainsWord(ApiConstants.abre.Value.Replace(' ', '_'), text))
+        if (ApiConstants.Credentials.UserName.Value.IndexOf(' ') > 0 && ContainsWord(ApiConstants.Credentials.UserName.Value.Replace(' ', '_'), text))
         {
             return true;
         }
@@ -1631,7 +1625,7 @@ internal sealed partial class ChatOverlay : cak
         // laid out in the same frame.
         ProcessPendingActions();
         CleanupUsers();
-        if (ApiConstants.abrh.Value != adz.WorldMap)
+        if (ApiConstants.UserSortMode.Value != UserListSort.WorldMap)
         {
             userListScroll.Update();
         }
@@ -1656,7 +1650,7 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.Time - lastToggleTime > 400)
             {
                 UpdateUserList();
-                ChannelTabs.wjn();
+                ChannelTabs.Layout();
             }
             UpdateInput();
         }
@@ -1677,7 +1671,7 @@ internal sealed partial class ChatOverlay : cak
         NotificationMessage last = CurrentMessages[CurrentMessages.Count - 1];
         if (last.abmc())
         {
-            aic line = last.abma();
+            ChatLine line = last.abma();
             // For content shorter than the view this is negative; otherwise it is clamped to 0.
             // Example: last line at y = 100 with height 12 and a view of 131 gives min(0, -19) =
             // -19.
@@ -1697,30 +1691,30 @@ internal sealed partial class ChatOverlay : cak
         return (int)Math.Round((double)(DisplayInfo.Area.GetWidth() / 205f));
     }
 
-    private void CreateUserPanel(aqk user, int index)
+    private void CreateUserPanel(OnlineUser user, int index)
     {
         int perRow = UsersPerRow();
         // Panels sit on a 205 × 52 grid. Example: index 7 at 3 per row lands at (205, 104).
         Vector2 position = new Vector2((float)(index % perRow * 205), (float)(index / perRow * 52));
-        // `qzk` returning true means the panel was just built. It is wired for clicks, tagged with
+        // `PlacePanel` returning true means the panel was just built. It is wired for clicks, tagged with
         // the user, and placed again after its sprites are hidden.
-        if (user.qzk(position, true, index))
+        if (user.PlacePanel(position, true, index))
         {
-            user.qxy.HandleInput = true;
-            user.qxy.HandleClicks = true;
-            user.qxy.AddClickHandler(new EventHandler(OnUserPanelClicked));
-            user.qxy.Tag = user;
-            user.qyb = userListScroll.Content;
-            user.qye.ForEach(sprite => sprite.SetBypass(false));
-            user.qzk(position, true, index);
+            user.Panel.HandleInput = true;
+            user.Panel.HandleClicks = true;
+            user.Panel.AddClickHandler(new EventHandler(OnUserPanelClicked));
+            user.Panel.Tag = user;
+            user.PanelContainer = userListScroll.Content;
+            user.Sprites.ForEach(sprite => sprite.SetBypass(false));
+            user.PlacePanel(position, true, index);
         }
     }
 
     private void UpdateUserList()
     {
-        if (GetDisplayMode() == ckk.Extended)
+        if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            SetPresenceFilter((agr)ApiConstants.abrg == agr.Friends ? cqc.Friends : cqc.All);
+            SetPresenceFilter((UserListFilter)ApiConstants.UserFilter == UserListFilter.Friends ? PresenceFilter.Friends : PresenceFilter.All);
             lastStatsRequestTime = DisplayInfo.Time;
             // `hsg` is a scroll timestamp. Within 10000 of it, or while panels are locked, the
             // list is not re-sorted, so panels don't jump under the user. -1 means no recent
@@ -1739,9 +1733,9 @@ internal sealed partial class ChatOverlay : cak
                 userListUpdateInterval = 5000;
                 if (!scrolling && !panelsLocked)
                 {
-                    lock (EventBus.wrc)
+                    lock (EventBus.Users)
                     {
-                        EventBus.wrc.Sort(userComparison);
+                        EventBus.Users.Sort(userComparison);
                     }
                 }
                 int total;
@@ -1754,29 +1748,29 @@ internal sealed partial class ChatOverlay : cak
                     filteredUsers.Clear();
                     // A search ignores the dropdown filter and the mode buttons. The friends
                     // filter ignores the mode buttons too.
-                    bool ignoreModes = (agr)ApiConstants.abrg == agr.Friends | searching;
+                    bool ignoreModes = (UserListFilter)ApiConstants.UserFilter == UserListFilter.Friends | searching;
                     osuFilterButton.SetBypass(ignoreModes);
                     taikoFilterButton.SetBypass(ignoreModes);
                     catchFilterButton.SetBypass(ignoreModes);
                     maniaFilterButton.SetBypass(ignoreModes);
                     loadedCount = 0;
-                    lock (EventBus.wrc)
+                    lock (EventBus.Users)
                     {
-                        foreach (aqk user in EventBus.wrc)
+                        foreach (OnlineUser user in EventBus.Users)
                         {
-                            // Only users with `qxg` ≥ 1 and `qyv` set are counted; `loadedCount`
-                            // covers those with `qyq`.
-                            if (user.qxg >= 1 && user.qyv)
+                            // Only users with `Id` ≥ 1 and `Online` set are counted; `loadedCount`
+                            // covers those with `HasStats`.
+                            if (user.Id >= 1 && user.Online)
                             {
-                                if (user.qyq)
+                                if (user.HasStats)
                                 {
                                     loadedCount++;
                                 }
-                                if ((!searching || user.qyq && user.qyx().ToLower().Contains(filter))
-                                    && (searching || (agr)ApiConstants.abrg != agr.Friends || user.qxj)
-                                    && (searching || (agr)ApiConstants.abrg != agr.Near || Math.Abs(user.qys - DisplayInfo.tge.qys) < nearDistance && Math.Abs(user.qyr - DisplayInfo.tge.qyr) < nearDistance)
-                                    && (searching || (agr)ApiConstants.abrg != agr.Country || user.qyt == DisplayInfo.tge.qyt)
-                                    && (ignoreModes || playModeFilters[(int)user.qxs]))
+                                if ((!searching || user.HasStats && user.GetDisplayName().ToLower().Contains(filter))
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Friends || user.IsFriend)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Near || Math.Abs(user.Latitude - DisplayInfo.LocalUser.Latitude) < nearDistance && Math.Abs(user.Longitude - DisplayInfo.LocalUser.Longitude) < nearDistance)
+                                    && (searching || (UserListFilter)ApiConstants.UserFilter != UserListFilter.Country || user.Country == DisplayInfo.LocalUser.Country)
+                                    && (ignoreModes || playModeFilters[(int)user.PlayMode]))
                                 {
                                     CreateUserPanel(user, filteredUsers.Count);
                                     filteredUsers.Add(user);
@@ -1788,7 +1782,7 @@ internal sealed partial class ChatOverlay : cak
                     // For the Near filter, with more than 1000 loaded users and fewer than 5
                     // results, the radius grows by 0.01 and the list is rebuilt, up to 5.
                     // `nearDistance` is never reduced, so it carries over to later refreshes.
-                    if ((agr)ApiConstants.abrg != agr.Near || loadedCount <= 1000 || filteredUsers.Count >= 5 || !(nearDistance < 5f))
+                    if ((UserListFilter)ApiConstants.UserFilter != UserListFilter.Near || loadedCount <= 1000 || filteredUsers.Count >= 5 || !(nearDistance < 5f))
                     {
                         break;
                     }
@@ -1799,10 +1793,10 @@ internal sealed partial class ChatOverlay : cak
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
-                // More than 500 counted users without `qyq` set trigger `cpv.ahmf()`.
+                // More than 500 counted users without `HasStats` set trigger `UserStatsRequests.RequestMissing()`.
                 if (total - loadedCount > 500)
                 {
-                    cpv.ahmf();
+                    UserStatsRequests.RequestMissing();
                 }
             }
             userListScroll.hui(false, false);
@@ -1813,13 +1807,13 @@ internal sealed partial class ChatOverlay : cak
             int last = (int)Math.Min((float)filteredUsers.Count, (userListScroll.ScrollPosition.Y + 400f) / 52f * perRow);
             for (int index = first; index < last; index++)
             {
-                aqk user = filteredUsers[index];
-                if (user.qxy == null)
+                OnlineUser user = filteredUsers[index];
+                if (user.Panel == null)
                 {
                     CreateUserPanel(user, index);
                 }
                 visibleUsers.Add(user);
-                userListScroll.Content.Add<Sprite>(user.qye);
+                userListScroll.Content.Add<Sprite>(user.Sprites);
             }
             return;
         }
@@ -1828,7 +1822,7 @@ internal sealed partial class ChatOverlay : cak
         if (lastStatsRequestTime > 0 && lastStatsRequestTime + 40000 < DisplayInfo.Time)
         {
             lastStatsRequestTime = 0;
-            SetPresenceFilter(cqc.None);
+            SetPresenceFilter(PresenceFilter.None);
             if (filteredUsers.Count > 0)
             {
                 filteredUsers.Clear();
@@ -1839,12 +1833,12 @@ internal sealed partial class ChatOverlay : cak
     private void UpdateInput()
     {
         inputChanged = false;
-        if (!EventBus.wse())
+        if (!EventBus.CanTalk())
         {
             InputLabel.InitialColour = Color.Red;
             InputCursor.FadeOut(0, EasingType.None, 0);
             // Minutes of silence left, rounded up. Example: 90 seconds shows 2.
-            int minutes = (int)Math.Ceiling(EventBus.wre.Subtract(DateTime.Now).TotalMinutes);
+            int minutes = (int)Math.Ceiling(EventBus.SilenceEnd.Subtract(DateTime.Now).TotalMinutes);
             string silenceText;
             InputLabel.__n224070812bd55c020ba46ff5(silenceText = string.Format(Localization.GetString(OsuString.ChatEngine_SilenceNotification), minutes));
             lastInputText = silenceText;
@@ -1857,7 +1851,7 @@ internal sealed partial class ChatOverlay : cak
             lastInputText = input;
             inputChanged = true;
             inputScrollOffset = 0;
-            lm formatted = TextMarkup.Parse(input, 0, emojiWidth);
+            MessageParse formatted = TextMarkup.Parse(input, 0, emojiWidth);
             bool showedPrefix = false;
             inputEmojiSprites.ForEach(sprite =>
             {
@@ -1866,18 +1860,18 @@ internal sealed partial class ChatOverlay : cak
                 sprite.Dispose();
             });
             inputEmojiSprites.Clear();
-            formatted.gzb.ForEach(fragment =>
+            formatted.FeedBackPair.ForEach(fragment =>
             {
-                if (fragment.rer.IndexOf('\uD83D') == 0 && fragment.rer.Length == 2)
+                if (fragment.Text.IndexOf('\uD83D') == 0 && fragment.Text.Length == 2)
                 {
                     if (!showedPrefix)
                     {
                         showedPrefix = true;
-                        input = formatted.gzc;
+                        input = formatted.Output;
                         InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423670710) + input);
                     }
-                    Vector2 offset = new Vector2(InputLabel.MeasureText(0, fragment.res + 1).X - 2f, 0f);
-                    int code = fragment.rer[1];
+                    Vector2 offset = new Vector2(InputLabel.MeasureText(0, fragment.Position + 1).X - 2f, 0f);
+                    int code = fragment.Text[1];
                     string codeText = code.ToString();
                     Sprite emoji = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.Position + offset, 0.975f, true, Color.White, (object)null);
                     chatSprites.Add(emoji);
@@ -1941,8 +1935,8 @@ internal sealed partial class ChatOverlay : cak
                 InputCursor.InitialPosition.X = InputCursor.Position.X;
             }
         }
-        inputComposition.zfq.X = InputCursor.Position.X;
-        inputComposition.zft();
+        inputComposition.Position.X = InputCursor.Position.X;
+        inputComposition.Update();
     }
 
     private static void DrawNewMessages(List<NotificationMessage> messages, bool nudge)
@@ -2036,7 +2030,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // The ticker changes only when it is enabled and the newest message differs from the last
         // one shown.
-        if ((bool)ApiConstants.abot && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
+        if ((bool)ApiConstants.Ticker && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
             NowPlayingLabel.Position = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
@@ -2065,11 +2059,11 @@ internal sealed partial class ChatOverlay : cak
 
     /// <summary>
     /// Delivers at most one queued message per frame. While `GameContext2.ffx` is set and the chat
-    /// is hidden, messages wait unless `ApiConstants.abog` is set.
+    /// is hidden, messages wait unless `ApiConstants.ChatDuringPlay` is set.
     /// </summary>
     private void ProcessPendingActions()
     {
-        if (IsChatVisible() || !GameContext2.ffx || (bool)ApiConstants.abog)
+        if (IsChatVisible() || !GameContext2.ffx || (bool)ApiConstants.ChatDuringPlay)
         {
             if (pendingActions.Count > 0)
             {
@@ -2083,15 +2077,15 @@ internal sealed partial class ChatOverlay : cak
 
     private static void CleanupUsers()
     {
-        // Users without `qyv` are purged once the counter `wry` passes 100, outside
+        // Users without `Online` are purged once the counter `GoneCount` passes 100, outside
         // `GameContext2.ffx`.
-        if (EventBus.wry > 100 && !GameContext2.ffx)
+        if (EventBus.GoneCount > 100 && !GameContext2.ffx)
         {
-            lock (EventBus.wrc)
+            lock (EventBus.Users)
             {
-                EventBus.wrc.RemoveAll(user => !user.qyv);
+                EventBus.Users.RemoveAll(user => !user.Online);
             }
-            EventBus.wry = 0;
+            EventBus.GoneCount = 0;
         }
     }
 
@@ -2099,29 +2093,29 @@ internal sealed partial class ChatOverlay : cak
     /// Requests stats in batches of 32. Example: 70 users send 32, 32 and 6. Users are included
     /// only if their panel exists and `IsDrawn` is set, unless `force` is true.
     /// </summary>
-    internal static void RequestStats(List<aqk> users, bool force)
+    internal static void RequestStats(List<OnlineUser> users, bool force)
     {
         if (users.Count == 0)
         {
             return;
         }
         List<int> ids = new List<int>(users.Count);
-        foreach (aqk user in users)
+        foreach (OnlineUser user in users)
         {
-            if ((user.qxy != null && user.qxy.IsDrawn) | force)
+            if ((user.Panel != null && user.Panel.IsDrawn) | force)
             {
-                ids.Add(user.qxg);
-                user.qzx(true, false);
+                ids.Add(user.Id);
+                user.SetStatsPending(true, false);
                 if (ids.Count == 32)
                 {
-                    EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
+                    EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
                     ids = new List<int>();
                 }
             }
         }
         if (ids.Count > 0)
         {
-            EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new bds(ids));
+            EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
         }
     }
 
@@ -2129,11 +2123,11 @@ internal sealed partial class ChatOverlay : cak
     /// A request goes out only when the filter changes. While disconnected the filter is reset to
     /// None, so it is sent again after reconnecting.
     /// </summary>
-    private void SetPresenceFilter(cqc filter)
+    private void SetPresenceFilter(PresenceFilter filter)
     {
-        if (!EventBus.wqg)
+        if (!EventBus.IsConnected)
         {
-            presenceFilter = cqc.None;
+            presenceFilter = PresenceFilter.None;
             return;
         }
         if (presenceFilter == filter)
@@ -2150,7 +2144,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private void AnnounceFriends()
     {
-        if (!(bool)ApiConstants.abod)
+        if (!(bool)ApiConstants.NotifyFriends)
         {
             return;
         }
@@ -2164,7 +2158,7 @@ internal sealed partial class ChatOverlay : cak
             }
             // For a single friend, clicking the notice opens a private chat; for several it opens
             // the extended list filtered to friends.
-            aqk friend = friendsOnline.Count == 1 ? EventBus.wtk(friendsOnline[0]) : null;
+            OnlineUser friend = friendsOnline.Count == 1 ? EventBus.FindUser(friendsOnline[0]) : null;
             DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
             {
                 if (friend != null)
@@ -2173,8 +2167,8 @@ internal sealed partial class ChatOverlay : cak
                     OpenChat();
                     return;
                 }
-                SetDisplayMode(ckk.Extended);
-                userFilterDropdown.TrySelect(agr.Friends, false);
+                SetDisplayMode(ChatDisplayMode.Extended);
+                userFilterDropdown.TrySelect(UserListFilter.Friends, false);
             }));
             friendsOnline.Clear();
         }
@@ -2195,7 +2189,7 @@ internal sealed partial class ChatOverlay : cak
     {
         bool hideButtons = true;
         bool cinema = (ModUtils.ActiveMods & Mods.Cinema) > 0;
-        if (!EventBus.wqg || DisplayInfo.tdx && !DisplayInfo.tdy)
+        if (!EventBus.IsConnected || DisplayInfo.tdx && !DisplayInfo.tdy)
         {
             CloseChat();
             hideButtons = true;
@@ -2203,9 +2197,9 @@ internal sealed partial class ChatOverlay : cak
         else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.IsWatching() || cinema))
         {
             bool hide;
-            if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.fiu))
+            if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.IsPaused))
             {
-                hide = (GameContext2.ffx || GameContext2.flu() || GameContext2.fkn) | cinema;
+                hide = (GameContext2.ffx || GameContext2.HasFailed || GameContext2.HasFailed) | cinema;
             }
             else
             {
@@ -2214,7 +2208,7 @@ internal sealed partial class ChatOverlay : cak
             hideButtons = hide;
             // Auto-hide closes the chat while `GameContext2.ffx` is set. It reopens it only if
             // auto-hide closed it, never a chat the user closed.
-            if ((bool)ApiConstants.abmi)
+            if ((bool)ApiConstants.AutoChatHide)
             {
                 if (GameContext2.ffx && IsChatVisible())
                 {
@@ -2237,7 +2231,7 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.tfw == null)
             {
                 if (!IsChatVisible()
-                    && (DisplayInfo.tfi != osu.OsuModes.Menu || ye.kmy)
+                    && (DisplayInfo.tfi != osu.OsuModes.Menu || StartupState.MenuPassed)
                     && DisplayInfo.tfi != osu.OsuModes.Rank
                     && DisplayInfo.tfi != osu.OsuModes.RankingVs
                     && DisplayInfo.tfi != osu.OsuModes.RankingTagCoop
@@ -2308,7 +2302,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static void LayoutMessage(int index, bool atBottom)
     {
-        aic line = CurrentMessages[index].abma();
+        ChatLine line = CurrentMessages[index].abma();
         // The newest message has no following line to sit above, so it always goes to the bottom.
         atBottom |= index == CurrentMessages.Count - 1;
         line.ojz(new Vector2(0f, atBottom ? chatScroll.ContentDimensions.Y : CurrentMessages[index + 1].abma().ojy().Y - line.ojx()));
@@ -2323,7 +2317,7 @@ internal sealed partial class ChatOverlay : cak
                 NotificationMessage message = CurrentMessages[i];
                 if (message.abmc())
                 {
-                    aic other = message.abma();
+                    ChatLine other = message.abma();
                     other.ojz(other.ojy() + new Vector2(0f, -line.ojy().Y));
                 }
             }
@@ -2374,7 +2368,7 @@ internal sealed partial class ChatOverlay : cak
         Vector2 offset = Vector2.Zero;
         if (message.abmc())
         {
-            aic line = message.abma();
+            ChatLine line = message.abma();
             offset.Y = line.ojx();
             line.okb();
             chatScroll.Content.mgg<Sprite>(line.Sprites);
@@ -2397,7 +2391,7 @@ internal sealed partial class ChatOverlay : cak
         {
             if (CurrentMessages[i].abmc())
             {
-                aic line = CurrentMessages[i].abma();
+                ChatLine line = CurrentMessages[i].abma();
                 line.ojz(line.ojy() - offset);
             }
         }
@@ -2413,15 +2407,15 @@ internal sealed partial class ChatOverlay : cak
         {
             AddChannel(channel.Name, false, true);
         }
-        ChannelTabs.whd(channel);
+        ChannelTabs.Select(channel);
     }
 
     internal static void OpenLink(string url, bool force)
     {
-        // Links opened before `ye.knp` are rescheduled to run 170 after it.
-        if (DisplayInfo.Time < ye.knp)
+        // Links opened before `StartupState.LinkStartTime` are rescheduled to run 170 after it.
+        if (DisplayInfo.Time < StartupState.LinkStartTime)
         {
-            DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() => OpenLink(url, force)), ye.knp - DisplayInfo.Time + 170, false);
+            DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() => OpenLink(url, force)), StartupState.LinkStartTime - DisplayInfo.Time + 170, false);
             return;
         }
         // Any exception in this block, for example `int.Parse` on a malformed id, is swallowed,
@@ -2433,7 +2427,7 @@ internal sealed partial class ChatOverlay : cak
             Match match;
             // Each pattern starts with the escaped host. Patterns are tried in order until one
             // sets `linkType`.
-            string host = Regex.Escape(ry.inm).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
+            string host = Regex.Escape(WebServerAddress.Url).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
             Regex pattern = new Regex(host + StringTable.hzm(-1423556557));
             match = pattern.Match(link);
             if (match.Success)
@@ -2496,11 +2490,11 @@ internal sealed partial class ChatOverlay : cak
                 string action = parts[0];
                 if (action == StringTable.hzm(-1423631683))
                 {
-                    cfl.aelz(bjx.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
                 else if (action == StringTable.hzm(-1423680374) || action == StringTable.hzm(-1423555780))
                 {
-                    cfl.aelz(bjx.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.Open(WebLinkKind.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
                 else if (action == StringTable.hzm(-1423555787))
                 {
@@ -2510,7 +2504,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (DisplayInfo.tfi != osu.OsuModes.Edit)
                     {
-                        DebugConsole.zcu(Localization.GetString(OsuString.ChatEngine_MustBeEditMode), 2000, awh.Default);
+                        DebugConsole.ShowToast(Localization.GetString(OsuString.ChatEngine_MustBeEditMode), 2000, ToastKind.Default);
                         return;
                     }
                     if (DisplayInfo.tcn && DisplayInfo.tho().Visible)
@@ -2520,7 +2514,7 @@ internal sealed partial class ChatOverlay : cak
                             DisplayInfo.tho().WindowState = System.Windows.Forms.FormWindowState.Normal;
                         }), false);
                     }
-                    bhb.xlc(System.Web.HttpUtility.UrlDecode(parts[1]));
+                    bhb.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
                 }
                 else if (action == StringTable.hzm(-1423555830))
                 {
@@ -2528,19 +2522,19 @@ internal sealed partial class ChatOverlay : cak
                 }
                 else if (action == StringTable.hzm(-1423555839))
                 {
-                    aqk user;
+                    OnlineUser user;
                     int userId;
                     if (int.TryParse(parts[1], out userId))
                     {
-                        user = EventBus.wtj(userId, true);
+                        user = EventBus.FindUser(userId, true);
                     }
                     else
                     {
-                        user = EventBus.wtk(parts[1]);
+                        user = EventBus.FindUser(parts[1]);
                     }
                     if (user != null)
                     {
-                        aps.qtx(user);
+                        SpectatorSession.Start(user);
                     }
                     else
                     {
@@ -2559,7 +2553,7 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
             }
-            bbc browser = (object)DisplayInfo.tfj as bbc;
+            SongSelectScreen browser = (object)DisplayInfo.tfj as SongSelectScreen;
             if (browser != null)
             {
                 BeatmapSet beatmapSet = null;
@@ -2567,40 +2561,40 @@ internal sealed partial class ChatOverlay : cak
                 {
                     // `match` still holds the pattern that set `linkType`, because later patterns
                     // run only while `linkType` is null.
-                    beatmapSet = AppState.kyc(int.Parse(match.Groups[2].Value));
+                    beatmapSet = AppState.FindBySetId(int.Parse(match.Groups[2].Value));
                 }
                 else if (linkType == StringTable.hzm(-1423631683))
                 {
-                    beatmapSet = AppState.kyb(int.Parse(match.Groups[2].Value));
+                    beatmapSet = AppState.GetBeatmapById(int.Parse(match.Groups[2].Value));
                 }
                 if (beatmapSet != null)
                 {
-                    browser.vhj(beatmapSet);
+                    browser.SelectBeatmap(beatmapSet);
                     return;
                 }
             }
             // Beatmap, set, topic and post links open in-game only with the Supporter flag.
             // Otherwise they fall through to `DisplayInfo.tkw`.
-            if (linkType != null && ((bjy)EventBus.wqn & bjy.Supporter) > 0)
+            if (linkType != null && ((UserRights)EventBus.Privileges & UserRights.Supporter) > 0)
             {
                 if (linkType == StringTable.hzm(-1423680374))
                 {
-                    cfl.aelz(bjx.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.Open(WebLinkKind.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423631683))
                 {
-                    cfl.aelz(bjx.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423654347))
                 {
-                    cfl.aelz(bjx.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
                 if (linkType == StringTable.hzm(-1423631707))
                 {
-                    cfl.aelz(bjx.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
             }
@@ -2623,8 +2617,8 @@ internal sealed partial class ChatOverlay : cak
 
     public static void JoinMatch(string matchId, string password)
     {
-        // Joining needs `EventBus.wsw(true)`, no current match, no editor and a numeric id.
-        if (!EventBus.wsw(true))
+        // Joining needs `EventBus.CheckLoggedIn(true)`, no current match, no editor and a numeric id.
+        if (!EventBus.CheckLoggedIn(true))
         {
             return;
         }
@@ -2643,7 +2637,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        akj.pdd(id, password);
+        MultiplayerSession.Join(id, password);
     }
 
     internal static void OnUserPanelClicked(object sender, EventArgs e)
@@ -2653,38 +2647,38 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        aqk user = panel.Tag as aqk;
+        OnlineUser user = panel.Tag as OnlineUser;
         if (user == null)
         {
             return;
         }
-        if (user == DisplayInfo.tge)
+        if (user == DisplayInfo.LocalUser)
         {
             DisplayInfo.tjk(null, null);
             return;
         }
         // The second argument is true unless the clicked sprite is a `TextSprite`.
-        all.pld(user, !(sender is TextSprite));
+        UserMenu.Show(user, !(sender is TextSprite));
     }
 
-    internal static void SetFriend(aqk user, bool isFriend)
+    internal static void SetFriend(OnlineUser user, bool isFriend)
     {
         // No message or server event when the state is unchanged.
-        if (user.qxj == isFriend)
+        if (user.IsFriend == isFriend)
         {
             return;
         }
-        user.qxj = isFriend;
-        if (user.qxj)
+        user.IsFriend = isFriend;
+        if (user.IsFriend)
         {
-            DebugConsole.zcu(StringTable.hzm(-1423555697) + user.qyx() + StringTable.hzm(-1423692362), 2000, awh.Default);
-            FriendIds.Add(user.qxg);
-            EventBus.Send(EventKind.FriendAdd, (EventPayload)new cjn(user.qxg));
+            DebugConsole.ShowToast(StringTable.hzm(-1423555697) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+            FriendIds.Add(user.Id);
+            EventBus.Send(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.Id));
             return;
         }
-        DebugConsole.zcu(StringTable.hzm(-1423555601) + user.qyx() + StringTable.hzm(-1423692362), 2000, awh.Default);
-        FriendIds.Remove(user.qxg);
-        EventBus.Send(EventKind.FriendRemove, (EventPayload)new cjn(user.qxg));
+        DebugConsole.ShowToast(StringTable.hzm(-1423555601) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+        FriendIds.Remove(user.Id);
+        EventBus.Send(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.Id));
     }
 
     internal static void SendMessage(string message, bool addToHistory)
@@ -2694,7 +2688,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void SendMessage(string message, string target, bool addToHistory)
     {
-        if (!EventBus.wqj)
+        if (!EventBus.HasGameServer)
         {
             return;
         }
@@ -2725,7 +2719,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // When disconnected, a notice is shown, but the message is still processed and echoed
         // locally.
-        if (!EventBus.wqg)
+        if (!EventBus.IsConnected)
         {
             CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_NotConnected), string.Empty, Color.Red));
         }
@@ -2761,7 +2755,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     parts = new string[] { parts[0], StringTable.hzm(-1423555882) };
                 }
-                Ignore(EventBus.wtk(parts[0]), parts[1]);
+                Ignore(EventBus.FindUser(parts[0]), parts[1]);
                 return;
             }
             else if (command == StringTable.hzm(-1423556037))
@@ -2770,7 +2764,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                Unignore(EventBus.wtk(argument));
+                Unignore(EventBus.FindUser(argument));
                 return;
             }
             else if (command == StringTable.hzm(-1423598808))
@@ -2780,7 +2774,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423556086))
             {
-                cfd awayMessage = new cfd((object)null, (string)null, argument);
+                ChatMessage awayMessage = new ChatMessage((object)null, (string)null, argument);
                 EventBus.Send(EventKind.SetAwayMessage, (EventPayload)awayMessage);
                 return;
             }
@@ -2790,7 +2784,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), ry.inm, argument, DisplayInfo.tep));
+                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), WebServerAddress.Url, argument, DisplayInfo.tep));
                 return;
             }
             else if (command == StringTable.hzm(-1423556095))
@@ -2804,10 +2798,10 @@ internal sealed partial class ChatOverlay : cak
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;
                 }
-                aqk spectateTarget = EventBus.wtk(argument);
+                OnlineUser spectateTarget = EventBus.FindUser(argument);
                 if (spectateTarget != null)
                 {
-                    aps.qtx(spectateTarget);
+                    SpectatorSession.Start(spectateTarget);
                     return;
                 }
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
@@ -2825,8 +2819,8 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
                 argument = argument.Replace('_', ' ');
-                aqk newFriend = EventBus.wtk(argument);
-                if (newFriend == DisplayInfo.tge)
+                OnlineUser newFriend = EventBus.FindUser(argument);
+                if (newFriend == DisplayInfo.LocalUser)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_FriendAddSelf), string.Empty, Color.Red));
                     return;
@@ -2841,8 +2835,8 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423555977))
             {
-                aqk oldFriend = EventBus.wtk(argument);
-                if (oldFriend == DisplayInfo.tge)
+                OnlineUser oldFriend = EventBus.FindUser(argument);
+                if (oldFriend == DisplayInfo.LocalUser)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_FriendRemoveSelf), string.Empty, Color.Red));
                     return;
@@ -2857,16 +2851,16 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423556025))
             {
-                aqk invitee = EventBus.wtk(argument);
-                if (invitee == null || !invitee.qxk)
+                OnlineUser invitee = EventBus.FindUser(argument);
+                if (invitee == null || !invitee.InGame)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                     return;
                 }
                 if (cqe.CurrentMatch != null)
                 {
-                    EventBus.wtp(new nv(EventKind.MatchInvite, (object)new cjn(invitee.qxg), false));
-                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UserInvited), invitee.qyx()), string.Empty, Color.YellowGreen));
+                    EventBus.Send(new ServerRequest(EventKind.MatchInvite, (object)new UserIdPayload(invitee.Id), false));
+                    CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UserInvited), invitee.GetDisplayName()), string.Empty, Color.YellowGreen));
                 }
                 return;
             }
@@ -2885,13 +2879,13 @@ internal sealed partial class ChatOverlay : cak
                         return;
                     }
                 }
-                aqk queryUser = EventBus.wtk(argument);
+                OnlineUser queryUser = EventBus.FindUser(argument);
                 if (queryUser != null)
                 {
                     OpenPrivateChat(queryUser);
                     return;
                 }
-                OpenPrivateChat(new aqk(argument));
+                OpenPrivateChat(new OnlineUser(argument));
                 return;
             }
             else if (command == StringTable.hzm(-1423555911))
@@ -2906,7 +2900,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.hzm(-1423555955))
             {
-                ApiConstants.abme.Toggle();
+                ApiConstants.BlockNonFriendPM.Toggle();
                 return;
             }
             else if (command == StringTable.hzm(-1423555968))
@@ -2957,9 +2951,9 @@ internal sealed partial class ChatOverlay : cak
                 string reply = message.Remove(0, message.IndexOf(' ') + 1);
                 if (lastPrivateMessageSender != null)
                 {
-                    if (EventBus.wtk(lastPrivateMessageSender) != null)
+                    if (EventBus.FindUser(lastPrivateMessageSender) != null)
                     {
-                        cfd privateMessage = new cfd((object)null, lastPrivateMessageSender, reply);
+                        ChatMessage privateMessage = new ChatMessage((object)null, lastPrivateMessageSender, reply);
                         EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
                         QueueMessage(privateMessage, true, true);
                         return;
@@ -2984,7 +2978,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (argument == null)
                 {
-                    DisplayInfo.tjr(new bgp());
+                    DisplayInfo.tjr(new ChannelPicker());
                     return;
                 }
                 // A missing channel prefix is added, for both joining and parting.
@@ -2995,7 +2989,7 @@ internal sealed partial class ChatOverlay : cak
                 ReportEntry joined = AddChannel(argument, false, true);
                 if (joined != null)
                 {
-                    ChannelTabs.whd(joined);
+                    ChannelTabs.Select(joined);
                 }
                 return;
             }
@@ -3024,30 +3018,30 @@ internal sealed partial class ChatOverlay : cak
         }
         // Private messages to oneself are not sent to the server, but are still echoed locally
         // below.
-        if (isPrivate && target != DisplayInfo.tge.qyx())
+        if (isPrivate && target != DisplayInfo.LocalUser.GetDisplayName())
         {
-            EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)new cfd((object)null, target, message));
-            if ((bool)ApiConstants.abnw && target != StringTable.hzm(-1423552835))
+            EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)new ChatMessage((object)null, target, message));
+            if ((bool)ApiConstants.LogPrivateMessages && target != StringTable.hzm(-1423552835))
             {
                 AppendLog(target, message, true);
             }
         }
         else if (!isPrivate && target != StringTable.hzm(-1423554781))
         {
-            EventBus.Send(EventKind.SendPublicMessage, (EventPayload)new cfd((object)null, target, message));
+            EventBus.Send(EventKind.SendPublicMessage, (EventPayload)new ChatMessage((object)null, target, message));
         }
         // The local echo is queued even when no send was made, as for the target excluded above.
-        QueueMessage(new cfd((object)ApiConstants.abre, target, message), true, true);
+        QueueMessage(new ChatMessage((object)ApiConstants.Credentials.UserName, target, message), true, true);
     }
 
-    internal static bool IsIgnored(aqk user)
+    internal static bool IsIgnored(OnlineUser user)
     {
         if (user == null)
         {
             return false;
         }
         // Names are compared lowercase with spaces as underscores.
-        string name = user.qyx().Replace(' ', '_').ToLower();
+        string name = user.GetDisplayName().Replace(' ', '_').ToLower();
         if (ignoredInChannels.Contains(name))
         {
             return true;
@@ -3063,29 +3057,29 @@ internal sealed partial class ChatOverlay : cak
         return false;
     }
 
-    internal static void Unignore(aqk user)
+    internal static void Unignore(OnlineUser user)
     {
         if (user != null)
         {
-            string name = user.qyx().Replace(' ', '_').ToLower();
+            string name = user.GetDisplayName().Replace(' ', '_').ToLower();
             if (ignoredInChannels.Remove(name) | ignoredHighlights.Remove(name) | ignoredPrivate.Remove(name))
             {
-                CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_Unignore), user.qyx()), string.Empty, Color.Yellow));
+                CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_Unignore), user.GetDisplayName()), string.Empty, Color.Yellow));
                 return;
             }
-            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UnignoreFailed), user.qyx()), string.Empty, Color.Yellow));
+            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UnignoreFailed), user.GetDisplayName()), string.Empty, Color.Yellow));
             return;
         }
         CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
     }
 
-    internal static void Ignore(aqk user, string scopes)
+    internal static void Ignore(OnlineUser user, string scopes)
     {
         if (user != null)
         {
             bool added = false;
             string description = string.Empty;
-            string name = user.qyx().Replace(' ', '_').ToLower();
+            string name = user.GetDisplayName().Replace(' ', '_').ToLower();
             if (scopes.Contains(StringTable.hzm(-1423554765)) && !ignoredInChannels.Contains(name))
             {
                 added = true;
@@ -3106,36 +3100,36 @@ internal sealed partial class ChatOverlay : cak
             }
             if (added)
             {
-                CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.hzm(-1423554689), user.qyx()), StringTable.hzm(-1423554726) + description.Substring(2) + StringTable.hzm(-1423686694), Color.Yellow));
+                CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.hzm(-1423554689), user.GetDisplayName()), StringTable.hzm(-1423554726) + description.Substring(2) + StringTable.hzm(-1423686694), Color.Yellow));
                 return;
             }
-            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_IgnoreFailed), user.qyx()), string.Empty, Color.Yellow));
+            CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_IgnoreFailed), user.GetDisplayName()), string.Empty, Color.Yellow));
             return;
         }
         CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
     }
 
-    internal static void OpenPrivateChat(aqk user)
+    internal static void OpenPrivateChat(OnlineUser user)
     {
         // The user with id 2 opens a fixed link instead of a chat.
-        if (user.qxg == 2)
+        if (user.Id == 2)
         {
             DisplayInfo.tkw(StringTable.hzm(-1423554733));
             return;
         }
         // A placeholder user without data is requested and retried every 500 until it has data or
         // its name changes.
-        if (!user.qyq && user.qyx() == aqk.qyp)
+        if (!user.HasStats && user.GetDisplayName() == OnlineUser.PlaceholderName)
         {
-            user.qzx(true, false);
+            user.SetStatsPending(true, false);
             DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(() => OpenPrivateChat(user)), 500, false);
             return;
         }
-        ReportEntry channel = AddChannel(user.qyx(), true, false);
+        ReportEntry channel = AddChannel(user.GetDisplayName(), true, false);
         if (channel != null)
         {
             channel.SetLocked(true);
-            ChannelTabs.whd(channel);
+            ChannelTabs.Select(channel);
             CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_CloseTab), string.Empty, Color.Wheat));
         }
     }
@@ -3170,19 +3164,19 @@ internal sealed partial class ChatOverlay : cak
             switch (GameContext2.GetPlayMode())
             {
                 case PlayModes.Osu:
-                    KeyBindingLabels[0] = BindingLocalizer.hfm(osu.Input.Bindings.OsuLeft).ToString();
-                    KeyBindingLabels[1] = BindingLocalizer.hfm(osu.Input.Bindings.OsuRight).ToString();
+                    KeyBindingLabels[0] = BindingLocalizer.GetKey(osu.Input.Bindings.OsuLeft).ToString();
+                    KeyBindingLabels[1] = BindingLocalizer.GetKey(osu.Input.Bindings.OsuRight).ToString();
                     break;
                 case PlayModes.Taiko:
-                    KeyBindingLabels[2] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoInnerLeft).ToString();
-                    KeyBindingLabels[3] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoInnerRight).ToString();
-                    KeyBindingLabels[4] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoOuterLeft).ToString();
-                    KeyBindingLabels[5] = BindingLocalizer.hfm(osu.Input.Bindings.TaikoOuterRight).ToString();
+                    KeyBindingLabels[2] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoInnerLeft).ToString();
+                    KeyBindingLabels[3] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoInnerRight).ToString();
+                    KeyBindingLabels[4] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoOuterLeft).ToString();
+                    KeyBindingLabels[5] = BindingLocalizer.GetKey(osu.Input.Bindings.TaikoOuterRight).ToString();
                     break;
                 case PlayModes.CatchTheBeat:
-                    KeyBindingLabels[6] = BindingLocalizer.hfm(osu.Input.Bindings.FruitsDash).ToString();
-                    KeyBindingLabels[7] = BindingLocalizer.hfm(osu.Input.Bindings.FruitsLeft).ToString();
-                    KeyBindingLabels[8] = BindingLocalizer.hfm(osu.Input.Bindings.FruitsRight).ToString();
+                    KeyBindingLabels[6] = BindingLocalizer.GetKey(osu.Input.Bindings.FruitsDash).ToString();
+                    KeyBindingLabels[7] = BindingLocalizer.GetKey(osu.Input.Bindings.FruitsLeft).ToString();
+                    KeyBindingLabels[8] = BindingLocalizer.GetKey(osu.Input.Bindings.FruitsRight).ToString();
                     break;
             }
         }
@@ -3216,7 +3210,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (message.Parsed != null)
                 {
-                    string line = string.Format(StringTable.hzm(-1423692171), message.Name, message.Parsed.gzd);
+                    string line = string.Format(StringTable.hzm(-1423692171), message.Name, message.Parsed.Input);
                     // Consecutive identical lines are written once. Only messages with parsed text
                     // `ablw` are saved.
                     if (!(line == previous))
@@ -3244,7 +3238,7 @@ internal sealed partial class ChatOverlay : cak
         }
         else
         {
-            line = string.Format(StringTable.hzm(-1423555069), DateTime.Now, isOutgoing ? DisplayInfo.tge.qyx() : channelName, message);
+            line = string.Format(StringTable.hzm(-1423555069), DateTime.Now, isOutgoing ? DisplayInfo.LocalUser.GetDisplayName() : channelName, message);
         }
         File.AppendAllText(path, line);
     }
@@ -3254,7 +3248,7 @@ internal sealed partial class ChatOverlay : cak
         string[] parts = new string[3];
         if (AppState.GetBeatmap() != null)
         {
-            parts[0] = AppState.GetBeatmap().njs + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.GetBeatmap().nka + StringTable.hzm(-1423669871) : string.Empty);
+            parts[0] = AppState.GetBeatmap().Title + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.GetBeatmap().Version + StringTable.hzm(-1423669871) : string.Empty);
         }
         parts[1] = string.Empty;
         parts[2] = StringTable.hzm(-1423554947);
@@ -3348,9 +3342,9 @@ internal sealed partial class ChatOverlay : cak
                     parts[1] += StringTable.hzm(-1423550026);
                 }
                 // For mania the key count from `KeyCountCalculator.aavi` is appended.
-                if (GameContext2.CurrentScore.zpm == PlayModes.OsuMania)
+                if (GameContext2.CurrentScore.playMode == PlayModes.OsuMania)
                 {
-                    int keyCount = KeyCountCalculator.aavi(AppState.GetBeatmap(), (Mods)GameContext2.CurrentScore.EnabledMods);
+                    int keyCount = KeyCountCalculator.GetKeyCount(AppState.GetBeatmap(), (Mods)GameContext2.CurrentScore.EnabledMods);
                     parts[1] += StringTable.hzm(-1423550075) + keyCount.ToString() + StringTable.hzm(-1423550054);
                 }
             }
@@ -3375,13 +3369,13 @@ internal sealed partial class ChatOverlay : cak
         string link;
         // The link uses the beatmap id `nhp` when positive, else the set id `nht`, else plain
         // title and mods.
-        if (AppState.GetBeatmap().nhp > 0)
+        if (AppState.GetBeatmap().BeatmapId > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550010), new object[] { ry.inm, AppState.GetBeatmap().nht, AppState.GetBeatmap().nhp, title, mods });
+            link = string.Format(StringTable.hzm(-1423550010), new object[] { WebServerAddress.Url, AppState.GetBeatmap().BeatmapSetId, AppState.GetBeatmap().BeatmapId, title, mods });
         }
-        else if (AppState.GetBeatmap().nht > 0)
+        else if (AppState.GetBeatmap().BeatmapSetId > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550402), new object[] { ry.inm, AppState.GetBeatmap().nht, title, mods });
+            link = string.Format(StringTable.hzm(-1423550402), new object[] { WebServerAddress.Url, AppState.GetBeatmap().BeatmapSetId, title, mods });
         }
         else
         {
@@ -3398,7 +3392,7 @@ internal sealed partial class ChatOverlay : cak
         }
         string[] parts = GetNowPlayingParts();
         // Presence is updated on every call; the chat announcement below is optional.
-        adi.mlq(true, parts[2], AppState.GetBeatmap().qat, AppState.GetBeatmap().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.GetBeatmap().nka : string.Empty);
+        LocalPresence.Update(true, parts[2], AppState.GetBeatmap().Checksum, AppState.GetBeatmap().PlayMode, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.GetBeatmap().Version : string.Empty);
         if (announce)
         {
             // Re-announcing the same title is suppressed for 60000.
@@ -3478,103 +3472,103 @@ internal sealed partial class ChatOverlay : cak
 
     public static void AddUser(int userId)
     {
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
-            aqk user = EventBus.wtj(userId, false);
+            OnlineUser user = EventBus.FindUser(userId, false);
             if (user == null)
             {
                 // Unknown ids get a placeholder user; friends have their data requested right
                 // away.
-                EventBus.wts(user = new aqk(userId, (string)null));
+                EventBus.AddUser(user = new OnlineUser(userId, (string)null));
             }
-            if (FriendIds.Contains(user.qxg))
+            if (FriendIds.Contains(user.Id))
             {
-                user.qzx(true, false);
+                user.SetStatsPending(true, false);
             }
         }
     }
 
-    public static void AddUser(bzw stats)
+    public static void AddUser(UserStatsPayload stats)
     {
-        cpv.ahmb(stats);
-        lock (EventBus.wrc)
+        UserStatsRequests.OnStats(stats);
+        lock (EventBus.Users)
         {
             // Existing users are updated in place; otherwise a new user is added.
-            aqk user = EventBus.wtj(stats.acwo, true);
+            OnlineUser user = EventBus.FindUser(stats.acwo, true);
             if (user != null)
             {
-                user.qzf(stats);
+                user.UpdateStats(stats);
                 return;
             }
-            EventBus.wts(new aqk(stats));
+            EventBus.AddUser(new OnlineUser(stats));
         }
     }
 
-    public static void OnFriendOnline(aqk user)
+    public static void OnFriendOnline(OnlineUser user)
     {
-        if (FriendIds.Contains(user.qxg))
+        if (FriendIds.Contains(user.Id))
         {
-            user.qxj = true;
+            user.IsFriend = true;
             friendsOnlineTime = DisplayInfo.Time;
             // A friend who left and came back before the offline notice went out cancels that
             // notice instead of being announced online.
-            if (friendsOffline.Contains(user.qyx()))
+            if (friendsOffline.Contains(user.GetDisplayName()))
             {
-                friendsOffline.Remove(user.qyx());
+                friendsOffline.Remove(user.GetDisplayName());
                 return;
             }
-            if (!friendsOnline.Contains(user.qyx()))
+            if (!friendsOnline.Contains(user.GetDisplayName()))
             {
-                friendsOnline.Add(user.qyx());
+                friendsOnline.Add(user.GetDisplayName());
             }
         }
     }
 
-    public static void UpdateUserPresence(adp presence)
+    public static void UpdateUserPresence(UserStatusPayload presence)
     {
-        aqk user = EventBus.wtj(presence.mpc, true);
+        OnlineUser user = EventBus.FindUser(presence.mpc, true);
         if (user != null)
         {
-            user.qzg(presence);
+            user.UpdatePresence(presence);
         }
     }
 
-    public static void OnUserQuit(int userId, amn state)
+    public static void OnUserQuit(int userId, QuitState state)
     {
-        aqk user = EventBus.wtj(userId, false);
+        OnlineUser user = EventBus.FindUser(userId, false);
         if (user != null)
         {
             switch (state)
             {
-                // `IrcRemaining` and `OsuRemaining` only set `qxk`; `Gone` removes the user.
-                case amn.IrcRemaining:
-                    user.qxk = false;
+                // `IrcRemaining` and `OsuRemaining` only set `InGame`; `Gone` removes the user.
+                case QuitState.IrcRemaining:
+                    user.InGame = false;
                     break;
-                case amn.OsuRemaining:
-                    user.qxk = true;
+                case QuitState.OsuRemaining:
+                    user.InGame = true;
                     break;
-                case amn.Gone:
+                case QuitState.Gone:
                     // The reverse case: a pending online notice for this friend is withdrawn and
                     // an offline one queued.
-                    if (user.qxj)
+                    if (user.IsFriend)
                     {
                         friendsOfflineTime = DisplayInfo.Time;
-                        if (friendsOnline.Contains(user.qyx()))
+                        if (friendsOnline.Contains(user.GetDisplayName()))
                         {
-                            friendsOnline.Remove(user.qyx());
+                            friendsOnline.Remove(user.GetDisplayName());
                         }
-                        if (!friendsOffline.Contains(user.qyx()))
+                        if (!friendsOffline.Contains(user.GetDisplayName()))
                         {
-                            friendsOffline.Add(user.qyx());
+                            friendsOffline.Add(user.GetDisplayName());
                         }
                     }
-                    if (user.qye != null)
+                    if (user.Sprites != null)
                     {
-                        foreach (Sprite sprite in user.qye)
+                        foreach (Sprite sprite in user.Sprites)
                         {
-                            // Panels fade out over 500 when `qyl` is set; otherwise they vanish at
+                            // Panels fade out over 500 when `IsListed` is set; otherwise they vanish at
                             // once.
-                            if (user.qyl)
+                            if (user.IsListed)
                             {
                                 sprite.FadeOut(500, EasingType.None, 0);
                             }
@@ -3585,17 +3579,17 @@ internal sealed partial class ChatOverlay : cak
                             sprite.AlwaysDraw = false;
                         }
                     }
-                    EventBus.wtt(user);
+                    EventBus.RemoveUser(user);
                     break;
             }
-            // When the departing user is `aps.qtc`, `aps.qtw(true)` runs under the `aps.qte` lock.
-            if (state == amn.Gone || state == amn.IrcRemaining)
+            // When the departing user is `SpectatorSession.Target`, `SpectatorSession.Stop(true)` runs under the `SpectatorSession.Lock` lock.
+            if (state == QuitState.Gone || state == QuitState.IrcRemaining)
             {
-                if (aps.qtc == user)
+                if (SpectatorSession.Target == user)
                 {
-                    lock (aps.qte)
+                    lock (SpectatorSession.Lock)
                     {
-                        aps.qtw(true);
+                        SpectatorSession.Stop(true);
                     }
                 }
             }
@@ -3606,12 +3600,12 @@ internal sealed partial class ChatOverlay : cak
     {
         // Panels are cleared from the scroll container before the user list is emptied.
         userListScroll.hui(true, true);
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
-            EventBus.wrc.Clear();
+            EventBus.Users.Clear();
         }
-        EventBus.wry = 0;
-        EventBus.wrb.Clear();
+        EventBus.GoneCount = 0;
+        EventBus.PendingStats.Clear();
         lastUserListUpdate = 0;
     }
 
@@ -3625,7 +3619,7 @@ internal sealed partial class ChatOverlay : cak
             ReportEntry channel = channels[i];
             if (channel.Name == StringTable.hzm(-1423578420) || channel.Name == StringTable.hzm(-1423574225))
             {
-                ChannelTabs.whf(channel);
+                ChannelTabs.Remove(channel);
                 ChannelList.Remove(channel);
             }
         }
@@ -3633,7 +3627,7 @@ internal sealed partial class ChatOverlay : cak
 
     public static void AddFriends(List<int> ids)
     {
-        lock (EventBus.wrc)
+        lock (EventBus.Users)
         {
             foreach (int id in ids)
             {
@@ -3641,7 +3635,7 @@ internal sealed partial class ChatOverlay : cak
                 // announced again.
                 if (FriendIds.Add(id))
                 {
-                    aqk user = EventBus.wtj(id, true);
+                    OnlineUser user = EventBus.FindUser(id, true);
                     if (user != null)
                     {
                         OnFriendOnline(user);
@@ -3655,7 +3649,7 @@ internal sealed partial class ChatOverlay : cak
     {
         highlightWords.Clear();
         // Space-separated; empty and duplicate words are skipped.
-        foreach (string word in ApiConstants.abqx.Value.Split(new char[] { ' ' }))
+        foreach (string word in ApiConstants.HighlightWords.Value.Split(new char[] { ' ' }))
         {
             if (word.Length > 0 && !highlightWords.Contains(word))
             {
@@ -3669,7 +3663,7 @@ internal sealed partial class ChatOverlay : cak
         ignoredInChannels.Clear();
         ignoredHighlights.Clear();
         ignoredPrivate.Clear();
-        foreach (string entry in ApiConstants.abqy.Value.Split(new char[] { ' ' }))
+        foreach (string entry in ApiConstants.IgnoreList.Value.Split(new char[] { ' ' }))
         {
             if (entry.Length != 0)
             {
@@ -3701,7 +3695,7 @@ internal sealed partial class ChatOverlay : cak
     {
         LoadHighlightWords();
         HiddenChannelNames.Clear();
-        foreach (string name in ApiConstants.abqr.Value.Split(new char[] { ' ' }))
+        foreach (string name in ApiConstants.ChatChannels.Value.Split(new char[] { ' ' }))
         {
             if (name.Length > 0 && !HiddenChannelNames.Contains(name))
             {
@@ -3723,7 +3717,7 @@ internal sealed partial class ChatOverlay : cak
     {
         inputBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth() * 1.6f, 22f);
         // Tab count is the width over 74 scaled units. Example: 1024 at scale 1 gives 13.
-        ChannelTabs.whc((int)(DisplayInfo.Area.WidthPixels / (74f * DisplayInfo.Area.GetRatio())));
+        ChannelTabs.SetTabsPerRow((int)(DisplayInfo.Area.WidthPixels / (74f * DisplayInfo.Area.GetRatio())));
         userListBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
         NowPlayingLabel.TextBounds = new Vector2((float)DisplayInfo.Area.GetWidth(), 13.5f);
         chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 160f) * 1.6f;
@@ -3737,21 +3731,21 @@ internal sealed partial class ChatOverlay : cak
         List<LabeledButton> tabs = new List<LabeledButton>();
         foreach (string name in HiddenChannelNames)
         {
-            LabeledButton tab = ChannelTabs.wgw.Find(t => t.Label.__nf5db48821cb28f3ef3d10a71() == name);
+            LabeledButton tab = ChannelTabs.Tabs.Find(t => t.Label.__nf5db48821cb28f3ef3d10a71() == name);
             if (tab != null)
             {
                 tabs.Add(tab);
             }
         }
-        foreach (LabeledButton tab in ChannelTabs.wgw)
+        foreach (LabeledButton tab in ChannelTabs.Tabs)
         {
             if (!tabs.Contains(tab))
             {
                 tabs.Add(tab);
             }
         }
-        ChannelTabs.wgw = tabs;
-        ChannelTabs.__ncd8f2c37b29954c4a0d022a9();
+        ChannelTabs.Tabs = tabs;
+        ChannelTabs.Layout();
     }
 
     internal static void RemoveMessagesFrom(int userId)
@@ -3763,7 +3757,7 @@ internal sealed partial class ChatOverlay : cak
                 for (int index = 0; index < CurrentMessages.Count; index++)
                 {
                     NotificationMessage message = CurrentMessages[index];
-                    if (message.Sender != null && message.Sender.qxg == userId)
+                    if (message.Sender != null && message.Sender.Id == userId)
                     {
                         // `RemoveMessage` shifts later entries down by one index, so the same
                         // index is checked again.
@@ -3776,29 +3770,29 @@ internal sealed partial class ChatOverlay : cak
             {
                 // Lists not on screen have no layout to maintain, so a plain `RemoveAll` is
                 // enough.
-                channel.messages.RemoveAll(message => message.Sender != null && message.Sender.qxg == userId);
+                channel.messages.RemoveAll(message => message.Sender != null && message.Sender.Id == userId);
             }
         }
     }
 
-    private static void DeliverMessage(cfd message, bool isOutgoing, bool allowHighlight)
+    private static void DeliverMessage(ChatMessage message, bool isOutgoing, bool allowHighlight)
     {
-        string channelName = message.aejp;
-        string senderName = isOutgoing ? DisplayInfo.tge.qyx() : message.aejn.ToString();
-        string text = message.aejo;
+        string channelName = message.Target;
+        string senderName = isOutgoing ? DisplayInfo.LocalUser.GetDisplayName() : message.Sender.ToString();
+        string text = message.Text;
         string displayName = senderName;
         if (text.Length == 0)
         {
             return;
         }
-        if ((bool)ApiConstants.abmq)
+        if ((bool)ApiConstants.ChatFilter)
         {
-            text = cnu.agwg(text);
+            text = WordFilter.Apply(text);
         }
         // Each non-ASCII character (above '~') is blanked with `Replace`, which blanks every copy
         // of it, and `replaced` goes up once per call. When `replaced` exceeds half the length,
         // the message is dropped.
-        if ((bool)ApiConstants.abmt)
+        if ((bool)ApiConstants.ChatRemoveForeign)
         {
             int replaced = 0;
             for (int i = 0; i < text.Length; i++)
@@ -3815,27 +3809,27 @@ internal sealed partial class ChatOverlay : cak
             }
         }
         bool isAction = false;
-        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.abol && aps.qtc == null)
+        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return;
         }
-        aqk sender = null;
+        OnlineUser sender = null;
         if (!isOutgoing)
         {
-            sender = EventBus.wtj(message.aejq, true);
+            sender = EventBus.FindUser(message.SenderId, true);
             // Ignored senders are matched lowercase with spaces as underscores, the same form
             // `Ignore` stores.
-            if (!message.aejr() && ignoredInChannels.Contains(senderName.ToLower().Replace(' ', '_')))
+            if (!message.IsPrivate() && ignoredInChannels.Contains(senderName.ToLower().Replace(' ', '_')))
             {
                 return;
             }
-            if (message.aejr() && ignoredPrivate.Contains(senderName.ToLower().Replace(' ', '_')))
+            if (message.IsPrivate() && ignoredPrivate.Contains(senderName.ToLower().Replace(' ', '_')))
             {
                 return;
             }
         }
         ReportEntry channel = null;
-        if (message.aejr())
+        if (message.IsPrivate())
         {
             // A private chat is keyed by the other party: the target when outgoing, the sender
             // when incoming. It is created and locked if missing.
@@ -3856,8 +3850,8 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        ChannelTabs.whg(channel);
-        if (message.aejr() && senderName == StringTable.hzm(-1423552835))
+        ChannelTabs.MarkUnread(channel);
+        if (message.IsPrivate() && senderName == StringTable.hzm(-1423552835))
         {
             ShowChannel(channel);
         }
@@ -3875,24 +3869,24 @@ internal sealed partial class ChatOverlay : cak
             }
             displayName += StringTable.hzm(-1423683497);
         }
-        lm formatted;
+        MessageParse formatted;
         try
         {
             formatted = TextMarkup.Parse(text, 0, emojiWidth);
             // Link fragments that name a channel not in `ChannelList` are removed.
-            formatted.gzb.RemoveAll(fragment => fragment.rer.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.Name == fragment.rer.Substring(11)) == null);
+            formatted.FeedBackPair.RemoveAll(fragment => fragment.Text.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.Name == fragment.Text.Substring(11)) == null);
         }
         catch
         {
             // If parsing throws, the message is still added, with empty text.
-            formatted = new lm(string.Empty);
+            formatted = new MessageParse(string.Empty);
         }
-        text = formatted.gzc;
+        text = formatted.Output;
         List<NotificationMessage> messages = channel.messages;
         displayName = DateTime.Now.ToString(StringTable.hzm(-1423650179)) + StringTable.hzm(-1423690172) + displayName;
-        if (message.aejr() && !isOutgoing)
+        if (message.IsPrivate() && !isOutgoing)
         {
-            if (!IsChatVisible() && (bool)ApiConstants.abms)
+            if (!IsChatVisible() && (bool)ApiConstants.PrivateMessageNotify)
             {
                 DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                 {
@@ -3907,28 +3901,28 @@ internal sealed partial class ChatOverlay : cak
             {
                 DisplayInfo.tkp();
             }
-            lastPrivateMessageSender = message.aejn.ToString();
+            lastPrivateMessageSender = message.Sender.ToString();
         }
-        allowHighlight &= ApiConstants.absb.Value || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
+        allowHighlight &= ApiConstants.HighlightActions.Value || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
         Color colour;
         // The user's own messages are white and never highlighted, even when they contain a
         // highlight word.
-        if (senderName == DisplayInfo.tge.qyx() || senderName == DisplayInfo.tge.qxi)
+        if (senderName == DisplayInfo.LocalUser.GetDisplayName() || senderName == DisplayInfo.LocalUser.ChatName)
         {
             colour = Color.White;
         }
-        else if (allowHighlight && channelName != StringTable.hzm(-1423552893) && !message.aejr() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
+        else if (allowHighlight && channelName != StringTable.hzm(-1423552893) && !message.IsPrivate() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
         {
             colour = Color.YellowGreen;
-            if ((bool)ApiConstants.abmr)
+            if ((bool)ApiConstants.HighlightNotify)
             {
                 if (!IsChatVisible())
                 {
-                    DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_Mention), message.aejn), Color.DarkOrchid, 6000, new ActionWrapper(() =>
+                    DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_Mention), message.Sender), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                     {
                         if (channel != null)
                         {
-                            ChannelTabs.whd(channel);
+                            ChannelTabs.Select(channel);
                             OpenChat();
                         }
                     }));
@@ -3943,9 +3937,9 @@ internal sealed partial class ChatOverlay : cak
             // highlight again.
             ReportEntry highlights = AddChannel(StringTable.hzm(-1423552893), true, false);
             highlights.SetLocked(true);
-            ChannelTabs.whg(highlights);
-            cfd highlight = new cfd(message.aejn, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
-            highlight.aejq = message.aejq;
+            ChannelTabs.MarkUnread(highlights);
+            ChatMessage highlight = new ChatMessage(message.Sender, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
+            highlight.SenderId = message.SenderId;
             QueueMessage(highlight, false, true);
         }
         else if (senderName == StringTable.hzm(-1423552835))
@@ -3956,7 +3950,7 @@ internal sealed partial class ChatOverlay : cak
         {
             colour = Color.White;
         }
-        else if (message.aejr())
+        else if (message.IsPrivate())
         {
             colour = new Color((byte)89, (byte)116, (byte)255);
         }
@@ -3964,19 +3958,19 @@ internal sealed partial class ChatOverlay : cak
         {
             colour = new Color((byte)255, (byte)240, (byte)154);
         }
-        else if (((int)sender.qxq & 16) > 0)
+        else if (((int)sender.Rights & 16) > 0)
         {
             colour = new Color((byte)116, (byte)208, (byte)255);
         }
-        else if (((int)sender.qxq & 2) > 0)
+        else if (((int)sender.Rights & 2) > 0)
         {
             colour = Color.OrangeRed;
         }
-        else if (((int)sender.qxq & 8) > 0)
+        else if (((int)sender.Rights & 8) > 0)
         {
             colour = new Color((byte)183, (byte)232, (byte)255);
         }
-        else if (((int)sender.qxq & 4) > 0)
+        else if (((int)sender.Rights & 4) > 0)
         {
             colour = new Color((byte)255, (byte)223, (byte)46);
         }
@@ -3986,14 +3980,14 @@ internal sealed partial class ChatOverlay : cak
         }
         // Without a known sender, a placeholder user is built from the name. Handlers receive the
         // result of `Clone()`, not the stored entry.
-        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.tge : new aqk(senderName)), displayName, text, colour) { Parsed = formatted };
+        NotificationMessage entry = new NotificationMessage(sender ?? (isOutgoing ? DisplayInfo.LocalUser : new OnlineUser(senderName)), displayName, text, colour) { Parsed = formatted };
         messages.Add(entry);
-        MessageReceived?.Invoke(channelName, message.aejq, (NotificationMessage)entry.Clone());
-        // Incoming private messages are logged with the raw `aejo` text, not the filtered text
+        MessageReceived?.Invoke(channelName, message.SenderId, (NotificationMessage)entry.Clone());
+        // Incoming private messages are logged with the raw `Text` text, not the filtered text
         // shown in chat.
-        if ((bool)ApiConstants.abnw && senderName != StringTable.hzm(-1423552835) && message.aejr() && !isOutgoing)
+        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.hzm(-1423552835) && message.IsPrivate() && !isOutgoing)
         {
-            AppendLog(senderName, message.aejo, false);
+            AppendLog(senderName, message.Text, false);
         }
     }
 }

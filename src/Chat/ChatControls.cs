@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 /// <summary>A row of tabs, one selected; a click on a tab selects it and tells the listeners its value.</summary>
-internal class bea
+internal class TabBar
 {
     protected const float TabWidth = 74, TabHeight = 16;
 
@@ -18,12 +18,12 @@ internal class bea
     protected int tabsPerRow = 8;
     private EventHandler selectionChanged;
 
-    internal bea(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour, int rowOffset, bool compact)
+    internal TabBar(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour, int rowOffset, bool compact)
         : this(container, tabsPerRow, position, depth, colour)
     {
     }
 
-    protected bea(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, Color colour)
+    protected TabBar(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, Color colour)
     {
         this.container = container;
         this.tabsPerRow = tabsPerRow;
@@ -32,11 +32,7 @@ internal class bea
         this.colour = colour;
     }
 
-    internal List<LabeledButton> wgw { get => Tabs; set => Tabs = value; }
-    internal List<Sprite> wgs => Sprites;
-    internal LabeledButton wgn => Selected;
-
-    internal void wha(EventHandler handler) => selectionChanged += handler;
+    internal void AddSelectionChangedHandler(EventHandler handler) => selectionChanged += handler;
 
     /// <summary>Adds a tab for <paramref name="value"/> unless it has one; <paramref name="fixedTab"/> tabs cannot be closed.</summary>
     internal void Add(string text, object value, bool fixedTab)
@@ -50,8 +46,6 @@ internal class bea
         container.Add(tab.children);
         Layout();
     }
-
-    internal void __n222049c17986d266081a54f7(string text, object value, bool fixedTab) => Add(text, value, fixedTab);
 
     protected virtual LabeledButton MakeTab(string text, object value, bool fixedTab) => new LabeledButton(text, value, position, depth, false, false, new Transformation(colour, Color.White, 0, 100));
 
@@ -70,8 +64,6 @@ internal class bea
         selectionChanged?.Invoke(value, EventArgs.Empty);
         return value;
     }
-
-    internal object whd(object value) => Select(value);
 
     protected virtual void OnSelected(LabeledButton tab)
     {
@@ -96,11 +88,11 @@ internal class bea
 }
 
 /// <summary>A channel's tab: a tab with a button that closes it.</summary>
-internal sealed class va : LabeledButton
+internal sealed class ChannelTab : LabeledButton
 {
     internal readonly Sprite CloseButton;
 
-    internal va(string text, object value, Vector2 position, float depth, Transformation colours, bool fixedTab)
+    internal ChannelTab(string text, object value, Vector2 position, float depth, Transformation colours, bool fixedTab)
         : base(text, value, position, depth, false, false, colours)
     {
         if (fixedTab)
@@ -113,14 +105,14 @@ internal sealed class va : LabeledButton
 }
 
 /// <summary>The channel tabs: tabs that close, a button for a new channel, unread tabs marked.</summary>
-internal sealed class beo : bea
+internal sealed class ChannelTabBar : TabBar
 {
     internal readonly Sprite NewTabButton;
     private readonly HashSet<object> unread = new HashSet<object>();
     private EventHandler newTab;
     private EventHandler closed;
 
-    internal beo(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour)
+    internal ChannelTabBar(SpriteContainer container, int tabsPerRow, Vector2 position, float depth, bool flip, Color colour)
         : base(container, tabsPerRow, position, depth, colour)
     {
         NewTabButton = new Sprite(DisplayInfo.WhitePixel, position, depth, true, Color.YellowGreen) { VectorScale = new Vector2(12, 12) * Drawable2.TextureDensity, HandleInput = true, HandleClicks = true };
@@ -129,24 +121,22 @@ internal sealed class beo : bea
         container.Add(NewTabButton);
     }
 
-    internal void wjh(EventHandler handler) => newTab += handler;
-    internal void wjf(EventHandler handler) => closed += handler;
+    internal void AddNewTabHandler(EventHandler handler) => newTab += handler;
+    internal void AddCloseHandler(EventHandler handler) => closed += handler;
 
     protected override LabeledButton MakeTab(string text, object value, bool fixedTab)
     {
-        va tab = new va(text, value, position, depth, new Transformation(colour, Color.White, 0, 100), fixedTab);
+        ChannelTab tab = new ChannelTab(text, value, position, depth, new Transformation(colour, Color.White, 0, 100), fixedTab);
         tab.CloseButton?.AddClickHandler((sender, e) => Close(tab));
         return tab;
     }
 
     /// <summary>Asks the listeners to close the tab's channel.</summary>
-    internal void Close(va tab)
+    internal void Close(ChannelTab tab)
     {
         if (tab != null)
             closed?.Invoke(tab.Tag, EventArgs.Empty);
     }
-
-    internal void __n43112f294554a4006dedf98c(va tab) => Close(tab);
 
     /// <summary>Drops the tab of <paramref name="value"/>.</summary>
     internal void Remove(object value)
@@ -168,10 +158,8 @@ internal sealed class beo : bea
         Layout();
     }
 
-    internal void whf(object value) => Remove(value);
-
     /// <summary>Marks the tab of <paramref name="value"/> as having new messages, unless it is the one shown.</summary>
-    internal void whg(object value)
+    internal void MarkUnread(object value)
     {
         LabeledButton tab = Find(value);
         if (tab == null || tab == Selected)
@@ -187,7 +175,7 @@ internal sealed class beo : bea
     }
 
     /// <summary>Selects the tab <paramref name="step"/> along from the selected one, wrapping round.</summary>
-    internal void wjl(int step)
+    internal void MoveSelection(int step)
     {
         if (Tabs.Count == 0)
             return;
@@ -196,17 +184,13 @@ internal sealed class beo : bea
     }
 
     /// <summary>How much higher than one row the tabs stand.</summary>
-    internal float wjm() => (Math.Max(1, (Tabs.Count + tabsPerRow - 1) / tabsPerRow) - 1) * TabHeight;
+    internal float ExtraRowsHeight() => (Math.Max(1, (Tabs.Count + tabsPerRow - 1) / tabsPerRow) - 1) * TabHeight;
 
-    internal void wjn() => Layout();
-
-    internal void whc(int count)
+    internal void SetTabsPerRow(int count)
     {
         tabsPerRow = Math.Max(1, count);
         Layout();
     }
-
-    internal void __ncd8f2c37b29954c4a0d022a9() => Layout();
 
     internal override void Layout()
     {
@@ -215,37 +199,37 @@ internal sealed class beo : bea
     }
 }
 
-internal delegate void ru(object sender, bool value);
+internal delegate void CheckedChangedHandler(object sender, bool value);
 
 /// <summary>The input method's composition shown at the caret of a text line; this code has no input method, so it stays empty.</summary>
-internal sealed class bnq
+internal sealed class InputComposition
 {
     private readonly TextSprite composition;
-    internal bool zfr;
-    internal Vector2 zfq;
+    internal bool Visible;
+    internal Vector2 Position;
 
-    internal bnq(SpriteContainer container, Vector2 position, ChatInputBox input)
+    internal InputComposition(SpriteContainer container, Vector2 position, ChatInputBox input)
     {
-        zfq = position;
+        Position = position;
         composition = new TextSprite(string.Empty, 12, position, 0.98f, true, Color.White);
         container.Add(composition);
     }
 
-    internal void zft()
+    internal void Update()
     {
-        composition.Position = zfq;
-        composition.Alpha = zfr ? 1 : 0;
+        composition.Position = Position;
+        composition.Alpha = Visible ? 1 : 0;
     }
 }
 
 /// <summary>The online users on a world map, a dot for each user whose stats tell where they are.</summary>
-internal sealed class xf
+internal sealed class WorldMapPanel
 {
     private static bool stale = true;
-    internal readonly SpriteContainer kds = new SpriteContainer(true);
+    internal readonly SpriteContainer Sprites = new SpriteContainer(true);
     private readonly Sprite map;
 
-    internal xf(ScreenContext context)
+    internal WorldMapPanel(ScreenContext context)
     {
         map = new Sprite(DisplayInfo.WhitePixel, new Vector2(10, 60), 0.95f, true, new Color(20, 40, 90, 255)) { VectorScale = new Vector2(360, 180) * Drawable2.TextureDensity };
     }
@@ -258,22 +242,22 @@ internal sealed class xf
         if (!stale)
             return;
         stale = false;
-        kds.Clear(true);
-        kds.Add(map);
+        Sprites.Clear(true);
+        Sprites.Add(map);
         lock (EventBus.Users)
             foreach (OnlineUser user in EventBus.Users)
                 if (user.Online && user.HasStats)
-                    kds.Add(new Sprite(DisplayInfo.WhitePixel, map.Position + new Vector2(180 + user.Longitude, 90 - user.Latitude), 0.96f, true, Color.Yellow) { VectorScale = new Vector2(3, 3) });
+                    Sprites.Add(new Sprite(DisplayInfo.WhitePixel, map.Position + new Vector2(180 + user.Longitude, 90 - user.Latitude), 0.96f, true, Color.Yellow) { VectorScale = new Vector2(3, 3) });
     }
 
     /// <summary>Draws the map.</summary>
-    internal void Suspend() => kds.Draw();
+    internal void Draw() => Sprites.Draw();
 }
 
 /// <summary>The dialog that picks a channel to join from those the server told of.</summary>
-internal sealed class bgp : GameScreen
+internal sealed class ChannelPicker : GameScreen
 {
-    internal bgp() : base(null, true)
+    internal ChannelPicker() : base(null, true)
     {
         int row = 0;
         foreach (ReportEntry channel in ChatOverlay.ChannelList.ToArray())

@@ -9,5 +9,5 @@ internal sealed partial class Checkbox
     {
     }
 
-    internal void aaaw(ru handler) => AddCheckedChanged((sender, value) => handler(sender, value));
+    internal void aaaw(CheckedChangedHandler handler) => AddCheckedChanged((sender, value) => handler(sender, value));
 }
