@@ -398,7 +398,7 @@ internal sealed partial class ChatOverlay : cak
         onlineUsersButton.adyg(new EventHandler(OnButtonHover));
         onlineUsersButton.itl(new EventHandler((sender, e) =>
         {
-            GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+            GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
             DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.mga(onlineUsersButton);
@@ -599,7 +599,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnButtonHover(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
     }
 
     internal static void ApplyUserListMode()
@@ -621,7 +621,7 @@ internal sealed partial class ChatOverlay : cak
         Sprite button = sender as Sprite;
         // The button's `isr` is the play-mode index.
         int mode = button.isr;
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         SetPlayModeFilter((PlayModes)mode, !playModeFilters[button.isr]);
     }
 
@@ -1028,13 +1028,13 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         ApiConstants.abmi.aehv(!(bool)ApiConstants.abmi);
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         ApiConstants.abot.aehx();
     }
 
@@ -1059,7 +1059,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void OnChatButtonClicked(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         ToggleChat();
     }
 
@@ -2203,7 +2203,7 @@ internal sealed partial class ChatOverlay : cak
         else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.ugm() || cinema))
         {
             bool hide;
-            if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.fiu))
+            if (!IsChatVisible() && (!GameClock.HasTrack() || GameContext2.fiu))
             {
                 hide = (GameContext2.ffx || GameContext2.flu() || GameContext2.fkn) | cinema;
             }

@@ -199,7 +199,7 @@ internal sealed class DropdownControl
             return false;
         }), osu.Input.InputTargetPriority.Highest, InputFlags.Once | InputFlags.Exclusive);
 
-        GameClock.rms(null, StringTable.hzm(-1423599897), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599897), 1f, false);
 
         // Any non-empty list holds at least one pair, so Count - 2 is never negative here. Which
         // ysq components count as the outer edge flips with openUpwards.
@@ -456,7 +456,7 @@ internal sealed class DropdownControl
         header.__n224070812bd55c020ba46ff5(string.IsNullOrEmpty(item.__nf5db48821cb28f3ef3d10a71()) ? StringTable.hzm(-1423690172) : item.__nf5db48821cb28f3ef3d10a71());
 
         if (!silent)
-            GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+            GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
 
         if (item.isq is Color)
         {
@@ -500,7 +500,7 @@ internal sealed class DropdownControl
             else
                 item.ytm(hoverColour);
 
-            GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
+            GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
             item.yta = true;
         }
     }

@@ -57,7 +57,7 @@ internal class JudgementStrip : Drawable
 
 	internal override void ApplyHitResult(HitResult result)
 	{
-		this.ahfl = GameClock.rkc + 4000;
+		this.ahfl = GameClock.CurrentTime + 4000;
 		this.ahfr();
 		Color color;
 		if (result < 0)

@@ -28,7 +28,7 @@ internal class LabeledButton
 		this.Button.adwy = transformation;
 		this.Button.adyg(delegate(object sender, EventArgs e)
 		{
-			GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
+			GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
 		});
 		this.Button.adxe = new Microsoft.Xna.Framework.Vector2(70f, 12f);
 		this.Button.isq = this;

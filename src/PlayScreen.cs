@@ -90,8 +90,8 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal static bool IsBeatPulseOn(
         int divisor)
     {
-        double beatLength = GameClock.rqa();
-        return GameClock.rpn() % (beatLength * 2.0 / divisor) >= beatLength / divisor;
+        double beatLength = GameClock.GetBeatLength();
+        return GameClock.GetBeatTime() % (beatLength * 2.0 / divisor) >= beatLength / divisor;
     }
 
     public override void Dispose()
@@ -119,7 +119,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // Drop strips whose first transformation has ended. Skipped while only one strip is
         // tracked.
         if (this._warningKiai.Count > 1)
-            this._warningKiai.RemoveAll(scrolling => scrolling.isl[0].vqd < GameClock.rkc);
+            this._warningKiai.RemoveAll(scrolling => scrolling.isl[0].vqd < GameClock.CurrentTime);
         if (DisplayInfo.tcz)
         {
             // Flying notes move once per update. X eases 6.5% of the way toward its target, scale
@@ -179,11 +179,11 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._lastWarning.isz.X = start;
             this._lastWarning.isl[0].vpv.X = start;
             this._lastWarning.isl[0].vpz.X = end;
-            this._lastWarning.isl[0].vqc = GameClock.rkc;
+            this._lastWarning.isl[0].vqc = GameClock.CurrentTime;
             // The copy keeps the same speed as the strip it follows, because its duration scales
             // with its distance. If the original moves from 0 to -1400 and a copy starts at 800,
             // the copy travels 2200 and needs 2200/1400 of the original duration.
-            this._lastWarning.isl[0].vqd = (int) (GameClock.rkc + (end - (double) start) / (lastWarning.isl[0].vpz.X - (double) lastWarning.isl[0].vpv.X) * lastWarning.isl[0].vqm());
+            this._lastWarning.isl[0].vqd = (int) (GameClock.CurrentTime + (end - (double) start) / (lastWarning.isl[0].vpz.X - (double) lastWarning.isl[0].vpv.X) * lastWarning.isl[0].vqm());
             this.mqv.fik.mga(this._lastWarning);
         }
     }
@@ -264,10 +264,10 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (InputManager.uee || InputManager.ueg)
         {
             // The control point is taken 2 ms after the current time.
-            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
-            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
+            var controlPoint = this.mqs.myz.nmu(GameClock.CurrentTime + 2);
+            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.CurrentSampleSet, GameClock.SampleVolume, controlPoint.nep, GameClock.CurrentSampleSet);
             // Pan: -0.2 for the left side, 0.2 for the right.
-            GameClock.rns(sample, (InputManager.uee ? -0.2f : 0.2f), true);
+            GameClock.PlayHitSound(sample, (InputManager.uee ? -0.2f : 0.2f), true);
             if (InputManager.uee)
             {
                 // Clearing first restarts the flash on every hit. The fade-in length scales with
@@ -288,9 +288,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
         if (InputManager.ufg || InputManager.ufi)
         {
-            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
-            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
-            GameClock.rns(sample, (InputManager.ufg ? -0.2f : 0.2f), true);
+            var controlPoint = this.mqs.myz.nmu(GameClock.CurrentTime + 2);
+            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.CurrentSampleSet, GameClock.SampleVolume, controlPoint.nep, GameClock.CurrentSampleSet);
+            GameClock.PlayHitSound(sample, (InputManager.ufg ? -0.2f : 0.2f), true);
             if (InputManager.ufg)
             {
                 this._scoreHitBounceLeft.isl.Clear();
@@ -678,7 +678,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             Sprite copy = sprite.__n11ea44717cb55426037e49e1();
             copy.isk += 6E-4f;
             copy.itz(200);
-            sprite.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.rkc + 200, GameClock.rkc + 200, (EasingType)0));
+            sprite.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.CurrentTime + 200, GameClock.CurrentTime + 200, (EasingType)0));
             if (active)
                 copy.__n774f671ba4e1d33bab2f1776(this._lyrical);
             else

@@ -18,7 +18,7 @@ return 0d;
 
     internal override void CheckFailure()
 {
-if(GameClock.rmd && GameClock.rkc > this.mqv.fie)
+if(GameClock.rmd && GameClock.CurrentTime > this.mqv.fie)
 GameClock.rnp(StringTable.hzm(-1423574052), 100, (TextureKind)3);
 
 base.CheckFailure();

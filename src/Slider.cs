@@ -533,9 +533,9 @@ internal class Slider : HitObjectBase
 	internal override bool __n51c4d4090e9236bde52cbad8()
 	{
 		// Active from ahzx before acki until mys after ackj.
-		if (GameClock.rkc >= acki - acfr.ahzx)
+		if (GameClock.CurrentTime >= acki - acfr.ahzx)
 		{
-			return !((double)GameClock.rkc > (double)ackj + ItemSettings.mys);
+			return !((double)GameClock.CurrentTime > (double)ackj + ItemSettings.mys);
 		}
 		return false;
 	}
@@ -562,11 +562,11 @@ internal class Slider : HitObjectBase
 		int currentTick = -1;
 		// The last TickTimes entry is never chosen; currentTick stays -1 until the first entry has
 		// passed.
-		for (int i = 0; i < TickTimes.Count - 1 && TickTimes[i] <= GameClock.rkc; i++)
+		for (int i = 0; i < TickTimes.Count - 1 && TickTimes[i] <= GameClock.CurrentTime; i++)
 		{
 			currentTick = i;
 		}
-		if (GameClock.rkc >= acki && GameClock.rkc <= ackj && GameClock.rks == (aqt)1)
+		if (GameClock.CurrentTime >= acki && GameClock.CurrentTime <= ackj && GameClock.rks == (aqt)1)
 		{
 			if (IsSnaking)
 			{
@@ -1256,7 +1256,7 @@ internal class Slider : HitObjectBase
 		}
 		// With snaking, the body reaches full length ahzx / 3 ms after it appears. Example: ahzx
 		// 1200 gives full length 400 ms after acki - 1200.
-		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !acgp()) ? Math.Min(1f, (float)(GameClock.rkc - (acki - acfr.ahzx)) / ((float)acfr.ahzx / 3f)) : 1f;
+		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !acgp()) ? Math.Min(1f, (float)(GameClock.CurrentTime - (acki - acfr.ahzx)) / ((float)acfr.ahzx / 3f)) : 1f;
 		// Redraw is skipped when progress is unchanged, the position is unchanged or the last draw
 		// was not clipped, and the texture exists with gbb() false.
 		if (lastDrawProgress == progress)
@@ -1750,7 +1750,7 @@ internal class Slider : HitObjectBase
 
 	internal Vector2 GetPositionAtCurrentTime()
 	{
-		return GetPositionAtTime(GameClock.rkc);
+		return GetPositionAtTime(GameClock.CurrentTime);
 	}
 
 	public override Vector2 GetPositionAtTime(int time)
@@ -1922,7 +1922,7 @@ internal class Slider : HitObjectBase
 	internal override void PlayHitSound()
 	{
 		// Before the midpoint the head sample plays, after it the last one.
-		PlayTickSound(false, (GameClock.rkc > acki + acku() / 2) ? (HitSounds.Count - 1) : 0);
+		PlayTickSound(false, (GameClock.CurrentTime > acki + acku() / 2) ? (HitSounds.Count - 1) : 0);
 	}
 
 	[SpecialName]
@@ -1947,7 +1947,7 @@ internal class Slider : HitObjectBase
 
 	internal void PlayTickSound(bool isTick, int index)
 	{
-		if (GameClock.rkc <= ackj)
+		if (GameClock.CurrentTime <= ackj)
 		{
 			PlayHitSounds();
 		}
@@ -1962,7 +1962,7 @@ internal class Slider : HitObjectBase
 		{
 			SampleInfo sampleInfo = GetSampleInfo(index);
 			ItemSettings.nab(sampleInfo);
-			GameClock.rns(sampleInfo, GetPan(), true);
+			GameClock.PlayHitSound(sampleInfo, GetPan(), true);
 		}
 	}
 
@@ -2060,9 +2060,9 @@ internal class Slider : HitObjectBase
 
 	internal void StartSnaking()
 	{
-		trackingStartTime = GameClock.rkc;
+		trackingStartTime = GameClock.CurrentTime;
 		FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
-		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? acki : Math.Max(GameClock.rkc, acki));
+		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? acki : Math.Max(GameClock.CurrentTime, acki));
 		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(ackj, start + 60), EasingType.None));
 		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(ackj, start + 180), EasingType.FadeIn));
 		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + 200, EasingType.FadeOut));
@@ -2098,7 +2098,7 @@ internal class Slider : HitObjectBase
 			int nextTick = ackj;
 			foreach (int tickTime in TickTimes)
 			{
-				if (tickTime > GameClock.rkc)
+				if (tickTime > GameClock.CurrentTime)
 				{
 					nextTick = tickTime;
 					break;
@@ -2120,7 +2120,7 @@ internal class Slider : HitObjectBase
 
 	internal override HitResult CheckHit(Vector2 cursor)
 	{
-		if (acfj || GameClock.rkc < acki)
+		if (acfj || GameClock.CurrentTime < acki)
 		{
 			return (HitResult)0;
 		}
@@ -2154,14 +2154,14 @@ internal class Slider : HitObjectBase
 			// starting.
 			float radius = (IsSnaking ? ((float)acfr.ahzw * 2.4f) : ((float)acfr.ahzw));
 			// Under kp input without uhk(), the ball is tested abqe ms in the past.
-			int time = GameClock.rkc - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
+			int time = GameClock.CurrentTime - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
 			Transformation current = SliderBall.isl.Find((Transformation t) => t.vqc <= time && t.vqd >= time);
 			// After the last movement, the ball rests at its final point.
 			if (current == null && time > SliderBall.isl[SliderBall.isl.Count - 1].vqd)
 			{
 				current = SliderBall.isl[SliderBall.isl.Count - 1];
 			}
-			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < acki && GameClock.rkc >= acki)
+			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < acki && GameClock.CurrentTime >= acki)
 			{
 				current = SliderBall.isl[0];
 			}
@@ -2179,7 +2179,7 @@ internal class Slider : HitObjectBase
 		}
 		HitResult result = (HitResult)0;
 		int passed;
-		for (passed = 0; passed < TickTimes.Count && TickTimes[passed] <= GameClock.rkc; passed++)
+		for (passed = 0; passed < TickTimes.Count && TickTimes[passed] <= GameClock.CurrentTime; passed++)
 		{
 		}
 		// When fewer entries have passed than were judged and rob() holds, the counts are rebuilt

@@ -95,17 +95,17 @@ sealed class SnowfallOverlay : bdv
                 // If the read fails, num2 stays 0.
                 try
                 {
-                    num2 = BassInterop.sdp(GameClock.rkr.zee());
+                    num2 = BassInterop.ChannelGetLevel(GameClock.CurrentTrack.GetStream());
                 }
                 catch
                 {
                 }
                 int num3 = abg.lvx(num2);
                 int num4 = abg.lvh(num2);
-                // Spawn chance is 0.5 when GameClock.rol() is true. Otherwise it is (num3 + num4 -
+                // Spawn chance is 0.5 when GameClock.Kiai is true. Otherwise it is (num3 + num4 -
                 // 30000) / 35536, clamped to 0.1–0.5 and then multiplied by 0.4, giving 0.04–0.2.
                 // For example, a sum of 47768 gives 0.5 × 0.4 = 0.2.
-                float num5 = GameClock.rol() ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (float)(num3 + num4 - 30000) / 35536f)) * 0.4f;
+                float num5 = GameClock.Kiai ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (float)(num3 + num4 - 30000) / 35536f)) * 0.4f;
                 if (brh.aage() > 1f - num5)
                 {
                     Sprite flake = this.flakeTemplate.__n11ea44717cb55426037e49e1();

@@ -64,8 +64,8 @@ internal class TaikoHitErrorMeter : Drawable
 
     internal override void ApplyHitOffset(HitContext hitContext, int? nullable)
     {
-        float value = nullable ?? GameClock.rkc - hitContext.acki;
-        ahfl = GameClock.rkc + 4000;
+        float value = nullable ?? GameClock.CurrentTime - hitContext.acki;
+        ahfl = GameClock.CurrentTime + 4000;
         ahfr();
         // Clamps to plus or minus the widest window so neither pointer nor tick leaves the meter.
         if (value < 0)

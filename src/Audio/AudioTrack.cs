@@ -14,5 +14,5 @@ internal sealed class AudioTrack
     }
 
     /// <summary>The track's stream handle.</summary>
-    internal int zee() => stream;
+    internal int GetStream() => stream;
 }

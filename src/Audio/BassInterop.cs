@@ -36,5 +36,5 @@ internal static class BassInterop
     internal static bool StreamFree(int stream) => Bass.BASS_StreamFree(stream);
 
     /// <summary>The channel's level: left in the low word, right in the high word (0..32768 each); -1 when it is not playing.</summary>
-    internal static int sdp(int channel) => Bass.BASS_ChannelGetLevel(channel);
+    internal static int ChannelGetLevel(int channel) => Bass.BASS_ChannelGetLevel(channel);
 }

@@ -14,24 +14,24 @@ internal static partial class GameClock
     private static bool paused;
 
     internal static PlaybackState State =>
-        rkr != null && Bass.BASS_ChannelIsActive(rkr.zee()) == BASSActive.BASS_ACTIVE_PLAYING ? PlaybackState.Playing
-        : rkr != null && paused ? PlaybackState.Paused : PlaybackState.Stopped;
+        CurrentTrack != null && Bass.BASS_ChannelIsActive(CurrentTrack.GetStream()) == BASSActive.BASS_ACTIVE_PLAYING ? PlaybackState.Playing
+        : CurrentTrack != null && paused ? PlaybackState.Paused : PlaybackState.Stopped;
 
     internal static bool IsPaused() => State == PlaybackState.Paused;
 
     /// <summary>The track has played to its end: it stands there, neither playing nor paused.</summary>
-    internal static bool HasEnded => State == PlaybackState.Stopped && rkr != null && Bass.BASS_ChannelGetPosition(rkr.zee()) >= Bass.BASS_ChannelGetLength(rkr.zee());
+    internal static bool HasEnded => State == PlaybackState.Stopped && CurrentTrack != null && Bass.BASS_ChannelGetPosition(CurrentTrack.GetStream()) >= Bass.BASS_ChannelGetLength(CurrentTrack.GetStream());
 
     /// <summary>Stops the current track where it is, or plays it on from there.</summary>
     internal static void TogglePause()
     {
-        if (rkr == null)
+        if (CurrentTrack == null)
             return;
         paused = !paused;
         if (paused)
             Stop();
         else
-            Bass.BASS_ChannelPlay(rkr.zee(), false);
+            Bass.BASS_ChannelPlay(CurrentTrack.GetStream(), false);
     }
 
     /// <summary>Plays the beatmap's audio from its preview time; audio that cannot be read throws.</summary>

@@ -13,14 +13,8 @@ internal static partial class GameClock
     /// <summary>Hit sound volume, percent.</summary>
     internal static int SampleVolume = 100;
 
-    internal static int rkc => CurrentTime;
-    internal static SampleSet rkl => CurrentSampleSet;
-    internal static double rqa() => GetBeatLength();
-
     /// <summary>Time since the current section's first beat.</summary>
     internal static double GetBeatTime() => CurrentTime - BeatOffset;
-    internal static double rpn() => GetBeatTime();
-    internal static int roe() => SampleVolume;
 
     /// <summary>
     /// Plays a hit sound (<c>&lt;set&gt;-hit&lt;sound&gt;</c> for each sound of it) at its volume and tells the audio
@@ -35,8 +29,6 @@ internal static partial class GameClock
                 PlaySound(null, sample.Set.ToString().ToLowerInvariant() + "-hit" + sound.ToString().ToLowerInvariant(), sample.Volume / 100f, false);
         AudioEngine.OnSamplePlayed(sample);
     }
-
-    internal static void rns(SampleInfo sample, float pan, bool allowed) => PlayHitSound(sample, pan, allowed);
 }
 
 /// <summary>One hit sound to play: which, from which set, how loud, from which custom set index.</summary>

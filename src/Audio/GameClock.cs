@@ -10,7 +10,7 @@ using Un4seen.Bass;
 internal static partial class GameClock
 {
     /// <summary>The current track; null when none is loaded.</summary>
-    internal static AudioTrack rkr;
+    internal static AudioTrack CurrentTrack;
 
     /// <summary>Clock time in ms: the current track's playback position at the last Update (past its end in a play, it goes on by the frames' time).</summary>
     internal static int CurrentTime;
@@ -47,14 +47,14 @@ internal static partial class GameClock
         lastMemory = memory;
 
         // The track may be stopped or freed from a worker thread meanwhile: one read of it serves the frame.
-        AudioTrack track = rkr;
-        long position = track == null ? -1 : Bass.BASS_ChannelGetPosition(track.zee());
+        AudioTrack track = CurrentTrack;
+        long position = track == null ? -1 : Bass.BASS_ChannelGetPosition(track.GetStream());
         // A track played to its end no longer moves: in a play the clock goes on by the frames' time, so its last objects
         // are judged; a pause holds it. Elsewhere it stands at the track's end.
         if (HasEnded && DisplayInfo.CurrentMode == osu.OsuModes.Play)
             CurrentTime += (int)DisplayInfo.ElapsedTime;
         else if (position >= 0 && !IsPaused())
-            CurrentTime = (int)(Bass.BASS_ChannelBytes2Seconds(track.zee(), position) * 1000);
+            CurrentTime = (int)(Bass.BASS_ChannelBytes2Seconds(track.GetStream(), position) * 1000);
 
         int beat = (int)Math.Floor((CurrentTime - BeatOffset) / BeatLength);
         NewBeat = beat != lastBeat;
@@ -75,8 +75,6 @@ internal static partial class GameClock
         }
     }
 
-    internal static bool rol() => Kiai;
-
     /// <summary>
     /// Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> (0..1); a missing sound file plays
     /// nothing. Every caller passes null and false for the first and last arguments, which have no effect here.
@@ -95,29 +93,27 @@ internal static partial class GameClock
         Bass.BASS_ChannelPlay(channel, false);
     }
 
-    internal static void rms(int? index, string name, float volume, bool loop) => PlaySound(index, name, volume, loop);
-
     /// <summary>Plays the UI sound <paramref name="name"/> at <paramref name="volume"/> percent; there are no skins, so the source has no effect.</summary>
     internal static void PlaySample(string name, int volume, TextureKind source) => PlaySound(null, name, volume / 100f, false);
 
     /// <summary>A track is loaded.</summary>
-    internal static bool rmn() => rkr != null;
+    internal static bool HasTrack() => CurrentTrack != null;
 
     /// <summary>Stops the current track; the clock stands still at its position.</summary>
     internal static void Stop()
     {
-        AudioTrack track = rkr;
+        AudioTrack track = CurrentTrack;
         if (track != null)
-            Bass.BASS_ChannelStop(track.zee());
+            Bass.BASS_ChannelStop(track.GetStream());
     }
 
     /// <summary>Frees the current track (unpaused) and sets the clock back to 0.</summary>
     internal static void Reset()
     {
-        AudioTrack track = rkr;
-        rkr = null;
+        AudioTrack track = CurrentTrack;
+        CurrentTrack = null;
         if (track != null)
-            Bass.BASS_StreamFree(track.zee());
+            Bass.BASS_StreamFree(track.GetStream());
         CurrentTime = 0;
         paused = false;
         lastBeat = 0;

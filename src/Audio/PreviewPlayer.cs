@@ -20,8 +20,8 @@ internal static class PreviewPlayer
             set
             {
                 volume = value;
-                if (GameClock.rkr != null)
-                    Bass.BASS_ChannelSetAttribute(GameClock.rkr.zee(), BASSAttribute.BASS_ATTRIB_VOL, value);
+                if (GameClock.CurrentTrack != null)
+                    Bass.BASS_ChannelSetAttribute(GameClock.CurrentTrack.GetStream(), BASSAttribute.BASS_ATTRIB_VOL, value);
             }
         }
     }
@@ -55,14 +55,14 @@ internal static class PreviewPlayer
             return;
         }
 
-        GameClock.rkr = track;
+        GameClock.CurrentTrack = track;
         Playing = beatmap;
         GameClock.SetTempo(data);
         double preview = data.GetNumber("PreviewTime", -1);
         if (preview > 0)
-            Bass.BASS_ChannelSetPosition(track.zee(), Bass.BASS_ChannelSeconds2Bytes(track.zee(), preview / 1000));
-        Bass.BASS_ChannelSetAttribute(track.zee(), BASSAttribute.BASS_ATTRIB_VOL, Track.Volume);
-        Bass.BASS_ChannelPlay(track.zee(), false);
+            Bass.BASS_ChannelSetPosition(track.GetStream(), Bass.BASS_ChannelSeconds2Bytes(track.GetStream(), preview / 1000));
+        Bass.BASS_ChannelSetAttribute(track.GetStream(), BASSAttribute.BASS_ATTRIB_VOL, Track.Volume);
+        Bass.BASS_ChannelPlay(track.GetStream(), false);
     }
 
     /// <summary>Stops the preview; <paramref name="free"/> also frees its track (the clock goes back to 0), <paramref name="clearQueue"/> empties the queue.</summary>
@@ -83,7 +83,7 @@ internal static class PreviewPlayer
     /// <summary>Once a frame: a preview that has ended gives way to the next queued beatmap.</summary>
     internal static void Update()
     {
-        if (Playing == null || Bass.BASS_ChannelIsActive(GameClock.rkr?.zee() ?? 0) == BASSActive.BASS_ACTIVE_PLAYING)
+        if (Playing == null || Bass.BASS_ChannelIsActive(GameClock.CurrentTrack?.GetStream() ?? 0) == BASSActive.BASS_ACTIVE_PLAYING)
             return;
         int next = queue.IndexOf(Playing) + 1;
         if (next > 0 && next < queue.Count)

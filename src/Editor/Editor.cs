@@ -53,8 +53,8 @@ internal sealed partial class Editor : ScreenBase
         string audio = Path.Combine(Beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty));
         if (File.Exists(audio))
         {
-            GameClock.rkr = new AudioTrack(audio);
-            Bass.BASS_ChannelPlay(GameClock.rkr.zee(), true);
+            GameClock.CurrentTrack = new AudioTrack(audio);
+            Bass.BASS_ChannelPlay(GameClock.CurrentTrack.GetStream(), true);
         }
     }
 

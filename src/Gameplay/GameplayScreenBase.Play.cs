@@ -110,9 +110,9 @@ internal abstract partial class GameplayScreenBase
             DisplayInfo.Scheduler.Add(() => DisplayInfo.ChangeMode(OsuModes.Menu, false), true);
             return;
         }
-        GameClock.rkr = track;
+        GameClock.CurrentTrack = track;
         GameClock.SetTempo(data);
-        Bass.BASS_ChannelPlay(track.zee(), false);
+        Bass.BASS_ChannelPlay(track.GetStream(), false);
         hudReady = true;
     }
 
@@ -133,7 +133,7 @@ internal abstract partial class GameplayScreenBase
         // The intro is skipped to a second before the first object when the screen asks.
         int first = hitObjectManager.HitObjectCount > 0 ? hitObjectManager.HitObjects[0].StartTime : 0;
         if (HasSkipButton() && now < first - 2000 && ShouldSkipIntro())
-            Bass.BASS_ChannelSetPosition(track.zee(), Bass.BASS_ChannelSeconds2Bytes(track.zee(), (first - 1000) / 1000.0));
+            Bass.BASS_ChannelSetPosition(track.GetStream(), Bass.BASS_ChannelSeconds2Bytes(track.GetStream(), (first - 1000) / 1000.0));
         ReadInput(now);
         JudgeMisses(now);
         hitObjectManager.UpdateObjects(now);

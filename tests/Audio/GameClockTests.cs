@@ -24,9 +24,9 @@ public class GameClockTests
         string path = WriteTone(5);
         try
         {
-            GameClock.rkr = new AudioTrack(path);
+            GameClock.CurrentTrack = new AudioTrack(path);
             GameClock.BeatLength = 100;
-            Bass.BASS_ChannelPlay(GameClock.rkr.zee(), false);
+            Bass.BASS_ChannelPlay(GameClock.CurrentTrack.GetStream(), false);
             GameClock.Update();
             int start = GameClock.CurrentTime;
             Thread.Sleep(300);
@@ -43,7 +43,7 @@ public class GameClockTests
             Assert.False(GameClock.NewBeat);
 
             GameClock.Reset();
-            Assert.Null(GameClock.rkr);
+            Assert.Null(GameClock.CurrentTrack);
             Assert.Equal(0, GameClock.CurrentTime);
         }
         finally

@@ -245,8 +245,8 @@ public class EditorTests : IDisposable
         // A 600 ms track played to its end: the clock stands there, where the circle at 500 ms still shows.
         string audio = Path.Combine(BeatmapFiles.NewFolder(), "end.wav");
         BeatmapFiles.Wave(audio, 16, new byte[9600]);
-        GameClock.rkr = new AudioTrack(audio);
-        Bass.BASS_ChannelPlay(GameClock.rkr.zee(), true);
+        GameClock.CurrentTrack = new AudioTrack(audio);
+        Bass.BASS_ChannelPlay(GameClock.CurrentTrack.GetStream(), true);
         Thread.Sleep(700);
         Frame(Vector2.Zero);
         Frame(Vector2.Zero);

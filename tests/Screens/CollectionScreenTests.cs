@@ -149,7 +149,7 @@ public class CollectionScreenTests : IDisposable
         Thread.Sleep(400);
         GameClock.Update();
         Assert.Equal("Desert", Path.GetFileNameWithoutExtension(PreviewPlayer.Playing.Filename));
-        Assert.Equal(BASSActive.BASS_ACTIVE_PLAYING, Bass.BASS_ChannelIsActive(GameClock.rkr.zee()));
+        Assert.Equal(BASSActive.BASS_ACTIVE_PLAYING, Bass.BASS_ChannelIsActive(GameClock.CurrentTrack.GetStream()));
 
         // Enter picks the selected beatmap and closes the dialog.
         screen.OnKeyDown(Keys.Enter);

@@ -39,7 +39,7 @@ internal class HitCircle : HitObjectBase
     /// <summary>Judged by how far from its time the press came: within HitWindow300 a 300, then 100, then 50.</summary>
     internal override HitResult GetHitResult()
     {
-        int offset = Math.Abs((PressTime ?? GameClock.rkc) - StartTime);
+        int offset = Math.Abs((PressTime ?? GameClock.CurrentTime) - StartTime);
         HitResult result = offset <= Manager.HitWindow300 ? HitResult.Hit300 : offset <= Manager.HitWindow100 ? HitResult.Hit100 : offset <= Manager.HitWindow50 ? HitResult.Hit50 : HitResult.Miss;
         IsHit = true;
         Result = result;
@@ -51,7 +51,7 @@ internal class HitCircle : HitObjectBase
     /// <summary>Judged by a press at <paramref name="cursor"/> (playfield units).</summary>
     internal virtual HitResult Hit(Vector2 cursor) => GetHitResult();
 
-    internal override void PlayHitSound() => GameClock.rns(new SampleInfo(ackl, SampleSet == SampleSet.None ? SampleSet.Normal : SampleSet, 100, 0, AdditionSet), GetPan(), true);
+    internal override void PlayHitSound() => GameClock.PlayHitSound(new SampleInfo(ackl, SampleSet == SampleSet.None ? SampleSet.Normal : SampleSet, 100, 0, AdditionSet), GetPan(), true);
 
     internal override void SetTint(Color colour)
     {
