@@ -547,8 +547,8 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { ry.inm, ApiConstants.abre, ApiConstants.abrb.jqb(HashMode.Hashed), channel.afyd }), new object[0]);
-        request.ohq();
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { ry.inm, ApiConstants.abre, ApiConstants.abrb.GetPasswordHash(HashMode.Hashed), channel.afyd }), new object[0]);
+        request.PerformInBackground();
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ internal sealed class PerfCounterRegistry
 			CounterCreationDataCollection counterCreationDataCollection = new CounterCreationDataCollection();
 			for (int i = 0; i < this.Counters.Length; i++)
 			{
-				this.Counters[i].wox(counterCreationDataCollection);
+				this.Counters[i].AddTo(counterCreationDataCollection);
 			}
 			// Creating a category needs administrative rights; it throws otherwise.
 			PerformanceCounterCategory.Create(StringTable.hzm(-1423693833), StringTable.hzm(-1423689085), PerformanceCounterCategoryType.MultiInstance, counterCreationDataCollection);

@@ -17,7 +17,7 @@ namespace osu.Graphics
         }
 
         /// <summary>Adds the data that creates this counter with its category.</summary>
-        internal void wox(CounterCreationDataCollection data)
+        internal void AddTo(CounterCreationDataCollection data)
         {
             data.Add(new CounterCreationData(Name, Help, Type));
         }

@@ -15,10 +15,10 @@ internal sealed class Credentials
     internal readonly Bindable<string> Password = new Bindable<string>("Password", string.Empty);
 
     /// <summary>The credentials as a URL value: the user name (escaped), ':' and the MD5 of the password in hex.</summary>
-    internal string GetValue(HashMode mode) => Uri.EscapeDataString(UserName.Value) + ":" + jqb(mode);
+    internal string GetValue(HashMode mode) => Uri.EscapeDataString(UserName.Value) + ":" + GetPasswordHash(mode);
 
     /// <summary>The MD5 of the password in hex.</summary>
-    internal string jqb(HashMode mode)
+    internal string GetPasswordHash(HashMode mode)
     {
         using (MD5 md5 = MD5.Create())
             return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(Password.Value))).Replace("-", string.Empty).ToLowerInvariant();

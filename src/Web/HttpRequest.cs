@@ -40,7 +40,7 @@ internal class HttpRequest
     internal void Start() => Perform();
 
     /// <summary>Runs it on a thread of its own, the result left unread.</summary>
-    internal void ohq() => DisplayInfo.StartThread(Perform);
+    internal void PerformInBackground() => DisplayInfo.StartThread(Perform);
 
     protected virtual void Fetch()
     {
