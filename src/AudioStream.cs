@@ -6,18 +6,18 @@ using System.Threading;
 
 /// <summary>
 /// Registers Process as a BASS DSP callback on a source channel and mirrors that channel's format.
-/// deviceHandle is the DSP handle, and 0 means not attached.
+/// dspHandle is the DSP handle, and 0 means not attached.
 /// </summary>
 [SuppressUnmanagedCodeSecurity]
 [ComVisible(false)]
 public abstract class AudioStream : IDisposable
 {
     private int sampleBits;
-    private bool active;
+    private bool bypassed;
     private int source;
     private StreamInfo info;
-    private int deviceHandle;
-    private int flags;
+    private int dspHandle;
+    private int priority;
     private StreamProcedure procedure;
     private int channelCount;
     private int sampleRate;
@@ -43,10 +43,10 @@ public abstract class AudioStream : IDisposable
             sampleBits = 32;
     }
 
-    public AudioStream(int source, int flags, IntPtr ownerHandle) : this()
+    public AudioStream(int source, int priority, IntPtr ownerHandle) : this()
     {
         this.source = source;
-        this.flags = flags;
+        this.priority = priority;
         this.ownerHandle = ownerHandle;
         ReadSourceInfo(source);
         Create();
@@ -166,7 +166,7 @@ public abstract class AudioStream : IDisposable
         }
     }
 
-    public virtual void OnActiveChanged()
+    public virtual void OnBypassChanged()
     {
     }
 
@@ -198,18 +198,18 @@ public abstract class AudioStream : IDisposable
     }
 
     /// <summary>
-    /// Flags are applied only at registration, so changes go through removal and re-adding.
+    /// The priority is applied only at registration, so changes go through removal and re-adding.
     /// </summary>
     private void Reattach(int oldSource, int newSource)
     {
-        BassInterop.RemoveDsp(oldSource, deviceHandle);
-        deviceHandle = BassInterop.SetDsp(newSource, procedure, ownerHandle, flags);
+        BassInterop.RemoveDsp(oldSource, dspHandle);
+        dspHandle = BassInterop.SetDsp(newSource, procedure, ownerHandle, priority);
     }
 
-    public void SetActive(bool value)
+    public void SetBypass(bool value)
     {
-        active = value;
-        OnActiveChanged();
+        bypassed = value;
+        OnBypassChanged();
     }
 
     /// <summary>
@@ -221,15 +221,15 @@ public abstract class AudioStream : IDisposable
         if (IsValid())
             return true;
 
-        deviceHandle = BassInterop.SetDsp(source, procedure, ownerHandle, flags);
+        dspHandle = BassInterop.SetDsp(source, procedure, ownerHandle, priority);
         OnCreated();
-        return deviceHandle != 0;
+        return dspHandle != 0;
     }
 
     public bool Destroy()
     {
-        bool removed = BassInterop.RemoveDsp(source, deviceHandle);
-        deviceHandle = 0;
+        bool removed = BassInterop.RemoveDsp(source, dspHandle);
+        dspHandle = 0;
         OnDestroyed();
         return removed;
     }
@@ -251,7 +251,7 @@ public abstract class AudioStream : IDisposable
 
         // An unreadable new channel throws here, before the DSP moves or source changes.
         ReadSourceInfo(value);
-        if (deviceHandle != 0)
+        if (dspHandle != 0)
             Reattach(source, value);
         source = value;
         OnSourceChanged();
@@ -272,23 +272,23 @@ public abstract class AudioStream : IDisposable
         return sampleRate;
     }
 
-    public int GetDeviceHandle()
+    public int GetDspHandle()
     {
-        return deviceHandle;
+        return dspHandle;
     }
 
-    public int GetFlags()
+    public int GetPriority()
     {
-        return flags;
+        return priority;
     }
 
-    public void SetFlags(int value)
+    public void SetPriority(int value)
     {
-        if (flags == value)
+        if (priority == value)
             return;
 
-        flags = value;
-        if (deviceHandle != 0)
+        priority = value;
+        if (dspHandle != 0)
             Reattach(source, source);
     }
 
@@ -299,22 +299,22 @@ public abstract class AudioStream : IDisposable
 
     public bool IsValid()
     {
-        if (deviceHandle == 0 || source == 0)
+        if (dspHandle == 0 || source == 0)
             return false;
 
         // A channel BASS no longer knows resets both handles to 0.
         if (BassInterop.ChannelFlags(source, BassFlags.Default, BassFlags.Default) == BassFlags.Invalid)
         {
-            deviceHandle = 0;
+            dspHandle = 0;
             source = 0;
             return false;
         }
         return true;
     }
 
-    public bool IsActive()
+    public bool IsBypassed()
     {
-        return active;
+        return bypassed;
     }
 
     public IntPtr GetOwnerHandle()

@@ -13,7 +13,7 @@ public sealed class PlaybackBuffer : AudioStream
     private int latency;
     private bool looping;
     private volatile int readPosition;
-    private int positionOffset;
+    private int outputHandle;
     private ReadCallback readCallback;
 
     public PlaybackBuffer()
@@ -50,7 +50,7 @@ public sealed class PlaybackBuffer : AudioStream
         return handle;
     }
 
-    public BassFlags GetFlags2()
+    public BassFlags GetStreamFlags()
     {
         return flags;
     }
@@ -95,14 +95,14 @@ public sealed class PlaybackBuffer : AudioStream
         }
     }
 
-    public int GetPositionOffset()
+    public int GetOutputHandle()
     {
-        return positionOffset;
+        return outputHandle;
     }
 
-    public void SetPositionOffset(int value)
+    public void SetOutputHandle(int value)
     {
-        positionOffset = value;
+        outputHandle = value;
     }
 
     private void UpdateBufferSize()
@@ -119,13 +119,13 @@ public sealed class PlaybackBuffer : AudioStream
 
     private int Read(int channel, IntPtr target, int length, IntPtr user)
     {
-        if (IsActive())
+        if (IsBypassed())
             return 0;
 
-        if (GetPositionOffset() != 0)
+        if (GetOutputHandle() != 0)
         {
-            int available = BassInterop.ChannelGetData(GetPositionOffset(), IntPtr.Zero, 0);
-            available = (int)BassInterop.ChannelSeconds2Bytes(channel, BassInterop.ChannelBytes2Seconds(GetPositionOffset(), available));
+            int available = BassInterop.ChannelGetData(GetOutputHandle(), IntPtr.Zero, 0);
+            available = (int)BassInterop.ChannelSeconds2Bytes(channel, BassInterop.ChannelBytes2Seconds(GetOutputHandle(), available));
 
             if (available > bufferSize)
                 available = bufferSize;
@@ -169,7 +169,7 @@ public sealed class PlaybackBuffer : AudioStream
 
     public override void Process(int streamHandle, int channel, IntPtr data, int length, IntPtr user)
     {
-        if (IsActive())
+        if (IsBypassed())
             return;
 
         if (length > bufferSize)
@@ -192,7 +192,7 @@ public sealed class PlaybackBuffer : AudioStream
         }
     }
 
-    public override void OnActiveChanged()
+    public override void OnBypassChanged()
     {
         ClearBuffer();
     }

@@ -44,7 +44,7 @@ public class PlaybackBufferTests
 
         using (PlaybackBuffer buffer = new PlaybackBuffer(source, 0))
         {
-            Assert.NotEqual(0, buffer.GetDeviceHandle());
+            Assert.NotEqual(0, buffer.GetDspHandle());
             Assert.Equal(1000, buffer.GetBufferSize());
             Read(source, 1600);
 
