@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using xb = Newtonsoft.Json.JsonPropertyAttribute;
+using Newtonsoft.Json;
 
 public sealed class Banner
 {
-    [xb("begins")]
+    [JsonProperty("begins")]
     public DateTimeOffset? Begins
     {
         get
@@ -17,7 +17,7 @@ public sealed class Banner
         }
     }
 
-    [xb("expires")]
+    [JsonProperty("expires")]
     public DateTimeOffset? Expires
     {
         get
@@ -30,7 +30,7 @@ public sealed class Banner
         }
     }
 
-    [xb("image")]
+    [JsonProperty("image")]
     public string Image
     {
         get
@@ -43,7 +43,7 @@ public sealed class Banner
         }
     }
 
-    [xb("url")]
+    [JsonProperty("url")]
     public string Url
     {
         get

@@ -1,32 +1,30 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using bjh = Newtonsoft.Json.DefaultJsonNameTable;
-using cbp = Newtonsoft.Json.Serialization.CamelCaseNamingStrategy;
-using nx = Newtonsoft.Json.Serialization.JsonContract;
-using tz = ContractResolverBase;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 [ComVisible(false)]
-public sealed class CachingContractResolver : tz
+public sealed class CachingContractResolver : ContractResolverBase
 {
     public CachingContractResolver()
     {
-        cbp settings = new cbp();
+        CamelCaseNamingStrategy settings = new CamelCaseNamingStrategy();
         settings.ProcessDictionaryKeys = true;
         settings.OverrideSpecifiedNames = true;
         NamingStrategy = settings;
     }
 
-    internal override bjh GetNameTable()
+    internal override DefaultJsonNameTable GetNameTable()
     {
         return SharedState;
     }
 
     private static readonly Object CacheLock = new Object();
-    private static readonly bjh SharedState = new bjh();
-    private static Dictionary<StructMultiKey<Type, Type>, nx> contractCache;
+    private static readonly DefaultJsonNameTable SharedState = new DefaultJsonNameTable();
+    private static Dictionary<StructMultiKey<Type, Type>, JsonContract> contractCache;
 
-    public override nx ResolveContract(Type type)
+    public override JsonContract ResolveContract(Type type)
     {
         if (type == null)
         {
@@ -35,8 +33,8 @@ public sealed class CachingContractResolver : tz
         // The key pairs the resolver's runtime type with the target type, so subclasses that share
         // this static cache never get each other's contracts.
         StructMultiKey<Type, Type> key = new StructMultiKey<Type, Type>(this.GetType(), type);
-        Dictionary<StructMultiKey<Type, Type>, nx> cache = CachingContractResolver.contractCache;
-        nx contract;
+        Dictionary<StructMultiKey<Type, Type>, JsonContract> cache = CachingContractResolver.contractCache;
+        JsonContract contract;
         // Reads take no lock. A miss builds the contract outside the lock, so two threads can both
         // build one for the same type, and the last write wins.
         if ((cache == null || !cache.TryGetValue(key, out contract)))
@@ -45,7 +43,7 @@ public sealed class CachingContractResolver : tz
             lock (CachingContractResolver.CacheLock)
             {
                 cache = CachingContractResolver.contractCache;
-                Dictionary<StructMultiKey<Type, Type>, nx> updated = (cache != null) ? (new Dictionary<StructMultiKey<Type, Type>, nx>(cache)) : (new Dictionary<StructMultiKey<Type, Type>, nx>());
+                Dictionary<StructMultiKey<Type, Type>, JsonContract> updated = (cache != null) ? (new Dictionary<StructMultiKey<Type, Type>, JsonContract>(cache)) : (new Dictionary<StructMultiKey<Type, Type>, JsonContract>());
                 updated[key] = contract;
                 CachingContractResolver.contractCache = updated;
             }

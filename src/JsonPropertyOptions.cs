@@ -1,18 +1,14 @@
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
-using bgm = Newtonsoft.Json.TypeNameHandling;
-using cbk = Newtonsoft.Json.ReferenceLoopHandling;
-using cpf = TypeExtensions;
-using nx = JsonContractBase;
 
 [ComVisible(false)]
-public class JsonPropertyOptions : nx
+public class JsonPropertyOptions : JsonContractBase
 {
     internal JsonPropertyOptions(System.Type underlyingType) : base(underlyingType)
     {
     }
 
-    internal nx GetContract()
+    internal JsonContractBase GetContract()
     {
         return contract;
     }
@@ -20,14 +16,14 @@ public class JsonPropertyOptions : nx
     /// <summary>
     /// Setting a contract also refreshes the resolved one, so the two can never disagree.
     /// </summary>
-    internal void SetContract(nx value)
+    internal void SetContract(JsonContractBase value)
     {
         contract = value;
         if (contract != null)
         {
             // The contract is kept as resolved only when its type is sealed.
             // Otherwise GetResolvedContract returns null even though a contract is set.
-            resolvedContract = cpf.IsSealed(contract.UnderlyingType) ? contract : null;
+            resolvedContract = TypeExtensions.IsSealed(contract.UnderlyingType) ? contract : null;
         }
         else
         {
@@ -35,7 +31,7 @@ public class JsonPropertyOptions : nx
         }
     }
 
-    internal nx GetResolvedContract()
+    internal JsonContractBase GetResolvedContract()
     {
         return resolvedContract;
     }
@@ -60,30 +56,30 @@ public class JsonPropertyOptions : nx
         isRequired = value;
     }
 
-    public cbk? GetNullValueHandling()
+    public ReferenceLoopHandling? GetNullValueHandling()
     {
         return nullValueHandling;
     }
 
-    public void SetNullValueHandling(cbk? value)
+    public void SetNullValueHandling(ReferenceLoopHandling? value)
     {
         nullValueHandling = value;
     }
 
-    public bgm? GetDefaultValueHandling()
+    public TypeNameHandling? GetDefaultValueHandling()
     {
         return defaultValueHandling;
     }
 
-    public void SetDefaultValueHandling(bgm? value)
+    public void SetDefaultValueHandling(TypeNameHandling? value)
     {
         defaultValueHandling = value;
     }
 
-    private nx contract;
-    private nx resolvedContract;
+    private JsonContractBase contract;
+    private JsonContractBase resolvedContract;
     private JsonConverter converter;
     private bool? isRequired;
-    private cbk? nullValueHandling;
-    private bgm? defaultValueHandling;
+    private ReferenceLoopHandling? nullValueHandling;
+    private TypeNameHandling? defaultValueHandling;
 }

@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
-using FormatContext = Newtonsoft.Json.IJsonLineInfo;
-using WriterFormat = Newtonsoft.Json.Formatting;
 
-internal sealed class JsonReaderLogger : JsonReader, FormatContext
+internal sealed class JsonReaderLogger : JsonReader, IJsonLineInfo
 {
     private readonly JsonReader innerReader;
     private readonly JsonTextWriter textWriter;
@@ -17,7 +15,7 @@ internal sealed class JsonReaderLogger : JsonReader, FormatContext
         stringWriter = new StringWriter(CultureInfo.InvariantCulture);
         stringWriter.Write(StringTable.Get(-1423642364) + Environment.NewLine);
         textWriter = new JsonTextWriter(stringWriter);
-        textWriter.Formatting = WriterFormat.Indented;
+        textWriter.Formatting = Formatting.Indented;
     }
 
     public string GetLog()
@@ -128,28 +126,28 @@ internal sealed class JsonReaderLogger : JsonReader, FormatContext
         innerReader.Close();
     }
 
-    bool FormatContext.HasLineInfo()
+    bool IJsonLineInfo.HasLineInfo()
     {
-        FormatContext lineInfo = innerReader as FormatContext;
+        IJsonLineInfo lineInfo = innerReader as IJsonLineInfo;
         return lineInfo != null && lineInfo.HasLineInfo();
     }
 
-    int FormatContext.LineNumber
+    int IJsonLineInfo.LineNumber
     {
         get
         {
-            FormatContext lineInfo = innerReader as FormatContext;
+            IJsonLineInfo lineInfo = innerReader as IJsonLineInfo;
             if (lineInfo == null)
                 return 0;
             return lineInfo.LineNumber;
         }
     }
 
-    int FormatContext.LinePosition
+    int IJsonLineInfo.LinePosition
     {
         get
         {
-            FormatContext lineInfo = innerReader as FormatContext;
+            IJsonLineInfo lineInfo = innerReader as IJsonLineInfo;
             if (lineInfo == null)
                 return 0;
             return lineInfo.LinePosition;

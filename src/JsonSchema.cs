@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Linq;
-using bqr = CollectionUtils;
-using cet = MathUtils;
-using cim = Newtonsoft.Json.Schema.JsonSchema;
 
 /// <summary>
 /// Holds the constraints merged from several schemas.
@@ -257,17 +254,17 @@ sealed class JsonSchema
     /// An empty list returns the defaults. Source order only affects the order of enum values and
     /// required property names.
     /// </summary>
-    public static JsonSchema Combine(IList<cim> schemas)
+    public static JsonSchema Combine(IList<Newtonsoft.Json.Schema.JsonSchema> schemas)
     {
         JsonSchema result = new JsonSchema();
-        foreach (cim current in schemas)
+        foreach (Newtonsoft.Json.Schema.JsonSchema current in schemas)
         {
             JsonSchema.CombineInto(result, current);
         }
         return result;
     }
 
-    private static void CombineInto(JsonSchema target, cim source)
+    private static void CombineInto(JsonSchema target, Newtonsoft.Json.Schema.JsonSchema source)
     {
         // Required if any source requires it; a null source value counts as false.
         target.SetRequired(target.GetRequired() || source.Required.GetValueOrDefault());
@@ -275,16 +272,16 @@ sealed class JsonSchema
         // Types intersect as flags, and a source with no type counts as Any. For example,
         // String|Integer merged with Integer leaves Integer.
         target.SetSchemaType(target.GetSchemaType() & (sourceType.HasValue ? sourceType.GetValueOrDefault() : JsonSchemaType.Any));
-        target.SetMinLength(cet.Max(target.GetMinLength(), source.MinimumLength));
-        target.SetMaxLength(cet.Min(target.GetMaxLength(), source.MaximumLength));
-        target.SetMinimum(cet.Max(target.GetMinimum(), source.Minimum));
-        target.SetMaximum(cet.Max(target.GetMaximum(), source.Maximum));
-        target.SetDivisibleBy(cet.Max(target.GetDivisibleBy(), source.DivisibleBy));
+        target.SetMinLength(MathUtils.Max(target.GetMinLength(), source.MinimumLength));
+        target.SetMaxLength(MathUtils.Min(target.GetMaxLength(), source.MaximumLength));
+        target.SetMinimum(MathUtils.Max(target.GetMinimum(), source.Minimum));
+        target.SetMaximum(MathUtils.Max(target.GetMaximum(), source.Maximum));
+        target.SetDivisibleBy(MathUtils.Max(target.GetDivisibleBy(), source.DivisibleBy));
         // Exclusive bounds are ORed: once any source sets one, it stays set.
         target.SetExclusiveMinimum(target.GetExclusiveMinimum() || source.ExclusiveMinimum.GetValueOrDefault());
         target.SetExclusiveMaximum(target.GetExclusiveMaximum() || source.ExclusiveMaximum.GetValueOrDefault());
-        target.SetMinItems(cet.Max(target.GetMinItems(), source.MinimumItems));
-        target.SetMaxItems(cet.Min(target.GetMaxItems(), source.MaximumItems));
+        target.SetMinItems(MathUtils.Max(target.GetMinItems(), source.MinimumItems));
+        target.SetMaxItems(MathUtils.Min(target.GetMaxItems(), source.MaximumItems));
         target.SetUniqueItems(target.GetUniqueItems() || source.UniqueItems);
         // Extra properties and items stay allowed only if every source allows them.
         target.SetAllowAdditionalProperties(target.GetAllowAdditionalProperties() && source.AllowAdditionalProperties);
@@ -299,7 +296,7 @@ sealed class JsonSchema
             {
                 target.SetEnumValues(new List<JToken>());
             }
-            bqr.AddRangeDistinct<JToken>(target.GetEnumValues(), source.Enum, JToken.EqualityComparer);
+            CollectionUtils.AddRangeDistinct<JToken>(target.GetEnumValues(), source.Enum, JToken.EqualityComparer);
         }
         // Disallowed types accumulate as a union; a missing value adds nothing.
         target.SetDisallow(target.GetDisallow() | source.Disallow.GetValueOrDefault());
@@ -311,7 +308,7 @@ sealed class JsonSchema
             {
                 target.SetRequiredProperties(new List<string>());
             }
-            bqr.AddDistinct<string>(target.GetRequiredProperties(), source.Pattern);
+            CollectionUtils.AddDistinct<string>(target.GetRequiredProperties(), source.Pattern);
         }
     }
 

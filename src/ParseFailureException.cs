@@ -1,12 +1,11 @@
 using System;
 using Newtonsoft.Json;
-using FormattedException = Newtonsoft.Json.JsonException;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
 [Serializable]
 [ComVisible(false)]
-public sealed class ParseFailureException : FormattedException
+public sealed class ParseFailureException : JsonException
 {
     private readonly string sourceName;
 

@@ -1,11 +1,10 @@
 using System;
 using Newtonsoft.Json;
-using FormattedException = Newtonsoft.Json.JsonException;
 using System.Runtime.Serialization;
 
 [Serializable]
 [System.Runtime.InteropServices.ComVisible(false)]
-public sealed class PositionedException : FormattedException {
+public sealed class PositionedException : JsonException {
     readonly int                     m_line;
     readonly int                     m_column;
     readonly String                  m_fileName;

@@ -905,7 +905,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
     {
         if (!reader.zci())
         {
-            throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+            throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
         }
         switch (reader.__nc595f69cda36c25db0834886())
         {
@@ -920,7 +920,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                 {
                     return reader.__nd8fb0b8fd4cbf3de198a46bb();
                 }
-                throw JsonExceptions.pjt(reader, StringFormatter.vcl(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.__nc595f69cda36c25db0834886()));
+                throw JsonExceptions.Create(reader, StringFormatter.FormatWith(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.__nc595f69cda36c25db0834886()));
         }
     }
 
@@ -946,7 +946,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
         }
         // Input that runs out before the closing bracket throws instead of returning a partial
         // list.
-        throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+        throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
     }
 
     private object ReadObject(JsonReader reader)
@@ -965,7 +965,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                         // throws.
                         if (!reader.__n41e9e4c0e0b43f009bfef272())
                         {
-                            throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+                            throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
                         }
                         object value = ReadValue(reader);
                         dictionary[key] = value;
@@ -977,7 +977,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                     break;
             }
         }
-        throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+        throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
     }
 
     public override bool CanConvert(Type objectType)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
-using TextFormatterBase = Newtonsoft.Json.Serialization.NamingStrategy;
+using Newtonsoft.Json.Serialization;
 
 /// <summary>
 /// MarshalByRefObject lets an instance be used from another AppDomain through a proxy instead of
@@ -48,7 +48,7 @@ public sealed class ApplicationError : ApplicationException
 }
 
 [System.Runtime.InteropServices.ComVisible(false)]
-public sealed class NameFormatter : TextFormatterBase
+public sealed class NameFormatter : NamingStrategy
 {
     public NameFormatter(bool ignorePublic, bool ignoreVirt)
     {

@@ -22,6 +22,4 @@ public class JsonExceptions : JsonSerializationException
         return new JsonExceptions(MessageFormatter.Format(lineInfo, reader.Path, message), reader.Path,
             hasLineInfo ? lineInfo.LineNumber : 0, hasLineInfo ? lineInfo.LinePosition : 0);
     }
-
-    public static JsonExceptions pjt(JsonReader reader, string message) => Create(reader, message);
 }

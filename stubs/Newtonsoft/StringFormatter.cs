@@ -7,8 +7,6 @@ public static class StringFormatter
 {
     public static string FormatWith(string format, IFormatProvider provider, object arg0) => string.Format(provider, format, arg0);
 
-    public static string vcl(string format, IFormatProvider provider, object arg0) => FormatWith(format, provider, arg0);
-
     private enum State { Start, Lower, Upper, NewWord }
 
     /// <summary>"MyURLValue" gives "my-url-value": a dash before each new word, all lower case.</summary>
