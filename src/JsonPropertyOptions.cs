@@ -56,30 +56,30 @@ public class JsonPropertyOptions : JsonContractBase
         isRequired = value;
     }
 
-    public ReferenceLoopHandling? GetNullValueHandling()
+    public ReferenceLoopHandling? GetReferenceLoopHandling()
     {
-        return nullValueHandling;
+        return referenceLoopHandling;
     }
 
-    public void SetNullValueHandling(ReferenceLoopHandling? value)
+    public void SetReferenceLoopHandling(ReferenceLoopHandling? value)
     {
-        nullValueHandling = value;
+        referenceLoopHandling = value;
     }
 
-    public TypeNameHandling? GetDefaultValueHandling()
+    public TypeNameHandling? GetTypeNameHandling()
     {
-        return defaultValueHandling;
+        return typeNameHandling;
     }
 
-    public void SetDefaultValueHandling(TypeNameHandling? value)
+    public void SetTypeNameHandling(TypeNameHandling? value)
     {
-        defaultValueHandling = value;
+        typeNameHandling = value;
     }
 
     private JsonContractBase contract;
     private JsonContractBase resolvedContract;
     private JsonConverter converter;
     private bool? isRequired;
-    private ReferenceLoopHandling? nullValueHandling;
-    private TypeNameHandling? defaultValueHandling;
+    private ReferenceLoopHandling? referenceLoopHandling;
+    private TypeNameHandling? typeNameHandling;
 }

@@ -130,14 +130,14 @@ sealed class JsonSchema
         this.maxItems = value;
     }
 
-    public IList<string> GetRequiredProperties()
+    public IList<string> GetPatterns()
     {
-        return this.requiredProperties;
+        return this.patterns;
     }
 
-    public void SetRequiredProperties(IList<string> value)
+    public void SetPatterns(IList<string> value)
     {
-        this.requiredProperties = value;
+        this.patterns = value;
     }
 
     public IList<JsonSchema> GetItems()
@@ -220,14 +220,14 @@ sealed class JsonSchema
         this.allowAdditionalItems = value;
     }
 
-    public bool GetAllowNull()
+    public bool GetPositionalItemsValidation()
     {
-        return this.allowNull;
+        return this.positionalItemsValidation;
     }
 
-    public void SetAllowNull(bool value)
+    public void SetPositionalItemsValidation(bool value)
     {
-        this.allowNull = value;
+        this.positionalItemsValidation = value;
     }
 
     public IList<JToken> GetEnumValues()
@@ -286,8 +286,8 @@ sealed class JsonSchema
         // Extra properties and items stay allowed only if every source allows them.
         target.SetAllowAdditionalProperties(target.GetAllowAdditionalProperties() && source.AllowAdditionalProperties);
         target.SetAllowAdditionalItems(target.GetAllowAdditionalItems() && source.AllowAdditionalItems);
-        // This slot holds whether any source validates items by position.
-        target.SetAllowNull(target.GetAllowNull() || source.PositionalItemsValidation);
+        // Set once any source validates items by position.
+        target.SetPositionalItemsValidation(target.GetPositionalItemsValidation() || source.PositionalItemsValidation);
         // The enum list is created only when a source has one, so it stays null otherwise. Values
         // are matched with JToken.EqualityComparer.
         if (source.Enum != null)
@@ -300,15 +300,14 @@ sealed class JsonSchema
         }
         // Disallowed types accumulate as a union; a missing value adds nothing.
         target.SetDisallow(target.GetDisallow() | source.Disallow.GetValueOrDefault());
-        // Like enum values, the pattern list (in the slot named for required properties) is created only when a
-        // source has a pattern.
+        // Like enum values, the pattern list is created only when a source has a pattern.
         if (source.Pattern != null)
         {
-            if (target.GetRequiredProperties() == null)
+            if (target.GetPatterns() == null)
             {
-                target.SetRequiredProperties(new List<string>());
+                target.SetPatterns(new List<string>());
             }
-            CollectionUtils.AddDistinct<string>(target.GetRequiredProperties(), source.Pattern);
+            CollectionUtils.AddDistinct<string>(target.GetPatterns(), source.Pattern);
         }
     }
 
@@ -320,7 +319,7 @@ sealed class JsonSchema
     private double? divisibleBy;
     private int? minItems;
     private int? maxItems;
-    private IList<string> requiredProperties;
+    private IList<string> patterns;
     private IList<JsonSchema> items;
     private IDictionary<string, JsonSchema> properties;
     private IDictionary<string, JsonSchema> patternProperties;
@@ -333,6 +332,6 @@ sealed class JsonSchema
     private bool uniqueItems;
     private bool allowAdditionalProperties;
     private bool allowAdditionalItems;
-    private bool allowNull;
+    private bool positionalItemsValidation;
     private JsonSchemaType disallow;
 }

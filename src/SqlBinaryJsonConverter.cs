@@ -26,7 +26,7 @@ public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
         if (value.GetType().FullName == "System.Data.Linq.Binary")
         {
             EnsureBinaryConstructor(value.GetType());
-            return (byte[])_binaryConstructor.GetByteArray(value, "ToArray");
+            return (byte[])_binaryConstructor.GetValue(value, "ToArray");
         }
         if (value is System.Data.SqlTypes.SqlBinary)
         {

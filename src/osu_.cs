@@ -50,18 +50,18 @@ public sealed class ApplicationError : ApplicationException
 [System.Runtime.InteropServices.ComVisible(false)]
 public sealed class NameFormatter : NamingStrategy
 {
-    public NameFormatter(bool ignorePublic, bool ignoreVirt)
+    public NameFormatter(bool processDictionaryKeys, bool overrideSpecifiedNames)
     {
-        ProcessDictionaryKeys = ignorePublic;
-        OverrideSpecifiedNames = ignoreVirt;
+        ProcessDictionaryKeys = processDictionaryKeys;
+        OverrideSpecifiedNames = overrideSpecifiedNames;
     }
 
     /// <summary>
     /// Runs the two-flag constructor first, then applies the third flag.
     /// </summary>
-    public NameFormatter(bool ignorePublic, bool ignoreVirt, bool ignoreStatic) : this(ignorePublic, ignoreVirt)
+    public NameFormatter(bool processDictionaryKeys, bool overrideSpecifiedNames, bool processExtensionDataNames) : this(processDictionaryKeys, overrideSpecifiedNames)
     {
-        ProcessExtensionDataNames = ignoreStatic;
+        ProcessExtensionDataNames = processExtensionDataNames;
     }
 
     public NameFormatter() { }

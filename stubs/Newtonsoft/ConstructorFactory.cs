@@ -21,5 +21,5 @@ public sealed class ConstructorFactory
     }
 
     /// <summary>The value the member named <paramref name="member"/> returns for <paramref name="target"/>.</summary>
-    public object GetByteArray(object target, string member) => members[member].Invoke(target, null);
+    public object GetValue(object target, string member) => members[member].Invoke(target, null);
 }
