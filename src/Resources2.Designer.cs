@@ -46,7 +46,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap01() {
+    internal static System.Drawing.Bitmap GetButtonAdd() {
         object obj = GetResourceManager().GetObject("button_add", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -54,7 +54,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap02() {
+    internal static System.Drawing.Bitmap GetButtonComp1() {
         object obj = GetResourceManager().GetObject("button_comp1", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -62,7 +62,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap03() {
+    internal static System.Drawing.Bitmap GetButtonComp2() {
         object obj = GetResourceManager().GetObject("button_comp2", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -70,7 +70,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap04() {
+    internal static System.Drawing.Bitmap GetButtonLnk1() {
         object obj = GetResourceManager().GetObject("button_lnk1", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -78,14 +78,14 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized string.
     /// </summary>
-    internal static string GetText() {
+    internal static string GetCodePackInfo() {
         return GetResourceManager().GetString("code_pack_info", resourceCulture);
     }
     
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap05() {
+    internal static System.Drawing.Bitmap GetDefaultCover() {
         object obj = GetResourceManager().GetObject("default_cover", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -93,7 +93,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap06() {
+    internal static System.Drawing.Bitmap GetIcon() {
         object obj = GetResourceManager().GetObject("icon", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -101,7 +101,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap07() {
+    internal static System.Drawing.Bitmap GetIcon16() {
         object obj = GetResourceManager().GetObject("icon16", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -109,7 +109,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap08() {
+    internal static System.Drawing.Bitmap GetIcon24() {
         object obj = GetResourceManager().GetObject("icon24", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -117,7 +117,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap09() {
+    internal static System.Drawing.Bitmap GetIconExit() {
         object obj = GetResourceManager().GetObject("icon_exit", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -125,7 +125,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap10() {
+    internal static System.Drawing.Bitmap GetIconRemove() {
         object obj = GetResourceManager().GetObject("icon_remove", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -133,7 +133,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap11() {
+    internal static System.Drawing.Bitmap GetIconText() {
         object obj = GetResourceManager().GetObject("icon_text", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -141,7 +141,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap12() {
+    internal static System.Drawing.Bitmap GetIcon32() {
         object obj = GetResourceManager().GetObject("icon32", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
@@ -149,7 +149,7 @@ internal sealed class Resources2 {
     /// <summary>
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
-    internal static System.Drawing.Bitmap GetBitmap13() {
+    internal static System.Drawing.Bitmap GetIconCover() {
         object obj = GetResourceManager().GetObject("icon_cover", resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
