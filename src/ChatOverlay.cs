@@ -392,7 +392,7 @@ internal sealed partial class ChatOverlay : cak
         onlineUsersButton.AddHoverHandler(new EventHandler(OnButtonHover));
         onlineUsersButton.AddClickHandler(new EventHandler((sender, e) =>
         {
-            GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+            GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
             DisplayInfo.Scheduler.Dispatch(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.Add(onlineUsersButton);
@@ -541,8 +541,8 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.Url, ApiConstants.Credentials.UserName, ApiConstants.Credentials.jqb(HashMode.Hashed), channel.Name }), new object[0]);
-        request.ohq();
+        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.Url, ApiConstants.Credentials.UserName, ApiConstants.Credentials.GetPasswordHash(HashMode.Hashed), channel.Name }), new object[0]);
+        request.PerformInBackground();
     }
 
     /// <summary>
@@ -593,7 +593,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnButtonHover(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
     }
 
     internal static void ApplyUserListMode()
@@ -615,7 +615,7 @@ internal sealed partial class ChatOverlay : cak
         Sprite button = sender as Sprite;
         // The button's `TagNumeric` is the play-mode index.
         int mode = button.TagNumeric;
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         SetPlayModeFilter((PlayModes)mode, !playModeFilters[button.TagNumeric]);
     }
 
@@ -1022,13 +1022,13 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         ApiConstants.AutoChatHide.Value = !(bool)ApiConstants.AutoChatHide;
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         ApiConstants.Ticker.Toggle();
     }
 
@@ -1053,7 +1053,7 @@ internal sealed partial class ChatOverlay : cak
 
     private static void OnChatButtonClicked(object sender, EventArgs e)
     {
-        GameClock.rms(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
         ToggleChat();
     }
 
@@ -2197,7 +2197,7 @@ internal sealed partial class ChatOverlay : cak
         else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.IsWatching() || cinema))
         {
             bool hide;
-            if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.IsPaused))
+            if (!IsChatVisible() && (!GameClock.HasTrack() || GameContext2.IsPaused))
             {
                 hide = (GameContext2.ffx || GameContext2.HasFailed || GameContext2.HasFailed) | cinema;
             }

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Schema;
 using Newtonsoft.Json.Linq;
-using bqr = CollectionUtils;
-using cet = MathUtils;
-using cim = Newtonsoft.Json.Schema.JsonSchema;
 
 /// <summary>
 /// Holds the constraints merged from several schemas.
@@ -133,14 +130,14 @@ sealed class JsonSchema
         this.maxItems = value;
     }
 
-    public IList<string> GetRequiredProperties()
+    public IList<string> GetPatterns()
     {
-        return this.requiredProperties;
+        return this.patterns;
     }
 
-    public void SetRequiredProperties(IList<string> value)
+    public void SetPatterns(IList<string> value)
     {
-        this.requiredProperties = value;
+        this.patterns = value;
     }
 
     public IList<JsonSchema> GetItems()
@@ -223,14 +220,14 @@ sealed class JsonSchema
         this.allowAdditionalItems = value;
     }
 
-    public bool GetAllowNull()
+    public bool GetPositionalItemsValidation()
     {
-        return this.allowNull;
+        return this.positionalItemsValidation;
     }
 
-    public void SetAllowNull(bool value)
+    public void SetPositionalItemsValidation(bool value)
     {
-        this.allowNull = value;
+        this.positionalItemsValidation = value;
     }
 
     public IList<JToken> GetEnumValues()
@@ -257,17 +254,17 @@ sealed class JsonSchema
     /// An empty list returns the defaults. Source order only affects the order of enum values and
     /// required property names.
     /// </summary>
-    public static JsonSchema Combine(IList<cim> schemas)
+    public static JsonSchema Combine(IList<Newtonsoft.Json.Schema.JsonSchema> schemas)
     {
         JsonSchema result = new JsonSchema();
-        foreach (cim current in schemas)
+        foreach (Newtonsoft.Json.Schema.JsonSchema current in schemas)
         {
             JsonSchema.CombineInto(result, current);
         }
         return result;
     }
 
-    private static void CombineInto(JsonSchema target, cim source)
+    private static void CombineInto(JsonSchema target, Newtonsoft.Json.Schema.JsonSchema source)
     {
         // Required if any source requires it; a null source value counts as false.
         target.SetRequired(target.GetRequired() || source.Required.GetValueOrDefault());
@@ -275,22 +272,22 @@ sealed class JsonSchema
         // Types intersect as flags, and a source with no type counts as Any. For example,
         // String|Integer merged with Integer leaves Integer.
         target.SetSchemaType(target.GetSchemaType() & (sourceType.HasValue ? sourceType.GetValueOrDefault() : JsonSchemaType.Any));
-        target.SetMinLength(cet.Max(target.GetMinLength(), source.MinimumLength));
-        target.SetMaxLength(cet.Min(target.GetMaxLength(), source.MaximumLength));
-        target.SetMinimum(cet.Max(target.GetMinimum(), source.Minimum));
-        target.SetMaximum(cet.Max(target.GetMaximum(), source.Maximum));
-        target.SetDivisibleBy(cet.Max(target.GetDivisibleBy(), source.DivisibleBy));
+        target.SetMinLength(MathUtils.Max(target.GetMinLength(), source.MinimumLength));
+        target.SetMaxLength(MathUtils.Min(target.GetMaxLength(), source.MaximumLength));
+        target.SetMinimum(MathUtils.Max(target.GetMinimum(), source.Minimum));
+        target.SetMaximum(MathUtils.Max(target.GetMaximum(), source.Maximum));
+        target.SetDivisibleBy(MathUtils.Max(target.GetDivisibleBy(), source.DivisibleBy));
         // Exclusive bounds are ORed: once any source sets one, it stays set.
         target.SetExclusiveMinimum(target.GetExclusiveMinimum() || source.ExclusiveMinimum.GetValueOrDefault());
         target.SetExclusiveMaximum(target.GetExclusiveMaximum() || source.ExclusiveMaximum.GetValueOrDefault());
-        target.SetMinItems(cet.Max(target.GetMinItems(), source.MinimumItems));
-        target.SetMaxItems(cet.Min(target.GetMaxItems(), source.MaximumItems));
+        target.SetMinItems(MathUtils.Max(target.GetMinItems(), source.MinimumItems));
+        target.SetMaxItems(MathUtils.Min(target.GetMaxItems(), source.MaximumItems));
         target.SetUniqueItems(target.GetUniqueItems() || source.UniqueItems);
         // Extra properties and items stay allowed only if every source allows them.
         target.SetAllowAdditionalProperties(target.GetAllowAdditionalProperties() && source.AllowAdditionalProperties);
         target.SetAllowAdditionalItems(target.GetAllowAdditionalItems() && source.AllowAdditionalItems);
-        // This slot holds whether any source validates items by position.
-        target.SetAllowNull(target.GetAllowNull() || source.PositionalItemsValidation);
+        // Set once any source validates items by position.
+        target.SetPositionalItemsValidation(target.GetPositionalItemsValidation() || source.PositionalItemsValidation);
         // The enum list is created only when a source has one, so it stays null otherwise. Values
         // are matched with JToken.EqualityComparer.
         if (source.Enum != null)
@@ -299,19 +296,18 @@ sealed class JsonSchema
             {
                 target.SetEnumValues(new List<JToken>());
             }
-            bqr.AddRangeDistinct<JToken>(target.GetEnumValues(), source.Enum, JToken.EqualityComparer);
+            CollectionUtils.AddRangeDistinct<JToken>(target.GetEnumValues(), source.Enum, JToken.EqualityComparer);
         }
         // Disallowed types accumulate as a union; a missing value adds nothing.
         target.SetDisallow(target.GetDisallow() | source.Disallow.GetValueOrDefault());
-        // Like enum values, the pattern list (in the slot named for required properties) is created only when a
-        // source has a pattern.
+        // Like enum values, the pattern list is created only when a source has a pattern.
         if (source.Pattern != null)
         {
-            if (target.GetRequiredProperties() == null)
+            if (target.GetPatterns() == null)
             {
-                target.SetRequiredProperties(new List<string>());
+                target.SetPatterns(new List<string>());
             }
-            bqr.AddDistinct<string>(target.GetRequiredProperties(), source.Pattern);
+            CollectionUtils.AddDistinct<string>(target.GetPatterns(), source.Pattern);
         }
     }
 
@@ -323,7 +319,7 @@ sealed class JsonSchema
     private double? divisibleBy;
     private int? minItems;
     private int? maxItems;
-    private IList<string> requiredProperties;
+    private IList<string> patterns;
     private IList<JsonSchema> items;
     private IDictionary<string, JsonSchema> properties;
     private IDictionary<string, JsonSchema> patternProperties;
@@ -336,6 +332,6 @@ sealed class JsonSchema
     private bool uniqueItems;
     private bool allowAdditionalProperties;
     private bool allowAdditionalItems;
-    private bool allowNull;
+    private bool positionalItemsValidation;
     private JsonSchemaType disallow;
 }

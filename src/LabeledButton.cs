@@ -28,7 +28,7 @@ internal class LabeledButton
 		this.Button.HoverEffect = transformation;
 		this.Button.AddHoverHandler(delegate(object sender, EventArgs e)
 		{
-			GameClock.rms(null, StringTable.hzm(-1423599516), 1f, false);
+			GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
 		});
 		this.Button.OriginPosition = new Microsoft.Xna.Framework.Vector2(70f, 12f);
 		this.Button.Tag = this;

@@ -90,8 +90,8 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal static bool IsBeatPulseOn(
         int divisor)
     {
-        double beatLength = GameClock.rqa();
-        return GameClock.rpn() % (beatLength * 2.0 / divisor) >= beatLength / divisor;
+        double beatLength = GameClock.GetBeatLength();
+        return GameClock.GetBeatTime() % (beatLength * 2.0 / divisor) >= beatLength / divisor;
     }
 
     public override void Dispose()
@@ -119,7 +119,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // Drop strips whose first transformation has ended. Skipped while only one strip is
         // tracked.
         if (this._warningKiai.Count > 1)
-            this._warningKiai.RemoveAll(scrolling => scrolling.Transformations[0].EndTime < GameClock.rkc);
+            this._warningKiai.RemoveAll(scrolling => scrolling.Transformations[0].EndTime < GameClock.CurrentTime);
         if (DisplayInfo.IsFixedTick)
         {
             // Flying notes move once per update. X eases 6.5% of the way toward its target, scale
@@ -179,11 +179,11 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._lastWarning.Position.X = start;
             this._lastWarning.Transformations[0].StartVector.X = start;
             this._lastWarning.Transformations[0].EndVector.X = end;
-            this._lastWarning.Transformations[0].StartTime = GameClock.rkc;
+            this._lastWarning.Transformations[0].StartTime = GameClock.CurrentTime;
             // The copy keeps the same speed as the strip it follows, because its duration scales
             // with its distance. If the original moves from 0 to -1400 and a copy starts at 800,
             // the copy travels 2200 and needs 2200/1400 of the original duration.
-            this._lastWarning.Transformations[0].EndTime = (int) (GameClock.rkc + (end - (double) start) / (lastWarning.Transformations[0].EndVector.X - (double) lastWarning.Transformations[0].StartVector.X) * lastWarning.Transformations[0].Duration);
+            this._lastWarning.Transformations[0].EndTime = (int) (GameClock.CurrentTime + (end - (double) start) / (lastWarning.Transformations[0].EndVector.X - (double) lastWarning.Transformations[0].StartVector.X) * lastWarning.Transformations[0].Duration);
             this.mqv.fik.Add(this._lastWarning);
         }
     }
@@ -264,10 +264,10 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (InputManager.LeftCentrePressed || InputManager.RightCentrePressed)
         {
             // The control point is taken 2 ms after the current time.
-            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
-            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.rkl, GameClock.roe(), controlPoint.SampleIndex, GameClock.rkl);
+            var controlPoint = this.mqs.myz.nmu(GameClock.CurrentTime + 2);
+            var sample = new SampleInfo(HitSoundSet.Normal, GameClock.CurrentSampleSet, GameClock.SampleVolume, controlPoint.SampleIndex, GameClock.CurrentSampleSet);
             // Pan: -0.2 for the left side, 0.2 for the right.
-            GameClock.rns(sample, (InputManager.LeftCentrePressed ? -0.2f : 0.2f), true);
+            GameClock.PlayHitSound(sample, (InputManager.LeftCentrePressed ? -0.2f : 0.2f), true);
             if (InputManager.LeftCentrePressed)
             {
                 // Clearing first restarts the flash on every hit. The fade-in length scales with
@@ -288,9 +288,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
         if (InputManager.LeftRimPressed || InputManager.RightRimPressed)
         {
-            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
-            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.rkl, GameClock.roe(), controlPoint.SampleIndex, GameClock.rkl);
-            GameClock.rns(sample, (InputManager.LeftRimPressed ? -0.2f : 0.2f), true);
+            var controlPoint = this.mqs.myz.nmu(GameClock.CurrentTime + 2);
+            var sample = new SampleInfo(HitSoundSet.Clap, GameClock.CurrentSampleSet, GameClock.SampleVolume, controlPoint.SampleIndex, GameClock.CurrentSampleSet);
+            GameClock.PlayHitSound(sample, (InputManager.LeftRimPressed ? -0.2f : 0.2f), true);
             if (InputManager.LeftRimPressed)
             {
                 this._scoreHitBounceLeft.Transformations.Clear();
@@ -678,7 +678,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             Sprite copy = sprite.Clone();
             copy.Depth += 6E-4f;
             copy.FadeInFromZero(200);
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.rkc + 200, GameClock.rkc + 200, (EasingType)0));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.CurrentTime + 200, GameClock.CurrentTime + 200, (EasingType)0));
             if (active)
                 copy.SetTexture(this._lyrical);
             else

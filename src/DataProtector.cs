@@ -3,33 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
-using TextFormatterBase = Newtonsoft.Json.Serialization.NamingStrategy;
-
-/// <summary>
-/// MarshalByRefObject lets an instance be used from another AppDomain through a proxy instead of
-/// being copied there.
-/// </summary>
-public abstract class BaseSimulator : MarshalByRefObject
-{
-    public float Opacity;
-    public int Width;
-    public int Height;
-    public int Depth;
-    public int Layer;
-    public double HPIncrease;
-    public double HPCurrent;
-    public float tsamount;
-
-    public abstract StateSnapshot GetState();
-
-    public abstract List<ListItem> GetObjects();
-
-    public abstract double Transform(double amount);
-
-    public abstract double Interpolate(double amount, double HPMultiplier, double HPIncreaseTickRate, double HPIncreaseHitMultiplier);
-
-    public abstract double ComputeValue(int Version);
-}
+using Newtonsoft.Json.Serialization;
 
 [Serializable]
 [System.Runtime.InteropServices.ComVisible(false)]
@@ -48,20 +22,20 @@ public sealed class ApplicationError : ApplicationException
 }
 
 [System.Runtime.InteropServices.ComVisible(false)]
-public sealed class NameFormatter : TextFormatterBase
+public sealed class NameFormatter : NamingStrategy
 {
-    public NameFormatter(bool ignorePublic, bool ignoreVirt)
+    public NameFormatter(bool processDictionaryKeys, bool overrideSpecifiedNames)
     {
-        ProcessDictionaryKeys = ignorePublic;
-        OverrideSpecifiedNames = ignoreVirt;
+        ProcessDictionaryKeys = processDictionaryKeys;
+        OverrideSpecifiedNames = overrideSpecifiedNames;
     }
 
     /// <summary>
     /// Runs the two-flag constructor first, then applies the third flag.
     /// </summary>
-    public NameFormatter(bool ignorePublic, bool ignoreVirt, bool ignoreStatic) : this(ignorePublic, ignoreVirt)
+    public NameFormatter(bool processDictionaryKeys, bool overrideSpecifiedNames, bool processExtensionDataNames) : this(processDictionaryKeys, overrideSpecifiedNames)
     {
-        ProcessExtensionDataNames = ignoreStatic;
+        ProcessExtensionDataNames = processExtensionDataNames;
     }
 
     public NameFormatter() { }

@@ -905,7 +905,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
     {
         if (!reader.MoveToContent())
         {
-            throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+            throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
         }
         switch (reader.TokenType)
         {
@@ -920,7 +920,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                 {
                     return reader.Value;
                 }
-                throw JsonExceptions.pjt(reader, StringFormatter.vcl(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
+                throw JsonExceptions.Create(reader, StringFormatter.FormatWith(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
         }
     }
 
@@ -946,7 +946,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
         }
         // Input that runs out before the closing bracket throws instead of returning a partial
         // list.
-        throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+        throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
     }
 
     private object ReadObject(JsonReader reader)
@@ -965,7 +965,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                         // throws.
                         if (!reader.Read())
                         {
-                            throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+                            throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
                         }
                         object value = ReadValue(reader);
                         dictionary[key] = value;
@@ -977,7 +977,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                     break;
             }
         }
-        throw JsonExceptions.pjt(reader, StringTable.hzm(-1423680876));
+        throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
     }
 
     public override bool CanConvert(Type objectType)
