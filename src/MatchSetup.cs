@@ -27,7 +27,7 @@ internal sealed class MatchSetup : ScreenBase
     private bool allReady;
     private Layer tbSetPassword;
     private Layer tbChangeBeatmap;
-    private Layer tbReadyDisabled;
+    private Layer tbLeaveMatch;
     private Layer tbMods;
     private Layer tbReady;
     private SelectableItem tbGameName;
@@ -207,10 +207,10 @@ internal sealed class MatchSetup : ScreenBase
 
         #region Leave
 
-        tbReadyDisabled = new Layer(Localization.GetString(OsuString.MatchSetup_LeaveMatch),
+        tbLeaveMatch = new Layer(Localization.GetString(OsuString.MatchSetup_LeaveMatch),
             new Vector2(DisplayInfo.Area.GetWidth() / 2 - 310 * DisplayInfo.Area.GetWidthScale(), 285),
             new Vector2(300 * DisplayInfo.Area.GetWidthScale(), 30), 0.92f, new Color(235, 160, 62), onLeaveMatchClicked, true, false, null, true);
-        spriteManager.Add(tbReadyDisabled.Sprites);
+        spriteManager.Add(tbLeaveMatch.Sprites);
 
         #endregion
 
@@ -723,7 +723,7 @@ internal sealed class MatchSetup : ScreenBase
         if (IsHost && CurrentMatch.CountReady() > 1 && CurrentMatch.TeamsValid())
         {
             EventBus.Send(EventKind.MatchStart, null);
-            tbReadyDisabled.Hide();
+            tbLeaveMatch.Hide();
             return;
         }
 

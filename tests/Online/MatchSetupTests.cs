@@ -246,7 +246,7 @@ public class MatchSetupTests : IDisposable
         On(() => DisplayInfo.HandleKey(Microsoft.Xna.Framework.Input.Keys.F5));
         Until(() => match.slotStatus[1] == S.SlotStatus.NotReady && Field<Layer>("tbReady").Sprites[0].Alpha > 0);
 
-        Click("tbReadyDisabled");
+        Click("tbLeaveMatch");
         Until(() => match.slotId[1] == -1 && DisplayInfo.CurrentMode == OsuModes.Lobby && MatchSession.State == SessionState.Lobby);
     }
 
