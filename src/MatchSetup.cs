@@ -324,7 +324,7 @@ internal sealed class MatchSetup : ScreenBase
 
         #endregion
 
-        // Read-only until forceHost gives the host edit rights.
+        // Read-only until applyHostLayout gives the host edit rights.
         tbGameName = new SelectableItem(CurrentMatch.gameName, 16, new Vector2(DisplayInfo.Area.GetWidth() - 330, 85), 320, 1, false);
         tbGameName.Highlighted = true;
         tbGameName.AddChangedHandler(gameName_Changed);
@@ -352,12 +352,12 @@ internal sealed class MatchSetup : ScreenBase
         #endregion
 
         // All dirty flags are set so the first Update fills every row and the beatmap panel.
-        // forceHost(true) then applies the host or player layout once.
+        // applyHostLayout(true) then applies the host or player layout once.
         playersDirty = true;
         beatmapChanged = true;
         hostStateDirty = true;
 
-        forceHost(true);
+        applyHostLayout(true);
 
         applyMatchMods();
 
@@ -518,7 +518,7 @@ internal sealed class MatchSetup : ScreenBase
         EventBus.Send(EventKind.MatchChangeSettings, CurrentMatch);
     }
 
-    private void forceHost(bool force)
+    private void applyHostLayout(bool force)
     {
         if (IsHost)
         {
@@ -1116,7 +1116,7 @@ internal sealed class MatchSetup : ScreenBase
                     if (p != null)
                     {
                         // Marks the layout dirty only when the local host flag actually flips, so
-                        // forceHost does not run on every refresh.
+                        // applyHostLayout does not run on every refresh.
                         hostStateDirty |= !(IsHost == (p.Id == DisplayInfo.LocalUser.Id));
                         IsHost = p.Id == DisplayInfo.LocalUser.Id;
                     }
@@ -1126,7 +1126,7 @@ internal sealed class MatchSetup : ScreenBase
                 }
             }
 
-            // Cleared before updateBeatmap and forceHost run, because forceHost sets playersDirty
+            // Cleared before updateBeatmap and applyHostLayout run, because applyHostLayout sets playersDirty
             // again when the host layout flips, which rebuilds the rows on the next frame.
             playersDirty = false;
 
@@ -1134,7 +1134,7 @@ internal sealed class MatchSetup : ScreenBase
                 updateBeatmap();
 
             if (hostStateDirty)
-                forceHost(false);
+                applyHostLayout(false);
 
             updateModsSprites();
         }
@@ -1330,18 +1330,18 @@ internal sealed class MatchSetup : ScreenBase
             updateModsSprite(CurrentMatch.slotMods[i] & Mods.FreeModAllowed, new Vector2(170 * DisplayInfo.Area.GetWidthScale(), 10 + i * 25), 0.5f, StringTable.Get(-1423598417) + i);
     }
 
-    private void updateModsSprite(Mods mods, Vector2 position, float spriteScale, string newInfo)
+    private void updateModsSprite(Mods mods, Vector2 position, float spriteScale, string spriteKey)
     {
-        Mods vCheck;
+        Mods renderedMods;
         // Sprites are rebuilt only when the mods drawn under this key change, so refreshes that
         // change nothing cause no fade animations.
-        if (currentRenderedModState.TryGetValue(newInfo, out vCheck) && vCheck == mods)
+        if (currentRenderedModState.TryGetValue(spriteKey, out renderedMods) && renderedMods == mods)
             return;
-        currentRenderedModState[newInfo] = mods;
+        currentRenderedModState[spriteKey] = mods;
 
         // FindAll returns a separate list, so removing from modSprites inside this ForEach is not
         // removing from the list being walked.
-        modSprites.FindAll(delegate(Sprite s) { return (string)s.Tag == newInfo; }).ForEach(delegate(Sprite s)
+        modSprites.FindAll(delegate(Sprite s) { return (string)s.Tag == spriteKey; }).ForEach(delegate(Sprite s)
         {
             s.FadeOut(400, EasingType.None, 0);
             s.MoveToRelative(new Vector2(0, 20), 400, EasingType.In);
@@ -1349,12 +1349,12 @@ internal sealed class MatchSetup : ScreenBase
             modSprites.Remove(s);
         });
 
-        List<Sprite> sprites = ModUtils.CreateModSprites(mods, position, spriteScale, newInfo);
+        List<Sprite> sprites = ModUtils.CreateModSprites(mods, position, spriteScale, spriteKey);
         modSprites.AddRange(sprites);
 
         // Match-wide mods go on the fixed screen layer. Per-slot mods go into the scroll content
         // so they move with their row.
-        if (newInfo == StringTable.Get(-1423598504))
+        if (spriteKey == StringTable.Get(-1423598504))
         {
             spriteManager.Add(sprites);
             return;
