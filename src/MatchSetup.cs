@@ -466,12 +466,12 @@ internal sealed class MatchSetup : ScreenBase
         {
             if (k == Keys.OemPlus || k == BindingLocalizer.GetKey(Bindings.IncreaseSpeed))
             {
-                AudioSpeed.Change(1);
+                ManiaSpeed.Change(1);
                 return true;
             }
             if (k == Keys.OemMinus || k == BindingLocalizer.GetKey(Bindings.DecreaseSpeed))
             {
-                AudioSpeed.Change(-1);
+                ManiaSpeed.Change(-1);
                 return true;
             }
         }

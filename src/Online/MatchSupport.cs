@@ -18,7 +18,7 @@ internal static class FeatureFlags
 }
 
 /// <summary>The key mode's scroll speed, kept as a setting.</summary>
-internal static class AudioSpeed
+internal static class ManiaSpeed
 {
     internal static readonly Bindable<int> ScrollSpeed = new Bindable<int>("ManiaSpeed", 20);
 
