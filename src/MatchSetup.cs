@@ -94,7 +94,7 @@ internal sealed class MatchSetup : ScreenBase
         // therefore tolerates unbuilt controls.
         if (CurrentMatch == null)
         {
-            DisplayInfo.SetMode(OsuModes.Lobby, false, 0);
+            DisplayInfo.SetGameMode(OsuModes.Lobby, false, 0);
             return;
         }
 
@@ -1377,7 +1377,7 @@ internal sealed class MatchSetup : ScreenBase
             // onBeatmapUpdateFinished.
             AppState.Watcher.EnableRaisingEvents = false;
 
-            FileDownload download = new FileDownload(CultureProvider.GetTempPath() + Path.GetFileName(AppState.GetCurrentBeatmap().Filename),
+            FileDownload download = new FileDownload(Path.GetTempPath() + Path.GetFileName(AppState.GetCurrentBeatmap().Filename),
                 AppState.GetCurrentBeatmap().GetOnlineUrl() + StringTable.Get(-1423690164));
             download.AddFinishedHandler(onBeatmapUpdateFinished);
             download.Start();

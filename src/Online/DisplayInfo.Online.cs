@@ -1,5 +1,3 @@
-using osu;
-
 internal static partial class DisplayInfo
 {
     /// <summary>The logged-in user; a user with no id before the login.</summary>
@@ -7,6 +5,4 @@ internal static partial class DisplayInfo
 
     /// <summary>The chat overlay, when one is shown.</summary>
     internal static ChatOverlay Chat;
-
-    internal static void SetMode(OsuModes mode, bool force, int delay) => SetGameMode(mode, force, delay);
 }

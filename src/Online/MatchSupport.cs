@@ -67,11 +67,6 @@ internal static partial class ByteEncoder
     }
 }
 
-internal static partial class CultureProvider
-{
-    internal static string GetTempPath() => Path.GetTempPath();
-}
-
 /// <summary>Guards the input state that replays and the player share.</summary>
 internal static class InputSync
 {
