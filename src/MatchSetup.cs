@@ -687,8 +687,7 @@ internal sealed class MatchSetup : ScreenBase
 
     private void onLock_Clicked(object sender, EventArgs e)
     {
-        int slotId = ((Sprite)sender).TagNumeric;
-        sendLockSlot(slotId);
+        sendLockSlot(((Sprite)sender).TagNumeric);
     }
 
     private void onReadyClicked(object sender, EventArgs e)
@@ -1046,7 +1045,7 @@ internal sealed class MatchSetup : ScreenBase
                     else
                         playerLocks[i].ToolTip = Localization.GetString(OsuString.MatchSetup_KickAndLock);
 
-                    playerSlots[i].ToolTip = string.Format(Localization.GetString(OsuString.MatchSetup_Player_Tooltip), (int)p.Country, p.Accuracy, p.PlayCount);
+                    playerSlots[i].ToolTip = string.Format(Localization.GetString(OsuString.MatchSetup_Player_Tooltip), p.Country, p.Accuracy, p.PlayCount);
                 }
                 else
                 {
