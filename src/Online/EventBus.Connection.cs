@@ -97,7 +97,7 @@ internal static partial class EventBus
         try
         {
             while ((line = reader.ReadLine()) != null)
-                Apply(JObject.Parse(line));
+                QueueIncoming(JObject.Parse(line));
         }
         catch (Exception e) when (e is IOException || e is ObjectDisposedException)
         {
@@ -105,11 +105,11 @@ internal static partial class EventBus
         if (client != connection)
             return;
         IsConnected = false;
-        Apply(null);
+        QueueIncoming(null);
     }
 
     /// <summary>Queues a message (null for the connection's end) to be applied on the main thread, in the order received.</summary>
-    private static void Apply(JObject message)
+    private static void QueueIncoming(JObject message)
     {
         lock (incoming)
             incoming.Enqueue(message);
