@@ -18,7 +18,7 @@ internal static class FeatureFlags
 }
 
 /// <summary>The key mode's scroll speed, kept as a setting.</summary>
-internal static class AudioSpeed
+internal static class ManiaSpeed
 {
     internal static readonly Bindable<int> ScrollSpeed = new Bindable<int>("ManiaSpeed", 20);
 
@@ -65,11 +65,6 @@ internal static partial class ByteEncoder
         DescriptionAttribute description = (DescriptionAttribute)Attribute.GetCustomAttribute(value.GetType().GetField(value.ToString()), typeof(DescriptionAttribute));
         return description?.Description ?? value.ToString();
     }
-}
-
-internal static partial class CultureProvider
-{
-    internal static string GetTempPath() => Path.GetTempPath();
 }
 
 /// <summary>Guards the input state that replays and the player share.</summary>
