@@ -201,9 +201,9 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         var circle = hitObject as Circle;
         var slider = hitObject as Slider2;
-        // A flying note is made for a Circle with acgf above 0 (when zqp exists, acfm must also be
+        // A flying note is made for a Circle with Points above 0 (when zqp exists, Result must also be
         // above 0), or for a Slider2 with iay set.
-        if (circle != null && circle.acgf > 0 && (GameContext2.fiz?.zqp == null || (int) hitObject.acfm > 0) || slider != null && slider.iay)
+        if (circle != null && circle.Points > 0 && (GameContext2.fiz?.zqp == null || (int) hitObject.Result > 0) || slider != null && slider.iay)
         {
             Texture tex;
             Texture tex2;
@@ -217,10 +217,10 @@ internal sealed class PlayScreen : GameplayScreenBase
                 tex = slider.qpa.pxu.__nd03cacb593348f409f2c98bd();
                 tex2 = slider.qpa.pxv.__nd03cacb593348f409f2c98bd();
             }
-            float z = 1f - 0.03f * SpriteContainer.mgs(hitObject != null ? hitObject.acki : 0.1f) / 0.8f;
-            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z, true, hitObject?.ackq ?? new Color(252, 184, 6), null)
+            float z = 1f - 0.03f * SpriteContainer.mgs(hitObject != null ? hitObject.StartTime : 0.1f) / 0.8f;
+            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)
             {
-                isx = hitObject?.acft[0].isx ?? 0.7f
+                isx = hitObject?.Sprites[0].isx ?? 0.7f
             };
             this.mqp.mga(flying);
             flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
@@ -229,7 +229,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
             flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z + 0.000600f, true, Color.White, null)
             {
-                isx = hitObject?.acft[0].isx ?? 0.7f
+                isx = hitObject?.Sprites[0].isx ?? 0.7f
             };
             flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
             flying.isr = 169;
@@ -351,7 +351,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         // Failing is possible only once the first Normal-sample object (if any) is judged, and
         // either mzy() is judged or SuddenDeath is on.
-        if (!((this._normalHit == null || this._normalHit.acfj) && (this.mqs.mzy().acfj || ((Mods) this.mqr.zpl & Mods.SuddenDeath) > 0)))
+        if (!((this._normalHit == null || this._normalHit.IsHit) && (this.mqs.mzy().IsHit || ((Mods) this.mqr.zpl & Mods.SuddenDeath) > 0)))
             return false;
         // Fails when objects were counted but none scored, or when zqk is under 100 without
         // NoFail.
@@ -376,7 +376,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void FindFirstNormalObject()
     {
         base.FindFirstNormalObject();
-        this._normalHit = this.mqs.mzm.Find(hitObject => hitObject.ackv(SampleVariant.Normal));
+        this._normalHit = this.mqs.mzm.Find(hitObject => hitObject.IsType(SampleVariant.Normal));
     }
 
     internal override void UpdateNowPlaying()
@@ -701,15 +701,15 @@ internal sealed class PlayScreen : GameplayScreenBase
         // Precondition: mzm holds at least one object. The opening idle frames sit far before the
         // start and 1000 ms before the first object.
         frames.Add(new ReplayFrame(-100000, 320f, 240f, pButtonState.None));
-        frames.Add(new ReplayFrame(mqs.mzm[0].acki - 1000, 320f, 240f, pButtonState.None));
+        frames.Add(new ReplayFrame(mqs.mzm[0].StartTime - 1000, 320f, 240f, pButtonState.None));
         bool useA = true;
         for (var i = 0; i < mqs.mzn; i++)
         {
             var hitObject = mqs.mzm[i];
             // Objects that end before ufc are marked judged and get no input.
-            if (hitObject.ackj < InputManager.ufc)
+            if (hitObject.EndTime < InputManager.ufc)
             {
-                hitObject.acfj = true;
+                hitObject.IsHit = true;
             }
             else
             {
@@ -721,8 +721,8 @@ internal sealed class PlayScreen : GameplayScreenBase
                     // four buttons. With 1000 ms and acho 3, presses land at 0, 250, 500 and 750.
                     // The break stops the loop even when interval is 0.
                     int pressCount = spinner.acho + 1;
-                    int interval = (int)(hitObject.acku() / pressCount);
-                    for (int time = (int)hitObject.acki; time < hitObject.ackj; time += interval)
+                    int interval = (int)(hitObject.Length() / pressCount);
+                    for (int time = (int)hitObject.StartTime; time < hitObject.EndTime; time += interval)
                     {
                         pButtonState buttons = 0;
 
@@ -750,7 +750,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 else if (hitObject is Slider2 slider)
                 {
                     double length = slider.ibb();
-                    double start = slider.acki;
+                    double start = slider.StartTime;
                     for (int tick = 0; tick < slider.iaz.Count; tick++)
                     {
                         // One press per slider tick, iaz.Count in all, spaced by ibb() and
@@ -763,36 +763,36 @@ internal sealed class PlayScreen : GameplayScreenBase
                 else
                 {
                     pButtonState buttons;
-                    // acky() presses both keys of a pair. Otherwise one key is used, alternating
+                    // IsLarge() presses both keys of a pair. Otherwise one key is used, alternating
                     // with useA.
                     if (hitObject.ackw() || hitObject.acla())
                     {
-                        if (hitObject.acky())
+                        if (hitObject.IsLarge())
                             buttons = pButtonState.Right1 | pButtonState.Right2;
                         else
                             buttons = (pButtonState)(useA ? 2 : 8);
                     }
-                    else if (hitObject.acky())
+                    else if (hitObject.IsLarge())
                         buttons = pButtonState.Left1 | pButtonState.Left2;
                     else
                         buttons = (pButtonState)(useA ? 1 : 4);
-                    frames.Add(new ReplayFrame(hitObject.acki, hitObject.ackr.X, hitObject.ackr.Y, buttons));
+                    frames.Add(new ReplayFrame(hitObject.StartTime, hitObject.ackr.X, hitObject.ackr.Y, buttons));
                 }
 
                 // Release 1 ms after the object ends. If the next object is more than 1000 ms
                 // away, an idle frame is added 1000 ms before it.
-                frames.Add(new ReplayFrame((int)(hitObject.ackj + 1), hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                frames.Add(new ReplayFrame((int)(hitObject.EndTime + 1), hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
                     pButtonState.None));
                 if (i < mqs.mzn - 1)
                 {
-                    var nextTime = (int)(mqs.mzm[i + 1].acki - 1000);
-                    if (nextTime > hitObject.ackj)
+                    var nextTime = (int)(mqs.mzm[i + 1].StartTime - 1000);
+                    if (nextTime > hitObject.EndTime)
                         frames.Add(new ReplayFrame(nextTime, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y, pButtonState.None));
                 }
 
                 if (this.mqr?.zqp != null && i == (mqs.mzn - 1))
                 {
-                    frames.Add(new ReplayFrame(mqs.mzm[i].ackj + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                    frames.Add(new ReplayFrame(mqs.mzm[i].EndTime + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
                         pButtonState.None));
                 }
 
@@ -815,7 +815,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                        mqs.__n068d2446087a9baa40b48844(mqs.myz.qam, 0.5, 0.75, 0.98000001907348633));
         mrh = 0.0;
         // Every object is reset to 200 before scoring.
-        mqs.mzm.ForEach(x => x.acfl = 200.0);
+        mqs.mzm.ForEach(x => x.RecordedValue = 200.0);
         // Without zqp, nothing is simulated, and mrb counts the objects that are not Slider2.
         if (this.mqr?.zqp == null)
         {
@@ -833,7 +833,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             HitResult result;
             if (hitObject is Circle)
             {
-                if (hitObject.acky())
+                if (hitObject.IsLarge())
                 {
                     result = (HitResult)1024;
                     result |= (HitResult)65536;
@@ -845,13 +845,13 @@ internal sealed class PlayScreen : GameplayScreenBase
             else if (hitObject is Slider2 slider)
             {
                 result = (HitResult)32768;
-                if (slider.acky())
+                if (slider.IsLarge())
                     result = result | (HitResult)65536;
                 for (int tick = 0; tick < slider.iaz.Count; tick++)
                     this.OnFlagsApplied(result, hitObject);
 
                 result = (HitResult)1024;
-                if (slider.acky())
+                if (slider.IsLarge())
                     result = result | (HitResult)65536;
                 this.OnFlagsApplied(result, hitObject);
             }

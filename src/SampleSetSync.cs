@@ -32,8 +32,8 @@ internal class SampleSetSync : SelectableItemsBase
 			{
 				for (int i = 0; i < samples.Count; i = ++i)
 				{
-					slider.NormalSamples.Add(slider.acfz);
-					slider.AdditionSamples.Add(slider.acfz);
+					slider.NormalSamples.Add(slider.SampleSet);
+					slider.AdditionSamples.Add(slider.SampleSet);
 				}
 			}
 			slider.usesDefaultSamples = false;
@@ -52,7 +52,7 @@ internal class SampleSetSync : SelectableItemsBase
 		{
 			for (int i = 0; i < samples.Count; i = ++i)
 			{
-				list.Add(slider.acfz);
+				list.Add(slider.SampleSet);
 				slider.HitSounds.Add(slider.ackl);
 			}
 			slider.usesDefaultSamples = false;

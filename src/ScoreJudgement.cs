@@ -84,7 +84,7 @@ switch(maskedResult)
         break;
 }
 
-context.acgf = points;
+context.Points = points;
 ScoreBase total = this.mqr;
 // For example, weight 1, 300 points and rqc() of 60 add 150. The int cast truncates any fraction.
 total.__nf297544f0de4e9a75f77ba0a(total.__na8c05666e52bc3f7892bfe2e() + (int)(weight * points * GameClock.rqc() / 120d));

@@ -77,7 +77,7 @@ abstract partial class SelectableItemsBase : ComponentBase
         int segment = 0;
         foreach (HitCircle span in spinner.GetAllHitObjects())
         {
-            if (span.acgp())
+            if (span.Selected)
             {
                 repeat = true;
                 this.selectedIndices.Add(segment);

@@ -127,12 +127,12 @@ internal class Slider : HitObjectBase
 		: base(settings)
 	{
 		ComputedCurveKind = (CurveKind = curveType);
-		acfo = comboOffset;
-		DisplayContainer = acfr.mzr;
-		acki = startTime;
-		ackj = startTime;
+		ComboOffset = comboOffset;
+		DisplayContainer = Manager.mzr;
+		StartTime = startTime;
+		EndTime = startTime;
 		ackr = startPosition;
-		acfq = startPosition;
+		BasePosition = startPosition;
 		Position(startPosition);
 		ackl = hitSound;
 		SetRepeatCount(repeats);
@@ -159,8 +159,8 @@ internal class Slider : HitObjectBase
 				ControlPoints.Add(ackr);
 			}
 		}
-		// ackm is at least 1, while SetRepeatCount above stores the raw value.
-		ackm = Math.Max(1, repeats);
+		// SpanCount is at least 1, while SetRepeatCount above stores the raw value.
+		SpanCount = Math.Max(1, repeats);
 		usesDefaultSamples = hitSounds == null || hitSounds.Count == 0;
 		if (!usesDefaultSamples)
 		{
@@ -169,8 +169,8 @@ internal class Slider : HitObjectBase
 			NormalSamples = new List<SampleSet>(repeats + 1);
 			AdditionSamples = new List<SampleSet>(repeats + 1);
 		}
-		ackn = length;
-		acgc = true;
+		SpatialLength = length;
+		HasBody = true;
 		Repeats = new List<SliderRepeat>();
 		ackk = SampleVariant.Slider;
 		if (newCombo)
@@ -197,7 +197,7 @@ internal class Slider : HitObjectBase
 				ReverseArrow = reverseArrow;
 				ReverseArrowShadow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
 			}
-			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.mgs(ackj + 10), false, Color.White, null)
+			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.mgs(EndTime + 10), false, Color.White, null)
 			{
 				iti = false
 			};
@@ -218,20 +218,20 @@ internal class Slider : HitObjectBase
 
 	internal override void SetEndTime(int time)
 	{
-		ackj = time;
+		EndTime = time;
 	}
 
 	/// <summary>
-	/// The previous list's sprites get itw() before acgg is replaced, so acgg always holds one
+	/// The previous list's sprites get itw() before HeadSprites is replaced, so HeadSprites always holds one
 	/// sprite.
 	/// </summary>
 	internal override List<Sprite> GetHeadCircles()
 	{
-		acgg?.ForEach(delegate(Sprite sprite)
+		HeadSprites?.ForEach(delegate(Sprite sprite)
 		{
 			sprite.itw();
 		});
-		List<Sprite> result = (acgg = new List<Sprite>
+		List<Sprite> result = (HeadSprites = new List<Sprite>
 		{
 			FadeOverlay.__n11ea44717cb55426037e49e1()
 		});
@@ -301,37 +301,37 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// Example: ackn 200, nmr 500, ackm 2, qao 1.4 and acki 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
-	/// 1428.6, plus acki, floored to 2428.
+	/// Example: SpatialLength 200, nmr 500, SpanCount 2, qao 1.4 and StartTime 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
+	/// 1428.6, plus StartTime, floored to 2428.
 	/// </summary>
 	internal int ComputeDuration()
 	{
-		return (int)Math.Floor(ackn * acfr.myz.nmr(acki, true) * ackm * 0.01 / acfr.myz.qao + (double)acki);
+		return (int)Math.Floor(SpatialLength * Manager.myz.nmr(StartTime, true) * SpanCount * 0.01 / Manager.myz.qao + (double)StartTime);
 	}
 
 	internal int ComputeDurationFor(int repeats)
 	{
-		return (int)Math.Floor(ackn * acfr.myz.nmr(acki, true) * (double)repeats * 0.01 / acfr.myz.qao + (double)acki);
+		return (int)Math.Floor(SpatialLength * Manager.myz.nmr(StartTime, true) * (double)repeats * 0.01 / Manager.myz.qao + (double)StartTime);
 	}
 
 	/// <summary>
-	/// Solves the ComputeDuration formula for the length term. Example: acku() 1428, qao 1.4, ackm
+	/// Solves the ComputeDuration formula for the length term. Example: Length() 1428, qao 1.4, SpanCount
 	/// 2 and nmr 500 give about 200.
 	/// </summary>
 	internal double ComputeRepeatsAt()
 	{
-		return acku() * acfr.myz.qao * 100.0 / ackm / acfr.myz.nmr(acki, true);
+		return Length() * Manager.myz.qao * 100.0 / SpanCount / Manager.myz.nmr(StartTime, true);
 	}
 
 	protected virtual void CreateHeadObject()
 	{
 		// The head uses the first per-circle sound when custom samples exist.
-		Head = new ayd(acfr, new Vector2((int)ackr.X, (int)ackr.Y), acki, __ncaa7042c6a17d4f51410dec9(), (!usesDefaultSamples) ? HitSounds[0] : ackl, acfo);
+		Head = new ayd(Manager, new Vector2((int)ackr.X, (int)ackr.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : ackl, ComboOffset);
 	}
 
 	internal override void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
 	{
-		// With onlySelected, nothing changes unless some circle has acgp(). Per-circle lists are
+		// With onlySelected, nothing changes unless some circle is Selected. Per-circle lists are
 		// created first so that single circles can be targeted.
 		if (onlySelected)
 		{
@@ -357,10 +357,10 @@ internal class Slider : HitObjectBase
 
 	private void ApplyHitSound(HitSoundSet sound, bool add, bool onlySelected)
 	{
-		// HitSounds needs one entry per head and repeat; EnsureSampleSets provides ackm + 1.
+		// HitSounds needs one entry per head and repeat; EnsureSampleSets provides SpanCount + 1.
 		for (int i = 0; i < GetAllHitObjects().Count; i++)
 		{
-			if (GetAllHitObjects()[i].acgp() || !onlySelected)
+			if (GetAllHitObjects()[i].Selected || !onlySelected)
 			{
 				ApplyHitSound(sound, add, i);
 			}
@@ -383,27 +383,27 @@ internal class Slider : HitObjectBase
 		}
 		List<Vector2> points = new List<Vector2>();
 		points.AddRange(ControlPoints);
-		Slider clone = new Slider(acfr, ackr, acki, wq.kap(ackk, SampleVariant.NewCombo), ackl, CurveKind, ackm, ackn, points, hitSounds, acfo)
+		Slider clone = new Slider(Manager, ackr, StartTime, wq.kap(ackk, SampleVariant.NewCombo), ackl, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
 		{
-			acfq = acfq
+			BasePosition = BasePosition
 		};
 		clone.__nbab17443396feda9bdeb6979(StackIndex());
 		clone.RepeatStartTimes = new List<int>(RepeatStartTimes);
-		clone.ackj = ackj;
+		clone.EndTime = EndTime;
 		// Position and the values below are copied after construction and override what the
 		// constructor set.
 		clone.Position(__n119bc96deae05be070072f15());
-		clone.acgq(acgp());
+		clone.Selected = Selected;
 		clone.SetFlagged(GetFlagged());
-		clone.acfp = acfp;
+		clone.ComboColourIndex = ComboColourIndex;
 		clone.ComputedCurveKind = ComputedCurveKind;
-		clone.acfz = acfz;
-		clone.acga = acga;
-		clone.acfy = acfy;
-		clone.acfw = acfw;
-		clone.acfx = acfx;
+		clone.SampleSet = SampleSet;
+		clone.AdditionSet = AdditionSet;
+		clone.CustomSampleIndex = CustomSampleIndex;
+		clone.SampleVolume = SampleVolume;
+		clone.SampleFile = SampleFile;
 		clone.EndPosition(EndPosition());
-		clone.SetTint(ackq);
+		clone.SetTint(Colour);
 		if (NormalSamples != null)
 		{
 			clone.NormalSamples = new List<SampleSet>(NormalSamples);
@@ -430,23 +430,23 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// Clamped to 0..1 and scaled by ackn; the result is relative to acfq, so callers add a base
+	/// Clamped to 0..1 and scaled by SpatialLength; the result is relative to BasePosition, so callers add a base
 	/// position.
 	/// </summary>
 	internal Vector2 PositionAtProgress(double progress)
 	{
-		double distance = mk.hee(progress, 0.0, 1.0) * ackn;
-		return GetPositionAtDistance((float)distance) - acfq;
+		double distance = mk.hee(progress, 0.0, 1.0) * SpatialLength;
+		return GetPositionAtDistance((float)distance) - BasePosition;
 	}
 
 	internal virtual void CreateTicks()
 	{
-		double tickDistance = ((acfr.myz.nhw < 8) ? acfr.aiab : (acfr.aiab / acfr.myz.nms(acki)));
-		double velocity = acfr.__n570e4e5e8aa8392661917ac7(acki) / 1000.0;
-		// acki cancels out, so spanDuration is ackn / velocity. Example: ackn 200 at velocity 1.4
+		double tickDistance = ((Manager.myz.nhw < 8) ? Manager.aiab : (Manager.aiab / Manager.myz.nms(StartTime)));
+		double velocity = Manager.__n570e4e5e8aa8392661917ac7(StartTime) / 1000.0;
+		// StartTime cancels out, so spanDuration is SpatialLength / velocity. Example: SpatialLength 200 at velocity 1.4
 		// gives about 142.9 ms.
-		double spanDuration = (double)(acki + (double)GetRepeatCount() * ackn / velocity - (double)acki) / (double)GetRepeatCount();
-		foreach (cex item in ckp.agem(acki, spanDuration, velocity, tickDistance, ackn, GetRepeatCount()))
+		double spanDuration = (double)(StartTime + (double)GetRepeatCount() * SpatialLength / velocity - (double)StartTime) / (double)GetRepeatCount();
+		foreach (cex item in ckp.agem(StartTime, spanDuration, velocity, tickDistance, SpatialLength, GetRepeatCount()))
 		{
 			Vector2 offset = PositionAtProgress(item.aeil);
 			switch ((int)item.aeih)
@@ -482,8 +482,8 @@ internal class Slider : HitObjectBase
 			{
 				aia repeat = new aia(this);
 				repeat.ojn(item.aeij);
-				// The repeat's scalar is the time its span ends: acki + (aeij + 1) * spanDuration.
-				repeat.SetScalar((double)acki + (double)(item.aeij + 1) * spanDuration);
+				// The repeat's scalar is the time its span ends: StartTime + (aeij + 1) * spanDuration.
+				repeat.SetScalar((double)StartTime + (double)(item.aeij + 1) * spanDuration);
 				repeat.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
 				GetChildObjects().Add(repeat);
 				break;
@@ -494,7 +494,7 @@ internal class Slider : HitObjectBase
 
 	internal bool HasAnyHit()
 	{
-		return GetAllHitObjects().Find((HitCircle circle) => circle.acgp()) != null;
+		return GetAllHitObjects().Find((HitCircle circle) => circle.Selected) != null;
 	}
 
 	internal List<HitCircle> GetAllHitObjects()
@@ -532,10 +532,10 @@ internal class Slider : HitObjectBase
 	[SpecialName]
 	internal override bool __n51c4d4090e9236bde52cbad8()
 	{
-		// Active from ahzx before acki until mys after ackj.
-		if (GameClock.rkc >= acki - acfr.ahzx)
+		// Active from ahzx before StartTime until mys after EndTime.
+		if (GameClock.rkc >= StartTime - Manager.ahzx)
 		{
-			return !((double)GameClock.rkc > (double)ackj + ItemSettings.mys);
+			return !((double)GameClock.rkc > (double)EndTime + ItemSettings.mys);
 		}
 		return false;
 	}
@@ -552,7 +552,7 @@ internal class Slider : HitObjectBase
 			// The parity of the span holding lastTickIndex flips the ball. Example: 3 ticks per
 			// span with lastTickIndex 2 gives (2 + 4) / 3 = 2, even; lastTickIndex -1 gives 1,
 			// odd.
-			int ticksPerSpan = TickTimes.Count / ackm;
+			int ticksPerSpan = TickTimes.Count / SpanCount;
 			SliderBall.__nb83b4aa25a3d36e95d76e70c((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
 			SliderBall.adyr((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.agza.SliderBallFlip);
 			// Scales with 1 / BeatLength but is never below 1000 / 60. Example: BeatLength 300
@@ -566,7 +566,7 @@ internal class Slider : HitObjectBase
 		{
 			currentTick = i;
 		}
-		if (GameClock.rkc >= acki && GameClock.rkc <= ackj && GameClock.rks == (aqt)1)
+		if (GameClock.rkc >= StartTime && GameClock.rkc <= EndTime && GameClock.rks == (aqt)1)
 		{
 			if (IsSnaking)
 			{
@@ -576,16 +576,16 @@ internal class Slider : HitObjectBase
 					lastTickIndex = currentTick;
 					// Entries whose index + 1 is a multiple of ticksPerSpan are span ends and play
 					// the repeat sample. Example: with 3 per span, index 2 plays sample 1.
-					if ((lastTickIndex + 1) % (TickTimes.Count / ackm) > 0)
+					if ((lastTickIndex + 1) % (TickTimes.Count / SpanCount) > 0)
 					{
 						PlayTickSound(true, lastTickIndex);
 					}
 					else
 					{
-						PlayTickSound(false, (lastTickIndex + 1) / (TickTimes.Count / ackm));
+						PlayTickSound(false, (lastTickIndex + 1) / (TickTimes.Count / SpanCount));
 					}
 					// Tick sprites are matched by isr, which Recalculate sets to the tick time.
-					Sprite tickSprite = acft.Find(IsTickAtLastIndex);
+					Sprite tickSprite = Sprites.Find(IsTickAtLastIndex);
 					if (tickSprite != null && tickSprite.isl.Count > 1)
 					{
 						Transformation fade = tickSprite.isl.Find((Transformation t) => t.vqh == AnimationType.Fade && t.vpy == 0f);
@@ -608,31 +608,31 @@ internal class Slider : HitObjectBase
 		}
 		else
 		{
-			// Outside acki to ackj, or when rks is not 1, tracking restarts from -1.
+			// Outside StartTime to EndTime, or when rks is not 1, tracking restarts from -1.
 			lastTickIndex = -1;
 		}
 	}
 
 	internal virtual void Recalculate(bool force)
 	{
-		// Without force this returns early unless ackn is 0, no curve exists yet, or a drag point
+		// Without force this returns early unless SpatialLength is 0, no curve exists yet, or a drag point
 		// is pending.
-		force |= ackn == 0.0 || CurvePoints == null || hasDragPoint;
+		force |= SpatialLength == 0.0 || CurvePoints == null || hasDragPoint;
 		if (!force)
 		{
 			return;
 		}
 		int previousDuration = -1;
-		// previousDuration stays -1 when acku() is below acfr.myk; that value selects the acfr.nah
+		// previousDuration stays -1 when Length() is below Manager.myk; that value selects the Manager.nah
 		// branch at the end.
-		if ((double)acku() >= acfr.myk)
+		if ((double)Length() >= Manager.myk)
 		{
-			previousDuration = acku();
+			previousDuration = Length();
 		}
 		ClearCache();
 		if (!KeepScale)
 		{
-			BeatLength = acfr.__n570e4e5e8aa8392661917ac7(acki);
+			BeatLength = Manager.__n570e4e5e8aa8392661917ac7(StartTime);
 		}
 		List<CurveSegment> list = new List<CurveSegment>();
 		// A drag point is appended to ControlPoints for this pass; if an equal point is already
@@ -676,7 +676,7 @@ internal class Slider : HitObjectBase
 			int segmentStart = 0;
 			for (int j = 0; j < ControlPoints.Count; j++)
 			{
-				if (acfr.myz.nhw > 8)
+				if (Manager.myz.nhw > 8)
 				{
 					// For nhw above 8, a point repeated at j and j+1 ends a Bezier segment, but
 					// only before the last two points. Example: A B B C gives A-B and B-C, because
@@ -699,7 +699,7 @@ internal class Slider : HitObjectBase
 								});
 							}
 						}
-						else if (acfr.myz.nhw < 10)
+						else if (Manager.myz.nhw < 10)
 						{
 							List<Vector2> approximated = mk.hdl(segmentPoints);
 							for (int p = 1; p < approximated.Count; p++)
@@ -724,7 +724,7 @@ internal class Slider : HitObjectBase
 					}
 					continue;
 				}
-				if (acfr.myz.nhw > 6)
+				if (Manager.myz.nhw > 6)
 				{
 					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
 					if (isSegmentEnd || j == ControlPoints.Count - 1)
@@ -856,30 +856,30 @@ internal class Slider : HitObjectBase
 		}
 		PathLength = totalLength;
 		int tickCount = 0;
-		double tickDistance = ((acfr.myz.nhw < 8) ? acfr.aiab : (acfr.aiab / acfr.myz.nms(acki)));
+		double tickDistance = ((Manager.myz.nhw < 8) ? Manager.aiab : (Manager.aiab / Manager.myz.nms(StartTime)));
 		if (totalLength > 0.0)
 		{
-			if (hasDragPoint || ackn == 0.0)
+			if (hasDragPoint || SpatialLength == 0.0)
 			{
 				if (bhb.xem != null && bhb.xhw())
 				{
 					// Snaps the length to whole snap steps; the +1 lets a path just short of a
 					// step round up. Example: path 199.5 with a step of 50 gives 200.5 / 50 = 4
-					// steps and ackn 200, and the trimming below then extends the last segment by
+					// steps and SpatialLength 200, and the trimming below then extends the last segment by
 					// 0.5.
-					double snapDistance = tickDistance * acfr.myz.qap / bhb.xem.xji();
+					double snapDistance = tickDistance * Manager.myz.qap / bhb.xem.xji();
 					tickCount = (int)Math.Max(0.0, (totalLength + 1.0) / snapDistance);
-					ackn = (double)tickCount * snapDistance;
+					SpatialLength = (double)tickCount * snapDistance;
 				}
 				else
 				{
 					tickCount = (int)(totalLength / tickDistance);
-					ackn = totalLength;
+					SpatialLength = totalLength;
 				}
 			}
-			if (tickDistance > ackn)
+			if (tickDistance > SpatialLength)
 			{
-				tickDistance = ackn;
+				tickDistance = SpatialLength;
 			}
 			// The tick count from this pass becomes the baseline the next drag compares against.
 			if (pendingUndo)
@@ -887,11 +887,11 @@ internal class Slider : HitObjectBase
 				previousTickCount = tickCount;
 				pendingUndo = false;
 			}
-			// Makes the path length equal ackn. Whole trailing segments are dropped while the
+			// Makes the path length equal SpatialLength. Whole trailing segments are dropped while the
 			// excess covers them, then the last one is cut. Example: excess 30 with a last segment
 			// of 40 shortens it to 10; with a last segment of 20 it is removed and 10 is cut from
 			// the one before. A negative excess lengthens the last segment along its direction.
-			double excess = totalLength - ackn;
+			double excess = totalLength - SpatialLength;
 			while (list.Count > 0)
 			{
 				CurveSegment lastSegment = list[list.Count - 1];
@@ -946,9 +946,9 @@ internal class Slider : HitObjectBase
 		}
 		if (DisplayContainer != null)
 		{
-			if (acft.Count > 0)
+			if (Sprites.Count > 0)
 			{
-				DisplayContainer.mgg(acft);
+				DisplayContainer.mgg(Sprites);
 			}
 			FollowCircle.isl.Clear();
 			SliderBall.isl.Clear();
@@ -969,26 +969,26 @@ internal class Slider : HitObjectBase
 		}
 		if (DisplayContainer != null)
 		{
-			acft.Clear();
-			acfs.Clear();
+			Sprites.Clear();
+			FadeSprites.Clear();
 			// Head sprites are taken over (isq set to this) and listed first.
-			for (int h = 0; h < Head.acft.Count; h++)
+			for (int h = 0; h < Head.Sprites.Count; h++)
 			{
-				Sprite headSprite = Head.acft[h];
+				Sprite headSprite = Head.Sprites[h];
 				headSprite.isq = this;
-				acft.Add(headSprite);
+				Sprites.Add(headSprite);
 			}
-			acfs.AddRange(Head.acfs);
-			acft.Add(FollowCircle);
+			FadeSprites.AddRange(Head.FadeSprites);
+			Sprites.Add(FollowCircle);
 			if (ReverseArrow != null)
 			{
-				acft.Add(ReverseArrow);
+				Sprites.Add(ReverseArrow);
 			}
 			if (ReverseArrowShadow != null)
 			{
-				acft.Add(ReverseArrowShadow);
+				Sprites.Add(ReverseArrowShadow);
 			}
-			acft.Add(SliderBall);
+			Sprites.Add(SliderBall);
 			// The ball faces along the first segment; this is set only with more than two
 			// segments.
 			if (list.Count > 2)
@@ -999,14 +999,14 @@ internal class Slider : HitObjectBase
 		}
 		bool isFirstSpan = true;
 		double distanceTravelled = 0.0;
-		double currentTime = acki;
+		double currentTime = StartTime;
 		Vector2 to = default(Vector2);
 		Vector2 from = default(Vector2);
 		double carried = 0.0;
 		EndPosition(list[segmentCount - 1].acza);
-		osu_common.Mods mods = (osu_common.Mods)acfr.mza;
+		osu_common.Mods mods = (osu_common.Mods)Manager.mza;
 		bool hidden = (mods & osu_common.Mods.Hidden) > (osu_common.Mods)0;
-		for (int span = 0; span < ackm; span++)
+		for (int span = 0; span < SpanCount; span++)
 		{
 			double remainingLength = totalLength;
 			bool reachedEnd = false;
@@ -1078,17 +1078,17 @@ internal class Slider : HitObjectBase
 					// segment with 3 carried gives ratio 0.7.
 					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
 					Vector2 tickPosition = from + (to - from) * ratio;
-					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(acki - 5), false, Color.White, this);
+					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(StartTime - 5), false, Color.White, this);
 					if (tick.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1)
 					{
 						tick.adwk = true;
 					}
 					if (isFirstSpan)
 					{
-						// First-span ticks fade in over 150 ms, starting halfway between acki and
-						// the tick time, moved earlier by mzg. Example: acki 1000, tick 1400 and
+						// First-span ticks fade in over 150 ms, starting halfway between StartTime and
+						// the tick time, moved earlier by mzg. Example: StartTime 1000, tick 1400 and
 						// mzg 600 give 600 to 750.
-						int fadeInStart = (tickTime - acki) / 2 + acki - acfr.mzg;
+						int fadeInStart = (tickTime - StartTime) / 2 + StartTime - Manager.mzg;
 						int fadeInEnd = fadeInStart + 150;
 						tick.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, fadeInStart, fadeInEnd, EasingType.None));
 						if (hidden)
@@ -1114,12 +1114,12 @@ internal class Slider : HitObjectBase
 						tick.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, appearTime - 200, appearTime - 50, EasingType.None));
 						tick.isl.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, appearTime - 50, appearTime + 150, EasingType.FadeIn));
 					}
-					float radiusSquared = (acfr.ahzw * acfr.ahzw);
+					float radiusSquared = (Manager.ahzw * Manager.ahzw);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
 					// their time is already in TickTimes, so they are still judged.
 					if (DisplayInfo.tfi != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
 					{
-						acft.Add(tick);
+						Sprites.Add(tick);
 						spanTicks.Add(tick);
 					}
 					tick.isr = tickTime;
@@ -1154,49 +1154,49 @@ internal class Slider : HitObjectBase
 			float arrowAngle = (float)Math.Atan2(from.Y - to.Y, from.X - to.X);
 			// Later repeat markers appear one span length before their span starts. Example: a
 			// span from 1500 to 2000 gives 1000.
-			int repeatAppearTime = (isFirstSpan ? (acki - (IsSnakingEnabled() ? acfr.mzg : acfr.ahzx)) : (spanStartTime - (int)(currentTime - spanStartTime)));
+			int repeatAppearTime = (isFirstSpan ? (StartTime - (IsSnakingEnabled() ? Manager.mzg : Manager.ahzx)) : (spanStartTime - (int)(currentTime - spanStartTime)));
 			if (DisplayContainer != null)
 			{
-				SliderRepeat repeat = new SliderRepeat(acfr, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < ackm - 1, arrowAngle, this);
+				SliderRepeat repeat = new SliderRepeat(Manager, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < SpanCount - 1, arrowAngle, this);
 				repeat.SetTint(Head.pxu.iso);
 				Repeats.Add(repeat);
 				if (isFirstSpan)
 				{
-					acfs.AddRange(repeat.acfs);
+					FadeSprites.AddRange(repeat.FadeSprites);
 				}
-				acft.AddRange(repeat.acft);
+				Sprites.AddRange(repeat.Sprites);
 			}
 			isFirstSpan = false;
 		}
-		if (acgp() && Repeats.Count > 0)
+		if (Selected && Repeats.Count > 0)
 		{
 			Repeats[0].ResetColor();
 		}
-		// Ends at the last point traversed, which is the path start when ackm is even.
+		// Ends at the last point traversed, which is the path start when SpanCount is even.
 		Position(to);
-		// ackj comes from the summed segment times, not from ackn directly.
-		ackj = (int)currentTime;
+		// EndTime comes from the summed segment times, not from SpatialLength directly.
+		EndTime = (int)currentTime;
 		if (DisplayContainer != null)
 		{
-			FadeOverlay.isk = SpriteContainer.mgs(ackj + 10);
+			FadeOverlay.isk = SpriteContainer.mgs(EndTime + 10);
 			FadeOverlay.isl.Clear();
-			FadeOverlay.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, acki - acfr.ahzx, acki - acfr.ahzx + (int)ItemSettings.myr, EasingType.None));
-			FadeOverlay.isl.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, acki - acfr.ahzx + (int)ItemSettings.myr, ackj, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + (int)ItemSettings.mys, EasingType.None)));
-			acft.Add(FadeOverlay);
-			acfs.Add(FadeOverlay);
+			FadeOverlay.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, StartTime - Manager.ahzx, StartTime - Manager.ahzx + (int)ItemSettings.myr, EasingType.None));
+			FadeOverlay.isl.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, StartTime - Manager.ahzx + (int)ItemSettings.myr, EndTime, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + (int)ItemSettings.mys, EasingType.None)));
+			Sprites.Add(FadeOverlay);
+			FadeSprites.Add(FadeOverlay);
 		}
 		if (TickTimes.Count > 0)
 		{
-			// The final entry moves 36 ms earlier, but never before acki + acku() / 2. Example:
-			// end 2000 with acki + acku() / 2 = 1500 gives 1964.
-			TickTimes[TickTimes.Count - 1] = Math.Max(acki + acku() / 2, TickTimes[TickTimes.Count - 1] - 36);
+			// The final entry moves 36 ms earlier, but never before StartTime + Length() / 2. Example:
+			// end 2000 with StartTime + Length() / 2 = 1500 gives 1964.
+			TickTimes[TickTimes.Count - 1] = Math.Max(StartTime + Length() / 2, TickTimes[TickTimes.Count - 1] - 36);
 		}
 		tickHits = new bool[TickTimes.Count];
 		RepeatStartTimes.Clear();
 		// Every ticksPerSpan-th entry is a span end. Example: 2 spans and 6 entries give
 		// ticksPerSpan 3, so index 2 is added; index 5, the final entry, is excluded by the loop
 		// bound.
-		int ticksPerSpan = TickTimes.Count / ackm;
+		int ticksPerSpan = TickTimes.Count / SpanCount;
 		if (ticksPerSpan > 0)
 		{
 			for (int t = 0; t < TickTimes.Count - 1; t++)
@@ -1213,28 +1213,28 @@ internal class Slider : HitObjectBase
 		}
 		if (DisplayContainer != null)
 		{
-			DisplayContainer.mga(acft);
+			DisplayContainer.mga(Sprites);
 		}
 		__nb5705b345c7efff2e043629a();
-		// Only for objects in acfr.mzm. acfr.nah runs when the duration was below myk before or
+		// Only for objects in Manager.mzm. Manager.nah runs when the duration was below myk before or
 		// has grown. When it falls below myk, myl counts down and nag runs at 0.
-		if (acfr.mzm.Contains(this))
+		if (Manager.mzm.Contains(this))
 		{
 			if (previousDuration < 0)
 			{
-				acfr.nah(this, true);
+				Manager.nah(this, true);
 			}
-			else if (acku() < acfr.myk)
+			else if (Length() < Manager.myk)
 			{
-				acfr.myl--;
-				if (acfr.myl == 0)
+				Manager.myl--;
+				if (Manager.myl == 0)
 				{
-					acfr.nag();
+					Manager.nag();
 				}
 			}
-			else if (acku() > previousDuration)
+			else if (Length() > previousDuration)
 			{
-				acfr.nah(this, true);
+				Manager.nah(this, true);
 			}
 		}
 	}
@@ -1255,8 +1255,8 @@ internal class Slider : HitObjectBase
 			return;
 		}
 		// With snaking, the body reaches full length ahzx / 3 ms after it appears. Example: ahzx
-		// 1200 gives full length 400 ms after acki - 1200.
-		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !acgp()) ? Math.Min(1f, (float)(GameClock.rkc - (acki - acfr.ahzx)) / ((float)acfr.ahzx / 3f)) : 1f;
+		// 1200 gives full length 400 ms after StartTime - 1200.
+		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !Selected) ? Math.Min(1f, (float)(GameClock.rkc - (StartTime - Manager.ahzx)) / ((float)Manager.ahzx / 3f)) : 1f;
 		// Redraw is skipped when progress is unchanged, the position is unchanged or the last draw
 		// was not clipped, and the texture exists with gbb() false.
 		if (lastDrawProgress == progress)
@@ -1275,7 +1275,7 @@ internal class Slider : HitObjectBase
 		List<CurveSegment> segments = new List<CurveSegment>();
 		int runStart = 0;
 		bool merging = false;
-		double drawLength = progress * ackn;
+		double drawLength = progress * SpatialLength;
 		// Number of segments needed to reach drawLength; a FindIndex of -1 gives 0, which then
 		// means all segments.
 		int segmentCount = ((progress >= 1f) ? CurvePoints.Count : (CumulativeLengths.FindIndex((double length) => length > drawLength) + 1));
@@ -1328,7 +1328,7 @@ internal class Slider : HitObjectBase
 		}
 		int left = 0;
 		int top = 0;
-		float radius = acfr.ahzw * DisplayInfo.tez.aifx();
+		float radius = Manager.ahzw * DisplayInfo.tez.aifx();
 		int width;
 		int height;
 		if (segments.Count > 0)
@@ -1367,12 +1367,12 @@ internal class Slider : HitObjectBase
 			height = (int)(radius * 2.2);
 		}
 		bool useSkinColour = ColorPalette.ahaf(StringTable.hzm(-1423563681), true).A > 0;
-		// Taiko uses a fixed colour; an acfp outside mzf falls back to white.
-		Color colour = ((AppState.kxo().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((acfp >= acfr.mzf.Count) ? new Color(255, 255, 255) : acfr.mzf[acfp]));
+		// Taiko uses a fixed colour; a ComboColourIndex outside mzf falls back to white.
+		Color colour = ((AppState.kxo().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((ComboColourIndex >= Manager.mzf.Count) ? new Color(255, 255, 255) : Manager.mzf[ComboColourIndex]));
 		int comboIndex;
 		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
 		// tint, else the combo index.
-		if (ackq != Color.Gray && cqe.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
+		if (Colour != Color.Gray && cqe.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
 		{
 			colour = cqe.ahod;
 			comboIndex = -2;
@@ -1381,14 +1381,14 @@ internal class Slider : HitObjectBase
 		{
 			comboIndex = 0;
 		}
-		else if (ackq == Color.Gray && colour != Color.Gray)
+		else if (Colour == Color.Gray && colour != Color.Gray)
 		{
 			colour = Color.Gray;
 			comboIndex = -1;
 		}
 		else
 		{
-			comboIndex = acfp;
+			comboIndex = ComboColourIndex;
 		}
 		if (Head.pxu.__nd03cacb593348f409f2c98bd() != null)
 		{
@@ -1422,17 +1422,17 @@ internal class Slider : HitObjectBase
 			System.Drawing.Rectangle area = new System.Drawing.Rectangle(left + offsetX, top + height, width, -(height - offsetY));
 			bfz.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
 			bfz.wyc(area);
-			if (acgp())
+			if (Selected)
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.ahzw * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
 			}
 			else
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, colour);
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.ahzw * DisplayInfo.tez.aifx(), comboIndex, colour);
 			}
 			FadeOverlay.isz = new Vector2(left + offsetX, top + offsetY);
-			// Every sprite in acgg shows the same rendered texture at the same offset.
-			acgg?.ForEach(delegate(Sprite sprite)
+			// Every sprite in HeadSprites shows the same rendered texture at the same offset.
+			HeadSprites?.ForEach(delegate(Sprite sprite)
 			{
 				sprite.isz = FadeOverlay.isz;
 				sprite.__n774f671ba4e1d33bab2f1776(FadeOverlay.__nd03cacb593348f409f2c98bd());
@@ -1510,7 +1510,7 @@ internal class Slider : HitObjectBase
 
 	internal override void SetTint(Color color)
 	{
-		if (DisplayContainer != null && color != ackq)
+		if (DisplayContainer != null && color != Colour)
 		{
 			Head.SetTint(color);
 			foreach (SliderRepeat repeat in Repeats)
@@ -1518,7 +1518,7 @@ internal class Slider : HitObjectBase
 				repeat.SetTint(color);
 			}
 			ClearCache();
-			ackq = color;
+			Colour = color;
 			if ((SliderBall.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
 			{
 				SliderBall.iso = color;
@@ -1531,12 +1531,12 @@ internal class Slider : HitObjectBase
 	internal override void ResetColor()
 	{
 		ClearCache();
-		if (!Head.acgp())
+		if (!Head.Selected)
 		{
 			Head.pxx.iso = Color.White;
 			Head.ResetColor();
 		}
-		if (Repeats.Count > 0 && !Repeats[0].acgp())
+		if (Repeats.Count > 0 && !Repeats[0].Selected)
 		{
 			Repeats[0].pxx.iso = Color.White;
 			Repeats[0].ResetColor();
@@ -1549,7 +1549,7 @@ internal class Slider : HitObjectBase
 		ClearCache();
 		GetAllHitObjects().ForEach(delegate(HitCircle circle)
 		{
-			circle.acgq(false);
+			circle.Selected = false;
 			circle.ClearHitState();
 		});
 	}
@@ -1562,14 +1562,14 @@ internal class Slider : HitObjectBase
 	internal void UpdateStartTime(int time, bool recalculate)
 	{
 		Head.SetStartTime(time);
-		acki = time;
+		StartTime = time;
 		if (recalculate)
 		{
 			Recalculate(true);
 		}
 		else
 		{
-			ackj = time;
+			EndTime = time;
 		}
 	}
 
@@ -1591,7 +1591,7 @@ internal class Slider : HitObjectBase
 				CurvePoints[j].acza += offset;
 			}
 		}
-		foreach (Sprite sprite in acft)
+		foreach (Sprite sprite in Sprites)
 		{
 			if (sprite.adwx == Anchor.Gamefield)
 			{
@@ -1629,27 +1629,27 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// Finds the smallest span count whose end reaches endTime. Example: acki 1000, span 300 and
+	/// Finds the smallest span count whose end reaches endTime. Example: StartTime 1000, span 300 and
 	/// end 1800 give 3.
 	/// </summary>
 	internal void FitRepeatsToEnd(int endTime)
 	{
 		int spanDuration = aclc();
-		if (spanDuration != 0 && endTime > acki && ControlPoints.Count >= 2)
+		if (spanDuration != 0 && endTime > StartTime && ControlPoints.Count >= 2)
 		{
 			int repeats = 1;
-			int time = acki + spanDuration;
+			int time = StartTime + spanDuration;
 			while (time < endTime)
 			{
 				time += spanDuration;
 				repeats++;
 			}
-			if (ackm != repeats)
+			if (SpanCount != repeats)
 			{
-				ackm = repeats;
+				SpanCount = repeats;
 				Recalculate(true);
 			}
-			// Per-circle samples are always dropped here, even when ackm is unchanged;
+			// Per-circle samples are always dropped here, even when SpanCount is unchanged;
 			// FitRepeatsExtended resizes them instead.
 			ResetSampleSets();
 		}
@@ -1658,20 +1658,20 @@ internal class Slider : HitObjectBase
 	internal void FitRepeatsExtended(int endTime)
 	{
 		int spanDuration = aclc();
-		if (spanDuration != 0 && endTime > acki)
+		if (spanDuration != 0 && endTime > StartTime)
 		{
 			int repeats = 1;
 			// Starting at 1.5 spans rounds to the nearest span count. Example: with the same
 			// values, end 1700 gives 2 and end 1800 gives 3.
-			int time = acki + (int)((double)spanDuration * 1.5);
+			int time = StartTime + (int)((double)spanDuration * 1.5);
 			while (time < endTime)
 			{
 				time += spanDuration;
 				repeats++;
 			}
-			if (ackm != repeats)
+			if (SpanCount != repeats)
 			{
-				ackm = repeats;
+				SpanCount = repeats;
 				Recalculate(true);
 			}
 			SyncSampleSets();
@@ -1714,7 +1714,7 @@ internal class Slider : HitObjectBase
 		bool recordUndo = pendingUndo;
 		Recalculate(true);
 		// Undo is recorded only for a pending change that left a nonzero length.
-		if (recordUndo && ackn > 0.0)
+		if (recordUndo && SpatialLength > 0.0)
 		{
 			bhb editor = bhb.xem;
 			amv undo = editor.xeq;
@@ -1744,8 +1744,8 @@ internal class Slider : HitObjectBase
 
 	internal int ToTime(float distance)
 	{
-		// Example: 100 units at BeatLength 200 gives acki + 500.
-		return (int)((double)acki + (double)distance / BeatLength * 1000.0);
+		// Example: 100 units at BeatLength 200 gives StartTime + 500.
+		return (int)((double)StartTime + (double)distance / BeatLength * 1000.0);
 	}
 
 	internal Vector2 GetPositionAtCurrentTime()
@@ -1759,15 +1759,15 @@ internal class Slider : HitObjectBase
 		{
 			Recalculate(true);
 		}
-		if ((double)time < (double)acki || (double)time > (double)ackj)
+		if ((double)time < (double)StartTime || (double)time > (double)EndTime)
 		{
 			return base.GetPositionAtTime(time);
 		}
 		// Progress counts spans, and odd spans run back. Example: with 500 ms spans, 750 ms in
 		// gives 1.5, mapped to 0.5 on the way back.
-		float progress = (float)(time - acki) / ((float)acku() / (float)ackm);
+		float progress = (float)(time - StartTime) / ((float)Length() / (float)SpanCount);
 		progress = ((!(progress % 2f >= 1f)) ? (progress % 1f) : (1f - progress % 1f));
-		float distance = (float)(ackn * (double)progress);
+		float distance = (float)(SpatialLength * (double)progress);
 		return GetPositionAtDistance(distance);
 	}
 
@@ -1817,8 +1817,8 @@ internal class Slider : HitObjectBase
 		{
 			return false;
 		}
-		float radius = acfr.ahzw;
-		float lookBehind = acfr.ahzw * 4f;
+		float radius = Manager.ahzw;
+		float lookBehind = Manager.ahzw * 4f;
 		for (int i = 0; i < CurvePoints.Count; i++)
 		{
 			Vector2 end = CurvePoints[i].acza;
@@ -1857,7 +1857,7 @@ internal class Slider : HitObjectBase
 
 	internal virtual bool IsHeadFinished()
 	{
-		return Head.acfj;
+		return Head.IsHit;
 	}
 
 	internal virtual HitResult ComputeHitResult()
@@ -1872,9 +1872,9 @@ internal class Slider : HitObjectBase
 
 	internal override HitResult GetHitResult()
 	{
-		acfj = true;
+		IsHit = true;
 		__nfab1d1421209db4019c62d3c();
-		if ((int)Head.acfm > 0)
+		if ((int)Head.Result > 0)
 		{
 			HitTicks++;
 		}
@@ -1888,11 +1888,11 @@ internal class Slider : HitObjectBase
 		// When fiz?.zqp is set, the head's own result also limits the slider result.
 		if (GameContext2.fiz?.zqp != null)
 		{
-			if (ratio == 1.0 && Head.acfm == (HitResult)1024)
+			if (ratio == 1.0 && Head.Result == (HitResult)1024)
 			{
 				return (HitResult)1024;
 			}
-			if (ratio >= 0.5 && (int)Head.acfm >= 512)
+			if (ratio >= 0.5 && (int)Head.Result >= 512)
 			{
 				return (HitResult)512;
 			}
@@ -1922,7 +1922,7 @@ internal class Slider : HitObjectBase
 	internal override void PlayHitSound()
 	{
 		// Before the midpoint the head sample plays, after it the last one.
-		PlayTickSound(false, (GameClock.rkc > acki + acku() / 2) ? (HitSounds.Count - 1) : 0);
+		PlayTickSound(false, (GameClock.rkc > StartTime + Length() / 2) ? (HitSounds.Count - 1) : 0);
 	}
 
 	[SpecialName]
@@ -1947,16 +1947,16 @@ internal class Slider : HitObjectBase
 
 	internal void PlayTickSound(bool isTick, int index)
 	{
-		if (GameClock.rkc <= ackj)
+		if (GameClock.rkc <= EndTime)
 		{
 			PlayHitSounds();
 		}
 		if (isTick)
 		{
 			// Tick samples use the control point 2 ms after the tick.
-			TimingPoint controlPoint = acfr.myz.nmu(TickTimes[index] + 2);
-			SampleSet sampleSet = (((int)acfz == 0) ? controlPoint.nen : acfz);
-			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)acga == 0) ? sampleSet : acga), GetPan());
+			TimingPoint controlPoint = Manager.myz.nmu(TickTimes[index] + 2);
+			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.nen : SampleSet);
+			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
@@ -1974,38 +1974,38 @@ internal class Slider : HitObjectBase
 		SampleSet additionSet;
 		if (index == 0)
 		{
-			controlPoint = acfr.myz.nmu(acki + 5);
+			controlPoint = Manager.myz.nmu(StartTime + 5);
 			if (usesDefaultSamples)
 			{
 				hitSound = ackl;
-				sampleSet = acfz;
-				additionSet = acga;
+				sampleSet = SampleSet;
+				additionSet = AdditionSet;
 			}
 			else
 			{
 				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : ackl);
 				// From nhw 14, a stored None is used as is and later resolved from the control
 				// point.
-				sampleSet = ((NormalSamples.Count != 0 && (acfr.myz.nhw >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : acfz);
-				additionSet = ((AdditionSamples.Count != 0) ? AdditionSamples[0] : acga);
+				sampleSet = ((NormalSamples.Count != 0 && (Manager.myz.nhw >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : SampleSet);
+				additionSet = ((AdditionSamples.Count != 0) ? AdditionSamples[0] : AdditionSet);
 			}
 		}
 		else
 		{
-			// Index 0 is the head, index -1 or ackm and above is the end, and others are
+			// Index 0 is the head, index -1 or SpanCount and above is the end, and others are
 			// RepeatStartTimes[index - 1]. Each looks up the control point 5 ms later.
-			controlPoint = ((index >= ackm || index == -1) ? acfr.myz.nmu(ackj + 5) : acfr.myz.nmu(RepeatStartTimes[index - 1] + 5));
+			controlPoint = ((index >= SpanCount || index == -1) ? Manager.myz.nmu(EndTime + 5) : Manager.myz.nmu(RepeatStartTimes[index - 1] + 5));
 			if (usesDefaultSamples)
 			{
 				hitSound = ackl;
-				sampleSet = acfz;
-				additionSet = acga;
+				sampleSet = SampleSet;
+				additionSet = AdditionSet;
 			}
 			else
 			{
 				hitSound = ((index >= HitSounds.Count) ? ackl : HitSounds[index]);
-				sampleSet = ((index >= NormalSamples.Count) ? acfz : NormalSamples[index]);
-				additionSet = ((index >= AdditionSamples.Count) ? acga : AdditionSamples[index]);
+				sampleSet = ((index >= NormalSamples.Count) ? SampleSet : NormalSamples[index]);
+				additionSet = ((index >= AdditionSamples.Count) ? AdditionSet : AdditionSamples[index]);
 			}
 		}
 		SampleSet resolvedSet;
@@ -2045,10 +2045,10 @@ internal class Slider : HitObjectBase
 		SampleSet sampleSet = SampleSet.None;
 		SampleSet additionSet = SampleSet.None;
 		// Before nhw 14, both sets are passed as None.
-		if (acfr.myz.nhw >= 14)
+		if (Manager.myz.nhw >= 14)
 		{
-			sampleSet = acfz;
-			additionSet = acga;
+			sampleSet = SampleSet;
+			additionSet = AdditionSet;
 		}
 		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.agza.LayeredHitSounds, GetPan() * 0.4f);
 	}
@@ -2062,11 +2062,11 @@ internal class Slider : HitObjectBase
 	{
 		trackingStartTime = GameClock.rkc;
 		FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
-		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? acki : Math.Max(GameClock.rkc, acki));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(ackj, start + 60), EasingType.None));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(ackj, start + 180), EasingType.FadeIn));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + 200, EasingType.FadeOut));
-		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, ackj, ackj + 200, EasingType.FadeIn));
+		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? StartTime : Math.Max(GameClock.rkc, StartTime));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(EndTime, start + 60), EasingType.None));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(EndTime, start + 180), EasingType.FadeIn));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + 200, EasingType.FadeOut));
+		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, EndTime, EndTime + 200, EasingType.FadeIn));
 		// Non-movement transformations are replaced; the path movement stays.
 		int count = TickTimes.Count;
 		int maxPulse = 200;
@@ -2078,7 +2078,7 @@ internal class Slider : HitObjectBase
 		{
 			foreach (int tickTime in TickTimes.GetRange(0, count - 1))
 			{
-				FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(ackj, tickTime + pulse), EasingType.None));
+				FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(EndTime, tickTime + pulse), EasingType.None));
 			}
 		}
 		Repeats.ForEach(delegate(SliderRepeat repeat)
@@ -2094,8 +2094,8 @@ internal class Slider : HitObjectBase
 		{
 			FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
 			// The follow circle fades and grows over the 100 ms before the next tick, or before
-			// ackj.
-			int nextTick = ackj;
+			// EndTime.
+			int nextTick = EndTime;
 			foreach (int tickTime in TickTimes)
 			{
 				if (tickTime > GameClock.rkc)
@@ -2106,8 +2106,8 @@ internal class Slider : HitObjectBase
 			}
 			FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, nextTick - 100, nextTick, EasingType.None));
 			FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 1f, 2f, nextTick - 100, nextTick, EasingType.None));
-			// Repeats are reset only while acfj is false.
-			if (!acfj)
+			// Repeats are reset only while IsHit is false.
+			if (!IsHit)
 			{
 				Repeats.ForEach(delegate(SliderRepeat repeat)
 				{
@@ -2120,7 +2120,7 @@ internal class Slider : HitObjectBase
 
 	internal override HitResult CheckHit(Vector2 cursor)
 	{
-		if (acfj || GameClock.rkc < acki)
+		if (IsHit || GameClock.rkc < StartTime)
 		{
 			return (HitResult)0;
 		}
@@ -2152,7 +2152,7 @@ internal class Slider : HitObjectBase
 		{
 			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than
 			// starting.
-			float radius = (IsSnaking ? ((float)acfr.ahzw * 2.4f) : ((float)acfr.ahzw));
+			float radius = (IsSnaking ? ((float)Manager.ahzw * 2.4f) : ((float)Manager.ahzw));
 			// Under kp input without uhk(), the ball is tested abqe ms in the past.
 			int time = GameClock.rkc - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
 			Transformation current = SliderBall.isl.Find((Transformation t) => t.vqc <= time && t.vqd >= time);
@@ -2161,7 +2161,7 @@ internal class Slider : HitObjectBase
 			{
 				current = SliderBall.isl[SliderBall.isl.Count - 1];
 			}
-			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < acki && GameClock.rkc >= acki)
+			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < StartTime && GameClock.rkc >= StartTime)
 			{
 				current = SliderBall.isl[0];
 			}
@@ -2223,7 +2223,7 @@ internal class Slider : HitObjectBase
 				{
 					result = (HitResult)128;
 				}
-				else if ((tickIndex + 1) % (TickTimes.Count / ackm) == 0)
+				else if ((tickIndex + 1) % (TickTimes.Count / SpanCount) == 0)
 				{
 					result = (HitResult)64;
 				}
@@ -2260,11 +2260,11 @@ internal class Slider : HitObjectBase
 		if (usesDefaultSamples)
 		{
 			// One entry per head plus each span end, filled with the current defaults.
-			for (int i = 0; i < ackm + 1; i++)
+			for (int i = 0; i < SpanCount + 1; i++)
 			{
 				HitSounds.Add(ackl);
-				NormalSamples.Add(acfz);
-				AdditionSamples.Add(acga);
+				NormalSamples.Add(SampleSet);
+				AdditionSamples.Add(AdditionSet);
 			}
 			usesDefaultSamples = false;
 		}
@@ -2273,8 +2273,8 @@ internal class Slider : HitObjectBase
 	internal void ResetSampleSets()
 	{
 		usesDefaultSamples = true;
-		acfz = SampleSet.None;
-		acga = SampleSet.None;
+		SampleSet = SampleSet.None;
+		AdditionSet = SampleSet.None;
 		HitSounds.Clear();
 		NormalSamples.Clear();
 		AdditionSamples.Clear();
@@ -2294,8 +2294,8 @@ internal class Slider : HitObjectBase
 			for (int i = 0; i < difference; i++)
 			{
 				HitSounds.Add(ackl);
-				NormalSamples.Add(acfz);
-				AdditionSamples.Add(acga);
+				NormalSamples.Add(SampleSet);
+				AdditionSamples.Add(AdditionSet);
 			}
 		}
 		else if (difference < 0)
@@ -2309,11 +2309,11 @@ internal class Slider : HitObjectBase
 			}
 		}
 		// Lists that match the defaults everywhere are dropped again.
-		if (acfz == SampleSet.None && acga == SampleSet.None)
+		if (SampleSet == SampleSet.None && AdditionSet == SampleSet.None)
 		{
 			for (int k = 0; k < NormalSamples.Count; k++)
 			{
-				if (HitSounds[k] != ackl || NormalSamples[k] != acfz || AdditionSamples[k] != acga)
+				if (HitSounds[k] != ackl || NormalSamples[k] != SampleSet || AdditionSamples[k] != AdditionSet)
 				{
 					return;
 				}
@@ -2337,21 +2337,21 @@ internal class Slider : HitObjectBase
 		ControlPoints[index] = point;
 		if (index == 0)
 		{
-			ackr = (acfq = point);
+			ackr = (BasePosition = point);
 			Head.SetPosition(point, false);
 		}
-		ackn = 0.0;
+		SpatialLength = 0.0;
 		Recalculate(true);
-		// A move that leaves ackn at 0 is undone, and the path is rebuilt from the old point.
-		if (ackn == 0.0)
+		// A move that leaves SpatialLength at 0 is undone, and the path is rebuilt from the old point.
+		if (SpatialLength == 0.0)
 		{
 			ControlPoints[index] = previous;
 			if (index == 0)
 			{
-				ackr = (acfq = previous);
+				ackr = (BasePosition = previous);
 				Head.SetPosition(previous, false);
 			}
-			ackn = 0.0;
+			SpatialLength = 0.0;
 			Recalculate(true);
 		}
 		if (index >= 0 && Repeats.Count > 0)
@@ -2365,8 +2365,8 @@ internal class Slider : HitObjectBase
 		agg previousKind = CurveKind;
 		CurveKind = agg.PerfectCurve;
 		ControlPoints.Insert(index, point);
-		// Setting ackn to 0 makes Recalculate derive the length anew.
-		ackn = 0.0;
+		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
+		SpatialLength = 0.0;
 		Recalculate(true);
 		bhb.xem.xeq.pwg((ads)0, (bux)10, default(bool?));
 		bhb.xem.xeq.pwj(this, index);
@@ -2412,7 +2412,7 @@ internal class Slider : HitObjectBase
 		list.Reverse();
 		// If the path was trimmed or extended by 1 or more, the reversed path starts at the actual
 		// end position instead of the last control point.
-		if (PathLength + 1.0 <= ackn || PathLength - 1.0 >= ackn)
+		if (PathLength + 1.0 <= SpatialLength || PathLength - 1.0 >= SpatialLength)
 		{
 			list[0] = EndPosition();
 		}

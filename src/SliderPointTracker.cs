@@ -126,10 +126,10 @@ if(point.wwx())
 // wwq now holds the pre-restore position, so a second call reverses this one.
 point.wwq = current;
 
-// Moving the first point also shifts acfq by the same offset and moves Head with it.
+// Moving the first point also shifts BasePosition by the same offset and moves Head with it.
 if(pointIndex == 0)
 {
-    slider.ackr = slider.acfq = slider.acfq - offset;
+    slider.ackr = slider.BasePosition = slider.BasePosition - offset;
     slider.Head.SetPosition(slider.ackr, false);
 }
 
@@ -138,7 +138,7 @@ agg previousCurveKind = slider.CurveKind;
 // The curve kinds are swapped, so repeated calls toggle between the two.
 slider.CurveKind = slider.ComputedCurveKind = this.savedCurveKinds[index];
 this.savedCurveKinds[index] = previousCurveKind;
-slider.ackn = 0d;
+slider.SpatialLength = 0d;
 slider.Recalculate(true);
 
 index++;

@@ -64,7 +64,7 @@ internal class TaikoHitErrorMeter : Drawable
 
     internal override void ApplyHitOffset(HitContext hitContext, int? nullable)
     {
-        float value = nullable ?? GameClock.rkc - hitContext.acki;
+        float value = nullable ?? GameClock.rkc - hitContext.StartTime;
         ahfl = GameClock.rkc + 4000;
         ahfr();
         // Clamps to plus or minus the widest window so neither pointer nor tick leaves the meter.

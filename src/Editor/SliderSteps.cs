@@ -93,7 +93,7 @@ internal sealed class ControlPointInsert : SelectableItemsBase
         agg kind = slider.CurveKind;
         slider.CurveKind = otherKind;
         otherKind = kind;
-        slider.ackn = 0;
+        slider.SpatialLength = 0;
         slider.Recalculate(true);
     }
 }

@@ -43,21 +43,10 @@ internal partial class HitContext
     /// <summary>A big (finish) note in the drum mode: both keys of a side hit it.</summary>
     internal bool IsLarge() => (HitSound & Finish) != 0;
 
-    internal int acki => StartTime;
-    internal int ackj => EndTime;
     internal Vector2 ackr => Position;
     public virtual Vector2 __n119bc96deae05be070072f15() => EndPosition();
-    internal bool acfj { get => IsHit; set => IsHit = value; }
-    internal double acfl { get => RecordedValue; set => RecordedValue = value; }
-    internal HitResult acfm => Result;
-    internal Color ackq => Colour;
-    internal List<Sprite> acft => Sprites;
-    internal int acku() => Length();
-    internal bool ackv(SampleVariant type) => IsType(type);
     internal bool ackw() => (HitSound & Whistle) != 0;
     internal bool acla() => (HitSound & Clap) != 0;
-    internal bool acky() => IsLarge();
-    internal int acgf { get => Points; set => Points = value; }
 }
 
 /// <summary>The type bits of a hit object, as a beatmap file writes them.</summary>

@@ -198,7 +198,7 @@ public class EditorTests : IDisposable
         Editor editor = Open();
         Func<Slider> slider = () => editor.xep.HitObjects.OfType<Slider>().Single();
         Func<string> state = () => string.Join(" ", slider().ControlPoints.Select(p => p.X + "," + p.Y)) + " " + slider().CurveKind
-            + " " + slider().ackm + " " + slider().ackl + " " + string.Join(",", slider().HitSounds) + " " + slider().Sprites.Count;
+            + " " + slider().SpanCount + " " + slider().ackl + " " + string.Join(",", slider().HitSounds) + " " + slider().Sprites.Count;
         void Check(Action change)
         {
             string before = state();

@@ -37,31 +37,11 @@ internal class HitObjectBase : HitObject
         Manager = manager;
     }
 
-    internal ItemSettings acfr => Manager;
-    internal new int acki { get => StartTime; set => StartTime = value; }
-    internal new int ackj { get => EndTime; set => EndTime = value; }
     internal new Vector2 ackr { get => base.Position; set => base.Position = value; }
-    internal new Color ackq { get => Colour; set => Colour = value; }
-    internal Vector2 acfq { get => BasePosition; set => BasePosition = value; }
     internal HitSoundSet ackl { get => (HitSoundSet)HitSound; set => HitSound = (int)value; }
     internal SampleVariant ackk { get => (SampleVariant)Type; set => Type = (int)value; }
-    internal int ackm { get => SpanCount; set => SpanCount = value; }
-    internal double ackn { get => SpatialLength; set => SpatialLength = value; }
-    internal int acfo { get => ComboOffset; set => ComboOffset = value; }
-    internal int acfp { get => ComboColourIndex; set => ComboColourIndex = value; }
-    internal SampleSet acfz { get => SampleSet; set => SampleSet = value; }
-    internal SampleSet acga { get => AdditionSet; set => AdditionSet = value; }
-    internal int acfy { get => CustomSampleIndex; set => CustomSampleIndex = value; }
-    internal int acfw { get => SampleVolume; set => SampleVolume = value; }
-    internal string acfx { get => SampleFile; set => SampleFile = value; }
-    internal bool acgc { get => HasBody; set => HasBody = value; }
-    internal List<Sprite> acgg { get => HeadSprites; set => HeadSprites = value; }
-    internal List<Sprite> acfs => FadeSprites;
-    internal bool acgp() => Selected;
-    internal void acgq(bool selected) => Selected = selected;
     /// <summary>The time of one span of its path.</summary>
     internal int aclc() => Length() / SpanCount;
-    internal bool __ncaa7042c6a17d4f51410dec9() => NewCombo();
     internal void __nb5705b345c7efff2e043629a() => Sprites.Sort((a, b) => a.Depth.CompareTo(b.Depth));
 
     internal virtual void SetStartTime(int time) => StartTime = time;
