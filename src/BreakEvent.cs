@@ -4,8 +4,8 @@ using osu.GameplayElements.Events;
 sealed class BreakEvent : Frame, IComparable<BreakEvent>
 {
     /// <summary>
-    /// A break that is not exact starts 200 after startTime and ends ahzx before endTime. For
-    /// example, 1000–6000 with an ahzx of 500 becomes 1200–5500.
+    /// A break that is not exact starts 200 after startTime and ends PreEmpt before endTime. For
+    /// example, 1000–6000 with a PreEmpt of 500 becomes 1200–5500.
     /// </summary>
     internal BreakEvent(int startTime, int endTime, bool exact = true)
     {
@@ -13,7 +13,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         if (!exact)
         {
             startTime += 200;
-            endTime -= bhb.xem.xep.ahzx;
+            endTime -= bhb.xem.xep.PreEmpt;
         }
         this.syt = startTime;
         this.sym = endTime;
@@ -63,8 +63,8 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
 
     internal bool IsWithinEnd(int index)
     {
-        // True when the value lies in [sym, sym + ahzx].
-        return index >= this.sym && !(index > this.sym + bhb.xem.xep.ahzx);
+        // True when the value lies in [sym, sym + PreEmpt].
+        return index >= this.sym && !(index > this.sym + bhb.xem.xep.PreEmpt);
     }
 
     /// <summary>
@@ -88,13 +88,13 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     }
 
     /// <summary>
-    /// Mirrors ClampStart: ahzx is the gap before time, and 5000 is the furthest a locked end may
+    /// Mirrors ClampStart: PreEmpt is the gap before time, and 5000 is the furthest a locked end may
     /// sit from it.
     /// </summary>
     internal void ClampEnd(int time)
     {
         int num = this.GetEndDistance(time);
-        if (this.EndLocked && num > bhb.xem.xep.ahzx)
+        if (this.EndLocked && num > bhb.xem.xep.PreEmpt)
         {
             if (num > 5000)
             {
@@ -103,7 +103,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             return;
         }
         this.EndLocked = false;
-        this.SetEndTime(time - bhb.xem.xep.ahzx);
+        this.SetEndTime(time - bhb.xem.xep.PreEmpt);
     }
 
     internal bool ApplyRange(int startTime, int endTime, bool forceShift)
@@ -115,7 +115,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
 
     /// <summary>
     /// Nothing moves once __nae6f8057b11c39d636989ef5() reaches 50. Otherwise the shortfall num3 is
-    /// taken from slack beyond the 200 gap at the start and beyond the ahzx gap at the end.
+    /// taken from slack beyond the 200 gap at the start and beyond the PreEmpt gap at the end.
     /// forceShift takes from the start first; otherwise the end goes first.
     /// </summary>
     internal bool TryAdjustRange(int startTime, int endTime, bool forceShift)
@@ -151,7 +151,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             {
                 return false;
             }
-            num4 = num2 - settings.ahzx;
+            num4 = num2 - settings.PreEmpt;
             if (num4 >= num3)
             {
                 this.EndLocked = (num4 != num3);
@@ -161,9 +161,9 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         }
         else
         {
-            if (num2 > settings.ahzx)
+            if (num2 > settings.PreEmpt)
             {
-                num4 = num2 - settings.ahzx;
+                num4 = num2 - settings.PreEmpt;
                 if (num4 >= num3)
                 {
                     this.EndLocked = (num4 != num3);
@@ -171,7 +171,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     return true;
                 }
                 this.EndLocked = false;
-                this.SetEndTime(endTime - bhb.xem.xep.ahzx);
+                this.SetEndTime(endTime - bhb.xem.xep.PreEmpt);
                 num3 -= num4;
             }
             num4 = num - 200;
@@ -225,7 +225,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     editor.xeq.pwj(this, false);
                 }
                 int num2 = index + 200;
-                int num3 = num - settings.ahzx;
+                int num3 = num - settings.PreEmpt;
                 // lockToCurrent keeps the current times and locks each side that differs from its
                 // default gap. Otherwise unlocked sides snap to the defaults.
                 if (lockToCurrent)

@@ -57,16 +57,16 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override bool IsBreakActive() => false;
 
     /// <summary>
-    /// Completion test. With zqp present, the count must reach mrb, the total set by
+    /// Completion test. With zqp present, the count must reach processedHitCount, the total set by
     /// ComputeHitRate. Otherwise it must equal the number of Circle objects.
     /// </summary>
     internal override bool __n8bd8ceae102ae59d1aa4f21d() =>
-        mqr?.zqp != null ? mqr.__n4dca73212cc38e1f56330189() == mrb : mqs.mzm.FindAll(x => x is Circle).Count == mqr.__n4dca73212cc38e1f56330189();
+        score?.zqp != null ? score.__n4dca73212cc38e1f56330189() == processedHitCount : hitObjectManager.HitObjects.FindAll(x => x is Circle).Count == score.__n4dca73212cc38e1f56330189();
 
     internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
                                                 InputManager.ugm();
 
-    protected override void CreateInputHandler() => mqx = new InputHandler(mqp);
+    protected override void CreateInputHandler() => inputHandler = new InputHandler(playfield);
 
     internal override void AddFlashlightLayer()
     {
@@ -78,7 +78,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             Sprite flashlightCover = new Sprite(DisplayInfo.tdk, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
             flashlightCover.isx = 1.6f;
             flashlightCover.itb = new Vector2((float) (DisplayInfo.tfa.xoz() - 640), (float) DisplayInfo.tfa.xpa());
-            this.mra.mga((Drawable2) flashlightCover);
+            this.flashlightContainer.mga((Drawable2) flashlightCover);
         }
     }
 
@@ -96,19 +96,19 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     public override void Dispose()
     {
-        // The HUD exists only once mqu is set, so it is disposed only then.
-        if (this.mqu)
+        // The HUD exists only once hudReady is set, so it is disposed only then.
+        if (this.hudReady)
             this._triangleFadingHandler.Dispose();
         base.Dispose();
     }
 
     internal override void UpdateScrollSprites()
     {
-        // Nothing scrolls until mqu is set, because the HUD used below may not exist yet.
-        if (!this.mqu)
+        // Nothing scrolls until hudReady is set, because the HUD used below may not exist yet.
+        if (!this.hudReady)
             return;
         base.UpdateScrollSprites();
-        this._triangleFadingHandler.rvh.mdx = this.mqo.mdx;
+        this._triangleFadingHandler.rvh.mdx = this.hud.mdx;
         this._triangleFadingHandler.__n9969a3b00a52b635eca84648();
         this.AppendScrollingSprites();
     }
@@ -139,13 +139,13 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
             this._warningStart.RemoveAll(flying => !flying.isn);
         }
-        if (this.mqq.__nfb427bb36b41e72e78bead9f() >= 50)
+        if (this.scoreCounter.__nfb427bb36b41e72e78bead9f() >= 50)
         {
             // From combo 50 the notes toggle their frame with the beat: every beat below 150,
             // every half beat from 150 up. Frame 0 is used while the pulse is on, frame 1 while it
             // is off.
-            this._currentLines = (this.mqq.__nfb427bb36b41e72e78bead9f() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
-            this.mqs.mzo.ForEach(hitObject =>
+            this._currentLines = (this.scoreCounter.__nfb427bb36b41e72e78bead9f() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
+            this.hitObjectManager.HitObjects.ForEach(hitObject =>
             {
                 var slider = hitObject as Slider2;
                 if (slider != null)
@@ -184,7 +184,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             // with its distance. If the original moves from 0 to -1400 and a copy starts at 800,
             // the copy travels 2200 and needs 2200/1400 of the original duration.
             this._lastWarning.isl[0].vqd = (int) (GameClock.rkc + (end - (double) start) / (lastWarning.isl[0].vpz.X - (double) lastWarning.isl[0].vpv.X) * lastWarning.isl[0].vqm());
-            this.mqv.fik.mga(this._lastWarning);
+            this.context.BurstLayer.mga(this._lastWarning);
         }
     }
 
@@ -222,8 +222,8 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 isx = hitObject?.Sprites[0].isx ?? 0.7f
             };
-            this.mqp.mga(flying);
-            flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            this.playfield.mga(flying);
+            flying.isp.X = DisplayInfo.tez.aigb(this.stageTiming.GetFill());
             flying.isr = 169;
             this._warningStart.Add(flying);
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
@@ -231,9 +231,9 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 isx = hitObject?.Sprites[0].isx ?? 0.7f
             };
-            flying.isp.X = DisplayInfo.tez.aigb(this.mqt.lxj());
+            flying.isp.X = DisplayInfo.tez.aigb(this.stageTiming.GetFill());
             flying.isr = 169;
-            this.mqp.mga(flying);
+            this.playfield.mga(flying);
             this._warningStart.Add(flying);
             if (GameContext2.fjp)
             {
@@ -264,7 +264,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (InputManager.uee || InputManager.ueg)
         {
             // The control point is taken 2 ms after the current time.
-            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
+            var controlPoint = this.hitObjectManager.Data.GetPointAt(GameClock.rkc + 2);
             var sample = new SampleInfo(HitSoundSet.Normal, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
             // Pan: -0.2 for the left side, 0.2 for the right.
             GameClock.rns(sample, (InputManager.uee ? -0.2f : 0.2f), true);
@@ -288,7 +288,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
         if (InputManager.ufg || InputManager.ufi)
         {
-            var controlPoint = this.mqs.myz.nmu(GameClock.rkc + 2);
+            var controlPoint = this.hitObjectManager.Data.GetPointAt(GameClock.rkc + 2);
             var sample = new SampleInfo(HitSoundSet.Clap, GameClock.rkl, GameClock.roe(), controlPoint.nep, GameClock.rkl);
             GameClock.rns(sample, (InputManager.ufg ? -0.2f : 0.2f), true);
             if (InputManager.ufg)
@@ -324,9 +324,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         base.OnEnterScreen();
     }
 
-    internal override void CreateComboCounter() => this.mqq = new ComboCounter(this.mqp);
+    internal override void CreateComboCounter() => this.scoreCounter = new ComboCounter(this.playfield);
 
-    internal override void CreateHealthTracker() => this.mqt = new HealthTracker(this.mqp);
+    internal override void CreateHealthTracker() => this.stageTiming = new HealthTracker(this.playfield);
 
     internal override bool IsScoreCounterVisible() => true;
 
@@ -334,40 +334,40 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void CheckFailOnMiss()
     {
-        // zpt is set when lxd() exceeds 100. Failing also goes ahead under NoFail or Relax, or
+        // zpt is set when GetCurrent() exceeds 100. Failing also goes ahead under NoFail or Relax, or
         // when tfo is set. Otherwise health is reset to 0 and play continues.
-        this.mqr.zpt = this.mqt.lxd() > 100.0;
-        if (this.mqr.zpt || ((Mods) this.mqr.zpl & (Mods.NoFail | Mods.Relax)) > 0 ||
+        this.score.zpt = this.stageTiming.GetCurrent() > 100.0;
+        if (this.score.zpt || ((Mods) this.score.zpl & (Mods.NoFail | Mods.Relax)) > 0 ||
             DisplayInfo.tfo)
         {
             this._triangleFadingHandler.lct((HudState)4, true);
             base.CheckFailOnMiss();
         }
         else
-            this.mqt.__na9dd8fac21e764db18453394(0.0);
+            this.stageTiming.Set(0.0);
     }
 
     internal override bool ShouldFailNow(bool immediate)
     {
         // Failing is possible only once the first Normal-sample object (if any) is judged, and
-        // either mzy() is judged or SuddenDeath is on.
-        if (!((this._normalHit == null || this._normalHit.IsHit) && (this.mqs.mzy().IsHit || ((Mods) this.mqr.zpl & Mods.SuddenDeath) > 0)))
+        // either LastObject() is judged or SuddenDeath is on.
+        if (!((this._normalHit == null || this._normalHit.IsHit) && (this.hitObjectManager.LastObject().IsHit || ((Mods) this.score.zpl & Mods.SuddenDeath) > 0)))
             return false;
         // Fails when objects were counted but none scored, or when zqk is under 100 without
         // NoFail.
-        bool noneHit = this.mqr.__n4dca73212cc38e1f56330189() > 0 && this.mqr.__nf0ea2b91dd811697a5262a63() == 0;
-        bool healthFailed = this.mqr.zqk < 100.0 && ((Mods) this.mqr.zpl & Mods.NoFail) <= 0;
+        bool noneHit = this.score.__n4dca73212cc38e1f56330189() > 0 && this.score.__nf0ea2b91dd811697a5262a63() == 0;
+        bool healthFailed = this.score.zqk < 100.0 && ((Mods) this.score.zpl & Mods.NoFail) <= 0;
         return (noneHit | healthFailed) && base.ShouldFailNow(immediate);
     }
 
     internal override void __n0c40cfce10382a21c7e9b962()
     {
         if (((Mods) GameContext2.fiz.zpl & Mods.Flashlight) > 0)
-            this.mre.isz = new Vector2(208f, 208f);
+            this.flashlightSprite.isz = new Vector2(208f, 208f);
         base.__n0c40cfce10382a21c7e9b962();
     }
 
-    internal override bool IsHealthAboveThreshold() => this.mqr.__n13017246a826d84559605b27() > 0.8f;
+    internal override bool IsHealthAboveThreshold() => this.score.__n13017246a826d84559605b27() > 0.8f;
 
     internal override void OnPlayfieldReady()
     {
@@ -376,7 +376,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void FindFirstNormalObject()
     {
         base.FindFirstNormalObject();
-        this._normalHit = this.mqs.mzm.Find(hitObject => hitObject.IsType(SampleVariant.Normal));
+        this._normalHit = this.hitObjectManager.HitObjects.Find(hitObject => hitObject.IsType(SampleVariant.Normal));
     }
 
     internal override void UpdateNowPlaying()
@@ -409,7 +409,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void LoadSprites()
     {
-        this.mqs.mzr.mer = false;
+        this.hitObjectManager.ObjectLayer.mer = false;
         this._triangleFadingHandler = new GameplayHud();
         this._triangleFadingHandler.__n74224afb761f9a533f9fb221();
         this._triangleFadingHandler.lcs(new Vector2(0.0f, 160f));
@@ -418,7 +418,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             isx = 0.73f
         };
-        this.mqs.mzr.mga(this._scoreMultBouncer);
+        this.hitObjectManager.ObjectLayer.mga(this._scoreMultBouncer);
         if (this._scoreMultBouncer != null)
         {
             // Width is capped at 256.
@@ -430,7 +430,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             isx = 0.7f
         };
-        this.mqs.mzr.mga(this._scoreMultBouncer);
+        this.hitObjectManager.ObjectLayer.mga(this._scoreMultBouncer);
         if (this._scoreMultBouncer != null)
         {
             this._scoreMultBouncer.adwv = Math.Min(256, this._scoreMultBouncer.adwv);
@@ -442,12 +442,12 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             isx = 0.7f
         };
-        this.mqs.mzr.mga(this._bottomMask);
+        this.hitObjectManager.ObjectLayer.mga(this._bottomMask);
         this._drumBase =
             new Sprite(TextureLoader.suc(StringTable.hzm(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
                 0.95f, true, Color.White, null);
         this.ClampWidth(this._drumBase);
-        this.mqs.mzr.mga(this._drumBase);
+        this.hitObjectManager.ObjectLayer.mga(this._drumBase);
         Sprite laneBackground = new Sprite(DisplayInfo.tdk, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
             0.0003f, true, Color.Black, null);
         laneBackground.isx = 1.6f;
@@ -474,9 +474,9 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._fullComboMask.itb = this._scoreMultBouncer.itb =
                 new Vector2(2f + 2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xph() / this._scoreMultBouncer.__nd03cacb593348f409f2c98bd().gaz(), 1f);
         }
-        this.mqs.mzr.mga(laneBackground);
-        this.mqs.mzr.mga(this._scoreMultBouncer);
-        this.mqs.mzr.mga(this._fullComboMask);
+        this.hitObjectManager.ObjectLayer.mga(laneBackground);
+        this.hitObjectManager.ObjectLayer.mga(this._scoreMultBouncer);
+        this.hitObjectManager.ObjectLayer.mga(this._fullComboMask);
         // Without Cinema, a dark band is drawn under the lane, with the text sprite right-aligned
         // over it.
         if ((ModUtils.ahau & Mods.Cinema) <= 0)
@@ -488,7 +488,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 isy = 0.9f
             };
             bottomMaskDark.itb = new Vector2(DisplayInfo.tfa.xow, 36 * DisplayInfo.tfa.xpb());
-            this.mqv.fil.mga(bottomMaskDark);
+            this.context.ForegroundLayer.mga(bottomMaskDark);
             this._cinemaText = new TextSprite(AppState.kxo().noj(), 19f, new Vector2(-20f, 271f), 8E-05f, true,
                 Color.TransparentWhite)
             {
@@ -497,7 +497,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             };
             this._cinemaText.yti(true);
             this._cinemaText.yty((AnchorMode)12);
-            this.mqv.fil.mga(this._cinemaText);
+            this.context.ForegroundLayer.mga(this._cinemaText);
         }
         if (DisplayInfo.tfa.xpf())
         {
@@ -510,7 +510,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 {
                     adwr = (int) (2 * DisplayInfo.tfa.xpc() / DisplayInfo.tfa.xph()) + 1
                 };
-                this.mqv.fik.mga(hiddenCover);
+                this.context.BurstLayer.mga(hiddenCover);
             }
         }
         // Key labels move right by 5 for skin version 2.1 and later, and fade out over 5000 ms.
@@ -519,80 +519,80 @@ internal sealed class PlayScreen : GameplayScreenBase
             new Vector2(25 + offset, 185f), Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.yti(true);
         keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        this.hitObjectManager.ObjectLayer.mga(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoInnerRight), 18f, new Vector2(64 + offset, 185f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.yti(true);
         keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        this.hitObjectManager.ObjectLayer.mga(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterLeft), 18f, new Vector2(8 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.yti(true);
         keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        this.hitObjectManager.ObjectLayer.mga(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.hfn(osu.Input.Bindings.TaikoOuterRight), 18f, new Vector2(75 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.yti(true);
         keyLabel.iua(5000, 0, 0);
-        this.mqs.mzr.mga(keyLabel);
+        this.hitObjectManager.ObjectLayer.mga(keyLabel);
         if (ColorPalette.agza.Version >= 2.1)
         {
             this._coverLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
-            this.mqs.mzr.mga(this._coverLeft);
+            this.hitObjectManager.ObjectLayer.mga(this._coverLeft);
             this._coverRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.adyr(true);
-            this.mqs.mzr.mga(this._coverRight);
+            this.hitObjectManager.ObjectLayer.mga(this._coverRight);
             this._scoreHitBounceLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.adyr(true);
-            this.mqs.mzr.mga(this._scoreHitBounceLeft);
+            this.hitObjectManager.ObjectLayer.mga(this._scoreHitBounceLeft);
             this._scoreHitBounceRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
-            this.mqs.mzr.mga(this._scoreHitBounceRight);
+            this.hitObjectManager.ObjectLayer.mga(this._scoreHitBounceRight);
         }
         else
         {
             this._coverLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(18f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
-            this.mqs.mzr.mga(this._coverLeft);
+            this.hitObjectManager.ObjectLayer.mga(this._coverLeft);
             this._coverRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(54f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.adyr(true);
-            this.mqs.mzr.mga(this._coverRight);
+            this.hitObjectManager.ObjectLayer.mga(this._coverRight);
             this._scoreHitBounceLeft = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.adyr(true);
-            this.mqs.mzr.mga(this._scoreHitBounceLeft);
+            this.hitObjectManager.ObjectLayer.mga(this._scoreHitBounceLeft);
             this._scoreHitBounceRight = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
-            this.mqs.mzr.mga(this._scoreHitBounceRight);
+            this.hitObjectManager.ObjectLayer.mga(this._scoreHitBounceRight);
         }
         // Scrolling strips are added only when admb is off or the two counters total under 10.
         // Without them, _lastWarning stays null and no tiling happens.
-        if (!this.mqv.fgu.admb || (this.mqv.fgu.adll.mfs() + this.mqv.fgu.adln.mfs()) < 10)
+        if (!this.context.fgu.admb || (this.context.fgu.adll.mfs() + this.context.fgu.adln.mfs()) < 10)
         {
             this._lastWarning = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
-            this.mqv.fik.mga(this._lastWarning);
+            this.context.BurstLayer.mga(this._lastWarning);
             this._lastWarning.isx = 1.4f;
             // The first strip scrolls 1400 units left over 34400 ms, about 0.04 units per ms, from
-            // time -fky.
-            this._lastWarning.isl.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.mqv.fky,
-                -this.mqv.fky + 34400, (EasingType)0));
+            // time -LeadIn.
+            this._lastWarning.isl.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.context.LeadIn,
+                -this.context.LeadIn + 34400, (EasingType)0));
             this._warningKiai.Add(this._lastWarning);
         }
         if ((bool)ApiConstants.abmu)
-            this.mrd = TextureLoader.sud(StringTable.hzm(-1423575625), (TextureKind)7, true);
+            this.comboBurstTextures = TextureLoader.sud(StringTable.hzm(-1423575625), (TextureKind)7, true);
         TextureLoader.suc(StringTable.hzm(-1423575789), (TextureKind)3, null);
         this._lyrical = TextureLoader.suc(StringTable.hzm(-1423575640), (TextureKind)3, null);
         this._lyricalBold = TextureLoader.suc(StringTable.hzm(-1423575652), (TextureKind)3, null);
@@ -619,9 +619,9 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         if ((ModUtils.ahau & Mods.Cinema) > 0)
             return;
-        if (this.mqv.fgu.adku == null || this.mqv.fgu.adku.sys == null)
+        if (this.context.fgu.adku == null || this.context.fgu.adku.sys == null)
             return;
-        Sprite reference = this.mqv.fgu.adku.sys;
+        Sprite reference = this.context.fgu.adku.sys;
         // Vertical shift: with xpa() at 480 this adds 480 - 95.5 - 240 = 144.5.
         sprite.isz.Y += DisplayInfo.tfa.xpa() - ((float) DisplayInfo.tfa.xpa() - 289f) / 2f - 240f;
         // With adwv/adwu at 1.333 the sprite sits 15 below the reference; a larger ratio moves it
@@ -636,28 +636,28 @@ internal sealed class PlayScreen : GameplayScreenBase
         // A zero result does nothing. Result -131072 passes false, and every other result passes
         // true.
         if (result != 0)
-            this.mqv.fnw(result != (HitResult)(-131072));
+            this.context.UpdateHealthBar(result != (HitResult)(-131072));
         base.OnFlagsApplied(result, hitObject);
     }
 
     /// <summary>
     /// Milestones are combo 50 and every multiple of 100 from 100 up.
     /// </summary>
-    internal override bool IsComboMilestone() => this.mqq.__nfb427bb36b41e72e78bead9f() == 50 || this.mqq.__nfb427bb36b41e72e78bead9f() > 99 && this.mqq.__nfb427bb36b41e72e78bead9f() % 100 == 0;
+    internal override bool IsComboMilestone() => this.scoreCounter.__nfb427bb36b41e72e78bead9f() == 50 || this.scoreCounter.__nfb427bb36b41e72e78bead9f() > 99 && this.scoreCounter.__nfb427bb36b41e72e78bead9f() % 100 == 0;
 
     internal override void __na479bfbf9efe11e6c6b9bfed()
     {
         this._triangleFadingHandler.lct((HudState)4, true);
-        if (this.mrd != null && this.mrd.Length > 0)
+        if (this.comboBurstTextures != null && this.comboBurstTextures.Length > 0)
         {
-            Sprite burst = new Sprite(this.mrd[this.mrc], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
+            Sprite burst = new Sprite(this.comboBurstTextures[this.comboBurstIndex], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
                 Color.White);
             burst.isl.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 200, (EasingType)0));
             burst.isl.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.tdj, DisplayInfo.tdj + 800, (EasingType)1));
             burst.isl.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.tdj + 1600, DisplayInfo.tdj + 1900, (EasingType)2));
-            this.mqv.fik.mga(burst);
+            this.context.BurstLayer.mga(burst);
             // Burst textures are used in turn and wrap after the last one.
-            this.mrc = (this.mrc + 1) % this.mrd.Length;
+            this.comboBurstIndex = (this.comboBurstIndex + 1) % this.comboBurstTextures.Length;
         }
         this.__neeb410acf94a7d208eff7767();
     }
@@ -685,7 +685,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 copy.__n774f671ba4e1d33bab2f1776(this._lyricalBold);
             spriteList.Add(copy);
         });
-        this.mqv.fik.mga(spriteList);
+        this.context.BurstLayer.mga(spriteList);
         // The copies become the tracked list, and tiling continues from the newest copy. With no
         // strips, _lastWarning is left as it was.
         this._warningKiai = spriteList;
@@ -698,14 +698,14 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         InputManager.ufa.zqb = new List<ReplayFrame>();
         var frames = InputManager.ufa.zqb;
-        // Precondition: mzm holds at least one object. The opening idle frames sit far before the
+        // Precondition: HitObjects holds at least one object. The opening idle frames sit far before the
         // start and 1000 ms before the first object.
         frames.Add(new ReplayFrame(-100000, 320f, 240f, pButtonState.None));
-        frames.Add(new ReplayFrame(mqs.mzm[0].StartTime - 1000, 320f, 240f, pButtonState.None));
+        frames.Add(new ReplayFrame(hitObjectManager.HitObjects[0].StartTime - 1000, 320f, 240f, pButtonState.None));
         bool useA = true;
-        for (var i = 0; i < mqs.mzn; i++)
+        for (var i = 0; i < hitObjectManager.HitObjectCount; i++)
         {
-            var hitObject = mqs.mzm[i];
+            var hitObject = hitObjectManager.HitObjects[i];
             // Objects that end before ufc are marked judged and get no input.
             if (hitObject.EndTime < InputManager.ufc)
             {
@@ -783,16 +783,16 @@ internal sealed class PlayScreen : GameplayScreenBase
                 // away, an idle frame is added 1000 ms before it.
                 frames.Add(new ReplayFrame((int)(hitObject.EndTime + 1), hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
                     pButtonState.None));
-                if (i < mqs.mzn - 1)
+                if (i < hitObjectManager.HitObjectCount - 1)
                 {
-                    var nextTime = (int)(mqs.mzm[i + 1].StartTime - 1000);
+                    var nextTime = (int)(hitObjectManager.HitObjects[i + 1].StartTime - 1000);
                     if (nextTime > hitObject.EndTime)
                         frames.Add(new ReplayFrame(nextTime, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y, pButtonState.None));
                 }
 
-                if (this.mqr?.zqp != null && i == (mqs.mzn - 1))
+                if (this.score?.zqp != null && i == (hitObjectManager.HitObjectCount - 1))
                 {
-                    frames.Add(new ReplayFrame(mqs.mzm[i].EndTime + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                    frames.Add(new ReplayFrame(hitObjectManager.HitObjects[i].EndTime + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
                         pButtonState.None));
                 }
 
@@ -809,27 +809,27 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal double ComputeHitRate()
     {
-        // mri scales with the circle count: 100 circles with a factor of 1 gives 200/36, about
+        // healthPerHit scales with the circle count: 100 circles with a factor of 1 gives 200/36, about
         // 5.56 per circle.
-        mri = 200 / (0.36 * mqs.mzm.FindAll(x => x is Circle).Count *
-                       mqs.__n068d2446087a9baa40b48844(mqs.myz.qam, 0.5, 0.75, 0.98000001907348633));
-        mrh = 0.0;
+        healthPerHit = 200 / (0.36 * hitObjectManager.HitObjects.FindAll(x => x is Circle).Count *
+                       hitObjectManager.MapDifficultyRange(hitObjectManager.Data.HpDrainRate, 0.5, 0.75, 0.98000001907348633));
+        healthOffset = 0.0;
         // Every object is reset to 200 before scoring.
-        mqs.mzm.ForEach(x => x.RecordedValue = 200.0);
-        // Without zqp, nothing is simulated, and mrb counts the objects that are not Slider2.
-        if (this.mqr?.zqp == null)
+        hitObjectManager.HitObjects.ForEach(x => x.RecordedValue = 200.0);
+        // Without zqp, nothing is simulated, and processedHitCount counts the objects that are not Slider2.
+        if (this.score?.zqp == null)
         {
-            this.mrb = this.mqs.mzm.FindAll(x => !(x is Slider2)).Count;
+            this.processedHitCount = this.hitObjectManager.HitObjects.FindAll(x => !(x is Slider2)).Count;
             return 0.0;
         }
 
         GameContext2.fiz.__n5dae80e9c88ad383efd8167e(false);
         // Applies a full-score result for each part of each object in order: each slider tick,
-        // then the slider end, and each spinner press, then the spinner end. mrb counts one per
+        // then the slider end, and each spinner press, then the spinner end. processedHitCount counts one per
         // object.
-        for (int i = 0; i < this.mqs.mzn; i++)
+        for (int i = 0; i < this.hitObjectManager.HitObjectCount; i++)
         {
-            var hitObject = this.mqs.mzm[i];
+            var hitObject = this.hitObjectManager.HitObjects[i];
             HitResult result;
             if (hitObject is Circle)
             {
@@ -862,7 +862,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 this.OnFlagsApplied((HitResult)2098176, hitObject);
             }
 
-            this.mrb++;
+            this.processedHitCount++;
         }
 
         return 0.0;

@@ -26,7 +26,7 @@ internal class SampleSetSync : SelectableItemsBase
 		// own HitSounds list is passed.
 		if (object.Equals(samples, slider.HitSounds))
 		{
-			// Entries already present are kept; only empty counterparts get one slider.acfz per
+			// Entries already present are kept; only empty counterparts get one slider.SampleSet per
 			// hit sound.
 			if (slider.NormalSamples.Count == 0)
 			{

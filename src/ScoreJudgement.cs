@@ -18,7 +18,7 @@ return 0d;
 
     internal override void CheckFailure()
 {
-if(GameClock.rmd && GameClock.rkc > this.mqv.fie)
+if(GameClock.rmd && GameClock.rkc > this.context.LastObjectEndTime)
 GameClock.rnp(StringTable.hzm(-1423574052), 100, (TextureKind)3);
 
 base.CheckFailure();
@@ -39,23 +39,23 @@ if((int) result < 0)
 {
     if(((int) ModUtils.ahau & (int) osu_common.Mods.NoFail) > 0)
     {
-    this.mqq.__nd76b25141d5cfad0db0a5c96(0);
-    this.mqr.zql = 0;
-    this.mqr.zpj++;
+    this.scoreCounter.ResetTo(0);
+    this.score.zql = 0;
+    this.score.countMiss++;
     return;
     }
 
-    this.mqv.fnx();
+    this.context.Fail();
     return;
 }
 
-ScoreBase score = this.mqr;
-int previousMaxCombo = score.zpq;
-int combo = this.mqq.__nfb427bb36b41e72e78bead9f() + 1;
-this.mqq.__nd76b25141d5cfad0db0a5c96(combo);
-score.zpq = Math.Max(previousMaxCombo, combo);
-this.mqr.zql = (ushort)this.mqq.__nfb427bb36b41e72e78bead9f();
-ScoreResult scoreResult = (object)this.mqr as ScoreResult;
+ScoreBase score = this.score;
+int previousMaxCombo = score.maxCombo;
+int combo = this.scoreCounter.__nfb427bb36b41e72e78bead9f() + 1;
+this.scoreCounter.ResetTo(combo);
+score.maxCombo = Math.Max(previousMaxCombo, combo);
+this.score.zql = (ushort)this.scoreCounter.__nfb427bb36b41e72e78bead9f();
+ScoreResult scoreResult = (object)this.score as ScoreResult;
 
 float weight = ((lk)(object)context).gyt;
 // The weight is added for every non-negative result, even one that matches no case and scores 0.
@@ -70,23 +70,23 @@ switch(maskedResult)
     case (HitResult)1026:
     case (HitResult)1028:
         points = 300;
-        this.mqr.zpf++;
+        this.score.count300++;
         break;
     case (HitResult)512:
     case (HitResult)513:
     case (HitResult)514:
         points = 100;
-        this.mqr.zpe++;
+        this.score.count100++;
         break;
     case (HitResult)256:
         points = 50;
-        this.mqr.zpg++;
+        this.score.count50++;
         break;
 }
 
 context.Points = points;
-ScoreBase total = this.mqr;
+ScoreBase total = this.score;
 // For example, weight 1, 300 points and rqc() of 60 add 150. The int cast truncates any fraction.
-total.__nf297544f0de4e9a75f77ba0a(total.__na8c05666e52bc3f7892bfe2e() + (int)(weight * points * GameClock.rqc() / 120d));
+total.SetTotalScore(total.GetTotalScore() + (int)(weight * points * GameClock.rqc() / 120d));
 }
 }

@@ -128,7 +128,7 @@ internal class Slider : HitObjectBase
 	{
 		ComputedCurveKind = (CurveKind = curveType);
 		ComboOffset = comboOffset;
-		DisplayContainer = Manager.mzr;
+		DisplayContainer = Manager.ObjectLayer;
 		StartTime = startTime;
 		EndTime = startTime;
 		ackr = startPosition;
@@ -301,26 +301,26 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// Example: SpatialLength 200, nmr 500, SpanCount 2, qao 1.4 and StartTime 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
+	/// Example: SpatialLength 200, GetBeatLength 500, SpanCount 2, SliderMultiplier 1.4 and StartTime 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
 	/// 1428.6, plus StartTime, floored to 2428.
 	/// </summary>
 	internal int ComputeDuration()
 	{
-		return (int)Math.Floor(SpatialLength * Manager.myz.nmr(StartTime, true) * SpanCount * 0.01 / Manager.myz.qao + (double)StartTime);
+		return (int)Math.Floor(SpatialLength * Manager.Data.GetBeatLength(StartTime, true) * SpanCount * 0.01 / Manager.Data.SliderMultiplier + (double)StartTime);
 	}
 
 	internal int ComputeDurationFor(int repeats)
 	{
-		return (int)Math.Floor(SpatialLength * Manager.myz.nmr(StartTime, true) * (double)repeats * 0.01 / Manager.myz.qao + (double)StartTime);
+		return (int)Math.Floor(SpatialLength * Manager.Data.GetBeatLength(StartTime, true) * (double)repeats * 0.01 / Manager.Data.SliderMultiplier + (double)StartTime);
 	}
 
 	/// <summary>
-	/// Solves the ComputeDuration formula for the length term. Example: Length() 1428, qao 1.4, SpanCount
-	/// 2 and nmr 500 give about 200.
+	/// Solves the ComputeDuration formula for the length term. Example: Length() 1428, SliderMultiplier 1.4, SpanCount
+	/// 2 and GetBeatLength 500 give about 200.
 	/// </summary>
 	internal double ComputeRepeatsAt()
 	{
-		return Length() * Manager.myz.qao * 100.0 / SpanCount / Manager.myz.nmr(StartTime, true);
+		return Length() * Manager.Data.SliderMultiplier * 100.0 / SpanCount / Manager.Data.GetBeatLength(StartTime, true);
 	}
 
 	protected virtual void CreateHeadObject()
@@ -441,8 +441,8 @@ internal class Slider : HitObjectBase
 
 	internal virtual void CreateTicks()
 	{
-		double tickDistance = ((Manager.myz.nhw < 8) ? Manager.aiab : (Manager.aiab / Manager.myz.nms(StartTime)));
-		double velocity = Manager.__n570e4e5e8aa8392661917ac7(StartTime) / 1000.0;
+		double tickDistance = ((Manager.Data.Version < 8) ? Manager.BaseTickDistance : (Manager.BaseTickDistance / Manager.Data.GetVelocityRatio(StartTime)));
+		double velocity = Manager.GetVelocity(StartTime) / 1000.0;
 		// StartTime cancels out, so spanDuration is SpatialLength / velocity. Example: SpatialLength 200 at velocity 1.4
 		// gives about 142.9 ms.
 		double spanDuration = (double)(StartTime + (double)GetRepeatCount() * SpatialLength / velocity - (double)StartTime) / (double)GetRepeatCount();
@@ -532,10 +532,10 @@ internal class Slider : HitObjectBase
 	[SpecialName]
 	internal override bool __n51c4d4090e9236bde52cbad8()
 	{
-		// Active from ahzx before StartTime until mys after EndTime.
-		if (GameClock.rkc >= StartTime - Manager.ahzx)
+		// Active from PreEmpt before StartTime until FadeOutTime after EndTime.
+		if (GameClock.rkc >= StartTime - Manager.PreEmpt)
 		{
-			return !((double)GameClock.rkc > (double)EndTime + ItemSettings.mys);
+			return !((double)GameClock.rkc > (double)EndTime + ItemSettings.FadeOutTime);
 		}
 		return false;
 	}
@@ -623,16 +623,16 @@ internal class Slider : HitObjectBase
 			return;
 		}
 		int previousDuration = -1;
-		// previousDuration stays -1 when Length() is below Manager.myk; that value selects the Manager.nah
+		// previousDuration stays -1 when Length() is below Manager.LongSliderDuration; that value selects the Manager.AddLongSlider
 		// branch at the end.
-		if ((double)Length() >= Manager.myk)
+		if ((double)Length() >= Manager.LongSliderDuration)
 		{
 			previousDuration = Length();
 		}
 		ClearCache();
 		if (!KeepScale)
 		{
-			BeatLength = Manager.__n570e4e5e8aa8392661917ac7(StartTime);
+			BeatLength = Manager.GetVelocity(StartTime);
 		}
 		List<CurveSegment> list = new List<CurveSegment>();
 		// A drag point is appended to ControlPoints for this pass; if an equal point is already
@@ -676,9 +676,9 @@ internal class Slider : HitObjectBase
 			int segmentStart = 0;
 			for (int j = 0; j < ControlPoints.Count; j++)
 			{
-				if (Manager.myz.nhw > 8)
+				if (Manager.Data.Version > 8)
 				{
-					// For nhw above 8, a point repeated at j and j+1 ends a Bezier segment, but
+					// For Version above 8, a point repeated at j and j+1 ends a Bezier segment, but
 					// only before the last two points. Example: A B B C gives A-B and B-C, because
 					// j++ skips the second copy.
 					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
@@ -699,7 +699,7 @@ internal class Slider : HitObjectBase
 								});
 							}
 						}
-						else if (Manager.myz.nhw < 10)
+						else if (Manager.Data.Version < 10)
 						{
 							List<Vector2> approximated = mk.hdl(segmentPoints);
 							for (int p = 1; p < approximated.Count; p++)
@@ -724,7 +724,7 @@ internal class Slider : HitObjectBase
 					}
 					continue;
 				}
-				if (Manager.myz.nhw > 6)
+				if (Manager.Data.Version > 6)
 				{
 					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
 					if (isSegmentEnd || j == ControlPoints.Count - 1)
@@ -743,7 +743,7 @@ internal class Slider : HitObjectBase
 					}
 					continue;
 				}
-				// For nhw 6 and below, the segment runs up to and including the second copy of a
+				// For Version 6 and below, the segment runs up to and including the second copy of a
 				// repeated point, and the next segment starts at that copy.
 				bool isRepeatedPoint = j > 0 && ControlPoints[j] == ControlPoints[j - 1];
 				if (isRepeatedPoint || j == ControlPoints.Count - 1)
@@ -856,7 +856,7 @@ internal class Slider : HitObjectBase
 		}
 		PathLength = totalLength;
 		int tickCount = 0;
-		double tickDistance = ((Manager.myz.nhw < 8) ? Manager.aiab : (Manager.aiab / Manager.myz.nms(StartTime)));
+		double tickDistance = ((Manager.Data.Version < 8) ? Manager.BaseTickDistance : (Manager.BaseTickDistance / Manager.Data.GetVelocityRatio(StartTime)));
 		if (totalLength > 0.0)
 		{
 			if (hasDragPoint || SpatialLength == 0.0)
@@ -867,7 +867,7 @@ internal class Slider : HitObjectBase
 					// step round up. Example: path 199.5 with a step of 50 gives 200.5 / 50 = 4
 					// steps and SpatialLength 200, and the trimming below then extends the last segment by
 					// 0.5.
-					double snapDistance = tickDistance * Manager.myz.qap / bhb.xem.xji();
+					double snapDistance = tickDistance * Manager.Data.SliderTickRate / bhb.xem.xji();
 					tickCount = (int)Math.Max(0.0, (totalLength + 1.0) / snapDistance);
 					SpatialLength = (double)tickCount * snapDistance;
 				}
@@ -1004,7 +1004,7 @@ internal class Slider : HitObjectBase
 		Vector2 from = default(Vector2);
 		double carried = 0.0;
 		EndPosition(list[segmentCount - 1].acza);
-		osu_common.Mods mods = (osu_common.Mods)Manager.mza;
+		osu_common.Mods mods = (osu_common.Mods)Manager.ModBits;
 		bool hidden = (mods & osu_common.Mods.Hidden) > (osu_common.Mods)0;
 		for (int span = 0; span < SpanCount; span++)
 		{
@@ -1086,9 +1086,9 @@ internal class Slider : HitObjectBase
 					if (isFirstSpan)
 					{
 						// First-span ticks fade in over 150 ms, starting halfway between StartTime and
-						// the tick time, moved earlier by mzg. Example: StartTime 1000, tick 1400 and
-						// mzg 600 give 600 to 750.
-						int fadeInStart = (tickTime - StartTime) / 2 + StartTime - Manager.mzg;
+						// the tick time, moved earlier by FadeIn. Example: StartTime 1000, tick 1400 and
+						// FadeIn 600 give 600 to 750.
+						int fadeInStart = (tickTime - StartTime) / 2 + StartTime - Manager.FadeIn;
 						int fadeInEnd = fadeInStart + 150;
 						tick.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, fadeInStart, fadeInEnd, EasingType.None));
 						if (hidden)
@@ -1114,7 +1114,7 @@ internal class Slider : HitObjectBase
 						tick.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, appearTime - 200, appearTime - 50, EasingType.None));
 						tick.isl.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, appearTime - 50, appearTime + 150, EasingType.FadeIn));
 					}
-					float radiusSquared = (Manager.ahzw * Manager.ahzw);
+					float radiusSquared = (Manager.CircleRadius * Manager.CircleRadius);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
 					// their time is already in TickTimes, so they are still judged.
 					if (DisplayInfo.tfi != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
@@ -1154,7 +1154,7 @@ internal class Slider : HitObjectBase
 			float arrowAngle = (float)Math.Atan2(from.Y - to.Y, from.X - to.X);
 			// Later repeat markers appear one span length before their span starts. Example: a
 			// span from 1500 to 2000 gives 1000.
-			int repeatAppearTime = (isFirstSpan ? (StartTime - (IsSnakingEnabled() ? Manager.mzg : Manager.ahzx)) : (spanStartTime - (int)(currentTime - spanStartTime)));
+			int repeatAppearTime = (isFirstSpan ? (StartTime - (IsSnakingEnabled() ? Manager.FadeIn : Manager.PreEmpt)) : (spanStartTime - (int)(currentTime - spanStartTime)));
 			if (DisplayContainer != null)
 			{
 				SliderRepeat repeat = new SliderRepeat(Manager, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < SpanCount - 1, arrowAngle, this);
@@ -1180,8 +1180,8 @@ internal class Slider : HitObjectBase
 		{
 			FadeOverlay.isk = SpriteContainer.mgs(EndTime + 10);
 			FadeOverlay.isl.Clear();
-			FadeOverlay.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, StartTime - Manager.ahzx, StartTime - Manager.ahzx + (int)ItemSettings.myr, EasingType.None));
-			FadeOverlay.isl.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, StartTime - Manager.ahzx + (int)ItemSettings.myr, EndTime, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + (int)ItemSettings.mys, EasingType.None)));
+			FadeOverlay.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, StartTime - Manager.PreEmpt, StartTime - Manager.PreEmpt + (int)ItemSettings.FadeInTime, EasingType.None));
+			FadeOverlay.isl.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, StartTime - Manager.PreEmpt + (int)ItemSettings.FadeInTime, EndTime, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + (int)ItemSettings.FadeOutTime, EasingType.None)));
 			Sprites.Add(FadeOverlay);
 			FadeSprites.Add(FadeOverlay);
 		}
@@ -1216,25 +1216,25 @@ internal class Slider : HitObjectBase
 			DisplayContainer.mga(Sprites);
 		}
 		__nb5705b345c7efff2e043629a();
-		// Only for objects in Manager.mzm. Manager.nah runs when the duration was below myk before or
-		// has grown. When it falls below myk, myl counts down and nag runs at 0.
-		if (Manager.mzm.Contains(this))
+		// Only for objects in Manager.HitObjects. Manager.AddLongSlider runs when the duration was below LongSliderDuration before or
+		// has grown. When it falls below LongSliderDuration, LongSliderCount counts down and ClearLongSliders runs at 0.
+		if (Manager.HitObjects.Contains(this))
 		{
 			if (previousDuration < 0)
 			{
-				Manager.nah(this, true);
+				Manager.AddLongSlider(this, true);
 			}
-			else if (Length() < Manager.myk)
+			else if (Length() < Manager.LongSliderDuration)
 			{
-				Manager.myl--;
-				if (Manager.myl == 0)
+				Manager.LongSliderCount--;
+				if (Manager.LongSliderCount == 0)
 				{
-					Manager.nag();
+					Manager.ClearLongSliders();
 				}
 			}
 			else if (Length() > previousDuration)
 			{
-				Manager.nah(this, true);
+				Manager.AddLongSlider(this, true);
 			}
 		}
 	}
@@ -1254,9 +1254,9 @@ internal class Slider : HitObjectBase
 			ClearCache();
 			return;
 		}
-		// With snaking, the body reaches full length ahzx / 3 ms after it appears. Example: ahzx
+		// With snaking, the body reaches full length PreEmpt / 3 ms after it appears. Example: PreEmpt
 		// 1200 gives full length 400 ms after StartTime - 1200.
-		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !Selected) ? Math.Min(1f, (float)(GameClock.rkc - (StartTime - Manager.ahzx)) / ((float)Manager.ahzx / 3f)) : 1f;
+		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !Selected) ? Math.Min(1f, (float)(GameClock.rkc - (StartTime - Manager.PreEmpt)) / ((float)Manager.PreEmpt / 3f)) : 1f;
 		// Redraw is skipped when progress is unchanged, the position is unchanged or the last draw
 		// was not clipped, and the texture exists with gbb() false.
 		if (lastDrawProgress == progress)
@@ -1328,7 +1328,7 @@ internal class Slider : HitObjectBase
 		}
 		int left = 0;
 		int top = 0;
-		float radius = Manager.ahzw * DisplayInfo.tez.aifx();
+		float radius = Manager.CircleRadius * DisplayInfo.tez.aifx();
 		int width;
 		int height;
 		if (segments.Count > 0)
@@ -1367,8 +1367,8 @@ internal class Slider : HitObjectBase
 			height = (int)(radius * 2.2);
 		}
 		bool useSkinColour = ColorPalette.ahaf(StringTable.hzm(-1423563681), true).A > 0;
-		// Taiko uses a fixed colour; a ComboColourIndex outside mzf falls back to white.
-		Color colour = ((AppState.kxo().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((ComboColourIndex >= Manager.mzf.Count) ? new Color(255, 255, 255) : Manager.mzf[ComboColourIndex]));
+		// Taiko uses a fixed colour; a ComboColourIndex outside ComboColours falls back to white.
+		Color colour = ((AppState.kxo().GetPlayMode() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((ComboColourIndex >= Manager.ComboColours.Count) ? new Color(255, 255, 255) : Manager.ComboColours[ComboColourIndex]));
 		int comboIndex;
 		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
 		// tint, else the combo index.
@@ -1424,11 +1424,11 @@ internal class Slider : HitObjectBase
 			bfz.wyc(area);
 			if (Selected)
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.ahzw * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
 			}
 			else
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.ahzw * DisplayInfo.tez.aifx(), comboIndex, colour);
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.tez.aifx(), comboIndex, colour);
 			}
 			FadeOverlay.isz = new Vector2(left + offsetX, top + offsetY);
 			// Every sprite in HeadSprites shows the same rendered texture at the same offset.
@@ -1817,8 +1817,8 @@ internal class Slider : HitObjectBase
 		{
 			return false;
 		}
-		float radius = Manager.ahzw;
-		float lookBehind = Manager.ahzw * 4f;
+		float radius = Manager.CircleRadius;
+		float lookBehind = Manager.CircleRadius * 4f;
 		for (int i = 0; i < CurvePoints.Count; i++)
 		{
 			Vector2 end = CurvePoints[i].acza;
@@ -1954,14 +1954,14 @@ internal class Slider : HitObjectBase
 		if (isTick)
 		{
 			// Tick samples use the control point 2 ms after the tick.
-			TimingPoint controlPoint = Manager.myz.nmu(TickTimes[index] + 2);
+			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.nen : SampleSet);
 			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
 			SampleInfo sampleInfo = GetSampleInfo(index);
-			ItemSettings.nab(sampleInfo);
+			ItemSettings.OnSamplePlayed(sampleInfo);
 			GameClock.rns(sampleInfo, GetPan(), true);
 		}
 	}
@@ -1974,7 +1974,7 @@ internal class Slider : HitObjectBase
 		SampleSet additionSet;
 		if (index == 0)
 		{
-			controlPoint = Manager.myz.nmu(StartTime + 5);
+			controlPoint = Manager.Data.GetPointAt(StartTime + 5);
 			if (usesDefaultSamples)
 			{
 				hitSound = ackl;
@@ -1984,9 +1984,9 @@ internal class Slider : HitObjectBase
 			else
 			{
 				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : ackl);
-				// From nhw 14, a stored None is used as is and later resolved from the control
+				// From Version 14, a stored None is used as is and later resolved from the control
 				// point.
-				sampleSet = ((NormalSamples.Count != 0 && (Manager.myz.nhw >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : SampleSet);
+				sampleSet = ((NormalSamples.Count != 0 && (Manager.Data.Version >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : SampleSet);
 				additionSet = ((AdditionSamples.Count != 0) ? AdditionSamples[0] : AdditionSet);
 			}
 		}
@@ -1994,7 +1994,7 @@ internal class Slider : HitObjectBase
 		{
 			// Index 0 is the head, index -1 or SpanCount and above is the end, and others are
 			// RepeatStartTimes[index - 1]. Each looks up the control point 5 ms later.
-			controlPoint = ((index >= SpanCount || index == -1) ? Manager.myz.nmu(EndTime + 5) : Manager.myz.nmu(RepeatStartTimes[index - 1] + 5));
+			controlPoint = ((index >= SpanCount || index == -1) ? Manager.Data.GetPointAt(EndTime + 5) : Manager.Data.GetPointAt(RepeatStartTimes[index - 1] + 5));
 			if (usesDefaultSamples)
 			{
 				hitSound = ackl;
@@ -2044,8 +2044,8 @@ internal class Slider : HitObjectBase
 	{
 		SampleSet sampleSet = SampleSet.None;
 		SampleSet additionSet = SampleSet.None;
-		// Before nhw 14, both sets are passed as None.
-		if (Manager.myz.nhw >= 14)
+		// Before Version 14, both sets are passed as None.
+		if (Manager.Data.Version >= 14)
 		{
 			sampleSet = SampleSet;
 			additionSet = AdditionSet;
@@ -2152,7 +2152,7 @@ internal class Slider : HitObjectBase
 		{
 			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than
 			// starting.
-			float radius = (IsSnaking ? ((float)Manager.ahzw * 2.4f) : ((float)Manager.ahzw));
+			float radius = (IsSnaking ? ((float)Manager.CircleRadius * 2.4f) : ((float)Manager.CircleRadius));
 			// Under kp input without uhk(), the ball is tested abqe ms in the past.
 			int time = GameClock.rkc - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
 			Transformation current = SliderBall.isl.Find((Transformation t) => t.vqc <= time && t.vqd >= time);

@@ -26,12 +26,12 @@ internal class TaikoHitErrorMeter : Drawable
 
     internal virtual float GetWidth()
     {
-        return HitWindowConstants.ahzy * __n83ff35f514c2540a4dbd0972();
+        return HitWindowConstants.HitWindow50 * __n83ff35f514c2540a4dbd0972();
     }
 
     internal float GetBaseWidth()
     {
-        return HitWindowConstants.ahzy;
+        return HitWindowConstants.HitWindow50;
     }
 
     internal override void CreateSprites()
@@ -41,16 +41,16 @@ internal class TaikoHitErrorMeter : Drawable
         cct.isy = 0.6f;
         cct.itb = new Vector2(num2, GetMarkerHeight() * 4f) * 1.6f;
         DrawQueue.mga(cct);
-        // Band widths scale against ahzy, which fills the whole meter width.
-        num2 = HitWindowConstants.aiaa / GetBaseWidth() * GetWidth();
+        // Band widths scale against HitWindow50, which fills the whole meter width.
+        num2 = HitWindowConstants.HitWindow300 / GetBaseWidth() * GetWidth();
         cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.82f, true, ahfm, null);
         cct.itb = new Vector2(num2, GetMarkerHeight()) * 1.6f;
         DrawQueue.mga(cct);
-        num2 = HitWindowConstants.ahzz / GetBaseWidth() * GetWidth();
+        num2 = HitWindowConstants.HitWindow100 / GetBaseWidth() * GetWidth();
         cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.81f, true, ahfn, null);
         cct.itb = new Vector2(num2, GetMarkerHeight()) * 1.6f;
         DrawQueue.mga(cct);
-        num2 = HitWindowConstants.ahzy / GetBaseWidth() * GetWidth();
+        num2 = HitWindowConstants.HitWindow50 / GetBaseWidth() * GetWidth();
         cct = new Sprite(DisplayInfo.tdk, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.8f, true, ahfo, null);
         cct.itb = new Vector2(num2, GetMarkerHeight()) * 1.6f;
         DrawQueue.mga(cct);
@@ -89,8 +89,8 @@ internal class TaikoHitErrorMeter : Drawable
         cct.isj = Alignment.Continuous;
         cct.isn = false;
         cct.isk = 0.85f;
-        // Below aiaa takes ahfm, at or above ahzz takes ahfo, anything between takes ahfn.
-        cct.iso = (((value < HitWindowConstants.aiaa) ? ahfm : ((value >= HitWindowConstants.ahzz) ? ahfo : ahfn)));
+        // Below HitWindow300 takes ahfm, at or above HitWindow100 takes ahfo, anything between takes ahfn.
+        cct.iso = (((value < HitWindowConstants.HitWindow300) ? ahfm : ((value >= HitWindowConstants.HitWindow100) ? ahfo : ahfn)));
         // The tick uses the raw offset, not the smoothed one, so it marks this single hit.
         cct.isz.X = GetCentrePosition().X + num;
         cct.itb.X = 3f;

@@ -105,7 +105,7 @@ internal sealed partial class Editor
     }
 
     /// <summary>Whether a break fits between <paramref name="start"/> and <paramref name="end"/>: its gaps and 50 ms between.</summary>
-    internal bool xli(int start, int end, bool near) => end - start >= 200 + xep.ahzx + 50;
+    internal bool xli(int start, int end, bool near) => end - start >= 200 + xep.PreEmpt + 50;
 
     /// <summary>Drops a break that does not fit.</summary>
     internal void xlv(Frame frame, bool updateDisplay) => Breaks.Remove(frame);

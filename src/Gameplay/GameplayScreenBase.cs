@@ -46,22 +46,6 @@ internal abstract partial class GameplayScreenBase : ScreenBase
         Start();
     }
 
-    internal SpriteContainer mqo => hud;
-    internal SpriteContainer mqp => playfield;
-    internal ComboCounter mqq { get => scoreCounter; set => scoreCounter = value; }
-    internal ScoreResult mqr => score;
-    internal ItemSettings mqs => hitObjectManager;
-    internal HealthTracker mqt { get => stageTiming; set => stageTiming = value; }
-    internal bool mqu => hudReady;
-    internal Player mqv => context;
-    internal InputHandler mqx { get => inputHandler; set => inputHandler = value; }
-    internal SpriteContainer mra => flashlightContainer;
-    internal int mrb { get => processedHitCount; set => processedHitCount = value; }
-    internal int mrc { get => comboBurstIndex; set => comboBurstIndex = value; }
-    internal Texture[] mrd { get => comboBurstTextures; set => comboBurstTextures = value; }
-    internal Sprite mre => flashlightSprite;
-    internal double mrh { get => healthOffset; set => healthOffset = value; }
-    internal double mri { get => healthPerHit; set => healthPerHit = value; }
 
     #region Hooks: flags
 

@@ -63,7 +63,4 @@ internal sealed partial class HealthTracker
     /// <summary>How full the gauge is, 0..1.</summary>
     internal float GetFill() => (float)(current / Maximum);
 
-    internal double lxd() => GetCurrent();
-    internal float lxj() => GetFill();
-    internal void __na9dd8fac21e764db18453394(double value) => Set(value);
 }

@@ -18,12 +18,7 @@ internal partial class ItemSettings
     /// <summary>The first object not yet judged.</summary>
     internal int CurrentIndex;
 
-    internal List<HitObject> mzm => HitObjects;
-    internal List<HitObject> mzo => HitObjects;
     internal int HitObjectCount => HitObjects.Count;
-    internal int mzn => HitObjectCount;
-    internal SpriteContainer mzr => ObjectLayer;
-    internal BeatmapData myz => Data;
 
     /// <summary>The key mode's stage; null in the other modes.</summary>
     internal virtual KeyCountCalculator Stage => null;
@@ -32,7 +27,6 @@ internal partial class ItemSettings
     internal virtual HitObject MakeObject(HitObject line) => line;
 
     internal HitObject LastObject() => HitObjects[HitObjects.Count - 1];
-    internal HitObject mzy() => LastObject();
 
     /// <summary>The cursor mode's windows from the overall difficulty.</summary>
     internal virtual void SetHitWindows(double difficulty)
@@ -52,7 +46,6 @@ internal partial class ItemSettings
         return mid;
     }
 
-    internal double __n068d2446087a9baa40b48844(double difficulty, double min, double mid, double max) => MapDifficultyRange(difficulty, min, mid, max);
 
     /// <summary>Once a frame of the play: places the objects' sprites for the clock's time.</summary>
     internal virtual void UpdateObjects(int time)
@@ -65,15 +58,15 @@ internal static class HitWindowConstants
 {
     internal static ItemSettings Current;
 
-    internal static int ahzy => Current.HitWindow50;
-    internal static int ahzz => Current.HitWindow100;
-    internal static int aiaa => Current.HitWindow300;
+    internal static int HitWindow50 => Current.HitWindow50;
+    internal static int HitWindow100 => Current.HitWindow100;
+    internal static int HitWindow300 => Current.HitWindow300;
 }
 
 internal sealed partial class BeatmapData
 {
     /// <summary>The HP drain difficulty.</summary>
-    internal double qam => GetNumber("HPDrainRate", 5);
+    internal double HpDrainRate => GetNumber("HPDrainRate", 5);
 
     /// <summary>The timing point in force at <paramref name="time"/>.</summary>
     internal TimingPoint GetPointAt(int time)
@@ -85,5 +78,4 @@ internal sealed partial class BeatmapData
         return point;
     }
 
-    internal TimingPoint nmu(int time) => GetPointAt(time);
 }

@@ -49,7 +49,6 @@ internal partial class Player
     }
 
     internal void UpdateHealthBar(bool happy) { }
-    internal void fnw(bool happy) => UpdateHealthBar(happy);
 }
 
 /// <summary>Where the checks of a play's score stand.</summary>

@@ -21,9 +21,6 @@ internal partial class Player
         Beatmap = beatmap;
     }
 
-    internal SpriteContainer fik => BurstLayer;
-    internal SpriteContainer fil => ForegroundLayer;
-    internal int fky => LeadIn;
 }
 
 /// <summary>A play whose score is checked against what the replay it shows should give.</summary>

@@ -6,11 +6,10 @@ internal sealed partial class BeatmapData
     /// <summary>The file format version, from the file's first line.</summary>
     internal int Version;
 
-    internal int nhw => Version;
     /// <summary>Slider velocity: hundreds of playfield units a beat.</summary>
-    internal double qao => GetNumber("SliderMultiplier", 1.4);
+    internal double SliderMultiplier => GetNumber("SliderMultiplier", 1.4);
     /// <summary>Slider ticks a beat.</summary>
-    internal double qap => GetNumber("SliderTickRate", 1);
+    internal double SliderTickRate => GetNumber("SliderTickRate", 1);
 
     /// <summary>The beat length at <paramref name="time"/>; with <paramref name="velocity"/>, over the slider velocity of the section.</summary>
     internal double GetBeatLength(int time, bool velocity)
@@ -34,8 +33,7 @@ internal sealed partial class BeatmapData
         return velocity ? beatLength * multiplier : beatLength;
     }
 
-    internal double nmr(int time, bool velocity) => GetBeatLength(time, velocity);
 
     /// <summary>How much longer than a beat at the base velocity a beat's slider distance takes at <paramref name="time"/>.</summary>
-    internal double nms(int time) => GetBeatLength(time, true) / GetBeatLength(time, false);
+    internal double GetVelocityRatio(int time) => GetBeatLength(time, true) / GetBeatLength(time, false);
 }

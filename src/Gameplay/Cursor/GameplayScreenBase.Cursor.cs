@@ -40,7 +40,6 @@ internal sealed partial class HealthTracker
 internal partial class ComboCounter
 {
     internal void Reset(int value) => ResetTo(value);
-    internal void __nd76b25141d5cfad0db0a5c96(int value) => ResetTo(value);
     /// <summary>What the statistics of a play keep of it: the combo.</summary>
     internal int GetStatistic() => GetCombo();
 }
@@ -48,13 +47,6 @@ internal partial class ComboCounter
 internal abstract partial class ScoreBase
 {
     internal ushort zql { get => (ushort)CurrentCombo; set => CurrentCombo = value; }
-    internal int zpq { get => maxCombo; set => maxCombo = value; }
-    internal int zpf { get => count300; set => count300 = value; }
-    internal int zpe { get => count100; set => count100 = value; }
-    internal int zpg { get => count50; set => count50 = value; }
-    internal int zpj { get => countMiss; set => countMiss = value; }
-    internal void __nf297544f0de4e9a75f77ba0a(int score) => SetTotalScore(score);
-    internal int __na8c05666e52bc3f7892bfe2e() => GetTotalScore();
     /// <summary>What the statistics of a play keep of it: the total score.</summary>
     internal int GetStatistic() => GetTotalScore();
 }
@@ -68,14 +60,14 @@ internal partial class Player
         {
             int time = GameClock.CurrentTime;
             List<HitObject> objects = Screen.hitObjectManager.HitObjects;
-            return objects.Count > 0 && time >= objects[0].StartTime && time <= fie && !Beatmap.Breaks.Exists(b => b.StartTime <= time && time < b.EndTime);
+            return objects.Count > 0 && time >= objects[0].StartTime && time <= LastObjectEndTime && !Beatmap.Breaks.Exists(b => b.StartTime <= time && time < b.EndTime);
         }
     }
 
     internal SpriteContainer SpriteManager => BurstLayer;
 
     /// <summary>The end of the play's last object.</summary>
-    internal int fie => Screen.hitObjectManager.HitObjects.Count == 0 ? 0 : Screen.hitObjectManager.LastObject().EndTime;
+    internal int LastObjectEndTime => Screen.hitObjectManager.HitObjects.Count == 0 ? 0 : Screen.hitObjectManager.LastObject().EndTime;
 
     /// <summary>The health bar shows a hit as good and a miss as bad.</summary>
     internal void HandleHitResult(HitResult result) => UpdateHealthBar(result > 0);
@@ -118,7 +110,6 @@ internal static partial class AppState
 internal partial class BeatmapSet
 {
     internal int BeatmapVersion => GetData().Version;
-    internal PlayModes nle() => GetPlayMode();
 }
 
 /// <summary>Values between two points along an easing.</summary>

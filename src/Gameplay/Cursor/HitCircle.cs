@@ -22,15 +22,15 @@ internal class HitCircle : HitObjectBase
         ackk = newCombo ? SampleVariant.Normal | SampleVariant.NewCombo : SampleVariant.Normal;
         ackl = sound;
         ComboOffset = comboOffset;
-        if (manager.mzr == null)
+        if (manager.ObjectLayer == null)
             return;
         int appear = time - manager.PreEmpt;
         pxu = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time), false, Colour, this);
         pxx = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time) - 0.0001f, false, Color.White, this);
         foreach (Sprite sprite in new[] { pxu, pxx })
         {
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.mzg));
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.mys));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.FadeIn));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.FadeOutTime));
             Sprites.Add(sprite);
             FadeSprites.Add(sprite);
         }
@@ -88,7 +88,7 @@ internal sealed class SliderRepeat : HitCircle
         {
             sprite.Transformations.Clear();
             sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appearTime, appearTime + 150));
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.mys));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.FadeOutTime));
             sprite.Rotation = angle;
         }
         if (!notLast)
@@ -115,7 +115,7 @@ internal sealed class lk : HitCircle
 
     internal override HitResult Hit(Vector2 cursor)
     {
-        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, ackr) / Manager.ahzw);
+        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, ackr) / Manager.CircleRadius);
         return base.Hit(cursor);
     }
 }

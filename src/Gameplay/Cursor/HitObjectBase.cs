@@ -87,7 +87,7 @@ internal class HitObjectBase : HitObject
     public virtual void __nbab17443396feda9bdeb6979(int value) => stackIndex = value;
 
     /// <summary>Shown now: from its fade-in before its start until its fade-out after its end.</summary>
-    internal virtual bool __n51c4d4090e9236bde52cbad8() => GameClock.rkc >= StartTime - Manager.PreEmpt && GameClock.rkc <= EndTime + ItemSettings.mys;
+    internal virtual bool __n51c4d4090e9236bde52cbad8() => GameClock.rkc >= StartTime - Manager.PreEmpt && GameClock.rkc <= EndTime + ItemSettings.FadeOutTime;
 
     internal virtual void Update()
     {

@@ -25,33 +25,23 @@ internal partial class ItemSettings
     /// <summary>Tells of every edge sound of a slider that plays.</summary>
     internal static event Action<SampleInfo> SamplePlayed;
 
-    internal int ahzx => PreEmpt;
-    internal float ahzw => CircleRadius;
-    internal int mzg => FadeIn;
-    internal int mza => ModBits;
-    internal List<Color> mzf => comboColours;
-    internal double aiab => BaseTickDistance;
-    internal double myk => LongSliderDuration;
-    internal int myl { get => LongSliderCount; set => LongSliderCount = value; }
-    internal static double mys => FadeOutTime;
-    internal static double myr => FadeInTime;
+    internal List<Color> ComboColours => comboColours;
 
     private readonly List<Color> comboColours = new List<Color> { new Color(255, 192, 0), new Color(0, 202, 0), new Color(18, 124, 255), new Color(242, 24, 57) };
 
     /// <summary>Slider velocity at <paramref name="time"/> in playfield units a second.</summary>
-    internal double GetVelocity(int time) => 100 * Data.qao * 1000 / Data.nmr(time, true);
-    internal double __n570e4e5e8aa8392661917ac7(int time) => GetVelocity(time);
+    internal double GetVelocity(int time) => 100 * Data.SliderMultiplier * 1000 / Data.GetBeatLength(time, true);
 
-    internal void nah(Slider slider, bool add)
+    internal void AddLongSlider(Slider slider, bool add)
     {
         if (!LongSliders.Contains(slider))
             LongSliders.Add(slider);
         LongSliderCount = LongSliders.Count;
     }
 
-    internal void nag() => LongSliders.Clear();
+    internal void ClearLongSliders() => LongSliders.Clear();
 
-    internal static void nab(SampleInfo sample) => SamplePlayed?.Invoke(sample);
+    internal static void OnSamplePlayed(SampleInfo sample) => SamplePlayed?.Invoke(sample);
 
     /// <summary>A span of real time as clock time under the play's speed mods.</summary>
     internal static double ScaleDuration(double duration) => duration * GameContext2.GetClockRate(ModUtils.ActiveMods);

@@ -70,5 +70,4 @@ internal partial class Player
 {
     /// <summary>A miss that fails the play: the gauge empties.</summary>
     internal void Fail() => Screen.stageTiming.Set(0);
-    internal void fnx() => Fail();
 }

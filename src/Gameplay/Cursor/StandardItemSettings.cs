@@ -37,7 +37,7 @@ internal class DefaultItemSettings : ItemSettings
         ModBits = (int)mods;
         ObjectLayer.AudioClock = true;
         base.Load(beatmap, mods);
-        BaseTickDistance = 100 * Data.qao / Data.qap;
+        BaseTickDistance = 100 * Data.SliderMultiplier / Data.SliderTickRate;
         foreach (HitObject h in HitObjects)
             (h as Slider)?.Recalculate(true);
     }
@@ -74,8 +74,8 @@ internal class DefaultItemSettings : ItemSettings
             made = new HitCircle(this, position, line.StartTime, newCombo, sound, 0);
         if (made is HitObjectBase item)
         {
-            item.ComboColourIndex = comboColour % mzf.Count;
-            item.SetTint(mzf[item.ComboColourIndex]);
+            item.ComboColourIndex = comboColour % ComboColours.Count;
+            item.SetTint(ComboColours[item.ComboColourIndex]);
             ObjectLayer.Add(item.Sprites);
         }
         return made;
