@@ -9,25 +9,25 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     /// </summary>
     internal BreakEvent(int startTime, int endTime, bool exact = true)
     {
-        base.syv = EventTypes.Break;
+        base.Kind = EventTypes.Break;
         if (!exact)
         {
             startTime += 200;
-            endTime -= bhb.xem.xep.PreEmpt;
+            endTime -= bhb.Instance.xep.PreEmpt;
         }
-        this.syt = startTime;
-        this.sym = endTime;
-        this.syr = true;
+        this.StartTime = startTime;
+        this.EndTime = endTime;
+        this.HasEnd = true;
     }
 
     internal override void SetStartTime(int time)
     {
-        this.syt = time;
+        this.StartTime = time;
     }
 
     internal override void SetEndTime(int time)
     {
-        this.sym = time;
+        this.EndTime = time;
     }
 
     internal override bool IsSkippable()
@@ -39,7 +39,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     {
         // Built as exact so the gaps are not applied a second time; the lock flags are copied by
         // hand.
-        BreakEvent copy = new BreakEvent(this.syt, this.sym, true);
+        BreakEvent copy = new BreakEvent(this.StartTime, this.EndTime, true);
         copy.StartLocked = this.StartLocked;
         copy.EndLocked = this.EndLocked;
         return copy;
@@ -47,29 +47,29 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
 
     internal int GetStartDistance(int time)
     {
-        return this.syt - time;
+        return this.StartTime - time;
     }
 
     internal int GetEndDistance(int time)
     {
-        return time - this.sym;
+        return time - this.EndTime;
     }
 
     internal bool IsWithinStart(int time)
     {
-        // True when time lies in [syt - 200, syt].
-        return time <= this.syt && !(time < this.syt - 200);
+        // True when time lies in [StartTime - 200, StartTime].
+        return time <= this.StartTime && !(time < this.StartTime - 200);
     }
 
     internal bool IsWithinEnd(int index)
     {
-        // True when the value lies in [sym, sym + PreEmpt].
-        return index >= this.sym && !(index > this.sym + bhb.xem.xep.PreEmpt);
+        // True when the value lies in [EndTime, EndTime + PreEmpt].
+        return index >= this.EndTime && !(index > this.EndTime + bhb.Instance.xep.PreEmpt);
     }
 
     /// <summary>
     /// A locked start more than 200 after time keeps its place but is pulled in to at most 5000
-    /// after time. For example, time 1000 and syt 8000 give 6000. Otherwise the start is unlocked
+    /// after time. For example, time 1000 and StartTime 8000 give 6000. Otherwise the start is unlocked
     /// and placed exactly 200 after time.
     /// </summary>
     internal void ClampStart(int time)
@@ -94,7 +94,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     internal void ClampEnd(int time)
     {
         int num = this.GetEndDistance(time);
-        if (this.EndLocked && num > bhb.xem.xep.PreEmpt)
+        if (this.EndLocked && num > bhb.Instance.xep.PreEmpt)
         {
             if (num > 5000)
             {
@@ -103,7 +103,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             return;
         }
         this.EndLocked = false;
-        this.SetEndTime(time - bhb.xem.xep.PreEmpt);
+        this.SetEndTime(time - bhb.Instance.xep.PreEmpt);
     }
 
     internal bool ApplyRange(int startTime, int endTime, bool forceShift)
@@ -114,20 +114,20 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     }
 
     /// <summary>
-    /// Nothing moves once __nae6f8057b11c39d636989ef5() reaches 50. Otherwise the shortfall num3 is
+    /// Nothing moves once GetLength() reaches 50. Otherwise the shortfall num3 is
     /// taken from slack beyond the 200 gap at the start and beyond the PreEmpt gap at the end.
     /// forceShift takes from the start first; otherwise the end goes first.
     /// </summary>
     internal bool TryAdjustRange(int startTime, int endTime, bool forceShift)
     {
-        if (this.__nae6f8057b11c39d636989ef5() >= 50)
+        if (this.GetLength() >= 50)
         {
             return true;
         }
-        ItemSettings settings = bhb.xem.xep;
+        ItemSettings settings = bhb.Instance.xep;
         int num = this.GetStartDistance(startTime);
         int num2 = this.GetEndDistance(endTime);
-        int num3 = 50 - this.__nae6f8057b11c39d636989ef5();
+        int num3 = 50 - this.GetLength();
         int num4;
         if (forceShift)
         {
@@ -139,7 +139,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     // The lock stays only if slack is left over, that is, the start is not pushed
                     // onto its minimum gap.
                     this.StartLocked = (num4 != num3);
-                    this.SetStartTime(this.syt - num3);
+                    this.SetStartTime(this.StartTime - num3);
                     return true;
                 }
                 this.StartLocked = false;
@@ -155,7 +155,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             if (num4 >= num3)
             {
                 this.EndLocked = (num4 != num3);
-                this.SetEndTime(this.sym + num3);
+                this.SetEndTime(this.EndTime + num3);
                 return true;
             }
         }
@@ -167,18 +167,18 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                 if (num4 >= num3)
                 {
                     this.EndLocked = (num4 != num3);
-                    this.SetEndTime(this.sym + num3);
+                    this.SetEndTime(this.EndTime + num3);
                     return true;
                 }
                 this.EndLocked = false;
-                this.SetEndTime(endTime - bhb.xem.xep.PreEmpt);
+                this.SetEndTime(endTime - bhb.Instance.xep.PreEmpt);
                 num3 -= num4;
             }
             num4 = num - 200;
             if (num4 >= num3)
             {
                 this.StartLocked = (num4 != num3);
-                this.SetStartTime(this.syt - num3);
+                this.SetStartTime(this.StartTime - num3);
                 return true;
             }
         }
@@ -186,7 +186,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         // the break still overlaps [startTime, endTime].
         this.ClampStart(startTime);
         this.ClampEnd(endTime);
-        return this.syt <= endTime && !(this.sym < startTime);
+        return this.StartTime <= endTime && !(this.EndTime < startTime);
     }
 
     internal bool TryDrag(bool preferEnd, bool updateDisplay)
@@ -200,7 +200,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     /// </summary>
     internal bool TryDragWithOptions(bool preferEnd, bool lockToCurrent, bool near, bool updateDisplay)
     {
-        bhb editor = bhb.xem;
+        bhb editor = bhb.Instance;
         if (editor == null)
         {
             throw new InvalidOperationException(StringTable.hzm(-1423562745));
@@ -220,9 +220,9 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             {
                 if (updateDisplay)
                 {
-                    editor.xeq.pwg(ads.AlwaysRepaint, null);
-                    editor.xeq.pwf(bux.IncludeChildren, ContentDescriptor.Alpha);
-                    editor.xeq.pwj(this, false);
+                    editor.History.pwg(ads.AlwaysRepaint, null);
+                    editor.History.pwf(bux.IncludeChildren, ContentDescriptor.Alpha);
+                    editor.History.pwj(this, false);
                 }
                 int num2 = index + 200;
                 int num3 = num - settings.PreEmpt;
@@ -230,8 +230,8 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                 // default gap. Otherwise unlocked sides snap to the defaults.
                 if (lockToCurrent)
                 {
-                    this.StartLocked = (this.syt != num2);
-                    this.EndLocked = (this.sym != num3);
+                    this.StartLocked = (this.StartTime != num2);
+                    this.EndLocked = (this.EndTime != num3);
                 }
                 else
                 {
@@ -245,12 +245,12 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     }
                 }
                 // The start is never left earlier than index + 200, whatever its lock.
-                if (this.syt < num2)
+                if (this.StartTime < num2)
                 {
                     this.StartLocked = false;
                     this.SetStartTime(num2);
                 }
-                if (this.__nae6f8057b11c39d636989ef5() >= 0 && (this.sym > num3 || num2 > this.sym))
+                if (this.GetLength() >= 0 && (this.EndTime > num3 || num2 > this.EndTime))
                 {
                     this.EndLocked = false;
                     this.SetEndTime(num3);
@@ -276,6 +276,6 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     /// </summary>
     public int CompareTo(BreakEvent other)
     {
-        return this.syt.CompareTo(other.syt);
+        return this.StartTime.CompareTo(other.StartTime);
     }
 }

@@ -451,7 +451,7 @@ internal sealed partial class ChatOverlay : cak
         inputComposition = new bnq(ChatContainer, new Vector2(2f, 466f), InputManager.ufn);
         inputComposition.zfr = false;
         UpdateLayout();
-        DisplayInfo.tin(new ActionWrapper(UpdateLayout));
+        DisplayInfo.AddResizeHandler(new ActionWrapper(UpdateLayout));
         // `SetDisplayMode` does nothing until this is set.
         ChatInitialized = true;
     }
@@ -467,7 +467,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool CanHideChat()
     {
-        return DisplayInfo.tfw != null || DisplayInfo.tgi.nzr() || DisplayInfo.tfi != osu.OsuModes.Lobby && !(DisplayInfo.tfi == osu.OsuModes.MatchSetup);
+        return DisplayInfo.tfw != null || DisplayInfo.tgi.nzr() || DisplayInfo.Mode != osu.OsuModes.Lobby && !(DisplayInfo.Mode == osu.OsuModes.MatchSetup);
     }
 
     internal static bool IsChatVisible()
@@ -693,7 +693,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool HasPendingPlayCommands()
     {
-        return EventBus.wqg && !InputManager.ugm() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
+        return EventBus.wqg && !InputManager.ugm() && PendingPlayCommands.Count > 0 && DisplayInfo.Mode == osu.OsuModes.Play;
     }
 
     private void OnLockPanelsChanged(object sender, bool locked)
@@ -1167,7 +1167,7 @@ internal sealed partial class ChatOverlay : cak
                     case Keys.Escape:
                         if (IsChatVisible())
                         {
-                            if (akj.pbx != adr.None && akj.pbx != adr.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
+                            if (akj.pbx != adr.None && akj.pbx != adr.Playing && !DisplayInfo.tdy && DisplayInfo.Mode != osu.OsuModes.SelectMulti)
                             {
                                 if (GetDisplayMode() == ckk.Extended)
                                 {
@@ -1474,7 +1474,7 @@ internal sealed partial class ChatOverlay : cak
         // false either way.
         if (!DisplayInfo.tjj())
         {
-            if (DisplayInfo.tfi != osu.OsuModes.Play)
+            if (DisplayInfo.Mode != osu.OsuModes.Play)
             {
                 DisplayInfo.tkj(false);
             }
@@ -2039,7 +2039,7 @@ internal sealed partial class ChatOverlay : cak
         if ((bool)ApiConstants.abot && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
-            NowPlayingLabel.isz = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
+            NowPlayingLabel.isz = DisplayInfo.Mode == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
             if (lastTickerMessage != null && lastTickerMessage.abls.Length > 0)
             {
                 NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.ablt + StringTable.hzm(-1423690172) + lastTickerMessage.abls);
@@ -2200,7 +2200,7 @@ internal sealed partial class ChatOverlay : cak
             CloseChat();
             hideButtons = true;
         }
-        else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.ugm() || cinema))
+        else if (DisplayInfo.Mode == osu.OsuModes.Play && (!InputManager.ugm() || cinema))
         {
             bool hide;
             if (!IsChatVisible() && (!GameClock.rmn() || GameContext2.fiu))
@@ -2237,15 +2237,15 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.tfw == null)
             {
                 if (!IsChatVisible()
-                    && (DisplayInfo.tfi != osu.OsuModes.Menu || ye.kmy)
-                    && DisplayInfo.tfi != osu.OsuModes.Rank
-                    && DisplayInfo.tfi != osu.OsuModes.RankingVs
-                    && DisplayInfo.tfi != osu.OsuModes.RankingTagCoop
-                    && DisplayInfo.tfi != osu.OsuModes.RankingTeam
-                    && DisplayInfo.tfi != osu.OsuModes.Play
-                    && DisplayInfo.tfi != osu.OsuModes.OnlineSelection)
+                    && (DisplayInfo.Mode != osu.OsuModes.Menu || ye.kmy)
+                    && DisplayInfo.Mode != osu.OsuModes.Rank
+                    && DisplayInfo.Mode != osu.OsuModes.RankingVs
+                    && DisplayInfo.Mode != osu.OsuModes.RankingTagCoop
+                    && DisplayInfo.Mode != osu.OsuModes.RankingTeam
+                    && DisplayInfo.Mode != osu.OsuModes.Play
+                    && DisplayInfo.Mode != osu.OsuModes.OnlineSelection)
                 {
-                    hide = !(DisplayInfo.tfi == osu.OsuModes.BeatmapImport);
+                    hide = !(DisplayInfo.Mode == osu.OsuModes.BeatmapImport);
                 }
                 else
                 {
@@ -2508,7 +2508,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 else if (action == StringTable.hzm(-1423603764))
                 {
-                    if (DisplayInfo.tfi != osu.OsuModes.Edit)
+                    if (DisplayInfo.Mode != osu.OsuModes.Edit)
                     {
                         DebugConsole.zcu(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, awh.Default);
                         return;
@@ -2633,7 +2633,7 @@ internal sealed partial class ChatOverlay : cak
             DebugConsole.zcw(Localization.omc(OsuString.ChatEngine_AlreadyInMatch));
             return;
         }
-        if (DisplayInfo.tfi == osu.OsuModes.Edit)
+        if (DisplayInfo.Mode == osu.OsuModes.Edit)
         {
             DebugConsole.zcw(StringTable.hzm(-1423555723));
             return;
@@ -2799,7 +2799,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                if (DisplayInfo.tfi == osu.OsuModes.Edit || DisplayInfo.tfi == osu.OsuModes.Play && DisplayInfo.tfo)
+                if (DisplayInfo.Mode == osu.OsuModes.Edit || DisplayInfo.Mode == osu.OsuModes.Play && DisplayInfo.tfo)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;
@@ -3156,7 +3156,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool IsKeyMash(string message)
     {
-        if (DisplayInfo.tfi != osu.OsuModes.Play || InputManager.ugm())
+        if (DisplayInfo.Mode != osu.OsuModes.Play || InputManager.ugm())
         {
             return false;
         }
@@ -3254,11 +3254,11 @@ internal sealed partial class ChatOverlay : cak
         string[] parts = new string[3];
         if (AppState.kxo() != null)
         {
-            parts[0] = AppState.kxo().njs + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.kxo().nka + StringTable.hzm(-1423669871) : string.Empty);
+            parts[0] = AppState.kxo().njs + (DisplayInfo.Mode == osu.OsuModes.Play || DisplayInfo.Mode == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.kxo().nka + StringTable.hzm(-1423669871) : string.Empty);
         }
         parts[1] = string.Empty;
         parts[2] = StringTable.hzm(-1423554947);
-        osu.OsuModes mode = DisplayInfo.tfi;
+        osu.OsuModes mode = DisplayInfo.Mode;
         if (mode == osu.OsuModes.Edit)
         {
             parts[2] = StringTable.hzm(-1423549964);
@@ -3398,7 +3398,7 @@ internal sealed partial class ChatOverlay : cak
         }
         string[] parts = GetNowPlayingParts();
         // Presence is updated on every call; the chat announcement below is optional.
-        adi.mlq(true, parts[2], AppState.kxo().qat, AppState.kxo().qaq, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.kxo().nka : string.Empty);
+        adi.mlq(true, parts[2], AppState.kxo().qat, AppState.kxo().qaq, DisplayInfo.Mode == osu.OsuModes.Play ? AppState.kxo().nka : string.Empty);
         if (announce)
         {
             // Re-announcing the same title is suppressed for 60000.

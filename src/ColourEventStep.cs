@@ -17,15 +17,15 @@ this.zzc();
 Frame frame = (Frame)this.adpx[0];
 
 // The colour is captured here so that RestoreState can write it back.
-this.savedColour = frame.sys.iso;
-this.acbt = frame.sys.isl.FindAll(delegate(Transformation transformation) {
+this.savedColour = frame.Sprite.iso;
+this.acbt = frame.Sprite.isl.FindAll(delegate(Transformation transformation) {
 return transformation.vqh == AnimationType.Colour;
 });
 // Four fields of each colour transformation go into four lists in the same order, so one index
 // reads all four together.
 this.acbt.ForEach(delegate(Transformation transformation) {
-    this.acbw.Add(transformation.vqc);
-    this.acbx.Add(transformation.vqd);
+    this.StartTimes.Add(transformation.vqc);
+    this.EndTimes.Add(transformation.vqd);
     this.zza.Add(transformation.vpw);
     this.zzb.Add(transformation.vqa);
 });
@@ -42,7 +42,7 @@ internal override void RestoreState(RenderContext context)
 base.RestoreState(context);
 Frame frame = (Frame)this.adpx[0];
 
-frame.sys.iso = this.savedColour;
+frame.Sprite.iso = this.savedColour;
 this.accb(frame);
 }
 

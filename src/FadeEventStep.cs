@@ -17,9 +17,9 @@ this.ResetBuffers();
 // Only the first entry of adpx is read, and it must be a Frame or the cast throws.
 Frame frame = (Frame)this.adpx[0];
 
-this.savedFade = frame.sys.isy;
+this.savedFade = frame.Sprite.isy;
 // Only fade transformations are kept, and each one is handed to AddSample.
-this.acbt = frame.sys.isl.FindAll(delegate(Transformation transformation) {
+this.acbt = frame.Sprite.isl.FindAll(delegate(Transformation transformation) {
 return transformation.vqh == AnimationType.Fade;
 });
 this.acbt.ForEach(this.AddSample);
@@ -37,7 +37,7 @@ base.SyncBuffers(context);
 Frame frame = (Frame)this.adpx[0];
 
 // The fade value captured in Initialize is written back after the base sync has run.
-frame.sys.isy = this.savedFade;
+frame.Sprite.isy = this.savedFade;
 this.accb(frame);
 }
 

@@ -108,14 +108,14 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (!this.hudReady)
             return;
         base.UpdateScrollSprites();
-        this._triangleFadingHandler.rvh.mdx = this.hud.mdx;
-        this._triangleFadingHandler.__n9969a3b00a52b635eca84648();
+        this._triangleFadingHandler.Layer.mdx = this.hud.mdx;
+        this._triangleFadingHandler.Draw();
         this.AppendScrollingSprites();
     }
 
     internal override void UpdateFrame()
     {
-        this._triangleFadingHandler.__n940f0300e5adbb251b1eef87();
+        this._triangleFadingHandler.Update();
         // Drop strips whose first transformation has ended. Skipped while only one strip is
         // tracked.
         if (this._warningKiai.Count > 1)
@@ -149,11 +149,11 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 var slider = hitObject as Slider2;
                 if (slider != null)
-                    slider.qpa.pxv.iwr(this._currentLines);
+                    slider.qpa.pxv.SetFrame(this._currentLines);
                 else
                 {
                     var circle = hitObject as Circle;
-                    circle?.pxv.iwr(this._currentLines);
+                    circle?.pxv.SetFrame(this._currentLines);
                 }
             });
         }
@@ -193,7 +193,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject)
     {
         if (result == (HitResult)2097152)
-            this._triangleFadingHandler.lct((HudState)4, true);
+            this._triangleFadingHandler.SetState((HudState)4, true);
         base.OnObjectResult(result, value, flag, hitObject);
     }
 
@@ -202,8 +202,8 @@ internal sealed class PlayScreen : GameplayScreenBase
         var circle = hitObject as Circle;
         var slider = hitObject as Slider2;
         // A flying note is made for a Circle with Points above 0 (when zqp exists, Result must also be
-        // above 0), or for a Slider2 with iay set.
-        if (circle != null && circle.Points > 0 && (GameContext2.fiz?.zqp == null || (int) hitObject.Result > 0) || slider != null && slider.iay)
+        // above 0), or for a Slider2 with WasHit set.
+        if (circle != null && circle.Points > 0 && (GameContext2.fiz?.zqp == null || (int) hitObject.Result > 0) || slider != null && slider.WasHit)
         {
             Texture tex;
             Texture tex2;
@@ -218,20 +218,20 @@ internal sealed class PlayScreen : GameplayScreenBase
                 tex2 = slider.qpa.pxv.__nd03cacb593348f409f2c98bd();
             }
             float z = 1f - 0.03f * SpriteContainer.mgs(hitObject != null ? hitObject.StartTime : 0.1f) / 0.8f;
-            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)
+            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)
             {
                 isx = hitObject?.Sprites[0].isx ?? 0.7f
             };
             this.playfield.mga(flying);
-            flying.isp.X = DisplayInfo.tez.aigb(this.stageTiming.GetFill());
+            flying.isp.X = DisplayInfo.Playfield.aigb(this.stageTiming.GetFill());
             flying.isr = 169;
             this._warningStart.Add(flying);
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
-            flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z + 0.000600f, true, Color.White, null)
+            flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z + 0.000600f, true, Color.White, null)
             {
                 isx = hitObject?.Sprites[0].isx ?? 0.7f
             };
-            flying.isp.X = DisplayInfo.tez.aigb(this.stageTiming.GetFill());
+            flying.isp.X = DisplayInfo.Playfield.aigb(this.stageTiming.GetFill());
             flying.isr = 169;
             this.playfield.mga(flying);
             this._warningStart.Add(flying);
@@ -247,7 +247,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         var rightCentre = false;
         var leftRim = false;
         var rightRim = false;
-        // In fge mode, each key held on a side becomes a centre press if afvk() holds for the
+        // In fge mode, each key held on a side becomes a centre press if IsCentre() holds for the
         // circle, otherwise a rim press. This makes the sound and the flash match the note. The
         // real key state is restored at the end of the method.
         if (GameContext2.fge && circle != null)
@@ -256,10 +256,10 @@ internal sealed class PlayScreen : GameplayScreenBase
             rightCentre = InputManager.ueg;
             leftRim = InputManager.ufg;
             rightRim = InputManager.ufi;
-            InputManager.uee = circle.afvk() && leftRim | leftCentre;
-            InputManager.ueg = circle.afvk() && rightRim | rightCentre;
-            InputManager.ufg = !circle.afvk() && leftRim | leftCentre;
-            InputManager.ufi = !circle.afvk() && rightRim | rightCentre;
+            InputManager.uee = circle.IsCentre() && leftRim | leftCentre;
+            InputManager.ueg = circle.IsCentre() && rightRim | rightCentre;
+            InputManager.ufg = !circle.IsCentre() && leftRim | leftCentre;
+            InputManager.ufi = !circle.IsCentre() && rightRim | rightCentre;
         }
         if (InputManager.uee || InputManager.ueg)
         {
@@ -340,7 +340,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (this.score.zpt || ((Mods) this.score.zpl & (Mods.NoFail | Mods.Relax)) > 0 ||
             DisplayInfo.tfo)
         {
-            this._triangleFadingHandler.lct((HudState)4, true);
+            this._triangleFadingHandler.SetState((HudState)4, true);
             base.CheckFailOnMiss();
         }
         else
@@ -395,14 +395,14 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._bottomMask.ity(100, 0, 0);
             this._bottomMask.isl.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.tdj, DisplayInfo.tdj + 120, (EasingType)1));
             this._fullComboMask.ity(150, 0, 0);
-            this._triangleFadingHandler.lct((HudState)3, false);
+            this._triangleFadingHandler.SetState((HudState)3, false);
         }
         else
         {
             this._bottomMask.isl.Clear();
             this._bottomMask.iua(600, 0, 0);
             this._fullComboMask.iua(150, 0, 0);
-            this._triangleFadingHandler.lct((HudState)1, false);
+            this._triangleFadingHandler.SetState((HudState)1, false);
         }
         base.__n05e704d5f228bf351cc8cedb(visible);
     }
@@ -411,10 +411,10 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         this.hitObjectManager.ObjectLayer.mer = false;
         this._triangleFadingHandler = new GameplayHud();
-        this._triangleFadingHandler.__n74224afb761f9a533f9fb221();
-        this._triangleFadingHandler.lcs(new Vector2(0.0f, 160f));
+        this._triangleFadingHandler.Load();
+        this._triangleFadingHandler.SetPosition(new Vector2(0.0f, 160f));
         this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
-            BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
+            BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
         {
             isx = 0.73f
         };
@@ -426,7 +426,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._scoreMultBouncer.__n0cef78c91a7078c3fe07f44e();
         }
         this._scoreMultBouncer = new Sprite(TextureLoader.suc(StringTable.hzm(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
-            BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
+            BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
         {
             isx = 0.7f
         };
@@ -438,7 +438,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
 
         this._bottomMask = new Sprite(TextureLoader.suc(StringTable.hzm(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
-            BackgroundLayer.aehp, 0.02f, true, new Color(255, 228, 0, 0), null)
+            BackgroundLayer.HitPosition, 0.02f, true, new Color(255, 228, 0, 0), null)
         {
             isx = 0.7f
         };
@@ -647,7 +647,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void __na479bfbf9efe11e6c6b9bfed()
     {
-        this._triangleFadingHandler.lct((HudState)4, true);
+        this._triangleFadingHandler.SetState((HudState)4, true);
         if (this.comboBurstTextures != null && this.comboBurstTextures.Length > 0)
         {
             Sprite burst = new Sprite(this.comboBurstTextures[this.comboBurstIndex], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
@@ -666,9 +666,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         bool active)
     {
         if (active)
-            this._triangleFadingHandler.lct(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
+            this._triangleFadingHandler.SetState(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
         else
-            this._triangleFadingHandler.lct((HudState)2, false);
+            this._triangleFadingHandler.SetState((HudState)2, false);
         List<Sprite> spriteList = new List<Sprite>();
         // Each strip is replaced by a copy slightly in front that fades in over 200 ms. The
         // original is hidden at +200, so the swap shows no gap. Copies get _lyrical during kiai
@@ -717,10 +717,10 @@ internal sealed class PlayScreen : GameplayScreenBase
                 {
                     int buttonIndex = 0;
                     int presses = 0;
-                    // A spinner gets acho + 1 presses spread over its duration, cycling through
-                    // four buttons. With 1000 ms and acho 3, presses land at 0, 250, 500 and 750.
+                    // A spinner gets HitLimit + 1 presses spread over its duration, cycling through
+                    // four buttons. With 1000 ms and HitLimit 3, presses land at 0, 250, 500 and 750.
                     // The break stops the loop even when interval is 0.
-                    int pressCount = spinner.acho + 1;
+                    int pressCount = spinner.HitLimit + 1;
                     int interval = (int)(hitObject.Length() / pressCount);
                     for (int time = (int)hitObject.StartTime; time < hitObject.EndTime; time += interval)
                     {
@@ -749,11 +749,11 @@ internal sealed class PlayScreen : GameplayScreenBase
                 }
                 else if (hitObject is Slider2 slider)
                 {
-                    double length = slider.ibb();
+                    double length = slider.TickSpacing();
                     double start = slider.StartTime;
-                    for (int tick = 0; tick < slider.iaz.Count; tick++)
+                    for (int tick = 0; tick < slider.Ticks.Count; tick++)
                     {
-                        // One press per slider tick, iaz.Count in all, spaced by ibb() and
+                        // One press per slider tick, Ticks.Count in all, spaced by TickSpacing() and
                         // alternating between two buttons.
                         frames.Add(new ReplayFrame((int)start, hitObject.ackr.X, hitObject.ackr.Y, (pButtonState)(useA ? 1 : 4)));
                         start += length;
@@ -765,7 +765,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                     pButtonState buttons;
                     // IsLarge() presses both keys of a pair. Otherwise one key is used, alternating
                     // with useA.
-                    if (hitObject.ackw() || hitObject.acla())
+                    if (hitObject.HasWhistle() || hitObject.HasClap())
                     {
                         if (hitObject.IsLarge())
                             buttons = pButtonState.Right1 | pButtonState.Right2;
@@ -781,18 +781,18 @@ internal sealed class PlayScreen : GameplayScreenBase
 
                 // Release 1 ms after the object ends. If the next object is more than 1000 ms
                 // away, an idle frame is added 1000 ms before it.
-                frames.Add(new ReplayFrame((int)(hitObject.EndTime + 1), hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                frames.Add(new ReplayFrame((int)(hitObject.EndTime + 1), hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y,
                     pButtonState.None));
                 if (i < hitObjectManager.HitObjectCount - 1)
                 {
                     var nextTime = (int)(hitObjectManager.HitObjects[i + 1].StartTime - 1000);
                     if (nextTime > hitObject.EndTime)
-                        frames.Add(new ReplayFrame(nextTime, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y, pButtonState.None));
+                        frames.Add(new ReplayFrame(nextTime, hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y, pButtonState.None));
                 }
 
                 if (this.score?.zqp != null && i == (hitObjectManager.HitObjectCount - 1))
                 {
-                    frames.Add(new ReplayFrame(hitObjectManager.HitObjects[i].EndTime + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                    frames.Add(new ReplayFrame(hitObjectManager.HitObjects[i].EndTime + 1000, hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y,
                         pButtonState.None));
                 }
 
@@ -847,7 +847,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 result = (HitResult)32768;
                 if (slider.IsLarge())
                     result = result | (HitResult)65536;
-                for (int tick = 0; tick < slider.iaz.Count; tick++)
+                for (int tick = 0; tick < slider.Ticks.Count; tick++)
                     this.OnFlagsApplied(result, hitObject);
 
                 result = (HitResult)1024;
@@ -857,7 +857,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
             else if (hitObject is Spinner spinner)
             {
-                for (int j = 0; j < spinner.acho + 1; j++)
+                for (int j = 0; j < spinner.HitLimit + 1; j++)
                     this.OnFlagsApplied((HitResult)1048576, hitObject);
                 this.OnFlagsApplied((HitResult)2098176, hitObject);
             }

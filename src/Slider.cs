@@ -183,13 +183,13 @@ internal class Slider : HitObjectBase
 		{
 			CreateHeadObject();
 			FollowCircle = new Sprite2(TextureLoader.sud(StringTable.hzm(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
-			FollowCircle.ixc();
+			FollowCircle.ResetAnimation();
 			Texture[] ballTextures = TextureLoader.sud(StringTable.hzm(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
-			bool isDefaultBall = ballTextures[0].gan == (TextureKind)1;
+			bool isDefaultBall = ballTextures[0].Source == (TextureKind)1;
 			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.ahaf(StringTable.hzm(-1423563765), true) : Color.White, this);
-			SliderBall.adxj = true;
+			SliderBall.RunAnimation = true;
 			if (isDefaultBall)
 			{
 				Sprite reverseArrow = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
@@ -207,13 +207,13 @@ internal class Slider : HitObjectBase
 	static Slider()
 	{
 		// Eight textures are made up front. AcquireTexture grows the pool on demand, and the
-		// DisplayInfo.tin callback refills it.
+		// DisplayInfo.AddResizeHandler callback refills it.
 		texturePool = new Stack<Texture>();
 		for (int i = 0; i < 8; i++)
 		{
 			CreatePooledTexture();
 		}
-		DisplayInfo.tin(new ActionWrapper(RebuildTexturePool));
+		DisplayInfo.AddResizeHandler(new ActionWrapper(RebuildTexturePool));
 	}
 
 	internal override void SetEndTime(int time)
@@ -222,14 +222,14 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// The previous list's sprites get itw() before HeadSprites is replaced, so HeadSprites always holds one
+	/// The previous list's sprites get RemoveFromContainer() before HeadSprites is replaced, so HeadSprites always holds one
 	/// sprite.
 	/// </summary>
 	internal override List<Sprite> GetHeadCircles()
 	{
 		HeadSprites?.ForEach(delegate(Sprite sprite)
 		{
-			sprite.itw();
+			sprite.RemoveFromContainer();
 		});
 		List<Sprite> result = (HeadSprites = new List<Sprite>
 		{
@@ -241,7 +241,7 @@ internal class Slider : HitObjectBase
 	internal override void Reset()
 	{
 		base.Reset();
-		__nfab1d1421209db4019c62d3c();
+		StopSounds();
 		Head.Reset();
 		lastTickIndex = 0;
 	}
@@ -387,12 +387,12 @@ internal class Slider : HitObjectBase
 		{
 			BasePosition = BasePosition
 		};
-		clone.__nbab17443396feda9bdeb6979(StackIndex());
+		clone.SetStackIndex(StackIndex());
 		clone.RepeatStartTimes = new List<int>(RepeatStartTimes);
 		clone.EndTime = EndTime;
 		// Position and the values below are copied after construction and override what the
 		// constructor set.
-		clone.Position(__n119bc96deae05be070072f15());
+		clone.Position(GetEndPosition());
 		clone.Selected = Selected;
 		clone.SetFlagged(GetFlagged());
 		clone.ComboColourIndex = ComboColourIndex;
@@ -457,7 +457,7 @@ internal class Slider : HitObjectBase
 				tick.aedc(item.aeij);
 				tick.aede(item.aeik);
 				tick.SetScalar(item.aeii);
-				tick.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
+				tick.SetPosition(ackr + offset);
 				GetChildObjects().Add(tick);
 				break;
 			}
@@ -465,7 +465,7 @@ internal class Slider : HitObjectBase
 			{
 				awl head = new awl(this);
 				head.SetScalar(item.aeii);
-				head.__ndef854e9850ad4b3a5eb3efc(ackr);
+				head.SetPosition(ackr);
 				GetChildObjects().Add(head);
 				break;
 			}
@@ -474,7 +474,7 @@ internal class Slider : HitObjectBase
 				awo tail = new awo(this);
 				tail.szy(item.aeij);
 				tail.SetScalar(item.aeii);
-				tail.__ndef854e9850ad4b3a5eb3efc(__n119bc96deae05be070072f15());
+				tail.SetPosition(GetEndPosition());
 				GetChildObjects().Add(tail);
 				break;
 			}
@@ -484,7 +484,7 @@ internal class Slider : HitObjectBase
 				repeat.ojn(item.aeij);
 				// The repeat's scalar is the time its span ends: StartTime + (aeij + 1) * spanDuration.
 				repeat.SetScalar((double)StartTime + (double)(item.aeij + 1) * spanDuration);
-				repeat.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
+				repeat.SetPosition(ackr + offset);
 				GetChildObjects().Add(repeat);
 				break;
 			}
@@ -506,7 +506,7 @@ internal class Slider : HitObjectBase
 	}
 
 	[SpecialName]
-	public override Vector2 __n119bc96deae05be070072f15()
+	public override Vector2 GetEndPosition()
 	{
 		return position;
 	}
@@ -524,13 +524,13 @@ internal class Slider : HitObjectBase
 	}
 
 	[SpecialName]
-	public override void __nbab17443396feda9bdeb6979(int value)
+	public override void SetStackIndex(int value)
 	{
-		Head.__nbab17443396feda9bdeb6979(value);
+		Head.SetStackIndex(value);
 	}
 
 	[SpecialName]
-	internal override bool __n51c4d4090e9236bde52cbad8()
+	internal override bool IsVisible()
 	{
 		// Active from PreEmpt before StartTime until FadeOutTime after EndTime.
 		if (GameClock.rkc >= StartTime - Manager.PreEmpt)
@@ -543,7 +543,7 @@ internal class Slider : HitObjectBase
 	internal override void Update()
 	{
 		base.Update();
-		if (DisplayInfo.tfi == osu.OsuModes.Edit || hasDragPoint)
+		if (DisplayInfo.Mode == osu.OsuModes.Edit || hasDragPoint)
 		{
 			Recalculate(false);
 		}
@@ -553,11 +553,11 @@ internal class Slider : HitObjectBase
 			// span with lastTickIndex 2 gives (2 + 4) / 3 = 2, even; lastTickIndex -1 gives 1,
 			// odd.
 			int ticksPerSpan = TickTimes.Count / SpanCount;
-			SliderBall.__nb83b4aa25a3d36e95d76e70c((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
+			SliderBall.SetReverse((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
 			SliderBall.adyr((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.agza.SliderBallFlip);
 			// Scales with 1 / BeatLength but is never below 1000 / 60. Example: BeatLength 300
 			// gives 8.3, so 16.7 is used.
-			SliderBall.iwu(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
+			SliderBall.SetFrameDelay(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
 		}
 		int currentTick = -1;
 		// The last TickTimes entry is never chosen; currentTick stays -1 until the first entry has
@@ -588,7 +588,7 @@ internal class Slider : HitObjectBase
 					Sprite tickSprite = Sprites.Find(IsTickAtLastIndex);
 					if (tickSprite != null && tickSprite.isl.Count > 1)
 					{
-						Transformation fade = tickSprite.isl.Find((Transformation t) => t.vqh == AnimationType.Fade && t.vpy == 0f);
+						Transformation fade = tickSprite.isl.Find((Transformation t) => t.vqh == AnimationType.Fade && t.EndFloat == 0f);
 						if (fade != null)
 						{
 							fade.vqc = TickTimes[lastTickIndex];
@@ -602,7 +602,7 @@ internal class Slider : HitObjectBase
 			{
 				// Keeps lastTickIndex current while not following, so ticks passed meanwhile make
 				// no sound once following starts.
-				__nfab1d1421209db4019c62d3c();
+				StopSounds();
 				lastTickIndex = currentTick;
 			}
 		}
@@ -782,7 +782,7 @@ internal class Slider : HitObjectBase
 				goto case agg.Linear;
 			}
 			mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
-			if (DisplayInfo.tfi == osu.OsuModes.Edit)
+			if (DisplayInfo.Mode == osu.OsuModes.Edit)
 			{
 				aop bounds = new aop(new Vector2[2]
 				{
@@ -852,7 +852,7 @@ internal class Slider : HitObjectBase
 		int segmentCount = list.Count;
 		for (int segmentIndex = 0; segmentIndex < segmentCount; segmentIndex++)
 		{
-			totalLength += list[segmentIndex].aczd();
+			totalLength += list[segmentIndex].Length();
 		}
 		PathLength = totalLength;
 		int tickCount = 0;
@@ -861,13 +861,13 @@ internal class Slider : HitObjectBase
 		{
 			if (hasDragPoint || SpatialLength == 0.0)
 			{
-				if (bhb.xem != null && bhb.xhw())
+				if (bhb.Instance != null && bhb.SnapEnabled)
 				{
 					// Snaps the length to whole snap steps; the +1 lets a path just short of a
 					// step round up. Example: path 199.5 with a step of 50 gives 200.5 / 50 = 4
 					// steps and SpatialLength 200, and the trimming below then extends the last segment by
 					// 0.5.
-					double snapDistance = tickDistance * Manager.Data.SliderTickRate / bhb.xem.xji();
+					double snapDistance = tickDistance * Manager.Data.SliderTickRate / bhb.Instance.BeatDivisor;
 					tickCount = (int)Math.Max(0.0, (totalLength + 1.0) / snapDistance);
 					SpatialLength = (double)tickCount * snapDistance;
 				}
@@ -901,7 +901,7 @@ internal class Slider : HitObjectBase
 					// A zero-length segment has no direction to normalise, so it is left as is.
 					if (lastSegment.acza != lastSegment.acyz)
 					{
-						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.aczd() - (float)excess);
+						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.Length() - (float)excess);
 					}
 					break;
 				}
@@ -940,7 +940,7 @@ internal class Slider : HitObjectBase
 			totalLength = 0.0;
 			foreach (CurveSegment segment in list)
 			{
-				totalLength += segment.aczd();
+				totalLength += segment.Length();
 				CumulativeLengths.Add(totalLength);
 			}
 		}
@@ -1079,7 +1079,7 @@ internal class Slider : HitObjectBase
 					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
 					Vector2 tickPosition = from + (to - from) * ratio;
 					Sprite tick = new Sprite(TextureLoader.suc(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.mgs(StartTime - 5), false, Color.White, this);
-					if (tick.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1)
+					if (tick.__nd03cacb593348f409f2c98bd().Source == (TextureKind)1)
 					{
 						tick.adwk = true;
 					}
@@ -1117,7 +1117,7 @@ internal class Slider : HitObjectBase
 					float radiusSquared = (Manager.CircleRadius * Manager.CircleRadius);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
 					// their time is already in TickTimes, so they are still judged.
-					if (DisplayInfo.tfi != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
+					if (DisplayInfo.Mode != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
 					{
 						Sprites.Add(tick);
 						spanTicks.Add(tick);
@@ -1215,7 +1215,7 @@ internal class Slider : HitObjectBase
 		{
 			DisplayContainer.mga(Sprites);
 		}
-		__nb5705b345c7efff2e043629a();
+		SortSprites();
 		// Only for objects in Manager.HitObjects. Manager.AddLongSlider runs when the duration was below LongSliderDuration before or
 		// has grown. When it falls below LongSliderDuration, LongSliderCount counts down and ClearLongSliders runs at 0.
 		if (Manager.HitObjects.Contains(this))
@@ -1249,7 +1249,7 @@ internal class Slider : HitObjectBase
 		{
 			return;
 		}
-		if (!__n51c4d4090e9236bde52cbad8() || CurvePoints == null)
+		if (!IsVisible() || CurvePoints == null)
 		{
 			ClearCache();
 			return;
@@ -1258,12 +1258,12 @@ internal class Slider : HitObjectBase
 		// 1200 gives full length 400 ms after StartTime - 1200.
 		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !Selected) ? Math.Min(1f, (float)(GameClock.rkc - (StartTime - Manager.PreEmpt)) / ((float)Manager.PreEmpt / 3f)) : 1f;
 		// Redraw is skipped when progress is unchanged, the position is unchanged or the last draw
-		// was not clipped, and the texture exists with gbb() false.
+		// was not clipped, and the texture exists with ContentLost false.
 		if (lastDrawProgress == progress)
 		{
 			if (ackr == lastDrawPosition || !drawClipped)
 			{
-				if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null && !FadeOverlay.__nd03cacb593348f409f2c98bd().gbb())
+				if (FadeOverlay != null && FadeOverlay.__nd03cacb593348f409f2c98bd() != null && !FadeOverlay.__nd03cacb593348f409f2c98bd().ContentLost)
 				{
 					return;
 				}
@@ -1285,8 +1285,8 @@ internal class Slider : HitObjectBase
 		}
 		// Length to draw inside the last, partial segment.
 		float remaining = ((progress < 1f) ? ((float)drawLength - ((segmentCount == 1) ? 0f : ((float)CumulativeLengths[segmentCount - 2]))) : 0f);
-		DisplayInfo.tez.aigh(ackr);
-		DisplayInfo.tez.aigh(EndPosition());
+		DisplayInfo.Playfield.ToScreen(ackr);
+		DisplayInfo.Playfield.ToScreen(EndPosition());
 		for (int i = drawnSegmentCount; i < segmentCount; i++)
 		{
 			if (!merging)
@@ -1303,16 +1303,16 @@ internal class Slider : HitObjectBase
 				{
 					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza);
 					lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * remaining;
-					DisplayInfo.tez.aigh(ref lastSegment);
+					DisplayInfo.Playfield.ToScreen(ref lastSegment);
 					segments.Add(lastSegment);
 				}
 				else if (runStart == i)
 				{
-					segments.Add(DisplayInfo.tez.aigh(CurvePoints[i]));
+					segments.Add(DisplayInfo.Playfield.ToScreen(CurvePoints[i]));
 				}
 				else
 				{
-					segments.Add(DisplayInfo.tez.aigh(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
+					segments.Add(DisplayInfo.Playfield.ToScreen(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
 				}
 				merging = false;
 			}
@@ -1328,7 +1328,7 @@ internal class Slider : HitObjectBase
 		}
 		int left = 0;
 		int top = 0;
-		float radius = Manager.CircleRadius * DisplayInfo.tez.aifx();
+		float radius = Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor();
 		int width;
 		int height;
 		if (segments.Count > 0)
@@ -1415,7 +1415,7 @@ internal class Slider : HitObjectBase
 		{
 			FadeOverlay.__n774f671ba4e1d33bab2f1776(AcquireTexture());
 		}
-		using (cel target = new cel(FadeOverlay.__nd03cacb593348f409f2c98bd().gao, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
+		using (cel target = new cel(FadeOverlay.__nd03cacb593348f409f2c98bd().Id, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
 		{
 			target.aehf();
 			// The height is negative, so the rectangle runs up from top + height.
@@ -1424,11 +1424,11 @@ internal class Slider : HitObjectBase
 			bfz.wyc(area);
 			if (Selected)
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
 			}
 			else
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.tez.aifx(), comboIndex, colour);
+				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, colour);
 			}
 			FadeOverlay.isz = new Vector2(left + offsetX, top + offsetY);
 			// Every sprite in HeadSprites shows the same rendered texture at the same offset.
@@ -1461,7 +1461,7 @@ internal class Slider : HitObjectBase
 	{
 		Texture texture = new Texture(bar.vaz(DisplayInfo.tfa.xow), bar.vaz(DisplayInfo.tfa.xox));
 		texture.gai = StringTable.hzm(-1423563611);
-		texture.gbo();
+		texture.ClearContent();
 		texturePool.Push(texture);
 	}
 
@@ -1519,12 +1519,12 @@ internal class Slider : HitObjectBase
 			}
 			ClearCache();
 			Colour = color;
-			if ((SliderBall.__nd03cacb593348f409f2c98bd().gan == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
+			if ((SliderBall.__nd03cacb593348f409f2c98bd().Source == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
 			{
 				SliderBall.iso = color;
 			}
 			base.SetTint(color);
-			__nb5705b345c7efff2e043629a();
+			SortSprites();
 		}
 	}
 
@@ -1601,8 +1601,8 @@ internal class Slider : HitObjectBase
 			else
 			{
 				// Sprites not on anchor 1 are moved in scaled units.
-				sprite.isp += offset * DisplayInfo.tfa.xpb() * DisplayInfo.tez.aify();
-				sprite.isz += offset * DisplayInfo.tfa.xpb() * DisplayInfo.tez.aify();
+				sprite.isp += offset * DisplayInfo.tfa.xpb() * DisplayInfo.Playfield.GetScreenScale();
+				sprite.isz += offset * DisplayInfo.tfa.xpb() * DisplayInfo.Playfield.GetScreenScale();
 			}
 		}
 		// These movement transformations are the same instances added to FollowCircle and the
@@ -1625,7 +1625,7 @@ internal class Slider : HitObjectBase
 			repeat.SetPosition(repeat.ackr + offset, false);
 		});
 		EndPosition(EndPosition() + offset);
-		Position(__n119bc96deae05be070072f15() + offset);
+		Position(GetEndPosition() + offset);
 	}
 
 	/// <summary>
@@ -1634,7 +1634,7 @@ internal class Slider : HitObjectBase
 	/// </summary>
 	internal void FitRepeatsToEnd(int endTime)
 	{
-		int spanDuration = aclc();
+		int spanDuration = SpanDuration();
 		if (spanDuration != 0 && endTime > StartTime && ControlPoints.Count >= 2)
 		{
 			int repeats = 1;
@@ -1657,7 +1657,7 @@ internal class Slider : HitObjectBase
 
 	internal void FitRepeatsExtended(int endTime)
 	{
-		int spanDuration = aclc();
+		int spanDuration = SpanDuration();
 		if (spanDuration != 0 && endTime > StartTime)
 		{
 			int repeats = 1;
@@ -1716,12 +1716,12 @@ internal class Slider : HitObjectBase
 		// Undo is recorded only for a pending change that left a nonzero length.
 		if (recordUndo && SpatialLength > 0.0)
 		{
-			bhb editor = bhb.xem;
-			amv undo = editor.xeq;
+			bhb editor = bhb.Instance;
+			amv undo = editor.History;
 			undo.pwg((ads)0, (bux)10, default(bool?));
 			undo.pwj(this, lastIndex);
 			undo.pwj(previousKind);
-			editor.xlf(true);
+			editor.MarkChanged(true);
 		}
 	}
 
@@ -1873,7 +1873,7 @@ internal class Slider : HitObjectBase
 	internal override HitResult GetHitResult()
 	{
 		IsHit = true;
-		__nfab1d1421209db4019c62d3c();
+		StopSounds();
 		if ((int)Head.Result > 0)
 		{
 			HitTicks++;
@@ -1936,7 +1936,7 @@ internal class Slider : HitObjectBase
 	{
 		if ((bool)ApiConstants.abor)
 		{
-			if (DisplayInfo.tfi != osu.OsuModes.Edit)
+			if (DisplayInfo.Mode != osu.OsuModes.Edit)
 			{
 				return true;
 			}
@@ -2053,7 +2053,7 @@ internal class Slider : HitObjectBase
 		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.agza.LayeredHitSounds, GetPan() * 0.4f);
 	}
 
-	internal override void __nfab1d1421209db4019c62d3c()
+	internal override void StopSounds()
 	{
 		GameClock.rpb();
 	}
@@ -2062,7 +2062,7 @@ internal class Slider : HitObjectBase
 	{
 		trackingStartTime = GameClock.rkc;
 		FollowCircle.isl.RemoveAll((Transformation t) => t.vqh != AnimationType.Movement);
-		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? StartTime : Math.Max(GameClock.rkc, StartTime));
+		int start = ((DisplayInfo.Mode == osu.OsuModes.Edit) ? StartTime : Math.Max(GameClock.rkc, StartTime));
 		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(EndTime, start + 60), EasingType.None));
 		FollowCircle.isl.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(EndTime, start + 180), EasingType.FadeIn));
 		FollowCircle.isl.Add(new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + 200, EasingType.FadeOut));
@@ -2170,7 +2170,7 @@ internal class Slider : HitObjectBase
 				// Linear interpolation along the current movement; a zero-length one gives its
 				// end.
 				Vector2 ballPosition = ((current.vqd != current.vqc) ? (current.vpv + (current.vpz - current.vpv) * (1f - (float)(current.vqd - time) / (float)(current.vqd - current.vqc))) : current.vpz);
-				following = Vector2.DistanceSquared(DisplayInfo.tez.aige(cursor), ballPosition) < radius * radius;
+				following = Vector2.DistanceSquared(DisplayInfo.Playfield.ToPlayfield(cursor), ballPosition) < radius * radius;
 			}
 		}
 		if (following && !IsSnaking)
@@ -2368,10 +2368,10 @@ internal class Slider : HitObjectBase
 		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
 		SpatialLength = 0.0;
 		Recalculate(true);
-		bhb.xem.xeq.pwg((ads)0, (bux)10, default(bool?));
-		bhb.xem.xeq.pwj(this, index);
-		bhb.xem.xeq.pwj(previousKind);
-		bhb.xem.xlf(true);
+		bhb.Instance.History.pwg((ads)0, (bux)10, default(bool?));
+		bhb.Instance.History.pwj(this, index);
+		bhb.Instance.History.pwj(previousKind);
+		bhb.Instance.MarkChanged(true);
 	}
 
 	internal void ReverseCurve()

@@ -56,7 +56,7 @@ internal sealed partial class Editor
             BeginPointDrag(pointSlider = slider, pointIndex = distances.IndexOf(distances.Min()));
         else
         {
-            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.__n51c4d4090e9236bde52cbad8() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
+            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.IsVisible() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
             if (moving == null)
             {
                 xhf.afdk();
@@ -89,8 +89,6 @@ internal sealed partial class Editor
     internal static bool SnapEnabled = true;
     internal double BeatDivisor = 4;
 
-    internal static bool xhw() => SnapEnabled;
-    internal double xji() => BeatDivisor;
 
     internal List<Frame> Breaks => Beatmap.Breaks;
 

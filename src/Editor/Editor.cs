@@ -58,8 +58,6 @@ internal sealed partial class Editor : ScreenBase
         }
     }
 
-    internal static Editor xem => Instance;
-    internal UndoHistory xeq => History;
 
     /// <summary>After a change: with <paramref name="refresh"/> the layer list is built anew.</summary>
     internal void MarkChanged(bool refresh)
@@ -68,7 +66,6 @@ internal sealed partial class Editor : ScreenBase
             Design.Panel.needsRebuild = true;
     }
 
-    internal void xlf(bool refresh) => MarkChanged(refresh);
 
     public override void Update()
     {

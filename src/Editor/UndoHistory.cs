@@ -95,7 +95,7 @@ internal sealed class UndoHistory
         from.RemoveAt(from.Count - 1);
         step.RestoreState(render);
         to.Add(step);
-        context.pup.xlf((step.Flags & ads.AlwaysRepaint) != 0);
+        context.pup.MarkChanged((step.Flags & ads.AlwaysRepaint) != 0);
         return true;
     }
 

@@ -116,8 +116,6 @@ internal abstract class BufferSourceBase : ComponentBase
     internal IList Frames => adpx;
     internal List<Transformation> acbt { get => Transformations; set => Transformations = value; }
     internal List<Transformation> targetEntities => Transformations;
-    internal List<int> acbw => StartTimes;
-    internal List<int> acbx => EndTimes;
     internal List<int> pendingTargetIntegerAttributeValues1 => StartTimes;
     internal List<int> pendingTargetIntegerAttributeValues2 => EndTimes;
 
@@ -137,7 +135,7 @@ internal abstract class BufferSourceBase : ComponentBase
     }
 
     /// <summary>Tells the editor that the event changed.</summary>
-    internal void accb(Frame frame) => adpt.pup.xlf(true);
+    internal void accb(Frame frame) => adpt.pup.MarkChanged(true);
 
     internal override void RestoreState(RenderContext context) => SyncBuffers(context);
 

@@ -9,7 +9,7 @@ using osu_common;
 internal sealed partial class BackgroundLayer
 {
     /// <summary>Where the notes are hit.</summary>
-    internal static readonly Vector2 aehp = new Vector2(180, 200);
+    internal static readonly Vector2 HitPosition = new Vector2(180, 200);
 
     /// <summary>Units a note scrolls per ms.</summary>
     private const float Speed = 0.5f;
@@ -35,7 +35,7 @@ internal sealed partial class BackgroundLayer
         {
             if (h.Sprites.Count == 0)
                 continue;
-            float x = aehp.X + (Math.Max(time, Math.Min(h.StartTime, h.EndTime)) - time) * Speed;
+            float x = HitPosition.X + (Math.Max(time, Math.Min(h.StartTime, h.EndTime)) - time) * Speed;
             bool shown = !h.IsHit && x < 700 && time <= h.EndTime + HitWindow50;
             foreach (Sprite s in h.Sprites)
             {
@@ -66,7 +66,7 @@ internal sealed class AnimatedSprite : Sprite
     private readonly Texture[] frames;
 
     internal AnimatedSprite(string name, Color colour, float depth)
-        : base(null, Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.aehp, depth, true, colour)
+        : base(null, Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.HitPosition, depth, true, colour)
     {
         frames = TextureLoader.LoadAnimation(name, TextureKind.Skin, true);
         Texture = frames[0];
@@ -75,7 +75,6 @@ internal sealed class AnimatedSprite : Sprite
 
     /// <summary>Shows frame <paramref name="frame"/> (wrapping).</summary>
     internal void SetFrame(int frame) => Texture = frames[frame % frames.Length];
-    internal void iwr(int frame) => SetFrame(frame);
 }
 
 /// <summary>A drum note: centre (don) or rim (kat), big when it has a finish.</summary>
@@ -94,7 +93,6 @@ internal sealed class Circle : HitObject
 
     /// <summary>A centre note.</summary>
     internal bool IsCentre() => !IsRim();
-    internal bool afvk() => IsCentre();
 }
 
 /// <summary>A drum roll: every hit on it from its start to its end counts, one per tick at most.</summary>
@@ -117,21 +115,18 @@ internal sealed class Slider2 : HitObject
             Ticks.Add((int)t);
     }
 
-    internal bool iay => WasHit;
-    internal List<int> iaz => Ticks;
     internal double TickSpacing() => tickSpacing;
-    internal double ibb() => TickSpacing();
 }
 
-/// <summary>A swell: done with <see cref="acho"/> + 1 hits before its end.</summary>
+/// <summary>A swell: done with <see cref="HitLimit"/> + 1 hits before its end.</summary>
 internal class Spinner : HitObject
 {
     /// <summary>Hits needed, less one.</summary>
-    internal readonly int acho;
+    internal readonly int HitLimit;
     internal int HitCount;
 
     internal Spinner(HitObject line, BeatmapData data) : base(line)
     {
-        acho = Math.Max(0, (int)(Length() / 1000.0 * 6) - 1);
+        HitLimit = Math.Max(0, (int)(Length() / 1000.0 * 6) - 1);
     }
 }

@@ -8,7 +8,7 @@ using osu.Graphics.Sprites;
 /// </summary>
 internal sealed class GameplayHud
 {
-    internal readonly SpriteContainer rvh = new SpriteContainer(true);
+    internal readonly SpriteContainer Layer = new SpriteContainer(true);
     private Sprite figure;
     private HudState lasting = HudState.Idle;
     private int momentEnds;
@@ -18,7 +18,7 @@ internal sealed class GameplayHud
     internal void Load()
     {
         figure = new Sprite(TextureLoader.Load("hud-figure", TextureKind.Skin, null), Anchor.TopLeft, Origins.TopLeft, Alignment.Default, Vector2.Zero, 0.5f, true, Color.White);
-        rvh.Add(figure);
+        Layer.Add(figure);
     }
 
     internal void SetPosition(Vector2 position) => figure.Position = position;
@@ -40,15 +40,10 @@ internal sealed class GameplayHud
         figure.InitialColour = State == HudState.Clear ? new Color(255, 215, 0) : State == HudState.Kiai ? Color.Orange : Color.White;
     }
 
-    internal void Draw() => rvh.Draw();
+    internal void Draw() => Layer.Draw();
 
-    internal void Dispose() => rvh.Dispose();
+    internal void Dispose() => Layer.Dispose();
 
-    internal void __n74224afb761f9a533f9fb221() => Load();
-    internal void lcs(Vector2 position) => SetPosition(position);
-    internal void lct(HudState state, bool moment) => SetState(state, moment);
-    internal void __n940f0300e5adbb251b1eef87() => Update();
-    internal void __n9969a3b00a52b635eca84648() => Draw();
 }
 
 /// <summary>What the HUD figure does.</summary>

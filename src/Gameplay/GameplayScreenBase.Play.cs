@@ -59,7 +59,7 @@ internal abstract partial class GameplayScreenBase
         if ((mods & Mods.Flashlight) > 0 && flashlightContainer == null)
         {
             flashlightContainer = new SpriteContainer(true);
-            flashlightSprite = new Sprite(TextureLoader.Load("flashlight", TextureKind.Skin, null), Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.aehp, 1, true, Color.White);
+            flashlightSprite = new Sprite(TextureLoader.Load("flashlight", TextureKind.Skin, null), Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.HitPosition, 1, true, Color.White);
             flashlightContainer.Add(flashlightSprite);
         }
         LoadSprites();
@@ -298,7 +298,7 @@ internal abstract partial class GameplayScreenBase
         }
         else if (target is Spinner swell && time >= swell.StartTime)
         {
-            if (++swell.HitCount > swell.acho)
+            if (++swell.HitCount > swell.HitLimit)
             {
                 swell.IsHit = true;
                 OnObjectResult(HitResult.DenDenComplete, 0, false, swell);
@@ -385,7 +385,7 @@ internal abstract partial class GameplayScreenBase
         string popup = PopupName(result);
         if (popup != null)
         {
-            Vector2 at = hitObjectManager is BackgroundLayer ? BackgroundLayer.aehp : hitObjectManager.Stage != null ? new Vector2((hitObjectManager.Stage.GetLeft() + hitObjectManager.Stage.GetRight()) / 2, 300) : h.Position;
+            Vector2 at = hitObjectManager is BackgroundLayer ? BackgroundLayer.HitPosition : hitObjectManager.Stage != null ? new Vector2((hitObjectManager.Stage.GetLeft() + hitObjectManager.Stage.GetRight()) / 2, 300) : h.Position;
             // A popup shows for a second: older ones go as new ones come.
             foreach (ScorePopup old in Popups.FindAll(p => p.startTime < GameClock.CurrentTime - 700 && p.textSprite.Container != null))
                 popupLayer.Remove(old.textSprite);

@@ -57,7 +57,7 @@ internal sealed partial class HealthTracker
     {
         current = Math.Max(0, Math.Min(Maximum, value));
         if (bar != null)
-            bar.VectorScale.X = DisplayInfo.tez.GetHealthBarX(GetFill()) - 10;
+            bar.VectorScale.X = DisplayInfo.Playfield.GetHealthBarX(GetFill()) - 10;
     }
 
     /// <summary>How full the gauge is, 0..1.</summary>

@@ -44,9 +44,9 @@ internal partial class HitContext
     internal bool IsLarge() => (HitSound & Finish) != 0;
 
     internal Vector2 ackr => Position;
-    public virtual Vector2 __n119bc96deae05be070072f15() => EndPosition();
-    internal bool ackw() => (HitSound & Whistle) != 0;
-    internal bool acla() => (HitSound & Clap) != 0;
+    public virtual Vector2 GetEndPosition() => EndPosition();
+    internal bool HasWhistle() => (HitSound & Whistle) != 0;
+    internal bool HasClap() => (HitSound & Clap) != 0;
 }
 
 /// <summary>The type bits of a hit object, as a beatmap file writes them.</summary>

@@ -12,5 +12,4 @@ internal partial class Frame
     /// <summary>The triggers and the transformations each starts when it fires.</summary>
     internal readonly List<KeyValuePair<HitObject, HitObjectData>> Triggers = new List<KeyValuePair<HitObject, HitObjectData>>();
 
-    internal Sprite sys => Sprite;
 }

@@ -26,7 +26,6 @@ internal sealed class CurveSegment
     internal Vector2 acza { get => End; set => End = value; }
     internal bool aczb { get => IsBoundary; set => IsBoundary = value; }
     internal bool aczc { get => IsStraight; set => IsStraight = value; }
-    internal double aczd() => Length();
 }
 
 /// <summary>The kind of a slider's curve, as its beatmap line names it (C, B, P, L).</summary>

@@ -9,7 +9,7 @@ internal static partial class DisplayInfo
 
     /// <summary>
     /// The cursor mode's playfield on the window as it is now: laid out on first use and again when the window's
-    /// size has changed, which also runs the callbacks given to <see cref="tin"/>.
+    /// size has changed, which also runs the callbacks given to <see cref="AddResizeHandler"/>.
     /// </summary>
     internal static PlayfieldTransform Playfield
     {
@@ -30,11 +30,9 @@ internal static partial class DisplayInfo
         }
     }
 
-    internal static PlayfieldTransform tez => Playfield;
 
     internal static OsuModes Mode => CurrentMode;
-    internal static OsuModes tfi => CurrentMode;
 
     /// <summary>Runs <paramref name="action"/> whenever the window's size changes.</summary>
-    internal static void tin(ActionWrapper action) => areaChanged.Add(action);
+    internal static void AddResizeHandler(ActionWrapper action) => areaChanged.Add(action);
 }

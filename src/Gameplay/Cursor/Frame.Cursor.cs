@@ -7,12 +7,7 @@ internal partial class Frame
     /// <summary>It lasts from its start to its end (an event without an end lasts no time).</summary>
     internal bool HasEnd;
 
-    internal EventTypes syv { get => Kind; set => Kind = value; }
-    internal int syt { get => StartTime; set => StartTime = value; }
-    internal int sym { get => EndTime; set => EndTime = value; }
-    internal bool syr { get => HasEnd; set => HasEnd = value; }
     internal int Length() => GetLength();
-    internal int __nae6f8057b11c39d636989ef5() => GetLength();
 
     internal virtual void SetStartTime(int time) => StartTime = time;
     internal virtual void SetEndTime(int time) => EndTime = time;

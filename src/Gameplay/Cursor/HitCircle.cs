@@ -111,7 +111,6 @@ internal sealed class lk : HitCircle
     {
     }
 
-    internal float gyt => Weight;
 
     internal override HitResult Hit(Vector2 cursor)
     {

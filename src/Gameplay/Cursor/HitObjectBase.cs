@@ -41,8 +41,8 @@ internal class HitObjectBase : HitObject
     internal HitSoundSet ackl { get => (HitSoundSet)HitSound; set => HitSound = (int)value; }
     internal SampleVariant ackk { get => (SampleVariant)Type; set => Type = (int)value; }
     /// <summary>The time of one span of its path.</summary>
-    internal int aclc() => Length() / SpanCount;
-    internal void __nb5705b345c7efff2e043629a() => Sprites.Sort((a, b) => a.Depth.CompareTo(b.Depth));
+    internal int SpanDuration() => Length() / SpanCount;
+    internal void SortSprites() => Sprites.Sort((a, b) => a.Depth.CompareTo(b.Depth));
 
     internal virtual void SetStartTime(int time) => StartTime = time;
     internal virtual void SetEndTime(int time) => EndTime = time;
@@ -84,10 +84,10 @@ internal class HitObjectBase : HitObject
     }
 
     public virtual int StackIndex() => stackIndex;
-    public virtual void __nbab17443396feda9bdeb6979(int value) => stackIndex = value;
+    public virtual void SetStackIndex(int value) => stackIndex = value;
 
     /// <summary>Shown now: from its fade-in before its start until its fade-out after its end.</summary>
-    internal virtual bool __n51c4d4090e9236bde52cbad8() => GameClock.rkc >= StartTime - Manager.PreEmpt && GameClock.rkc <= EndTime + ItemSettings.FadeOutTime;
+    internal virtual bool IsVisible() => GameClock.rkc >= StartTime - Manager.PreEmpt && GameClock.rkc <= EndTime + ItemSettings.FadeOutTime;
 
     internal virtual void Update()
     {
@@ -125,7 +125,7 @@ internal class HitObjectBase : HitObject
     protected virtual float GetPan() => (ackr.X / 512f - 0.5f) * 0.8f;
 
     /// <summary>Stops the sounds it keeps playing.</summary>
-    internal virtual void __nfab1d1421209db4019c62d3c()
+    internal virtual void StopSounds()
     {
     }
 

@@ -69,7 +69,6 @@ internal abstract class SliderChild : ScalarHolder
     }
 
     internal void SetPosition(Vector2 position) { }
-    internal void __ndef854e9850ad4b3a5eb3efc(Vector2 position) => SetPosition(position);
 }
 
 /// <summary>A tick of a slider.</summary>

@@ -7,7 +7,7 @@ internal partial class Sprite
     internal bool iti { get => !OwnsTexture; set => OwnsTexture = !value; }
 
     /// <summary>Takes it out of its container.</summary>
-    internal void itw() => Container?.Remove(this);
+    internal void RemoveFromContainer() => Container?.Remove(this);
 }
 
 internal partial class SpriteContainer
@@ -24,7 +24,6 @@ internal partial class SpriteContainer
 
 internal sealed partial class Transformation
 {
-    internal float vpy => EndFloat;
 }
 
 internal sealed partial class Texture
@@ -43,12 +42,9 @@ internal sealed partial class Texture
     {
     }
 
-    internal TextureKind gan => Source;
     internal string gai { get => Label ?? Name; set => Label = value; }
-    internal int gao => Id;
-    internal bool gbb() => ContentLost;
     /// <summary>Clears its content.</summary>
-    internal void gbo() => ContentLost = false;
+    internal void ClearContent() => ContentLost = false;
 }
 
 internal static partial class TextureLoader
@@ -58,12 +54,6 @@ internal static partial class TextureLoader
 
 internal sealed partial class PlayfieldTransform
 {
-    internal Vector2 aigh(Vector2 position) => ToScreen(position);
-    internal void aigh(ref CurveSegment segment) => ToScreen(ref segment);
-    internal CurveSegment aigh(CurveSegment segment) => ToScreen(segment);
-    internal Vector2 aige(Vector2 position) => ToPlayfield(position);
-    internal float aifx() => GetScaleFactor();
-    internal float aify() => GetScreenScale();
 }
 
 internal partial class Player

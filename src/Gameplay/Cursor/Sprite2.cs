@@ -20,13 +20,11 @@ internal sealed class Sprite2 : Sprite
         frames = textures;
     }
 
-    internal bool adxj { get => RunAnimation; set => RunAnimation = value; }
 
     /// <summary>Starts the frames from the first now.</summary>
     internal void ResetAnimation() => startTime = GameClock.CurrentTime;
-    internal void ixc() => ResetAnimation();
-    internal void __nb83b4aa25a3d36e95d76e70c(bool reverse) => Reverse = reverse;
-    internal void iwu(double delay) => FrameDelay = delay;
+    internal void SetReverse(bool reverse) => Reverse = reverse;
+    internal void SetFrameDelay(double delay) => FrameDelay = delay;
 
     public override UpdateResult Update()
     {

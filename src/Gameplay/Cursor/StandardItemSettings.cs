@@ -144,7 +144,7 @@ internal class DefaultItemSettings : ItemSettings
         {
             if (h.IsHit || h.StartTime - PreEmpt > time)
                 continue;
-            if (h is HitObjectBase shown && shown.__n51c4d4090e9236bde52cbad8())
+            if (h is HitObjectBase shown && shown.IsVisible())
             {
                 shown.Update();
                 shown.Draw();
