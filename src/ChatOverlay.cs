@@ -1162,7 +1162,7 @@ internal sealed partial class ChatOverlay : cak
                             SendMessage(InputManager.ufn.Text, true);
                         }
                         InputManager.ugu(string.Empty, false);
-                        GameClock.rnp(StringTable.hzm(-1423566358), 100, TextureKind.All);
+                        GameClock.PlaySample(StringTable.hzm(-1423566358), 100, TextureKind.All);
                         return true;
                     case Keys.Escape:
                         if (IsChatVisible())
@@ -1425,7 +1425,7 @@ internal sealed partial class ChatOverlay : cak
             lastToggleTime = DisplayInfo.tdj;
             toggleChatButton.__n774f671ba4e1d33bab2f1776(TextureLoader.suc(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
             InputManager.ugq(IsChatVisible());
-            GameClock.rnp(StringTable.hzm(-1423599897), 100, TextureKind.All);
+            GameClock.PlaySample(StringTable.hzm(-1423599897), 100, TextureKind.All);
         }
         if (previousDisplayMode == ckk.Extended || GetDisplayMode() == ckk.Extended)
         {
@@ -2513,7 +2513,7 @@ internal sealed partial class ChatOverlay : cak
                         DebugConsole.zcu(Localization.omc(OsuString.ChatEngine_MustBeEditMode), 2000, awh.Default);
                         return;
                     }
-                    if (DisplayInfo.tcn && DisplayInfo.tho().Visible)
+                    if (DisplayInfo.PlayfieldHidden && DisplayInfo.tho().Visible)
                     {
                         DisplayInfo.tft.__n222049c17986d266081a54f7(new ActionWrapper(() =>
                         {
@@ -2628,7 +2628,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (cqe.CurrentMatch != null)
+        if (MatchSetup.CurrentMatch != null)
         {
             DebugConsole.zcw(Localization.omc(OsuString.ChatEngine_AlreadyInMatch));
             return;
@@ -2863,7 +2863,7 @@ internal sealed partial class ChatOverlay : cak
                     CurrentMessages.Add(new NotificationMessage(Localization.omc(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                     return;
                 }
-                if (cqe.CurrentMatch != null)
+                if (MatchSetup.CurrentMatch != null)
                 {
                     EventBus.wtp(new nv(EventKind.MatchInvite, (object)new cjn(invitee.qxg), false));
                     CurrentMessages.Add(new NotificationMessage(string.Format(Localization.omc(OsuString.ChatEngine_UserInvited), invitee.qyx()), string.Empty, Color.YellowGreen));
@@ -3903,7 +3903,7 @@ internal sealed partial class ChatOverlay : cak
                     }
                 }));
             }
-            if (!DisplayInfo.tcm.yvn() || DisplayInfo.tcn)
+            if (!DisplayInfo.tcm.yvn() || DisplayInfo.PlayfieldHidden)
             {
                 DisplayInfo.tkp();
             }
@@ -3933,7 +3933,7 @@ internal sealed partial class ChatOverlay : cak
                         }
                     }));
                 }
-                if (!DisplayInfo.tcm.yvn() || DisplayInfo.tcn)
+                if (!DisplayInfo.tcm.yvn() || DisplayInfo.PlayfieldHidden)
                 {
                     DisplayInfo.tkp();
                 }

@@ -18,8 +18,8 @@ return 0d;
 
     internal override void CheckFailure()
 {
-if(GameClock.rmd && GameClock.rkc > this.context.LastObjectEndTime)
-GameClock.rnp(StringTable.hzm(-1423574052), 100, (TextureKind)3);
+if(GameClock.HasEnded && GameClock.rkc > this.context.LastObjectEndTime)
+GameClock.PlaySample(StringTable.hzm(-1423574052), 100, (TextureKind)3);
 
 base.CheckFailure();
 }
@@ -86,7 +86,7 @@ switch(maskedResult)
 
 context.Points = points;
 ScoreBase total = this.score;
-// For example, weight 1, 300 points and rqc() of 60 add 150. The int cast truncates any fraction.
-total.SetTotalScore(total.GetTotalScore() + (int)(weight * points * GameClock.rqc() / 120d));
+// For example, weight 1, 300 points and GetSpeedFactor() of 60 add 150. The int cast truncates any fraction.
+total.SetTotalScore(total.GetTotalScore() + (int)(weight * points * GameClock.GetSpeedFactor() / 120d));
 }
 }

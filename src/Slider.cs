@@ -188,7 +188,7 @@ internal class Slider : HitObjectBase
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
 			bool isDefaultBall = ballTextures[0].Source == (TextureKind)1;
-			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.ahaf(StringTable.hzm(-1423563765), true) : Color.White, this);
+			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.hzm(-1423563765), true) : Color.White, this);
 			SliderBall.RunAnimation = true;
 			if (isDefaultBall)
 			{
@@ -383,7 +383,7 @@ internal class Slider : HitObjectBase
 		}
 		List<Vector2> points = new List<Vector2>();
 		points.AddRange(ControlPoints);
-		Slider clone = new Slider(Manager, ackr, StartTime, wq.kap(ackk, SampleVariant.NewCombo), ackl, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
+		Slider clone = new Slider(Manager, ackr, StartTime, SampleVariants.Has(ackk, SampleVariant.NewCombo), ackl, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
 		{
 			BasePosition = BasePosition
 		};
@@ -435,7 +435,7 @@ internal class Slider : HitObjectBase
 	/// </summary>
 	internal Vector2 PositionAtProgress(double progress)
 	{
-		double distance = mk.hee(progress, 0.0, 1.0) * SpatialLength;
+		double distance = CurveMath.Clamp(progress, 0.0, 1.0) * SpatialLength;
 		return GetPositionAtDistance((float)distance) - BasePosition;
 	}
 
@@ -566,7 +566,7 @@ internal class Slider : HitObjectBase
 		{
 			currentTick = i;
 		}
-		if (GameClock.rkc >= StartTime && GameClock.rkc <= EndTime && GameClock.rks == (aqt)1)
+		if (GameClock.rkc >= StartTime && GameClock.rkc <= EndTime && GameClock.State == PlaybackState.Playing)
 		{
 			if (IsSnaking)
 			{
@@ -608,7 +608,7 @@ internal class Slider : HitObjectBase
 		}
 		else
 		{
-			// Outside StartTime to EndTime, or when rks is not 1, tracking restarts from -1.
+			// Outside StartTime to EndTime, or when the track is not playing, tracking restarts from -1.
 			lastTickIndex = -1;
 		}
 	}
@@ -701,7 +701,7 @@ internal class Slider : HitObjectBase
 						}
 						else if (Manager.Data.Version < 10)
 						{
-							List<Vector2> approximated = mk.hdl(segmentPoints);
+							List<Vector2> approximated = CurveMath.SampleBezier(segmentPoints);
 							for (int p = 1; p < approximated.Count; p++)
 							{
 								list.Add(new CurveSegment(approximated[p - 1], approximated[p]));
@@ -709,7 +709,7 @@ internal class Slider : HitObjectBase
 						}
 						else
 						{
-							List<Vector2> approximated = mk.hdj(segmentPoints);
+							List<Vector2> approximated = CurveMath.FlattenBezier(segmentPoints);
 							for (int q = 1; q < approximated.Count; q++)
 							{
 								list.Add(new CurveSegment(approximated[q - 1], approximated[q]));
@@ -729,7 +729,7 @@ internal class Slider : HitObjectBase
 					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
 					if (isSegmentEnd || j == ControlPoints.Count - 1)
 					{
-						List<Vector2> approximated = mk.hdj(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
+						List<Vector2> approximated = CurveMath.FlattenBezier(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
 						for (int r = 1; r < approximated.Count; r++)
 						{
 							list.Add(new CurveSegment(approximated[r - 1], approximated[r]));
@@ -748,7 +748,7 @@ internal class Slider : HitObjectBase
 				bool isRepeatedPoint = j > 0 && ControlPoints[j] == ControlPoints[j - 1];
 				if (isRepeatedPoint || j == ControlPoints.Count - 1)
 				{
-					List<Vector2> legacyPoints = mk.hdj(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
+					List<Vector2> legacyPoints = CurveMath.FlattenBezier(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
 					for (int u = 1; u < legacyPoints.Count; u++)
 					{
 						list.Add(new CurveSegment(legacyPoints[u - 1], legacyPoints[u]));
@@ -776,18 +776,18 @@ internal class Slider : HitObjectBase
 			Vector2 arcEnd = ControlPoints[2];
 			// Collinear points are drawn as lines, but ComputedCurveKind stays PerfectCurve,
 			// because the Linear case only overrides it for Linear input or fewer than 3 points.
-			if (mk.hdm(arcStart, arcMiddle, arcEnd))
+			if (CurveMath.AreCollinear(arcStart, arcMiddle, arcEnd))
 			{
 				ComputedCurveKind = agg.PerfectCurve;
 				goto case agg.Linear;
 			}
-			mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
+			CurveMath.CircleThrough(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
 			if (DisplayInfo.Mode == osu.OsuModes.Edit)
 			{
-				aop bounds = new aop(new Vector2[2]
+				BoundingBox bounds = new BoundingBox(new Vector2[2]
 				{
-					mk.hds(centre, radius, startAngle),
-					mk.hds(centre, radius, endAngle)
+					CurveMath.PointOnCircle(centre, radius, startAngle),
+					CurveMath.PointOnCircle(centre, radius, endAngle)
 				});
 				double minAngle = Math.Min(startAngle, endAngle);
 				double maxAngle = Math.Max(startAngle, endAngle);
@@ -796,15 +796,15 @@ internal class Slider : HitObjectBase
 				// the point at π/2.
 				for (int quarter = (int)(minAngle * 2.0 / Math.PI + 1.0); quarter * 0.5f * Math.PI < maxAngle; quarter++)
 				{
-					bounds.qki(mk.hds(centre, radius, quarter * 0.5f * Math.PI));
+					bounds.Add(CurveMath.PointOnCircle(centre, radius, quarter * 0.5f * Math.PI));
 				}
 				// In the editor, an arc is built as Bezier instead when its bounds exceed 512 by
 				// 384 while dragging, or 640 in either value at any time.
-				if (hasDragPoint && (bounds.qkg().Value > 512f || bounds.qkh().Value > 384f))
+				if (hasDragPoint && (bounds.Width().Value > 512f || bounds.Height().Value > 384f))
 				{
 					goto case agg.Bezier;
 				}
-				if (bounds.qkg().Value > 640f || bounds.qkh().Value > 640f)
+				if (bounds.Width().Value > 640f || bounds.Height().Value > 640f)
 				{
 					goto case agg.Bezier;
 				}
@@ -818,7 +818,7 @@ internal class Slider : HitObjectBase
 			{
 				double t = (double)n / (double)arcSegments;
 				double theta = endAngle * t + startAngle * (1.0 - t);
-				Vector2 point = mk.hds(centre, radius, theta);
+				Vector2 point = CurveMath.PointOnCircle(centre, radius, theta);
 				list.Add(new CurveSegment(previousPoint, point));
 				previousPoint = point;
 			}
@@ -1241,7 +1241,7 @@ internal class Slider : HitObjectBase
 
 	internal override void Draw()
 	{
-		if (DisplayInfo.tcn)
+		if (DisplayInfo.PlayfieldHidden)
 		{
 			return;
 		}
@@ -1366,15 +1366,15 @@ internal class Slider : HitObjectBase
 			width = (int)(radius * 2.2);
 			height = (int)(radius * 2.2);
 		}
-		bool useSkinColour = ColorPalette.ahaf(StringTable.hzm(-1423563681), true).A > 0;
+		bool useSkinColour = ColorPalette.GetSkinColour(StringTable.hzm(-1423563681), true).A > 0;
 		// Taiko uses a fixed colour; a ComboColourIndex outside ComboColours falls back to white.
 		Color colour = ((AppState.kxo().GetPlayMode() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((ComboColourIndex >= Manager.ComboColours.Count) ? new Color(255, 255, 255) : Manager.ComboColours[ComboColourIndex]));
 		int comboIndex;
 		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
 		// tint, else the combo index.
-		if (Colour != Color.Gray && cqe.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
+		if (Colour != Color.Gray && MatchSetup.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && MatchSetup.TeamColourOverride != Color.TransparentWhite)
 		{
-			colour = cqe.ahod;
+			colour = MatchSetup.TeamColourOverride;
 			comboIndex = -2;
 		}
 		else if (useSkinColour)
@@ -1399,36 +1399,36 @@ internal class Slider : HitObjectBase
 		{
 			TextureLoader.suc(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
 		}
-		width = bar.vaz(width);
-		height = bar.vaz(height);
+		width = TextureSize.NextPowerOfTwo(width);
+		height = TextureSize.NextPowerOfTwo(height);
 		int offsetY = Math.Max(-top, 0);
 		int offsetX = Math.Max(-left, 0);
 		// Remembered so that moving a clipped slider forces a redraw.
 		drawClipped = left < 0 || top < 0;
-		if ((bool)ApiConstants.abst)
+		if ((bool)ApiConstants.SliderBodiesHidden)
 		{
 			return;
 		}
-		bool previousState = bfz.wxi;
-		bfz.wxi = false;
+		bool previousState = RendererState.Batching;
+		RendererState.Batching = false;
 		if (FadeOverlay.__nd03cacb593348f409f2c98bd() == null)
 		{
 			FadeOverlay.__n774f671ba4e1d33bab2f1776(AcquireTexture());
 		}
-		using (cel target = new cel(FadeOverlay.__nd03cacb593348f409f2c98bd().Id, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
+		using (RenderTarget target = new RenderTarget(FadeOverlay.__nd03cacb593348f409f2c98bd().Id, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
 		{
-			target.aehf();
+			target.Bind();
 			// The height is negative, so the rectangle runs up from top + height.
 			System.Drawing.Rectangle area = new System.Drawing.Rectangle(left + offsetX, top + height, width, -(height - offsetY));
-			bfz.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
-			bfz.wyc(area);
+			RendererState.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
+			RendererState.wyc(area);
 			if (Selected)
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
+				ColorPalette.SliderRenderer.DrawSegments(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
 			}
 			else
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, colour);
+				ColorPalette.SliderRenderer.DrawSegments(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, colour);
 			}
 			FadeOverlay.isz = new Vector2(left + offsetX, top + offsetY);
 			// Every sprite in HeadSprites shows the same rendered texture at the same offset.
@@ -1438,7 +1438,7 @@ internal class Slider : HitObjectBase
 				sprite.__n774f671ba4e1d33bab2f1776(FadeOverlay.__nd03cacb593348f409f2c98bd());
 			});
 		}
-		bfz.wxi = previousState;
+		RendererState.Batching = previousState;
 	}
 
 	/// <summary>
@@ -1459,7 +1459,7 @@ internal class Slider : HitObjectBase
 
 	private static void CreatePooledTexture()
 	{
-		Texture texture = new Texture(bar.vaz(DisplayInfo.tfa.xow), bar.vaz(DisplayInfo.tfa.xox));
+		Texture texture = new Texture(TextureSize.NextPowerOfTwo(DisplayInfo.tfa.xow), TextureSize.NextPowerOfTwo(DisplayInfo.tfa.xox));
 		texture.gai = StringTable.hzm(-1423563611);
 		texture.ClearContent();
 		texturePool.Push(texture);
@@ -1519,7 +1519,7 @@ internal class Slider : HitObjectBase
 			}
 			ClearCache();
 			Colour = color;
-			if ((SliderBall.__nd03cacb593348f409f2c98bd().Source == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.abmp)
+			if ((SliderBall.__nd03cacb593348f409f2c98bd().Source == (TextureKind)1 || ColorPalette.agza.AllowSliderBallTint) && (bool)ApiConstants.SliderBallTint)
 			{
 				SliderBall.iso = color;
 			}
@@ -1862,10 +1862,10 @@ internal class Slider : HitObjectBase
 
 	internal virtual HitResult ComputeHitResult()
 	{
-		if (InputManager.uej || InputManager.ufl)
+		if (InputManager.LeftPressed || InputManager.RightPressed)
 		{
 			// Records which button started the hold, for CheckHit.
-			trackingButtons = (InputManager.uej ? MouseButtons.Left : (InputManager.ufl ? MouseButtons.Right : InputState.abet));
+			trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
 		}
 		return Head.GetHitResult();
 	}
@@ -1934,13 +1934,13 @@ internal class Slider : HitObjectBase
 
 	private static bool IsSnakingEnabled()
 	{
-		if ((bool)ApiConstants.abor)
+		if ((bool)ApiConstants.SnakingSliders)
 		{
 			if (DisplayInfo.Mode != osu.OsuModes.Edit)
 			{
 				return true;
 			}
-			return (bool)ApiConstants.abnc;
+			return (bool)ApiConstants.SnakingSlidersInEditor;
 		}
 		return false;
 	}
@@ -1956,7 +1956,7 @@ internal class Slider : HitObjectBase
 			// Tick samples use the control point 2 ms after the tick.
 			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.nen : SampleSet);
-			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
+			GameClock.PlaySliderTick(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
@@ -2037,7 +2037,7 @@ internal class Slider : HitObjectBase
 		{
 			additionSet = resolvedSet;
 		}
-		return SampleInfo.afho(hitSound, resolvedSet, sampleType, volume, additionSet);
+		return SampleInfo.Create(hitSound, resolvedSet, sampleType, volume, additionSet);
 	}
 
 	internal void PlayHitSounds()
@@ -2050,12 +2050,12 @@ internal class Slider : HitObjectBase
 			sampleSet = SampleSet;
 			additionSet = AdditionSet;
 		}
-		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.agza.LayeredHitSounds, GetPan() * 0.4f);
+		GameClock.PlaySlideSound(ackl, sampleSet, additionSet, ColorPalette.agza.LayeredHitSounds, GetPan() * 0.4f);
 	}
 
 	internal override void StopSounds()
 	{
-		GameClock.rpb();
+		GameClock.StopSlideSound();
 	}
 
 	internal void StartSnaking()
@@ -2134,7 +2134,7 @@ internal class Slider : HitObjectBase
 			// button.
 			if ((int)trackingButtons == 0 || (InputState.abet != (MouseButtons.Left | MouseButtons.Right) && freshPress))
 			{
-				trackingButtons = (InputManager.uej ? MouseButtons.Left : (InputManager.ufl ? MouseButtons.Right : InputState.abet));
+				trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
 				pressed = true;
 			}
 			else if (((int)InputState.abet & (int)trackingButtons) > 0)
@@ -2153,15 +2153,15 @@ internal class Slider : HitObjectBase
 			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than
 			// starting.
 			float radius = (IsSnaking ? ((float)Manager.CircleRadius * 2.4f) : ((float)Manager.CircleRadius));
-			// Under kp input without uhk(), the ball is tested abqe ms in the past.
-			int time = GameClock.rkc - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
+			// With a tablet (TabletInput) without HasOwnTiming(), the ball is tested TabletOffset ms in the past.
+			int time = GameClock.rkc - ((InputManager.InputDevice is TabletInput && !InputManager.HasOwnTiming()) ? ((int)ApiConstants.TabletOffset) : 0);
 			Transformation current = SliderBall.isl.Find((Transformation t) => t.vqc <= time && t.vqd >= time);
 			// After the last movement, the ball rests at its final point.
 			if (current == null && time > SliderBall.isl[SliderBall.isl.Count - 1].vqd)
 			{
 				current = SliderBall.isl[SliderBall.isl.Count - 1];
 			}
-			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < StartTime && GameClock.rkc >= StartTime)
+			if (InputManager.InputDevice is TabletInput && !InputManager.HasOwnTiming() && current == null && time < StartTime && GameClock.rkc >= StartTime)
 			{
 				current = SliderBall.isl[0];
 			}
@@ -2182,9 +2182,9 @@ internal class Slider : HitObjectBase
 		for (passed = 0; passed < TickTimes.Count && TickTimes[passed] <= GameClock.rkc; passed++)
 		{
 		}
-		// When fewer entries have passed than were judged and rob() holds, the counts are rebuilt
+		// When fewer entries have passed than were judged and WentBack() holds, the counts are rebuilt
 		// from tickHits. Following resumes only if the last judged entry was hit.
-		if (passed < HitTicks + missedTicks && GameClock.rob())
+		if (passed < HitTicks + missedTicks && GameClock.WentBack())
 		{
 			HitTicks = 0;
 			missedTicks = 0;
@@ -2381,12 +2381,12 @@ internal class Slider : HitObjectBase
 			Vector2 arcStart = ControlPoints[0];
 			Vector2 arcMiddle = ControlPoints[1];
 			Vector2 arcEnd = ControlPoints[2];
-			if (!mk.hdm(arcStart, arcMiddle, arcEnd))
+			if (!CurveMath.AreCollinear(arcStart, arcMiddle, arcEnd))
 			{
-				mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
+				CurveMath.CircleThrough(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
 				// Puts the end angle on the same side of startAngle as the arc runs.
 				bool clockwise = startAngle > endAngle;
-				double angle = mk.hdr(EndPosition(), centre);
+				double angle = CurveMath.AngleOf(EndPosition(), centre);
 				while (angle < startAngle)
 				{
 					angle += Math.PI * 2.0;
@@ -2395,13 +2395,13 @@ internal class Slider : HitObjectBase
 				{
 					angle -= Math.PI * 2.0;
 				}
-				Vector2 newStart = mk.hds(centre, radius, angle);
+				Vector2 newStart = CurveMath.PointOnCircle(centre, radius, angle);
 				SetPosition(newStart, false);
 				ControlPoints[0] = newStart;
 				// The new middle sits at the angular midpoint, so the arc stays on the same
 				// circle.
-				ControlPoints[1] = mk.hds(centre, radius, (angle + startAngle) * 0.5);
-				ControlPoints[2] = mk.hds(centre, radius, startAngle);
+				ControlPoints[1] = CurveMath.PointOnCircle(centre, radius, (angle + startAngle) * 0.5);
+				ControlPoints[2] = CurveMath.PointOnCircle(centre, radius, startAngle);
 				Recalculate(true);
 				return;
 			}

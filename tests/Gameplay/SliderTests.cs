@@ -74,7 +74,7 @@ public class SliderTests : System.IDisposable
         Slider slider = Load("0,0,1000,2,0,L|300:0,2,280").HitObjects.OfType<Slider>().Single();
         InputState.aben = true;
         InputState.abet = InputState.abeo = System.Windows.Forms.MouseButtons.Left;
-        InputManager.uej = true;
+        InputManager.LeftPressed = true;
         int start = GameClock.CurrentTime;
         try
         {
@@ -94,7 +94,7 @@ public class SliderTests : System.IDisposable
         {
             GameClock.CurrentTime = start;
             InputState.aben = false;
-            InputManager.uej = false;
+            InputManager.LeftPressed = false;
         }
     }
 

@@ -9,9 +9,9 @@ using osu_common.Bancho.Objects;
 internal static partial class InputManager
 {
     /// <summary>A left or right button went down this frame (the cursor mode's judging sets them).</summary>
-    internal static bool uej, ufl;
+    internal static bool LeftPressed, RightPressed;
     /// <summary>The input device in use; null for the mouse.</summary>
-    internal static object ufu;
+    internal static object InputDevice;
     /// <summary>Frames of the replay before this time are passed over.</summary>
     internal static int ReplayStartTime;
 
@@ -34,7 +34,7 @@ internal static partial class InputManager
     }
 
     /// <summary>The device's own timing needs no offset.</summary>
-    internal static bool uhk() => true;
+    internal static bool HasOwnTiming() => true;
 }
 
 /// <summary>Where the pointer is in screen pixels: the mouse, or in a replay its frame's place on the playfield.</summary>
@@ -51,7 +51,7 @@ internal sealed class PointerState
 }
 
 /// <summary>A pen tablet's input; its timing is offset by the setting.</summary>
-internal sealed class kp
+internal sealed class TabletInput
 {
 }
 
@@ -68,17 +68,9 @@ internal static partial class DisplayInfo
     internal static bool SmokeEnabled = true;
     internal static bool TrackStatistics;
     /// <summary>Nothing of the playfield is drawn (a screenshot of the HUD alone).</summary>
-    internal static bool tcn;
+    internal static bool PlayfieldHidden;
 
     internal static double FrameTime => ElapsedTime;
-}
-
-/// <summary>The state of the current track's playback.</summary>
-internal enum aqt
-{
-    Stopped,
-    Playing,
-    Paused
 }
 
 internal static partial class GameClock
@@ -86,10 +78,8 @@ internal static partial class GameClock
     private static int lastReadTime;
     private static string slideSound;
 
-    internal static aqt rks => (aqt)State;
-    internal static bool rmd => HasEnded;
     /// <summary>The clock went back since the last time this was asked (a seek).</summary>
-    internal static bool rob()
+    internal static bool WentBack()
     {
         bool back = CurrentTime < lastReadTime;
         lastReadTime = CurrentTime;
@@ -97,13 +87,12 @@ internal static partial class GameClock
     }
 
     /// <summary>The play's speed in frames of 60 a second: the score of a hit scales with it.</summary>
-    internal static double rqc() => 60 * GameContext2.GetClockRate();
+    internal static double GetSpeedFactor() => 60 * GameContext2.GetClockRate();
 
-    internal static void rnp(string name, int volume, TextureKind source) => PlaySample(name, volume, source);
-    internal static void rnv(SampleInfo sample, float pan) => PlaySound(null, sample.Set.ToString().ToLowerInvariant() + "-slidertick", sample.Volume / 100f, false);
+    internal static void PlaySliderTick(SampleInfo sample, float pan) => PlaySound(null, sample.Set.ToString().ToLowerInvariant() + "-slidertick", sample.Volume / 100f, false);
 
     /// <summary>Starts the slide sound of <paramref name="sound"/> unless it plays already; the stand-in plays it once.</summary>
-    internal static void rnt(HitSoundSet sound, SampleSet set, SampleSet addition, bool layered, float pan)
+    internal static void PlaySlideSound(HitSoundSet sound, SampleSet set, SampleSet addition, bool layered, float pan)
     {
         string name = (set == SampleSet.None ? CurrentSampleSet : set).ToString().ToLowerInvariant() + "-sliderslide";
         if (slideSound == name)
@@ -112,7 +101,7 @@ internal static partial class GameClock
         PlaySound(null, name, SampleVolume / 100f, false);
     }
 
-    internal static void rpb() => slideSound = null;
+    internal static void StopSlideSound() => slideSound = null;
 }
 
 internal sealed partial class SampleInfo
@@ -121,36 +110,36 @@ internal sealed partial class SampleInfo
     {
     }
 
-    internal static SampleInfo afho(HitSoundSet sound, SampleSet set, qc type, int volume, SampleSet additionSet) => new SampleInfo(sound, set, type, volume, additionSet);
+    internal static SampleInfo Create(HitSoundSet sound, SampleSet set, qc type, int volume, SampleSet additionSet) => new SampleInfo(sound, set, type, volume, additionSet);
 }
 
 internal static partial class ApiConstants
 {
     internal static readonly BindableBool CursorCentreEnabled = new BindableBool("CursorCentre", false);
     /// <summary>Slider bodies are not drawn.</summary>
-    internal static readonly BindableBool abst = new BindableBool("SliderBodiesHidden", false);
+    internal static readonly BindableBool SliderBodiesHidden = new BindableBool("SliderBodiesHidden", false);
     /// <summary>The slider ball takes the combo colour.</summary>
-    internal static readonly BindableBool abmp = new BindableBool("SliderBallTint", true);
+    internal static readonly BindableBool SliderBallTint = new BindableBool("SliderBallTint", true);
     /// <summary>Slider bodies grow along their path as they fade in (in the editor only with the next setting).</summary>
-    internal static readonly BindableBool abor = new BindableBool("SnakingSliders", true);
-    internal static readonly BindableBool abnc = new BindableBool("SnakingSlidersInEditor", false);
+    internal static readonly BindableBool SnakingSliders = new BindableBool("SnakingSliders", true);
+    internal static readonly BindableBool SnakingSlidersInEditor = new BindableBool("SnakingSlidersInEditor", false);
     /// <summary>Tablet input offset, ms.</summary>
-    internal static readonly Bindable<int> abqe = new Bindable<int>("TabletOffset", 0);
+    internal static readonly Bindable<int> TabletOffset = new Bindable<int>("TabletOffset", 0);
 }
 
 internal static partial class ColorPalette
 {
     /// <summary>The slider body renderer.</summary>
-    internal static readonly SliderRenderer agzf = new SliderRenderer();
+    internal static readonly SliderRenderer SliderRenderer = new SliderRenderer();
 
     /// <summary>The skin's colour of <paramref name="key"/>; transparent when the skin has none.</summary>
-    internal static Color ahaf(string key, bool fallback) => Current.Colours.TryGetValue(key ?? string.Empty, out Color colour) ? colour : Color.TransparentWhite;
+    internal static Color GetSkinColour(string key, bool fallback) => Current.Colours.TryGetValue(key ?? string.Empty, out Color colour) ? colour : Color.TransparentWhite;
 }
 
 /// <summary>Draws slider bodies into the bound render target: the renderer stand-in counts each segment's quad.</summary>
 internal sealed class SliderRenderer
 {
-    internal bool __n9969a3b00a52b635eca84648(List<CurveSegment> segments, object shader, float radius, int comboIndex, Color colour)
+    internal bool DrawSegments(List<CurveSegment> segments, object shader, float radius, int comboIndex, Color colour)
     {
         foreach (CurveSegment segment in segments)
             osu.Graphics.Renderer.Draw(new System.Drawing.RectangleF(Math.Min(segment.Start.X, segment.End.X) - radius, Math.Min(segment.Start.Y, segment.End.Y) - radius, Math.Abs(segment.End.X - segment.Start.X) + radius * 2, Math.Abs(segment.End.Y - segment.Start.Y) + radius * 2), colour.A / 255f);
@@ -159,10 +148,10 @@ internal sealed class SliderRenderer
 }
 
 /// <summary>Texture sizes as the graphics card takes them.</summary>
-internal static class bar
+internal static class TextureSize
 {
     /// <summary>The power of two at or above <paramref name="size"/>.</summary>
-    internal static int vaz(int size)
+    internal static int NextPowerOfTwo(int size)
     {
         int power = 1;
         while (power < size)
@@ -172,27 +161,27 @@ internal static class bar
 }
 
 /// <summary>The renderer's state: whether sprites are batched.</summary>
-internal static class bfz
+internal static class RendererState
 {
-    internal static bool wxi = true;
+    internal static bool Batching = true;
 
     internal static void wyb(System.Drawing.Rectangle area) { }
     internal static void wyc(System.Drawing.Rectangle area) { }
 }
 
 /// <summary>A render target on a texture: while bound, drawing goes into the texture.</summary>
-internal sealed class cel : IDisposable
+internal sealed class RenderTarget : IDisposable
 {
     internal static int Bound;
     private readonly int texture;
     private int previous;
 
-    internal cel(int texture, OpenTK.Graphics.ES20.RenderbufferInternalFormat depth)
+    internal RenderTarget(int texture, OpenTK.Graphics.ES20.RenderbufferInternalFormat depth)
     {
         this.texture = texture;
     }
 
-    internal void aehf()
+    internal void Bind()
     {
         previous = Bound;
         Bound = texture;

@@ -5,18 +5,18 @@ using Microsoft.Xna.Framework;
 /// <summary>
 /// The curve geometry of sliders: Bezier curves flattened to points, the circle through three points, clamping.
 /// </summary>
-internal static class mk
+internal static class CurveMath
 {
     /// <summary>How far a flattened Bezier piece may stray from the curve, in playfield units.</summary>
     private const float Tolerance = 0.25f;
 
-    internal static double hee(double value, double min, double max) => Math.Max(min, Math.Min(max, value));
+    internal static double Clamp(double value, double min, double max) => Math.Max(min, Math.Min(max, value));
 
     /// <summary>
     /// The Bezier curve of <paramref name="points"/> flattened by subdivision: a piece is halved until its control
     /// polygon bends less than the tolerance, so straight parts give few points and tight bends many.
     /// </summary>
-    internal static List<Vector2> hdj(List<Vector2> points)
+    internal static List<Vector2> FlattenBezier(List<Vector2> points)
     {
         List<Vector2> output = new List<Vector2>();
         if (points.Count == 0)
@@ -40,7 +40,7 @@ internal static class mk
     }
 
     /// <summary>The Bezier curve of <paramref name="points"/> sampled at even steps of its parameter, one step per 4 units of control polygon.</summary>
-    internal static List<Vector2> hdl(List<Vector2> points)
+    internal static List<Vector2> SampleBezier(List<Vector2> points)
     {
         float polygon = 0;
         for (int i = 1; i < points.Count; i++)
@@ -90,21 +90,21 @@ internal static class mk
     }
 
     /// <summary>Whether the three points lie on one line (no circle passes through them).</summary>
-    internal static bool hdm(Vector2 a, Vector2 b, Vector2 c) => Math.Abs((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) < 0.01f;
+    internal static bool AreCollinear(Vector2 a, Vector2 b, Vector2 c) => Math.Abs((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) < 0.01f;
 
     /// <summary>
     /// The circle through <paramref name="a"/>, <paramref name="b"/> and <paramref name="c"/>, and the angles of its arc
     /// from a to c through b: <paramref name="endAngle"/> lies on the side of <paramref name="startAngle"/> that b is on.
     /// </summary>
-    internal static void hdq(Vector2 a, Vector2 b, Vector2 c, out Vector2 centre, out double radius, out double startAngle, out double endAngle)
+    internal static void CircleThrough(Vector2 a, Vector2 b, Vector2 c, out Vector2 centre, out double radius, out double startAngle, out double endAngle)
     {
         double d = 2 * (a.X * (b.Y - c.Y) + b.X * (c.Y - a.Y) + c.X * (a.Y - b.Y));
         double aa = a.X * a.X + a.Y * a.Y, bb = b.X * b.X + b.Y * b.Y, cc = c.X * c.X + c.Y * c.Y;
         centre = new Vector2((float)((aa * (b.Y - c.Y) + bb * (c.Y - a.Y) + cc * (a.Y - b.Y)) / d), (float)((aa * (c.X - b.X) + bb * (a.X - c.X) + cc * (b.X - a.X)) / d));
         radius = Vector2.Distance(a, centre);
-        startAngle = hdr(a, centre);
-        double middle = hdr(b, centre);
-        endAngle = hdr(c, centre);
+        startAngle = AngleOf(a, centre);
+        double middle = AngleOf(b, centre);
+        endAngle = AngleOf(c, centre);
         while (middle < startAngle)
             middle += Math.PI * 2;
         while (endAngle < startAngle)
@@ -114,31 +114,31 @@ internal static class mk
             endAngle -= Math.PI * 2;
     }
 
-    internal static Vector2 hds(Vector2 centre, double radius, double angle) => centre + new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
+    internal static Vector2 PointOnCircle(Vector2 centre, double radius, double angle) => centre + new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
 
     /// <summary>The angle of <paramref name="point"/> seen from <paramref name="centre"/>.</summary>
-    internal static double hdr(Vector2 point, Vector2 centre) => Math.Atan2(point.Y - centre.Y, point.X - centre.X);
+    internal static double AngleOf(Vector2 point, Vector2 centre) => Math.Atan2(point.Y - centre.Y, point.X - centre.X);
 }
 
 /// <summary>The box around a set of points, grown point by point.</summary>
-internal sealed class aop
+internal sealed class BoundingBox
 {
     private Vector2 min;
     private Vector2 max;
 
-    internal aop(Vector2[] points)
+    internal BoundingBox(Vector2[] points)
     {
         min = max = points[0];
         foreach (Vector2 point in points)
-            qki(point);
+            Add(point);
     }
 
-    internal void qki(Vector2 point)
+    internal void Add(Vector2 point)
     {
         min = new Vector2(Math.Min(min.X, point.X), Math.Min(min.Y, point.Y));
         max = new Vector2(Math.Max(max.X, point.X), Math.Max(max.Y, point.Y));
     }
 
-    internal float? qkg() => max.X - min.X;
-    internal float? qkh() => max.Y - min.Y;
+    internal float? Width() => max.X - min.X;
+    internal float? Height() => max.Y - min.Y;
 }

@@ -126,7 +126,7 @@ internal static class Interpolation
 }
 
 /// <summary>Flag tests of the hit-object type bits.</summary>
-internal static class wq
+internal static class SampleVariants
 {
-    internal static bool kap(SampleVariant value, SampleVariant flag) => (value & flag) != 0;
+    internal static bool Has(SampleVariant value, SampleVariant flag) => (value & flag) != 0;
 }

@@ -26,7 +26,7 @@ internal sealed class SpinnerOsu : Spinner
     /// <summary>Turns by the cursor's move around the centre since the last frame (playfield units); true when a spin completed.</summary>
     internal bool Turn(Vector2 cursor, bool held)
     {
-        double now = mk.hdr(cursor, Centre);
+        double now = CurveMath.AngleOf(cursor, Centre);
         bool spun = false;
         if (held && !double.IsNaN(lastAngle))
         {

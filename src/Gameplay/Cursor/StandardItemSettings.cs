@@ -131,8 +131,8 @@ internal class DefaultItemSettings : ItemSettings
             if (nextFrame > 0 && down == 0)
                 cursor = new Vector2(frames[nextFrame - 1].MouseX, frames[nextFrame - 1].MouseY);
         }
-        InputManager.uej = (down & ButtonSet.Left) > 0;
-        InputManager.ufl = (down & ButtonSet.Right) > 0;
+        InputManager.LeftPressed = (down & ButtonSet.Left) > 0;
+        InputManager.RightPressed = (down & ButtonSet.Right) > 0;
         InputState.abep = InputState.abet;
         InputState.abet = InputState.abeo = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
         InputState.aben = (buttons | down) != ButtonSet.None;
