@@ -149,11 +149,11 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 var slider = hitObject as Slider2;
                 if (slider != null)
-                    slider.qpa.pxv.SetFrame(this._currentLines);
+                    slider.HeadCircle.Overlay.SetFrame(this._currentLines);
                 else
                 {
                     var circle = hitObject as Circle;
-                    circle?.pxv.SetFrame(this._currentLines);
+                    circle?.Overlay.SetFrame(this._currentLines);
                 }
             });
         }
@@ -209,13 +209,13 @@ internal sealed class PlayScreen : GameplayScreenBase
             Texture tex2;
             if (circle != null)
             {
-                tex = circle.pxu.__nd03cacb593348f409f2c98bd();
-                tex2 = circle.pxv.__nd03cacb593348f409f2c98bd();
+                tex = circle.Body.__nd03cacb593348f409f2c98bd();
+                tex2 = circle.Overlay.__nd03cacb593348f409f2c98bd();
             }
             else
             {
-                tex = slider.qpa.pxu.__nd03cacb593348f409f2c98bd();
-                tex2 = slider.qpa.pxv.__nd03cacb593348f409f2c98bd();
+                tex = slider.HeadCircle.Body.__nd03cacb593348f409f2c98bd();
+                tex2 = slider.HeadCircle.Overlay.__nd03cacb593348f409f2c98bd();
             }
             float z = 1f - 0.03f * SpriteContainer.mgs(hitObject != null ? hitObject.StartTime : 0.1f) / 0.8f;
             var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)

@@ -57,7 +57,7 @@ score.maxCombo = Math.Max(previousMaxCombo, combo);
 this.score.zql = (ushort)this.scoreCounter.__nfb427bb36b41e72e78bead9f();
 ScoreResult scoreResult = (object)this.score as ScoreResult;
 
-float weight = ((lk)(object)context).Weight;
+float weight = ((TargetCircle)(object)context).Weight;
 // The weight is added for every non-negative result, even one that matches no case and scores 0.
 scoreResult.rawAccuracy = scoreResult.rawAccuracy + weight;
 

@@ -326,7 +326,7 @@ internal class Slider : HitObjectBase
 	protected virtual void CreateHeadObject()
 	{
 		// The head uses the first per-circle sound when custom samples exist.
-		Head = new ayd(Manager, new Vector2((int)ackr.X, (int)ackr.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : ackl, ComboOffset);
+		Head = new SliderHeadCircle(Manager, new Vector2((int)ackr.X, (int)ackr.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : ackl, ComboOffset);
 	}
 
 	internal override void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
@@ -1158,7 +1158,7 @@ internal class Slider : HitObjectBase
 			if (DisplayContainer != null)
 			{
 				SliderRepeat repeat = new SliderRepeat(Manager, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < SpanCount - 1, arrowAngle, this);
-				repeat.SetTint(Head.pxu.iso);
+				repeat.SetTint(Head.Body.iso);
 				Repeats.Add(repeat);
 				if (isFirstSpan)
 				{
@@ -1390,11 +1390,11 @@ internal class Slider : HitObjectBase
 		{
 			comboIndex = ComboColourIndex;
 		}
-		if (Head.pxu.__nd03cacb593348f409f2c98bd() != null)
+		if (Head.Body.__nd03cacb593348f409f2c98bd() != null)
 		{
-			TextureLoader.suc(Head.pxu.__nd03cacb593348f409f2c98bd().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+			TextureLoader.suc(Head.Body.__nd03cacb593348f409f2c98bd().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
 		}
-		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].pxu.__nd03cacb593348f409f2c98bd() : null);
+		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].Body.__nd03cacb593348f409f2c98bd() : null);
 		if (repeatTexture != null)
 		{
 			TextureLoader.suc(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
@@ -1533,12 +1533,12 @@ internal class Slider : HitObjectBase
 		ClearCache();
 		if (!Head.Selected)
 		{
-			Head.pxx.iso = Color.White;
+			Head.Overlay.iso = Color.White;
 			Head.ResetColor();
 		}
 		if (Repeats.Count > 0 && !Repeats[0].Selected)
 		{
-			Repeats[0].pxx.iso = Color.White;
+			Repeats[0].Overlay.iso = Color.White;
 			Repeats[0].ResetColor();
 		}
 	}

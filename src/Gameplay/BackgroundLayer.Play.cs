@@ -50,8 +50,8 @@ internal sealed partial class BackgroundLayer
     {
         foreach (HitObject h in HitObjects)
         {
-            AnimatedSprite body = h is Circle c ? c.pxu : h is Slider2 r ? r.qpa.pxu : new AnimatedSprite("taiko-swell", h.Colour, 0.5f);
-            AnimatedSprite overlay = h is Circle c2 ? c2.pxv : h is Slider2 r2 ? r2.qpa.pxv : new AnimatedSprite("taiko-swell-overlay", Color.White, 0.5001f);
+            AnimatedSprite body = h is Circle c ? c.Body : h is Slider2 r ? r.HeadCircle.Body : new AnimatedSprite("taiko-swell", h.Colour, 0.5f);
+            AnimatedSprite overlay = h is Circle c2 ? c2.Overlay : h is Slider2 r2 ? r2.HeadCircle.Overlay : new AnimatedSprite("taiko-swell-overlay", Color.White, 0.5001f);
             h.Sprites.Add(body);
             h.Sprites.Add(overlay);
             ObjectLayer.Add(body);
@@ -80,15 +80,15 @@ internal sealed class AnimatedSprite : Sprite
 /// <summary>A drum note: centre (don) or rim (kat), big when it has a finish.</summary>
 internal sealed class Circle : HitObject
 {
-    internal readonly AnimatedSprite pxu;
-    internal readonly AnimatedSprite pxv;
+    internal readonly AnimatedSprite Body;
+    internal readonly AnimatedSprite Overlay;
 
     internal Circle(HitObject line) : base(line)
     {
         Colour = IsRim() ? new Color(68, 141, 171) : new Color(235, 69, 44);
         float size = IsLarge() ? 1 : 0.7f;
-        pxu = new AnimatedSprite(IsLarge() ? "taiko-bigcircle" : "taiko-hitcircle", Colour, SpriteContainer.mgs(StartTime) * 0.5f) { Scale = size };
-        pxv = new AnimatedSprite(IsLarge() ? "taiko-bigcircle-overlay" : "taiko-hitcircle-overlay", Color.White, SpriteContainer.mgs(StartTime) * 0.5f + 0.0001f) { Scale = size };
+        Body = new AnimatedSprite(IsLarge() ? "taiko-bigcircle" : "taiko-hitcircle", Colour, SpriteContainer.mgs(StartTime) * 0.5f) { Scale = size };
+        Overlay = new AnimatedSprite(IsLarge() ? "taiko-bigcircle-overlay" : "taiko-hitcircle-overlay", Color.White, SpriteContainer.mgs(StartTime) * 0.5f + 0.0001f) { Scale = size };
     }
 
     /// <summary>A centre note.</summary>
@@ -99,7 +99,7 @@ internal sealed class Circle : HitObject
 internal sealed class Slider2 : HitObject
 {
     /// <summary>Its head note.</summary>
-    internal readonly Circle qpa;
+    internal readonly Circle HeadCircle;
     /// <summary>The tick times.</summary>
     internal readonly List<int> Ticks = new List<int>();
     /// <summary>Hit at least once.</summary>
@@ -109,7 +109,7 @@ internal sealed class Slider2 : HitObject
 
     internal Slider2(HitObject line, BeatmapData data) : base(line)
     {
-        qpa = new Circle(line);
+        HeadCircle = new Circle(line);
         tickSpacing = data.GetBeatLength(StartTime, false) / 4;
         for (double t = StartTime; t <= EndTime; t += tickSpacing)
             Ticks.Add((int)t);

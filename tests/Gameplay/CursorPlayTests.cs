@@ -98,7 +98,7 @@ public class CursorPlayTests : IDisposable
         Assert.Equal(2, score.count300);
         Assert.Equal(2f, score.rawAccuracy);
         Assert.Equal(300, score.GetTotalScore());
-        lk aside = new lk(play.hitObjectManager, new Microsoft.Xna.Framework.Vector2(100, 100), 0, true, HitSoundSet.Normal, 0);
+        TargetCircle aside = new TargetCircle(play.hitObjectManager, new Microsoft.Xna.Framework.Vector2(100, 100), 0, true, HitSoundSet.Normal, 0);
         aside.Hit(new Microsoft.Xna.Framework.Vector2(100 + play.hitObjectManager.CircleRadius / 2, 100));
         Assert.Equal(0.5f, aside.Weight, 3);
     }

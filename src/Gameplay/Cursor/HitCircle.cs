@@ -9,8 +9,8 @@ using HitObject = osu_common.HitObject;
 internal class HitCircle : HitObjectBase
 {
     /// <summary>The circle and its overlay.</summary>
-    internal readonly Sprite pxu;
-    internal readonly Sprite pxx;
+    internal readonly Sprite Body;
+    internal readonly Sprite Overlay;
     /// <summary>When the press that judges it came (a replay's frame time); else the clock's time.</summary>
     internal int? PressTime;
 
@@ -25,9 +25,9 @@ internal class HitCircle : HitObjectBase
         if (manager.ObjectLayer == null)
             return;
         int appear = time - manager.PreEmpt;
-        pxu = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time), false, Colour, this);
-        pxx = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time) - 0.0001f, false, Color.White, this);
-        foreach (Sprite sprite in new[] { pxu, pxx })
+        Body = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time), false, Colour, this);
+        Overlay = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.mgs(time) - 0.0001f, false, Color.White, this);
+        foreach (Sprite sprite in new[] { Body, Overlay })
         {
             sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.FadeIn));
             sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.FadeOutTime));
@@ -56,8 +56,8 @@ internal class HitCircle : HitObjectBase
     internal override void SetTint(Color colour)
     {
         base.SetTint(colour);
-        if (pxu != null)
-            pxu.iso = colour;
+        if (Body != null)
+            Body.iso = colour;
     }
 
     internal override void SetPosition(Vector2 position, bool immediate = false)
@@ -68,9 +68,9 @@ internal class HitCircle : HitObjectBase
 }
 
 /// <summary>The head circle of a slider.</summary>
-internal sealed class ayd : HitCircle
+internal sealed class SliderHeadCircle : HitCircle
 {
-    internal ayd(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+    internal SliderHeadCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
         : base(manager, position, time, newCombo, sound, comboOffset)
     {
     }
@@ -82,7 +82,7 @@ internal sealed class SliderRepeat : HitCircle
     internal SliderRepeat(ItemSettings manager, Vector2 position, int time, int appearTime, bool first, bool notLast, float angle, Slider slider)
         : base(manager, position, time, false, slider.ackl, 0)
     {
-        if (pxu == null)
+        if (Body == null)
             return;
         foreach (Sprite sprite in Sprites)
         {
@@ -102,11 +102,11 @@ internal sealed class SliderRepeat : HitCircle
 /// A circle of the target mode (<see cref="osu_common.Mods.Target"/>): its hit weighs by how near its centre the
 /// press came, 1 at the centre to 0 at its edge.
 /// </summary>
-internal sealed class lk : HitCircle
+internal sealed class TargetCircle : HitCircle
 {
     internal float Weight;
 
-    internal lk(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+    internal TargetCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
         : base(manager, position, time, newCombo, sound, comboOffset)
     {
     }

@@ -52,7 +52,7 @@ internal class DefaultItemSettings : ItemSettings
         HitSoundSet sound = (HitSoundSet)line.HitSound;
         HitObject made;
         if ((ActiveMods & Mods.Target) > 0)
-            made = new lk(this, position, line.StartTime, newCombo, sound, 0);
+            made = new TargetCircle(this, position, line.StartTime, newCombo, sound, 0);
         else if (line.IsType(SampleVariant.Spinner))
             made = new SpinnerOsu(line, Data, turnsPerSecond);
         else if (line.IsType(SampleVariant.Slider))
