@@ -445,7 +445,7 @@ internal sealed partial class ChatOverlay : cak
         inputComposition = new InputComposition(ChatContainer, new Vector2(2f, 466f), InputManager.ChatInput);
         inputComposition.Visible = false;
         UpdateLayout();
-        DisplayInfo.tin(new ActionWrapper(UpdateLayout));
+        DisplayInfo.AddResizeHandler(new ActionWrapper(UpdateLayout));
         // `SetDisplayMode` does nothing until this is set.
         ChatInitialized = true;
     }
@@ -461,7 +461,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool CanHideChat()
     {
-        return DisplayInfo.tfw != null || DisplayInfo.tgi.nzr() || DisplayInfo.tfi != osu.OsuModes.Lobby && !(DisplayInfo.tfi == osu.OsuModes.MatchSetup);
+        return DisplayInfo.tfw != null || DisplayInfo.tgi.nzr() || DisplayInfo.Mode != osu.OsuModes.Lobby && !(DisplayInfo.Mode == osu.OsuModes.MatchSetup);
     }
 
     internal static bool IsChatVisible()
@@ -687,7 +687,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static bool HasPendingPlayCommands()
     {
-        return EventBus.IsConnected && !InputManager.IsWatching() && PendingPlayCommands.Count > 0 && DisplayInfo.tfi == osu.OsuModes.Play;
+        return EventBus.IsConnected && !InputManager.IsWatching() && PendingPlayCommands.Count > 0 && DisplayInfo.Mode == osu.OsuModes.Play;
     }
 
     private void OnLockPanelsChanged(object sender, bool locked)
@@ -1156,12 +1156,12 @@ internal sealed partial class ChatOverlay : cak
                             SendMessage(InputManager.ChatInput.Text, true);
                         }
                         InputManager.ugu(string.Empty, false);
-                        GameClock.rnp(StringTable.hzm(-1423566358), 100, TextureKind.All);
+                        GameClock.PlaySample(StringTable.hzm(-1423566358), 100, TextureKind.All);
                         return true;
                     case Keys.Escape:
                         if (IsChatVisible())
                         {
-                            if (MultiplayerSession.State != MultiplayerState.None && MultiplayerSession.State != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.tfi != osu.OsuModes.SelectMulti)
+                            if (MultiplayerSession.State != MultiplayerState.None && MultiplayerSession.State != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.Mode != osu.OsuModes.SelectMulti)
                             {
                                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                                 {
@@ -1419,7 +1419,7 @@ internal sealed partial class ChatOverlay : cak
             lastToggleTime = DisplayInfo.Time;
             toggleChatButton.SetTexture(TextureLoader.Load(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
             InputManager.ugq(IsChatVisible());
-            GameClock.rnp(StringTable.hzm(-1423599897), 100, TextureKind.All);
+            GameClock.PlaySample(StringTable.hzm(-1423599897), 100, TextureKind.All);
         }
         if (previousDisplayMode == ChatDisplayMode.Extended || GetDisplayMode() == ChatDisplayMode.Extended)
         {
@@ -1468,7 +1468,7 @@ internal sealed partial class ChatOverlay : cak
         // false either way.
         if (!DisplayInfo.IsLoggedIn())
         {
-            if (DisplayInfo.tfi != osu.OsuModes.Play)
+            if (DisplayInfo.Mode != osu.OsuModes.Play)
             {
                 DisplayInfo.Reconnect(false);
             }
@@ -2033,7 +2033,7 @@ internal sealed partial class ChatOverlay : cak
         if ((bool)ApiConstants.Ticker && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
-            NowPlayingLabel.Position = DisplayInfo.tfi == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
+            NowPlayingLabel.Position = DisplayInfo.Mode == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
             if (lastTickerMessage != null && lastTickerMessage.Text.Length > 0)
             {
                 NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.Name + StringTable.hzm(-1423690172) + lastTickerMessage.Text);
@@ -2194,7 +2194,7 @@ internal sealed partial class ChatOverlay : cak
             CloseChat();
             hideButtons = true;
         }
-        else if (DisplayInfo.tfi == osu.OsuModes.Play && (!InputManager.IsWatching() || cinema))
+        else if (DisplayInfo.Mode == osu.OsuModes.Play && (!InputManager.IsWatching() || cinema))
         {
             bool hide;
             if (!IsChatVisible() && (!GameClock.HasTrack() || GameContext2.IsPaused))
@@ -2231,15 +2231,15 @@ internal sealed partial class ChatOverlay : cak
             if (DisplayInfo.tfw == null)
             {
                 if (!IsChatVisible()
-                    && (DisplayInfo.tfi != osu.OsuModes.Menu || StartupState.MenuPassed)
-                    && DisplayInfo.tfi != osu.OsuModes.Rank
-                    && DisplayInfo.tfi != osu.OsuModes.RankingVs
-                    && DisplayInfo.tfi != osu.OsuModes.RankingTagCoop
-                    && DisplayInfo.tfi != osu.OsuModes.RankingTeam
-                    && DisplayInfo.tfi != osu.OsuModes.Play
-                    && DisplayInfo.tfi != osu.OsuModes.OnlineSelection)
+                    && (DisplayInfo.Mode != osu.OsuModes.Menu || StartupState.MenuPassed)
+                    && DisplayInfo.Mode != osu.OsuModes.Rank
+                    && DisplayInfo.Mode != osu.OsuModes.RankingVs
+                    && DisplayInfo.Mode != osu.OsuModes.RankingTagCoop
+                    && DisplayInfo.Mode != osu.OsuModes.RankingTeam
+                    && DisplayInfo.Mode != osu.OsuModes.Play
+                    && DisplayInfo.Mode != osu.OsuModes.OnlineSelection)
                 {
-                    hide = !(DisplayInfo.tfi == osu.OsuModes.BeatmapImport);
+                    hide = !(DisplayInfo.Mode == osu.OsuModes.BeatmapImport);
                 }
                 else
                 {
@@ -2502,12 +2502,12 @@ internal sealed partial class ChatOverlay : cak
                 }
                 else if (action == StringTable.hzm(-1423603764))
                 {
-                    if (DisplayInfo.tfi != osu.OsuModes.Edit)
+                    if (DisplayInfo.Mode != osu.OsuModes.Edit)
                     {
                         DebugConsole.ShowToast(Localization.GetString(OsuString.ChatEngine_MustBeEditMode), 2000, ToastKind.Default);
                         return;
                     }
-                    if (DisplayInfo.tcn && DisplayInfo.tho().Visible)
+                    if (DisplayInfo.PlayfieldHidden && DisplayInfo.tho().Visible)
                     {
                         DisplayInfo.Scheduler.Dispatch(new ActionWrapper(() =>
                         {
@@ -2622,12 +2622,12 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if (cqe.CurrentMatch != null)
+        if (MatchSetup.CurrentMatch != null)
         {
             DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_AlreadyInMatch));
             return;
         }
-        if (DisplayInfo.tfi == osu.OsuModes.Edit)
+        if (DisplayInfo.Mode == osu.OsuModes.Edit)
         {
             DebugConsole.zcw(StringTable.hzm(-1423555723));
             return;
@@ -2793,7 +2793,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                if (DisplayInfo.tfi == osu.OsuModes.Edit || DisplayInfo.tfi == osu.OsuModes.Play && DisplayInfo.tfo)
+                if (DisplayInfo.Mode == osu.OsuModes.Edit || DisplayInfo.Mode == osu.OsuModes.Play && DisplayInfo.tfo)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;
@@ -2857,7 +2857,7 @@ internal sealed partial class ChatOverlay : cak
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                     return;
                 }
-                if (cqe.CurrentMatch != null)
+                if (MatchSetup.CurrentMatch != null)
                 {
                     EventBus.Send(new ServerRequest(EventKind.MatchInvite, (object)new UserIdPayload(invitee.Id), false));
                     CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UserInvited), invitee.GetDisplayName()), string.Empty, Color.YellowGreen));
@@ -3150,7 +3150,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static bool IsKeyMash(string message)
     {
-        if (DisplayInfo.tfi != osu.OsuModes.Play || InputManager.IsWatching())
+        if (DisplayInfo.Mode != osu.OsuModes.Play || InputManager.IsWatching())
         {
             return false;
         }
@@ -3248,11 +3248,11 @@ internal sealed partial class ChatOverlay : cak
         string[] parts = new string[3];
         if (AppState.GetBeatmap() != null)
         {
-            parts[0] = AppState.GetBeatmap().Title + (DisplayInfo.tfi == osu.OsuModes.Play || DisplayInfo.tfi == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.GetBeatmap().Version + StringTable.hzm(-1423669871) : string.Empty);
+            parts[0] = AppState.GetBeatmap().Title + (DisplayInfo.Mode == osu.OsuModes.Play || DisplayInfo.Mode == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.GetBeatmap().Version + StringTable.hzm(-1423669871) : string.Empty);
         }
         parts[1] = string.Empty;
         parts[2] = StringTable.hzm(-1423554947);
-        osu.OsuModes mode = DisplayInfo.tfi;
+        osu.OsuModes mode = DisplayInfo.Mode;
         if (mode == osu.OsuModes.Edit)
         {
             parts[2] = StringTable.hzm(-1423549964);
@@ -3392,7 +3392,7 @@ internal sealed partial class ChatOverlay : cak
         }
         string[] parts = GetNowPlayingParts();
         // Presence is updated on every call; the chat announcement below is optional.
-        LocalPresence.Update(true, parts[2], AppState.GetBeatmap().Checksum, AppState.GetBeatmap().PlayMode, DisplayInfo.tfi == osu.OsuModes.Play ? AppState.GetBeatmap().Version : string.Empty);
+        LocalPresence.Update(true, parts[2], AppState.GetBeatmap().Checksum, AppState.GetBeatmap().PlayMode, DisplayInfo.Mode == osu.OsuModes.Play ? AppState.GetBeatmap().Version : string.Empty);
         if (announce)
         {
             // Re-announcing the same title is suppressed for 60000.
@@ -3897,7 +3897,7 @@ internal sealed partial class ChatOverlay : cak
                     }
                 }));
             }
-            if (!DisplayInfo.tcm.yvn() || DisplayInfo.tcn)
+            if (!DisplayInfo.tcm.yvn() || DisplayInfo.PlayfieldHidden)
             {
                 DisplayInfo.tkp();
             }
@@ -3927,7 +3927,7 @@ internal sealed partial class ChatOverlay : cak
                         }
                     }));
                 }
-                if (!DisplayInfo.tcm.yvn() || DisplayInfo.tcn)
+                if (!DisplayInfo.tcm.yvn() || DisplayInfo.PlayfieldHidden)
                 {
                     DisplayInfo.tkp();
                 }

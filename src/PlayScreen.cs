@@ -57,16 +57,16 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override bool IsBreakActive() => false;
 
     /// <summary>
-    /// Completion test. With Replay present, the count must reach mrb, the total set by
+    /// Completion test. With Replay present, the count must reach processedHitCount, the total set by
     /// ComputeHitRate. Otherwise it must equal the number of Circle objects.
     /// </summary>
     internal override bool __n8bd8ceae102ae59d1aa4f21d() =>
-        mqr?.Replay != null ? mqr.GetTotalHits() == mrb : mqs.mzm.FindAll(x => x is Circle).Count == mqr.GetTotalHits();
+        score?.Replay != null ? score.GetTotalHits() == processedHitCount : hitObjectManager.HitObjects.FindAll(x => x is Circle).Count == score.GetTotalHits();
 
     internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
                                                 InputManager.IsWatching();
 
-    protected override void CreateInputHandler() => mqx = new InputHandler(mqp);
+    protected override void CreateInputHandler() => inputHandler = new InputHandler(playfield);
 
     internal override void AddFlashlightLayer()
     {
@@ -78,7 +78,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             Sprite flashlightCover = new Sprite(DisplayInfo.WhitePixel, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
             flashlightCover.Scale = 1.6f;
             flashlightCover.VectorScale = new Vector2((float) (DisplayInfo.Area.GetWidth() - 640), (float) DisplayInfo.Area.GetHeight());
-            this.mra.Add((Drawable2) flashlightCover);
+            this.flashlightContainer.Add((Drawable2) flashlightCover);
         }
     }
 
@@ -96,26 +96,26 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     public override void Dispose()
     {
-        // The HUD exists only once mqu is set, so it is disposed only then.
-        if (this.mqu)
+        // The HUD exists only once hudReady is set, so it is disposed only then.
+        if (this.hudReady)
             this._triangleFadingHandler.Dispose();
         base.Dispose();
     }
 
     internal override void UpdateScrollSprites()
     {
-        // Nothing scrolls until mqu is set, because the HUD used below may not exist yet.
-        if (!this.mqu)
+        // Nothing scrolls until hudReady is set, because the HUD used below may not exist yet.
+        if (!this.hudReady)
             return;
         base.UpdateScrollSprites();
-        this._triangleFadingHandler.rvh.Alpha = this.mqo.Alpha;
-        this._triangleFadingHandler.__n9969a3b00a52b635eca84648();
+        this._triangleFadingHandler.Layer.Alpha = this.hud.Alpha;
+        this._triangleFadingHandler.Draw();
         this.AppendScrollingSprites();
     }
 
     internal override void UpdateFrame()
     {
-        this._triangleFadingHandler.__n940f0300e5adbb251b1eef87();
+        this._triangleFadingHandler.Update();
         // Drop strips whose first transformation has ended. Skipped while only one strip is
         // tracked.
         if (this._warningKiai.Count > 1)
@@ -139,21 +139,21 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
             this._warningStart.RemoveAll(flying => !flying.AlwaysDraw);
         }
-        if (this.mqq.__nfb427bb36b41e72e78bead9f() >= 50)
+        if (this.scoreCounter.__nfb427bb36b41e72e78bead9f() >= 50)
         {
             // From combo 50 the notes toggle their frame with the beat: every beat below 150,
             // every half beat from 150 up. Frame 0 is used while the pulse is on, frame 1 while it
             // is off.
-            this._currentLines = (this.mqq.__nfb427bb36b41e72e78bead9f() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
-            this.mqs.mzo.ForEach(hitObject =>
+            this._currentLines = (this.scoreCounter.__nfb427bb36b41e72e78bead9f() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
+            this.hitObjectManager.HitObjects.ForEach(hitObject =>
             {
                 var slider = hitObject as Slider2;
                 if (slider != null)
-                    slider.qpa.pxv.iwr(this._currentLines);
+                    slider.HeadCircle.Overlay.SetFrame(this._currentLines);
                 else
                 {
                     var circle = hitObject as Circle;
-                    circle?.pxv.iwr(this._currentLines);
+                    circle?.Overlay.SetFrame(this._currentLines);
                 }
             });
         }
@@ -184,7 +184,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             // with its distance. If the original moves from 0 to -1400 and a copy starts at 800,
             // the copy travels 2200 and needs 2200/1400 of the original duration.
             this._lastWarning.Transformations[0].EndTime = (int) (GameClock.CurrentTime + (end - (double) start) / (lastWarning.Transformations[0].EndVector.X - (double) lastWarning.Transformations[0].StartVector.X) * lastWarning.Transformations[0].Duration);
-            this.mqv.fik.Add(this._lastWarning);
+            this.context.BurstLayer.Add(this._lastWarning);
         }
     }
 
@@ -193,7 +193,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject)
     {
         if (result == (HitResult)2097152)
-            this._triangleFadingHandler.lct((HudState)4, true);
+            this._triangleFadingHandler.SetState((HudState)4, true);
         base.OnObjectResult(result, value, flag, hitObject);
     }
 
@@ -201,39 +201,39 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         var circle = hitObject as Circle;
         var slider = hitObject as Slider2;
-        // A flying note is made for a Circle with acgf above 0 (when Replay exists, acfm must also be
-        // above 0), or for a Slider2 with iay set.
-        if (circle != null && circle.acgf > 0 && (GameContext2.CurrentScore?.Replay == null || (int) hitObject.acfm > 0) || slider != null && slider.iay)
+        // A flying note is made for a Circle with Points above 0 (when Replay exists, Result must also be
+        // above 0), or for a Slider2 with WasHit set.
+        if (circle != null && circle.Points > 0 && (GameContext2.CurrentScore?.Replay == null || (int) hitObject.Result > 0) || slider != null && slider.WasHit)
         {
             Texture tex;
             Texture tex2;
             if (circle != null)
             {
-                tex = circle.pxu.GetTexture();
-                tex2 = circle.pxv.GetTexture();
+                tex = circle.Body.GetTexture();
+                tex2 = circle.Overlay.GetTexture();
             }
             else
             {
-                tex = slider.qpa.pxu.GetTexture();
-                tex2 = slider.qpa.pxv.GetTexture();
+                tex = slider.HeadCircle.Body.GetTexture();
+                tex2 = slider.HeadCircle.Overlay.GetTexture();
             }
-            float z = 1f - 0.03f * SpriteContainer.DepthAtTime(hitObject != null ? hitObject.acki : 0.1f) / 0.8f;
-            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z, true, hitObject?.ackq ?? new Color(252, 184, 6), null)
+            float z = 1f - 0.03f * SpriteContainer.DepthAtTime(hitObject != null ? hitObject.StartTime : 0.1f) / 0.8f;
+            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)
             {
-                Scale = hitObject?.acft[0].Scale ?? 0.7f
+                Scale = hitObject?.Sprites[0].Scale ?? 0.7f
             };
-            this.mqp.Add(flying);
-            flying.InitialPosition.X = DisplayInfo.tez.GetHealthBarX(this.mqt.lxj());
+            this.playfield.Add(flying);
+            flying.InitialPosition.X = DisplayInfo.Playfield.GetHealthBarX(this.stageTiming.GetFill());
             flying.TagNumeric = 169;
             this._warningStart.Add(flying);
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
-            flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.aehp, z + 0.000600f, true, Color.White, null)
+            flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z + 0.000600f, true, Color.White, null)
             {
-                Scale = hitObject?.acft[0].Scale ?? 0.7f
+                Scale = hitObject?.Sprites[0].Scale ?? 0.7f
             };
-            flying.InitialPosition.X = DisplayInfo.tez.GetHealthBarX(this.mqt.lxj());
+            flying.InitialPosition.X = DisplayInfo.Playfield.GetHealthBarX(this.stageTiming.GetFill());
             flying.TagNumeric = 169;
-            this.mqp.Add(flying);
+            this.playfield.Add(flying);
             this._warningStart.Add(flying);
             if (GameContext2.fjp)
             {
@@ -247,7 +247,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         var rightCentre = false;
         var leftRim = false;
         var rightRim = false;
-        // In fge mode, each key held on a side becomes a centre press if afvk() holds for the
+        // In fge mode, each key held on a side becomes a centre press if IsCentre() holds for the
         // circle, otherwise a rim press. This makes the sound and the flash match the note. The
         // real key state is restored at the end of the method.
         if (GameContext2.fge && circle != null)
@@ -256,15 +256,15 @@ internal sealed class PlayScreen : GameplayScreenBase
             rightCentre = InputManager.RightCentrePressed;
             leftRim = InputManager.LeftRimPressed;
             rightRim = InputManager.RightRimPressed;
-            InputManager.LeftCentrePressed = circle.afvk() && leftRim | leftCentre;
-            InputManager.RightCentrePressed = circle.afvk() && rightRim | rightCentre;
-            InputManager.LeftRimPressed = !circle.afvk() && leftRim | leftCentre;
-            InputManager.RightRimPressed = !circle.afvk() && rightRim | rightCentre;
+            InputManager.LeftCentrePressed = circle.IsCentre() && leftRim | leftCentre;
+            InputManager.RightCentrePressed = circle.IsCentre() && rightRim | rightCentre;
+            InputManager.LeftRimPressed = !circle.IsCentre() && leftRim | leftCentre;
+            InputManager.RightRimPressed = !circle.IsCentre() && rightRim | rightCentre;
         }
         if (InputManager.LeftCentrePressed || InputManager.RightCentrePressed)
         {
             // The control point is taken 2 ms after the current time.
-            var controlPoint = this.mqs.myz.nmu(GameClock.CurrentTime + 2);
+            var controlPoint = this.hitObjectManager.Data.GetPointAt(GameClock.CurrentTime + 2);
             var sample = new SampleInfo(HitSoundSet.Normal, GameClock.CurrentSampleSet, GameClock.SampleVolume, controlPoint.SampleIndex, GameClock.CurrentSampleSet);
             // Pan: -0.2 for the left side, 0.2 for the right.
             GameClock.PlayHitSound(sample, (InputManager.LeftCentrePressed ? -0.2f : 0.2f), true);
@@ -288,7 +288,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
         if (InputManager.LeftRimPressed || InputManager.RightRimPressed)
         {
-            var controlPoint = this.mqs.myz.nmu(GameClock.CurrentTime + 2);
+            var controlPoint = this.hitObjectManager.Data.GetPointAt(GameClock.CurrentTime + 2);
             var sample = new SampleInfo(HitSoundSet.Clap, GameClock.CurrentSampleSet, GameClock.SampleVolume, controlPoint.SampleIndex, GameClock.CurrentSampleSet);
             GameClock.PlayHitSound(sample, (InputManager.LeftRimPressed ? -0.2f : 0.2f), true);
             if (InputManager.LeftRimPressed)
@@ -324,9 +324,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         base.OnEnterScreen();
     }
 
-    internal override void CreateComboCounter() => this.mqq = new ComboCounter(this.mqp);
+    internal override void CreateComboCounter() => this.scoreCounter = new ComboCounter(this.playfield);
 
-    internal override void CreateHealthTracker() => this.mqt = new HealthTracker(this.mqp);
+    internal override void CreateHealthTracker() => this.stageTiming = new HealthTracker(this.playfield);
 
     internal override bool IsScoreCounterVisible() => true;
 
@@ -334,40 +334,40 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void CheckFailOnMiss()
     {
-        // zpt is set when lxd() exceeds 100. Failing also goes ahead under NoFail or Relax, or
+        // zpt is set when GetCurrent() exceeds 100. Failing also goes ahead under NoFail or Relax, or
         // when tfo is set. Otherwise health is reset to 0 and play continues.
-        this.mqr.pass = this.mqt.lxd() > 100.0;
-        if (this.mqr.pass || ((Mods) this.mqr.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
+        this.score.pass = this.stageTiming.GetCurrent() > 100.0;
+        if (this.score.pass || ((Mods) this.score.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
             DisplayInfo.tfo)
         {
-            this._triangleFadingHandler.lct((HudState)4, true);
+            this._triangleFadingHandler.SetState((HudState)4, true);
             base.CheckFailOnMiss();
         }
         else
-            this.mqt.__na9dd8fac21e764db18453394(0.0);
+            this.stageTiming.Set(0.0);
     }
 
     internal override bool ShouldFailNow(bool immediate)
     {
         // Failing is possible only once the first Normal-sample object (if any) is judged, and
-        // either mzy() is judged or SuddenDeath is on.
-        if (!((this._normalHit == null || this._normalHit.acfj) && (this.mqs.mzy().acfj || ((Mods) this.mqr.EnabledMods & Mods.SuddenDeath) > 0)))
+        // either LastObject() is judged or SuddenDeath is on.
+        if (!((this._normalHit == null || this._normalHit.IsHit) && (this.hitObjectManager.LastObject().IsHit || ((Mods) this.score.EnabledMods & Mods.SuddenDeath) > 0)))
             return false;
         // Fails when objects were counted but none scored, or when Health is under 100 without
         // NoFail.
-        bool noneHit = this.mqr.GetTotalHits() > 0 && this.mqr.GetHitCount() == 0;
-        bool healthFailed = this.mqr.Health < 100.0 && ((Mods) this.mqr.EnabledMods & Mods.NoFail) <= 0;
+        bool noneHit = this.score.GetTotalHits() > 0 && this.score.GetHitCount() == 0;
+        bool healthFailed = this.score.Health < 100.0 && ((Mods) this.score.EnabledMods & Mods.NoFail) <= 0;
         return (noneHit | healthFailed) && base.ShouldFailNow(immediate);
     }
 
     internal override void __n0c40cfce10382a21c7e9b962()
     {
         if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
-            this.mre.Position = new Vector2(208f, 208f);
+            this.flashlightSprite.Position = new Vector2(208f, 208f);
         base.__n0c40cfce10382a21c7e9b962();
     }
 
-    internal override bool IsHealthAboveThreshold() => this.mqr.GetAccuracy() > 0.8f;
+    internal override bool IsHealthAboveThreshold() => this.score.GetAccuracy() > 0.8f;
 
     internal override void OnPlayfieldReady()
     {
@@ -376,7 +376,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void FindFirstNormalObject()
     {
         base.FindFirstNormalObject();
-        this._normalHit = this.mqs.mzm.Find(hitObject => hitObject.ackv(SampleVariant.Normal));
+        this._normalHit = this.hitObjectManager.HitObjects.Find(hitObject => hitObject.IsType(SampleVariant.Normal));
     }
 
     internal override void UpdateNowPlaying()
@@ -395,30 +395,30 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._bottomMask.FadeIn(100, 0, 0);
             this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 120, (EasingType)1));
             this._fullComboMask.FadeIn(150, 0, 0);
-            this._triangleFadingHandler.lct((HudState)3, false);
+            this._triangleFadingHandler.SetState((HudState)3, false);
         }
         else
         {
             this._bottomMask.Transformations.Clear();
             this._bottomMask.FadeOut(600, 0, 0);
             this._fullComboMask.FadeOut(150, 0, 0);
-            this._triangleFadingHandler.lct((HudState)1, false);
+            this._triangleFadingHandler.SetState((HudState)1, false);
         }
         base.__n05e704d5f228bf351cc8cedb(visible);
     }
 
     internal override void LoadSprites()
     {
-        this.mqs.mzr.Masking = false;
+        this.hitObjectManager.ObjectLayer.Masking = false;
         this._triangleFadingHandler = new GameplayHud();
-        this._triangleFadingHandler.__n74224afb761f9a533f9fb221();
-        this._triangleFadingHandler.lcs(new Vector2(0.0f, 160f));
+        this._triangleFadingHandler.Load();
+        this._triangleFadingHandler.SetPosition(new Vector2(0.0f, 160f));
         this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
-            BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
+            BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
         {
             Scale = 0.73f
         };
-        this.mqs.mzr.Add(this._scoreMultBouncer);
+        this.hitObjectManager.ObjectLayer.Add(this._scoreMultBouncer);
         if (this._scoreMultBouncer != null)
         {
             // Width is capped at 256.
@@ -426,11 +426,11 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._scoreMultBouncer.RefreshSize();
         }
         this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
-            BackgroundLayer.aehp, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
+            BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
         {
             Scale = 0.7f
         };
-        this.mqs.mzr.Add(this._scoreMultBouncer);
+        this.hitObjectManager.ObjectLayer.Add(this._scoreMultBouncer);
         if (this._scoreMultBouncer != null)
         {
             this._scoreMultBouncer.DrawWidth = Math.Min(256, this._scoreMultBouncer.DrawWidth);
@@ -438,16 +438,16 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
 
         this._bottomMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
-            BackgroundLayer.aehp, 0.02f, true, new Color(255, 228, 0, 0), null)
+            BackgroundLayer.HitPosition, 0.02f, true, new Color(255, 228, 0, 0), null)
         {
             Scale = 0.7f
         };
-        this.mqs.mzr.Add(this._bottomMask);
+        this.hitObjectManager.ObjectLayer.Add(this._bottomMask);
         this._drumBase =
             new Sprite(TextureLoader.Load(StringTable.hzm(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
                 0.95f, true, Color.White, null);
         this.ClampWidth(this._drumBase);
-        this.mqs.mzr.Add(this._drumBase);
+        this.hitObjectManager.ObjectLayer.Add(this._drumBase);
         Sprite laneBackground = new Sprite(DisplayInfo.WhitePixel, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
             0.0003f, true, Color.Black, null);
         laneBackground.Scale = 1.6f;
@@ -474,9 +474,9 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._fullComboMask.VectorScale = this._scoreMultBouncer.VectorScale =
                 new Vector2(2f + 2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio() / this._scoreMultBouncer.GetTexture().Width, 1f);
         }
-        this.mqs.mzr.Add(laneBackground);
-        this.mqs.mzr.Add(this._scoreMultBouncer);
-        this.mqs.mzr.Add(this._fullComboMask);
+        this.hitObjectManager.ObjectLayer.Add(laneBackground);
+        this.hitObjectManager.ObjectLayer.Add(this._scoreMultBouncer);
+        this.hitObjectManager.ObjectLayer.Add(this._fullComboMask);
         // Without Cinema, a dark band is drawn under the lane, with the text sprite right-aligned
         // over it.
         if ((ModUtils.ActiveMods & Mods.Cinema) <= 0)
@@ -488,7 +488,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 Alpha = 0.9f
             };
             bottomMaskDark.VectorScale = new Vector2(DisplayInfo.Area.WidthPixels, 36 * DisplayInfo.Area.GetRatio());
-            this.mqv.fil.Add(bottomMaskDark);
+            this.context.ForegroundLayer.Add(bottomMaskDark);
             this._cinemaText = new TextSprite(AppState.GetBeatmap().Title, 19f, new Vector2(-20f, 271f), 8E-05f, true,
                 Color.TransparentWhite)
             {
@@ -497,7 +497,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             };
             this._cinemaText.SetBold(true);
             this._cinemaText.SetTypeface((AnchorMode)12);
-            this.mqv.fil.Add(this._cinemaText);
+            this.context.ForegroundLayer.Add(this._cinemaText);
         }
         if (DisplayInfo.Area.xpf())
         {
@@ -510,7 +510,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 {
                     DrawWidth = (int) (2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio()) + 1
                 };
-                this.mqv.fik.Add(hiddenCover);
+                this.context.BurstLayer.Add(hiddenCover);
             }
         }
         // Key labels move right by 5 for skin version 2.1 and later, and fade out over 5000 ms.
@@ -519,80 +519,80 @@ internal sealed class PlayScreen : GameplayScreenBase
             new Vector2(25 + offset, 185f), Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
-        this.mqs.mzr.Add(keyLabel);
+        this.hitObjectManager.ObjectLayer.Add(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoInnerRight), 18f, new Vector2(64 + offset, 185f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
-        this.mqs.mzr.Add(keyLabel);
+        this.hitObjectManager.ObjectLayer.Add(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoOuterLeft), 18f, new Vector2(8 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
-        this.mqs.mzr.Add(keyLabel);
+        this.hitObjectManager.ObjectLayer.Add(keyLabel);
         keyLabel = new TextSprite(BindingLocalizer.GetKeyName(osu.Input.Bindings.TaikoOuterRight), 18f, new Vector2(75 + offset, 158f),
             Vector2.Zero, 0.98f, false, Color.White, true);
         keyLabel.SetBold(true);
         keyLabel.FadeOut(5000, 0, 0);
-        this.mqs.mzr.Add(keyLabel);
+        this.hitObjectManager.ObjectLayer.Add(keyLabel);
         if (ColorPalette.Current.Version >= 2.1)
         {
             this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
-            this.mqs.mzr.Add(this._coverLeft);
+            this.hitObjectManager.ObjectLayer.Add(this._coverLeft);
             this._coverRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.SetFlipped(true);
-            this.mqs.mzr.Add(this._coverRight);
+            this.hitObjectManager.ObjectLayer.Add(this._coverRight);
             this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.SetFlipped(true);
-            this.mqs.mzr.Add(this._scoreHitBounceLeft);
+            this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceLeft);
             this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
-            this.mqs.mzr.Add(this._scoreHitBounceRight);
+            this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
         }
         else
         {
             this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(18f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
-            this.mqs.mzr.Add(this._coverLeft);
+            this.hitObjectManager.ObjectLayer.Add(this._coverLeft);
             this._coverRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(54f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.SetFlipped(true);
-            this.mqs.mzr.Add(this._coverRight);
+            this.hitObjectManager.ObjectLayer.Add(this._coverRight);
             this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.SetFlipped(true);
-            this.mqs.mzr.Add(this._scoreHitBounceLeft);
+            this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceLeft);
             this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
-            this.mqs.mzr.Add(this._scoreHitBounceRight);
+            this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
         }
         // Scrolling strips are added only when admb is off or the two counters total under 10.
         // Without them, _lastWarning stays null and no tiling happens.
-        if (!this.mqv.fgu.admb || (this.mqv.fgu.adll.mfs() + this.mqv.fgu.adln.mfs()) < 10)
+        if (!this.context.fgu.admb || (this.context.fgu.adll.mfs() + this.context.fgu.adln.mfs()) < 10)
         {
             this._lastWarning = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
-            this.mqv.fik.Add(this._lastWarning);
+            this.context.BurstLayer.Add(this._lastWarning);
             this._lastWarning.Scale = 1.4f;
             // The first strip scrolls 1400 units left over 34400 ms, about 0.04 units per ms, from
-            // time -fky.
-            this._lastWarning.Transformations.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.mqv.fky,
-                -this.mqv.fky + 34400, (EasingType)0));
+            // time -LeadIn.
+            this._lastWarning.Transformations.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.context.LeadIn,
+                -this.context.LeadIn + 34400, (EasingType)0));
             this._warningKiai.Add(this._lastWarning);
         }
         if ((bool)ApiConstants.ComboBursts)
-            this.mrd = TextureLoader.LoadAnimation(StringTable.hzm(-1423575625), (TextureKind)7, true);
+            this.comboBurstTextures = TextureLoader.LoadAnimation(StringTable.hzm(-1423575625), (TextureKind)7, true);
         TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null);
         this._lyrical = TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null);
         this._lyricalBold = TextureLoader.Load(StringTable.hzm(-1423575652), (TextureKind)3, null);
@@ -619,9 +619,9 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         if ((ModUtils.ActiveMods & Mods.Cinema) > 0)
             return;
-        if (this.mqv.fgu.adku == null || this.mqv.fgu.adku.sys == null)
+        if (this.context.fgu.adku == null || this.context.fgu.adku.sys == null)
             return;
-        Sprite reference = this.mqv.fgu.adku.sys;
+        Sprite reference = this.context.fgu.adku.sys;
         // Vertical shift: with GetHeight() at 480 this adds 480 - 95.5 - 240 = 144.5.
         sprite.Position.Y += DisplayInfo.Area.GetHeight() - ((float) DisplayInfo.Area.GetHeight() - 289f) / 2f - 240f;
         // With DrawWidth/DrawHeight at 1.333 the sprite sits 15 below the reference; a larger ratio moves it
@@ -636,28 +636,28 @@ internal sealed class PlayScreen : GameplayScreenBase
         // A zero result does nothing. Result -131072 passes false, and every other result passes
         // true.
         if (result != 0)
-            this.mqv.fnw(result != (HitResult)(-131072));
+            this.context.UpdateHealthBar(result != (HitResult)(-131072));
         base.OnFlagsApplied(result, hitObject);
     }
 
     /// <summary>
     /// Milestones are combo 50 and every multiple of 100 from 100 up.
     /// </summary>
-    internal override bool IsComboMilestone() => this.mqq.__nfb427bb36b41e72e78bead9f() == 50 || this.mqq.__nfb427bb36b41e72e78bead9f() > 99 && this.mqq.__nfb427bb36b41e72e78bead9f() % 100 == 0;
+    internal override bool IsComboMilestone() => this.scoreCounter.__nfb427bb36b41e72e78bead9f() == 50 || this.scoreCounter.__nfb427bb36b41e72e78bead9f() > 99 && this.scoreCounter.__nfb427bb36b41e72e78bead9f() % 100 == 0;
 
     internal override void __na479bfbf9efe11e6c6b9bfed()
     {
-        this._triangleFadingHandler.lct((HudState)4, true);
-        if (this.mrd != null && this.mrd.Length > 0)
+        this._triangleFadingHandler.SetState((HudState)4, true);
+        if (this.comboBurstTextures != null && this.comboBurstTextures.Length > 0)
         {
-            Sprite burst = new Sprite(this.mrd[this.mrc], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
+            Sprite burst = new Sprite(this.comboBurstTextures[this.comboBurstIndex], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
                 Color.White);
             burst.Transformations.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.Time, DisplayInfo.Time + 200, (EasingType)0));
             burst.Transformations.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.Time, DisplayInfo.Time + 800, (EasingType)1));
             burst.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.Time + 1600, DisplayInfo.Time + 1900, (EasingType)2));
-            this.mqv.fik.Add(burst);
+            this.context.BurstLayer.Add(burst);
             // Burst textures are used in turn and wrap after the last one.
-            this.mrc = (this.mrc + 1) % this.mrd.Length;
+            this.comboBurstIndex = (this.comboBurstIndex + 1) % this.comboBurstTextures.Length;
         }
         this.__neeb410acf94a7d208eff7767();
     }
@@ -666,9 +666,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         bool active)
     {
         if (active)
-            this._triangleFadingHandler.lct(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
+            this._triangleFadingHandler.SetState(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
         else
-            this._triangleFadingHandler.lct((HudState)2, false);
+            this._triangleFadingHandler.SetState((HudState)2, false);
         List<Sprite> spriteList = new List<Sprite>();
         // Each strip is replaced by a copy slightly in front that fades in over 200 ms. The
         // original is hidden at +200, so the swap shows no gap. Copies get _lyrical during kiai
@@ -685,7 +685,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 copy.SetTexture(this._lyricalBold);
             spriteList.Add(copy);
         });
-        this.mqv.fik.Add(spriteList);
+        this.context.BurstLayer.Add(spriteList);
         // The copies become the tracked list, and tiling continues from the newest copy. With no
         // strips, _lastWarning is left as it was.
         this._warningKiai = spriteList;
@@ -698,18 +698,18 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         InputManager.CurrentScore.ReplayFrames = new List<ReplayFrame>();
         var frames = InputManager.CurrentScore.ReplayFrames;
-        // Precondition: mzm holds at least one object. The opening idle frames sit far before the
+        // Precondition: HitObjects holds at least one object. The opening idle frames sit far before the
         // start and 1000 ms before the first object.
         frames.Add(new ReplayFrame(-100000, 320f, 240f, pButtonState.None));
-        frames.Add(new ReplayFrame(mqs.mzm[0].acki - 1000, 320f, 240f, pButtonState.None));
+        frames.Add(new ReplayFrame(hitObjectManager.HitObjects[0].StartTime - 1000, 320f, 240f, pButtonState.None));
         bool useA = true;
-        for (var i = 0; i < mqs.mzn; i++)
+        for (var i = 0; i < hitObjectManager.HitObjectCount; i++)
         {
-            var hitObject = mqs.mzm[i];
+            var hitObject = hitObjectManager.HitObjects[i];
             // Objects that end before SkipTime are marked judged and get no input.
-            if (hitObject.ackj < InputManager.SkipTime)
+            if (hitObject.EndTime < InputManager.SkipTime)
             {
-                hitObject.acfj = true;
+                hitObject.IsHit = true;
             }
             else
             {
@@ -717,12 +717,12 @@ internal sealed class PlayScreen : GameplayScreenBase
                 {
                     int buttonIndex = 0;
                     int presses = 0;
-                    // A spinner gets acho + 1 presses spread over its duration, cycling through
-                    // four buttons. With 1000 ms and acho 3, presses land at 0, 250, 500 and 750.
+                    // A spinner gets HitLimit + 1 presses spread over its duration, cycling through
+                    // four buttons. With 1000 ms and HitLimit 3, presses land at 0, 250, 500 and 750.
                     // The break stops the loop even when interval is 0.
-                    int pressCount = spinner.acho + 1;
-                    int interval = (int)(hitObject.acku() / pressCount);
-                    for (int time = (int)hitObject.acki; time < hitObject.ackj; time += interval)
+                    int pressCount = spinner.HitLimit + 1;
+                    int interval = (int)(hitObject.Length() / pressCount);
+                    for (int time = (int)hitObject.StartTime; time < hitObject.EndTime; time += interval)
                     {
                         pButtonState buttons = 0;
 
@@ -749,11 +749,11 @@ internal sealed class PlayScreen : GameplayScreenBase
                 }
                 else if (hitObject is Slider2 slider)
                 {
-                    double length = slider.ibb();
-                    double start = slider.acki;
-                    for (int tick = 0; tick < slider.iaz.Count; tick++)
+                    double length = slider.TickSpacing();
+                    double start = slider.StartTime;
+                    for (int tick = 0; tick < slider.Ticks.Count; tick++)
                     {
-                        // One press per slider tick, iaz.Count in all, spaced by ibb() and
+                        // One press per slider tick, Ticks.Count in all, spaced by TickSpacing() and
                         // alternating between two buttons.
                         frames.Add(new ReplayFrame((int)start, hitObject.ackr.X, hitObject.ackr.Y, (pButtonState)(useA ? 1 : 4)));
                         start += length;
@@ -763,36 +763,36 @@ internal sealed class PlayScreen : GameplayScreenBase
                 else
                 {
                     pButtonState buttons;
-                    // acky() presses both keys of a pair. Otherwise one key is used, alternating
+                    // IsLarge() presses both keys of a pair. Otherwise one key is used, alternating
                     // with useA.
-                    if (hitObject.ackw() || hitObject.acla())
+                    if (hitObject.HasWhistle() || hitObject.HasClap())
                     {
-                        if (hitObject.acky())
+                        if (hitObject.IsLarge())
                             buttons = pButtonState.Right1 | pButtonState.Right2;
                         else
                             buttons = (pButtonState)(useA ? 2 : 8);
                     }
-                    else if (hitObject.acky())
+                    else if (hitObject.IsLarge())
                         buttons = pButtonState.Left1 | pButtonState.Left2;
                     else
                         buttons = (pButtonState)(useA ? 1 : 4);
-                    frames.Add(new ReplayFrame(hitObject.acki, hitObject.ackr.X, hitObject.ackr.Y, buttons));
+                    frames.Add(new ReplayFrame(hitObject.StartTime, hitObject.ackr.X, hitObject.ackr.Y, buttons));
                 }
 
                 // Release 1 ms after the object ends. If the next object is more than 1000 ms
                 // away, an idle frame is added 1000 ms before it.
-                frames.Add(new ReplayFrame((int)(hitObject.ackj + 1), hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                frames.Add(new ReplayFrame((int)(hitObject.EndTime + 1), hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y,
                     pButtonState.None));
-                if (i < mqs.mzn - 1)
+                if (i < hitObjectManager.HitObjectCount - 1)
                 {
-                    var nextTime = (int)(mqs.mzm[i + 1].acki - 1000);
-                    if (nextTime > hitObject.ackj)
-                        frames.Add(new ReplayFrame(nextTime, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y, pButtonState.None));
+                    var nextTime = (int)(hitObjectManager.HitObjects[i + 1].StartTime - 1000);
+                    if (nextTime > hitObject.EndTime)
+                        frames.Add(new ReplayFrame(nextTime, hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y, pButtonState.None));
                 }
 
-                if (this.mqr?.Replay != null && i == (mqs.mzn - 1))
+                if (this.score?.Replay != null && i == (hitObjectManager.HitObjectCount - 1))
                 {
-                    frames.Add(new ReplayFrame(mqs.mzm[i].ackj + 1000, hitObject.__n119bc96deae05be070072f15().X, hitObject.__n119bc96deae05be070072f15().Y,
+                    frames.Add(new ReplayFrame(hitObjectManager.HitObjects[i].EndTime + 1000, hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y,
                         pButtonState.None));
                 }
 
@@ -809,31 +809,31 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal double ComputeHitRate()
     {
-        // mri scales with the circle count: 100 circles with a factor of 1 gives 200/36, about
+        // healthPerHit scales with the circle count: 100 circles with a factor of 1 gives 200/36, about
         // 5.56 per circle.
-        mri = 200 / (0.36 * mqs.mzm.FindAll(x => x is Circle).Count *
-                       mqs.__n068d2446087a9baa40b48844(mqs.myz.qam, 0.5, 0.75, 0.98000001907348633));
-        mrh = 0.0;
+        healthPerHit = 200 / (0.36 * hitObjectManager.HitObjects.FindAll(x => x is Circle).Count *
+                       hitObjectManager.MapDifficultyRange(hitObjectManager.Data.HpDrainRate, 0.5, 0.75, 0.98000001907348633));
+        healthOffset = 0.0;
         // Every object is reset to 200 before scoring.
-        mqs.mzm.ForEach(x => x.acfl = 200.0);
-        // Without Replay, nothing is simulated, and mrb counts the objects that are not Slider2.
-        if (this.mqr?.Replay == null)
+        hitObjectManager.HitObjects.ForEach(x => x.RecordedValue = 200.0);
+        // Without Replay, nothing is simulated, and processedHitCount counts the objects that are not Slider2.
+        if (this.score?.Replay == null)
         {
-            this.mrb = this.mqs.mzm.FindAll(x => !(x is Slider2)).Count;
+            this.processedHitCount = this.hitObjectManager.HitObjects.FindAll(x => !(x is Slider2)).Count;
             return 0.0;
         }
 
         GameContext2.CurrentScore.Reset(false);
         // Applies a full-score result for each part of each object in order: each slider tick,
-        // then the slider end, and each spinner press, then the spinner end. mrb counts one per
+        // then the slider end, and each spinner press, then the spinner end. processedHitCount counts one per
         // object.
-        for (int i = 0; i < this.mqs.mzn; i++)
+        for (int i = 0; i < this.hitObjectManager.HitObjectCount; i++)
         {
-            var hitObject = this.mqs.mzm[i];
+            var hitObject = this.hitObjectManager.HitObjects[i];
             HitResult result;
             if (hitObject is Circle)
             {
-                if (hitObject.acky())
+                if (hitObject.IsLarge())
                 {
                     result = (HitResult)1024;
                     result |= (HitResult)65536;
@@ -845,24 +845,24 @@ internal sealed class PlayScreen : GameplayScreenBase
             else if (hitObject is Slider2 slider)
             {
                 result = (HitResult)32768;
-                if (slider.acky())
+                if (slider.IsLarge())
                     result = result | (HitResult)65536;
-                for (int tick = 0; tick < slider.iaz.Count; tick++)
+                for (int tick = 0; tick < slider.Ticks.Count; tick++)
                     this.OnFlagsApplied(result, hitObject);
 
                 result = (HitResult)1024;
-                if (slider.acky())
+                if (slider.IsLarge())
                     result = result | (HitResult)65536;
                 this.OnFlagsApplied(result, hitObject);
             }
             else if (hitObject is Spinner spinner)
             {
-                for (int j = 0; j < spinner.acho + 1; j++)
+                for (int j = 0; j < spinner.HitLimit + 1; j++)
                     this.OnFlagsApplied((HitResult)1048576, hitObject);
                 this.OnFlagsApplied((HitResult)2098176, hitObject);
             }
 
-            this.mrb++;
+            this.processedHitCount++;
         }
 
         return 0.0;

@@ -127,12 +127,12 @@ internal class Slider : HitObjectBase
 		: base(settings)
 	{
 		ComputedCurveKind = (CurveKind = curveType);
-		acfo = comboOffset;
-		DisplayContainer = acfr.mzr;
-		acki = startTime;
-		ackj = startTime;
+		ComboOffset = comboOffset;
+		DisplayContainer = Manager.ObjectLayer;
+		StartTime = startTime;
+		EndTime = startTime;
 		ackr = startPosition;
-		acfq = startPosition;
+		BasePosition = startPosition;
 		Position(startPosition);
 		ackl = hitSound;
 		SetRepeatCount(repeats);
@@ -159,8 +159,8 @@ internal class Slider : HitObjectBase
 				ControlPoints.Add(ackr);
 			}
 		}
-		// ackm is at least 1, while SetRepeatCount above stores the raw value.
-		ackm = Math.Max(1, repeats);
+		// SpanCount is at least 1, while SetRepeatCount above stores the raw value.
+		SpanCount = Math.Max(1, repeats);
 		usesDefaultSamples = hitSounds == null || hitSounds.Count == 0;
 		if (!usesDefaultSamples)
 		{
@@ -169,8 +169,8 @@ internal class Slider : HitObjectBase
 			NormalSamples = new List<SampleSet>(repeats + 1);
 			AdditionSamples = new List<SampleSet>(repeats + 1);
 		}
-		ackn = length;
-		acgc = true;
+		SpatialLength = length;
+		HasBody = true;
 		Repeats = new List<SliderRepeat>();
 		ackk = SampleVariant.Slider;
 		if (newCombo)
@@ -183,13 +183,13 @@ internal class Slider : HitObjectBase
 		{
 			CreateHeadObject();
 			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.hzm(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
-			FollowCircle.ixc();
+			FollowCircle.ResetAnimation();
 			Texture[] ballTextures = TextureLoader.LoadAnimation(StringTable.hzm(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
-			bool isDefaultBall = ballTextures[0].gan == (TextureKind)1;
-			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.ahaf(StringTable.hzm(-1423563765), true) : Color.White, this);
-			SliderBall.adxj = true;
+			bool isDefaultBall = ballTextures[0].Source == (TextureKind)1;
+			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.hzm(-1423563765), true) : Color.White, this);
+			SliderBall.RunAnimation = true;
 			if (isDefaultBall)
 			{
 				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
@@ -197,7 +197,7 @@ internal class Slider : HitObjectBase
 				ReverseArrow = reverseArrow;
 				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
 			}
-			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.DepthAtTime(ackj + 10), false, Color.White, null)
+			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
 			{
 				iti = false
 			};
@@ -207,31 +207,31 @@ internal class Slider : HitObjectBase
 	static Slider()
 	{
 		// Eight textures are made up front. AcquireTexture grows the pool on demand, and the
-		// DisplayInfo.tin callback refills it.
+		// DisplayInfo.AddResizeHandler callback refills it.
 		texturePool = new Stack<Texture>();
 		for (int i = 0; i < 8; i++)
 		{
 			CreatePooledTexture();
 		}
-		DisplayInfo.tin(new ActionWrapper(RebuildTexturePool));
+		DisplayInfo.AddResizeHandler(new ActionWrapper(RebuildTexturePool));
 	}
 
 	internal override void SetEndTime(int time)
 	{
-		ackj = time;
+		EndTime = time;
 	}
 
 	/// <summary>
-	/// The previous list's sprites get itw() before acgg is replaced, so acgg always holds one
+	/// The previous list's sprites get RemoveFromContainer() before HeadSprites is replaced, so HeadSprites always holds one
 	/// sprite.
 	/// </summary>
 	internal override List<Sprite> GetHeadCircles()
 	{
-		acgg?.ForEach(delegate(Sprite sprite)
+		HeadSprites?.ForEach(delegate(Sprite sprite)
 		{
-			sprite.itw();
+			sprite.RemoveFromContainer();
 		});
-		List<Sprite> result = (acgg = new List<Sprite>
+		List<Sprite> result = (HeadSprites = new List<Sprite>
 		{
 			FadeOverlay.Clone()
 		});
@@ -241,7 +241,7 @@ internal class Slider : HitObjectBase
 	internal override void Reset()
 	{
 		base.Reset();
-		__nfab1d1421209db4019c62d3c();
+		StopSounds();
 		Head.Reset();
 		lastTickIndex = 0;
 	}
@@ -301,37 +301,37 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// Example: ackn 200, nmr 500, ackm 2, qao 1.4 and acki 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
-	/// 1428.6, plus acki, floored to 2428.
+	/// Example: SpatialLength 200, GetBeatLength 500, SpanCount 2, SliderMultiplier 1.4 and StartTime 1000 give 200 * 500 * 2 * 0.01 / 1.4 ≈
+	/// 1428.6, plus StartTime, floored to 2428.
 	/// </summary>
 	internal int ComputeDuration()
 	{
-		return (int)Math.Floor(ackn * acfr.myz.nmr(acki, true) * ackm * 0.01 / acfr.myz.qao + (double)acki);
+		return (int)Math.Floor(SpatialLength * Manager.Data.GetBeatLength(StartTime, true) * SpanCount * 0.01 / Manager.Data.SliderMultiplier + (double)StartTime);
 	}
 
 	internal int ComputeDurationFor(int repeats)
 	{
-		return (int)Math.Floor(ackn * acfr.myz.nmr(acki, true) * (double)repeats * 0.01 / acfr.myz.qao + (double)acki);
+		return (int)Math.Floor(SpatialLength * Manager.Data.GetBeatLength(StartTime, true) * (double)repeats * 0.01 / Manager.Data.SliderMultiplier + (double)StartTime);
 	}
 
 	/// <summary>
-	/// Solves the ComputeDuration formula for the length term. Example: acku() 1428, qao 1.4, ackm
-	/// 2 and nmr 500 give about 200.
+	/// Solves the ComputeDuration formula for the length term. Example: Length() 1428, SliderMultiplier 1.4, SpanCount
+	/// 2 and GetBeatLength 500 give about 200.
 	/// </summary>
 	internal double ComputeRepeatsAt()
 	{
-		return acku() * acfr.myz.qao * 100.0 / ackm / acfr.myz.nmr(acki, true);
+		return Length() * Manager.Data.SliderMultiplier * 100.0 / SpanCount / Manager.Data.GetBeatLength(StartTime, true);
 	}
 
 	protected virtual void CreateHeadObject()
 	{
 		// The head uses the first per-circle sound when custom samples exist.
-		Head = new ayd(acfr, new Vector2((int)ackr.X, (int)ackr.Y), acki, __ncaa7042c6a17d4f51410dec9(), (!usesDefaultSamples) ? HitSounds[0] : ackl, acfo);
+		Head = new SliderHeadCircle(Manager, new Vector2((int)ackr.X, (int)ackr.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : ackl, ComboOffset);
 	}
 
 	internal override void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
 	{
-		// With onlySelected, nothing changes unless some circle has acgp(). Per-circle lists are
+		// With onlySelected, nothing changes unless some circle is Selected. Per-circle lists are
 		// created first so that single circles can be targeted.
 		if (onlySelected)
 		{
@@ -357,10 +357,10 @@ internal class Slider : HitObjectBase
 
 	private void ApplyHitSound(HitSoundSet sound, bool add, bool onlySelected)
 	{
-		// HitSounds needs one entry per head and repeat; EnsureSampleSets provides ackm + 1.
+		// HitSounds needs one entry per head and repeat; EnsureSampleSets provides SpanCount + 1.
 		for (int i = 0; i < GetAllHitObjects().Count; i++)
 		{
-			if (GetAllHitObjects()[i].acgp() || !onlySelected)
+			if (GetAllHitObjects()[i].Selected || !onlySelected)
 			{
 				ApplyHitSound(sound, add, i);
 			}
@@ -383,27 +383,27 @@ internal class Slider : HitObjectBase
 		}
 		List<Vector2> points = new List<Vector2>();
 		points.AddRange(ControlPoints);
-		Slider clone = new Slider(acfr, ackr, acki, wq.kap(ackk, SampleVariant.NewCombo), ackl, CurveKind, ackm, ackn, points, hitSounds, acfo)
+		Slider clone = new Slider(Manager, ackr, StartTime, SampleVariants.Has(ackk, SampleVariant.NewCombo), ackl, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
 		{
-			acfq = acfq
+			BasePosition = BasePosition
 		};
-		clone.__nbab17443396feda9bdeb6979(StackIndex());
+		clone.SetStackIndex(StackIndex());
 		clone.RepeatStartTimes = new List<int>(RepeatStartTimes);
-		clone.ackj = ackj;
+		clone.EndTime = EndTime;
 		// Position and the values below are copied after construction and override what the
 		// constructor set.
-		clone.Position(__n119bc96deae05be070072f15());
-		clone.acgq(acgp());
+		clone.Position(GetEndPosition());
+		clone.Selected = Selected;
 		clone.SetFlagged(GetFlagged());
-		clone.acfp = acfp;
+		clone.ComboColourIndex = ComboColourIndex;
 		clone.ComputedCurveKind = ComputedCurveKind;
-		clone.acfz = acfz;
-		clone.acga = acga;
-		clone.acfy = acfy;
-		clone.acfw = acfw;
-		clone.acfx = acfx;
+		clone.SampleSet = SampleSet;
+		clone.AdditionSet = AdditionSet;
+		clone.CustomSampleIndex = CustomSampleIndex;
+		clone.SampleVolume = SampleVolume;
+		clone.SampleFile = SampleFile;
 		clone.EndPosition(EndPosition());
-		clone.SetTint(ackq);
+		clone.SetTint(Colour);
 		if (NormalSamples != null)
 		{
 			clone.NormalSamples = new List<SampleSet>(NormalSamples);
@@ -430,23 +430,23 @@ internal class Slider : HitObjectBase
 	}
 
 	/// <summary>
-	/// Clamped to 0..1 and scaled by ackn; the result is relative to acfq, so callers add a base
+	/// Clamped to 0..1 and scaled by SpatialLength; the result is relative to BasePosition, so callers add a base
 	/// position.
 	/// </summary>
 	internal Vector2 PositionAtProgress(double progress)
 	{
-		double distance = mk.hee(progress, 0.0, 1.0) * ackn;
-		return GetPositionAtDistance((float)distance) - acfq;
+		double distance = CurveMath.Clamp(progress, 0.0, 1.0) * SpatialLength;
+		return GetPositionAtDistance((float)distance) - BasePosition;
 	}
 
 	internal virtual void CreateTicks()
 	{
-		double tickDistance = ((acfr.myz.nhw < 8) ? acfr.aiab : (acfr.aiab / acfr.myz.nms(acki)));
-		double velocity = acfr.__n570e4e5e8aa8392661917ac7(acki) / 1000.0;
-		// acki cancels out, so spanDuration is ackn / velocity. Example: ackn 200 at velocity 1.4
+		double tickDistance = ((Manager.Data.Version < 8) ? Manager.BaseTickDistance : (Manager.BaseTickDistance / Manager.Data.GetVelocityRatio(StartTime)));
+		double velocity = Manager.GetVelocity(StartTime) / 1000.0;
+		// StartTime cancels out, so spanDuration is SpatialLength / velocity. Example: SpatialLength 200 at velocity 1.4
 		// gives about 142.9 ms.
-		double spanDuration = (double)(acki + (double)GetRepeatCount() * ackn / velocity - (double)acki) / (double)GetRepeatCount();
-		foreach (cex item in ckp.agem(acki, spanDuration, velocity, tickDistance, ackn, GetRepeatCount()))
+		double spanDuration = (double)(StartTime + (double)GetRepeatCount() * SpatialLength / velocity - (double)StartTime) / (double)GetRepeatCount();
+		foreach (cex item in ckp.agem(StartTime, spanDuration, velocity, tickDistance, SpatialLength, GetRepeatCount()))
 		{
 			Vector2 offset = PositionAtProgress(item.aeil);
 			switch ((int)item.aeih)
@@ -457,7 +457,7 @@ internal class Slider : HitObjectBase
 				tick.aedc(item.aeij);
 				tick.aede(item.aeik);
 				tick.SetScalar(item.aeii);
-				tick.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
+				tick.SetPosition(ackr + offset);
 				GetChildObjects().Add(tick);
 				break;
 			}
@@ -465,7 +465,7 @@ internal class Slider : HitObjectBase
 			{
 				awl head = new awl(this);
 				head.SetScalar(item.aeii);
-				head.__ndef854e9850ad4b3a5eb3efc(ackr);
+				head.SetPosition(ackr);
 				GetChildObjects().Add(head);
 				break;
 			}
@@ -474,7 +474,7 @@ internal class Slider : HitObjectBase
 				awo tail = new awo(this);
 				tail.szy(item.aeij);
 				tail.SetScalar(item.aeii);
-				tail.__ndef854e9850ad4b3a5eb3efc(__n119bc96deae05be070072f15());
+				tail.SetPosition(GetEndPosition());
 				GetChildObjects().Add(tail);
 				break;
 			}
@@ -482,9 +482,9 @@ internal class Slider : HitObjectBase
 			{
 				aia repeat = new aia(this);
 				repeat.ojn(item.aeij);
-				// The repeat's scalar is the time its span ends: acki + (aeij + 1) * spanDuration.
-				repeat.SetScalar((double)acki + (double)(item.aeij + 1) * spanDuration);
-				repeat.__ndef854e9850ad4b3a5eb3efc(ackr + offset);
+				// The repeat's scalar is the time its span ends: StartTime + (aeij + 1) * spanDuration.
+				repeat.SetScalar((double)StartTime + (double)(item.aeij + 1) * spanDuration);
+				repeat.SetPosition(ackr + offset);
 				GetChildObjects().Add(repeat);
 				break;
 			}
@@ -494,7 +494,7 @@ internal class Slider : HitObjectBase
 
 	internal bool HasAnyHit()
 	{
-		return GetAllHitObjects().Find((HitCircle circle) => circle.acgp()) != null;
+		return GetAllHitObjects().Find((HitCircle circle) => circle.Selected) != null;
 	}
 
 	internal List<HitCircle> GetAllHitObjects()
@@ -506,7 +506,7 @@ internal class Slider : HitObjectBase
 	}
 
 	[SpecialName]
-	public override Vector2 __n119bc96deae05be070072f15()
+	public override Vector2 GetEndPosition()
 	{
 		return position;
 	}
@@ -524,18 +524,18 @@ internal class Slider : HitObjectBase
 	}
 
 	[SpecialName]
-	public override void __nbab17443396feda9bdeb6979(int value)
+	public override void SetStackIndex(int value)
 	{
-		Head.__nbab17443396feda9bdeb6979(value);
+		Head.SetStackIndex(value);
 	}
 
 	[SpecialName]
-	internal override bool __n51c4d4090e9236bde52cbad8()
+	internal override bool IsVisible()
 	{
-		// Active from ahzx before acki until mys after ackj.
-		if (GameClock.CurrentTime >= acki - acfr.ahzx)
+		// Active from PreEmpt before StartTime until FadeOutTime after EndTime.
+		if (GameClock.CurrentTime >= StartTime - Manager.PreEmpt)
 		{
-			return !((double)GameClock.CurrentTime > (double)ackj + ItemSettings.mys);
+			return !((double)GameClock.CurrentTime > (double)EndTime + ItemSettings.FadeOutTime);
 		}
 		return false;
 	}
@@ -543,7 +543,7 @@ internal class Slider : HitObjectBase
 	internal override void Update()
 	{
 		base.Update();
-		if (DisplayInfo.tfi == osu.OsuModes.Edit || hasDragPoint)
+		if (DisplayInfo.Mode == osu.OsuModes.Edit || hasDragPoint)
 		{
 			Recalculate(false);
 		}
@@ -552,12 +552,12 @@ internal class Slider : HitObjectBase
 			// The parity of the span holding lastTickIndex flips the ball. Example: 3 ticks per
 			// span with lastTickIndex 2 gives (2 + 4) / 3 = 2, even; lastTickIndex -1 gives 1,
 			// odd.
-			int ticksPerSpan = TickTimes.Count / ackm;
-			SliderBall.__nb83b4aa25a3d36e95d76e70c((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
+			int ticksPerSpan = TickTimes.Count / SpanCount;
+			SliderBall.SetReverse((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0);
 			SliderBall.SetFlipped((lastTickIndex + ticksPerSpan + 1) / ticksPerSpan % 2 == 0 && ColorPalette.Current.SliderBallFlip);
 			// Scales with 1 / BeatLength but is never below 1000 / 60. Example: BeatLength 300
 			// gives 8.3, so 16.7 is used.
-			SliderBall.iwu(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
+			SliderBall.SetFrameDelay(Math.Max(150.0 / BeatLength * 1000.0 / 60.0, 1000.0 / 60.0));
 		}
 		int currentTick = -1;
 		// The last TickTimes entry is never chosen; currentTick stays -1 until the first entry has
@@ -566,7 +566,7 @@ internal class Slider : HitObjectBase
 		{
 			currentTick = i;
 		}
-		if (GameClock.CurrentTime >= acki && GameClock.CurrentTime <= ackj && GameClock.rks == (aqt)1)
+		if (GameClock.CurrentTime >= StartTime && GameClock.CurrentTime <= EndTime && GameClock.State == PlaybackState.Playing)
 		{
 			if (IsSnaking)
 			{
@@ -576,19 +576,19 @@ internal class Slider : HitObjectBase
 					lastTickIndex = currentTick;
 					// Entries whose index + 1 is a multiple of ticksPerSpan are span ends and play
 					// the repeat sample. Example: with 3 per span, index 2 plays sample 1.
-					if ((lastTickIndex + 1) % (TickTimes.Count / ackm) > 0)
+					if ((lastTickIndex + 1) % (TickTimes.Count / SpanCount) > 0)
 					{
 						PlayTickSound(true, lastTickIndex);
 					}
 					else
 					{
-						PlayTickSound(false, (lastTickIndex + 1) / (TickTimes.Count / ackm));
+						PlayTickSound(false, (lastTickIndex + 1) / (TickTimes.Count / SpanCount));
 					}
 					// Tick sprites are matched by TagNumeric, which Recalculate sets to the tick time.
-					Sprite tickSprite = acft.Find(IsTickAtLastIndex);
+					Sprite tickSprite = Sprites.Find(IsTickAtLastIndex);
 					if (tickSprite != null && tickSprite.Transformations.Count > 1)
 					{
-						Transformation fade = tickSprite.Transformations.Find((Transformation t) => t.Type == AnimationType.Fade && t.vpy == 0f);
+						Transformation fade = tickSprite.Transformations.Find((Transformation t) => t.Type == AnimationType.Fade && t.EndFloat == 0f);
 						if (fade != null)
 						{
 							fade.StartTime = TickTimes[lastTickIndex];
@@ -602,37 +602,37 @@ internal class Slider : HitObjectBase
 			{
 				// Keeps lastTickIndex current while not following, so ticks passed meanwhile make
 				// no sound once following starts.
-				__nfab1d1421209db4019c62d3c();
+				StopSounds();
 				lastTickIndex = currentTick;
 			}
 		}
 		else
 		{
-			// Outside acki to ackj, or when rks is not 1, tracking restarts from -1.
+			// Outside StartTime to EndTime, or when the track is not playing, tracking restarts from -1.
 			lastTickIndex = -1;
 		}
 	}
 
 	internal virtual void Recalculate(bool force)
 	{
-		// Without force this returns early unless ackn is 0, no curve exists yet, or a drag point
+		// Without force this returns early unless SpatialLength is 0, no curve exists yet, or a drag point
 		// is pending.
-		force |= ackn == 0.0 || CurvePoints == null || hasDragPoint;
+		force |= SpatialLength == 0.0 || CurvePoints == null || hasDragPoint;
 		if (!force)
 		{
 			return;
 		}
 		int previousDuration = -1;
-		// previousDuration stays -1 when acku() is below acfr.myk; that value selects the acfr.nah
+		// previousDuration stays -1 when Length() is below Manager.LongSliderDuration; that value selects the Manager.AddLongSlider
 		// branch at the end.
-		if ((double)acku() >= acfr.myk)
+		if ((double)Length() >= Manager.LongSliderDuration)
 		{
-			previousDuration = acku();
+			previousDuration = Length();
 		}
 		ClearCache();
 		if (!KeepScale)
 		{
-			BeatLength = acfr.__n570e4e5e8aa8392661917ac7(acki);
+			BeatLength = Manager.GetVelocity(StartTime);
 		}
 		List<CurveSegment> list = new List<CurveSegment>();
 		// A drag point is appended to ControlPoints for this pass; if an equal point is already
@@ -676,9 +676,9 @@ internal class Slider : HitObjectBase
 			int segmentStart = 0;
 			for (int j = 0; j < ControlPoints.Count; j++)
 			{
-				if (acfr.myz.nhw > 8)
+				if (Manager.Data.Version > 8)
 				{
-					// For nhw above 8, a point repeated at j and j+1 ends a Bezier segment, but
+					// For Version above 8, a point repeated at j and j+1 ends a Bezier segment, but
 					// only before the last two points. Example: A B B C gives A-B and B-C, because
 					// j++ skips the second copy.
 					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
@@ -699,9 +699,9 @@ internal class Slider : HitObjectBase
 								});
 							}
 						}
-						else if (acfr.myz.nhw < 10)
+						else if (Manager.Data.Version < 10)
 						{
-							List<Vector2> approximated = mk.hdl(segmentPoints);
+							List<Vector2> approximated = CurveMath.SampleBezier(segmentPoints);
 							for (int p = 1; p < approximated.Count; p++)
 							{
 								list.Add(new CurveSegment(approximated[p - 1], approximated[p]));
@@ -709,7 +709,7 @@ internal class Slider : HitObjectBase
 						}
 						else
 						{
-							List<Vector2> approximated = mk.hdj(segmentPoints);
+							List<Vector2> approximated = CurveMath.FlattenBezier(segmentPoints);
 							for (int q = 1; q < approximated.Count; q++)
 							{
 								list.Add(new CurveSegment(approximated[q - 1], approximated[q]));
@@ -724,12 +724,12 @@ internal class Slider : HitObjectBase
 					}
 					continue;
 				}
-				if (acfr.myz.nhw > 6)
+				if (Manager.Data.Version > 6)
 				{
 					bool isSegmentEnd = j < ControlPoints.Count - 2 && ControlPoints[j] == ControlPoints[j + 1];
 					if (isSegmentEnd || j == ControlPoints.Count - 1)
 					{
-						List<Vector2> approximated = mk.hdj(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
+						List<Vector2> approximated = CurveMath.FlattenBezier(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
 						for (int r = 1; r < approximated.Count; r++)
 						{
 							list.Add(new CurveSegment(approximated[r - 1], approximated[r]));
@@ -743,12 +743,12 @@ internal class Slider : HitObjectBase
 					}
 					continue;
 				}
-				// For nhw 6 and below, the segment runs up to and including the second copy of a
+				// For Version 6 and below, the segment runs up to and including the second copy of a
 				// repeated point, and the next segment starts at that copy.
 				bool isRepeatedPoint = j > 0 && ControlPoints[j] == ControlPoints[j - 1];
 				if (isRepeatedPoint || j == ControlPoints.Count - 1)
 				{
-					List<Vector2> legacyPoints = mk.hdj(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
+					List<Vector2> legacyPoints = CurveMath.FlattenBezier(ControlPoints.GetRange(segmentStart, j - segmentStart + 1));
 					for (int u = 1; u < legacyPoints.Count; u++)
 					{
 						list.Add(new CurveSegment(legacyPoints[u - 1], legacyPoints[u]));
@@ -776,18 +776,18 @@ internal class Slider : HitObjectBase
 			Vector2 arcEnd = ControlPoints[2];
 			// Collinear points are drawn as lines, but ComputedCurveKind stays PerfectCurve,
 			// because the Linear case only overrides it for Linear input or fewer than 3 points.
-			if (mk.hdm(arcStart, arcMiddle, arcEnd))
+			if (CurveMath.AreCollinear(arcStart, arcMiddle, arcEnd))
 			{
 				ComputedCurveKind = agg.PerfectCurve;
 				goto case agg.Linear;
 			}
-			mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
-			if (DisplayInfo.tfi == osu.OsuModes.Edit)
+			CurveMath.CircleThrough(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
+			if (DisplayInfo.Mode == osu.OsuModes.Edit)
 			{
-				aop bounds = new aop(new Vector2[2]
+				BoundingBox bounds = new BoundingBox(new Vector2[2]
 				{
-					mk.hds(centre, radius, startAngle),
-					mk.hds(centre, radius, endAngle)
+					CurveMath.PointOnCircle(centre, radius, startAngle),
+					CurveMath.PointOnCircle(centre, radius, endAngle)
 				});
 				double minAngle = Math.Min(startAngle, endAngle);
 				double maxAngle = Math.Max(startAngle, endAngle);
@@ -796,15 +796,15 @@ internal class Slider : HitObjectBase
 				// the point at π/2.
 				for (int quarter = (int)(minAngle * 2.0 / Math.PI + 1.0); quarter * 0.5f * Math.PI < maxAngle; quarter++)
 				{
-					bounds.qki(mk.hds(centre, radius, quarter * 0.5f * Math.PI));
+					bounds.Add(CurveMath.PointOnCircle(centre, radius, quarter * 0.5f * Math.PI));
 				}
 				// In the editor, an arc is built as Bezier instead when its bounds exceed 512 by
 				// 384 while dragging, or 640 in either value at any time.
-				if (hasDragPoint && (bounds.qkg().Value > 512f || bounds.qkh().Value > 384f))
+				if (hasDragPoint && (bounds.Width().Value > 512f || bounds.Height().Value > 384f))
 				{
 					goto case agg.Bezier;
 				}
-				if (bounds.qkg().Value > 640f || bounds.qkh().Value > 640f)
+				if (bounds.Width().Value > 640f || bounds.Height().Value > 640f)
 				{
 					goto case agg.Bezier;
 				}
@@ -818,7 +818,7 @@ internal class Slider : HitObjectBase
 			{
 				double t = (double)n / (double)arcSegments;
 				double theta = endAngle * t + startAngle * (1.0 - t);
-				Vector2 point = mk.hds(centre, radius, theta);
+				Vector2 point = CurveMath.PointOnCircle(centre, radius, theta);
 				list.Add(new CurveSegment(previousPoint, point));
 				previousPoint = point;
 			}
@@ -852,34 +852,34 @@ internal class Slider : HitObjectBase
 		int segmentCount = list.Count;
 		for (int segmentIndex = 0; segmentIndex < segmentCount; segmentIndex++)
 		{
-			totalLength += list[segmentIndex].aczd();
+			totalLength += list[segmentIndex].Length();
 		}
 		PathLength = totalLength;
 		int tickCount = 0;
-		double tickDistance = ((acfr.myz.nhw < 8) ? acfr.aiab : (acfr.aiab / acfr.myz.nms(acki)));
+		double tickDistance = ((Manager.Data.Version < 8) ? Manager.BaseTickDistance : (Manager.BaseTickDistance / Manager.Data.GetVelocityRatio(StartTime)));
 		if (totalLength > 0.0)
 		{
-			if (hasDragPoint || ackn == 0.0)
+			if (hasDragPoint || SpatialLength == 0.0)
 			{
-				if (bhb.xem != null && bhb.xhw())
+				if (bhb.Instance != null && bhb.SnapEnabled)
 				{
 					// Snaps the length to whole snap steps; the +1 lets a path just short of a
 					// step round up. Example: path 199.5 with a step of 50 gives 200.5 / 50 = 4
-					// steps and ackn 200, and the trimming below then extends the last segment by
+					// steps and SpatialLength 200, and the trimming below then extends the last segment by
 					// 0.5.
-					double snapDistance = tickDistance * acfr.myz.qap / bhb.xem.xji();
+					double snapDistance = tickDistance * Manager.Data.SliderTickRate / bhb.Instance.BeatDivisor;
 					tickCount = (int)Math.Max(0.0, (totalLength + 1.0) / snapDistance);
-					ackn = (double)tickCount * snapDistance;
+					SpatialLength = (double)tickCount * snapDistance;
 				}
 				else
 				{
 					tickCount = (int)(totalLength / tickDistance);
-					ackn = totalLength;
+					SpatialLength = totalLength;
 				}
 			}
-			if (tickDistance > ackn)
+			if (tickDistance > SpatialLength)
 			{
-				tickDistance = ackn;
+				tickDistance = SpatialLength;
 			}
 			// The tick count from this pass becomes the baseline the next drag compares against.
 			if (pendingUndo)
@@ -887,11 +887,11 @@ internal class Slider : HitObjectBase
 				previousTickCount = tickCount;
 				pendingUndo = false;
 			}
-			// Makes the path length equal ackn. Whole trailing segments are dropped while the
+			// Makes the path length equal SpatialLength. Whole trailing segments are dropped while the
 			// excess covers them, then the last one is cut. Example: excess 30 with a last segment
 			// of 40 shortens it to 10; with a last segment of 20 it is removed and 10 is cut from
 			// the one before. A negative excess lengthens the last segment along its direction.
-			double excess = totalLength - ackn;
+			double excess = totalLength - SpatialLength;
 			while (list.Count > 0)
 			{
 				CurveSegment lastSegment = list[list.Count - 1];
@@ -901,7 +901,7 @@ internal class Slider : HitObjectBase
 					// A zero-length segment has no direction to normalise, so it is left as is.
 					if (lastSegment.acza != lastSegment.acyz)
 					{
-						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.aczd() - (float)excess);
+						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.Length() - (float)excess);
 					}
 					break;
 				}
@@ -940,15 +940,15 @@ internal class Slider : HitObjectBase
 			totalLength = 0.0;
 			foreach (CurveSegment segment in list)
 			{
-				totalLength += segment.aczd();
+				totalLength += segment.Length();
 				CumulativeLengths.Add(totalLength);
 			}
 		}
 		if (DisplayContainer != null)
 		{
-			if (acft.Count > 0)
+			if (Sprites.Count > 0)
 			{
-				DisplayContainer.mgg(acft);
+				DisplayContainer.mgg(Sprites);
 			}
 			FollowCircle.Transformations.Clear();
 			SliderBall.Transformations.Clear();
@@ -969,26 +969,26 @@ internal class Slider : HitObjectBase
 		}
 		if (DisplayContainer != null)
 		{
-			acft.Clear();
-			acfs.Clear();
+			Sprites.Clear();
+			FadeSprites.Clear();
 			// Head sprites are taken over (Tag set to this) and listed first.
-			for (int h = 0; h < Head.acft.Count; h++)
+			for (int h = 0; h < Head.Sprites.Count; h++)
 			{
-				Sprite headSprite = Head.acft[h];
+				Sprite headSprite = Head.Sprites[h];
 				headSprite.Tag = this;
-				acft.Add(headSprite);
+				Sprites.Add(headSprite);
 			}
-			acfs.AddRange(Head.acfs);
-			acft.Add(FollowCircle);
+			FadeSprites.AddRange(Head.FadeSprites);
+			Sprites.Add(FollowCircle);
 			if (ReverseArrow != null)
 			{
-				acft.Add(ReverseArrow);
+				Sprites.Add(ReverseArrow);
 			}
 			if (ReverseArrowShadow != null)
 			{
-				acft.Add(ReverseArrowShadow);
+				Sprites.Add(ReverseArrowShadow);
 			}
-			acft.Add(SliderBall);
+			Sprites.Add(SliderBall);
 			// The ball faces along the first segment; this is set only with more than two
 			// segments.
 			if (list.Count > 2)
@@ -999,14 +999,14 @@ internal class Slider : HitObjectBase
 		}
 		bool isFirstSpan = true;
 		double distanceTravelled = 0.0;
-		double currentTime = acki;
+		double currentTime = StartTime;
 		Vector2 to = default(Vector2);
 		Vector2 from = default(Vector2);
 		double carried = 0.0;
 		EndPosition(list[segmentCount - 1].acza);
-		osu_common.Mods mods = (osu_common.Mods)acfr.mza;
+		osu_common.Mods mods = (osu_common.Mods)Manager.ModBits;
 		bool hidden = (mods & osu_common.Mods.Hidden) > (osu_common.Mods)0;
-		for (int span = 0; span < ackm; span++)
+		for (int span = 0; span < SpanCount; span++)
 		{
 			double remainingLength = totalLength;
 			bool reachedEnd = false;
@@ -1078,17 +1078,17 @@ internal class Slider : HitObjectBase
 					// segment with 3 carried gives ratio 0.7.
 					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
 					Vector2 tickPosition = from + (to - from) * ratio;
-					Sprite tick = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.DepthAtTime(acki - 5), false, Color.White, this);
-					if (tick.GetTexture().gan == (TextureKind)1)
+					Sprite tick = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.DepthAtTime(StartTime - 5), false, Color.White, this);
+					if (tick.GetTexture().Source == (TextureKind)1)
 					{
 						tick.Additive = true;
 					}
 					if (isFirstSpan)
 					{
-						// First-span ticks fade in over 150 ms, starting halfway between acki and
-						// the tick time, moved earlier by mzg. Example: acki 1000, tick 1400 and
-						// mzg 600 give 600 to 750.
-						int fadeInStart = (tickTime - acki) / 2 + acki - acfr.mzg;
+						// First-span ticks fade in over 150 ms, starting halfway between StartTime and
+						// the tick time, moved earlier by FadeIn. Example: StartTime 1000, tick 1400 and
+						// FadeIn 600 give 600 to 750.
+						int fadeInStart = (tickTime - StartTime) / 2 + StartTime - Manager.FadeIn;
 						int fadeInEnd = fadeInStart + 150;
 						tick.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, fadeInStart, fadeInEnd, EasingType.None));
 						if (hidden)
@@ -1114,12 +1114,12 @@ internal class Slider : HitObjectBase
 						tick.Transformations.Add(new Transformation(AnimationType.Scale, 0.5f, 1.2f, appearTime - 200, appearTime - 50, EasingType.None));
 						tick.Transformations.Add(new Transformation(AnimationType.Scale, 1.2f, 1f, appearTime - 50, appearTime + 150, EasingType.FadeIn));
 					}
-					float radiusSquared = (acfr.ahzw * acfr.ahzw);
+					float radiusSquared = (Manager.CircleRadius * Manager.CircleRadius);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
 					// their time is already in TickTimes, so they are still judged.
-					if (DisplayInfo.tfi != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
+					if (DisplayInfo.Mode != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
 					{
-						acft.Add(tick);
+						Sprites.Add(tick);
 						spanTicks.Add(tick);
 					}
 					tick.TagNumeric = tickTime;
@@ -1154,49 +1154,49 @@ internal class Slider : HitObjectBase
 			float arrowAngle = (float)Math.Atan2(from.Y - to.Y, from.X - to.X);
 			// Later repeat markers appear one span length before their span starts. Example: a
 			// span from 1500 to 2000 gives 1000.
-			int repeatAppearTime = (isFirstSpan ? (acki - (IsSnakingEnabled() ? acfr.mzg : acfr.ahzx)) : (spanStartTime - (int)(currentTime - spanStartTime)));
+			int repeatAppearTime = (isFirstSpan ? (StartTime - (IsSnakingEnabled() ? Manager.FadeIn : Manager.PreEmpt)) : (spanStartTime - (int)(currentTime - spanStartTime)));
 			if (DisplayContainer != null)
 			{
-				SliderRepeat repeat = new SliderRepeat(acfr, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < ackm - 1, arrowAngle, this);
-				repeat.SetTint(Head.pxu.InitialColour);
+				SliderRepeat repeat = new SliderRepeat(Manager, to, (int)currentTime, repeatAppearTime, isFirstSpan, span < SpanCount - 1, arrowAngle, this);
+				repeat.SetTint(Head.Body.InitialColour);
 				Repeats.Add(repeat);
 				if (isFirstSpan)
 				{
-					acfs.AddRange(repeat.acfs);
+					FadeSprites.AddRange(repeat.FadeSprites);
 				}
-				acft.AddRange(repeat.acft);
+				Sprites.AddRange(repeat.Sprites);
 			}
 			isFirstSpan = false;
 		}
-		if (acgp() && Repeats.Count > 0)
+		if (Selected && Repeats.Count > 0)
 		{
 			Repeats[0].ResetColor();
 		}
-		// Ends at the last point traversed, which is the path start when ackm is even.
+		// Ends at the last point traversed, which is the path start when SpanCount is even.
 		Position(to);
-		// ackj comes from the summed segment times, not from ackn directly.
-		ackj = (int)currentTime;
+		// EndTime comes from the summed segment times, not from SpatialLength directly.
+		EndTime = (int)currentTime;
 		if (DisplayContainer != null)
 		{
-			FadeOverlay.Depth = SpriteContainer.DepthAtTime(ackj + 10);
+			FadeOverlay.Depth = SpriteContainer.DepthAtTime(EndTime + 10);
 			FadeOverlay.Transformations.Clear();
-			FadeOverlay.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, acki - acfr.ahzx, acki - acfr.ahzx + (int)ItemSettings.myr, EasingType.None));
-			FadeOverlay.Transformations.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, acki - acfr.ahzx + (int)ItemSettings.myr, ackj, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + (int)ItemSettings.mys, EasingType.None)));
-			acft.Add(FadeOverlay);
-			acfs.Add(FadeOverlay);
+			FadeOverlay.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, StartTime - Manager.PreEmpt, StartTime - Manager.PreEmpt + (int)ItemSettings.FadeInTime, EasingType.None));
+			FadeOverlay.Transformations.Add((hidden ? new Transformation(AnimationType.Fade, 1f, 0f, StartTime - Manager.PreEmpt + (int)ItemSettings.FadeInTime, EndTime, EasingType.FadeIn) : new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + (int)ItemSettings.FadeOutTime, EasingType.None)));
+			Sprites.Add(FadeOverlay);
+			FadeSprites.Add(FadeOverlay);
 		}
 		if (TickTimes.Count > 0)
 		{
-			// The final entry moves 36 ms earlier, but never before acki + acku() / 2. Example:
-			// end 2000 with acki + acku() / 2 = 1500 gives 1964.
-			TickTimes[TickTimes.Count - 1] = Math.Max(acki + acku() / 2, TickTimes[TickTimes.Count - 1] - 36);
+			// The final entry moves 36 ms earlier, but never before StartTime + Length() / 2. Example:
+			// end 2000 with StartTime + Length() / 2 = 1500 gives 1964.
+			TickTimes[TickTimes.Count - 1] = Math.Max(StartTime + Length() / 2, TickTimes[TickTimes.Count - 1] - 36);
 		}
 		tickHits = new bool[TickTimes.Count];
 		RepeatStartTimes.Clear();
 		// Every ticksPerSpan-th entry is a span end. Example: 2 spans and 6 entries give
 		// ticksPerSpan 3, so index 2 is added; index 5, the final entry, is excluded by the loop
 		// bound.
-		int ticksPerSpan = TickTimes.Count / ackm;
+		int ticksPerSpan = TickTimes.Count / SpanCount;
 		if (ticksPerSpan > 0)
 		{
 			for (int t = 0; t < TickTimes.Count - 1; t++)
@@ -1213,35 +1213,35 @@ internal class Slider : HitObjectBase
 		}
 		if (DisplayContainer != null)
 		{
-			DisplayContainer.Add(acft);
+			DisplayContainer.Add(Sprites);
 		}
-		__nb5705b345c7efff2e043629a();
-		// Only for objects in acfr.mzm. acfr.nah runs when the duration was below myk before or
-		// has grown. When it falls below myk, myl counts down and nag runs at 0.
-		if (acfr.mzm.Contains(this))
+		SortSprites();
+		// Only for objects in Manager.HitObjects. Manager.AddLongSlider runs when the duration was below LongSliderDuration before or
+		// has grown. When it falls below LongSliderDuration, LongSliderCount counts down and ClearLongSliders runs at 0.
+		if (Manager.HitObjects.Contains(this))
 		{
 			if (previousDuration < 0)
 			{
-				acfr.nah(this, true);
+				Manager.AddLongSlider(this, true);
 			}
-			else if (acku() < acfr.myk)
+			else if (Length() < Manager.LongSliderDuration)
 			{
-				acfr.myl--;
-				if (acfr.myl == 0)
+				Manager.LongSliderCount--;
+				if (Manager.LongSliderCount == 0)
 				{
-					acfr.nag();
+					Manager.ClearLongSliders();
 				}
 			}
-			else if (acku() > previousDuration)
+			else if (Length() > previousDuration)
 			{
-				acfr.nah(this, true);
+				Manager.AddLongSlider(this, true);
 			}
 		}
 	}
 
 	internal override void Draw()
 	{
-		if (DisplayInfo.tcn)
+		if (DisplayInfo.PlayfieldHidden)
 		{
 			return;
 		}
@@ -1249,21 +1249,21 @@ internal class Slider : HitObjectBase
 		{
 			return;
 		}
-		if (!__n51c4d4090e9236bde52cbad8() || CurvePoints == null)
+		if (!IsVisible() || CurvePoints == null)
 		{
 			ClearCache();
 			return;
 		}
-		// With snaking, the body reaches full length ahzx / 3 ms after it appears. Example: ahzx
-		// 1200 gives full length 400 ms after acki - 1200.
-		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !acgp()) ? Math.Min(1f, (float)(GameClock.CurrentTime - (acki - acfr.ahzx)) / ((float)acfr.ahzx / 3f)) : 1f;
+		// With snaking, the body reaches full length PreEmpt / 3 ms after it appears. Example: PreEmpt
+		// 1200 gives full length 400 ms after StartTime - 1200.
+		float progress = (IsSnakingEnabled() && !IsDraggingEnd && !Selected) ? Math.Min(1f, (float)(GameClock.CurrentTime - (StartTime - Manager.PreEmpt)) / ((float)Manager.PreEmpt / 3f)) : 1f;
 		// Redraw is skipped when progress is unchanged, the position is unchanged or the last draw
-		// was not clipped, and the texture exists with gbb() false.
+		// was not clipped, and the texture exists with ContentLost false.
 		if (lastDrawProgress == progress)
 		{
 			if (ackr == lastDrawPosition || !drawClipped)
 			{
-				if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !FadeOverlay.GetTexture().gbb())
+				if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !FadeOverlay.GetTexture().ContentLost)
 				{
 					return;
 				}
@@ -1275,7 +1275,7 @@ internal class Slider : HitObjectBase
 		List<CurveSegment> segments = new List<CurveSegment>();
 		int runStart = 0;
 		bool merging = false;
-		double drawLength = progress * ackn;
+		double drawLength = progress * SpatialLength;
 		// Number of segments needed to reach drawLength; a FindIndex of -1 gives 0, which then
 		// means all segments.
 		int segmentCount = ((progress >= 1f) ? CurvePoints.Count : (CumulativeLengths.FindIndex((double length) => length > drawLength) + 1));
@@ -1285,8 +1285,8 @@ internal class Slider : HitObjectBase
 		}
 		// Length to draw inside the last, partial segment.
 		float remaining = ((progress < 1f) ? ((float)drawLength - ((segmentCount == 1) ? 0f : ((float)CumulativeLengths[segmentCount - 2]))) : 0f);
-		DisplayInfo.tez.aigh(ackr);
-		DisplayInfo.tez.aigh(EndPosition());
+		DisplayInfo.Playfield.ToScreen(ackr);
+		DisplayInfo.Playfield.ToScreen(EndPosition());
 		for (int i = drawnSegmentCount; i < segmentCount; i++)
 		{
 			if (!merging)
@@ -1303,16 +1303,16 @@ internal class Slider : HitObjectBase
 				{
 					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza);
 					lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * remaining;
-					DisplayInfo.tez.aigh(ref lastSegment);
+					DisplayInfo.Playfield.ToScreen(ref lastSegment);
 					segments.Add(lastSegment);
 				}
 				else if (runStart == i)
 				{
-					segments.Add(DisplayInfo.tez.aigh(CurvePoints[i]));
+					segments.Add(DisplayInfo.Playfield.ToScreen(CurvePoints[i]));
 				}
 				else
 				{
-					segments.Add(DisplayInfo.tez.aigh(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
+					segments.Add(DisplayInfo.Playfield.ToScreen(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
 				}
 				merging = false;
 			}
@@ -1328,7 +1328,7 @@ internal class Slider : HitObjectBase
 		}
 		int left = 0;
 		int top = 0;
-		float radius = acfr.ahzw * DisplayInfo.tez.aifx();
+		float radius = Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor();
 		int width;
 		int height;
 		if (segments.Count > 0)
@@ -1366,79 +1366,79 @@ internal class Slider : HitObjectBase
 			width = (int)(radius * 2.2);
 			height = (int)(radius * 2.2);
 		}
-		bool useSkinColour = ColorPalette.ahaf(StringTable.hzm(-1423563681), true).A > 0;
-		// Taiko uses a fixed colour; an acfp outside mzf falls back to white.
-		Color colour = ((AppState.GetBeatmap().nle() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((acfp >= acfr.mzf.Count) ? new Color(255, 255, 255) : acfr.mzf[acfp]));
+		bool useSkinColour = ColorPalette.GetSkinColour(StringTable.hzm(-1423563681), true).A > 0;
+		// Taiko uses a fixed colour; a ComboColourIndex outside ComboColours falls back to white.
+		Color colour = ((AppState.GetBeatmap().GetPlayMode() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((ComboColourIndex >= Manager.ComboColours.Count) ? new Color(255, 255, 255) : Manager.ComboColours[ComboColourIndex]));
 		int comboIndex;
 		// Order: tag co-op colour first, then skin colour (comboIndex 0), then grey for a grey
 		// tint, else the combo index.
-		if (ackq != Color.Gray && cqe.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && cqe.ahod != Color.TransparentWhite)
+		if (Colour != Color.Gray && MatchSetup.CurrentMatch?.matchTeamType == MatchTeamTypes.TagCoop && MatchSetup.TeamColourOverride != Color.TransparentWhite)
 		{
-			colour = cqe.ahod;
+			colour = MatchSetup.TeamColourOverride;
 			comboIndex = -2;
 		}
 		else if (useSkinColour)
 		{
 			comboIndex = 0;
 		}
-		else if (ackq == Color.Gray && colour != Color.Gray)
+		else if (Colour == Color.Gray && colour != Color.Gray)
 		{
 			colour = Color.Gray;
 			comboIndex = -1;
 		}
 		else
 		{
-			comboIndex = acfp;
+			comboIndex = ComboColourIndex;
 		}
-		if (Head.pxu.GetTexture() != null)
+		if (Head.Body.GetTexture() != null)
 		{
-			TextureLoader.Load(Head.pxu.GetTexture().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(Head.Body.GetTexture().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
 		}
-		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].pxu.GetTexture() : null);
+		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].Body.GetTexture() : null);
 		if (repeatTexture != null)
 		{
 			TextureLoader.Load(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
 		}
-		width = bar.vaz(width);
-		height = bar.vaz(height);
+		width = TextureSize.NextPowerOfTwo(width);
+		height = TextureSize.NextPowerOfTwo(height);
 		int offsetY = Math.Max(-top, 0);
 		int offsetX = Math.Max(-left, 0);
 		// Remembered so that moving a clipped slider forces a redraw.
 		drawClipped = left < 0 || top < 0;
-		if ((bool)ApiConstants.abst)
+		if ((bool)ApiConstants.SliderBodiesHidden)
 		{
 			return;
 		}
-		bool previousState = bfz.wxi;
-		bfz.wxi = false;
+		bool previousState = RendererState.Batching;
+		RendererState.Batching = false;
 		if (FadeOverlay.GetTexture() == null)
 		{
 			FadeOverlay.SetTexture(AcquireTexture());
 		}
-		using (cel target = new cel(FadeOverlay.GetTexture().gao, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
+		using (RenderTarget target = new RenderTarget(FadeOverlay.GetTexture().Id, OpenTK.Graphics.ES20.RenderbufferInternalFormat.DepthComponent16))
 		{
-			target.aehf();
+			target.Bind();
 			// The height is negative, so the rectangle runs up from top + height.
 			System.Drawing.Rectangle area = new System.Drawing.Rectangle(left + offsetX, top + height, width, -(height - offsetY));
-			bfz.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
-			bfz.wyc(area);
-			if (acgp())
+			RendererState.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
+			RendererState.wyc(area);
+			if (Selected)
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
+				ColorPalette.SliderRenderer.DrawSegments(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
 			}
 			else
 			{
-				ColorPalette.agzf.__n9969a3b00a52b635eca84648(segments, null, acfr.ahzw * DisplayInfo.tez.aifx(), comboIndex, colour);
+				ColorPalette.SliderRenderer.DrawSegments(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, colour);
 			}
 			FadeOverlay.Position = new Vector2(left + offsetX, top + offsetY);
-			// Every sprite in acgg shows the same rendered texture at the same offset.
-			acgg?.ForEach(delegate(Sprite sprite)
+			// Every sprite in HeadSprites shows the same rendered texture at the same offset.
+			HeadSprites?.ForEach(delegate(Sprite sprite)
 			{
 				sprite.Position = FadeOverlay.Position;
 				sprite.SetTexture(FadeOverlay.GetTexture());
 			});
 		}
-		bfz.wxi = previousState;
+		RendererState.Batching = previousState;
 	}
 
 	/// <summary>
@@ -1459,9 +1459,9 @@ internal class Slider : HitObjectBase
 
 	private static void CreatePooledTexture()
 	{
-		Texture texture = new Texture(bar.vaz(DisplayInfo.Area.WidthPixels), bar.vaz(DisplayInfo.Area.HeightPixels));
+		Texture texture = new Texture(TextureSize.NextPowerOfTwo(DisplayInfo.Area.WidthPixels), TextureSize.NextPowerOfTwo(DisplayInfo.Area.HeightPixels));
 		texture.gai = StringTable.hzm(-1423563611);
-		texture.gbo();
+		texture.ClearContent();
 		texturePool.Push(texture);
 	}
 
@@ -1510,7 +1510,7 @@ internal class Slider : HitObjectBase
 
 	internal override void SetTint(Color color)
 	{
-		if (DisplayContainer != null && color != ackq)
+		if (DisplayContainer != null && color != Colour)
 		{
 			Head.SetTint(color);
 			foreach (SliderRepeat repeat in Repeats)
@@ -1518,27 +1518,27 @@ internal class Slider : HitObjectBase
 				repeat.SetTint(color);
 			}
 			ClearCache();
-			ackq = color;
-			if ((SliderBall.GetTexture().gan == (TextureKind)1 || ColorPalette.Current.AllowSliderBallTint) && (bool)ApiConstants.abmp)
+			Colour = color;
+			if ((SliderBall.GetTexture().Source == (TextureKind)1 || ColorPalette.Current.AllowSliderBallTint) && (bool)ApiConstants.SliderBallTint)
 			{
 				SliderBall.InitialColour = color;
 			}
 			base.SetTint(color);
-			__nb5705b345c7efff2e043629a();
+			SortSprites();
 		}
 	}
 
 	internal override void ResetColor()
 	{
 		ClearCache();
-		if (!Head.acgp())
+		if (!Head.Selected)
 		{
-			Head.pxx.InitialColour = Color.White;
+			Head.Overlay.InitialColour = Color.White;
 			Head.ResetColor();
 		}
-		if (Repeats.Count > 0 && !Repeats[0].acgp())
+		if (Repeats.Count > 0 && !Repeats[0].Selected)
 		{
-			Repeats[0].pxx.InitialColour = Color.White;
+			Repeats[0].Overlay.InitialColour = Color.White;
 			Repeats[0].ResetColor();
 		}
 	}
@@ -1549,7 +1549,7 @@ internal class Slider : HitObjectBase
 		ClearCache();
 		GetAllHitObjects().ForEach(delegate(HitCircle circle)
 		{
-			circle.acgq(false);
+			circle.Selected = false;
 			circle.ClearHitState();
 		});
 	}
@@ -1562,14 +1562,14 @@ internal class Slider : HitObjectBase
 	internal void UpdateStartTime(int time, bool recalculate)
 	{
 		Head.SetStartTime(time);
-		acki = time;
+		StartTime = time;
 		if (recalculate)
 		{
 			Recalculate(true);
 		}
 		else
 		{
-			ackj = time;
+			EndTime = time;
 		}
 	}
 
@@ -1591,7 +1591,7 @@ internal class Slider : HitObjectBase
 				CurvePoints[j].acza += offset;
 			}
 		}
-		foreach (Sprite sprite in acft)
+		foreach (Sprite sprite in Sprites)
 		{
 			if (sprite.Field == Anchor.Gamefield)
 			{
@@ -1601,8 +1601,8 @@ internal class Slider : HitObjectBase
 			else
 			{
 				// Sprites not on anchor 1 are moved in scaled units.
-				sprite.InitialPosition += offset * DisplayInfo.Area.GetRatio() * DisplayInfo.tez.aify();
-				sprite.Position += offset * DisplayInfo.Area.GetRatio() * DisplayInfo.tez.aify();
+				sprite.InitialPosition += offset * DisplayInfo.Area.GetRatio() * DisplayInfo.Playfield.GetScreenScale();
+				sprite.Position += offset * DisplayInfo.Area.GetRatio() * DisplayInfo.Playfield.GetScreenScale();
 			}
 		}
 		// These movement transformations are the same instances added to FollowCircle and the
@@ -1625,31 +1625,31 @@ internal class Slider : HitObjectBase
 			repeat.SetPosition(repeat.ackr + offset, false);
 		});
 		EndPosition(EndPosition() + offset);
-		Position(__n119bc96deae05be070072f15() + offset);
+		Position(GetEndPosition() + offset);
 	}
 
 	/// <summary>
-	/// Finds the smallest span count whose end reaches endTime. Example: acki 1000, span 300 and
+	/// Finds the smallest span count whose end reaches endTime. Example: StartTime 1000, span 300 and
 	/// end 1800 give 3.
 	/// </summary>
 	internal void FitRepeatsToEnd(int endTime)
 	{
-		int spanDuration = aclc();
-		if (spanDuration != 0 && endTime > acki && ControlPoints.Count >= 2)
+		int spanDuration = SpanDuration();
+		if (spanDuration != 0 && endTime > StartTime && ControlPoints.Count >= 2)
 		{
 			int repeats = 1;
-			int time = acki + spanDuration;
+			int time = StartTime + spanDuration;
 			while (time < endTime)
 			{
 				time += spanDuration;
 				repeats++;
 			}
-			if (ackm != repeats)
+			if (SpanCount != repeats)
 			{
-				ackm = repeats;
+				SpanCount = repeats;
 				Recalculate(true);
 			}
-			// Per-circle samples are always dropped here, even when ackm is unchanged;
+			// Per-circle samples are always dropped here, even when SpanCount is unchanged;
 			// FitRepeatsExtended resizes them instead.
 			ResetSampleSets();
 		}
@@ -1657,21 +1657,21 @@ internal class Slider : HitObjectBase
 
 	internal void FitRepeatsExtended(int endTime)
 	{
-		int spanDuration = aclc();
-		if (spanDuration != 0 && endTime > acki)
+		int spanDuration = SpanDuration();
+		if (spanDuration != 0 && endTime > StartTime)
 		{
 			int repeats = 1;
 			// Starting at 1.5 spans rounds to the nearest span count. Example: with the same
 			// values, end 1700 gives 2 and end 1800 gives 3.
-			int time = acki + (int)((double)spanDuration * 1.5);
+			int time = StartTime + (int)((double)spanDuration * 1.5);
 			while (time < endTime)
 			{
 				time += spanDuration;
 				repeats++;
 			}
-			if (ackm != repeats)
+			if (SpanCount != repeats)
 			{
-				ackm = repeats;
+				SpanCount = repeats;
 				Recalculate(true);
 			}
 			SyncSampleSets();
@@ -1714,14 +1714,14 @@ internal class Slider : HitObjectBase
 		bool recordUndo = pendingUndo;
 		Recalculate(true);
 		// Undo is recorded only for a pending change that left a nonzero length.
-		if (recordUndo && ackn > 0.0)
+		if (recordUndo && SpatialLength > 0.0)
 		{
-			bhb editor = bhb.xem;
-			amv undo = editor.xeq;
+			bhb editor = bhb.Instance;
+			amv undo = editor.History;
 			undo.pwg((ads)0, (bux)10, default(bool?));
 			undo.pwj(this, lastIndex);
 			undo.pwj(previousKind);
-			editor.xlf(true);
+			editor.MarkChanged(true);
 		}
 	}
 
@@ -1744,8 +1744,8 @@ internal class Slider : HitObjectBase
 
 	internal int ToTime(float distance)
 	{
-		// Example: 100 units at BeatLength 200 gives acki + 500.
-		return (int)((double)acki + (double)distance / BeatLength * 1000.0);
+		// Example: 100 units at BeatLength 200 gives StartTime + 500.
+		return (int)((double)StartTime + (double)distance / BeatLength * 1000.0);
 	}
 
 	internal Vector2 GetPositionAtCurrentTime()
@@ -1759,15 +1759,15 @@ internal class Slider : HitObjectBase
 		{
 			Recalculate(true);
 		}
-		if ((double)time < (double)acki || (double)time > (double)ackj)
+		if ((double)time < (double)StartTime || (double)time > (double)EndTime)
 		{
 			return base.GetPositionAtTime(time);
 		}
 		// Progress counts spans, and odd spans run back. Example: with 500 ms spans, 750 ms in
 		// gives 1.5, mapped to 0.5 on the way back.
-		float progress = (float)(time - acki) / ((float)acku() / (float)ackm);
+		float progress = (float)(time - StartTime) / ((float)Length() / (float)SpanCount);
 		progress = ((!(progress % 2f >= 1f)) ? (progress % 1f) : (1f - progress % 1f));
-		float distance = (float)(ackn * (double)progress);
+		float distance = (float)(SpatialLength * (double)progress);
 		return GetPositionAtDistance(distance);
 	}
 
@@ -1817,8 +1817,8 @@ internal class Slider : HitObjectBase
 		{
 			return false;
 		}
-		float radius = acfr.ahzw;
-		float lookBehind = acfr.ahzw * 4f;
+		float radius = Manager.CircleRadius;
+		float lookBehind = Manager.CircleRadius * 4f;
 		for (int i = 0; i < CurvePoints.Count; i++)
 		{
 			Vector2 end = CurvePoints[i].acza;
@@ -1857,24 +1857,24 @@ internal class Slider : HitObjectBase
 
 	internal virtual bool IsHeadFinished()
 	{
-		return Head.acfj;
+		return Head.IsHit;
 	}
 
 	internal virtual HitResult ComputeHitResult()
 	{
-		if (InputManager.uej || InputManager.ufl)
+		if (InputManager.LeftPressed || InputManager.RightPressed)
 		{
 			// Records which button started the hold, for CheckHit.
-			trackingButtons = (InputManager.uej ? MouseButtons.Left : (InputManager.ufl ? MouseButtons.Right : InputState.abet));
+			trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
 		}
 		return Head.GetHitResult();
 	}
 
 	internal override HitResult GetHitResult()
 	{
-		acfj = true;
-		__nfab1d1421209db4019c62d3c();
-		if ((int)Head.acfm > 0)
+		IsHit = true;
+		StopSounds();
+		if ((int)Head.Result > 0)
 		{
 			HitTicks++;
 		}
@@ -1888,11 +1888,11 @@ internal class Slider : HitObjectBase
 		// When CurrentScore?.Replay is set, the head's own result also limits the slider result.
 		if (GameContext2.CurrentScore?.Replay != null)
 		{
-			if (ratio == 1.0 && Head.acfm == (HitResult)1024)
+			if (ratio == 1.0 && Head.Result == (HitResult)1024)
 			{
 				return (HitResult)1024;
 			}
-			if (ratio >= 0.5 && (int)Head.acfm >= 512)
+			if (ratio >= 0.5 && (int)Head.Result >= 512)
 			{
 				return (HitResult)512;
 			}
@@ -1922,7 +1922,7 @@ internal class Slider : HitObjectBase
 	internal override void PlayHitSound()
 	{
 		// Before the midpoint the head sample plays, after it the last one.
-		PlayTickSound(false, (GameClock.CurrentTime > acki + acku() / 2) ? (HitSounds.Count - 1) : 0);
+		PlayTickSound(false, (GameClock.CurrentTime > StartTime + Length() / 2) ? (HitSounds.Count - 1) : 0);
 	}
 
 	[SpecialName]
@@ -1934,34 +1934,34 @@ internal class Slider : HitObjectBase
 
 	private static bool IsSnakingEnabled()
 	{
-		if ((bool)ApiConstants.abor)
+		if ((bool)ApiConstants.SnakingSliders)
 		{
-			if (DisplayInfo.tfi != osu.OsuModes.Edit)
+			if (DisplayInfo.Mode != osu.OsuModes.Edit)
 			{
 				return true;
 			}
-			return (bool)ApiConstants.abnc;
+			return (bool)ApiConstants.SnakingSlidersInEditor;
 		}
 		return false;
 	}
 
 	internal void PlayTickSound(bool isTick, int index)
 	{
-		if (GameClock.CurrentTime <= ackj)
+		if (GameClock.CurrentTime <= EndTime)
 		{
 			PlayHitSounds();
 		}
 		if (isTick)
 		{
 			// Tick samples use the control point 2 ms after the tick.
-			TimingPoint controlPoint = acfr.myz.nmu(TickTimes[index] + 2);
-			SampleSet sampleSet = (((int)acfz == 0) ? controlPoint.SampleSet : acfz);
-			GameClock.rnv(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)acga == 0) ? sampleSet : acga), GetPan());
+			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
+			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.SampleSet : SampleSet);
+			GameClock.PlaySliderTick(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
 			SampleInfo sampleInfo = GetSampleInfo(index);
-			ItemSettings.nab(sampleInfo);
+			ItemSettings.OnSamplePlayed(sampleInfo);
 			GameClock.PlayHitSound(sampleInfo, GetPan(), true);
 		}
 	}
@@ -1974,38 +1974,38 @@ internal class Slider : HitObjectBase
 		SampleSet additionSet;
 		if (index == 0)
 		{
-			controlPoint = acfr.myz.nmu(acki + 5);
+			controlPoint = Manager.Data.GetPointAt(StartTime + 5);
 			if (usesDefaultSamples)
 			{
 				hitSound = ackl;
-				sampleSet = acfz;
-				additionSet = acga;
+				sampleSet = SampleSet;
+				additionSet = AdditionSet;
 			}
 			else
 			{
 				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : ackl);
-				// From nhw 14, a stored None is used as is and later resolved from the control
+				// From Version 14, a stored None is used as is and later resolved from the control
 				// point.
-				sampleSet = ((NormalSamples.Count != 0 && (acfr.myz.nhw >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : acfz);
-				additionSet = ((AdditionSamples.Count != 0) ? AdditionSamples[0] : acga);
+				sampleSet = ((NormalSamples.Count != 0 && (Manager.Data.Version >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : SampleSet);
+				additionSet = ((AdditionSamples.Count != 0) ? AdditionSamples[0] : AdditionSet);
 			}
 		}
 		else
 		{
-			// Index 0 is the head, index -1 or ackm and above is the end, and others are
+			// Index 0 is the head, index -1 or SpanCount and above is the end, and others are
 			// RepeatStartTimes[index - 1]. Each looks up the control point 5 ms later.
-			controlPoint = ((index >= ackm || index == -1) ? acfr.myz.nmu(ackj + 5) : acfr.myz.nmu(RepeatStartTimes[index - 1] + 5));
+			controlPoint = ((index >= SpanCount || index == -1) ? Manager.Data.GetPointAt(EndTime + 5) : Manager.Data.GetPointAt(RepeatStartTimes[index - 1] + 5));
 			if (usesDefaultSamples)
 			{
 				hitSound = ackl;
-				sampleSet = acfz;
-				additionSet = acga;
+				sampleSet = SampleSet;
+				additionSet = AdditionSet;
 			}
 			else
 			{
 				hitSound = ((index >= HitSounds.Count) ? ackl : HitSounds[index]);
-				sampleSet = ((index >= NormalSamples.Count) ? acfz : NormalSamples[index]);
-				additionSet = ((index >= AdditionSamples.Count) ? acga : AdditionSamples[index]);
+				sampleSet = ((index >= NormalSamples.Count) ? SampleSet : NormalSamples[index]);
+				additionSet = ((index >= AdditionSamples.Count) ? AdditionSet : AdditionSamples[index]);
 			}
 		}
 		SampleSet resolvedSet;
@@ -2037,36 +2037,36 @@ internal class Slider : HitObjectBase
 		{
 			additionSet = resolvedSet;
 		}
-		return SampleInfo.afho(hitSound, resolvedSet, sampleType, volume, additionSet);
+		return SampleInfo.Create(hitSound, resolvedSet, sampleType, volume, additionSet);
 	}
 
 	internal void PlayHitSounds()
 	{
 		SampleSet sampleSet = SampleSet.None;
 		SampleSet additionSet = SampleSet.None;
-		// Before nhw 14, both sets are passed as None.
-		if (acfr.myz.nhw >= 14)
+		// Before Version 14, both sets are passed as None.
+		if (Manager.Data.Version >= 14)
 		{
-			sampleSet = acfz;
-			additionSet = acga;
+			sampleSet = SampleSet;
+			additionSet = AdditionSet;
 		}
-		GameClock.rnt(ackl, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
+		GameClock.PlaySlideSound(ackl, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
 	}
 
-	internal override void __nfab1d1421209db4019c62d3c()
+	internal override void StopSounds()
 	{
-		GameClock.rpb();
+		GameClock.StopSlideSound();
 	}
 
 	internal void StartSnaking()
 	{
 		trackingStartTime = GameClock.CurrentTime;
 		FollowCircle.Transformations.RemoveAll((Transformation t) => t.Type != AnimationType.Movement);
-		int start = ((DisplayInfo.tfi == osu.OsuModes.Edit) ? acki : Math.Max(GameClock.CurrentTime, acki));
-		FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(ackj, start + 60), EasingType.None));
-		FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(ackj, start + 180), EasingType.FadeIn));
-		FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, ackj, ackj + 200, EasingType.FadeOut));
-		FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, ackj, ackj + 200, EasingType.FadeIn));
+		int start = ((DisplayInfo.Mode == osu.OsuModes.Edit) ? StartTime : Math.Max(GameClock.CurrentTime, StartTime));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 0f, 1f, start, Math.Min(EndTime, start + 60), EasingType.None));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 0.5f, 1f, start, Math.Min(EndTime, start + 180), EasingType.FadeIn));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, EndTime, EndTime + 200, EasingType.FadeOut));
+		FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1f, 0.8f, EndTime, EndTime + 200, EasingType.FadeIn));
 		// Non-movement transformations are replaced; the path movement stays.
 		int count = TickTimes.Count;
 		int maxPulse = 200;
@@ -2078,7 +2078,7 @@ internal class Slider : HitObjectBase
 		{
 			foreach (int tickTime in TickTimes.GetRange(0, count - 1))
 			{
-				FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(ackj, tickTime + pulse), EasingType.None));
+				FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1.1f, pulseScale, tickTime, Math.Min(EndTime, tickTime + pulse), EasingType.None));
 			}
 		}
 		Repeats.ForEach(delegate(SliderRepeat repeat)
@@ -2094,8 +2094,8 @@ internal class Slider : HitObjectBase
 		{
 			FollowCircle.Transformations.RemoveAll((Transformation t) => t.Type != AnimationType.Movement);
 			// The follow circle fades and grows over the 100 ms before the next tick, or before
-			// ackj.
-			int nextTick = ackj;
+			// EndTime.
+			int nextTick = EndTime;
 			foreach (int tickTime in TickTimes)
 			{
 				if (tickTime > GameClock.CurrentTime)
@@ -2106,8 +2106,8 @@ internal class Slider : HitObjectBase
 			}
 			FollowCircle.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, nextTick - 100, nextTick, EasingType.None));
 			FollowCircle.Transformations.Add(new Transformation(AnimationType.Scale, 1f, 2f, nextTick - 100, nextTick, EasingType.None));
-			// Repeats are reset only while acfj is false.
-			if (!acfj)
+			// Repeats are reset only while IsHit is false.
+			if (!IsHit)
 			{
 				Repeats.ForEach(delegate(SliderRepeat repeat)
 				{
@@ -2120,7 +2120,7 @@ internal class Slider : HitObjectBase
 
 	internal override HitResult CheckHit(Vector2 cursor)
 	{
-		if (acfj || GameClock.CurrentTime < acki)
+		if (IsHit || GameClock.CurrentTime < StartTime)
 		{
 			return (HitResult)0;
 		}
@@ -2134,7 +2134,7 @@ internal class Slider : HitObjectBase
 			// button.
 			if ((int)trackingButtons == 0 || (InputState.abet != (MouseButtons.Left | MouseButtons.Right) && freshPress))
 			{
-				trackingButtons = (InputManager.uej ? MouseButtons.Left : (InputManager.ufl ? MouseButtons.Right : InputState.abet));
+				trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
 				pressed = true;
 			}
 			else if (((int)InputState.abet & (int)trackingButtons) > 0)
@@ -2152,16 +2152,16 @@ internal class Slider : HitObjectBase
 		{
 			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than
 			// starting.
-			float radius = (IsSnaking ? ((float)acfr.ahzw * 2.4f) : ((float)acfr.ahzw));
-			// Under kp input without uhk(), the ball is tested abqe ms in the past.
-			int time = GameClock.CurrentTime - ((InputManager.ufu is kp && !InputManager.uhk()) ? ((int)ApiConstants.abqe) : 0);
+			float radius = (IsSnaking ? ((float)Manager.CircleRadius * 2.4f) : ((float)Manager.CircleRadius));
+			// With a tablet (TabletInput) without HasOwnTiming(), the ball is tested TabletOffset ms in the past.
+			int time = GameClock.CurrentTime - ((InputManager.InputDevice is TabletInput && !InputManager.HasOwnTiming()) ? ((int)ApiConstants.TabletOffset) : 0);
 			Transformation current = SliderBall.Transformations.Find((Transformation t) => t.StartTime <= time && t.EndTime >= time);
 			// After the last movement, the ball rests at its final point.
 			if (current == null && time > SliderBall.Transformations[SliderBall.Transformations.Count - 1].EndTime)
 			{
 				current = SliderBall.Transformations[SliderBall.Transformations.Count - 1];
 			}
-			if (InputManager.ufu is kp && !InputManager.uhk() && current == null && time < acki && GameClock.CurrentTime >= acki)
+			if (InputManager.InputDevice is TabletInput && !InputManager.HasOwnTiming() && current == null && time < StartTime && GameClock.CurrentTime >= StartTime)
 			{
 				current = SliderBall.Transformations[0];
 			}
@@ -2170,7 +2170,7 @@ internal class Slider : HitObjectBase
 				// Linear interpolation along the current movement; a zero-length one gives its
 				// end.
 				Vector2 ballPosition = ((current.EndTime != current.StartTime) ? (current.StartVector + (current.EndVector - current.StartVector) * (1f - (float)(current.EndTime - time) / (float)(current.EndTime - current.StartTime))) : current.EndVector);
-				following = Vector2.DistanceSquared(DisplayInfo.tez.aige(cursor), ballPosition) < radius * radius;
+				following = Vector2.DistanceSquared(DisplayInfo.Playfield.ToPlayfield(cursor), ballPosition) < radius * radius;
 			}
 		}
 		if (following && !IsSnaking)
@@ -2182,9 +2182,9 @@ internal class Slider : HitObjectBase
 		for (passed = 0; passed < TickTimes.Count && TickTimes[passed] <= GameClock.CurrentTime; passed++)
 		{
 		}
-		// When fewer entries have passed than were judged and rob() holds, the counts are rebuilt
+		// When fewer entries have passed than were judged and WentBack() holds, the counts are rebuilt
 		// from tickHits. Following resumes only if the last judged entry was hit.
-		if (passed < HitTicks + missedTicks && GameClock.rob())
+		if (passed < HitTicks + missedTicks && GameClock.WentBack())
 		{
 			HitTicks = 0;
 			missedTicks = 0;
@@ -2223,7 +2223,7 @@ internal class Slider : HitObjectBase
 				{
 					result = (HitResult)128;
 				}
-				else if ((tickIndex + 1) % (TickTimes.Count / ackm) == 0)
+				else if ((tickIndex + 1) % (TickTimes.Count / SpanCount) == 0)
 				{
 					result = (HitResult)64;
 				}
@@ -2260,11 +2260,11 @@ internal class Slider : HitObjectBase
 		if (usesDefaultSamples)
 		{
 			// One entry per head plus each span end, filled with the current defaults.
-			for (int i = 0; i < ackm + 1; i++)
+			for (int i = 0; i < SpanCount + 1; i++)
 			{
 				HitSounds.Add(ackl);
-				NormalSamples.Add(acfz);
-				AdditionSamples.Add(acga);
+				NormalSamples.Add(SampleSet);
+				AdditionSamples.Add(AdditionSet);
 			}
 			usesDefaultSamples = false;
 		}
@@ -2273,8 +2273,8 @@ internal class Slider : HitObjectBase
 	internal void ResetSampleSets()
 	{
 		usesDefaultSamples = true;
-		acfz = SampleSet.None;
-		acga = SampleSet.None;
+		SampleSet = SampleSet.None;
+		AdditionSet = SampleSet.None;
 		HitSounds.Clear();
 		NormalSamples.Clear();
 		AdditionSamples.Clear();
@@ -2294,8 +2294,8 @@ internal class Slider : HitObjectBase
 			for (int i = 0; i < difference; i++)
 			{
 				HitSounds.Add(ackl);
-				NormalSamples.Add(acfz);
-				AdditionSamples.Add(acga);
+				NormalSamples.Add(SampleSet);
+				AdditionSamples.Add(AdditionSet);
 			}
 		}
 		else if (difference < 0)
@@ -2309,11 +2309,11 @@ internal class Slider : HitObjectBase
 			}
 		}
 		// Lists that match the defaults everywhere are dropped again.
-		if (acfz == SampleSet.None && acga == SampleSet.None)
+		if (SampleSet == SampleSet.None && AdditionSet == SampleSet.None)
 		{
 			for (int k = 0; k < NormalSamples.Count; k++)
 			{
-				if (HitSounds[k] != ackl || NormalSamples[k] != acfz || AdditionSamples[k] != acga)
+				if (HitSounds[k] != ackl || NormalSamples[k] != SampleSet || AdditionSamples[k] != AdditionSet)
 				{
 					return;
 				}
@@ -2337,21 +2337,21 @@ internal class Slider : HitObjectBase
 		ControlPoints[index] = point;
 		if (index == 0)
 		{
-			ackr = (acfq = point);
+			ackr = (BasePosition = point);
 			Head.SetPosition(point, false);
 		}
-		ackn = 0.0;
+		SpatialLength = 0.0;
 		Recalculate(true);
-		// A move that leaves ackn at 0 is undone, and the path is rebuilt from the old point.
-		if (ackn == 0.0)
+		// A move that leaves SpatialLength at 0 is undone, and the path is rebuilt from the old point.
+		if (SpatialLength == 0.0)
 		{
 			ControlPoints[index] = previous;
 			if (index == 0)
 			{
-				ackr = (acfq = previous);
+				ackr = (BasePosition = previous);
 				Head.SetPosition(previous, false);
 			}
-			ackn = 0.0;
+			SpatialLength = 0.0;
 			Recalculate(true);
 		}
 		if (index >= 0 && Repeats.Count > 0)
@@ -2365,13 +2365,13 @@ internal class Slider : HitObjectBase
 		agg previousKind = CurveKind;
 		CurveKind = agg.PerfectCurve;
 		ControlPoints.Insert(index, point);
-		// Setting ackn to 0 makes Recalculate derive the length anew.
-		ackn = 0.0;
+		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
+		SpatialLength = 0.0;
 		Recalculate(true);
-		bhb.xem.xeq.pwg((ads)0, (bux)10, default(bool?));
-		bhb.xem.xeq.pwj(this, index);
-		bhb.xem.xeq.pwj(previousKind);
-		bhb.xem.xlf(true);
+		bhb.Instance.History.pwg((ads)0, (bux)10, default(bool?));
+		bhb.Instance.History.pwj(this, index);
+		bhb.Instance.History.pwj(previousKind);
+		bhb.Instance.MarkChanged(true);
 	}
 
 	internal void ReverseCurve()
@@ -2381,12 +2381,12 @@ internal class Slider : HitObjectBase
 			Vector2 arcStart = ControlPoints[0];
 			Vector2 arcMiddle = ControlPoints[1];
 			Vector2 arcEnd = ControlPoints[2];
-			if (!mk.hdm(arcStart, arcMiddle, arcEnd))
+			if (!CurveMath.AreCollinear(arcStart, arcMiddle, arcEnd))
 			{
-				mk.hdq(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
+				CurveMath.CircleThrough(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
 				// Puts the end angle on the same side of startAngle as the arc runs.
 				bool clockwise = startAngle > endAngle;
-				double angle = mk.hdr(EndPosition(), centre);
+				double angle = CurveMath.AngleOf(EndPosition(), centre);
 				while (angle < startAngle)
 				{
 					angle += Math.PI * 2.0;
@@ -2395,13 +2395,13 @@ internal class Slider : HitObjectBase
 				{
 					angle -= Math.PI * 2.0;
 				}
-				Vector2 newStart = mk.hds(centre, radius, angle);
+				Vector2 newStart = CurveMath.PointOnCircle(centre, radius, angle);
 				SetPosition(newStart, false);
 				ControlPoints[0] = newStart;
 				// The new middle sits at the angular midpoint, so the arc stays on the same
 				// circle.
-				ControlPoints[1] = mk.hds(centre, radius, (angle + startAngle) * 0.5);
-				ControlPoints[2] = mk.hds(centre, radius, startAngle);
+				ControlPoints[1] = CurveMath.PointOnCircle(centre, radius, (angle + startAngle) * 0.5);
+				ControlPoints[2] = CurveMath.PointOnCircle(centre, radius, startAngle);
 				Recalculate(true);
 				return;
 			}
@@ -2412,7 +2412,7 @@ internal class Slider : HitObjectBase
 		list.Reverse();
 		// If the path was trimmed or extended by 1 or more, the reversed path starts at the actual
 		// end position instead of the last control point.
-		if (PathLength + 1.0 <= ackn || PathLength - 1.0 >= ackn)
+		if (PathLength + 1.0 <= SpatialLength || PathLength - 1.0 >= SpatialLength)
 		{
 			list[0] = EndPosition();
 		}

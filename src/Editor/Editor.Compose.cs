@@ -56,7 +56,7 @@ internal sealed partial class Editor
             BeginPointDrag(pointSlider = slider, pointIndex = distances.IndexOf(distances.Min()));
         else
         {
-            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.__n51c4d4090e9236bde52cbad8() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
+            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.IsVisible() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
             if (moving == null)
             {
                 xhf.afdk();
@@ -89,8 +89,6 @@ internal sealed partial class Editor
     internal static bool SnapEnabled = true;
     internal double BeatDivisor = 4;
 
-    internal static bool xhw() => SnapEnabled;
-    internal double xji() => BeatDivisor;
 
     internal List<Frame> Breaks => Beatmap.Breaks;
 
@@ -105,7 +103,7 @@ internal sealed partial class Editor
     }
 
     /// <summary>Whether a break fits between <paramref name="start"/> and <paramref name="end"/>: its gaps and 50 ms between.</summary>
-    internal bool xli(int start, int end, bool near) => end - start >= 200 + xep.ahzx + 50;
+    internal bool xli(int start, int end, bool near) => end - start >= 200 + xep.PreEmpt + 50;
 
     /// <summary>Drops a break that does not fit.</summary>
     internal void xlv(Frame frame, bool updateDisplay) => Breaks.Remove(frame);

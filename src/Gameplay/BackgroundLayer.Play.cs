@@ -9,7 +9,7 @@ using osu_common;
 internal sealed partial class BackgroundLayer
 {
     /// <summary>Where the notes are hit.</summary>
-    internal static readonly Vector2 aehp = new Vector2(180, 200);
+    internal static readonly Vector2 HitPosition = new Vector2(180, 200);
 
     /// <summary>Units a note scrolls per ms.</summary>
     private const float Speed = 0.5f;
@@ -35,7 +35,7 @@ internal sealed partial class BackgroundLayer
         {
             if (h.Sprites.Count == 0)
                 continue;
-            float x = aehp.X + (Math.Max(time, Math.Min(h.StartTime, h.EndTime)) - time) * Speed;
+            float x = HitPosition.X + (Math.Max(time, Math.Min(h.StartTime, h.EndTime)) - time) * Speed;
             bool shown = !h.IsHit && x < 700 && time <= h.EndTime + HitWindow50;
             foreach (Sprite s in h.Sprites)
             {
@@ -50,8 +50,8 @@ internal sealed partial class BackgroundLayer
     {
         foreach (HitObject h in HitObjects)
         {
-            AnimatedSprite body = h is Circle c ? c.pxu : h is Slider2 r ? r.qpa.pxu : new AnimatedSprite("taiko-swell", h.Colour, 0.5f);
-            AnimatedSprite overlay = h is Circle c2 ? c2.pxv : h is Slider2 r2 ? r2.qpa.pxv : new AnimatedSprite("taiko-swell-overlay", Color.White, 0.5001f);
+            AnimatedSprite body = h is Circle c ? c.Body : h is Slider2 r ? r.HeadCircle.Body : new AnimatedSprite("taiko-swell", h.Colour, 0.5f);
+            AnimatedSprite overlay = h is Circle c2 ? c2.Overlay : h is Slider2 r2 ? r2.HeadCircle.Overlay : new AnimatedSprite("taiko-swell-overlay", Color.White, 0.5001f);
             h.Sprites.Add(body);
             h.Sprites.Add(overlay);
             ObjectLayer.Add(body);
@@ -66,7 +66,7 @@ internal sealed class AnimatedSprite : Sprite
     private readonly Texture[] frames;
 
     internal AnimatedSprite(string name, Color colour, float depth)
-        : base(null, Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.aehp, depth, true, colour)
+        : base(null, Anchor.TopLeft, Origins.Centre, Alignment.Default, BackgroundLayer.HitPosition, depth, true, colour)
     {
         frames = TextureLoader.LoadAnimation(name, TextureKind.Skin, true);
         Texture = frames[0];
@@ -75,33 +75,31 @@ internal sealed class AnimatedSprite : Sprite
 
     /// <summary>Shows frame <paramref name="frame"/> (wrapping).</summary>
     internal void SetFrame(int frame) => Texture = frames[frame % frames.Length];
-    internal void iwr(int frame) => SetFrame(frame);
 }
 
 /// <summary>A drum note: centre (don) or rim (kat), big when it has a finish.</summary>
 internal sealed class Circle : HitObject
 {
-    internal readonly AnimatedSprite pxu;
-    internal readonly AnimatedSprite pxv;
+    internal readonly AnimatedSprite Body;
+    internal readonly AnimatedSprite Overlay;
 
     internal Circle(HitObject line) : base(line)
     {
         Colour = IsRim() ? new Color(68, 141, 171) : new Color(235, 69, 44);
         float size = IsLarge() ? 1 : 0.7f;
-        pxu = new AnimatedSprite(IsLarge() ? "taiko-bigcircle" : "taiko-hitcircle", Colour, SpriteContainer.DepthAtTime(StartTime) * 0.5f) { Scale = size };
-        pxv = new AnimatedSprite(IsLarge() ? "taiko-bigcircle-overlay" : "taiko-hitcircle-overlay", Color.White, SpriteContainer.DepthAtTime(StartTime) * 0.5f + 0.0001f) { Scale = size };
+        Body = new AnimatedSprite(IsLarge() ? "taiko-bigcircle" : "taiko-hitcircle", Colour, SpriteContainer.DepthAtTime(StartTime) * 0.5f) { Scale = size };
+        Overlay = new AnimatedSprite(IsLarge() ? "taiko-bigcircle-overlay" : "taiko-hitcircle-overlay", Color.White, SpriteContainer.DepthAtTime(StartTime) * 0.5f + 0.0001f) { Scale = size };
     }
 
     /// <summary>A centre note.</summary>
     internal bool IsCentre() => !IsRim();
-    internal bool afvk() => IsCentre();
 }
 
 /// <summary>A drum roll: every hit on it from its start to its end counts, one per tick at most.</summary>
 internal sealed class Slider2 : HitObject
 {
     /// <summary>Its head note.</summary>
-    internal readonly Circle qpa;
+    internal readonly Circle HeadCircle;
     /// <summary>The tick times.</summary>
     internal readonly List<int> Ticks = new List<int>();
     /// <summary>Hit at least once.</summary>
@@ -111,27 +109,24 @@ internal sealed class Slider2 : HitObject
 
     internal Slider2(HitObject line, BeatmapData data) : base(line)
     {
-        qpa = new Circle(line);
+        HeadCircle = new Circle(line);
         tickSpacing = data.GetBeatLength(StartTime, false) / 4;
         for (double t = StartTime; t <= EndTime; t += tickSpacing)
             Ticks.Add((int)t);
     }
 
-    internal bool iay => WasHit;
-    internal List<int> iaz => Ticks;
     internal double TickSpacing() => tickSpacing;
-    internal double ibb() => TickSpacing();
 }
 
-/// <summary>A swell: done with <see cref="acho"/> + 1 hits before its end.</summary>
+/// <summary>A swell: done with <see cref="HitLimit"/> + 1 hits before its end.</summary>
 internal class Spinner : HitObject
 {
     /// <summary>Hits needed, less one.</summary>
-    internal readonly int acho;
+    internal readonly int HitLimit;
     internal int HitCount;
 
     internal Spinner(HitObject line, BeatmapData data) : base(line)
     {
-        acho = Math.Max(0, (int)(Length() / 1000.0 * 6) - 1);
+        HitLimit = Math.Max(0, (int)(Length() / 1000.0 * 6) - 1);
     }
 }

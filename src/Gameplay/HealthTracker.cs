@@ -57,13 +57,10 @@ internal sealed partial class HealthTracker
     {
         current = Math.Max(0, Math.Min(Maximum, value));
         if (bar != null)
-            bar.VectorScale.X = DisplayInfo.tez.GetHealthBarX(GetFill()) - 10;
+            bar.VectorScale.X = DisplayInfo.Playfield.GetHealthBarX(GetFill()) - 10;
     }
 
     /// <summary>How full the gauge is, 0..1.</summary>
     internal float GetFill() => (float)(current / Maximum);
 
-    internal double lxd() => GetCurrent();
-    internal float lxj() => GetFill();
-    internal void __na9dd8fac21e764db18453394(double value) => Set(value);
 }

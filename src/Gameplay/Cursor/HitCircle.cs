@@ -9,8 +9,8 @@ using HitObject = osu_common.HitObject;
 internal class HitCircle : HitObjectBase
 {
     /// <summary>The circle and its overlay.</summary>
-    internal readonly Sprite pxu;
-    internal readonly Sprite pxx;
+    internal readonly Sprite Body;
+    internal readonly Sprite Overlay;
     /// <summary>When the press that judges it came (a replay's frame time); else the clock's time.</summary>
     internal int? PressTime;
 
@@ -22,15 +22,15 @@ internal class HitCircle : HitObjectBase
         ackk = newCombo ? SampleVariant.Normal | SampleVariant.NewCombo : SampleVariant.Normal;
         ackl = sound;
         ComboOffset = comboOffset;
-        if (manager.mzr == null)
+        if (manager.ObjectLayer == null)
             return;
         int appear = time - manager.PreEmpt;
-        pxu = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.DepthAtTime(time), false, Colour, this);
-        pxx = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.DepthAtTime(time) - 0.0001f, false, Color.White, this);
-        foreach (Sprite sprite in new[] { pxu, pxx })
+        Body = new Sprite(TextureLoader.Load("hitcircle", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.DepthAtTime(time), false, Colour, this);
+        Overlay = new Sprite(TextureLoader.Load("hitcircleoverlay", TextureKind.Skin, null), Anchor.Gamefield, Origins.Centre, Alignment.Standard, position, SpriteContainer.DepthAtTime(time) - 0.0001f, false, Color.White, this);
+        foreach (Sprite sprite in new[] { Body, Overlay })
         {
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.mzg));
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.mys));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appear, appear + manager.FadeIn));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.FadeOutTime));
             Sprites.Add(sprite);
             FadeSprites.Add(sprite);
         }
@@ -56,8 +56,8 @@ internal class HitCircle : HitObjectBase
     internal override void SetTint(Color colour)
     {
         base.SetTint(colour);
-        if (pxu != null)
-            pxu.InitialColour = colour;
+        if (Body != null)
+            Body.InitialColour = colour;
     }
 
     internal override void SetPosition(Vector2 position, bool immediate = false)
@@ -68,9 +68,9 @@ internal class HitCircle : HitObjectBase
 }
 
 /// <summary>The head circle of a slider.</summary>
-internal sealed class ayd : HitCircle
+internal sealed class SliderHeadCircle : HitCircle
 {
-    internal ayd(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+    internal SliderHeadCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
         : base(manager, position, time, newCombo, sound, comboOffset)
     {
     }
@@ -82,13 +82,13 @@ internal sealed class SliderRepeat : HitCircle
     internal SliderRepeat(ItemSettings manager, Vector2 position, int time, int appearTime, bool first, bool notLast, float angle, Slider slider)
         : base(manager, position, time, false, slider.ackl, 0)
     {
-        if (pxu == null)
+        if (Body == null)
             return;
         foreach (Sprite sprite in Sprites)
         {
             sprite.Transformations.Clear();
             sprite.Transformations.Add(new Transformation(AnimationType.Fade, 0, 1, appearTime, appearTime + 150));
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.mys));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1, 0, time, time + (int)ItemSettings.FadeOutTime));
             sprite.Rotation = angle;
         }
         if (!notLast)
@@ -102,20 +102,19 @@ internal sealed class SliderRepeat : HitCircle
 /// A circle of the target mode (<see cref="osu_common.Mods.Target"/>): its hit weighs by how near its centre the
 /// press came, 1 at the centre to 0 at its edge.
 /// </summary>
-internal sealed class lk : HitCircle
+internal sealed class TargetCircle : HitCircle
 {
     internal float Weight;
 
-    internal lk(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
+    internal TargetCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
         : base(manager, position, time, newCombo, sound, comboOffset)
     {
     }
 
-    internal float gyt => Weight;
 
     internal override HitResult Hit(Vector2 cursor)
     {
-        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, ackr) / Manager.ahzw);
+        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, ackr) / Manager.CircleRadius);
         return base.Hit(cursor);
     }
 }

@@ -37,7 +37,7 @@ internal class DefaultItemSettings : ItemSettings
         ModBits = (int)mods;
         ObjectLayer.AudioClock = true;
         base.Load(beatmap, mods);
-        BaseTickDistance = 100 * Data.qao / Data.qap;
+        BaseTickDistance = 100 * Data.SliderMultiplier / Data.SliderTickRate;
         foreach (HitObject h in HitObjects)
             (h as Slider)?.Recalculate(true);
     }
@@ -52,7 +52,7 @@ internal class DefaultItemSettings : ItemSettings
         HitSoundSet sound = (HitSoundSet)line.HitSound;
         HitObject made;
         if ((ActiveMods & Mods.Target) > 0)
-            made = new lk(this, position, line.StartTime, newCombo, sound, 0);
+            made = new TargetCircle(this, position, line.StartTime, newCombo, sound, 0);
         else if (line.IsType(SampleVariant.Spinner))
             made = new SpinnerOsu(line, Data, turnsPerSecond);
         else if (line.IsType(SampleVariant.Slider))
@@ -74,8 +74,8 @@ internal class DefaultItemSettings : ItemSettings
             made = new HitCircle(this, position, line.StartTime, newCombo, sound, 0);
         if (made is HitObjectBase item)
         {
-            item.ComboColourIndex = comboColour % mzf.Count;
-            item.SetTint(mzf[item.ComboColourIndex]);
+            item.ComboColourIndex = comboColour % ComboColours.Count;
+            item.SetTint(ComboColours[item.ComboColourIndex]);
             ObjectLayer.Add(item.Sprites);
         }
         return made;
@@ -131,8 +131,8 @@ internal class DefaultItemSettings : ItemSettings
             if (nextFrame > 0 && down == 0)
                 cursor = new Vector2(frames[nextFrame - 1].MouseX, frames[nextFrame - 1].MouseY);
         }
-        InputManager.uej = (down & ButtonSet.Left) > 0;
-        InputManager.ufl = (down & ButtonSet.Right) > 0;
+        InputManager.LeftPressed = (down & ButtonSet.Left) > 0;
+        InputManager.RightPressed = (down & ButtonSet.Right) > 0;
         InputState.abep = InputState.abet;
         InputState.abet = InputState.abeo = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
         InputState.aben = (buttons | down) != ButtonSet.None;
@@ -144,7 +144,7 @@ internal class DefaultItemSettings : ItemSettings
         {
             if (h.IsHit || h.StartTime - PreEmpt > time)
                 continue;
-            if (h is HitObjectBase shown && shown.__n51c4d4090e9236bde52cbad8())
+            if (h is HitObjectBase shown && shown.IsVisible())
             {
                 shown.Update();
                 shown.Draw();
