@@ -203,7 +203,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         bhb editor = bhb.Instance;
         if (editor == null)
         {
-            throw new InvalidOperationException(StringTable.hzm(-1423562745));
+            throw new InvalidOperationException(StringTable.Get(-1423562745));
         }
         ItemSettings settings = editor.xep;
         if (editor.xfi == alu.Compose)

@@ -28,7 +28,7 @@ public sealed class CachingContractResolver : ContractResolverBase
     {
         if (type == null)
         {
-            throw new ArgumentNullException(StringTable.hzm(-1423664973));
+            throw new ArgumentNullException(StringTable.Get(-1423664973));
         }
         // The key pairs the resolver's runtime type with the target type, so subclasses that share
         // this static cache never get each other's contracts.

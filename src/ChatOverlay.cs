@@ -229,7 +229,7 @@ internal sealed partial class ChatOverlay : cak
         sortDropdown.AddSelectionChangedHandler(new EventHandler(OnSortChanged));
         TextSprite label = new TextSprite(Localization.GetString(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
         label.Origin = osu.Graphics.Sprites.Origins.TopRight;
-        label.Tag = StringTable.hzm(-1423552936);
+        label.Tag = StringTable.Get(-1423552936);
         label.Alpha = 0f;
         ChatContainer.Add(label);
         userFilterDropdown = new DropdownControl(filterContainer, string.Empty, new Vector2(220f, 5f), 98f, 0.995f);
@@ -249,11 +249,11 @@ internal sealed partial class ChatOverlay : cak
         {
             sprite.Alpha = 0f;
             sprite.HoverText = Localization.GetString(OsuString.ChatEngine_LockPanels_Tooltip);
-            sprite.Tag = StringTable.hzm(-1423552936);
+            sprite.Tag = StringTable.Get(-1423552936);
         }
         label = new TextSprite(Localization.GetString(OsuString.SongSelection_Search), 12f, new Vector2(220f, 25f), 0.97f, true, Color.White);
         label.Origin = osu.Graphics.Sprites.Origins.TopRight;
-        label.Tag = StringTable.hzm(-1423552936);
+        label.Tag = StringTable.Get(-1423552936);
         label.Alpha = 0f;
         ChatContainer.Add(label);
         searchBox = new SelectableItem(string.Empty, 12f, new Vector2(220f, 25f), 100f, 0.98f, false);
@@ -261,39 +261,39 @@ internal sealed partial class ChatOverlay : cak
         searchBox.AddChangedHandler(new SelectableItem.SelectionChangedHandler((item, selected) => InvalidateUserList()));
         searchBox.Sprites.ForEach(sprite =>
         {
-            sprite.Tag = StringTable.hzm(-1423552936);
+            sprite.Tag = StringTable.Get(-1423552936);
             sprite.Alpha = 0f;
         });
         ChatContainer.Add<Sprite>(searchBox.Sprites);
-        osuFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598755), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(340f, 32f)) { AlwaysDraw = true };
+        osuFilterButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423598755), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(340f, 32f)) { AlwaysDraw = true };
         osuFilterButton.Alpha = 0f;
         osuFilterButton.HandleInput = true;
         osuFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
         osuFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
-        osuFilterButton.Tag = StringTable.hzm(-1423552936);
+        osuFilterButton.Tag = StringTable.Get(-1423552936);
         // `TagNumeric` holds the play-mode index read by `OnPlayModeFilterClicked`: 0 to 3 for these four
         // buttons.
         osuFilterButton.TagNumeric = 0;
-        taikoFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598741), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(370f, 32f)) { AlwaysDraw = true };
+        taikoFilterButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423598741), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(370f, 32f)) { AlwaysDraw = true };
         taikoFilterButton.Alpha = 0f;
         taikoFilterButton.HandleInput = true;
         taikoFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
         taikoFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
-        taikoFilterButton.Tag = StringTable.hzm(-1423552936);
+        taikoFilterButton.Tag = StringTable.Get(-1423552936);
         taikoFilterButton.TagNumeric = 1;
-        catchFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598845), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(400f, 32f)) { AlwaysDraw = true };
+        catchFilterButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423598845), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(400f, 32f)) { AlwaysDraw = true };
         catchFilterButton.Alpha = 0f;
         catchFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
         catchFilterButton.HandleInput = true;
         catchFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
-        catchFilterButton.Tag = StringTable.hzm(-1423552936);
+        catchFilterButton.Tag = StringTable.Get(-1423552936);
         catchFilterButton.TagNumeric = 2;
-        maniaFilterButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423598734), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(430f, 32f)) { AlwaysDraw = true };
+        maniaFilterButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423598734), TextureKind.Osu, null), Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(430f, 32f)) { AlwaysDraw = true };
         maniaFilterButton.Alpha = 0f;
         maniaFilterButton.AddHoverHandler(new EventHandler(OnButtonHover));
         maniaFilterButton.HandleInput = true;
         maniaFilterButton.AddClickHandler(new EventHandler(OnPlayModeFilterClicked));
-        maniaFilterButton.Tag = StringTable.hzm(-1423552936);
+        maniaFilterButton.Tag = StringTable.Get(-1423552936);
         maniaFilterButton.TagNumeric = 3;
         ChatContainer.Add(osuFilterButton);
         ChatContainer.Add(taikoFilterButton);
@@ -307,7 +307,7 @@ internal sealed partial class ChatOverlay : cak
         foreach (Sprite sprite in sortDropdown.Sprites)
         {
             sprite.Alpha = 0f;
-            sprite.Tag = StringTable.hzm(-1423552936);
+            sprite.Tag = StringTable.Get(-1423552936);
         }
         if ((bool)ApiConstants.ChatFilter)
         {
@@ -318,7 +318,7 @@ internal sealed partial class ChatOverlay : cak
         ChannelTabs.AddSelectionChangedHandler(new EventHandler(OnChannelChanged));
         ChannelTabs.AddNewTabHandler(new EventHandler(OnNewChannelClicked));
         ChannelTabs.AddCloseHandler(new EventHandler(OnChannelTabClosed));
-        CurrentChannel = AddChannel(StringTable.hzm(-1423552955), true, false);
+        CurrentChannel = AddChannel(StringTable.Get(-1423552955), true, false);
         ChannelTabs.Select(CurrentChannel);
         // Lines per page for PageUp and PageDown. The smaller value matches the shorter 100-unit
         // chat.
@@ -328,9 +328,9 @@ internal sealed partial class ChatOverlay : cak
         chatSprites.Add(InputLabel);
         ChatContainer.Add(InputLabel);
         InputLabel.Alpha = 0f;
-        InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423552795));
+        InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423552795));
         float narrowWidth = InputLabel.MeasureText().X;
-        InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423552774));
+        InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423552774));
         float wideWidth = InputLabel.MeasureText().X;
         // Derived from the width difference between two measured strings, clamped to at least 1.
         // Example: a difference of 4 gives ceil(2.5) = 3; under 1 gives 10.
@@ -365,7 +365,7 @@ internal sealed partial class ChatOverlay : cak
         chatScroll.hsr = 0.36f;
         chatScroll.hsv.Y = 1f;
         chatScroll.ReleaseFocus();
-        userListBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.hzm(-1423552936));
+        userListBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.Get(-1423552936));
         userListBackground.Alpha = 0f;
         ChatContainer.Add(userListBackground);
         userListBackground.TagNumeric = 12;
@@ -374,7 +374,7 @@ internal sealed partial class ChatOverlay : cak
         // One hover effect is shared by the toggle and online-users buttons. The ticker and
         // auto-hide buttons get their own from their settings.
         hoverEffect = new Transformation(Color.White, Color.Pink, 0, 100);
-        toggleChatButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552783), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(30f, 474f), 0.98f, true, Color.White, (object)null);
+        toggleChatButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423552783), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(30f, 474f), 0.98f, true, Color.White, (object)null);
         toggleChatButton.Alpha = 0f;
         toggleChatButton.HoverEffect = hoverEffect;
         toggleChatButton.TagNumeric = 14;
@@ -383,7 +383,7 @@ internal sealed partial class ChatOverlay : cak
         toggleChatButton.AddHoverHandler(new EventHandler(OnButtonHover));
         toggleChatButton.AddClickHandler(new EventHandler(OnChatButtonClicked));
         ChatContainer.Add(toggleChatButton);
-        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ChatDisplayMode.Extended ? Color.White : Color.Gray, (object)null);
+        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ChatDisplayMode.Extended ? Color.White : Color.Gray, (object)null);
         onlineUsersButton.Alpha = 0f;
         onlineUsersButton.HoverEffect = hoverEffect;
         onlineUsersButton.TagNumeric = 12;
@@ -392,12 +392,12 @@ internal sealed partial class ChatOverlay : cak
         onlineUsersButton.AddHoverHandler(new EventHandler(OnButtonHover));
         onlineUsersButton.AddClickHandler(new EventHandler((sender, e) =>
         {
-            GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
+            GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
             DisplayInfo.Scheduler.Dispatch(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.Add(onlineUsersButton);
         hoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
-        tickerButton = new Sprite(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.Ticker ? Color.White : Color.Gray, (object)null);
+        tickerButton = new Sprite(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.Ticker ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(tickerButton);
         tickerButton.Alpha = 0f;
         tickerButton.HoverEffect = hoverEffect;
@@ -408,7 +408,7 @@ internal sealed partial class ChatOverlay : cak
         tickerButton.AddClickHandler(new EventHandler(OnTickerClicked));
         ChatContainer.Add(tickerButton);
         hoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
-        autoHideButton = new Sprite(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (object)null);
+        autoHideButton = new Sprite(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (object)null);
         chatSprites.Add(autoHideButton);
         autoHideButton.Alpha = 0f;
         autoHideButton.HoverEffect = hoverEffect;
@@ -424,19 +424,19 @@ internal sealed partial class ChatOverlay : cak
             // `UpdateDisplayMode` slides from.
             sprite.Position = sprite.InitialPosition + new Vector2(0f, 80f);
         }
-        userCountText = new TextSprite(StringTable.hzm(-1423556273), 30f, new Vector2(0f, 0f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
-        userCountText.Tag = StringTable.hzm(-1423552936);
+        userCountText = new TextSprite(StringTable.Get(-1423556273), 30f, new Vector2(0f, 0f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
+        userCountText.Tag = StringTable.Get(-1423552936);
         userCountText.Alpha = 0f;
         userCountText.TagNumeric = 12;
         ChatContainer.Add(userCountText);
         userCountText = new TextSprite(Localization.GetString(OsuString.BanchoClient_Connecting), 16f, new Vector2(4f, 26f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
-        userCountText.Tag = StringTable.hzm(-1423552936);
+        userCountText.Tag = StringTable.Get(-1423552936);
         userCountText.Alpha = 0f;
         userCountText.TagNumeric = 12;
         ChatContainer.Add(userCountText);
         NowPlayingLabel = new TextSprite(string.Empty, 12f, tickerPosition, 0.975f, true, Color.White);
         NowPlayingLabel.TextBounds = new Vector2((float)DisplayInfo.Area.GetWidth(), 13.5f);
-        NowPlayingLabel.Tag = StringTable.hzm(-1423556260);
+        NowPlayingLabel.Tag = StringTable.Get(-1423556260);
         NowPlayingLabel.TextAlignment = ListAlignment.Right;
         NowPlayingLabel.SetBackgroundColour(Color.Black);
         NowPlayingLabel.Alpha = 0f;
@@ -541,7 +541,7 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        HttpRequest request = new HttpRequest(string.Format(StringTable.hzm(-1423556271), new object[] { WebServerAddress.Url, ApiConstants.Credentials.UserName, ApiConstants.Credentials.GetPasswordHash(HashMode.Hashed), channel.Name }), new object[0]);
+        HttpRequest request = new HttpRequest(string.Format(StringTable.Get(-1423556271), new object[] { WebServerAddress.Url, ApiConstants.Credentials.UserName, ApiConstants.Credentials.GetPasswordHash(HashMode.Hashed), channel.Name }), new object[0]);
         request.PerformInBackground();
     }
 
@@ -593,7 +593,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnButtonHover(object sender, EventArgs e)
     {
-        GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
+        GameClock.PlaySound(null, StringTable.Get(-1423599516), 1f, false);
     }
 
     internal static void ApplyUserListMode()
@@ -615,7 +615,7 @@ internal sealed partial class ChatOverlay : cak
         Sprite button = sender as Sprite;
         // The button's `TagNumeric` is the play-mode index.
         int mode = button.TagNumeric;
-        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
         SetPlayModeFilter((PlayModes)mode, !playModeFilters[button.TagNumeric]);
     }
 
@@ -732,14 +732,14 @@ internal sealed partial class ChatOverlay : cak
     internal static ReportEntry AddChannel(string name, bool join, bool open)
     {
         // All names except the three special ones pass true as the second argument.
-        return AddChannel(new ReportEntry(name, name != StringTable.hzm(-1423552955) && name != StringTable.hzm(-1423578420) && name != StringTable.hzm(-1423574225)), join, open);
+        return AddChannel(new ReportEntry(name, name != StringTable.Get(-1423552955) && name != StringTable.Get(-1423578420) && name != StringTable.Get(-1423574225)), join, open);
     }
 
     internal static ReportEntry AddChannel(ReportEntry channel, bool join, bool open)
     {
         // This special channel is refused unless `ApiConstants.ShowSpectatorChat` is set or `SpectatorSession.Target` is
         // non-null. Callers then get null.
-        if (channel.Name == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
+        if (channel.Name == StringTable.Get(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return null;
         }
@@ -768,10 +768,10 @@ internal sealed partial class ChatOverlay : cak
         }
         // Every channel except this one special name counts as temporary. Only temporary channels
         // accept the part command in `SendMessage`.
-        existing.IsTemporary = existing.Name != StringTable.hzm(-1423578420);
+        existing.IsTemporary = existing.Name != StringTable.Get(-1423578420);
         // The two special channels are always pinned, added and selected, whatever `join` and
         // `open` say.
-        if (existing.Name == StringTable.hzm(-1423578420) || existing.Name == StringTable.hzm(-1423574225))
+        if (existing.Name == StringTable.Get(-1423578420) || existing.Name == StringTable.Get(-1423574225))
         {
             existing.IsPinned = true;
             ChannelTabs.Add(existing.Name, (object)existing, true);
@@ -824,7 +824,7 @@ internal sealed partial class ChatOverlay : cak
     {
         // Without `force`, this special channel is only retracted and its tab removed; it stays in
         // `ChannelList`.
-        if (channel.Name == StringTable.hzm(-1423574225) && !force)
+        if (channel.Name == StringTable.Get(-1423574225) && !force)
         {
             channel.Retract();
             HiddenChannelNames.Remove(channel.Name);
@@ -843,7 +843,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (forget)
         {
-            ApiConstants.ChatChannels.Value = ApiConstants.ChatChannels.Value.Replace(channel.Name, string.Empty).Replace(StringTable.hzm(-1423556202), string.Empty);
+            ApiConstants.ChatChannels.Value = ApiConstants.ChatChannels.Value.Replace(channel.Name, string.Empty).Replace(StringTable.Get(-1423556202), string.Empty);
         }
         ChannelTabs.Remove(channel);
         // Closing the active tab moves the selection one tab along.
@@ -864,7 +864,7 @@ internal sealed partial class ChatOverlay : cak
             string text = InputManager.ChatInput.Text;
             // The input box text is kept as the channel's draft unless it starts with either of
             // these prefixes.
-            if (!text.StartsWith(StringTable.hzm(-1423683389)) && !text.StartsWith(StringTable.hzm(-1423697340)))
+            if (!text.StartsWith(StringTable.Get(-1423683389)) && !text.StartsWith(StringTable.Get(-1423697340)))
             {
                 CurrentChannel.statusText = InputManager.ChatInput.Text;
             }
@@ -1022,13 +1022,13 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
-        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
         ApiConstants.AutoChatHide.Value = !(bool)ApiConstants.AutoChatHide;
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
     {
-        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
         ApiConstants.Ticker.Toggle();
     }
 
@@ -1041,19 +1041,19 @@ internal sealed partial class ChatOverlay : cak
         {
             tickerButton.HoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
             tickerButton.adyk((bool)ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
-            tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.hzm(-1423556302) : StringTable.hzm(-1423556311), TextureKind.Osu, null));
+            tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
             autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
             autoHideButton.adyk((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
-            autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.hzm(-1423556249) : StringTable.hzm(-1423556324), TextureKind.Osu, null));
+            autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null));
         }
     }
 
     private static void OnChatButtonClicked(object sender, EventArgs e)
     {
-        GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
+        GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
         ToggleChat();
     }
 
@@ -1156,7 +1156,7 @@ internal sealed partial class ChatOverlay : cak
                             SendMessage(InputManager.ChatInput.Text, true);
                         }
                         InputManager.ugu(string.Empty, false);
-                        GameClock.PlaySample(StringTable.hzm(-1423566358), 100, TextureKind.All);
+                        GameClock.PlaySample(StringTable.Get(-1423566358), 100, TextureKind.All);
                         return true;
                     case Keys.Escape:
                         if (IsChatVisible())
@@ -1278,7 +1278,7 @@ internal sealed partial class ChatOverlay : cak
         {
             // With exactly one match the whole name is inserted, followed by one of two suffixes
             // depending on whether the word starts the line.
-            string completion = matches[0].ChatName + (start == 0 ? StringTable.hzm(-1423577835) : StringTable.hzm(-1423690172));
+            string completion = matches[0].ChatName + (start == 0 ? StringTable.Get(-1423577835) : StringTable.Get(-1423690172));
             InputManager.ChatInput.Text = InputManager.ChatInput.Text.Remove(start, end - start).Insert(start, completion);
             // The cursor moves by the length difference from the end of the word. Example: "jo"
             // completed to a 6-character result moves it 4 to the right.
@@ -1324,10 +1324,10 @@ internal sealed partial class ChatOverlay : cak
                 // At most 20 names are listed; a trailer is added after the 20th.
                 if (j == 20)
                 {
-                    names += StringTable.hzm(-1423632008);
+                    names += StringTable.Get(-1423632008);
                     break;
                 }
-                names = names + matches[j].ChatName + StringTable.hzm(-1423690172);
+                names = names + matches[j].ChatName + StringTable.Get(-1423690172);
             }
             CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_TabComplete) + names, string.Empty, Color.YellowGreen));
         }
@@ -1417,15 +1417,15 @@ internal sealed partial class ChatOverlay : cak
             }
             // `Update` waits 400 after this time before updating the user list and tabs.
             lastToggleTime = DisplayInfo.Time;
-            toggleChatButton.SetTexture(TextureLoader.Load(IsChatVisible() ? StringTable.hzm(-1423556113) : StringTable.hzm(-1423552783), TextureKind.Osu, null));
+            toggleChatButton.SetTexture(TextureLoader.Load(IsChatVisible() ? StringTable.Get(-1423556113) : StringTable.Get(-1423552783), TextureKind.Osu, null));
             InputManager.ugq(IsChatVisible());
-            GameClock.PlaySample(StringTable.hzm(-1423599897), 100, TextureKind.All);
+            GameClock.PlaySample(StringTable.Get(-1423599897), 100, TextureKind.All);
         }
         if (previousDisplayMode == ChatDisplayMode.Extended || GetDisplayMode() == ChatDisplayMode.Extended)
         {
             // Sprites tagged with this `Tag` value, in both containers, fade in and out with the
             // extended list.
-            foreach (Sprite sprite in ChatContainer.mgd(StringTable.hzm(-1423552936)))
+            foreach (Sprite sprite in ChatContainer.mgd(StringTable.Get(-1423552936)))
             {
                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
@@ -1436,7 +1436,7 @@ internal sealed partial class ChatOverlay : cak
                     sprite.FadeOut(300, EasingType.None, 0);
                 }
             }
-            foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.hzm(-1423552936)))
+            foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.Get(-1423552936)))
             {
                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
@@ -1487,10 +1487,10 @@ internal sealed partial class ChatOverlay : cak
     internal static void ShowSystemMessage(string message)
     {
         // System messages go to a locked channel that is selected first.
-        ReportEntry channel = AddChannel(StringTable.hzm(-1423556102), true, false);
+        ReportEntry channel = AddChannel(StringTable.Get(-1423556102), true, false);
         channel.SetLocked(true);
         ChannelTabs.Select(channel);
-        QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), channel.Name, message), false, true);
+        QueueMessage(new ChatMessage(StringTable.Get(-1423552835), channel.Name, message), false, true);
     }
 
     /// <summary>
@@ -1507,8 +1507,8 @@ internal sealed partial class ChatOverlay : cak
 
     internal static void ShowNotice(string message)
     {
-        AddChannel(StringTable.hzm(-1423556147), true, false).SetLocked(true);
-        QueueMessage(new ChatMessage(StringTable.hzm(-1423552835), StringTable.hzm(-1423556147), message), false, false);
+        AddChannel(StringTable.Get(-1423556147), true, false).SetLocked(true);
+        QueueMessage(new ChatMessage(StringTable.Get(-1423552835), StringTable.Get(-1423556147), message), false, false);
     }
 
     /// <summary>
@@ -1789,7 +1789,7 @@ internal sealed partial class ChatOverlay : cak
                     nearDistance += 0.01f;
                 }
                 DisplayInfo.Scheduler.Dispatch(new ActionWrapper(() => RequestStats(visibleUsers, false)), true);
-                userCountText.__n224070812bd55c020ba46ff5(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.hzm(-1423577686), DisplayInfo.Culture)));
+                userCountText.__n224070812bd55c020ba46ff5(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture)));
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
@@ -1868,12 +1868,12 @@ internal sealed partial class ChatOverlay : cak
                     {
                         showedPrefix = true;
                         input = formatted.Output;
-                        InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423670710) + input);
+                        InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423670710) + input);
                     }
                     Vector2 offset = new Vector2(InputLabel.MeasureText(0, fragment.Position + 1).X - 2f, 0f);
                     int code = fragment.Text[1];
                     string codeText = code.ToString();
-                    Sprite emoji = new Sprite(TextureLoader.Load(StringTable.hzm(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.Position + offset, 0.975f, true, Color.White, (object)null);
+                    Sprite emoji = new Sprite(TextureLoader.Load(StringTable.Get(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.Position + offset, 0.975f, true, Color.White, (object)null);
                     chatSprites.Add(emoji);
                     inputEmojiSprites.Add(emoji);
                     ChatContainer.Add(emoji);
@@ -1881,7 +1881,7 @@ internal sealed partial class ChatOverlay : cak
             });
             if (!showedPrefix)
             {
-                InputLabel.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423670710) + input);
+                InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423670710) + input);
             }
             inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
             // Drops 4 characters at a time from the front until the text fits within the width
@@ -2036,7 +2036,7 @@ internal sealed partial class ChatOverlay : cak
             NowPlayingLabel.Position = DisplayInfo.Mode == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
             if (lastTickerMessage != null && lastTickerMessage.Text.Length > 0)
             {
-                NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.Name + StringTable.hzm(-1423690172) + lastTickerMessage.Text);
+                NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.Name + StringTable.Get(-1423690172) + lastTickerMessage.Text);
                 if (!IsChatVisible())
                 {
                     // With the chat hidden, the ticker takes the message's colour and fades over
@@ -2154,7 +2154,7 @@ internal sealed partial class ChatOverlay : cak
             string names = friendsOnline[0];
             for (int index = 1; index < friendsOnline.Count; index++)
             {
-                names = names + StringTable.hzm(-1423692582) + friendsOnline[index];
+                names = names + StringTable.Get(-1423692582) + friendsOnline[index];
             }
             // For a single friend, clicking the notice opens a private chat; for several it opens
             // the extended list filtered to friends.
@@ -2178,7 +2178,7 @@ internal sealed partial class ChatOverlay : cak
             string names = friendsOffline[0];
             for (int index = 1; index < friendsOffline.Count; index++)
             {
-                names = names + StringTable.hzm(-1423692582) + friendsOffline[index];
+                names = names + StringTable.Get(-1423692582) + friendsOffline[index];
             }
             DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOffline), names), Color.OrangeRed, 8000, (ActionWrapper)null);
             friendsOffline.Clear();
@@ -2422,13 +2422,13 @@ internal sealed partial class ChatOverlay : cak
         // and the link is opened through `DisplayInfo.tkw` below.
         try
         {
-            string link = url.Replace(StringTable.hzm(-1423556132), string.Empty);
+            string link = url.Replace(StringTable.Get(-1423556132), string.Empty);
             string linkType = null;
             Match match;
             // Each pattern starts with the escaped host. Patterns are tried in order until one
             // sets `linkType`.
-            string host = Regex.Escape(WebServerAddress.Url).Replace(StringTable.hzm(-1423556564), StringTable.hzm(-1423556576));
-            Regex pattern = new Regex(host + StringTable.hzm(-1423556557));
+            string host = Regex.Escape(WebServerAddress.Url).Replace(StringTable.Get(-1423556564), StringTable.Get(-1423556576));
+            Regex pattern = new Regex(host + StringTable.Get(-1423556557));
             match = pattern.Match(link);
             if (match.Success)
             {
@@ -2436,7 +2436,7 @@ internal sealed partial class ChatOverlay : cak
             }
             if (linkType == null)
             {
-                pattern = new Regex(host + StringTable.hzm(-1423556589));
+                pattern = new Regex(host + StringTable.Get(-1423556589));
                 match = pattern.Match(link);
                 if (match.Success)
                 {
@@ -2445,62 +2445,62 @@ internal sealed partial class ChatOverlay : cak
             }
             if (linkType == null)
             {
-                pattern = new Regex(host + StringTable.hzm(-1423556481));
+                pattern = new Regex(host + StringTable.Get(-1423556481));
                 match = pattern.Match(link);
                 if (match.Success)
                 {
-                    linkType = StringTable.hzm(-1423654347);
+                    linkType = StringTable.Get(-1423654347);
                 }
             }
             if (linkType == null)
             {
-                pattern = new Regex(host + StringTable.hzm(-1423556437));
+                pattern = new Regex(host + StringTable.Get(-1423556437));
                 match = pattern.Match(link);
                 if (match.Success)
                 {
-                    linkType = StringTable.hzm(-1423631707);
+                    linkType = StringTable.Get(-1423631707);
                 }
             }
-            if (!link.Contains(StringTable.hzm(-1423556453)))
+            if (!link.Contains(StringTable.Get(-1423556453)))
             {
                 if (linkType == null)
                 {
-                    pattern = new Regex(host + StringTable.hzm(-1423556378));
+                    pattern = new Regex(host + StringTable.Get(-1423556378));
                     match = pattern.Match(link);
                     if (match.Success)
                     {
-                        linkType = StringTable.hzm(-1423631683);
+                        linkType = StringTable.Get(-1423631683);
                     }
                 }
                 if (linkType == null)
                 {
-                    pattern = new Regex(host + StringTable.hzm(-1423556390));
+                    pattern = new Regex(host + StringTable.Get(-1423556390));
                     match = pattern.Match(link);
                     if (match.Success)
                     {
-                        linkType = StringTable.hzm(-1423680374);
+                        linkType = StringTable.Get(-1423680374);
                     }
                 }
             }
-            if (link.StartsWith(StringTable.hzm(-1423624430)))
+            if (link.StartsWith(StringTable.Get(-1423624430)))
             {
                 // Internal links split on '/'. The action is `parts[0]` and most actions read
                 // `parts[1]`, so a link without it throws into the catch.
-                string[] parts = link.Replace(StringTable.hzm(-1423624430), string.Empty).Split(new char[] { '/' });
+                string[] parts = link.Replace(StringTable.Get(-1423624430), string.Empty).Split(new char[] { '/' });
                 string action = parts[0];
-                if (action == StringTable.hzm(-1423631683))
+                if (action == StringTable.Get(-1423631683))
                 {
                     WebPages.Open(WebLinkKind.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
-                else if (action == StringTable.hzm(-1423680374) || action == StringTable.hzm(-1423555780))
+                else if (action == StringTable.Get(-1423680374) || action == StringTable.Get(-1423555780))
                 {
                     WebPages.Open(WebLinkKind.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
                 }
-                else if (action == StringTable.hzm(-1423555787))
+                else if (action == StringTable.Get(-1423555787))
                 {
                     JoinMatch(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
                 }
-                else if (action == StringTable.hzm(-1423603764))
+                else if (action == StringTable.Get(-1423603764))
                 {
                     if (DisplayInfo.Mode != osu.OsuModes.Edit)
                     {
@@ -2516,11 +2516,11 @@ internal sealed partial class ChatOverlay : cak
                     }
                     bhb.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
                 }
-                else if (action == StringTable.hzm(-1423555830))
+                else if (action == StringTable.Get(-1423555830))
                 {
                     ShowChannel(AddChannel(parts[1], false, true));
                 }
-                else if (action == StringTable.hzm(-1423555839))
+                else if (action == StringTable.Get(-1423555839))
                 {
                     OnlineUser user;
                     int userId;
@@ -2545,7 +2545,7 @@ internal sealed partial class ChatOverlay : cak
             }
             if (linkType == null)
             {
-                pattern = new Regex(StringTable.hzm(-1423555824));
+                pattern = new Regex(StringTable.Get(-1423555824));
                 match = pattern.Match(link);
                 if (match.Success)
                 {
@@ -2557,13 +2557,13 @@ internal sealed partial class ChatOverlay : cak
             if (browser != null)
             {
                 BeatmapSet beatmapSet = null;
-                if (linkType == StringTable.hzm(-1423680374))
+                if (linkType == StringTable.Get(-1423680374))
                 {
                     // `match` still holds the pattern that set `linkType`, because later patterns
                     // run only while `linkType` is null.
                     beatmapSet = AppState.FindBySetId(int.Parse(match.Groups[2].Value));
                 }
-                else if (linkType == StringTable.hzm(-1423631683))
+                else if (linkType == StringTable.Get(-1423631683))
                 {
                     beatmapSet = AppState.GetBeatmapById(int.Parse(match.Groups[2].Value));
                 }
@@ -2577,22 +2577,22 @@ internal sealed partial class ChatOverlay : cak
             // Otherwise they fall through to `DisplayInfo.tkw`.
             if (linkType != null && ((UserRights)EventBus.Privileges & UserRights.Supporter) > 0)
             {
-                if (linkType == StringTable.hzm(-1423680374))
+                if (linkType == StringTable.Get(-1423680374))
                 {
                     WebPages.Open(WebLinkKind.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
-                if (linkType == StringTable.hzm(-1423631683))
+                if (linkType == StringTable.Get(-1423631683))
                 {
                     WebPages.Open(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
-                if (linkType == StringTable.hzm(-1423654347))
+                if (linkType == StringTable.Get(-1423654347))
                 {
                     WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
                 }
-                if (linkType == StringTable.hzm(-1423631707))
+                if (linkType == StringTable.Get(-1423631707))
                 {
                     WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
                     return;
@@ -2603,9 +2603,9 @@ internal sealed partial class ChatOverlay : cak
         {
         }
         // A URL starting with neither prefix gets the first one added.
-        if (!url.StartsWith(StringTable.hzm(-1423624251)) && !url.StartsWith(StringTable.hzm(-1423624206)))
+        if (!url.StartsWith(StringTable.Get(-1423624251)) && !url.StartsWith(StringTable.Get(-1423624206)))
         {
-            url = StringTable.hzm(-1423624251) + url;
+            url = StringTable.Get(-1423624251) + url;
         }
         DisplayInfo.tkw(url);
     }
@@ -2629,7 +2629,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (DisplayInfo.Mode == osu.OsuModes.Edit)
         {
-            DebugConsole.zcw(StringTable.hzm(-1423555723));
+            DebugConsole.zcw(StringTable.Get(-1423555723));
             return;
         }
         int id;
@@ -2671,12 +2671,12 @@ internal sealed partial class ChatOverlay : cak
         user.IsFriend = isFriend;
         if (user.IsFriend)
         {
-            DebugConsole.ShowToast(StringTable.hzm(-1423555697) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+            DebugConsole.ShowToast(StringTable.Get(-1423555697) + user.GetDisplayName() + StringTable.Get(-1423692362), 2000, ToastKind.Default);
             FriendIds.Add(user.Id);
             EventBus.Send(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.Id));
             return;
         }
-        DebugConsole.ShowToast(StringTable.hzm(-1423555601) + user.GetDisplayName() + StringTable.hzm(-1423692362), 2000, ToastKind.Default);
+        DebugConsole.ShowToast(StringTable.Get(-1423555601) + user.GetDisplayName() + StringTable.Get(-1423692362), 2000, ToastKind.Default);
         FriendIds.Remove(user.Id);
         EventBus.Send(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.Id));
     }
@@ -2727,13 +2727,13 @@ internal sealed partial class ChatOverlay : cak
         bool isPrivate = !(target[0] == '#');
         // A message with this prefix is sent as two messages: a fixed one, then the rest with the
         // prefix removed.
-        if (message.StartsWith(StringTable.hzm(-1423555639)))
+        if (message.StartsWith(StringTable.Get(-1423555639)))
         {
-            SendMessage(StringTable.hzm(-1423555620), target, false);
-            SendMessage(message.Replace(StringTable.hzm(-1423555639), string.Empty), target, false);
+            SendMessage(StringTable.Get(-1423555620), target, false);
+            SendMessage(message.Replace(StringTable.Get(-1423555639), string.Empty), target, false);
             return;
         }
-        if (target == StringTable.hzm(-1423552893) || target == StringTable.hzm(-1423556147))
+        if (target == StringTable.Get(-1423552893) || target == StringTable.Get(-1423556147))
         {
             return;
         }
@@ -2743,7 +2743,7 @@ internal sealed partial class ChatOverlay : cak
             int space = message.IndexOf(' ');
             string command = space > 0 ? message.Substring(1, space - 1) : message.Substring(1);
             string argument = space > 0 ? message.Substring(space + 1).Trim() : null;
-            if (command == StringTable.hzm(-1423556058))
+            if (command == StringTable.Get(-1423556058))
             {
                 if (argument == null)
                 {
@@ -2753,12 +2753,12 @@ internal sealed partial class ChatOverlay : cak
                 string[] parts = argument.Split(new char[] { '@' });
                 if (parts.Length < 2)
                 {
-                    parts = new string[] { parts[0], StringTable.hzm(-1423555882) };
+                    parts = new string[] { parts[0], StringTable.Get(-1423555882) };
                 }
                 Ignore(EventBus.FindUser(parts[0]), parts[1]);
                 return;
             }
-            else if (command == StringTable.hzm(-1423556037))
+            else if (command == StringTable.Get(-1423556037))
             {
                 if (argument == null)
                 {
@@ -2767,27 +2767,27 @@ internal sealed partial class ChatOverlay : cak
                 Unignore(EventBus.FindUser(argument));
                 return;
             }
-            else if (command == StringTable.hzm(-1423598808))
+            else if (command == StringTable.Get(-1423598808))
             {
                 UpdateNowPlaying(true, false);
                 return;
             }
-            else if (command == StringTable.hzm(-1423556086))
+            else if (command == StringTable.Get(-1423556086))
             {
                 ChatMessage awayMessage = new ChatMessage((object)null, (string)null, argument);
                 EventBus.Send(EventKind.SetAwayMessage, (EventPayload)awayMessage);
                 return;
             }
-            else if (command == StringTable.hzm(-1423557269))
+            else if (command == StringTable.Get(-1423557269))
             {
                 if (argument == null)
                 {
                     return;
                 }
-                DisplayInfo.tkw(string.Format(StringTable.hzm(-1423555281), WebServerAddress.Url, argument, DisplayInfo.tep));
+                DisplayInfo.tkw(string.Format(StringTable.Get(-1423555281), WebServerAddress.Url, argument, DisplayInfo.tep));
                 return;
             }
-            else if (command == StringTable.hzm(-1423556095))
+            else if (command == StringTable.Get(-1423556095))
             {
                 if (argument == null)
                 {
@@ -2807,12 +2807,12 @@ internal sealed partial class ChatOverlay : cak
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                 return;
             }
-            else if (command == StringTable.hzm(-1423556075))
+            else if (command == StringTable.Get(-1423556075))
             {
                 SaveLog(target);
                 return;
             }
-            else if (command == StringTable.hzm(-1423555993))
+            else if (command == StringTable.Get(-1423555993))
             {
                 if (argument == null)
                 {
@@ -2833,7 +2833,7 @@ internal sealed partial class ChatOverlay : cak
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                 return;
             }
-            else if (command == StringTable.hzm(-1423555977))
+            else if (command == StringTable.Get(-1423555977))
             {
                 OnlineUser oldFriend = EventBus.FindUser(argument);
                 if (oldFriend == DisplayInfo.LocalUser)
@@ -2849,7 +2849,7 @@ internal sealed partial class ChatOverlay : cak
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline), string.Empty, Color.Red));
                 return;
             }
-            else if (command == StringTable.hzm(-1423556025))
+            else if (command == StringTable.Get(-1423556025))
             {
                 OnlineUser invitee = EventBus.FindUser(argument);
                 if (invitee == null || !invitee.InGame)
@@ -2864,7 +2864,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 return;
             }
-            else if (command == StringTable.hzm(-1423556008) || command == StringTable.hzm(-1423555921) || command == StringTable.hzm(-1423555933))
+            else if (command == StringTable.Get(-1423556008) || command == StringTable.Get(-1423555921) || command == StringTable.Get(-1423555933))
             {
                 // With no argument, the last private message sender is used; with none recorded,
                 // nothing happens. An unknown name still opens a chat, with a placeholder user.
@@ -2888,7 +2888,7 @@ internal sealed partial class ChatOverlay : cak
                 OpenPrivateChat(new OnlineUser(argument));
                 return;
             }
-            else if (command == StringTable.hzm(-1423555911))
+            else if (command == StringTable.Get(-1423555911))
             {
                 // Closing applies only to private chats; on '#' channels it does nothing.
                 if (target[0] == '#')
@@ -2898,51 +2898,51 @@ internal sealed partial class ChatOverlay : cak
                 RemoveChannel(target);
                 return;
             }
-            else if (command == StringTable.hzm(-1423555955))
+            else if (command == StringTable.Get(-1423555955))
             {
                 ApiConstants.BlockNonFriendPM.Toggle();
                 return;
             }
-            else if (command == StringTable.hzm(-1423555968))
+            else if (command == StringTable.Get(-1423555968))
             {
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_Help1), string.Empty, Color.YellowGreen));
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_Help2), string.Empty, Color.LightGray));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555322), Localization.GetString(OsuString.ChatEngine_Help3), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555227), Localization.GetString(OsuString.ChatEngine_Help4), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555249), Localization.GetString(OsuString.ChatEngine_Help5), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555259), Localization.GetString(OsuString.ChatEngine_Help6), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555248), Localization.GetString(OsuString.ChatEngine_Help7), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555163), Localization.GetString(OsuString.ChatEngine_Help8), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555143), Localization.GetString(OsuString.ChatEngine_Help9), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(string.Empty, StringTable.hzm(-1423555172), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555584), Localization.GetString(OsuString.ChatEngine_Help10), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555477), Localization.GetString(OsuString.ChatEngine_Help11), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555457), Localization.GetString(OsuString.ChatEngine_Help12), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555510), Localization.GetString(OsuString.ChatEngine_HelpNowPlaying), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555520), Localization.GetString(OsuString.ChatEngine_HelpReply), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555409), Localization.GetString(OsuString.ChatEngine_HelpSavelog), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555394), Localization.GetString(OsuString.ChatEngine_HelpSpectate), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555446), Localization.GetString(OsuString.ChatEngine_HelpDisablePrivateMessage), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555426), Localization.GetString(OsuString.ChatEngine_HelpInvite), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555322), Localization.GetString(OsuString.ChatEngine_Help3), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555227), Localization.GetString(OsuString.ChatEngine_Help4), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555249), Localization.GetString(OsuString.ChatEngine_Help5), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555259), Localization.GetString(OsuString.ChatEngine_Help6), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555248), Localization.GetString(OsuString.ChatEngine_Help7), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555163), Localization.GetString(OsuString.ChatEngine_Help8), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555143), Localization.GetString(OsuString.ChatEngine_Help9), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(string.Empty, StringTable.Get(-1423555172), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555584), Localization.GetString(OsuString.ChatEngine_Help10), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555477), Localization.GetString(OsuString.ChatEngine_Help11), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555457), Localization.GetString(OsuString.ChatEngine_Help12), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555510), Localization.GetString(OsuString.ChatEngine_HelpNowPlaying), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555520), Localization.GetString(OsuString.ChatEngine_HelpReply), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555409), Localization.GetString(OsuString.ChatEngine_HelpSavelog), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555394), Localization.GetString(OsuString.ChatEngine_HelpSpectate), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555446), Localization.GetString(OsuString.ChatEngine_HelpDisablePrivateMessage), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555426), Localization.GetString(OsuString.ChatEngine_HelpInvite), Color.OrangeRed));
                 return;
             }
-            else if (command == StringTable.hzm(-1423555945))
+            else if (command == StringTable.Get(-1423555945))
             {
                 ClearMessages(CurrentMessages);
                 return;
             }
-            else if (command == StringTable.hzm(-1423581826))
+            else if (command == StringTable.Get(-1423581826))
             {
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_HelpKeys), string.Empty, Color.YellowGreen));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555440), Localization.GetString(OsuString.ChatEngine_HelpPageUpDown), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555334), Localization.GetString(OsuString.ChatEngine_HelpAutocomplete), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555344), Localization.GetString(OsuString.ChatEngine_HelpToggleChat), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555383), Localization.GetString(OsuString.ChatEngine_HelpToggleOnlineUsers), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555362), Localization.GetString(OsuString.ChatEngine_HelpCopyPaste), Color.OrangeRed));
-                CurrentMessages.Add(new NotificationMessage(StringTable.hzm(-1423555375), Localization.GetString(OsuString.ChatEngine_HelpJumpTab), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555440), Localization.GetString(OsuString.ChatEngine_HelpPageUpDown), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555334), Localization.GetString(OsuString.ChatEngine_HelpAutocomplete), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555344), Localization.GetString(OsuString.ChatEngine_HelpToggleChat), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555383), Localization.GetString(OsuString.ChatEngine_HelpToggleOnlineUsers), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555362), Localization.GetString(OsuString.ChatEngine_HelpCopyPaste), Color.OrangeRed));
+                CurrentMessages.Add(new NotificationMessage(StringTable.Get(-1423555375), Localization.GetString(OsuString.ChatEngine_HelpJumpTab), Color.OrangeRed));
                 return;
             }
-            else if (command == StringTable.hzm(-1423657875) || command == StringTable.hzm(-1423555861))
+            else if (command == StringTable.Get(-1423657875) || command == StringTable.Get(-1423555861))
             {
                 if (argument == null)
                 {
@@ -2964,7 +2964,7 @@ internal sealed partial class ChatOverlay : cak
                 CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_LastPrivateMessageNotExist), string.Empty, Color.Red));
                 return;
             }
-            else if (command == StringTable.hzm(-1423555841))
+            else if (command == StringTable.Get(-1423555841))
             {
                 // Unlike the other commands, this one rewrites the message and falls through to be
                 // sent, using the text after the command.
@@ -2972,9 +2972,9 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                message = StringTable.hzm(-1423574844) + message.Substring(space + 1) + StringTable.hzm(-1423574825);
+                message = StringTable.Get(-1423574844) + message.Substring(space + 1) + StringTable.Get(-1423574825);
             }
-            else if (command == StringTable.hzm(-1423555852) || command == StringTable.hzm(-1423555892))
+            else if (command == StringTable.Get(-1423555852) || command == StringTable.Get(-1423555892))
             {
                 if (argument == null)
                 {
@@ -2982,9 +2982,9 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
                 // A missing channel prefix is added, for both joining and parting.
-                if (!argument.StartsWith(StringTable.hzm(-1423699491)))
+                if (!argument.StartsWith(StringTable.Get(-1423699491)))
                 {
-                    argument = StringTable.hzm(-1423699491) + argument;
+                    argument = StringTable.Get(-1423699491) + argument;
                 }
                 ReportEntry joined = AddChannel(argument, false, true);
                 if (joined != null)
@@ -2993,7 +2993,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 return;
             }
-            else if (command == StringTable.hzm(-1423631707) || command == StringTable.hzm(-1423555901))
+            else if (command == StringTable.Get(-1423631707) || command == StringTable.Get(-1423555901))
             {
                 // Parting applies only to temporary channels, or to a target not in `ChannelList`.
                 if (targetChannel != null && !targetChannel.IsTemporary)
@@ -3004,9 +3004,9 @@ internal sealed partial class ChatOverlay : cak
                 {
                     argument = target;
                 }
-                if (!argument.StartsWith(StringTable.hzm(-1423699491)))
+                if (!argument.StartsWith(StringTable.Get(-1423699491)))
                 {
-                    argument = StringTable.hzm(-1423699491) + argument;
+                    argument = StringTable.Get(-1423699491) + argument;
                 }
                 RemoveChannel(argument);
                 return;
@@ -3021,12 +3021,12 @@ internal sealed partial class ChatOverlay : cak
         if (isPrivate && target != DisplayInfo.LocalUser.GetDisplayName())
         {
             EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)new ChatMessage((object)null, target, message));
-            if ((bool)ApiConstants.LogPrivateMessages && target != StringTable.hzm(-1423552835))
+            if ((bool)ApiConstants.LogPrivateMessages && target != StringTable.Get(-1423552835))
             {
                 AppendLog(target, message, true);
             }
         }
-        else if (!isPrivate && target != StringTable.hzm(-1423554781))
+        else if (!isPrivate && target != StringTable.Get(-1423554781))
         {
             EventBus.Send(EventKind.SendPublicMessage, (EventPayload)new ChatMessage((object)null, target, message));
         }
@@ -3080,27 +3080,27 @@ internal sealed partial class ChatOverlay : cak
             bool added = false;
             string description = string.Empty;
             string name = user.GetDisplayName().Replace(' ', '_').ToLower();
-            if (scopes.Contains(StringTable.hzm(-1423554765)) && !ignoredInChannels.Contains(name))
+            if (scopes.Contains(StringTable.Get(-1423554765)) && !ignoredInChannels.Contains(name))
             {
                 added = true;
                 ignoredInChannels.Add(name);
-                description += StringTable.hzm(-1423554805);
+                description += StringTable.Get(-1423554805);
             }
-            if (scopes.Contains(StringTable.hzm(-1423631754)) && !ignoredHighlights.Contains(name))
+            if (scopes.Contains(StringTable.Get(-1423631754)) && !ignoredHighlights.Contains(name))
             {
                 added = true;
                 ignoredHighlights.Add(name);
-                description += StringTable.hzm(-1423554788);
+                description += StringTable.Get(-1423554788);
             }
-            if (scopes.Contains(StringTable.hzm(-1423631707)) && !ignoredPrivate.Contains(name))
+            if (scopes.Contains(StringTable.Get(-1423631707)) && !ignoredPrivate.Contains(name))
             {
                 added = true;
                 ignoredPrivate.Add(name);
-                description += StringTable.hzm(-1423554709);
+                description += StringTable.Get(-1423554709);
             }
             if (added)
             {
-                CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.hzm(-1423554689), user.GetDisplayName()), StringTable.hzm(-1423554726) + description.Substring(2) + StringTable.hzm(-1423686694), Color.Yellow));
+                CurrentMessages.Add(new NotificationMessage(string.Format(StringTable.Get(-1423554689), user.GetDisplayName()), StringTable.Get(-1423554726) + description.Substring(2) + StringTable.Get(-1423686694), Color.Yellow));
                 return;
             }
             CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_IgnoreFailed), user.GetDisplayName()), string.Empty, Color.Yellow));
@@ -3114,7 +3114,7 @@ internal sealed partial class ChatOverlay : cak
         // The user with id 2 opens a fixed link instead of a chat.
         if (user.Id == 2)
         {
-            DisplayInfo.tkw(StringTable.hzm(-1423554733));
+            DisplayInfo.tkw(StringTable.Get(-1423554733));
             return;
         }
         // A placeholder user without data is requested and retried every 500 until it has data or
@@ -3196,13 +3196,13 @@ internal sealed partial class ChatOverlay : cak
 
     private static void SaveLog(string channelName)
     {
-        if (!Directory.Exists(StringTable.hzm(-1423554660)))
+        if (!Directory.Exists(StringTable.Get(-1423554660)))
         {
-            Directory.CreateDirectory(StringTable.hzm(-1423554660));
+            Directory.CreateDirectory(StringTable.Get(-1423554660));
         }
         // Characters not allowed in file names are replaced. The file holds `CurrentMessages`, not
         // necessarily the named channel's list.
-        string path = string.Format(StringTable.hzm(-1423554669), Regex.Replace(channelName, string.Format(StringTable.hzm(-1423554614), Regex.Escape(new string(Path.GetInvalidFileNameChars()))), StringTable.hzm(-1423690164)), DateTime.Now);
+        string path = string.Format(StringTable.Get(-1423554669), Regex.Replace(channelName, string.Format(StringTable.Get(-1423554614), Regex.Escape(new string(Path.GetInvalidFileNameChars()))), StringTable.Get(-1423690164)), DateTime.Now);
         using (StreamWriter writer = File.CreateText(path))
         {
             string previous = string.Empty;
@@ -3210,7 +3210,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (message.Parsed != null)
                 {
-                    string line = string.Format(StringTable.hzm(-1423692171), message.Name, message.Parsed.Input);
+                    string line = string.Format(StringTable.Get(-1423692171), message.Name, message.Parsed.Input);
                     // Consecutive identical lines are written once. Only messages with parsed text
                     // `ablw` are saved.
                     if (!(line == previous))
@@ -3226,19 +3226,19 @@ internal sealed partial class ChatOverlay : cak
 
     private static void AppendLog(string channelName, string message, bool isOutgoing)
     {
-        if (!Directory.Exists(StringTable.hzm(-1423554660)))
+        if (!Directory.Exists(StringTable.Get(-1423554660)))
         {
-            Directory.CreateDirectory(StringTable.hzm(-1423554660));
+            Directory.CreateDirectory(StringTable.Get(-1423554660));
         }
-        string path = string.Format(StringTable.hzm(-1423554594), Regex.Replace(channelName, string.Format(StringTable.hzm(-1423554614), Regex.Escape(new string(Path.GetInvalidFileNameChars()))), StringTable.hzm(-1423690164)));
+        string path = string.Format(StringTable.Get(-1423554594), Regex.Replace(channelName, string.Format(StringTable.Get(-1423554614), Regex.Escape(new string(Path.GetInvalidFileNameChars()))), StringTable.Get(-1423690164)));
         string line;
-        if (message.Contains(StringTable.hzm(-1423555027)))
+        if (message.Contains(StringTable.Get(-1423555027)))
         {
-            line = string.Format(StringTable.hzm(-1423555038), DateTime.Now, message);
+            line = string.Format(StringTable.Get(-1423555038), DateTime.Now, message);
         }
         else
         {
-            line = string.Format(StringTable.hzm(-1423555069), DateTime.Now, isOutgoing ? DisplayInfo.LocalUser.GetDisplayName() : channelName, message);
+            line = string.Format(StringTable.Get(-1423555069), DateTime.Now, isOutgoing ? DisplayInfo.LocalUser.GetDisplayName() : channelName, message);
         }
         File.AppendAllText(path, line);
     }
@@ -3248,27 +3248,27 @@ internal sealed partial class ChatOverlay : cak
         string[] parts = new string[3];
         if (AppState.GetBeatmap() != null)
         {
-            parts[0] = AppState.GetBeatmap().Title + (DisplayInfo.Mode == osu.OsuModes.Play || DisplayInfo.Mode == osu.OsuModes.Edit ? StringTable.hzm(-1423631700) + AppState.GetBeatmap().Version + StringTable.hzm(-1423669871) : string.Empty);
+            parts[0] = AppState.GetBeatmap().Title + (DisplayInfo.Mode == osu.OsuModes.Play || DisplayInfo.Mode == osu.OsuModes.Edit ? StringTable.Get(-1423631700) + AppState.GetBeatmap().Version + StringTable.Get(-1423669871) : string.Empty);
         }
         parts[1] = string.Empty;
-        parts[2] = StringTable.hzm(-1423554947);
+        parts[2] = StringTable.Get(-1423554947);
         osu.OsuModes mode = DisplayInfo.Mode;
         if (mode == osu.OsuModes.Edit)
         {
-            parts[2] = StringTable.hzm(-1423549964);
+            parts[2] = StringTable.Get(-1423549964);
         }
         else if (mode == osu.OsuModes.Play)
         {
             switch (GameContext2.GetPlayMode())
             {
                 case PlayModes.Taiko:
-                    parts[1] += StringTable.hzm(-1423555000);
+                    parts[1] += StringTable.Get(-1423555000);
                     break;
                 case PlayModes.CatchTheBeat:
-                    parts[1] += StringTable.hzm(-1423554981);
+                    parts[1] += StringTable.Get(-1423554981);
                     break;
                 case PlayModes.OsuMania:
-                    parts[1] += StringTable.hzm(-1423554907);
+                    parts[1] += StringTable.Get(-1423554907);
                     break;
                 case PlayModes.Osu:
                     break;
@@ -3277,78 +3277,78 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Easy) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554896);
+                    parts[1] += StringTable.Get(-1423554896);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.NoFail) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554939);
+                    parts[1] += StringTable.Get(-1423554939);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554924);
+                    parts[1] += StringTable.Get(-1423554924);
                 }
                 // Perfect suppresses SuddenDeath, Nightcore suppresses DoubleTime and Cinema
                 // suppresses Autoplay, so only one of each pair is listed.
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Perfect) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554841);
+                    parts[1] += StringTable.Get(-1423554841);
                 }
                 else if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.SuddenDeath) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554825);
+                    parts[1] += StringTable.Get(-1423554825);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.HardRock) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554877);
+                    parts[1] += StringTable.Get(-1423554877);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Nightcore) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423554864);
+                    parts[1] += StringTable.Get(-1423554864);
                 }
                 else if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.DoubleTime) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550146);
+                    parts[1] += StringTable.Get(-1423550146);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.HalfTime) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550195);
+                    parts[1] += StringTable.Get(-1423550195);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550182);
+                    parts[1] += StringTable.Get(-1423550182);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.SpunOut) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550103);
+                    parts[1] += StringTable.Get(-1423550103);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Cinema) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550087);
+                    parts[1] += StringTable.Get(-1423550087);
                 }
                 else if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Autoplay) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550135);
+                    parts[1] += StringTable.Get(-1423550135);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Target) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550121);
+                    parts[1] += StringTable.Get(-1423550121);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Relax) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550041);
+                    parts[1] += StringTable.Get(-1423550041);
                 }
                 if (((Mods)GameContext2.CurrentScore.EnabledMods & Mods.Relax2) > 0)
                 {
-                    parts[1] += StringTable.hzm(-1423550026);
+                    parts[1] += StringTable.Get(-1423550026);
                 }
                 // For mania the key count from `KeyCountCalculator.aavi` is appended.
                 if (GameContext2.CurrentScore.playMode == PlayModes.OsuMania)
                 {
                     int keyCount = KeyCountCalculator.GetKeyCount(AppState.GetBeatmap(), (Mods)GameContext2.CurrentScore.EnabledMods);
-                    parts[1] += StringTable.hzm(-1423550075) + keyCount.ToString() + StringTable.hzm(-1423550054);
+                    parts[1] += StringTable.Get(-1423550075) + keyCount.ToString() + StringTable.Get(-1423550054);
                 }
             }
-            parts[2] = InputManager.IsWatching() ? StringTable.hzm(-1423549979) : StringTable.hzm(-1423550061);
+            parts[2] = InputManager.IsWatching() ? StringTable.Get(-1423549979) : StringTable.Get(-1423550061);
         }
         return parts;
     }
@@ -3371,17 +3371,17 @@ internal sealed partial class ChatOverlay : cak
         // title and mods.
         if (AppState.GetBeatmap().BeatmapId > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550010), new object[] { WebServerAddress.Url, AppState.GetBeatmap().BeatmapSetId, AppState.GetBeatmap().BeatmapId, title, mods });
+            link = string.Format(StringTable.Get(-1423550010), new object[] { WebServerAddress.Url, AppState.GetBeatmap().BeatmapSetId, AppState.GetBeatmap().BeatmapId, title, mods });
         }
         else if (AppState.GetBeatmap().BeatmapSetId > 0)
         {
-            link = string.Format(StringTable.hzm(-1423550402), new object[] { WebServerAddress.Url, AppState.GetBeatmap().BeatmapSetId, title, mods });
+            link = string.Format(StringTable.Get(-1423550402), new object[] { WebServerAddress.Url, AppState.GetBeatmap().BeatmapSetId, title, mods });
         }
         else
         {
             link = title + mods;
         }
-        return StringTable.hzm(-1423550435) + action + StringTable.hzm(-1423690172) + link;
+        return StringTable.Get(-1423550435) + action + StringTable.Get(-1423690172) + link;
     }
 
     internal static void UpdateNowPlaying(bool announce, bool quiet)
@@ -3617,7 +3617,7 @@ internal sealed partial class ChatOverlay : cak
         for (int i = channels.Length - 1; i >= 0; i--)
         {
             ReportEntry channel = channels[i];
-            if (channel.Name == StringTable.hzm(-1423578420) || channel.Name == StringTable.hzm(-1423574225))
+            if (channel.Name == StringTable.Get(-1423578420) || channel.Name == StringTable.Get(-1423574225))
             {
                 ChannelTabs.Remove(channel);
                 ChannelList.Remove(channel);
@@ -3672,18 +3672,18 @@ internal sealed partial class ChatOverlay : cak
                 string[] parts = entry.Split(new char[] { '@' });
                 if (parts.Length < 2)
                 {
-                    parts = new string[] { parts[0], StringTable.hzm(-1423555882) };
+                    parts = new string[] { parts[0], StringTable.Get(-1423555882) };
                 }
                 parts[0] = parts[0].ToLower();
-                if (parts[1].Contains(StringTable.hzm(-1423554765)) && !ignoredInChannels.Contains(parts[0]))
+                if (parts[1].Contains(StringTable.Get(-1423554765)) && !ignoredInChannels.Contains(parts[0]))
                 {
                     ignoredInChannels.Add(parts[0].ToLower());
                 }
-                if (parts[1].Contains(StringTable.hzm(-1423631754)) && !ignoredHighlights.Contains(parts[0]))
+                if (parts[1].Contains(StringTable.Get(-1423631754)) && !ignoredHighlights.Contains(parts[0]))
                 {
                     ignoredHighlights.Add(parts[0].ToLower());
                 }
-                if (parts[1].Contains(StringTable.hzm(-1423631707)) && !ignoredPrivate.Contains(parts[0]))
+                if (parts[1].Contains(StringTable.Get(-1423631707)) && !ignoredPrivate.Contains(parts[0]))
                 {
                     ignoredPrivate.Add(parts[0].ToLower());
                 }
@@ -3809,7 +3809,7 @@ internal sealed partial class ChatOverlay : cak
             }
         }
         bool isAction = false;
-        if (channelName == StringTable.hzm(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
+        if (channelName == StringTable.Get(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return;
         }
@@ -3851,14 +3851,14 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         ChannelTabs.MarkUnread(channel);
-        if (message.IsPrivate() && senderName == StringTable.hzm(-1423552835))
+        if (message.IsPrivate() && senderName == StringTable.Get(-1423552835))
         {
             ShowChannel(channel);
         }
-        if (text.StartsWith(StringTable.hzm(-1423574844)) && text.Length >= 8)
+        if (text.StartsWith(StringTable.Get(-1423574844)) && text.Length >= 8)
         {
-            text = text.Substring(StringTable.hzm(-1423574844).Length).Trim(new char[] { '\u0001' });
-            displayName = StringTable.hzm(-1423695636) + displayName;
+            text = text.Substring(StringTable.Get(-1423574844).Length).Trim(new char[] { '\u0001' });
+            displayName = StringTable.Get(-1423695636) + displayName;
             isAction = true;
         }
         else
@@ -3867,14 +3867,14 @@ internal sealed partial class ChatOverlay : cak
             {
                 return;
             }
-            displayName += StringTable.hzm(-1423683497);
+            displayName += StringTable.Get(-1423683497);
         }
         MessageParse formatted;
         try
         {
             formatted = TextMarkup.Parse(text, 0, emojiWidth);
             // Link fragments that name a channel not in `ChannelList` are removed.
-            formatted.FeedBackPair.RemoveAll(fragment => fragment.Text.StartsWith(StringTable.hzm(-1423552849)) && ChannelList.Find(c => c.Name == fragment.Text.Substring(11)) == null);
+            formatted.FeedBackPair.RemoveAll(fragment => fragment.Text.StartsWith(StringTable.Get(-1423552849)) && ChannelList.Find(c => c.Name == fragment.Text.Substring(11)) == null);
         }
         catch
         {
@@ -3883,7 +3883,7 @@ internal sealed partial class ChatOverlay : cak
         }
         text = formatted.Output;
         List<NotificationMessage> messages = channel.messages;
-        displayName = DateTime.Now.ToString(StringTable.hzm(-1423650179)) + StringTable.hzm(-1423690172) + displayName;
+        displayName = DateTime.Now.ToString(StringTable.Get(-1423650179)) + StringTable.Get(-1423690172) + displayName;
         if (message.IsPrivate() && !isOutgoing)
         {
             if (!IsChatVisible() && (bool)ApiConstants.PrivateMessageNotify)
@@ -3903,7 +3903,7 @@ internal sealed partial class ChatOverlay : cak
             }
             lastPrivateMessageSender = message.Sender.ToString();
         }
-        allowHighlight &= ApiConstants.HighlightActions.Value || !isAction || !text.StartsWith(StringTable.hzm(-1423552883)) || !text.Contains(StringTable.hzm(-1423647377));
+        allowHighlight &= ApiConstants.HighlightActions.Value || !isAction || !text.StartsWith(StringTable.Get(-1423552883)) || !text.Contains(StringTable.Get(-1423647377));
         Color colour;
         // The user's own messages are white and never highlighted, even when they contain a
         // highlight word.
@@ -3911,7 +3911,7 @@ internal sealed partial class ChatOverlay : cak
         {
             colour = Color.White;
         }
-        else if (allowHighlight && channelName != StringTable.hzm(-1423552893) && !message.IsPrivate() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
+        else if (allowHighlight && channelName != StringTable.Get(-1423552893) && !message.IsPrivate() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
         {
             colour = Color.YellowGreen;
             if ((bool)ApiConstants.HighlightNotify)
@@ -3935,14 +3935,14 @@ internal sealed partial class ChatOverlay : cak
             // A highlight is also copied into the highlights channel, prefixed with the source
             // channel name. That channel is excluded by the condition above, so the copy can't
             // highlight again.
-            ReportEntry highlights = AddChannel(StringTable.hzm(-1423552893), true, false);
+            ReportEntry highlights = AddChannel(StringTable.Get(-1423552893), true, false);
             highlights.SetLocked(true);
             ChannelTabs.MarkUnread(highlights);
-            ChatMessage highlight = new ChatMessage(message.Sender, StringTable.hzm(-1423552893), channelName + StringTable.hzm(-1423690172) + text);
+            ChatMessage highlight = new ChatMessage(message.Sender, StringTable.Get(-1423552893), channelName + StringTable.Get(-1423690172) + text);
             highlight.SenderId = message.SenderId;
             QueueMessage(highlight, false, true);
         }
-        else if (senderName == StringTable.hzm(-1423552835))
+        else if (senderName == StringTable.Get(-1423552835))
         {
             colour = new Color((byte)250, (byte)129, (byte)198);
         }
@@ -3985,7 +3985,7 @@ internal sealed partial class ChatOverlay : cak
         MessageReceived?.Invoke(channelName, message.SenderId, (NotificationMessage)entry.Clone());
         // Incoming private messages are logged with the raw `Text` text, not the filtered text
         // shown in chat.
-        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.hzm(-1423552835) && message.IsPrivate() && !isOutgoing)
+        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.Get(-1423552835) && message.IsPrivate() && !isOutgoing)
         {
             AppendLog(senderName, message.Text, false);
         }

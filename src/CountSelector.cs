@@ -77,20 +77,20 @@ internal sealed class CountSelector
             Scale = 0.3f
         });
         container.Add(image);
-        counterTexts.Add(countText = new TextSprite(StringTable.hzm(-1423699155), 60f / Drawable2.TextureDensity / 1.6f, position - new Vector2(0f, 6f), 1.01f, true, Color.White)
+        counterTexts.Add(countText = new TextSprite(StringTable.Get(-1423699155), 60f / Drawable2.TextureDensity / 1.6f, position - new Vector2(0f, 6f), 1.01f, true, Color.White)
         {
             Origin = osu.Graphics.Sprites.Origins.Centre
         });
         countText.SetTypeface(AnchorMode.Large);
         countText.SetBorder(false);
-        counterTexts.Add(separatorText = new TextSprite(StringTable.hzm(-1423577750), 20f / Drawable2.TextureDensity / 1.6f, position, 1.01f, true, Color.White)
+        counterTexts.Add(separatorText = new TextSprite(StringTable.Get(-1423577750), 20f / Drawable2.TextureDensity / 1.6f, position, 1.01f, true, Color.White)
         {
             Origin = osu.Graphics.Sprites.Origins.TopLeft
         });
         separatorText.SetTypeface(AnchorMode.Normal);
         separatorText.Alpha = 0f;
         separatorText.SetBorder(false);
-        counterTexts.Add(maxText = new TextSprite(StringTable.hzm(-1423699155), 20f / Drawable2.TextureDensity / 1.6f, position, 1.01f, true, Color.White)
+        counterTexts.Add(maxText = new TextSprite(StringTable.Get(-1423699155), 20f / Drawable2.TextureDensity / 1.6f, position, 1.01f, true, Color.White)
         {
             Origin = osu.Graphics.Sprites.Origins.TopLeft
         });
@@ -232,7 +232,7 @@ internal sealed class CountSelector
         }
         catch (Exception ex)
         {
-            Logger.Log(string.Format(StringTable.hzm(-1423577757), name, ex), LogTarget.Runtime, LogLevel.Important);
+            Logger.Log(string.Format(StringTable.Get(-1423577757), name, ex), LogTarget.Runtime, LogLevel.Important);
         }
         // The scale is applied whether or not the texture load succeeded. A failed load is only
         // logged, and the title text has already been set.
@@ -251,7 +251,7 @@ internal sealed class CountSelector
     internal void SetValueText(int? value, bool highlighted)
     {
         // Null and zero both display as empty text. The stored displayed value is 0 for null.
-        valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.hzm(-1423577686), DisplayInfo.Culture) : string.Empty);
+        valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture) : string.Empty);
         SetDisplayedValue(value.GetValueOrDefault());
         valueText.SetTypeface((!highlighted) ? AnchorMode.Normal : AnchorMode.Bold);
         valueText.SetBold(highlighted);
@@ -691,7 +691,7 @@ internal sealed class ReportEntry : ReportBase
 
     public bool IsRemote()
     {
-        return !Name.StartsWith(StringTable.hzm(-1423699491));
+        return !Name.StartsWith(StringTable.Get(-1423699491));
     }
 
     public bool IsLocked()
@@ -713,7 +713,7 @@ internal sealed class ReportEntry : ReportBase
     public bool TryReport(bool force)
     {
         // One specific name always forces the send, which bypasses the throttle.
-        force |= Name == StringTable.hzm(-1423598176);
+        force |= Name == StringTable.Get(-1423598176);
         // An entry that is already reported counts as success without sending again. A pending
         // entry reports failure.
         if (isReported)
@@ -732,7 +732,7 @@ internal sealed class ReportEntry : ReportBase
         }
         lastReportTime = DisplayInfo.Time;
         EventBus.Send(EventKind.ReportSubmit, new ReportPayload(Name));
-        messages.Add(new NotificationMessage(StringTable.hzm(-1423553001), string.Empty, Color.LightCoral));
+        messages.Add(new NotificationMessage(StringTable.Get(-1423553001), string.Empty, Color.LightCoral));
         isPending = true;
         return true;
     }
@@ -758,7 +758,7 @@ internal sealed class ReportEntry : ReportBase
             isReported = true;
             isPending = false;
             statusText = string.Empty;
-            messages.Add(new NotificationMessage(StringTable.hzm(-1423552909) + Name + StringTable.hzm(-1423683389), string.Empty, Color.YellowGreen));
+            messages.Add(new NotificationMessage(StringTable.Get(-1423552909) + Name + StringTable.Get(-1423683389), string.Empty, Color.YellowGreen));
         }
     }
 
@@ -792,7 +792,7 @@ internal sealed class DebugOverlay : OverlayScreen
         listener = new DebugLogListener();
         // The named listener is removed before this one is added, so Debug output is collected
         // here for the overlay.
-        Debug.Listeners.Remove(StringTable.hzm(-1423629237));
+        Debug.Listeners.Remove(StringTable.Get(-1423629237));
         Debug.Listeners.Add(listener);
     }
 
@@ -809,7 +809,7 @@ internal sealed class DebugOverlay : OverlayScreen
     internal void ToggleShown()
     {
         SetShown(!IsShown());
-        DebugConsole.zcw(StringTable.hzm(-1423560213) + ((!IsShown()) ? StringTable.hzm(-1423669497) : StringTable.hzm(-1423560243)) + StringTable.hzm(-1423560225));
+        DebugConsole.zcw(StringTable.Get(-1423560213) + ((!IsShown()) ? StringTable.Get(-1423669497) : StringTable.Get(-1423560243)) + StringTable.Get(-1423560225));
     }
 
     internal override void __n940f0300e5adbb251b1eef87()
@@ -905,7 +905,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
     {
         if (!reader.MoveToContent())
         {
-            throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
+            throw JsonExceptions.Create(reader, StringTable.Get(-1423680876));
         }
         switch (reader.TokenType)
         {
@@ -920,7 +920,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                 {
                     return reader.Value;
                 }
-                throw JsonExceptions.Create(reader, StringFormatter.FormatWith(StringTable.hzm(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
+                throw JsonExceptions.Create(reader, StringFormatter.FormatWith(StringTable.Get(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
         }
     }
 
@@ -946,7 +946,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
         }
         // Input that runs out before the closing bracket throws instead of returning a partial
         // list.
-        throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
+        throw JsonExceptions.Create(reader, StringTable.Get(-1423680876));
     }
 
     private object ReadObject(JsonReader reader)
@@ -965,7 +965,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                         // throws.
                         if (!reader.Read())
                         {
-                            throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
+                            throw JsonExceptions.Create(reader, StringTable.Get(-1423680876));
                         }
                         object value = ReadValue(reader);
                         dictionary[key] = value;
@@ -977,7 +977,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                     break;
             }
         }
-        throw JsonExceptions.Create(reader, StringTable.hzm(-1423680876));
+        throw JsonExceptions.Create(reader, StringTable.Get(-1423680876));
     }
 
     public override bool CanConvert(Type objectType)

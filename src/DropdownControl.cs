@@ -199,7 +199,7 @@ internal sealed class DropdownControl
             return false;
         }), osu.Input.InputTargetPriority.Highest, InputFlags.Once | InputFlags.Exclusive);
 
-        GameClock.PlaySound(null, StringTable.hzm(-1423599897), 1f, false);
+        GameClock.PlaySound(null, StringTable.Get(-1423599897), 1f, false);
 
         // Any non-empty list holds at least one pair, so Count - 2 is never negative here. Which
         // CornerRadius components count as the outer edge flips with openUpwards.
@@ -453,10 +453,10 @@ internal sealed class DropdownControl
             selectedItem = item;
 
         // An empty item text shows a fixed header text instead of a blank.
-        header.__n224070812bd55c020ba46ff5(string.IsNullOrEmpty(item.__nf5db48821cb28f3ef3d10a71()) ? StringTable.hzm(-1423690172) : item.__nf5db48821cb28f3ef3d10a71());
+        header.__n224070812bd55c020ba46ff5(string.IsNullOrEmpty(item.__nf5db48821cb28f3ef3d10a71()) ? StringTable.Get(-1423690172) : item.__nf5db48821cb28f3ef3d10a71());
 
         if (!silent)
-            GameClock.PlaySound(null, StringTable.hzm(-1423599487), 1f, false);
+            GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
 
         if (item.Tag is Color)
         {
@@ -500,7 +500,7 @@ internal sealed class DropdownControl
             else
                 item.SetBackgroundColour(hoverColour);
 
-            GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
+            GameClock.PlaySound(null, StringTable.Get(-1423599516), 1f, false);
             item.TextChanged = true;
         }
     }
@@ -543,7 +543,7 @@ internal sealed class DropdownControl
             selectedItem.TextChanged = true;
         }
 
-        header.__n224070812bd55c020ba46ff5(StringTable.hzm(-1423690172));
+        header.__n224070812bd55c020ba46ff5(StringTable.Get(-1423690172));
         selectedTag = -1;
         selectedValue = null;
         selectedText = null;

@@ -9,7 +9,7 @@ this.adqd((bux)27);
     internal override bool Initialize()
 {
 if(!this.adqk())
-throw new ComponentBase.cca(StringTable.hzm(-1423597176));
+throw new ComponentBase.cca(StringTable.Get(-1423597176));
 
 if(this.adqi())
 this.ResetBuffers();

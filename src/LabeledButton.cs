@@ -20,7 +20,7 @@ internal class LabeledButton
 	internal List<Sprite> children = new List<Sprite>();
 	internal LabeledButton(string text, object tag, Microsoft.Xna.Framework.Vector2 position, float depth, bool extraEffect, bool alternateSource, Transformation transformation, float scale = 1f)
 	{
-		this.Button = new Sprite(alternateSource ? TextureLoader.Load(StringTable.hzm(-1423566431), TextureKind.All, null) : TextureLoader.Load(StringTable.hzm(-1423566431), TextureKind.Osu, null), Anchor.TopLeft, Origins.TopLeft, Alignment.Default, position, depth, true, transformation.StartColour, null);
+		this.Button = new Sprite(alternateSource ? TextureLoader.Load(StringTable.Get(-1423566431), TextureKind.All, null) : TextureLoader.Load(StringTable.Get(-1423566431), TextureKind.Osu, null), Anchor.TopLeft, Origins.TopLeft, Alignment.Default, position, depth, true, transformation.StartColour, null);
 		if (extraEffect)
 		{
 			this.Button.SetFlipHorizontal(true);
@@ -28,7 +28,7 @@ internal class LabeledButton
 		this.Button.HoverEffect = transformation;
 		this.Button.AddHoverHandler(delegate(object sender, EventArgs e)
 		{
-			GameClock.PlaySound(null, StringTable.hzm(-1423599516), 1f, false);
+			GameClock.PlaySound(null, StringTable.Get(-1423599516), 1f, false);
 		});
 		this.Button.OriginPosition = new Microsoft.Xna.Framework.Vector2(70f, 12f);
 		this.Button.Tag = this;
@@ -38,7 +38,7 @@ internal class LabeledButton
 		int maxLength = (int)(13f / scale);
 		if (!string.IsNullOrEmpty(text))
 		{
-			text = ((text.Length <= maxLength) ? text : (text.Remove(maxLength) + StringTable.hzm(-1423566451)));
+			text = ((text.Length <= maxLength) ? text : (text.Remove(maxLength) + StringTable.Get(-1423566451)));
 			this.Button.HandleInput = true;
 			this.Button.AddClickHandler(new EventHandler(this.OnClicked));
 		}

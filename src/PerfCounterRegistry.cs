@@ -19,23 +19,23 @@ internal sealed class PerfCounterRegistry
 	private PerfCounterRegistry()
 	{
 		CounterDefinition[] array = new CounterDefinition[15];
-		array[0] = new CounterDefinition(StringTable.hzm(-1423693887), StringTable.hzm(-1423694294), PerformanceCounterType.NumberOfItems32);
-		array[1] = new CounterDefinition(StringTable.hzm(-1423694320), StringTable.hzm(-1423694211), PerformanceCounterType.NumberOfItems32);
-		array[2] = new CounterDefinition(StringTable.hzm(-1423694145), StringTable.hzm(-1423694202), PerformanceCounterType.NumberOfItems32);
+		array[0] = new CounterDefinition(StringTable.Get(-1423693887), StringTable.Get(-1423694294), PerformanceCounterType.NumberOfItems32);
+		array[1] = new CounterDefinition(StringTable.Get(-1423694320), StringTable.Get(-1423694211), PerformanceCounterType.NumberOfItems32);
+		array[2] = new CounterDefinition(StringTable.Get(-1423694145), StringTable.Get(-1423694202), PerformanceCounterType.NumberOfItems32);
 		// A RawFraction counter must be directly followed by its RawBase; the same holds for
 		// AverageCount64 and AverageBase below. Keep these pairs adjacent.
-		array[3] = new CounterDefinition(StringTable.hzm(-1423694113), StringTable.hzm(-1423689436), PerformanceCounterType.RawFraction);
-		array[4] = new CounterDefinition(StringTable.hzm(-1423689359), StringTable.hzm(-1423689436), PerformanceCounterType.RawBase);
-		array[5] = new CounterDefinition(StringTable.hzm(-1423689389), StringTable.hzm(-1423689312), PerformanceCounterType.NumberOfItems32);
-		array[6] = new CounterDefinition(StringTable.hzm(-1423689268), StringTable.hzm(-1423689262), PerformanceCounterType.NumberOfItems32);
-		array[7] = new CounterDefinition(StringTable.hzm(-1423689698), StringTable.hzm(-1423689627), PerformanceCounterType.NumberOfItems32);
-		array[8] = new CounterDefinition(StringTable.hzm(-1423689646), StringTable.hzm(-1423689546), PerformanceCounterType.RateOfCountsPerSecond32);
-		array[9] = new CounterDefinition(StringTable.hzm(-1423689497), StringTable.hzm(-1423689530), PerformanceCounterType.RateOfCountsPerSecond32);
-		array[10] = new CounterDefinition(StringTable.hzm(-1423688910), StringTable.hzm(-1423688943), PerformanceCounterType.AverageCount64);
-		array[11] = new CounterDefinition(StringTable.hzm(-1423688778), StringTable.hzm(-1423688943), PerformanceCounterType.AverageBase);
-		array[12] = new CounterDefinition(StringTable.hzm(-1423688814), StringTable.hzm(-1423688756), PerformanceCounterType.AverageCount64);
-		array[13] = new CounterDefinition(StringTable.hzm(-1423689164), StringTable.hzm(-1423688756), PerformanceCounterType.AverageBase);
-		array[14] = new CounterDefinition(StringTable.hzm(-1423689105), StringTable.hzm(-1423689097), PerformanceCounterType.NumberOfItems32);
+		array[3] = new CounterDefinition(StringTable.Get(-1423694113), StringTable.Get(-1423689436), PerformanceCounterType.RawFraction);
+		array[4] = new CounterDefinition(StringTable.Get(-1423689359), StringTable.Get(-1423689436), PerformanceCounterType.RawBase);
+		array[5] = new CounterDefinition(StringTable.Get(-1423689389), StringTable.Get(-1423689312), PerformanceCounterType.NumberOfItems32);
+		array[6] = new CounterDefinition(StringTable.Get(-1423689268), StringTable.Get(-1423689262), PerformanceCounterType.NumberOfItems32);
+		array[7] = new CounterDefinition(StringTable.Get(-1423689698), StringTable.Get(-1423689627), PerformanceCounterType.NumberOfItems32);
+		array[8] = new CounterDefinition(StringTable.Get(-1423689646), StringTable.Get(-1423689546), PerformanceCounterType.RateOfCountsPerSecond32);
+		array[9] = new CounterDefinition(StringTable.Get(-1423689497), StringTable.Get(-1423689530), PerformanceCounterType.RateOfCountsPerSecond32);
+		array[10] = new CounterDefinition(StringTable.Get(-1423688910), StringTable.Get(-1423688943), PerformanceCounterType.AverageCount64);
+		array[11] = new CounterDefinition(StringTable.Get(-1423688778), StringTable.Get(-1423688943), PerformanceCounterType.AverageBase);
+		array[12] = new CounterDefinition(StringTable.Get(-1423688814), StringTable.Get(-1423688756), PerformanceCounterType.AverageCount64);
+		array[13] = new CounterDefinition(StringTable.Get(-1423689164), StringTable.Get(-1423688756), PerformanceCounterType.AverageBase);
+		array[14] = new CounterDefinition(StringTable.Get(-1423689105), StringTable.Get(-1423689097), PerformanceCounterType.NumberOfItems32);
 		this.Counters = array;
 		this.EnsureCategory();
 	}
@@ -43,7 +43,7 @@ internal sealed class PerfCounterRegistry
 	{
 		// An existing category is never updated, so changes to this list do not reach machines
 		// where it already exists.
-		if (!PerformanceCounterCategory.Exists(StringTable.hzm(-1423693833)))
+		if (!PerformanceCounterCategory.Exists(StringTable.Get(-1423693833)))
 		{
 			CounterCreationDataCollection counterCreationDataCollection = new CounterCreationDataCollection();
 			for (int i = 0; i < this.Counters.Length; i++)
@@ -51,7 +51,7 @@ internal sealed class PerfCounterRegistry
 				this.Counters[i].AddTo(counterCreationDataCollection);
 			}
 			// Creating a category needs administrative rights; it throws otherwise.
-			PerformanceCounterCategory.Create(StringTable.hzm(-1423693833), StringTable.hzm(-1423689085), PerformanceCounterCategoryType.MultiInstance, counterCreationDataCollection);
+			PerformanceCounterCategory.Create(StringTable.Get(-1423693833), StringTable.Get(-1423689085), PerformanceCounterCategoryType.MultiInstance, counterCreationDataCollection);
 		}
 	}
 	public static PerfCounterRegistry GetInstance()

@@ -382,7 +382,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void UpdateNowPlaying()
     {
         if ((bool)ApiConstants.abox)
-            ColorPalette.SetNowPlaying(StringTable.hzm(-1423576370), false);
+            ColorPalette.SetNowPlaying(StringTable.Get(-1423576370), false);
         else
             ColorPalette.SetNowPlaying(null, false);
     }
@@ -413,7 +413,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         this._triangleFadingHandler = new GameplayHud();
         this._triangleFadingHandler.Load();
         this._triangleFadingHandler.SetPosition(new Vector2(0.0f, 160f));
-        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
             BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
         {
             Scale = 0.73f
@@ -425,7 +425,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._scoreMultBouncer.DrawWidth = Math.Min(256, this._scoreMultBouncer.DrawWidth);
             this._scoreMultBouncer.RefreshSize();
         }
-        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
             BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
         {
             Scale = 0.7f
@@ -437,14 +437,14 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._scoreMultBouncer.RefreshSize();
         }
 
-        this._bottomMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._bottomMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
             BackgroundLayer.HitPosition, 0.02f, true, new Color(255, 228, 0, 0), null)
         {
             Scale = 0.7f
         };
         this.hitObjectManager.ObjectLayer.Add(this._bottomMask);
         this._drumBase =
-            new Sprite(TextureLoader.Load(StringTable.hzm(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
+            new Sprite(TextureLoader.Load(StringTable.Get(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
                 0.95f, true, Color.White, null);
         this.ClampWidth(this._drumBase);
         this.hitObjectManager.ObjectLayer.Add(this._drumBase);
@@ -455,16 +455,16 @@ internal sealed class PlayScreen : GameplayScreenBase
         // From skin version 2.1 the lane pieces start at x 0; older skins start them at x 113.
         if (ColorPalette.Current.Version >= 2.1)
         {
-            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(0.0f, 135f), 0.0004f, true, Color.White, null);
-            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(0.0f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
         else
         {
-            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(113f, 135f), 0.0004f, true, Color.White, null);
-            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(113f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
         if (DisplayInfo.Area.xpf())
@@ -503,7 +503,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
             {
-                var hiddenCover = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+                var hiddenCover = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                     (Alignment)0,
                     new Vector2(DisplayInfo.Area.GetWidth() - 2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio(), 135f), 0.1f,
                     true, new Color(0, 0, 0, 255), null)
@@ -537,42 +537,42 @@ internal sealed class PlayScreen : GameplayScreenBase
         this.hitObjectManager.ObjectLayer.Add(keyLabel);
         if (ColorPalette.Current.Version >= 2.1)
         {
-            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
             this.hitObjectManager.ObjectLayer.Add(this._coverLeft);
-            this._coverRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._coverRight);
-            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceLeft);
-            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
         }
         else
         {
-            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(18f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
             this.hitObjectManager.ObjectLayer.Add(this._coverLeft);
-            this._coverRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
                 new Vector2(54f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._coverRight);
-            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceLeft);
-            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment)0, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
@@ -581,7 +581,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // Without them, _lastWarning stays null and no tiling happens.
         if (!this.context.fgu.admb || (this.context.fgu.adll.mfs() + this.context.fgu.adln.mfs()) < 10)
         {
-            this._lastWarning = new Sprite(TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
+            this._lastWarning = new Sprite(TextureLoader.Load(StringTable.Get(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
             this.context.BurstLayer.Add(this._lastWarning);
             this._lastWarning.Scale = 1.4f;
@@ -592,10 +592,10 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._warningKiai.Add(this._lastWarning);
         }
         if ((bool)ApiConstants.ComboBursts)
-            this.comboBurstTextures = TextureLoader.LoadAnimation(StringTable.hzm(-1423575625), (TextureKind)7, true);
-        TextureLoader.Load(StringTable.hzm(-1423575789), (TextureKind)3, null);
-        this._lyrical = TextureLoader.Load(StringTable.hzm(-1423575640), (TextureKind)3, null);
-        this._lyricalBold = TextureLoader.Load(StringTable.hzm(-1423575652), (TextureKind)3, null);
+            this.comboBurstTextures = TextureLoader.LoadAnimation(StringTable.Get(-1423575625), (TextureKind)7, true);
+        TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null);
+        this._lyrical = TextureLoader.Load(StringTable.Get(-1423575640), (TextureKind)3, null);
+        this._lyricalBold = TextureLoader.Load(StringTable.Get(-1423575652), (TextureKind)3, null);
         base.LoadSprites();
     }
 
@@ -802,7 +802,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         }
 
         GameContext2.CurrentScore.ReplayFrames = InputManager.CurrentScore.ReplayFrames;
-        GameContext2.CurrentScore.PlayerName = StringTable.hzm(-1423575580);
+        GameContext2.CurrentScore.PlayerName = StringTable.Get(-1423575580);
         // Every frame gets jjh and jji set to -150 after the list is stored.
         InputManager.CurrentScore.ReplayFrames.ForEach(x => { x.jjh = x.jji = -150f; });
     }

@@ -158,7 +158,7 @@ internal sealed class Resources2 {
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
     internal static System.Drawing.Bitmap GetBitmap14() {
-        object obj = GetResourceManager().GetObject(StringTable.hzm(-1423551585), resourceCulture);
+        object obj = GetResourceManager().GetObject(StringTable.Get(-1423551585), resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
     
@@ -166,7 +166,7 @@ internal sealed class Resources2 {
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
     internal static System.Drawing.Bitmap GetBitmap15() {
-        object obj = GetResourceManager().GetObject(StringTable.hzm(-1423551509), resourceCulture);
+        object obj = GetResourceManager().GetObject(StringTable.Get(-1423551509), resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
     
@@ -174,7 +174,7 @@ internal sealed class Resources2 {
     ///   Looks up a localized resource of type System.Drawing.Bitmap.
     /// </summary>
     internal static System.Drawing.Bitmap GetBitmap16() {
-        object obj = GetResourceManager().GetObject(StringTable.hzm(-1423551497), resourceCulture);
+        object obj = GetResourceManager().GetObject(StringTable.Get(-1423551497), resourceCulture);
         return ((System.Drawing.Bitmap)(obj));
     }
 }

@@ -19,7 +19,7 @@ return 0d;
     internal override void CheckFailure()
 {
 if(GameClock.HasEnded && GameClock.CurrentTime > this.context.LastObjectEndTime)
-GameClock.PlaySample(StringTable.hzm(-1423574052), 100, (TextureKind)3);
+GameClock.PlaySample(StringTable.Get(-1423574052), 100, (TextureKind)3);
 
 base.CheckFailure();
 }

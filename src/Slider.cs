@@ -182,20 +182,20 @@ internal class Slider : HitObjectBase
 		if (DisplayContainer != null)
 		{
 			CreateHeadObject();
-			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.hzm(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
+			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.Get(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
 			FollowCircle.ResetAnimation();
-			Texture[] ballTextures = TextureLoader.LoadAnimation(StringTable.hzm(-1423598444), (TextureKind)7, false);
+			Texture[] ballTextures = TextureLoader.LoadAnimation(StringTable.Get(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
 			bool isDefaultBall = ballTextures[0].Source == (TextureKind)1;
-			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.hzm(-1423563765), true) : Color.White, this);
+			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.Get(-1423563765), true) : Color.White, this);
 			SliderBall.RunAnimation = true;
 			if (isDefaultBall)
 			{
-				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
+				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
 				reverseArrow.Additive = true;
 				ReverseArrow = reverseArrow;
-				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
+				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
 			}
 			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
 			{
@@ -1078,7 +1078,7 @@ internal class Slider : HitObjectBase
 					// segment with 3 carried gives ratio 0.7.
 					float ratio = 1f - (float)(carried / Vector2.Distance(from, to));
 					Vector2 tickPosition = from + (to - from) * ratio;
-					Sprite tick = new Sprite(TextureLoader.Load(StringTable.hzm(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.DepthAtTime(StartTime - 5), false, Color.White, this);
+					Sprite tick = new Sprite(TextureLoader.Load(StringTable.Get(-1423563660), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, tickPosition, SpriteContainer.DepthAtTime(StartTime - 5), false, Color.White, this);
 					if (tick.GetTexture().Source == (TextureKind)1)
 					{
 						tick.Additive = true;
@@ -1366,7 +1366,7 @@ internal class Slider : HitObjectBase
 			width = (int)(radius * 2.2);
 			height = (int)(radius * 2.2);
 		}
-		bool useSkinColour = ColorPalette.GetSkinColour(StringTable.hzm(-1423563681), true).A > 0;
+		bool useSkinColour = ColorPalette.GetSkinColour(StringTable.Get(-1423563681), true).A > 0;
 		// Taiko uses a fixed colour; a ComboColourIndex outside ComboColours falls back to white.
 		Color colour = ((AppState.GetBeatmap().GetPlayMode() == osu_common.PlayModes.Taiko) ? new Color(252, 184, 6) : ((ComboColourIndex >= Manager.ComboColours.Count) ? new Color(255, 255, 255) : Manager.ComboColours[ComboColourIndex]));
 		int comboIndex;
@@ -1392,12 +1392,12 @@ internal class Slider : HitObjectBase
 		}
 		if (Head.Body.GetTexture() != null)
 		{
-			TextureLoader.Load(Head.Body.GetTexture().gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(Head.Body.GetTexture().gai + StringTable.Get(-1423563266), (TextureKind)7, null);
 		}
 		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].Body.GetTexture() : null);
 		if (repeatTexture != null)
 		{
-			TextureLoader.Load(repeatTexture.gai + StringTable.hzm(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(repeatTexture.gai + StringTable.Get(-1423563266), (TextureKind)7, null);
 		}
 		width = TextureSize.NextPowerOfTwo(width);
 		height = TextureSize.NextPowerOfTwo(height);
@@ -1460,7 +1460,7 @@ internal class Slider : HitObjectBase
 	private static void CreatePooledTexture()
 	{
 		Texture texture = new Texture(TextureSize.NextPowerOfTwo(DisplayInfo.Area.WidthPixels), TextureSize.NextPowerOfTwo(DisplayInfo.Area.HeightPixels));
-		texture.gai = StringTable.hzm(-1423563611);
+		texture.gai = StringTable.Get(-1423563611);
 		texture.ClearContent();
 		texturePool.Push(texture);
 	}

@@ -20,23 +20,23 @@ sealed class SnowfallOverlay : bdv
         this.pileHeights = new float[this.columnCount];
         base.Load();
         RandomHelper.Reseed();
-        this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598797), TextureKind.oszNewstyle, null);
+        this.flakeTexture = TextureLoader.Load(StringTable.Get(-1423598797), TextureKind.oszNewstyle, null);
         // Falls back to a texture chosen by play mode when the first lookup returns null.
         if (this.flakeTexture == null)
         {
             switch (GameContext2.GetPlayMode())
             {
                 case PlayModes.CatchTheBeat:
-                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598845), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.Get(-1423598845), TextureKind.osz, null);
                     break;
                 case PlayModes.Taiko:
-                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598741), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.Get(-1423598741), TextureKind.osz, null);
                     break;
                 case PlayModes.OsuMania:
-                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598734), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.Get(-1423598734), TextureKind.osz, null);
                     break;
                 default:
-                    this.flakeTexture = TextureLoader.Load(StringTable.hzm(-1423598755), TextureKind.osz, null);
+                    this.flakeTexture = TextureLoader.Load(StringTable.Get(-1423598755), TextureKind.osz, null);
                     break;
             }
         }

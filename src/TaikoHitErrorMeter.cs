@@ -57,7 +57,7 @@ internal class TaikoHitErrorMeter : Drawable
         centreLine = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.83f, true, Color.White, null);
         centreLine.VectorScale = new Vector2(1.5f, GetMarkerHeight() * 4f) * 1.6f;
         DrawQueue.Add(centreLine);
-        pointer = new Sprite(TextureLoader.Load(StringTable.hzm(-1423637574), TextureKind.Skin, null), Anchor.Screen, osu.Graphics.Sprites.Origins.BottomCentre, Alignment.Standard, GetCentrePosition() + new Vector2(0f, -3f), 0.84f, true, Color.White, null);
+        pointer = new Sprite(TextureLoader.Load(StringTable.Get(-1423637574), TextureKind.Skin, null), Anchor.Screen, osu.Graphics.Sprites.Origins.BottomCentre, Alignment.Standard, GetCentrePosition() + new Vector2(0f, -3f), 0.84f, true, Color.White, null);
         pointer.Scale = 0.6f * __n83ff35f514c2540a4dbd0972();
         DrawQueue.Add(pointer);
     }

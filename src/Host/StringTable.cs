@@ -7,6 +7,4 @@ using System.Globalization;
 internal static class StringTable
 {
     internal static string Get(int id) => string.Intern(id.ToString(CultureInfo.InvariantCulture));
-
-    internal static string hzm(int id) => Get(id);
 }

@@ -56,7 +56,7 @@ public class ControlsTests : IDisposable
         Click();
 
         Assert.Equal(new object[] { button }, senders);
-        Assert.Equal("A caption too" + StringTable.hzm(-1423566451), button.Label.GetText());
+        Assert.Equal("A caption too" + StringTable.Get(-1423566451), button.Label.GetText());
     }
 
     [Fact]

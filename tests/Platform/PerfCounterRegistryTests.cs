@@ -7,7 +7,7 @@ public class PerfCounterRegistryTests
     [Fact]
     public void FirstUseCreatesTheCategoryWithEveryCounter()
     {
-        string category = StringTable.hzm(-1423693833);
+        string category = StringTable.Get(-1423693833);
 
         PerfCounterRegistry registry = PerfCounterRegistry.GetInstance();
 
