@@ -328,14 +328,14 @@ internal sealed partial class ChatOverlay : cak
         chatSprites.Add(InputLabel);
         ChatContainer.Add(InputLabel);
         InputLabel.Alpha = 0f;
-        InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423552795));
+        InputLabel.SetText(StringTable.Get(-1423552795));
         float narrowWidth = InputLabel.MeasureText().X;
-        InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423552774));
+        InputLabel.SetText(StringTable.Get(-1423552774));
         float wideWidth = InputLabel.MeasureText().X;
         // Derived from the width difference between two measured strings, clamped to at least 1.
         // Example: a difference of 4 gives ceil(2.5) = 3; under 1 gives 10.
         emojiWidth = (int)Math.Ceiling(10d / Math.Max(1f, wideWidth - narrowWidth));
-        InputLabel.__n224070812bd55c020ba46ff5(string.Empty);
+        InputLabel.SetText(string.Empty);
         inputBackground = new Sprite(DisplayInfo.WhitePixel, new Vector2(0f, (float)(480 - ChatHeight())), 0.961f, true, new Color((byte)200, (byte)200, (byte)200, (byte)50));
         chatSprites.Add(inputBackground);
         inputBackground.VectorScale = new Vector2((float)DisplayInfo.Area.WidthPixels, 22f);
@@ -1743,7 +1743,7 @@ internal sealed partial class ChatOverlay : cak
                 while (true)
                 {
                     total = 0;
-                    string filter = searchBox.Text.__nf5db48821cb28f3ef3d10a71().ToLower();
+                    string filter = searchBox.Text.GetText().ToLower();
                     bool searching = filter.Length > 0;
                     filteredUsers.Clear();
                     // A search ignores the dropdown filter and the mode buttons. The friends
@@ -1789,7 +1789,7 @@ internal sealed partial class ChatOverlay : cak
                     nearDistance += 0.01f;
                 }
                 DisplayInfo.Scheduler.Dispatch(new ActionWrapper(() => RequestStats(visibleUsers, false)), true);
-                userCountText.__n224070812bd55c020ba46ff5(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture)));
+                userCountText.SetText(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture)));
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
                 userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
@@ -1840,7 +1840,7 @@ internal sealed partial class ChatOverlay : cak
             // Minutes of silence left, rounded up. Example: 90 seconds shows 2.
             int minutes = (int)Math.Ceiling(EventBus.SilenceEnd.Subtract(DateTime.Now).TotalMinutes);
             string silenceText;
-            InputLabel.__n224070812bd55c020ba46ff5(silenceText = string.Format(Localization.GetString(OsuString.ChatEngine_SilenceNotification), minutes));
+            InputLabel.SetText(silenceText = string.Format(Localization.GetString(OsuString.ChatEngine_SilenceNotification), minutes));
             lastInputText = silenceText;
             return;
         }
@@ -1868,7 +1868,7 @@ internal sealed partial class ChatOverlay : cak
                     {
                         showedPrefix = true;
                         input = formatted.Output;
-                        InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423670710) + input);
+                        InputLabel.SetText(StringTable.Get(-1423670710) + input);
                     }
                     Vector2 offset = new Vector2(InputLabel.MeasureText(0, fragment.Position + 1).X - 2f, 0f);
                     int code = fragment.Text[1];
@@ -1881,27 +1881,27 @@ internal sealed partial class ChatOverlay : cak
             });
             if (!showedPrefix)
             {
-                InputLabel.__n224070812bd55c020ba46ff5(StringTable.Get(-1423670710) + input);
+                InputLabel.SetText(StringTable.Get(-1423670710) + input);
             }
-            inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
+            inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.GetText().Length - inputScrollOffset).X;
             // Drops 4 characters at a time from the front until the text fits within the width
             // minus 60.
             while (inputTextWidth > DisplayInfo.Area.GetWidth() - 60)
             {
                 inputScrollOffset += 4;
-                inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - inputScrollOffset).X;
+                inputTextWidth = InputLabel.MeasureText(inputScrollOffset, InputLabel.GetText().Length - inputScrollOffset).X;
             }
             if (inputScrollOffset > 0)
             {
                 input = input.Remove(0, inputScrollOffset);
-                InputLabel.__n224070812bd55c020ba46ff5(input);
+                InputLabel.SetText(input);
             }
         }
         lastCursorIndex = cursorIndex;
         // The +1 skips the prefix placed before the text. Once scrolled, the label has no prefix
         // and starts `inputScrollOffset` characters into the input.
         cursorIndex = Math.Max(0, InputManager.ChatInput.SelectionStart + (inputScrollOffset == 0 ? 1 : -inputScrollOffset));
-        int selectionLength = Math.Min(InputManager.ChatInput.SelectionLength, InputLabel.__nf5db48821cb28f3ef3d10a71().Length - cursorIndex);
+        int selectionLength = Math.Min(InputManager.ChatInput.SelectionLength, InputLabel.GetText().Length - cursorIndex);
         if (selectionLength > 0)
         {
             selectionHighlight.InitialPosition = InputLabel.Position;
@@ -1931,7 +1931,7 @@ internal sealed partial class ChatOverlay : cak
             }
             if (lastCursorIndex != cursorIndex)
             {
-                InputCursor.Position.X = (cursorIndex == InputLabel.__nf5db48821cb28f3ef3d10a71().Length ? 2 : 1) + InputLabel.Position.X + InputLabel.MeasureText(0, Math.Min(InputLabel.__nf5db48821cb28f3ef3d10a71().Length, cursorIndex)).X - 3.5f;
+                InputCursor.Position.X = (cursorIndex == InputLabel.GetText().Length ? 2 : 1) + InputLabel.Position.X + InputLabel.MeasureText(0, Math.Min(InputLabel.GetText().Length, cursorIndex)).X - 3.5f;
                 InputCursor.InitialPosition.X = InputCursor.Position.X;
             }
         }
@@ -2036,7 +2036,7 @@ internal sealed partial class ChatOverlay : cak
             NowPlayingLabel.Position = DisplayInfo.Mode == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
             if (lastTickerMessage != null && lastTickerMessage.Text.Length > 0)
             {
-                NowPlayingLabel.__n224070812bd55c020ba46ff5(lastTickerMessage.Name + StringTable.Get(-1423690172) + lastTickerMessage.Text);
+                NowPlayingLabel.SetText(lastTickerMessage.Name + StringTable.Get(-1423690172) + lastTickerMessage.Text);
                 if (!IsChatVisible())
                 {
                     // With the chat hidden, the ticker takes the message's colour and fades over
@@ -3731,7 +3731,7 @@ internal sealed partial class ChatOverlay : cak
         List<LabeledButton> tabs = new List<LabeledButton>();
         foreach (string name in HiddenChannelNames)
         {
-            LabeledButton tab = ChannelTabs.Tabs.Find(t => t.Label.__nf5db48821cb28f3ef3d10a71() == name);
+            LabeledButton tab = ChannelTabs.Tabs.Find(t => t.Label.GetText() == name);
             if (tab != null)
             {
                 tabs.Add(tab);

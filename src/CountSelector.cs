@@ -166,7 +166,7 @@ internal sealed class CountSelector
         if (maxLimit != limit)
         {
             maxLimit = limit;
-            maxText.__n224070812bd55c020ba46ff5(ComputeMaxValue().ToString());
+            maxText.SetText(ComputeMaxValue().ToString());
             float width = ((separatorText.MeasureText().X + maxText.MeasureText().X) / 1.6f) + 4f;
             float top = countText.Position.Y + (countText.MeasureText().Y / 1.6f / 2f);
             // The count digits are centred on the first star. The separator and max text are laid
@@ -225,7 +225,7 @@ internal sealed class CountSelector
 
     internal void LoadImage(string name)
     {
-        titleText.__n224070812bd55c020ba46ff5(name);
+        titleText.SetText(name);
         try
         {
             titleImage.SetTexture(TextureLoader.Load(Path.Combine(StoragePaths.GetImageDirectory(), ByteEncoder.EncodeFileName(name)), TextureKind.External, null));
@@ -251,7 +251,7 @@ internal sealed class CountSelector
     internal void SetValueText(int? value, bool highlighted)
     {
         // Null and zero both display as empty text. The stored displayed value is 0 for null.
-        valueText.__n224070812bd55c020ba46ff5((value.HasValue && value != 0) ? value.Value.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture) : string.Empty);
+        valueText.SetText((value.HasValue && value != 0) ? value.Value.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture) : string.Empty);
         SetDisplayedValue(value.GetValueOrDefault());
         valueText.SetTypeface((!highlighted) ? AnchorMode.Normal : AnchorMode.Bold);
         valueText.SetBold(highlighted);
@@ -267,7 +267,7 @@ internal sealed class CountSelector
         {
             SetCurrentValue(GetCurrentValue() + 1);
             totalCount++;
-            countText.__n224070812bd55c020ba46ff5(GetCurrentValue().ToString());
+            countText.SetText(GetCurrentValue().ToString());
             countText.Transformations.RemoveAll((Transformation transformation) => transformation.Type == AnimationType.Scale);
             countText.Transformations.Add(new Transformation(AnimationType.Scale, 1.5f, 1f, DisplayInfo.Time, DisplayInfo.Time + 100, EasingType.None));
             // The index is the new count minus one. The bound keeps it inside the seven stars even
@@ -285,7 +285,7 @@ internal sealed class CountSelector
         {
             SetCurrentValue(GetCurrentValue() - 1);
             totalCount--;
-            countText.__n224070812bd55c020ba46ff5(GetCurrentValue().ToString());
+            countText.SetText(GetCurrentValue().ToString());
             // After the decrement, the new count is the index of the star that was just emptied.
             if (ShowsStars() && GetCurrentValue() < 7)
             {
@@ -302,7 +302,7 @@ internal sealed class CountSelector
         {
             Decrement();
         }
-        valueText.__n224070812bd55c020ba46ff5(string.Empty);
+        valueText.SetText(string.Empty);
     }
 
     private void UpdateVisibility()
@@ -542,12 +542,12 @@ internal sealed class FadingTooltip : TextSprite
         visible = value;
     }
 
-    internal override string __nf5db48821cb28f3ef3d10a71()
+    internal override string GetText()
     {
-        return base.__nf5db48821cb28f3ef3d10a71();
+        return base.GetText();
     }
 
-    internal override void __n224070812bd55c020ba46ff5(string text)
+    internal override void SetText(string text)
     {
         // Hover is only on for non-empty text while one of the two input flags is set.
         isHovered = !string.IsNullOrEmpty(text) && (InputState.WindowFocused || InputState.MouseInWindow);
@@ -561,12 +561,12 @@ internal sealed class FadingTooltip : TextSprite
         {
             // Setting the same text again changes nothing. It does not reset the offset or
             // clearPending.
-            if (!(__nf5db48821cb28f3ef3d10a71() != text))
+            if (!(GetText() != text))
             {
                 return;
             }
             clearPending = false;
-            base.__n224070812bd55c020ba46ff5(text);
+            base.SetText(text);
             TextBounds = Vector2.Zero;
             if (MeasureText().X > 400f)
             {
@@ -575,9 +575,9 @@ internal sealed class FadingTooltip : TextSprite
         }
     }
 
-    public override bool __n9969a3b00a52b635eca84648()
+    public override bool Draw()
     {
-        return base.__n9969a3b00a52b635eca84648();
+        return base.Draw();
     }
 
     internal void Show()
@@ -602,7 +602,7 @@ internal sealed class FadingTooltip : TextSprite
         }
     }
 
-    public override UpdateResult __n940f0300e5adbb251b1eef87()
+    public override UpdateResult Update()
     {
         if (Alpha > 0f || isHovered)
         {
@@ -637,7 +637,7 @@ internal sealed class FadingTooltip : TextSprite
         {
             if (clearPending && Alpha == 0f)
             {
-                __n224070812bd55c020ba46ff5(null);
+                SetText(null);
             }
             // The delay restarts whenever the tooltip is neither visible nor hovered.
             hoverTime = 0.0;
@@ -656,7 +656,7 @@ internal sealed class FadingTooltip : TextSprite
         {
             Hide();
         }
-        return base.__n940f0300e5adbb251b1eef87();
+        return base.Update();
     }
 }
 
@@ -853,7 +853,7 @@ internal sealed class DebugOverlay : OverlayScreen
                 sprite.AlwaysDraw = false;
                 sprite.FadeOut(200, EasingType.OutQuad, 0);
                 sprite.MoveToX(0f - sprite.MeasureText().X, 200, EasingType.OutQuad);
-            }), sprite.__nf5db48821cb28f3ef3d10a71().Length * 100, false);
+            }), sprite.GetText().Length * 100, false);
             DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(delegate
             {
                 sprite.SetBackgroundColour(fadedColour);

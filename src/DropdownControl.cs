@@ -426,7 +426,7 @@ internal sealed class DropdownControl
 
         Close();
 
-        if (item.__nf5db48821cb28f3ef3d10a71() != header.__nf5db48821cb28f3ef3d10a71())
+        if (item.GetText() != header.GetText())
             header.TextChanged = true;
 
         if (selectedItem != null && item != header)
@@ -446,14 +446,14 @@ internal sealed class DropdownControl
             return;
 
         selectedValue = item.Tag;
-        selectedText = item.__nf5db48821cb28f3ef3d10a71();
+        selectedText = item.GetText();
         selectedTag = item.TagNumeric;
 
         if (item != header)
             selectedItem = item;
 
         // An empty item text shows a fixed header text instead of a blank.
-        header.__n224070812bd55c020ba46ff5(string.IsNullOrEmpty(item.__nf5db48821cb28f3ef3d10a71()) ? StringTable.Get(-1423690172) : item.__nf5db48821cb28f3ef3d10a71());
+        header.SetText(string.IsNullOrEmpty(item.GetText()) ? StringTable.Get(-1423690172) : item.GetText());
 
         if (!silent)
             GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
@@ -543,7 +543,7 @@ internal sealed class DropdownControl
             selectedItem.TextChanged = true;
         }
 
-        header.__n224070812bd55c020ba46ff5(StringTable.Get(-1423690172));
+        header.SetText(StringTable.Get(-1423690172));
         selectedTag = -1;
         selectedValue = null;
         selectedText = null;

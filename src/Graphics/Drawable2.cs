@@ -223,18 +223,12 @@ internal abstract class Drawable2 : IDisposable
 
     #endregion
 
-    /// <summary>Update under its hashed name; containers call this one, so overrides of either name run.</summary>
-    public virtual UpdateResult __n940f0300e5adbb251b1eef87() => Update();
-
     /// <summary>Brings the values up to the game clock.</summary>
     public virtual UpdateResult Update()
     {
         ApplyTransformations(Container != null && Container.AudioClock ? GameClock.CurrentTime : DisplayInfo.Time);
         return IsVisible ? UpdateResult.Visible : UpdateResult.Hidden;
     }
-
-    /// <summary>Draw under its hashed name; containers call this one, so overrides of either name run.</summary>
-    public virtual bool __n9969a3b00a52b635eca84648() => Draw();
 
     /// <summary>Hands the sprite to the renderer; false when there was nothing to draw.</summary>
     public virtual bool Draw()

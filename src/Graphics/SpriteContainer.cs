@@ -114,7 +114,7 @@ internal partial class SpriteContainer : IDisposable
 
         foreach (Drawable2 drawable in SpriteList.ToArray())
         {
-            drawable.__n940f0300e5adbb251b1eef87();
+            drawable.Update();
             if (!drawable.AlwaysDraw && drawable.Transformations.Count == 0)
                 Remove(drawable);
         }
@@ -158,7 +158,7 @@ internal partial class SpriteContainer : IDisposable
         RectangleF visible = ClipRectangle ?? new RectangleF(0, 0, DisplayInfo.Area.WidthPixels, DisplayInfo.Area.HeightPixels);
         foreach (Drawable2 drawable in SpriteList.ToArray())
             if (!Masking || visible.IntersectsWith(drawable.GetScreenRectangle()))
-                drawable.__n9969a3b00a52b635eca84648();
+                drawable.Draw();
 
         InputManager.ContainerDrawn(this);
     }

@@ -53,13 +53,7 @@ internal partial class TextSprite : Sprite
     {
     }
 
-    /// <summary>GetText under its hashed name, overridden by some sprites: a one-line alias.</summary>
-    internal virtual string __nf5db48821cb28f3ef3d10a71() => GetText();
-
     internal virtual string GetText() => text;
-
-    /// <summary>SetText under its hashed name, overridden by some sprites: a one-line alias.</summary>
-    internal virtual void __n224070812bd55c020ba46ff5(string value) => SetText(value);
 
     internal virtual void SetText(string value)
     {
