@@ -215,7 +215,7 @@ internal sealed partial class ChatOverlay : cak
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
         // `DrawChat` shrinks the height by the tab strip height.
         userListScroll = new ScrollContainer(new Rectangle(10, 60, DisplayInfo.Area.GetWidth() - 15, 259), new Vector2(630f, 600f), true, 0f, osu.Input.InputTargetPriority.Chat);
-        userListScroll.htj(new ActionWrapper(OnUserListScrolled));
+        userListScroll.AddScrolledHandler(new ActionWrapper(OnUserListScrolled));
         userListScroll.Content.mec = false;
         userListScroll.Content.Masking = true;
         userListScroll.ReleaseFocus();
@@ -242,7 +242,7 @@ internal sealed partial class ChatOverlay : cak
         userFilterDropdown.TrySelect(ApiConstants.UserFilter.Value, true);
         userFilterDropdown.AddSelectionChanged(new EventHandler(OnUserFilterChanged));
         lockPanelsCheckbox = new Checkbox(Localization.GetString(OsuString.ChatEngine_LockPanels), 0.8f, new Vector2(330f, 5f), 0.98f, false, 0f);
-        lockPanelsCheckbox.aaaw(new CheckedChangedHandler(OnLockPanelsChanged));
+        lockPanelsCheckbox.AddCheckedChanged(OnLockPanelsChanged);
         ChatContainer.Add<Sprite>(lockPanelsCheckbox.Sprites);
         Transformation hoverEffect;
         foreach (Sprite sprite in lockPanelsCheckbox.Sprites)
@@ -360,10 +360,10 @@ internal sealed partial class ChatOverlay : cak
         chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), (float)ChatHeight()) * 1.6f;
         ChatContainer.Add(chatBackground);
         chatScroll = new ScrollContainer(ChatArea(), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Chat);
-        chatScroll.htl(new ActionWrapper(() => DisplayInfo.tcm.tdq.jvu(chatScroll, chatScroll.MouseInside ? 10 : 0)));
+        chatScroll.AddHoverChangedHandler(new ActionWrapper(() => DisplayInfo.tcm.tdq.jvu(chatScroll, chatScroll.MouseInside ? 10 : 0)));
         chatScroll.Content.Masking = true;
-        chatScroll.hsr = 0.36f;
-        chatScroll.hsv.Y = 1f;
+        chatScroll.ScrollEasing = 0.36f;
+        chatScroll.ScrollAxes.Y = 1f;
         chatScroll.ReleaseFocus();
         userListBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.Get(-1423552936));
         userListBackground.Alpha = 0f;
@@ -605,7 +605,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnUserFilterChanged(object sender, EventArgs e)
     {
-        ApiConstants.UserFilter.Value = (UserListFilter)userFilterDropdown.aicn;
+        ApiConstants.UserFilter.Value = (UserListFilter)userFilterDropdown.SelectedValue;
         lastUserListUpdate = 0;
         InvalidateUserList();
     }
@@ -651,11 +651,11 @@ internal sealed partial class ChatOverlay : cak
         playModeFilters[(int)mode] = enabled;
         if (enabled)
         {
-            button.adyk(new Color((byte)255, (byte)255, (byte)255, (byte)255), 100, false, EasingType.None);
+            button.FadeColour(new Color((byte)255, (byte)255, (byte)255, (byte)255), 100, false, EasingType.None);
         }
         else
         {
-            button.adyk(new Color((byte)128, (byte)128, (byte)128, (byte)255), 100, false, EasingType.None);
+            button.FadeColour(new Color((byte)128, (byte)128, (byte)128, (byte)255), 100, false, EasingType.None);
         }
         // Resetting the timestamp forces a list rebuild on the next update.
         lastUserListUpdate = 0;
@@ -1001,7 +1001,7 @@ internal sealed partial class ChatOverlay : cak
         // The list height shrinks by the tab strip's height.
         if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.Area.GetWidth() - 15), (float)(259 - ChannelTabs.ExtraRowsHeight())));
+            userListScroll.SetArea(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.Area.GetWidth() - 15), (float)(259 - ChannelTabs.ExtraRowsHeight())));
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
@@ -1040,13 +1040,13 @@ internal sealed partial class ChatOverlay : cak
         if (tickerButton != null)
         {
             tickerButton.HoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
-            tickerButton.adyk((bool)ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
+            tickerButton.FadeColour((bool)ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
             tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
             autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
-            autoHideButton.adyk((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
+            autoHideButton.FadeColour((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
             autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null));
         }
     }
@@ -1195,13 +1195,13 @@ internal sealed partial class ChatOverlay : cak
                     // while above the bottom. One page is 12 × `pageScrollLines`: 72 or 132.
                     if (firstPress || chatScroll.ScrollPosition.Y > chatScroll.MinScroll)
                     {
-                        chatScroll.hue(-12 * pageScrollLines, 0f);
+                        chatScroll.ScrollBy(-12 * pageScrollLines, 0f);
                     }
                     return true;
                 case Keys.PageDown:
-                    if (firstPress || chatScroll.ScrollPosition.Y < chatScroll.ContentDimensions.Y - chatScroll.htc())
+                    if (firstPress || chatScroll.ScrollPosition.Y < chatScroll.ContentDimensions.Y - chatScroll.GetAreaHeight())
                     {
-                        chatScroll.hue(12 * pageScrollLines, 0f);
+                        chatScroll.ScrollBy(12 * pageScrollLines, 0f);
                     }
                     return true;
                 case Keys.Down:
@@ -1386,7 +1386,7 @@ internal sealed partial class ChatOverlay : cak
                 DisplayInfo.tgi.nzs(false);
                 TrimMessages(CurrentMessages, true);
                 RefreshChat();
-                lock (SpriteContainer.mdu)
+                lock (SpriteContainer.SlideLock)
                 {
                     foreach (Sprite sprite in chatSprites)
                     {
@@ -1425,7 +1425,7 @@ internal sealed partial class ChatOverlay : cak
         {
             // Sprites tagged with this `Tag` value, in both containers, fade in and out with the
             // extended list.
-            foreach (Sprite sprite in ChatContainer.mgd(StringTable.Get(-1423552936)))
+            foreach (Sprite sprite in ChatContainer.GetSpritesByTag(StringTable.Get(-1423552936)))
             {
                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
@@ -1436,7 +1436,7 @@ internal sealed partial class ChatOverlay : cak
                     sprite.FadeOut(300, EasingType.None, 0);
                 }
             }
-            foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.Get(-1423552936)))
+            foreach (Sprite sprite in DisplayInfo.tdf.GetSpritesByTag(StringTable.Get(-1423552936)))
             {
                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
@@ -1456,7 +1456,7 @@ internal sealed partial class ChatOverlay : cak
             else
             {
                 userListScroll.ReleaseFocus();
-                userListScroll.hti(false);
+                userListScroll.ResetHover();
             }
         }
         UpdateOnlineUsersButton();
@@ -1481,7 +1481,7 @@ internal sealed partial class ChatOverlay : cak
     {
         bool extended = GetDisplayMode() == ChatDisplayMode.Extended;
         onlineUsersButton.HoverEffect = new Transformation(extended ? Color.White : Color.Gray, extended ? Color.White : Color.Pink, 0, 100);
-        onlineUsersButton.adyk(extended ? Color.White : Color.Gray, 100, false, EasingType.None);
+        onlineUsersButton.FadeColour(extended ? Color.White : Color.Gray, 100, false, EasingType.None);
     }
 
     internal static void ShowSystemMessage(string message)
@@ -1640,8 +1640,8 @@ internal sealed partial class ChatOverlay : cak
         chatScroll.Update();
         // The chat area is recomputed every frame because `ChatTop` follows the background's
         // animated position.
-        chatScroll.htu(ChatArea());
-        chatScroll.htf(chatBackground.Alpha);
+        chatScroll.SetArea(ChatArea());
+        chatScroll.SetContentAlpha(chatBackground.Alpha);
         UpdateChat();
         if (IsChatVisible())
         {
@@ -1665,7 +1665,7 @@ internal sealed partial class ChatOverlay : cak
     {
         if (CurrentMessages.Count == 0)
         {
-            chatScroll.MinScroll = -chatScroll.htc();
+            chatScroll.MinScroll = -chatScroll.GetAreaHeight();
             return;
         }
         NotificationMessage last = CurrentMessages[CurrentMessages.Count - 1];
@@ -1675,12 +1675,12 @@ internal sealed partial class ChatOverlay : cak
             // For content shorter than the view this is negative; otherwise it is clamped to 0.
             // Example: last line at y = 100 with height 12 and a view of 131 gives min(0, -19) =
             // -19.
-            float limit = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+            float limit = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.GetAreaHeight());
             // The limit moves only when `hsi` is negative or the view is already at or past it, so
             // a user scrolled above it isn't pulled away.
-            if (chatScroll.hsi < 0f || chatScroll.ScrollPosition.Y >= limit)
+            if (chatScroll.RemainingScroll < 0f || chatScroll.ScrollPosition.Y >= limit)
             {
-                chatScroll.MinScroll = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+                chatScroll.MinScroll = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.GetAreaHeight());
             }
         }
     }
@@ -1792,14 +1792,14 @@ internal sealed partial class ChatOverlay : cak
                 userCountText.SetText(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture)));
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
-                userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
+                userListScroll.ContentDimensions = new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52));
                 // More than 500 counted users without `HasStats` set trigger `UserStatsRequests.RequestMissing()`.
                 if (total - loadedCount > 500)
                 {
                     UserStatsRequests.RequestMissing();
                 }
             }
-            userListScroll.hui(false, false);
+            userListScroll.ClearContent(false, false);
             visibleUsers.Clear();
             // Only panels from 200 above to 400 below the scroll position are attached. Example:
             // scroll 520 at 3 per row gives indices 18 to 53.
@@ -1951,18 +1951,18 @@ internal sealed partial class ChatOverlay : cak
         first++;
         if (first < messages.Count)
         {
-            float previousBottom = chatScroll.ContentDimensions.Y - chatScroll.htc();
+            float previousBottom = chatScroll.ContentDimensions.Y - chatScroll.GetAreaHeight();
             for (int index = first; index < messages.Count; index++)
             {
                 LayoutMessage(index, true);
             }
-            float bottom = chatScroll.ContentDimensions.Y - chatScroll.htc();
+            float bottom = chatScroll.ContentDimensions.Y - chatScroll.GetAreaHeight();
             float height = messages[messages.Count - 1].abma().ojx();
             // Follows new messages only if the view was within one message height of the old
             // bottom. A user who has scrolled up stays where they are.
             if (previousBottom - chatScroll.ScrollPosition.Y < height && chatScroll.ScrollPosition.Y < bottom)
             {
-                chatScroll.huf(nudge ? -0.01f : 0f);
+                chatScroll.ScrollToEnd(nudge ? -0.01f : 0f);
             }
         }
     }
@@ -2042,7 +2042,7 @@ internal sealed partial class ChatOverlay : cak
                     // With the chat hidden, the ticker takes the message's colour and fades over
                     // 8000.
                     NowPlayingLabel.InitialColour = lastTickerMessage.Colour;
-                    NowPlayingLabel.iub(8000);
+                    NowPlayingLabel.FadeOutFromOne(8000);
                 }
             }
         }
@@ -2322,7 +2322,7 @@ internal sealed partial class ChatOverlay : cak
                 }
             }
             chatScroll.ScrollPosition.Y += -line.ojy().Y;
-            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, -line.ojy().Y));
+            chatScroll.ContentDimensions += new Vector2(0f, -line.ojy().Y);
             line.ojz(new Vector2(line.ojy().X, 0f));
         }
         chatScroll.Content.Add<Sprite>(line.Sprites);
@@ -2330,7 +2330,7 @@ internal sealed partial class ChatOverlay : cak
         // `RefreshChat` already reserved.
         if (atBottom)
         {
-            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, line.ojx()));
+            chatScroll.ContentDimensions += new Vector2(0f, line.ojx());
         }
     }
 
@@ -2342,7 +2342,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // `RefreshChat` also runs from `ApplyUserListMode` inside the constructor, before
         // `chatScroll` exists; the null check above covers that call.
-        chatScroll.hui(true, true);
+        chatScroll.ClearContent(true, true);
         if (CurrentMessages == null)
         {
             return;
@@ -2358,8 +2358,8 @@ internal sealed partial class ChatOverlay : cak
         }
         UpdateScrollLimit();
         // Jumps to the bottom, but never above the limit that `UpdateScrollLimit` just set.
-        chatScroll.ScrollPosition.Y = (float)Math.Max(chatScroll.MinScroll, chatScroll.ContentDimensions.Y - chatScroll.htc());
-        chatScroll.hug();
+        chatScroll.ScrollPosition.Y = (float)Math.Max(chatScroll.MinScroll, chatScroll.ContentDimensions.Y - chatScroll.GetAreaHeight());
+        chatScroll.HoldPosition();
     }
 
     private static void RemoveMessage(int index)
@@ -2381,11 +2381,11 @@ internal sealed partial class ChatOverlay : cak
         // A removal above the bottom of the view moves the scroll position up by the same height,
         // so the visible lines stay in place. A message without a line counts as 12 tall, matching
         // the estimate in `RefreshChat`.
-        if ((index >= CurrentMessages.Count ? chatScroll.ContentDimensions.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.ScrollPosition.Y + chatScroll.htc())
+        if ((index >= CurrentMessages.Count ? chatScroll.ContentDimensions.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.ScrollPosition.Y + chatScroll.GetAreaHeight())
         {
             chatScroll.ScrollPosition -= offset;
         }
-        chatScroll.hts(chatScroll.ContentDimensions - offset);
+        chatScroll.ContentDimensions -= offset;
         // Every later line moves up by the removed height, keeping the stack contiguous.
         for (int i = index; i < CurrentMessages.Count; i++)
         {
@@ -3599,7 +3599,7 @@ internal sealed partial class ChatOverlay : cak
     public static void ClearUsers()
     {
         // Panels are cleared from the scroll container before the user list is emptied.
-        userListScroll.hui(true, true);
+        userListScroll.ClearContent(true, true);
         lock (EventBus.Users)
         {
             EventBus.Users.Clear();

@@ -29,7 +29,6 @@ internal sealed class DropdownControl
     internal object selectedValue;
     internal string selectedText;
     internal object SelectedValue => selectedValue;
-    internal object aicn => selectedValue;
     internal string SelectedText => selectedText;
     internal int selectedTag;
     private bool isOpen;

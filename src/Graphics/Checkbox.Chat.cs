@@ -8,6 +8,4 @@ internal sealed partial class Checkbox
         : this(text, position, depth, isChecked)
     {
     }
-
-    internal void aaaw(CheckedChangedHandler handler) => AddCheckedChanged((sender, value) => handler(sender, value));
 }

@@ -111,10 +111,8 @@ internal abstract class Drawable2 : IDisposable
         Transform(new Transformation(colour, InitialColour, DisplayInfo.Time, DisplayInfo.Time + duration));
     }
 
-    internal void adyk(Color colour, int duration, bool fromWhite, EasingType easing) => FadeColour(colour, duration, fromWhite, easing);
-
     /// <summary>Shows it fully at once and fades it out over <paramref name="duration"/>.</summary>
-    internal void iub(int duration) => TransformFloat(AnimationType.Fade, 1, 0, duration, EasingType.None);
+    internal void FadeOutFromOne(int duration) => TransformFloat(AnimationType.Fade, 1, 0, duration, EasingType.None);
 
     /// <summary>
     /// Sets every value a started transformation holds at <paramref name="time"/>, in start order so the later

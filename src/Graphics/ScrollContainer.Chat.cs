@@ -18,8 +18,8 @@ internal partial class ScrollContainer
     internal int LastScrollTime = -1;
 
     /// <summary>Set by the chat: the share of the distance eased per frame and the axes it scrolls on; nothing here reads them.</summary>
-    internal float hsr;
-    internal Vector2 hsv;
+    internal float ScrollEasing;
+    internal Vector2 ScrollAxes;
 
     internal ScrollContainer(osu.Graphics.Primitives.RectangleF area, Vector2 contentDimensions, bool scrollbarVisible, float depth, InputTargetPriority priority)
         : this(ToRectangle(area), contentDimensions, scrollbarVisible, depth, priority)
@@ -29,19 +29,18 @@ internal partial class ScrollContainer
     private static Rectangle ToRectangle(osu.Graphics.Primitives.RectangleF r) => new Rectangle((int)r.X, (int)r.Y, (int)r.Width, (int)r.Height);
 
     /// <summary>How far it has yet to ease: below 0 while scrolling up.</summary>
-    internal float hsi => target - ScrollPosition.Y;
+    internal float RemainingScroll => target - ScrollPosition.Y;
 
-    internal float htc() => area.Height;
-    internal void hue(float distance, float duration) => ScrollTo(new Vector2(0, target + distance), duration);
+    internal float GetAreaHeight() => area.Height;
+    internal void ScrollBy(float distance, float duration) => ScrollTo(new Vector2(0, target + distance), duration);
 
     /// <summary>Scrolls to the end of the content, moved by <paramref name="offset"/>.</summary>
-    internal void huf(float offset) => ScrollTo(new Vector2(0, ContentDimensions.Y - area.Height + offset), 1);
+    internal void ScrollToEnd(float offset) => ScrollTo(new Vector2(0, ContentDimensions.Y - area.Height + offset), 1);
 
-    internal void hts(Vector2 dimensions) => ContentDimensions = dimensions;
-    internal void htu(osu.Graphics.Primitives.RectangleF view) => area = ToRectangle(view);
+    internal void SetArea(osu.Graphics.Primitives.RectangleF view) => area = ToRectangle(view);
 
     /// <summary>Empties the content (disposing it with <paramref name="dispose"/>); <paramref name="reset"/> also empties its size and scrolls to the top.</summary>
-    internal void hui(bool dispose, bool reset)
+    internal void ClearContent(bool dispose, bool reset)
     {
         content.ForEach(c => c.Clear(dispose));
         if (!reset)
@@ -50,19 +49,12 @@ internal partial class ScrollContainer
         ScrollPosition.Y = target = placed = 0;
     }
 
-    internal void htj(ActionWrapper handler) => scrolled += handler;
-    internal void htl(ActionWrapper handler) => hoverChanged += handler;
-    internal void htf(float alpha) => content.ForEach(c => c.Alpha = alpha);
-
-    /// <summary>With false, drops the hover of the content.</summary>
-    internal void hti(bool keepHover)
-    {
-        if (!keepHover)
-            ResetHover();
-    }
+    internal void AddScrolledHandler(ActionWrapper handler) => scrolled += handler;
+    internal void AddHoverChangedHandler(ActionWrapper handler) => hoverChanged += handler;
+    internal void SetContentAlpha(float alpha) => content.ForEach(c => c.Alpha = alpha);
 
     /// <summary>Takes the position as it is now as the place to stay.</summary>
-    internal void hug() => target = placed = ScrollPosition.Y;
+    internal void HoldPosition() => target = placed = ScrollPosition.Y;
 }
 
 namespace osu.Graphics.Primitives

@@ -39,7 +39,7 @@ internal partial class SpriteContainer : IDisposable
     internal float ContentScale = 1;
 
     /// <summary>Held while the chat's sprites start their slide.</summary>
-    internal static readonly object mdu = new object();
+    internal static readonly object SlideLock = new object();
 
     /// <summary>Set by the chat on the online-users list; nothing here reads it.</summary>
     internal bool mec = true;
@@ -82,7 +82,7 @@ internal partial class SpriteContainer : IDisposable
     }
 
     /// <summary>The sprites whose tag is <paramref name="tag"/>.</summary>
-    internal List<Sprite> mgd(string tag) => SpriteList.OfType<Sprite>().Where(s => Equals(s.Tag, tag)).ToList();
+    internal List<Sprite> GetSpritesByTag(string tag) => SpriteList.OfType<Sprite>().Where(s => Equals(s.Tag, tag)).ToList();
 
     /// <summary>Removes everything; with <paramref name="dispose"/> the drawables are disposed too.</summary>
     internal void Clear(bool dispose)
