@@ -13,9 +13,9 @@ internal class DifficultyAttributes
     {
 
     }
-    public DifficultyAttributes(Mods s, DifficultyObject[] scoreSkills, double starz) {
-        Mods = s;
-        Skills = scoreSkills;
-        StarRating = starz;
+    public DifficultyAttributes(Mods mods, DifficultyObject[] skills, double starRating) {
+        Mods = mods;
+        Skills = skills;
+        StarRating = starRating;
     }
 }

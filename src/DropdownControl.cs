@@ -110,12 +110,12 @@ internal sealed class DropdownControl
         isOpen = value;
     }
 
-    internal bool IsChevronActive()
+    internal bool IsHidden()
     {
         return chevron.IsBypassed();
     }
 
-    internal void SetActive(bool value)
+    internal void SetHidden(bool value)
     {
         header.SetBypass(value);
         chevron.SetBypass(value);

@@ -15,7 +15,7 @@ internal sealed class FrameProfiler
     internal double FramesPerSecond;
     internal double SmoothedFrameTime;
     private double sinceLast;
-    private double sinceLastSlowD;
+    private double windowTime;
     private int frameCount;
     internal Stopwatch Stopwatch = new Stopwatch();
     internal Dictionary<FrameTimeType, double> FrameTimes = new Dictionary<FrameTimeType, double>();
@@ -27,7 +27,7 @@ internal sealed class FrameProfiler
     private Logger profilerTimeCounter = Logger.Create(LogTarget.Performance, true);
     public FrameProfiler()
     {
-        ApiConstants.ProfilerSetting.AddHandler(new EventHandler(appDomain_DomainUnload));
+        ApiConstants.ProfilerSetting.AddHandler(new EventHandler(OnFrameLimitChanged));
         ResetSampleState();
 
         if (DisplayInfo.LowMemoryMode)
@@ -95,7 +95,7 @@ internal sealed class FrameProfiler
         // appears after 250 ms.
         SmoothedFrameTime = 99;
         sinceLast = 250;
-        sinceLastSlowD = 0;
+        windowTime = 0;
         frameCount = 0;
         FramesPerSecond = 0;
     }
@@ -113,7 +113,7 @@ internal sealed class FrameProfiler
         frameCount++;
 
         sinceLast -= DisplayInfo.ElapsedTime;
-        sinceLastSlowD += DisplayInfo.ElapsedTime;
+        windowTime += DisplayInfo.ElapsedTime;
         // FPS is recomputed per 250 ms window. Adding 250 instead of resetting carries any
         // overshoot into the next window.
         if (sinceLast <= 0)
@@ -121,9 +121,9 @@ internal sealed class FrameProfiler
             sinceLast += 250;
 
             // 15 frames in 250 ms gives 60. The value is capped at the raw FPS.
-            FramesPerSecond = frameCount == 0 ? 0 : (int)Math.Ceiling(Math.Min(frameCount * 1000f / sinceLastSlowD, DisplayInfo.RawFps()));
+            FramesPerSecond = frameCount == 0 ? 0 : (int)Math.Ceiling(Math.Min(frameCount * 1000f / windowTime, DisplayInfo.RawFps()));
 
-            sinceLastSlowD = frameCount = 0;
+            windowTime = frameCount = 0;
         }
 
         // The report runs before the per-frame data is cleared below, so it includes this frame's
@@ -341,7 +341,7 @@ internal sealed class FrameProfiler
 
         }
     }
-    private void SystemLoadRotation()
+    private void WatchForSlowFrames()
     {
         while (!(bool)ApiConstants.Exiting)
         {
@@ -359,7 +359,7 @@ internal sealed class FrameProfiler
         srLoader = null;
     }
 
-    void appDomain_DomainUnload(object sender, EventArgs e)
+    void OnFrameLimitChanged(object sender, EventArgs e)
     {
         ResetSampleState();
     }

@@ -32,11 +32,11 @@ internal sealed class PackageUpdater : ScreenBase {
     #region Private Methods
 
     void RunUpdate() {
-        DoChecksum();
-        VitalSeek();
+        DownloadUpdate();
+        ReturnToPreviousMode();
     }
 
-    void DoChecksum() {
+    void DownloadUpdate() {
         BeatmapSet Archive = AppState.GetCurrentSet();
 
         if (Archive.GetDatabase() == null)
@@ -45,24 +45,24 @@ internal sealed class PackageUpdater : ScreenBase {
         GameClock.Stop();
         GameClock.Reset();
 
-        List<PackageEntry> OldDiffs = Archive.GetDatabase().GetEntries();
+        List<PackageEntry> OldEntries = Archive.GetDatabase().GetEntries();
         PackageDatabase Database = Archive.GetDatabase();
 
-        string DiffList = String.Format(CultureProvider.GetManifestUrlFormat(), ApiConstants.ServerUrl, ApiConstants.Credentials.GetValue(HashMode.Hashed), Archive.Checksum);
+        string ManifestUrl = String.Format(CultureProvider.GetManifestUrlFormat(), ApiConstants.ServerUrl, ApiConstants.Credentials.GetValue(HashMode.Hashed), Archive.Checksum);
 
         Progress.SetStatus("Checking beatmap..");
 
-        string DiffResult = null;
+        string Manifest = null;
 
-        HttpRequest Req1 = new HttpRequest(DiffList, new object[0]);
-        Req1.AddFinishedHandler(delegate(HttpRequest sender, Exception e) {
+        HttpRequest ManifestRequest = new HttpRequest(ManifestUrl, new object[0]);
+        ManifestRequest.AddFinishedHandler(delegate(HttpRequest sender, Exception e) {
             if(e == null)
-                DiffResult = sender.GetString();
+                Manifest = sender.GetString();
         });
         
-        try {Req1.Start(); } catch { }
+        try {ManifestRequest.Start(); } catch { }
 
-        if (DiffResult == null || DiffResult.Trim() == string.Empty || DiffResult.StartsWith(StringTable.Get(-1423588192))) {
+        if (Manifest == null || Manifest.Trim() == string.Empty || Manifest.StartsWith(StringTable.Get(-1423588192))) {
             string Warning = StringTable.Get(-1423588167);
             DisplayInfo.Scheduler.ScheduleDelayed(delegate {
                 DebugConsole.ShowNotification(Warning, Color.Cyan, 3000, null);
@@ -70,29 +70,29 @@ internal sealed class PackageUpdater : ScreenBase {
             return;
         }
 
-        string[] DiffListSplit = DiffResult.Split(new char[] { '\n' });
+        string[] ManifestLines = Manifest.Split(new char[] { '\n' });
 
-        string[] key = DiffListSplit[0].Split(new char[] { '|' });
+        string[] key = ManifestLines[0].Split(new char[] { '|' });
 
-        List<PackageEntry> NewStuff = new List<PackageEntry>(key.Length);
+        List<PackageEntry> NewEntries = new List<PackageEntry>(key.Length);
 
         Progress.SetStatus("Comparing data..");
         foreach (string i in key) {
             string[] vals = i.Split(new char[] { ':' });
             string Filename = vals[0];
-            int Cl = Convert.ToInt32(vals[1]);
-            int LBl = Convert.ToInt32(vals[2]);
-            byte[] Hsh = ByteEncoder.FromBase64(vals[3]);
-            DateTime Crt = DateTime.FromBinary(Convert.ToInt64(vals[4]));
-            DateTime Mod = DateTime.FromBinary(Convert.ToInt64(vals[5]));
+            int Length = Convert.ToInt32(vals[1]);
+            int SecondLength = Convert.ToInt32(vals[2]);
+            byte[] Hash = ByteEncoder.FromBase64(vals[3]);
+            DateTime Created = DateTime.FromBinary(Convert.ToInt64(vals[4]));
+            DateTime Modified = DateTime.FromBinary(Convert.ToInt64(vals[5]));
 
-            PackageEntry Tmp = new PackageEntry(Filename, Cl, LBl, Hsh, Crt, Mod);
-            NewStuff.Add(Tmp);
+            PackageEntry Tmp = new PackageEntry(Filename, Length, SecondLength, Hash, Created, Modified);
+            NewEntries.Add(Tmp);
         }
         Progress.SetStatus("Difference checking done.");
 
-        foreach (PackageEntry Package in NewStuff) {
-            if (OldDiffs.FindIndex(delegate(PackageEntry D2) {
+        foreach (PackageEntry Package in NewEntries) {
+            if (OldEntries.FindIndex(delegate(PackageEntry D2) {
                     return D2.GetFilename() == Package.GetFilename();
                 }) != -1)
                 continue;
@@ -101,18 +101,18 @@ internal sealed class PackageUpdater : ScreenBase {
             {
                 Progress.SetStatus("Downloading " + Package.GetFilename() + "...");
 
-                string Rqu = String.Format(CultureProvider.GetPackageUrlFormat(), new object[] { ApiConstants.ServerUrl, ApiConstants.Credentials.GetValue(HashMode.Hashed), Archive.Checksum, Package.GetFilename() });
-                byte[] Res = null;
+                string FileUrl = String.Format(CultureProvider.GetPackageUrlFormat(), new object[] { ApiConstants.ServerUrl, ApiConstants.Credentials.GetValue(HashMode.Hashed), Archive.Checksum, Package.GetFilename() });
+                byte[] FileData = null;
 
-                HttpRequest Req2 = new HttpRequest(Rqu, new object[0]);
-                Req2.AddFinishedHandler(delegate(HttpRequest sender, Exception e) {
+                HttpRequest FileRequest = new HttpRequest(FileUrl, new object[0]);
+                FileRequest.AddFinishedHandler(delegate(HttpRequest sender, Exception e) {
                     if(e == null)
-                        Res = sender.GetData();
+                        FileData = sender.GetData();
                 });
         
-                try {Req2.Perform(); } catch { }
+                try {FileRequest.Perform(); } catch { }
 
-                if (Res == null) {
+                if (FileData == null) {
                     string Error = String.Format("XG {0}", Package.GetFilename());
                     DisplayInfo.Scheduler.Dispatch(delegate {
                         DebugConsole.ShowNotification(Error, Color.Cyan, 3300, null);
@@ -120,7 +120,7 @@ internal sealed class PackageUpdater : ScreenBase {
                     return;
                 }
 
-                Database.AddOnlineBeatmap(Package.GetFilename(), Res, Package.GetLastOnlineUpdate(), Package.GetLastOnlineModify(), true);
+                Database.AddOnlineBeatmap(Package.GetFilename(), FileData, Package.GetLastOnlineUpdate(), Package.GetLastOnlineModify(), true);
             }
         }
 
@@ -130,16 +130,16 @@ internal sealed class PackageUpdater : ScreenBase {
 
         Progress.SetStatus("Done Downloading ");
 
-        string ArchivalPath = String.Format(CultureProvider.GetArchiveUrlFormat(), ApiConstants.ServerUrl, ApiConstants.Credentials.GetValue(HashMode.Hashed), Archive.Checksum);
+        string ArchiveUrl = String.Format(CultureProvider.GetArchiveUrlFormat(), ApiConstants.ServerUrl, ApiConstants.Credentials.GetValue(HashMode.Hashed), Archive.Checksum);
         byte[] ArchivalData = null;
 
-        HttpRequest Req3 = new HttpRequest(ArchivalPath, new object[0]);
-        Req3.AddFinishedHandler(delegate(HttpRequest sender, Exception e) {
+        HttpRequest ArchiveRequest = new HttpRequest(ArchiveUrl, new object[0]);
+        ArchiveRequest.AddFinishedHandler(delegate(HttpRequest sender, Exception e) {
             if(e == null)
                 ArchivalData = sender.GetData();
         });
         
-        Req3.Perform();
+        ArchiveRequest.Perform();
 
         if (ArchivalData == null || ArchivalData.Length < 60) {
             string Notice = "ZX ";
@@ -149,14 +149,14 @@ internal sealed class PackageUpdater : ScreenBase {
             return;
         }
 
-        int Package_Start = Convert.ToInt32(DiffListSplit[1]);
+        int Package_Start = Convert.ToInt32(ManifestLines[1]);
         int Package_Total = 0;
 
-        NewStuff.ForEach(delegate(PackageEntry D) {
+        NewEntries.ForEach(delegate(PackageEntry D) {
             Package_Total += D.GetLength();
         });
 
-        PackageDatabase.AppendRange(Archive.GetFilePath(), NewStuff, Package_Start, Package_Start + Package_Total);
+        PackageDatabase.AppendRange(Archive.GetFilePath(), NewEntries, Package_Start, Package_Start + Package_Total);
 
         using (FileStream Output = File.Open(Archive.GetFilePath(), FileMode.Open, FileAccess.Write))
             Output.Write(ArchivalData, 0, ArchivalData.Length);
@@ -176,7 +176,7 @@ internal sealed class PackageUpdater : ScreenBase {
         base.OnResumed();
     }
 
-    void VitalSeek() {
+    void ReturnToPreviousMode() {
         AppState.SeekBeatmaps = false;
         DisplayInfo.SetGameMode(DisplayInfo.GetPreviousMode(), false, 0);
     }

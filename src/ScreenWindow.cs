@@ -113,9 +113,9 @@ public sealed class ScreenWindow : GameWindowBase
 
     #endregion
 
-    private void RaiseFocusedEvents(bool message)
+    private void RaiseFocusedEvents(bool active)
     {
-        if (message)
+        if (active)
         {
             if (activatedHandler != null)
             {
@@ -154,8 +154,8 @@ public sealed class ScreenWindow : GameWindowBase
 
         if (m.Msg == WM_ACTIVATEAPP)
         {
-            bool message = m.WParam != IntPtr.Zero;
-            this.RaiseFocusedEvents(message);
+            bool active = m.WParam != IntPtr.Zero;
+            this.RaiseFocusedEvents(active);
         }
         if (messageHook != null)
             messageHook(ref m);

@@ -23,17 +23,17 @@ abstract partial class SelectableItemsBase : ComponentBase
     protected void UpdateSelection(bool multiSelect)
     {
         this.selectedIndices = null;
-        bool repeat = false;
+        bool picked = false;
         if (multiSelect)
         {
             this.selectedIndices = new List<int>();
             foreach (HitContext hitObject in this.adpx)
             {
-                Slider spinner = hitObject as Slider;
-                if (spinner != null)
+                Slider slider = hitObject as Slider;
+                if (slider != null)
                 {
-                    if (CollectSelectedIndices(spinner))
-                        repeat = true;
+                    if (CollectSelectedIndices(slider))
+                        picked = true;
                     // -1 closes each slider's group so indices from different sliders stay apart.
                     // It is added even when that slider had nothing picked.
                     this.selectedIndices.Add(-1);
@@ -49,12 +49,12 @@ abstract partial class SelectableItemsBase : ComponentBase
             }
             try
             {
-                Slider spinner = this.adpx[0] as Slider;
-                if (spinner != null)
+                Slider slider = this.adpx[0] as Slider;
+                if (slider != null)
                 {
                     this.selectedIndices = new List<int>();
-                    if (CollectSelectedIndices(spinner))
-                        repeat = true;
+                    if (CollectSelectedIndices(slider))
+                        picked = true;
                 }
             }
             catch (IndexOutOfRangeException)
@@ -63,28 +63,28 @@ abstract partial class SelectableItemsBase : ComponentBase
         }
         // If nothing was picked anywhere, the list and its -1 separators are dropped, so null
         // means "no picked points".
-        if (!repeat)
+        if (!picked)
         {
             this.selectedIndices = null;
         }
     }
 
-    protected bool CollectSelectedIndices(Slider spinner)
+    protected bool CollectSelectedIndices(Slider slider)
     {
-        bool repeat = false;
+        bool picked = false;
         // Every sub-object is counted, picked or not, so stored values are positions in
         // GetAllHitObjects. selectedIndices must already be non-null.
-        int segment = 0;
-        foreach (HitCircle span in spinner.GetAllHitObjects())
+        int index = 0;
+        foreach (HitCircle circle in slider.GetAllHitObjects())
         {
-            if (span.Selected)
+            if (circle.Selected)
             {
-                repeat = true;
-                this.selectedIndices.Add(segment);
+                picked = true;
+                this.selectedIndices.Add(index);
             }
-            segment++;
+            index++;
         }
-        return repeat;
+        return picked;
     }
 
     protected void CommitChanges(ActionWrapper action)

@@ -64,21 +64,21 @@ sealed class SnowfallOverlay : bdv
         {
             if (this.flakes.SpriteList.Count > 0)
             {
-                Vector2 vector = InputManager.CursorPosition / DisplayInfo.Area.GetRatio();
-                // When the scale changes, flakes that are still falling get a sideways push of 10
-                // per unit of change in X scale.
-                if (this.previousScale != Vector2.Zero && this.previousScale != vector)
+                Vector2 cursor = InputManager.CursorPosition / DisplayInfo.Area.GetRatio();
+                // When the cursor moves, flakes that are still falling get a sideways push of 10
+                // per unit it moved across.
+                if (this.previousCursor != Vector2.Zero && this.previousCursor != cursor)
                 {
                     this.flakes.SpriteList.ForEach(delegate(Drawable2 drawable)
                     {
                         if (drawable.AlwaysDraw)
                         {
-                            int num = (int)((vector.X - this.previousScale.X) * 10f);
-                            drawable.TagNumeric += num;
+                            int push = (int)((cursor.X - this.previousCursor.X) * 10f);
+                            drawable.TagNumeric += push;
                         }
                     });
                 }
-                this.previousScale = vector;
+                this.previousCursor = cursor;
                 for (int i = 0; i < this.columnCount; i++)
                 {
                     // Only columns that already have a pile move, 0.05 per update toward GetHeight();
@@ -91,22 +91,22 @@ sealed class SnowfallOverlay : bdv
             }
             if (ApiConstants.abql.Value)
             {
-                int num2 = 0;
-                // If the read fails, num2 stays 0.
+                int level = 0;
+                // If the read fails, level stays 0.
                 try
                 {
-                    num2 = BassInterop.ChannelGetLevel(GameClock.CurrentTrack.GetStream());
+                    level = BassInterop.ChannelGetLevel(GameClock.CurrentTrack.GetStream());
                 }
                 catch
                 {
                 }
-                int num3 = abg.lvx(num2);
-                int num4 = abg.lvh(num2);
-                // Spawn chance is 0.5 when GameClock.Kiai is true. Otherwise it is (num3 + num4 -
+                int leftLevel = abg.lvx(level);
+                int rightLevel = abg.lvh(level);
+                // Spawn chance is 0.5 when GameClock.Kiai is true. Otherwise it is (leftLevel + rightLevel -
                 // 30000) / 35536, clamped to 0.1–0.5 and then multiplied by 0.4, giving 0.04–0.2.
                 // For example, a sum of 47768 gives 0.5 × 0.4 = 0.2.
-                float num5 = GameClock.Kiai ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (float)(num3 + num4 - 30000) / 35536f)) * 0.4f;
-                if (RandomHelper.NextFloat() > 1f - num5)
+                float chance = GameClock.Kiai ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (float)(leftLevel + rightLevel - 30000) / 35536f)) * 0.4f;
+                if (RandomHelper.NextFloat() > 1f - chance)
                 {
                     Sprite flake = this.flakeTemplate.Clone();
                     // New flakes start at a random X across the width, 50 above the top.
@@ -126,24 +126,24 @@ sealed class SnowfallOverlay : bdv
             {
                 // Flakes outside the width still stop at GetHeight(), but they never read or raise a
                 // pile.
-                bool flag = drawable.Position.X >= 0f && drawable.Position.X < DisplayInfo.Area.GetWidth();
-                int num = (int)Math.Min((float)(this.columnCount - 1), Math.Max(0f, drawable.Position.X / 1f));
-                float num2 = flag ? this.pileHeights[num] : 0f;
-                // num3 is the flake's lower edge: its centre plus half the scaled height Height /
+                bool insideWidth = drawable.Position.X >= 0f && drawable.Position.X < DisplayInfo.Area.GetWidth();
+                int column = (int)Math.Min((float)(this.columnCount - 1), Math.Max(0f, drawable.Position.X / 1f));
+                float pileHeight = insideWidth ? this.pileHeights[column] : 0f;
+                // bottom is the flake's lower edge: its centre plus half the scaled height Height /
                 // 1.6.
-                float num3 = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 2f);
+                float bottom = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 2f);
                 // Landing stops all drift, clears AlwaysDraw and starts FadeOut with 60000 and
                 // EasingType.Gravity. Inside the width, the column's level becomes the flake's
                 // centre plus a quarter of its height, so later flakes stack on it.
-                if (num3 >= DisplayInfo.Area.GetHeight() || (num2 > 0f && num2 <= num3))
+                if (bottom >= DisplayInfo.Area.GetHeight() || (pileHeight > 0f && pileHeight <= bottom))
                 {
                     drawable.Tag = 0;
                     drawable.TagNumeric = 0;
                     drawable.AlwaysDraw = false;
                     drawable.FadeOut(60000, EasingType.Gravity, 0);
-                    if (flag)
+                    if (insideWidth)
                     {
-                        this.pileHeights[num] = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 4f);
+                        this.pileHeights[column] = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 4f);
                     }
                 }
                 if (drawable.AlwaysDraw)
@@ -160,7 +160,7 @@ sealed class SnowfallOverlay : bdv
         base.Update();
     }
 
-    private Vector2 previousScale;
+    private Vector2 previousCursor;
     private float reserved;
     private SpriteContainer flakes;
     private Texture flakeTexture;

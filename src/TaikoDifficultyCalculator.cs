@@ -26,22 +26,22 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
         return new BackgroundLayer(false);
     }
 
-    protected override double AddDifficultyAttributes(Dictionary<string, string> debugfeedback)
+    protected override double AddDifficultyAttributes(Dictionary<string, string> debug)
     {
-        TaikoAttributes local = (TaikoAttributes)CalculateAttributes();
+        TaikoAttributes attributes = (TaikoAttributes)CalculateAttributes();
 
-        if (debugfeedback != null)
+        if (debug != null)
         {
-            debugfeedback.Add("Strain", local.StarRating.ToString("0.00", DisplayInfo.Culture));
-            debugfeedback.Add("MaxCombo", BeatmapInfo.MaxCombo.ToString("0.00", DisplayInfo.Culture));
+            debug.Add("Strain", attributes.StarRating.ToString("0.00", DisplayInfo.Culture));
+            debug.Add("MaxCombo", BeatmapInfo.MaxCombo.ToString("0.00", DisplayInfo.Culture));
         }
 
-        return local.StarRating;
+        return attributes.StarRating;
     }
 
-    protected override DifficultyObject[] GenerateSkills(Mods withMod)
+    protected override DifficultyObject[] GenerateSkills(Mods mods)
     {
-        return new DifficultyObject[] { new BestRhythmSkill(withMod) };
+        return new DifficultyObject[] { new BestRhythmSkill(mods) };
     }
 
     protected override IEnumerable<HitObjectPair> CreateHitObjectPairs()
@@ -63,31 +63,31 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
         return MapIO;
     }
 
-    protected override DifficultyAttributes CreateDifficultyAttributes(DifficultyObject[] segment)
+    protected override DifficultyAttributes CreateDifficultyAttributes(DifficultyObject[] skills)
     {
         // An empty map returns a star rating of zero, with the skills attached.
         if (HitObjects.Count == 0)
         {
             var blank = new TaikoAttributes();
             blank.Mods = (Mods)BeatmapInfo.ActiveMods;
-            blank.Skills = segment;
+            blank.Skills = skills;
             return blank;
         }
 
-        // TotalStars 2 gives 2.7, then 3.78, and calc turns that into about 4.04.
-        double aimResult = ((BestRhythmSkill)segment[0]).TotalStars() * 1.35;
-        double scale = calc(aimResult * 1.4);
+        // TotalStars 2 gives 2.7, then 3.78, and StarCurve turns that into about 4.04.
+        double aimResult = ((BestRhythmSkill)skills[0]).TotalStars() * 1.35;
+        double starRating = StarCurve(aimResult * 1.4);
 
-        var blanky = new TaikoAttributes();
-        blanky.StarRating = scale;
-        blanky.Mods = (Mods)BeatmapInfo.ActiveMods;
-        return blanky;
+        var attributes = new TaikoAttributes();
+        attributes.StarRating = starRating;
+        attributes.Mods = (Mods)BeatmapInfo.ActiveMods;
+        return attributes;
     }
 
     /// <summary>
     /// A logarithmic curve. Negative input is returned unchanged, and 0 gives 0.
     /// </summary>
-    private double calc(double star)
+    private double StarCurve(double star)
     {
         if (star < 0)
             return star;
