@@ -40,7 +40,7 @@ internal sealed class CollectionScreen : GameScreen
         panelContainer.SetScale(DisplayInfo.Area.GetSpriteScale(), null);
 
         headerText = new TextSprite(Localization.GetString(OsuString.SongSelection_Collections) + StringTable.Get(-1423683497), 20f,
-            new Vector2(10f, 30f), 2f, true, new Color((byte)254, (byte)220, (byte)97));
+            new Vector2(10f, 30f), 2f, true, new Color(254, 220, 97));
         collectionDropdown = new DropdownControl(dropdownContainer, StringTable.Get(-1423636196), new Vector2(10f, 55f), 140f, 3f);
         searchInput = new ItemList(20, new Vector2(10f, 50f), 20, ListAlignment.TopLeft);
         // -1 means no refresh is pending. OnUpdate only acts on values above zero.
@@ -72,10 +72,10 @@ internal sealed class CollectionScreen : GameScreen
 
         // This first entry is selected by default, and while it is selected FilterBeatmaps applies
         // no collection filter.
-        collectionDropdown.AddItem(StringTable.Get(-1423636196), (object)StringTable.Get(-1423636196));
+        collectionDropdown.AddItem(StringTable.Get(-1423636196), StringTable.Get(-1423636196));
         collectionDropdown.TrySelect(StringTable.Get(-1423636196), true);
         foreach (string collectionName in CollectionManager.GetCollections().Keys)
-            collectionDropdown.AddItem(collectionName, (object)collectionName);
+            collectionDropdown.AddItem(collectionName, collectionName);
         collectionDropdown.AddSelectionChanged(new EventHandler(OnCollectionChanged));
 
         SelectedBeatmap = AppState.GetCurrentBeatmap();

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 internal sealed class DropdownControl
 {
-    private static Color itemBackground = new Color((byte)0, (byte)0, (byte)0, (byte)240);
+    private static Color itemBackground = new Color(0, 0, 0, 240);
 
     private event EventHandler selectionChanged;
     private event EventHandler stateChanged;
@@ -61,7 +61,7 @@ internal sealed class DropdownControl
         SetNextItemPosition(0);
 
         header = new TextSprite(text, 13f, position, new Vector2(width + 2f, 15f), depth + 0.001f, true, Color.White, false);
-        header.SetBackgroundColour(new Color((byte)0, (byte)0, (byte)0, (byte)128));
+        header.SetBackgroundColour(new Color(0, 0, 0, 128));
         header.CornerRadius = Vector4.One * 5f;
         header.TextAlignment = compact ? ListAlignment.Centre : ListAlignment.Left;
         header.SetBorder(true);
@@ -352,8 +352,8 @@ internal sealed class DropdownControl
 
         if (host != null)
         {
-            host.Add((Drawable2)item);
-            host.Add((Drawable2)marker);
+            host.Add(item);
+            host.Add(marker);
         }
 
         return item;
@@ -481,7 +481,7 @@ internal sealed class DropdownControl
             if (item.Tag is Color)
                 item.SetBackgroundColour(ColorUtility.Darken(item.GetBackgroundColour(), 0.1f));
             else if (item == header)
-                item.SetBackgroundColour(new Color((byte)0, (byte)0, (byte)0, (byte)128));
+                item.SetBackgroundColour(new Color(0, 0, 0, 128));
             else
                 item.SetBackgroundColour(itemBackground);
 

@@ -343,7 +343,7 @@ internal sealed class FrameProfiler
     }
     private void WatchForSlowFrames()
     {
-        while (!(bool)ApiConstants.Exiting)
+        while (!ApiConstants.Exiting)
         {
             // Captures at most once per frame, because EndFrame sets stackTrace back to null.
             if (TimeHelper.ElapsedMilliseconds(Stopwatch) - lastTime > GetSlowFrameThreshold() && stackTrace == null)
@@ -353,7 +353,7 @@ internal sealed class FrameProfiler
                 stackTrace = captureStackTrace(DisplayInfo.UpdateThread);
             }
 
-            System.Threading.Thread.Sleep(1);
+            Thread.Sleep(1);
         }
 
         srLoader = null;

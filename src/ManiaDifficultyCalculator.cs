@@ -137,11 +137,10 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 		}
 		// Star rating is the strain difficulty scaled by 0.018, so a difficulty of 250 gives 4.5
 		// stars.
-		double num = difficultyObjects[0].GetDifficulty() * 0.018;
-		DefaultTaikoAttributes attributes2 = new DefaultTaikoAttributes();
-		attributes2.StarRating = num;
-		attributes2.Mods = this.BeatmapInfo.ActiveMods;
-		return attributes2;
+		DefaultTaikoAttributes result = new DefaultTaikoAttributes();
+		result.StarRating = difficultyObjects[0].GetDifficulty() * 0.018;
+		result.Mods = this.BeatmapInfo.ActiveMods;
+		return result;
 	}
 
 	protected override DifficultyObject[] GenerateSkills(Mods mods)
@@ -165,8 +164,7 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 		// an empty list.
 		for (int i = 1; i < this.HitObjects.Count; i = i + 1)
 		{
-			HitObject hitObject = (HitObject)this.HitObjects[i];
-			list.Add(new HitObjectPairBuilder(this.HitObjects[i], this.HitObjects[i - 1], this.TimeScale, list, list.Count, (int)hitObject.Column));
+			list.Add(new HitObjectPairBuilder(this.HitObjects[i], this.HitObjects[i - 1], this.TimeScale, list, list.Count, this.HitObjects[i].Column));
 		}
 		return list;
 	}

@@ -20,11 +20,11 @@ internal sealed class ModSelector
         modList = new List<Mods>(m);
         foreach (osu_common.Mods mod in m)
         {
-            Sprite s = new Sprite(TextureLoader.Load("mod-" + mod.ToString().ToLower(), TextureKind.Skin, null), Anchor.Centre, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, position, 0.94F, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, (object)null);
+            Sprite s = new Sprite(TextureLoader.Load("mod-" + mod.ToString().ToLower(), TextureKind.Skin, null), Anchor.Centre, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, position, 0.94F, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite, null);
             // The sprite ID holds the mod value. SetSelection finds buttons by it and reads
             // selectedMod back from it.
             s.ID = (int)mod;
-            s.AddHoverHandler(delegate (object sender, EventArgs e) { GameClock.PlaySound((int?)null, StringTable.Get(-1423599516), 1f, false); });
+            s.AddHoverHandler(delegate (object sender, EventArgs e) { GameClock.PlaySound(null, StringTable.Get(-1423599516), 1f, false); });
             s.AddClickHandler(delegate(object sender, EventArgs e) { SelectNext(InputState.GetRightButton() == Microsoft.Xna.Framework.Input.ButtonState.Pressed); });
             s.HandleClicks = true;
 
@@ -90,7 +90,7 @@ internal sealed class ModSelector
 
         // The sound plays only on a real change with propogate set. Toggle fires on every call.
         if (oldActiveMod != selectedMod && propogate)
-            GameClock.PlaySound((int?)null, selectedMod == Mods.None ? "menuback" : "menuhit", 1f, false);
+            GameClock.PlaySound(null, selectedMod == Mods.None ? "menuback" : "menuhit", 1f, false);
 
         if (Toggle != null)
             Toggle(this, null);

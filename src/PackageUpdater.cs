@@ -86,8 +86,7 @@ internal sealed class PackageUpdater : ScreenBase {
             DateTime Created = DateTime.FromBinary(Convert.ToInt64(vals[4]));
             DateTime Modified = DateTime.FromBinary(Convert.ToInt64(vals[5]));
 
-            PackageEntry Tmp = new PackageEntry(Filename, Length, SecondLength, Hash, Created, Modified);
-            NewEntries.Add(Tmp);
+            NewEntries.Add(new PackageEntry(Filename, Length, SecondLength, Hash, Created, Modified));
         }
         Progress.SetStatus("Difference checking done.");
 

@@ -45,19 +45,19 @@ internal sealed partial class ScoreResult : ScoreBase
     internal override ScoreRank GetGrade()
     {
         // This is the share of 50s among hits. S allows at most 1%.
-        float fiftyShare = (float)count50 / (float)GetTotalHits();
+        float fiftyShare = (float)count50 / GetTotalHits();
         float accuracy = GetAccuracy();
 
         // X needs exactly 1.0 and a pass. Hidden or Flashlight turn X and S into their H variants.
         if (accuracy.CompareTo(1) == 0 && pass)
         {
-            if (((Mods)enabledMods & Mods.Hidden) > 0 || ((Mods)enabledMods & Mods.Flashlight) > 0)
+            if ((enabledMods & Mods.Hidden) > 0 || (enabledMods & Mods.Flashlight) > 0)
                 return ScoreRank.XH;
             return ScoreRank.X;
         }
         else if (GetAccuracy() > 0.9 && fiftyShare <= 0.01 && pass)
         {
-            if (((Mods)enabledMods & Mods.Hidden) > 0 || ((Mods)enabledMods & Mods.Flashlight) > 0)
+            if ((enabledMods & Mods.Hidden) > 0 || (enabledMods & Mods.Flashlight) > 0)
                 return ScoreRank.SH;
             return ScoreRank.S;
         }

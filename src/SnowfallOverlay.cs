@@ -105,12 +105,12 @@ sealed class SnowfallOverlay : bdv
                 // Spawn chance is 0.5 when GameClock.Kiai is true. Otherwise it is (leftLevel + rightLevel -
                 // 30000) / 35536, clamped to 0.1–0.5 and then multiplied by 0.4, giving 0.04–0.2.
                 // For example, a sum of 47768 gives 0.5 × 0.4 = 0.2.
-                float chance = GameClock.Kiai ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (float)(leftLevel + rightLevel - 30000) / 35536f)) * 0.4f;
+                float chance = GameClock.Kiai ? 0.5f : Math.Min(0.5f, Math.Max(0.1f, (leftLevel + rightLevel - 30000) / 35536f)) * 0.4f;
                 if (RandomHelper.NextFloat() > 1f - chance)
                 {
                     Sprite flake = this.flakeTemplate.Clone();
                     // New flakes start at a random X across the width, 50 above the top.
-                    flake.Position = new Vector2(RandomHelper.NextFloat((float)DisplayInfo.Area.GetWidth()), -50f);
+                    flake.Position = new Vector2(RandomHelper.NextFloat(DisplayInfo.Area.GetWidth()), -50f);
                     flake.Alpha = RandomHelper.NextFloat(0.7f);
                     flake.Scale = RandomHelper.NextFloat(0.1f, 0.6f);
                     flake.TagNumeric = RandomHelper.Next(-500, 500);
@@ -127,11 +127,11 @@ sealed class SnowfallOverlay : bdv
                 // Flakes outside the width still stop at GetHeight(), but they never read or raise a
                 // pile.
                 bool insideWidth = drawable.Position.X >= 0f && drawable.Position.X < DisplayInfo.Area.GetWidth();
-                int column = (int)Math.Min((float)(this.columnCount - 1), Math.Max(0f, drawable.Position.X / 1f));
+                int column = (int)Math.Min(this.columnCount - 1, Math.Max(0f, drawable.Position.X / 1f));
                 float pileHeight = insideWidth ? this.pileHeights[column] : 0f;
                 // bottom is the flake's lower edge: its centre plus half the scaled height Height /
-                // 1.6.
-                float bottom = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 2f);
+                // TextureDensity.
+                float bottom = drawable.Position.Y + drawable.Scale * (sprite.Height / Drawable2.TextureDensity / 2f);
                 // Landing stops all drift, clears AlwaysDraw and starts FadeOut with 60000 and
                 // EasingType.Gravity. Inside the width, the column's level becomes the flake's
                 // centre plus a quarter of its height, so later flakes stack on it.
@@ -143,7 +143,7 @@ sealed class SnowfallOverlay : bdv
                     drawable.FadeOut(60000, EasingType.Gravity, 0);
                     if (insideWidth)
                     {
-                        this.pileHeights[column] = drawable.Position.Y + drawable.Scale * (sprite.Height / 1.6f / 4f);
+                        this.pileHeights[column] = drawable.Position.Y + drawable.Scale * (sprite.Height / Drawable2.TextureDensity / 4f);
                     }
                 }
                 if (drawable.AlwaysDraw)
@@ -151,9 +151,9 @@ sealed class SnowfallOverlay : bdv
                     // Tag steadily changes the sideways speed TagNumeric. X and rotation follow TagNumeric, and
                     // Y falls by FrameRatio on each update.
                     drawable.TagNumeric += (int)drawable.Tag;
-                    drawable.Position.X += (float)drawable.TagNumeric / 5000f * (float)DisplayInfo.FrameRatio;
+                    drawable.Position.X += drawable.TagNumeric / 5000f * (float)DisplayInfo.FrameRatio;
                     drawable.Position.Y += (float)DisplayInfo.FrameRatio;
-                    drawable.Rotation += (float)drawable.TagNumeric / 10000f * (float)DisplayInfo.FrameRatio * 0.4f;
+                    drawable.Rotation += drawable.TagNumeric / 10000f * (float)DisplayInfo.FrameRatio * 0.4f;
                 }
             }
         });

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using osu_common;
-using TaikoAttributes = DefaultTaikoAttributes;
 
 /// <summary>
 /// Star rating for the drum mode.
@@ -28,7 +27,7 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
 
     protected override double AddDifficultyAttributes(Dictionary<string, string> debug)
     {
-        TaikoAttributes attributes = (TaikoAttributes)CalculateAttributes();
+        DefaultTaikoAttributes attributes = (DefaultTaikoAttributes)CalculateAttributes();
 
         if (debug != null)
         {
@@ -68,8 +67,8 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
         // An empty map returns a star rating of zero, with the skills attached.
         if (HitObjects.Count == 0)
         {
-            var blank = new TaikoAttributes();
-            blank.Mods = (Mods)BeatmapInfo.ActiveMods;
+            var blank = new DefaultTaikoAttributes();
+            blank.Mods = BeatmapInfo.ActiveMods;
             blank.Skills = skills;
             return blank;
         }
@@ -78,9 +77,9 @@ internal sealed class TaikoDifficultyCalculator : DifficultyCalculator
         double aimResult = ((BestRhythmSkill)skills[0]).TotalStars() * 1.35;
         double starRating = StarCurve(aimResult * 1.4);
 
-        var attributes = new TaikoAttributes();
+        var attributes = new DefaultTaikoAttributes();
         attributes.StarRating = starRating;
-        attributes.Mods = (Mods)BeatmapInfo.ActiveMods;
+        attributes.Mods = BeatmapInfo.ActiveMods;
         return attributes;
     }
 
