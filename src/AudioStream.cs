@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
+using Un4seen.Bass;
 
 /// <summary>
 /// Registers Process as a BASS DSP callback on a source channel and mirrors that channel's format.
@@ -15,10 +16,10 @@ public abstract class AudioStream : IDisposable
     private int sampleBits;
     private bool bypassed;
     private int source;
-    private StreamInfo info;
+    private BASS_CHANNELINFO info;
     private int dspHandle;
     private int priority;
-    private StreamProcedure procedure;
+    private DSPPROC procedure;
     private int channelCount;
     private int sampleRate;
     private IntPtr ownerHandle;
@@ -34,12 +35,12 @@ public abstract class AudioStream : IDisposable
         sampleBits = 16;
         sampleRate = 44100;
         channelCount = 2;
-        info = new StreamInfo();
+        info = new BASS_CHANNELINFO();
         ownerHandle = IntPtr.Zero;
         // The delegate is held in a field so it stays reachable while native code calls it.
-        procedure = new StreamProcedure(Process);
+        procedure = new DSPPROC(Process);
         // With float DSP enabled, BASS hands DSPs 32-bit float samples.
-        if (BassInterop.GetConfig(ConfigKey.FloatDsp) == 1)
+        if (Bass.BASS_GetConfig(BASSConfig.BASS_CONFIG_FLOATDSP) == 1)
             sampleBits = 32;
     }
 
@@ -117,24 +118,24 @@ public abstract class AudioStream : IDisposable
         if (channel == 0)
             return;
 
-        if (!BassInterop.GetChannelInfo(channel, info))
-            throw new ArgumentException(StringTable.Get(-1423650397) + Enum.GetName(typeof(Un4seen.Bass.BASSError), BassInterop.GetErrorCode()));
+        if (!Bass.BASS_ChannelGetInfo(channel, info))
+            throw new ArgumentException(StringTable.Get(-1423650397) + Enum.GetName(typeof(BASSError), Bass.BASS_ErrorGetCode()));
 
         sampleRate = info.freq;
         channelCount = info.chans;
         // The mono flag forces one channel regardless of the reported count.
-        if ((info.flags & BassFlags.Mono) != 0)
+        if ((info.flags & BASSFlag.BASS_SAMPLE_MONO) != 0)
             channelCount = 1;
 
         sampleBits = 16;
-        bool floatDsp = BassInterop.GetConfig(ConfigKey.FloatDsp) == 1;
+        bool floatDsp = Bass.BASS_GetConfig(BASSConfig.BASS_CONFIG_FLOATDSP) == 1;
         // Float source or float DSP takes precedence over the 8-bit flag.
-        if ((info.flags & BassFlags.Float) != 0 | floatDsp)
+        if ((info.flags & BASSFlag.BASS_SAMPLE_FLOAT) != 0 | floatDsp)
         {
             sampleBits = 32;
             return;
         }
-        if ((info.flags & BassFlags.Byte) != 0)
+        if ((info.flags & BASSFlag.BASS_SAMPLE_8BITS) != 0)
             sampleBits = 8;
     }
 
@@ -202,8 +203,8 @@ public abstract class AudioStream : IDisposable
     /// </summary>
     private void Reattach(int oldSource, int newSource)
     {
-        BassInterop.RemoveDsp(oldSource, dspHandle);
-        dspHandle = BassInterop.SetDsp(newSource, procedure, ownerHandle, priority);
+        Bass.BASS_ChannelRemoveDSP(oldSource, dspHandle);
+        dspHandle = Bass.BASS_ChannelSetDSP(newSource, procedure, ownerHandle, priority);
     }
 
     public void SetBypass(bool value)
@@ -221,14 +222,14 @@ public abstract class AudioStream : IDisposable
         if (IsValid())
             return true;
 
-        dspHandle = BassInterop.SetDsp(source, procedure, ownerHandle, priority);
+        dspHandle = Bass.BASS_ChannelSetDSP(source, procedure, ownerHandle, priority);
         OnCreated();
         return dspHandle != 0;
     }
 
     public bool Destroy()
     {
-        bool removed = BassInterop.RemoveDsp(source, dspHandle);
+        bool removed = Bass.BASS_ChannelRemoveDSP(source, dspHandle);
         dspHandle = 0;
         OnDestroyed();
         return removed;
@@ -257,7 +258,7 @@ public abstract class AudioStream : IDisposable
         OnSourceChanged();
     }
 
-    public StreamInfo GetInfo()
+    public BASS_CHANNELINFO GetInfo()
     {
         return info;
     }
@@ -292,7 +293,7 @@ public abstract class AudioStream : IDisposable
             Reattach(source, source);
     }
 
-    public StreamProcedure GetStreamProcedure()
+    public DSPPROC GetStreamProcedure()
     {
         return procedure;
     }
@@ -303,7 +304,7 @@ public abstract class AudioStream : IDisposable
             return false;
 
         // A channel BASS no longer knows resets both handles to 0.
-        if (BassInterop.ChannelFlags(source, BassFlags.Default, BassFlags.Default) == BassFlags.Invalid)
+        if (Bass.BASS_ChannelFlags(source, BASSFlag.BASS_DEFAULT, BASSFlag.BASS_DEFAULT) == (BASSFlag)(-1))
         {
             dspHandle = 0;
             source = 0;

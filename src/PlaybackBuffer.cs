@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security;
+using Un4seen.Bass;
 
 [ComVisible(false)]
 [SuppressUnmanagedCodeSecurity]
@@ -9,20 +10,20 @@ public sealed class PlaybackBuffer : AudioStream
     private byte[] buffer;
     private int bufferSize;
     private int handle;
-    private BassFlags flags;
+    private BASSFlag flags;
     private int latency;
     private bool looping;
     private volatile int readPosition;
     private int outputHandle;
-    private ReadCallback readCallback;
+    private STREAMPROC readCallback;
 
     public PlaybackBuffer()
     {
         latency = 500;
         looping = true;
-        flags = BassFlags.Decode;
-        SetLatency(BassInterop.GetConfig(ConfigKey.Buffer));
-        readCallback = new ReadCallback(Read);
+        flags = BASSFlag.BASS_STREAM_DECODE;
+        SetLatency(Bass.BASS_GetConfig(BASSConfig.BASS_CONFIG_BUFFER));
+        readCallback = new STREAMPROC(Read);
     }
 
     public PlaybackBuffer(int channel, int priority)
@@ -30,9 +31,9 @@ public sealed class PlaybackBuffer : AudioStream
     {
         latency = 500;
         looping = true;
-        flags = BassFlags.Decode;
-        readCallback = new ReadCallback(Read);
-        SetLatency(BassInterop.GetConfig(ConfigKey.Buffer));
+        flags = BASSFlag.BASS_STREAM_DECODE;
+        readCallback = new STREAMPROC(Read);
+        SetLatency(Bass.BASS_GetConfig(BASSConfig.BASS_CONFIG_BUFFER));
     }
 
     public int GetReadPosition()
@@ -50,7 +51,7 @@ public sealed class PlaybackBuffer : AudioStream
         return handle;
     }
 
-    public BassFlags GetStreamFlags()
+    public BASSFlag GetStreamFlags()
     {
         return flags;
     }
@@ -107,14 +108,14 @@ public sealed class PlaybackBuffer : AudioStream
 
     private void UpdateBufferSize()
     {
-        if ((GetInfo().flags & BassFlags.Float) != 0)
-            bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d);
-        else if ((GetInfo().flags & BassFlags.Byte) != 0 && GetSampleBits() == 32)
-            bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d) * 4;
+        if ((GetInfo().flags & BASSFlag.BASS_SAMPLE_FLOAT) != 0)
+            bufferSize = (int)Bass.BASS_ChannelSeconds2Bytes(GetSource(), latency / 1000d);
+        else if ((GetInfo().flags & BASSFlag.BASS_SAMPLE_8BITS) != 0 && GetSampleBits() == 32)
+            bufferSize = (int)Bass.BASS_ChannelSeconds2Bytes(GetSource(), latency / 1000d) * 4;
         else if (GetSampleBits() == 32)
-            bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d) * 2;
+            bufferSize = (int)Bass.BASS_ChannelSeconds2Bytes(GetSource(), latency / 1000d) * 2;
         else
-            bufferSize = (int)BassInterop.ChannelSeconds2Bytes(GetSource(), latency / 1000d);
+            bufferSize = (int)Bass.BASS_ChannelSeconds2Bytes(GetSource(), latency / 1000d);
     }
 
     private int Read(int channel, IntPtr target, int length, IntPtr user)
@@ -124,8 +125,8 @@ public sealed class PlaybackBuffer : AudioStream
 
         if (GetOutputHandle() != 0)
         {
-            int available = BassInterop.ChannelGetData(GetOutputHandle(), IntPtr.Zero, 0);
-            available = (int)BassInterop.ChannelSeconds2Bytes(channel, BassInterop.ChannelBytes2Seconds(GetOutputHandle(), available));
+            int available = Bass.BASS_ChannelGetData(GetOutputHandle(), IntPtr.Zero, 0);
+            available = (int)Bass.BASS_ChannelSeconds2Bytes(channel, Bass.BASS_ChannelBytes2Seconds(GetOutputHandle(), available));
 
             if (available > bufferSize)
                 available = bufferSize;
@@ -202,23 +203,23 @@ public sealed class PlaybackBuffer : AudioStream
         OnDestroyed();
         UpdateBufferSize();
 
-        flags = GetInfo().flags | BassFlags.Decode;
-        flags &= ~BassFlags.AutoFree;
+        flags = GetInfo().flags | BASSFlag.BASS_STREAM_DECODE;
+        flags &= ~BASSFlag.BASS_STREAM_AUTOFREE;
 
         if (GetSampleBits() == 32)
         {
-            flags &= ~BassFlags.Byte;
-            flags |= BassFlags.Float;
+            flags &= ~BASSFlag.BASS_SAMPLE_8BITS;
+            flags |= BASSFlag.BASS_SAMPLE_FLOAT;
         }
         else if (GetSampleBits() == 8)
         {
-            flags &= ~BassFlags.Float;
-            flags |= BassFlags.Byte;
+            flags &= ~BASSFlag.BASS_SAMPLE_FLOAT;
+            flags |= BASSFlag.BASS_SAMPLE_8BITS;
         }
         else
         {
-            flags &= ~BassFlags.Float;
-            flags &= ~BassFlags.Byte;
+            flags &= ~BASSFlag.BASS_SAMPLE_FLOAT;
+            flags &= ~BASSFlag.BASS_SAMPLE_8BITS;
         }
 
         if (IsValid())
@@ -231,7 +232,7 @@ public sealed class PlaybackBuffer : AudioStream
 
         lock (this)
         {
-            handle = BassInterop.StreamCreate(GetSampleRate(), GetChannelCount(), flags, readCallback, IntPtr.Zero);
+            handle = Bass.BASS_StreamCreate(GetSampleRate(), GetChannelCount(), flags, readCallback, IntPtr.Zero);
             readPosition = looping ? 0 : bufferSize;
         }
     }
@@ -240,7 +241,7 @@ public sealed class PlaybackBuffer : AudioStream
     {
         if (handle != 0)
         {
-            BassInterop.StreamFree(handle);
+            Bass.BASS_StreamFree(handle);
             handle = 0;
         }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using osu_common;
+using Un4seen.Bass;
 
 sealed class SnowfallOverlay : bdv
 {
@@ -95,7 +96,7 @@ sealed class SnowfallOverlay : bdv
                 // If the read fails, num2 stays 0.
                 try
                 {
-                    num2 = BassInterop.ChannelGetLevel(GameClock.CurrentTrack.GetStream());
+                    num2 = Bass.BASS_ChannelGetLevel(GameClock.CurrentTrack.GetStream());
                 }
                 catch
                 {

@@ -10,6 +10,7 @@ namespace Un4seen.Bass
     {
         BASS_DEFAULT = 0,
         BASS_SAMPLE_8BITS = 1,
+        BASS_SAMPLE_MONO = 2,
         BASS_SAMPLE_FLOAT = 256,
         BASS_STREAM_AUTOFREE = 0x40000,
         BASS_STREAM_DECODE = 0x200000,

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Un4seen.Bass;
 using Xunit;
 
 public class PlaybackBufferTests
@@ -18,7 +19,7 @@ public class PlaybackBufferTests
         IntPtr memory = Marshal.AllocHGlobal(length);
         try
         {
-            int read = BassInterop.ChannelGetData(channel, memory, length);
+            int read = Bass.BASS_ChannelGetData(channel, memory, length);
             byte[] bytes = new byte[Math.Max(0, read)];
             Marshal.Copy(memory, bytes, 0, bytes.Length);
             return bytes;
@@ -34,13 +35,13 @@ public class PlaybackBufferTests
     {
         // A 16-bit mono decode source at 1000 Hz: the 500 ms default latency is 1000 bytes.
         int made = 0;
-        ReadCallback fill = (handle, buffer, length, user) =>
+        STREAMPROC fill = (handle, buffer, length, user) =>
         {
             Marshal.Copy(Pattern(length, made), 0, buffer, length);
             made += length;
             return length;
         };
-        int source = BassInterop.StreamCreate(1000, 1, BassFlags.Decode, fill, IntPtr.Zero);
+        int source = Bass.BASS_StreamCreate(1000, 1, BASSFlag.BASS_STREAM_DECODE, fill, IntPtr.Zero);
 
         using (PlaybackBuffer buffer = new PlaybackBuffer(source, 0))
         {
@@ -48,8 +49,8 @@ public class PlaybackBufferTests
             Assert.Equal(1000, buffer.GetBufferSize());
             Read(source, 1600);
 
-            StreamInfo info = new StreamInfo();
-            Assert.True(BassInterop.GetChannelInfo(buffer.GetHandle(), info));
+            BASS_CHANNELINFO info = new BASS_CHANNELINFO();
+            Assert.True(Bass.BASS_ChannelGetInfo(buffer.GetHandle(), info));
             Assert.Equal(1000, info.freq);
             Assert.Equal(Pattern(1000, 600), Read(buffer.GetHandle(), 4000));
         }
