@@ -920,7 +920,7 @@ public sealed class ExpandoObjectConverter : JsonConverter
                 {
                     return reader.Value;
                 }
-                throw JsonExceptions.Create(reader, StringFormatter.FormatWith(StringTable.Get(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
+                throw JsonExceptions.Create(reader, StringUtils.FormatWith(StringTable.Get(-1423680827), CultureInfo.InvariantCulture, reader.TokenType));
         }
     }
 

@@ -40,7 +40,7 @@ public sealed class NameFormatter : NamingStrategy
 
     public NameFormatter() { }
 
-    protected override string ResolvePropertyName(string input) => StringFormatter.ToKebabCase(input);
+    protected override string ResolvePropertyName(string input) => StringUtils.ToKebabCase(input);
 }
 
 [System.Runtime.InteropServices.ComVisible(false)]

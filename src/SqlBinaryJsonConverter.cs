@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 [ComVisible(false)]
 public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
 {
-    private static ConstructorFactory _binaryConstructor;
+    private static ReflectionObject _binaryConstructor;
 
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
@@ -33,14 +33,14 @@ public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
             return ((System.Data.SqlTypes.SqlBinary)value).Value;
         }
 
-        throw new JsonExceptions(StringFormatter.FormatWith("Unexpected value when converting binary value to byte array: {0}", CultureInfo.InvariantCulture, value.GetType()));
+        throw new JsonSerializationException(StringUtils.FormatWith("Unexpected value when converting binary value to byte array: {0}", CultureInfo.InvariantCulture, value.GetType()));
     }
 
     private static void EnsureBinaryConstructor(Type t)
     {
         if (_binaryConstructor == null)
         {
-            _binaryConstructor = ConstructorFactory.Create(t, t.GetConstructor(new Type[] { typeof(byte[]) }), new string[] { "ToArray" });
+            _binaryConstructor = ReflectionObject.Create(t, t.GetConstructor(new Type[] { typeof(byte[]) }), new string[] { "ToArray" });
         }
     }
 
@@ -48,8 +48,8 @@ public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
     {
         if (reader.TokenType == Newtonsoft.Json.JsonToken.Null)
         {
-            if (!TypeHelper.IsNullable(objectType))
-                throw JsonExceptions.Create(reader, StringFormatter.FormatWith("Cannot convert null value to {0}.", CultureInfo.InvariantCulture, objectType));
+            if (!ReflectionUtils.IsNullable(objectType))
+                throw JsonExceptions.Create(reader, StringUtils.FormatWith("Cannot convert null value to {0}.", CultureInfo.InvariantCulture, objectType));
             else
                 return null;
         }
@@ -65,10 +65,10 @@ public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
         }
         else
         {
-            throw JsonExceptions.Create(reader, StringFormatter.FormatWith("Unexpected token parsing binary. Expected String or StartArray, got {0}.", CultureInfo.InvariantCulture, reader.TokenType));
+            throw JsonExceptions.Create(reader, StringUtils.FormatWith("Unexpected token parsing binary. Expected String or StartArray, got {0}.", CultureInfo.InvariantCulture, reader.TokenType));
         }
 
-        Type t = (TypeHelper.IsNullableType(objectType))
+        Type t = (ReflectionUtils.IsNullableType(objectType))
             ? Nullable.GetUnderlyingType(objectType)
             : objectType;
 
@@ -82,7 +82,7 @@ public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
             return new System.Data.SqlTypes.SqlBinary(data);
         }
 
-        throw JsonExceptions.Create(reader, StringFormatter.FormatWith("Unexpected object type when writing binary: {0}", CultureInfo.InvariantCulture, objectType));
+        throw JsonExceptions.Create(reader, StringUtils.FormatWith("Unexpected object type when writing binary: {0}", CultureInfo.InvariantCulture, objectType));
     }
 
     private byte[] ReadByteArray(JsonReader reader)
@@ -102,7 +102,7 @@ public sealed class SqlBinaryJsonConverter : Newtonsoft.Json.JsonConverter
                     // skip
                     break;
                 default:
-                    throw JsonExceptions.Create(reader, StringFormatter.FormatWith("Unexpected token when reading bytes: {0}", CultureInfo.InvariantCulture, reader.TokenType));
+                    throw JsonExceptions.Create(reader, StringUtils.FormatWith("Unexpected token when reading bytes: {0}", CultureInfo.InvariantCulture, reader.TokenType));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
@@ -12,7 +13,7 @@ public abstract class TypedJsonConverter<T> : Newtonsoft.Json.JsonConverter
     public sealed override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
         // A null value is accepted only when T admits null. Any non-null value must be a T.
-        if (!(value != null ? value is T : TypeHelper.IsNullable(typeof(T)))) throw new JsonExceptions(StringFormatter.FormatWith("Type is not {0}.", CultureInfo.InvariantCulture, typeof(T)));
+        if (!(value != null ? value is T : ReflectionUtils.IsNullable(typeof(T)))) throw new JsonSerializationException(StringUtils.FormatWith("Type is not {0}.", CultureInfo.InvariantCulture, typeof(T)));
 
         WriteJson(writer, (T)value, serializer);
     }
@@ -20,7 +21,7 @@ public abstract class TypedJsonConverter<T> : Newtonsoft.Json.JsonConverter
     public sealed override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
         bool isNull = existingValue == null;
-        if (!isNull && !(existingValue is T)) throw new JsonExceptions(StringFormatter.FormatWith("Converter cannot read JSON for type {0}.", CultureInfo.InvariantCulture, typeof(T)));
+        if (!isNull && !(existingValue is T)) throw new JsonSerializationException(StringUtils.FormatWith("Converter cannot read JSON for type {0}.", CultureInfo.InvariantCulture, typeof(T)));
 
         // A null existing value arrives as default(T) with hasExistingValue false, so implementers
         // can tell "none" from a real default.
@@ -39,7 +40,7 @@ public abstract class TypedJsonConverter<T> : Newtonsoft.Json.JsonConverter
     /// <param name="writer">The <see cref="JsonWriter"/> to write to.</param>
     /// <param name="value">The value.</param>
     /// <param name="serializer">The calling serializer.</param>
-    public abstract void WriteJson(JsonWriter writer, [NullableAnnotation] T value, JsonSerializer serializer);
+    public abstract void WriteJson(JsonWriter writer, [AllowNull] T value, JsonSerializer serializer);
 
-    public abstract T ReadTypedJson(JsonReader reader, Type objectType, [NullableAnnotation] T existingValue, bool hasExistingValue, JsonSerializer serializer);
+    public abstract T ReadTypedJson(JsonReader reader, Type objectType, [AllowNull] T existingValue, bool hasExistingValue, JsonSerializer serializer);
 }

@@ -6,10 +6,6 @@ using Newtonsoft.Json;
 [Serializable]
 public class JsonExceptions : JsonSerializationException
 {
-    public JsonExceptions(string message) : base(message)
-    {
-    }
-
     private JsonExceptions(string message, string path, int lineNumber, int linePosition)
         : base(message, path, lineNumber, linePosition, null)
     {

@@ -5,15 +5,15 @@ using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Serialization;
 
-public sealed class ConstructorFactory
+public sealed class ReflectionObject
 {
     private readonly Dictionary<string, MethodInfo> members = new Dictionary<string, MethodInfo>();
 
     public ObjectConstructor<object> Creator { get; private set; }
 
-    public static ConstructorFactory Create(Type t, MethodBase creator, params string[] memberNames)
+    public static ReflectionObject Create(Type t, MethodBase creator, params string[] memberNames)
     {
-        ConstructorFactory factory = new ConstructorFactory();
+        ReflectionObject factory = new ReflectionObject();
         factory.Creator = args => creator is ConstructorInfo constructor ? constructor.Invoke(args) : creator.Invoke(null, args);
         foreach (string name in memberNames)
             factory.members[name] = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);

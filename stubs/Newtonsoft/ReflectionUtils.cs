@@ -1,7 +1,7 @@
 // Stands in for Newtonsoft.Json's internal ReflectionUtils: whether a type admits null.
 using System;
 
-public static class TypeHelper
+public static class ReflectionUtils
 {
     /// <summary>Reference types and Nullable&lt;T&gt; admit null.</summary>
     public static bool IsNullable(Type t) => !t.IsValueType || IsNullableType(t);

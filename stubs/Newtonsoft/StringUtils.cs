@@ -3,7 +3,7 @@ using System;
 using System.Globalization;
 using System.Text;
 
-public static class StringFormatter
+public static class StringUtils
 {
     public static string FormatWith(string format, IFormatProvider provider, object arg0) => string.Format(provider, format, arg0);
 
