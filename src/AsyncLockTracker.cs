@@ -141,11 +141,11 @@ public static class AsyncLockTracker
             rc.doneEvent = new ManualResetEvent(false);
             try
             {
-                Thread gc = new Thread(new ThreadStart(rc.KeepThreadResumed));
+                Thread resumer = new Thread(new ThreadStart(rc.KeepThreadResumed));
 
                 try
                 {
-                    gc.Start();
+                    resumer.Start();
 
                     rc.startedEvent.WaitOne();
                     rc.thread.Suspend();
@@ -170,7 +170,7 @@ public static class AsyncLockTracker
                 {
                     // Set and joined on every path, so the helper never outlives the call.
                     rc.doneEvent.Set();
-                    gc.Join();
+                    resumer.Join();
                 }
             }
             finally

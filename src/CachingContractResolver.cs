@@ -9,10 +9,10 @@ public sealed class CachingContractResolver : ContractResolverBase
 {
     public CachingContractResolver()
     {
-        CamelCaseNamingStrategy settings = new CamelCaseNamingStrategy();
-        settings.ProcessDictionaryKeys = true;
-        settings.OverrideSpecifiedNames = true;
-        NamingStrategy = settings;
+        CamelCaseNamingStrategy strategy = new CamelCaseNamingStrategy();
+        strategy.ProcessDictionaryKeys = true;
+        strategy.OverrideSpecifiedNames = true;
+        NamingStrategy = strategy;
     }
 
     internal override DefaultJsonNameTable GetNameTable()

@@ -101,14 +101,14 @@ internal sealed class CountSelector
         container.Add(counterTexts);
         for (int i = 0; i < 7; i++)
         {
-            ChevronIcon item = new ChevronIcon(IconKind.star_o, 25f, position) { Depth = 1.01f, Origin = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), Alpha = 1f };
-            item.SetBorder(false);
-            ChevronIcon item2 = new ChevronIcon(IconKind.star, 25f, position) { Depth = 1.01f, Origin = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), Alpha = 0f };
-            item2.SetBorder(false);
-            emptyStars.Add(item);
-            container.Add(item);
-            filledStars.Add(item2);
-            container.Add(item2);
+            ChevronIcon emptyStar = new ChevronIcon(IconKind.star_o, 25f, position) { Depth = 1.01f, Origin = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), Alpha = 1f };
+            emptyStar.SetBorder(false);
+            ChevronIcon filledStar = new ChevronIcon(IconKind.star, 25f, position) { Depth = 1.01f, Origin = ((screenSide == Side.Left) ? osu.Graphics.Sprites.Origins.BottomRight : osu.Graphics.Sprites.Origins.BottomLeft), Alpha = 0f };
+            filledStar.SetBorder(false);
+            emptyStars.Add(emptyStar);
+            container.Add(emptyStar);
+            filledStars.Add(filledStar);
+            container.Add(filledStar);
             if (i != 0)
             {
                 // Each star sits one step away from the one before it: its width divided by 1.5,
@@ -341,23 +341,23 @@ internal sealed class CountSelector
                 });
                 // Slots above the max hide both stars. Slots within it show the filled star only
                 // up to the current count, and the empty star is passed 0.25.
-                for (int num = 1; num <= 7; num++)
+                for (int star = 1; star <= 7; star++)
                 {
-                    if (num > ComputeMaxValue())
+                    if (star > ComputeMaxValue())
                     {
-                        emptyStars[num - 1].FadeOut(200, EasingType.None, 0);
-                        filledStars[num - 1].FadeOut(200, EasingType.None, 0);
+                        emptyStars[star - 1].FadeOut(200, EasingType.None, 0);
+                        filledStars[star - 1].FadeOut(200, EasingType.None, 0);
                         continue;
                     }
-                    if (num > GetCurrentValue())
+                    if (star > GetCurrentValue())
                     {
-                        filledStars[num - 1].FadeOut(200, EasingType.None, 0);
+                        filledStars[star - 1].FadeOut(200, EasingType.None, 0);
                     }
                     else
                     {
-                        filledStars[num - 1].FadeIn(200, EasingType.None, 0);
+                        filledStars[star - 1].FadeIn(200, EasingType.None, 0);
                     }
-                    emptyStars[num - 1].FadeTo(0.25f, 200, EasingType.None);
+                    emptyStars[star - 1].FadeTo(0.25f, 200, EasingType.None);
                 }
             }
         }

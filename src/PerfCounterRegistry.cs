@@ -18,25 +18,25 @@ internal sealed class PerfCounterRegistry
 	}
 	private PerfCounterRegistry()
 	{
-		CounterDefinition[] array = new CounterDefinition[15];
-		array[0] = new CounterDefinition(StringTable.Get(-1423693887), StringTable.Get(-1423694294), PerformanceCounterType.NumberOfItems32);
-		array[1] = new CounterDefinition(StringTable.Get(-1423694320), StringTable.Get(-1423694211), PerformanceCounterType.NumberOfItems32);
-		array[2] = new CounterDefinition(StringTable.Get(-1423694145), StringTable.Get(-1423694202), PerformanceCounterType.NumberOfItems32);
+		CounterDefinition[] counters = new CounterDefinition[15];
+		counters[0] = new CounterDefinition(StringTable.Get(-1423693887), StringTable.Get(-1423694294), PerformanceCounterType.NumberOfItems32);
+		counters[1] = new CounterDefinition(StringTable.Get(-1423694320), StringTable.Get(-1423694211), PerformanceCounterType.NumberOfItems32);
+		counters[2] = new CounterDefinition(StringTable.Get(-1423694145), StringTable.Get(-1423694202), PerformanceCounterType.NumberOfItems32);
 		// A RawFraction counter must be directly followed by its RawBase; the same holds for
 		// AverageCount64 and AverageBase below. Keep these pairs adjacent.
-		array[3] = new CounterDefinition(StringTable.Get(-1423694113), StringTable.Get(-1423689436), PerformanceCounterType.RawFraction);
-		array[4] = new CounterDefinition(StringTable.Get(-1423689359), StringTable.Get(-1423689436), PerformanceCounterType.RawBase);
-		array[5] = new CounterDefinition(StringTable.Get(-1423689389), StringTable.Get(-1423689312), PerformanceCounterType.NumberOfItems32);
-		array[6] = new CounterDefinition(StringTable.Get(-1423689268), StringTable.Get(-1423689262), PerformanceCounterType.NumberOfItems32);
-		array[7] = new CounterDefinition(StringTable.Get(-1423689698), StringTable.Get(-1423689627), PerformanceCounterType.NumberOfItems32);
-		array[8] = new CounterDefinition(StringTable.Get(-1423689646), StringTable.Get(-1423689546), PerformanceCounterType.RateOfCountsPerSecond32);
-		array[9] = new CounterDefinition(StringTable.Get(-1423689497), StringTable.Get(-1423689530), PerformanceCounterType.RateOfCountsPerSecond32);
-		array[10] = new CounterDefinition(StringTable.Get(-1423688910), StringTable.Get(-1423688943), PerformanceCounterType.AverageCount64);
-		array[11] = new CounterDefinition(StringTable.Get(-1423688778), StringTable.Get(-1423688943), PerformanceCounterType.AverageBase);
-		array[12] = new CounterDefinition(StringTable.Get(-1423688814), StringTable.Get(-1423688756), PerformanceCounterType.AverageCount64);
-		array[13] = new CounterDefinition(StringTable.Get(-1423689164), StringTable.Get(-1423688756), PerformanceCounterType.AverageBase);
-		array[14] = new CounterDefinition(StringTable.Get(-1423689105), StringTable.Get(-1423689097), PerformanceCounterType.NumberOfItems32);
-		this.Counters = array;
+		counters[3] = new CounterDefinition(StringTable.Get(-1423694113), StringTable.Get(-1423689436), PerformanceCounterType.RawFraction);
+		counters[4] = new CounterDefinition(StringTable.Get(-1423689359), StringTable.Get(-1423689436), PerformanceCounterType.RawBase);
+		counters[5] = new CounterDefinition(StringTable.Get(-1423689389), StringTable.Get(-1423689312), PerformanceCounterType.NumberOfItems32);
+		counters[6] = new CounterDefinition(StringTable.Get(-1423689268), StringTable.Get(-1423689262), PerformanceCounterType.NumberOfItems32);
+		counters[7] = new CounterDefinition(StringTable.Get(-1423689698), StringTable.Get(-1423689627), PerformanceCounterType.NumberOfItems32);
+		counters[8] = new CounterDefinition(StringTable.Get(-1423689646), StringTable.Get(-1423689546), PerformanceCounterType.RateOfCountsPerSecond32);
+		counters[9] = new CounterDefinition(StringTable.Get(-1423689497), StringTable.Get(-1423689530), PerformanceCounterType.RateOfCountsPerSecond32);
+		counters[10] = new CounterDefinition(StringTable.Get(-1423688910), StringTable.Get(-1423688943), PerformanceCounterType.AverageCount64);
+		counters[11] = new CounterDefinition(StringTable.Get(-1423688778), StringTable.Get(-1423688943), PerformanceCounterType.AverageBase);
+		counters[12] = new CounterDefinition(StringTable.Get(-1423688814), StringTable.Get(-1423688756), PerformanceCounterType.AverageCount64);
+		counters[13] = new CounterDefinition(StringTable.Get(-1423689164), StringTable.Get(-1423688756), PerformanceCounterType.AverageBase);
+		counters[14] = new CounterDefinition(StringTable.Get(-1423689105), StringTable.Get(-1423689097), PerformanceCounterType.NumberOfItems32);
+		this.Counters = counters;
 		this.EnsureCategory();
 	}
 	private void EnsureCategory()

@@ -38,12 +38,12 @@ internal static class ResourceLoader
     /// </summary>
     public static Stream GetResourceStream()
     {
-        byte[] tbyArray = Encoding.ASCII.GetBytes("RESOURCE_KEY_PLACEHOLDER");
+        byte[] keyBytes = Encoding.ASCII.GetBytes("RESOURCE_KEY_PLACEHOLDER");
 
         // The stream is decrypted once per thread. Later calls return the same stream without
         // resetting its position.
         if (stream == null)
-            stream = SecurityHelper.DecryptStream(typeof(ResourceLoader).Assembly.GetManifestResourceStream("a56cc9edfc4743c9f7fe503c0d77dfd1"), tbyArray, GetResourceKey());
+            stream = SecurityHelper.DecryptStream(typeof(ResourceLoader).Assembly.GetManifestResourceStream("a56cc9edfc4743c9f7fe503c0d77dfd1"), keyBytes, GetResourceKey());
         return stream;
     }
 }

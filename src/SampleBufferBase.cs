@@ -22,16 +22,16 @@ internal abstract class SampleBufferBase : BufferSourceBase
     internal override void SyncBuffers(RenderContext context)
     {
         Frame frame = (Frame)this.Frames[0];
-        int num = 0;
+        int index = 0;
         // The position in Transformations is used as the list index, so steps must stay in the
         // order they were added.
         foreach (Transformation transformation in this.Transformations)
         {
-            ListHelper.SyncElement<float>(this.XValues, num, ref transformation.StartValue);
-            ListHelper.SyncElement<float>(this.YValues, num, ref transformation.EndValue);
-            ListHelper.SyncElement<int>(this.StartTimes, num, ref transformation.StartTime);
-            ListHelper.SyncElement<int>(this.EndTimes, num, ref transformation.EndTime);
-            num++;
+            ListHelper.SyncElement<float>(this.XValues, index, ref transformation.StartValue);
+            ListHelper.SyncElement<float>(this.YValues, index, ref transformation.EndValue);
+            ListHelper.SyncElement<int>(this.StartTimes, index, ref transformation.StartTime);
+            ListHelper.SyncElement<int>(this.EndTimes, index, ref transformation.EndTime);
+            index++;
         }
     }
 
