@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -40,7 +39,7 @@ public sealed class NameFormatter : NamingStrategy
 
     public NameFormatter() { }
 
-    protected override string ResolvePropertyName(string input) => StringFormatter.ToKebabCase(input);
+    protected override string ResolvePropertyName(string input) => StringUtils.ToKebabCase(input);
 }
 
 [System.Runtime.InteropServices.ComVisible(false)]

@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using osu_common;
+using Un4seen.Bass;
 
 sealed class SnowfallOverlay : bdv
 {
@@ -95,7 +96,7 @@ sealed class SnowfallOverlay : bdv
                 // If the read fails, level stays 0.
                 try
                 {
-                    level = BassInterop.ChannelGetLevel(GameClock.CurrentTrack.GetStream());
+                    level = Bass.BASS_ChannelGetLevel(GameClock.CurrentTrack.GetStream());
                 }
                 catch
                 {
