@@ -11,12 +11,12 @@ internal class JudgementStrip : Drawable
 
 	protected float CellSize()
 	{
-		return 9f * __n83ff35f514c2540a4dbd0972();
+		return 9f * HudScale();
 	}
 
 	internal override void Build()
 	{
-		float stripWidth = DisplayInfo.Area.GetWidth() / 3 * this.__n83ff35f514c2540a4dbd0972();
+		float stripWidth = DisplayInfo.Area.GetWidth() / 3 * this.HudScale();
 		Sprite background = new Sprite(DisplayInfo.WhitePixel, Anchor.BottomLeft, Origins.BottomLeft, Alignment.Centre, new Vector2((DisplayInfo.Area.GetWidth() - stripWidth) / 2f, 480f), 0.8f, true, Color.Black, null)
 		{
 			Alpha = 0.6f,
@@ -57,8 +57,8 @@ internal class JudgementStrip : Drawable
 
 	internal override void ApplyHitResult(HitResult result)
 	{
-		this.ahfl = GameClock.CurrentTime + 4000;
-		this.ahfr();
+		this.VisibleUntil = GameClock.CurrentTime + 4000;
+		this.Show();
 		Color color;
 		if (result < 0)
 		{
@@ -76,18 +76,18 @@ internal class JudgementStrip : Drawable
 			case HitResult.DrumRoll:
 			case HitResult.DenDenHit:
 			case HitResult.DenDenComplete:
-				color = this.ahfm;
+				color = this.Colour300;
 				break;
 			case HitResult.Hit100:
 			case HitResult.Hit100 | HitResult.MuAddition:
 			case HitResult.Hit100 | HitResult.KatuAddition:
 			case HitResult.Hit100Partial:
-				color = this.ahfn;
+				color = this.Colour100;
 				break;
 			case HitResult.FruitTickTiny:
 			case HitResult.Hit50:
 			case HitResult.Hit50 | HitResult.MuAddition:
-				color = this.ahfo;
+				color = this.Colour50;
 				break;
 			case HitResult.ManiaPerfect:
 				color = new Color(255, 133, 0);

@@ -139,12 +139,12 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
             this._warningStart.RemoveAll(flying => !flying.AlwaysDraw);
         }
-        if (this.scoreCounter.__nfb427bb36b41e72e78bead9f() >= 50)
+        if (this.scoreCounter.GetCombo() >= 50)
         {
             // From combo 50 the notes toggle their frame with the beat: every beat below 150,
             // every half beat from 150 up. Frame 0 is used while the pulse is on, frame 1 while it
             // is off.
-            this._currentLines = (this.scoreCounter.__nfb427bb36b41e72e78bead9f() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
+            this._currentLines = (this.scoreCounter.GetCombo() >= 150 ? IsBeatPulseOn(2) : IsBeatPulseOn(1)) ? 0 : 1;
             this.hitObjectManager.HitObjects.ForEach(hitObject =>
             {
                 var slider = hitObject as Slider2;
@@ -643,7 +643,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     /// <summary>
     /// Milestones are combo 50 and every multiple of 100 from 100 up.
     /// </summary>
-    internal override bool IsComboMilestone() => this.scoreCounter.__nfb427bb36b41e72e78bead9f() == 50 || this.scoreCounter.__nfb427bb36b41e72e78bead9f() > 99 && this.scoreCounter.__nfb427bb36b41e72e78bead9f() % 100 == 0;
+    internal override bool IsComboMilestone() => this.scoreCounter.GetCombo() == 50 || this.scoreCounter.GetCombo() > 99 && this.scoreCounter.GetCombo() % 100 == 0;
 
     internal override void __na479bfbf9efe11e6c6b9bfed()
     {
@@ -659,7 +659,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             // Burst textures are used in turn and wrap after the last one.
             this.comboBurstIndex = (this.comboBurstIndex + 1) % this.comboBurstTextures.Length;
         }
-        this.__neeb410acf94a7d208eff7767();
+        this.SpawnSparkles();
     }
 
     internal override void OnKiaiChanged(

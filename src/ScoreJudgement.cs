@@ -51,10 +51,10 @@ if((int) result < 0)
 
 ScoreBase score = this.score;
 int previousMaxCombo = score.maxCombo;
-int combo = this.scoreCounter.__nfb427bb36b41e72e78bead9f() + 1;
+int combo = this.scoreCounter.GetCombo() + 1;
 this.scoreCounter.ResetTo(combo);
 score.maxCombo = Math.Max(previousMaxCombo, combo);
-this.score.zql = (ushort)this.scoreCounter.__nfb427bb36b41e72e78bead9f();
+this.score.zql = (ushort)this.scoreCounter.GetCombo();
 ScoreResult scoreResult = (object)this.score as ScoreResult;
 
 float weight = ((TargetCircle)(object)context).Weight;

@@ -16,7 +16,7 @@ internal class TaikoHitErrorMeter : Drawable
 
     protected float GetMarkerHeight()
     {
-        return 3f * __n83ff35f514c2540a4dbd0972();
+        return 3f * HudScale();
     }
 
     internal virtual Vector2 GetCentrePosition()
@@ -26,7 +26,7 @@ internal class TaikoHitErrorMeter : Drawable
 
     internal virtual float GetWidth()
     {
-        return HitWindowConstants.HitWindow50 * __n83ff35f514c2540a4dbd0972();
+        return HitWindowConstants.HitWindow50 * HudScale();
     }
 
     internal float GetBaseWidth()
@@ -36,37 +36,37 @@ internal class TaikoHitErrorMeter : Drawable
 
     internal override void CreateSprites()
     {
-        float num2 = GetWidth();
-        Sprite cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.79f, true, Color.Black, null);
-        cct.Alpha = 0.6f;
-        cct.VectorScale = new Vector2(num2, GetMarkerHeight() * 4f) * 1.6f;
-        DrawQueue.Add(cct);
+        float width = GetWidth();
+        Sprite band = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.79f, true, Color.Black, null);
+        band.Alpha = 0.6f;
+        band.VectorScale = new Vector2(width, GetMarkerHeight() * 4f) * 1.6f;
+        DrawQueue.Add(band);
         // Band widths scale against HitWindow50, which fills the whole meter width.
-        num2 = HitWindowConstants.HitWindow300 / GetBaseWidth() * GetWidth();
-        cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.82f, true, ahfm, null);
-        cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
-        DrawQueue.Add(cct);
-        num2 = HitWindowConstants.HitWindow100 / GetBaseWidth() * GetWidth();
-        cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.81f, true, ahfn, null);
-        cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
-        DrawQueue.Add(cct);
-        num2 = HitWindowConstants.HitWindow50 / GetBaseWidth() * GetWidth();
-        cct = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.8f, true, ahfo, null);
-        cct.VectorScale = new Vector2(num2, GetMarkerHeight()) * 1.6f;
-        DrawQueue.Add(cct);
+        width = HitWindowConstants.HitWindow300 / GetBaseWidth() * GetWidth();
+        band = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.82f, true, Colour300, null);
+        band.VectorScale = new Vector2(width, GetMarkerHeight()) * 1.6f;
+        DrawQueue.Add(band);
+        width = HitWindowConstants.HitWindow100 / GetBaseWidth() * GetWidth();
+        band = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.81f, true, Colour100, null);
+        band.VectorScale = new Vector2(width, GetMarkerHeight()) * 1.6f;
+        DrawQueue.Add(band);
+        width = HitWindowConstants.HitWindow50 / GetBaseWidth() * GetWidth();
+        band = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.8f, true, Colour50, null);
+        band.VectorScale = new Vector2(width, GetMarkerHeight()) * 1.6f;
+        DrawQueue.Add(band);
         centreLine = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.Centre, Alignment.Standard, GetCentrePosition(), 0.83f, true, Color.White, null);
         centreLine.VectorScale = new Vector2(1.5f, GetMarkerHeight() * 4f) * 1.6f;
         DrawQueue.Add(centreLine);
         pointer = new Sprite(TextureLoader.Load(StringTable.Get(-1423637574), TextureKind.Skin, null), Anchor.Screen, osu.Graphics.Sprites.Origins.BottomCentre, Alignment.Standard, GetCentrePosition() + new Vector2(0f, -3f), 0.84f, true, Color.White, null);
-        pointer.Scale = 0.6f * __n83ff35f514c2540a4dbd0972();
+        pointer.Scale = 0.6f * HudScale();
         DrawQueue.Add(pointer);
     }
 
-    internal override void ApplyHitOffset(HitContext hitContext, int? nullable)
+    internal override void ApplyHitOffset(HitContext hitContext, int? offset)
     {
-        float value = nullable ?? GameClock.CurrentTime - hitContext.StartTime;
-        ahfl = GameClock.CurrentTime + 4000;
-        ahfr();
+        float value = offset ?? GameClock.CurrentTime - hitContext.StartTime;
+        VisibleUntil = GameClock.CurrentTime + 4000;
+        Show();
         // Clamps to plus or minus the widest window so neither pointer nor tick leaves the meter.
         if (value < 0)
         {
@@ -78,25 +78,25 @@ internal class TaikoHitErrorMeter : Drawable
         }
         // Maps the clamped offset onto half the meter width, so an offset equal to the base width
         // lands on the edge. Half the base width lands a quarter-width from centre.
-        float num = value / GetBaseWidth() * (GetWidth() / 2f);
+        float place = value / GetBaseWidth() * (GetWidth() / 2f);
         // Exponential average: each hit moves the pointer a fifth of the way to its own offset.
         // From 0, a hit at +10 px gives 2, then another gives 3.6.
-        smoothedOffset = smoothedOffset * 0.8f + num * 0.2f;
+        smoothedOffset = smoothedOffset * 0.8f + place * 0.2f;
         pointer.MoveTo(new Vector2(GetCentrePosition().X + smoothedOffset, pointer.InitialPosition.Y), 800, EasingType.Out);
         // Colour depends only on how far off the hit was, not its direction.
         value = Math.Abs(value);
-        Sprite cct = centreLine.Clone();
-        cct.TextureAlignment = Alignment.Continuous;
-        cct.AlwaysDraw = false;
-        cct.Depth = 0.85f;
-        // Below HitWindow300 takes ahfm, at or above HitWindow100 takes ahfo, anything between takes ahfn.
-        cct.InitialColour = (((value < HitWindowConstants.HitWindow300) ? ahfm : ((value >= HitWindowConstants.HitWindow100) ? ahfo : ahfn)));
+        Sprite tick = centreLine.Clone();
+        tick.TextureAlignment = Alignment.Continuous;
+        tick.AlwaysDraw = false;
+        tick.Depth = 0.85f;
+        // Below HitWindow300 takes Colour300, at or above HitWindow100 takes Colour50, anything between takes Colour100.
+        tick.InitialColour = (((value < HitWindowConstants.HitWindow300) ? Colour300 : ((value >= HitWindowConstants.HitWindow100) ? Colour50 : Colour100)));
         // The tick uses the raw offset, not the smoothed one, so it marks this single hit.
-        cct.Position.X = GetCentrePosition().X + num;
-        cct.VectorScale.X = 3f;
-        cct.Alpha = 0.4f;
-        cct.Additive = true;
-        cct.FadeOut(10000, EasingType.None, 0);
-        DrawQueue.Add(cct);
+        tick.Position.X = GetCentrePosition().X + place;
+        tick.VectorScale.X = 3f;
+        tick.Alpha = 0.4f;
+        tick.Additive = true;
+        tick.FadeOut(10000, EasingType.None, 0);
+        DrawQueue.Add(tick);
     }
 }

@@ -20,8 +20,6 @@ internal partial class ComboCounter
         combo = value;
         text?.SetText(value + "x");
     }
-
-    internal int __nfb427bb36b41e72e78bead9f() => GetCombo();
 }
 
 /// <summary>The key mode's combo counter, shown over its stage.</summary>

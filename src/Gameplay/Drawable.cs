@@ -10,9 +10,9 @@ internal abstract class Drawable
     /// <summary>Shown until this audio time.</summary>
     internal int VisibleUntil;
 
-    internal Color ahfm = new Color(50, 188, 231);
-    internal Color ahfn = new Color(87, 227, 19);
-    internal Color ahfo = new Color(218, 174, 70);
+    internal Color Colour300 = new Color(50, 188, 231);
+    internal Color Colour100 = new Color(87, 227, 19);
+    internal Color Colour50 = new Color(218, 174, 70);
 
     protected Drawable(ScreenContext context, ItemSettings settings)
     {
@@ -20,10 +20,8 @@ internal abstract class Drawable
         CreateSprites();
     }
 
-    internal int ahfl { get => VisibleUntil; set => VisibleUntil = value; }
-
     /// <summary>The HUD's scale.</summary>
-    internal float __n83ff35f514c2540a4dbd0972() => 1;
+    internal float HudScale() => 1;
 
     internal virtual void Build() { }
     internal virtual void CreateSprites() { }
@@ -32,7 +30,6 @@ internal abstract class Drawable
 
     /// <summary>Shows the piece: it fades out once <see cref="VisibleUntil"/> has passed.</summary>
     internal void Show() => DrawQueue.Alpha = 1;
-    internal void ahfr() => Show();
 
     internal void Update()
     {

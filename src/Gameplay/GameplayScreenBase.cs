@@ -136,7 +136,6 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     internal virtual void __na479bfbf9efe11e6c6b9bfed() => OnComboMilestone();
     internal virtual void OnComboMilestone() { }
     internal virtual void SpawnSparkles() { }
-    internal void __neeb410acf94a7d208eff7767() => SpawnSparkles();
 
     #endregion
 
