@@ -60,7 +60,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     /// Completion test. With Replay present, the count must reach processedHitCount, the total set by
     /// ComputeHitRate. Otherwise it must equal the number of Circle objects.
     /// </summary>
-    internal override bool __n8bd8ceae102ae59d1aa4f21d() =>
+    internal override bool HasProcessedAllHits() =>
         score?.Replay != null ? score.GetTotalHits() == processedHitCount : hitObjectManager.HitObjects.FindAll(x => x is Circle).Count == score.GetTotalHits();
 
     internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
@@ -360,11 +360,11 @@ internal sealed class PlayScreen : GameplayScreenBase
         return (noneHit | healthFailed) && base.ShouldFailNow(immediate);
     }
 
-    internal override void __n0c40cfce10382a21c7e9b962()
+    internal override void PositionFlashlight()
     {
         if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
             this.flashlightSprite.Position = new Vector2(208f, 208f);
-        base.__n0c40cfce10382a21c7e9b962();
+        base.PositionFlashlight();
     }
 
     internal override bool IsHealthAboveThreshold() => this.score.GetAccuracy() > 0.8f;
@@ -387,7 +387,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             ColorPalette.SetNowPlaying(null, false);
     }
 
-    internal override void __n05e704d5f228bf351cc8cedb(bool visible)
+    internal override void SetMasksVisible(bool visible)
     {
         if (visible)
         {
@@ -404,7 +404,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._fullComboMask.FadeOut(150, 0, 0);
             this._triangleFadingHandler.SetState((HudState)1, false);
         }
-        base.__n05e704d5f228bf351cc8cedb(visible);
+        base.SetMasksVisible(visible);
     }
 
     internal override void LoadSprites()
@@ -606,9 +606,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         sprite.DrawWidth = Math.Min(220, sprite.DrawWidth);
     }
 
-    internal override void __n03aed35abbf5a3f8a3bd2f8c()
+    internal override void OnSpritesLoaded()
     {
-        base.__n03aed35abbf5a3f8a3bd2f8c();
+        base.OnSpritesLoaded();
         if (this._cinemaText == null)
             return;
         this._cinemaText.FadeInFromZero(200);
@@ -645,7 +645,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     /// </summary>
     internal override bool IsComboMilestone() => this.scoreCounter.GetCombo() == 50 || this.scoreCounter.GetCombo() > 99 && this.scoreCounter.GetCombo() % 100 == 0;
 
-    internal override void __na479bfbf9efe11e6c6b9bfed()
+    internal override void OnComboMilestone()
     {
         this._triangleFadingHandler.SetState((HudState)4, true);
         if (this.comboBurstTextures != null && this.comboBurstTextures.Length > 0)

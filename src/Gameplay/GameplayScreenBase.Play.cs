@@ -63,10 +63,10 @@ internal abstract partial class GameplayScreenBase
             flashlightContainer.Add(flashlightSprite);
         }
         LoadSprites();
-        __n03aed35abbf5a3f8a3bd2f8c();
+        OnSpritesLoaded();
         AddFlashlightLayer();
         if (flashlightSprite != null)
-            __n0c40cfce10382a21c7e9b962();
+            PositionFlashlight();
         hud.Offset = HudPosition();
         if (IsScoreCounterVisible())
         {
@@ -164,7 +164,7 @@ internal abstract partial class GameplayScreenBase
         CheckFailure();
         if (ShouldFailNow(false))
             Fail();
-        else if (!endChecked && hitObjectManager.HitObjects.TrueForAll(h => h.IsHit) && __n8bd8ceae102ae59d1aa4f21d())
+        else if (!endChecked && hitObjectManager.HitObjects.TrueForAll(h => h.IsHit) && HasProcessedAllHits())
         {
             endChecked = true;
             CheckFailOnMiss();
@@ -394,7 +394,7 @@ internal abstract partial class GameplayScreenBase
             popupLayer.Add(shown.textSprite);
         }
         if (result > 0 && ShowsComboBurst() && IsComboMilestone())
-            __na479bfbf9efe11e6c6b9bfed();
+            OnComboMilestone();
     }
 
     /// <summary>A judgement of a whole object (not of a tick, roll hit or swell hit).</summary>

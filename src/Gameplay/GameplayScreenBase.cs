@@ -120,9 +120,9 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     internal virtual void OnPause() { }
     internal virtual void OnResume() { }
     internal virtual void OnPlayfieldFade(float percentage) { }
-    internal virtual void __n05e704d5f228bf351cc8cedb(bool visible) { }
-    internal virtual void __n03aed35abbf5a3f8a3bd2f8c() { }
-    internal virtual void __n0c40cfce10382a21c7e9b962() { }
+    internal virtual void SetMasksVisible(bool visible) { }
+    internal virtual void OnSpritesLoaded() { }
+    internal virtual void PositionFlashlight() { }
     internal virtual void OnKiaiChanged(bool active) { }
     internal virtual void PositionScoreSprite(Sprite sprite) { }
     internal virtual JudgementKind GetHitWindowType(HitContext hitObject) => JudgementKind.Standard;
@@ -133,7 +133,6 @@ internal abstract partial class GameplayScreenBase : ScreenBase
     internal virtual void OnHitResult(HitResult result, HitContext hitObject) => Score(result, hitObject);
     internal virtual bool IsComboMilestone() => IsComboPending();
     internal virtual bool IsComboPending() => false;
-    internal virtual void __na479bfbf9efe11e6c6b9bfed() => OnComboMilestone();
     internal virtual void OnComboMilestone() { }
     internal virtual void SpawnSparkles() { }
 
@@ -141,7 +140,6 @@ internal abstract partial class GameplayScreenBase : ScreenBase
 
     #region Hooks: pass and fail
 
-    internal virtual bool __n8bd8ceae102ae59d1aa4f21d() => HasProcessedAllHits();
     internal virtual bool HasProcessedAllHits() => score.GetTotalHits() >= processedHitCount;
     internal virtual bool IsHealthAboveThreshold() => HasEnoughHealth();
     internal virtual bool HasEnoughHealth() => stageTiming.GetCurrent() > 0;
