@@ -28,7 +28,7 @@ internal class Slider : HitObjectBase
 
 	protected SpriteContainer DisplayContainer;
 
-	internal agg CurveKind;
+	internal CurveType CurveKind;
 
 	private int drawnSegmentCount;
 
@@ -78,7 +78,7 @@ internal class Slider : HitObjectBase
 
 	private int previousTickCount;
 
-	internal agg ComputedCurveKind;
+	internal CurveType ComputedCurveKind;
 
 	private float lastDrawProgress;
 
@@ -123,7 +123,7 @@ internal class Slider : HitObjectBase
 		}
 	}
 
-	internal Slider(ItemSettings settings, Vector2 startPosition, int startTime, bool newCombo, HitSoundSet hitSound, agg curveType, int repeats, double length, List<Vector2> points, List<HitSoundSet> hitSounds, int comboOffset = 0)
+	internal Slider(ItemSettings settings, Vector2 startPosition, int startTime, bool newCombo, HitSoundSet hitSound, CurveType curveType, int repeats, double length, List<Vector2> points, List<HitSoundSet> hitSounds, int comboOffset = 0)
 		: base(settings)
 	{
 		ComputedCurveKind = (CurveKind = curveType);
@@ -446,44 +446,44 @@ internal class Slider : HitObjectBase
 		// StartTime cancels out, so spanDuration is SpatialLength / velocity. Example: SpatialLength 200 at velocity 1.4
 		// gives about 142.9 ms.
 		double spanDuration = (double)(StartTime + (double)GetRepeatCount() * SpatialLength / velocity - (double)StartTime) / (double)GetRepeatCount();
-		foreach (cex item in ckp.agem(StartTime, spanDuration, velocity, tickDistance, SpatialLength, GetRepeatCount()))
+		foreach (SliderEvent item in SliderEvents.Create(StartTime, spanDuration, velocity, tickDistance, SpatialLength, GetRepeatCount()))
 		{
-			Vector2 offset = PositionAtProgress(item.aeil);
-			switch ((int)item.aeih)
+			Vector2 offset = PositionAtProgress(item.PathProgress);
+			switch (item.Kind)
 			{
-			case 0:
+			case SliderEventKind.Tick:
 			{
-				cdq tick = new cdq(this);
-				tick.aedc(item.aeij);
-				tick.aede(item.aeik);
-				tick.SetScalar(item.aeii);
+				SliderTickPoint tick = new SliderTickPoint(this);
+				tick.SetSpanIndex(item.SpanIndex);
+				tick.SetSpanStartTime(item.SpanStartTime);
+				tick.SetScalar(item.Time);
 				tick.SetPosition(ackr + offset);
 				GetChildObjects().Add(tick);
 				break;
 			}
-			case 2:
+			case SliderEventKind.Head:
 			{
-				awl head = new awl(this);
-				head.SetScalar(item.aeii);
+				SliderHeadPoint head = new SliderHeadPoint(this);
+				head.SetScalar(item.Time);
 				head.SetPosition(ackr);
 				GetChildObjects().Add(head);
 				break;
 			}
-			case 3:
+			case SliderEventKind.Tail:
 			{
-				awo tail = new awo(this);
-				tail.szy(item.aeij);
-				tail.SetScalar(item.aeii);
+				SliderTailPoint tail = new SliderTailPoint(this);
+				tail.SetSpanIndex(item.SpanIndex);
+				tail.SetScalar(item.Time);
 				tail.SetPosition(GetEndPosition());
 				GetChildObjects().Add(tail);
 				break;
 			}
-			case 4:
+			case SliderEventKind.Repeat:
 			{
-				aia repeat = new aia(this);
-				repeat.ojn(item.aeij);
-				// The repeat's scalar is the time its span ends: StartTime + (aeij + 1) * spanDuration.
-				repeat.SetScalar((double)StartTime + (double)(item.aeij + 1) * spanDuration);
+				SliderRepeatPoint repeat = new SliderRepeatPoint(this);
+				repeat.SetSpanIndex(item.SpanIndex);
+				// The repeat's scalar is the time its span ends: StartTime + (SpanIndex + 1) * spanDuration.
+				repeat.SetScalar((double)StartTime + (double)(item.SpanIndex + 1) * spanDuration);
 				repeat.SetPosition(ackr + offset);
 				GetChildObjects().Add(repeat);
 				break;
@@ -650,7 +650,7 @@ internal class Slider : HitObjectBase
 		}
 		switch (CurveKind)
 		{
-		case agg.Catmull:
+		case CurveType.Catmull:
 		{
 			// 50 sub-segments per pair of control points. At the first point the predecessor is
 			// the point itself; past the end, points are mirrored, e.g. afterNext = next + (next -
@@ -665,13 +665,13 @@ internal class Slider : HitObjectBase
 				{
 					list.Add(new CurveSegment(Vector2.CatmullRom(previous, current, next, afterNext, (float)l / 50f), Vector2.CatmullRom(previous, current, next, afterNext, (float)(l + 1) / 50f)));
 				}
-				// aczb marks a control-point boundary, and Draw always ends a merged run there.
-				list[list.Count - 1].aczb = true;
+				// IsBoundary marks a control-point boundary, and Draw always ends a merged run there.
+				list[list.Count - 1].IsBoundary = true;
 			}
-			ComputedCurveKind = agg.Catmull;
+			ComputedCurveKind = CurveType.Catmull;
 			break;
 		}
-		case agg.Bezier:
+		case CurveType.Bezier:
 		{
 			int segmentStart = 0;
 			for (int j = 0; j < ControlPoints.Count; j++)
@@ -685,7 +685,7 @@ internal class Slider : HitObjectBase
 					if (isSegmentEnd || j == ControlPoints.Count - 1)
 					{
 						List<Vector2> segmentPoints = ControlPoints.GetRange(segmentStart, j - segmentStart + 1);
-						// Two-point segments are straight lines; aczc lets Draw merge them with
+						// Two-point segments are straight lines; IsStraight lets Draw merge them with
 						// the looser 32-unit threshold.
 						if (segmentPoints.Count == 2)
 						{
@@ -693,9 +693,9 @@ internal class Slider : HitObjectBase
 							int parts = 1;
 							for (int part = 0; part < parts; part++)
 							{
-								list.Add(new CurveSegment(straight.acyz + (straight.acza - straight.acyz) * ((float)part / (float)parts), straight.acyz + (straight.acza - straight.acyz) * ((float)(part + 1) / (float)parts))
+								list.Add(new CurveSegment(straight.Start + (straight.End - straight.Start) * ((float)part / (float)parts), straight.Start + (straight.End - straight.Start) * ((float)(part + 1) / (float)parts))
 								{
-									aczc = true
+									IsStraight = true
 								});
 							}
 						}
@@ -715,7 +715,7 @@ internal class Slider : HitObjectBase
 								list.Add(new CurveSegment(approximated[q - 1], approximated[q]));
 							}
 						}
-						list[list.Count - 1].aczb = true;
+						list[list.Count - 1].IsBoundary = true;
 						if (isSegmentEnd)
 						{
 							j++;
@@ -734,7 +734,7 @@ internal class Slider : HitObjectBase
 						{
 							list.Add(new CurveSegment(approximated[r - 1], approximated[r]));
 						}
-						list[list.Count - 1].aczb = true;
+						list[list.Count - 1].IsBoundary = true;
 						if (isSegmentEnd)
 						{
 							j++;
@@ -753,23 +753,23 @@ internal class Slider : HitObjectBase
 					{
 						list.Add(new CurveSegment(legacyPoints[u - 1], legacyPoints[u]));
 					}
-					list[list.Count - 1].aczb = true;
+					list[list.Count - 1].IsBoundary = true;
 					segmentStart = j;
 				}
 			}
-			ComputedCurveKind = agg.Bezier;
+			ComputedCurveKind = CurveType.Bezier;
 			break;
 		}
-		case agg.PerfectCurve:
+		case CurveType.PerfectCurve:
 		{
 			// Fewer than 3 points fall back to Linear, more than 3 to Bezier.
 			if (ControlPoints.Count < 3)
 			{
-				goto case agg.Linear;
+				goto case CurveType.Linear;
 			}
 			if (ControlPoints.Count > 3)
 			{
-				goto case agg.Bezier;
+				goto case CurveType.Bezier;
 			}
 			Vector2 arcStart = ControlPoints[0];
 			Vector2 arcMiddle = ControlPoints[1];
@@ -778,8 +778,8 @@ internal class Slider : HitObjectBase
 			// because the Linear case only overrides it for Linear input or fewer than 3 points.
 			if (CurveMath.AreCollinear(arcStart, arcMiddle, arcEnd))
 			{
-				ComputedCurveKind = agg.PerfectCurve;
-				goto case agg.Linear;
+				ComputedCurveKind = CurveType.PerfectCurve;
+				goto case CurveType.Linear;
 			}
 			CurveMath.CircleThrough(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
 			if (DisplayInfo.Mode == osu.OsuModes.Edit)
@@ -802,11 +802,11 @@ internal class Slider : HitObjectBase
 				// 384 while dragging, or 640 in either value at any time.
 				if (hasDragPoint && (bounds.Width().Value > 512f || bounds.Height().Value > 384f))
 				{
-					goto case agg.Bezier;
+					goto case CurveType.Bezier;
 				}
 				if (bounds.Width().Value > 640f || bounds.Height().Value > 640f)
 				{
-					goto case agg.Bezier;
+					goto case CurveType.Bezier;
 				}
 			}
 			PathLength = Math.Abs((endAngle - startAngle) * radius);
@@ -823,10 +823,10 @@ internal class Slider : HitObjectBase
 				previousPoint = point;
 			}
 			list.Add(new CurveSegment(previousPoint, arcEnd));
-			ComputedCurveKind = agg.PerfectCurve;
+			ComputedCurveKind = CurveType.PerfectCurve;
 			break;
 		}
-		case agg.Linear:
+		case CurveType.Linear:
 		{
 			for (int i = 1; i < ControlPoints.Count; i++)
 			{
@@ -834,16 +834,16 @@ internal class Slider : HitObjectBase
 				int linearParts = 1;
 				for (int m = 0; m < linearParts; m++)
 				{
-					list.Add(new CurveSegment(straightSegment.acyz + (straightSegment.acza - straightSegment.acyz) * ((float)m / (float)linearParts), straightSegment.acyz + (straightSegment.acza - straightSegment.acyz) * ((float)(m + 1) / (float)linearParts))
+					list.Add(new CurveSegment(straightSegment.Start + (straightSegment.End - straightSegment.Start) * ((float)m / (float)linearParts), straightSegment.Start + (straightSegment.End - straightSegment.Start) * ((float)(m + 1) / (float)linearParts))
 					{
-						aczc = true
+						IsStraight = true
 					});
 				}
-				list[list.Count - 1].aczb = true;
+				list[list.Count - 1].IsBoundary = true;
 			}
-			if (CurveKind == agg.Linear || ControlPoints.Count < 3)
+			if (CurveKind == CurveType.Linear || ControlPoints.Count < 3)
 			{
-				ComputedCurveKind = agg.Linear;
+				ComputedCurveKind = CurveType.Linear;
 			}
 			break;
 		}
@@ -895,13 +895,13 @@ internal class Slider : HitObjectBase
 			while (list.Count > 0)
 			{
 				CurveSegment lastSegment = list[list.Count - 1];
-				float lastLength = Vector2.Distance(lastSegment.acyz, lastSegment.acza);
+				float lastLength = Vector2.Distance(lastSegment.Start, lastSegment.End);
 				if ((double)lastLength > excess + 0.0001)
 				{
 					// A zero-length segment has no direction to normalise, so it is left as is.
-					if (lastSegment.acza != lastSegment.acyz)
+					if (lastSegment.End != lastSegment.Start)
 					{
-						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.Length() - (float)excess);
+						lastSegment.End = lastSegment.Start + Vector2.Normalize(lastSegment.End - lastSegment.Start) * ((float)lastSegment.Length() - (float)excess);
 					}
 					break;
 				}
@@ -993,7 +993,7 @@ internal class Slider : HitObjectBase
 			// segments.
 			if (list.Count > 2)
 			{
-				float ballAngle = (float)Math.Atan2(list[0].acyz.Y - list[0].acza.Y, list[0].acyz.X - list[0].acza.X);
+				float ballAngle = (float)Math.Atan2(list[0].Start.Y - list[0].End.Y, list[0].Start.X - list[0].End.X);
 				SliderBall.SetFlipHorizontal(ballAngle >= -(float)Math.PI / 2f && ballAngle <= (float)Math.PI / 2f);
 			}
 		}
@@ -1003,7 +1003,7 @@ internal class Slider : HitObjectBase
 		Vector2 to = default(Vector2);
 		Vector2 from = default(Vector2);
 		double carried = 0.0;
-		EndPosition(list[segmentCount - 1].acza);
+		EndPosition(list[segmentCount - 1].End);
 		osu_common.Mods mods = (osu_common.Mods)Manager.ModBits;
 		bool hidden = (mods & osu_common.Mods.Hidden) > (osu_common.Mods)0;
 		for (int span = 0; span < SpanCount; span++)
@@ -1027,13 +1027,13 @@ internal class Slider : HitObjectBase
 				float segmentLength = (float)(CumulativeLengths[index] - ((index == 0) ? 0.0 : CumulativeLengths[index - 1]));
 				if (reversed)
 				{
-					from = segment.acza;
-					to = segment.acyz;
+					from = segment.End;
+					to = segment.Start;
 				}
 				else
 				{
-					from = segment.acyz;
-					to = segment.acza;
+					from = segment.Start;
+					to = segment.End;
 				}
 				// Segment time is 1000 * length / BeatLength ms, so BeatLength acts as units per
 				// second here. Example: 10 units at 200 gives 50 ms.
@@ -1294,15 +1294,15 @@ internal class Slider : HitObjectBase
 				runStart = i;
 			}
 			bool isLast = i == segmentCount - 1;
-			int threshold = (CurvePoints[i].aczc ? 32 : 6);
+			int threshold = (CurvePoints[i].IsStraight ? 32 : 6);
 			// Consecutive segments merge into one chord until it spans more than 6 units (32 for
-			// straight ones), reaches an aczb boundary, or reaches the last two segments.
-			if (Vector2.Distance(CurvePoints[runStart].acyz, CurvePoints[i].acza) > (float)threshold || isLast || CurvePoints[i].aczb || i == segmentCount - 2)
+			// straight ones), reaches an IsBoundary boundary, or reaches the last two segments.
+			if (Vector2.Distance(CurvePoints[runStart].Start, CurvePoints[i].End) > (float)threshold || isLast || CurvePoints[i].IsBoundary || i == segmentCount - 2)
 			{
 				if (isLast && remaining > 0f)
 				{
-					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza);
-					lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * remaining;
+					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].Start, CurvePoints[i].End);
+					lastSegment.End = lastSegment.Start + Vector2.Normalize(lastSegment.End - lastSegment.Start) * remaining;
 					DisplayInfo.Playfield.ToScreen(ref lastSegment);
 					segments.Add(lastSegment);
 				}
@@ -1312,7 +1312,7 @@ internal class Slider : HitObjectBase
 				}
 				else
 				{
-					segments.Add(DisplayInfo.Playfield.ToScreen(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
+					segments.Add(DisplayInfo.Playfield.ToScreen(new CurveSegment(CurvePoints[runStart].Start, CurvePoints[i].End)));
 				}
 				merging = false;
 			}
@@ -1333,26 +1333,26 @@ internal class Slider : HitObjectBase
 		int height;
 		if (segments.Count > 0)
 		{
-			Vector2 min = segments[0].acyz;
-			Vector2 max = segments[0].acyz;
+			Vector2 min = segments[0].Start;
+			Vector2 max = segments[0].Start;
 			for (int j = 0; j < segments.Count; j++)
 			{
 				CurveSegment segment = segments[j];
-				if (segment.acza.X < min.X)
+				if (segment.End.X < min.X)
 				{
-					min.X = segment.acza.X;
+					min.X = segment.End.X;
 				}
-				else if (segment.acza.X > max.X)
+				else if (segment.End.X > max.X)
 				{
-					max.X = segment.acza.X;
+					max.X = segment.End.X;
 				}
-				if (segment.acza.Y < min.Y)
+				if (segment.End.Y < min.Y)
 				{
-					min.Y = segment.acza.Y;
+					min.Y = segment.End.Y;
 				}
-				else if (segment.acza.Y > max.Y)
+				else if (segment.End.Y > max.Y)
 				{
-					max.Y = segment.acza.Y;
+					max.Y = segment.End.Y;
 				}
 			}
 			// The box is padded by 1.15 radii on each side.
@@ -1587,8 +1587,8 @@ internal class Slider : HitObjectBase
 		{
 			for (int j = 0; j < CurvePoints.Count; j++)
 			{
-				CurvePoints[j].acyz += offset;
-				CurvePoints[j].acza += offset;
+				CurvePoints[j].Start += offset;
+				CurvePoints[j].End += offset;
 			}
 		}
 		foreach (Sprite sprite in Sprites)
@@ -1680,10 +1680,10 @@ internal class Slider : HitObjectBase
 
 	internal void FinishCurve(bool finished, bool removeLast)
 	{
-		agg previousKind = CurveKind;
+		CurveType previousKind = CurveKind;
 		// While editing, the curve is treated as PerfectCurve, which Recalculate turns into Linear
 		// or Bezier by point count; finishing restores the computed kind.
-		CurveKind = agg.PerfectCurve;
+		CurveKind = CurveType.PerfectCurve;
 		if (ControlPoints.Count > 1)
 		{
 			if ((!HasTempPoint && !finished) & removeLast)
@@ -1729,7 +1729,7 @@ internal class Slider : HitObjectBase
 	{
 		if (IsDraggingEnd)
 		{
-			CurveKind = agg.PerfectCurve;
+			CurveKind = CurveType.PerfectCurve;
 			// Only one drag point exists at a time; the previous one is removed if it is still
 			// last.
 			if (HasTempPoint && ControlPoints[ControlPoints.Count - 1] == dragPoint)
@@ -1787,12 +1787,12 @@ internal class Slider : HitObjectBase
 		}
 		if ((double)distance == 0.0)
 		{
-			return CurvePoints[0].acyz;
+			return CurvePoints[0].Start;
 		}
 		double fullLength = CumulativeLengths[CumulativeLengths.Count - 1];
 		if ((double)distance >= fullLength)
 		{
-			return CurvePoints[CurvePoints.Count - 1].acza;
+			return CurvePoints[CurvePoints.Count - 1].End;
 		}
 		// With no exact match, BinarySearch gives the complement of the first larger entry; that
 		// index is clamped to the last segment.
@@ -1803,10 +1803,10 @@ internal class Slider : HitObjectBase
 		}
 		double segmentEnd = CumulativeLengths[index];
 		double segmentStart = ((index == 0) ? 0.0 : CumulativeLengths[index - 1]);
-		Vector2 result = CurvePoints[index].acyz;
+		Vector2 result = CurvePoints[index].Start;
 		if (segmentEnd != segmentStart)
 		{
-			result += (CurvePoints[index].acza - CurvePoints[index].acyz) * (float)(((double)distance - segmentStart) / (segmentEnd - segmentStart));
+			result += (CurvePoints[index].End - CurvePoints[index].Start) * (float)(((double)distance - segmentStart) / (segmentEnd - segmentStart));
 		}
 		return result;
 	}
@@ -1821,7 +1821,7 @@ internal class Slider : HitObjectBase
 		float lookBehind = Manager.CircleRadius * 4f;
 		for (int i = 0; i < CurvePoints.Count; i++)
 		{
-			Vector2 end = CurvePoints[i].acza;
+			Vector2 end = CurvePoints[i].End;
 			// True when every segment start within the last four radii of path before this end
 			// lies within one radius of it. Ends within the first four radii give limit -1 and
 			// never match.
@@ -1830,7 +1830,7 @@ internal class Slider : HitObjectBase
 			int j;
 			for (j = i; j >= lowest; j--)
 			{
-				if (Vector2.Distance(end, CurvePoints[j].acyz) >= radius)
+				if (Vector2.Distance(end, CurvePoints[j].Start) >= radius)
 				{
 					break;
 				}
@@ -2362,8 +2362,8 @@ internal class Slider : HitObjectBase
 
 	internal void InsertControlPoint(int index, Vector2 point)
 	{
-		agg previousKind = CurveKind;
-		CurveKind = agg.PerfectCurve;
+		CurveType previousKind = CurveKind;
+		CurveKind = CurveType.PerfectCurve;
 		ControlPoints.Insert(index, point);
 		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
 		SpatialLength = 0.0;
@@ -2376,7 +2376,7 @@ internal class Slider : HitObjectBase
 
 	internal void ReverseCurve()
 	{
-		if (CurveKind == agg.PerfectCurve && ControlPoints.Count == 3)
+		if (CurveKind == CurveType.PerfectCurve && ControlPoints.Count == 3)
 		{
 			Vector2 arcStart = ControlPoints[0];
 			Vector2 arcMiddle = ControlPoints[1];

@@ -17,7 +17,7 @@ return false;
     private bool isFirstChange = true;
 
     private List<ViewContext.bfw> trackedItems = new List<ViewContext.bfw>();
-    private List<agg> savedCurveKinds = new List<agg>();
+    private List<CurveType> savedCurveKinds = new List<CurveType>();
 
     protected override void OnItemAdded(object item)
 {
@@ -133,7 +133,7 @@ if(pointIndex == 0)
     slider.Head.SetPosition(slider.ackr, false);
 }
 
-agg previousCurveKind = slider.CurveKind;
+CurveType previousCurveKind = slider.CurveKind;
 
 // The curve kinds are swapped, so repeated calls toggle between the two.
 slider.CurveKind = slider.ComputedCurveKind = this.savedCurveKinds[index];

@@ -62,7 +62,7 @@ internal sealed class HitObjectStep : SelectableItemsBase
 internal sealed class ControlPointInsert : SelectableItemsBase
 {
     private ViewContext.bfw point;
-    private agg otherKind;
+    private CurveType otherKind;
     private bool removed;
 
     internal ControlPointInsert(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
@@ -73,7 +73,7 @@ internal sealed class ControlPointInsert : SelectableItemsBase
     {
         if (item is ViewContext.bfw handle)
             point = handle;
-        else if (item is agg kind)
+        else if (item is CurveType kind)
             otherKind = kind;
     }
 
@@ -90,7 +90,7 @@ internal sealed class ControlPointInsert : SelectableItemsBase
             slider.ControlPoints.RemoveAt(point.wwv());
         }
         removed = !removed;
-        agg kind = slider.CurveKind;
+        CurveType kind = slider.CurveKind;
         slider.CurveKind = otherKind;
         otherKind = kind;
         slider.SpatialLength = 0;

@@ -42,7 +42,7 @@ internal sealed class UndoHistory
     internal void pwj(Slider slider, int index) => Add(slider, new ViewContext.bfw(slider, index));
 
     /// <summary>Hands the slider's curve kind from before the change to the open step.</summary>
-    internal void pwj(agg kind) => Add(null, kind);
+    internal void pwj(CurveType kind) => Add(null, kind);
 
     /// <summary>Records a change of <paramref name="kind"/> over <paramref name="targets"/>, read as they are now.</summary>
     internal void Record(bux kind, ContentDescriptor descriptor, params object[] targets)

@@ -31,7 +31,7 @@ public class SliderTests : System.IDisposable
         Assert.Equal(new Vector2(140, 0), sliders[0].EndPosition());
         Assert.Equal(70, sliders[0].GetPositionAtTime(1750).X, 1);
         // The arc passes its middle point on the circle through the three points.
-        Assert.Equal(agg.PerfectCurve, sliders[1].ComputedCurveKind);
+        Assert.Equal(CurveType.PerfectCurve, sliders[1].ComputedCurveKind);
         Assert.Equal(new Vector2(50, 150), sliders[1].GetPositionAtDistance(78.54f), new VectorNear());
         Assert.Equal(100, sliders[1].EndPosition().X, 0);
         // A doubled point ends one Bezier segment: the last one is straight.

@@ -21,15 +21,10 @@ internal sealed class CurveSegment
     }
 
     internal double Length() => Vector2.Distance(Start, End);
-
-    internal Vector2 acyz { get => Start; set => Start = value; }
-    internal Vector2 acza { get => End; set => End = value; }
-    internal bool aczb { get => IsBoundary; set => IsBoundary = value; }
-    internal bool aczc { get => IsStraight; set => IsStraight = value; }
 }
 
 /// <summary>The kind of a slider's curve, as its beatmap line names it (C, B, P, L).</summary>
-internal enum agg
+internal enum CurveType
 {
     Catmull,
     Bezier,

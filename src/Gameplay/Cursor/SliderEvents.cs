@@ -12,23 +12,17 @@ internal enum SliderEventKind
 }
 
 /// <summary>One judged point of a slider: its kind, span, place along the path (0 head .. 1 far end) and time.</summary>
-internal sealed class cex
+internal sealed class SliderEvent
 {
     internal SliderEventKind Kind;
     internal int SpanIndex;
     internal double SpanStartTime;
     internal double PathProgress;
     internal double Time;
-
-    internal SliderEventKind aeih => Kind;
-    internal int aeij => SpanIndex;
-    internal double aeik => SpanStartTime;
-    internal double aeil => PathProgress;
-    internal double aeii => Time;
 }
 
 /// <summary>The judged points of a slider.</summary>
-internal static class ckp
+internal static class SliderEvents
 {
     /// <summary>
     /// The head, then per span its ticks every <paramref name="tickDistance"/> units from the head's end of the path
@@ -36,9 +30,9 @@ internal static class ckp
     /// last, and the tail. A span back along the path meets the same tick places in reverse order.
     /// </summary>
     /// <param name="velocity">Path units per ms.</param>
-    internal static IEnumerable<cex> agem(int startTime, double spanDuration, double velocity, double tickDistance, double length, int spans)
+    internal static IEnumerable<SliderEvent> Create(int startTime, double spanDuration, double velocity, double tickDistance, double length, int spans)
     {
-        yield return new cex { Kind = SliderEventKind.Head, Time = startTime };
+        yield return new SliderEvent { Kind = SliderEventKind.Head, Time = startTime };
         double minimumGap = velocity * 10;
         for (int span = 0; span < spans; span++)
         {
@@ -52,12 +46,12 @@ internal static class ckp
             foreach (double d in places)
             {
                 double travelled = reversed ? length - d : d;
-                yield return new cex { Kind = SliderEventKind.Tick, SpanIndex = span, SpanStartTime = spanStart, PathProgress = d / length, Time = spanStart + travelled / velocity };
+                yield return new SliderEvent { Kind = SliderEventKind.Tick, SpanIndex = span, SpanStartTime = spanStart, PathProgress = d / length, Time = spanStart + travelled / velocity };
             }
             if (span < spans - 1)
-                yield return new cex { Kind = SliderEventKind.Repeat, SpanIndex = span, SpanStartTime = spanStart, PathProgress = reversed ? 0 : 1, Time = spanStart + spanDuration };
+                yield return new SliderEvent { Kind = SliderEventKind.Repeat, SpanIndex = span, SpanStartTime = spanStart, PathProgress = reversed ? 0 : 1, Time = spanStart + spanDuration };
         }
-        yield return new cex { Kind = SliderEventKind.Tail, SpanIndex = spans - 1, SpanStartTime = startTime + (spans - 1) * spanDuration, PathProgress = spans % 2, Time = startTime + spans * spanDuration };
+        yield return new SliderEvent { Kind = SliderEventKind.Tail, SpanIndex = spans - 1, SpanStartTime = startTime + (spans - 1) * spanDuration, PathProgress = spans % 2, Time = startTime + spans * spanDuration };
     }
 }
 
@@ -72,40 +66,40 @@ internal abstract class SliderChild : ScalarHolder
 }
 
 /// <summary>A tick of a slider.</summary>
-internal sealed class cdq : SliderChild
+internal sealed class SliderTickPoint : SliderChild
 {
-    internal cdq(Slider slider) : base(slider)
+    internal SliderTickPoint(Slider slider) : base(slider)
     {
     }
 
-    internal void aedc(int span) { }
-    internal void aede(double spanStartTime) { }
+    internal void SetSpanIndex(int span) { }
+    internal void SetSpanStartTime(double spanStartTime) { }
 }
 
 /// <summary>The head of a slider.</summary>
-internal sealed class awl : SliderChild
+internal sealed class SliderHeadPoint : SliderChild
 {
-    internal awl(Slider slider) : base(slider)
+    internal SliderHeadPoint(Slider slider) : base(slider)
     {
     }
 }
 
 /// <summary>The tail of a slider.</summary>
-internal sealed class awo : SliderChild
+internal sealed class SliderTailPoint : SliderChild
 {
-    internal awo(Slider slider) : base(slider)
+    internal SliderTailPoint(Slider slider) : base(slider)
     {
     }
 
-    internal void szy(int span) { }
+    internal void SetSpanIndex(int span) { }
 }
 
 /// <summary>A repeat (a span's end where the path turns back) of a slider.</summary>
-internal sealed class aia : SliderChild
+internal sealed class SliderRepeatPoint : SliderChild
 {
-    internal aia(Slider slider) : base(slider)
+    internal SliderRepeatPoint(Slider slider) : base(slider)
     {
     }
 
-    internal void ojn(int span) { }
+    internal void SetSpanIndex(int span) { }
 }

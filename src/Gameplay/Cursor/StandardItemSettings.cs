@@ -67,7 +67,7 @@ internal class DefaultItemSettings : ItemSettings
             List<HitSoundSet> edges = null;
             if (p.Length > 8)
                 edges = new List<HitSoundSet>(Array.ConvertAll(p[8].Split('|'), s => (HitSoundSet)int.Parse(s)));
-            agg kind = curve[0] == "C" ? agg.Catmull : curve[0] == "B" ? agg.Bezier : curve[0] == "L" ? agg.Linear : agg.PerfectCurve;
+            CurveType kind = curve[0] == "C" ? CurveType.Catmull : curve[0] == "B" ? CurveType.Bezier : curve[0] == "L" ? CurveType.Linear : CurveType.PerfectCurve;
             made = new Slider(this, position, line.StartTime, newCombo, sound, kind, int.Parse(p[6]), double.Parse(p[7], CultureInfo.InvariantCulture), points, edges);
         }
         else
