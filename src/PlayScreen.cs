@@ -742,7 +742,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                                 break;
                         }
 
-                        frames.Add(new ReplayFrame(time, hitObject.ackr.X, hitObject.ackr.Y, buttons));
+                        frames.Add(new ReplayFrame(time, hitObject.Position.X, hitObject.Position.Y, buttons));
                         buttonIndex = (buttonIndex + 1) % 4;
                         if (++presses >= pressCount) break;
                     }
@@ -755,7 +755,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                     {
                         // One press per slider tick, Ticks.Count in all, spaced by TickSpacing() and
                         // alternating between two buttons.
-                        frames.Add(new ReplayFrame((int)start, hitObject.ackr.X, hitObject.ackr.Y, (pButtonState)(useA ? 1 : 4)));
+                        frames.Add(new ReplayFrame((int)start, hitObject.Position.X, hitObject.Position.Y, (pButtonState)(useA ? 1 : 4)));
                         start += length;
                         useA = !useA;
                     }
@@ -776,7 +776,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                         buttons = pButtonState.Left1 | pButtonState.Left2;
                     else
                         buttons = (pButtonState)(useA ? 1 : 4);
-                    frames.Add(new ReplayFrame(hitObject.StartTime, hitObject.ackr.X, hitObject.ackr.Y, buttons));
+                    frames.Add(new ReplayFrame(hitObject.StartTime, hitObject.Position.X, hitObject.Position.Y, buttons));
                 }
 
                 // Release 1 ms after the object ends. If the next object is more than 1000 ms

@@ -53,7 +53,7 @@ internal class SampleSetSync : SelectableItemsBase
 			for (int i = 0; i < samples.Count; i = ++i)
 			{
 				list.Add(slider.SampleSet);
-				slider.HitSounds.Add(slider.ackl);
+				slider.HitSounds.Add(slider.HitSoundFlags);
 			}
 			slider.usesDefaultSamples = false;
 		}

@@ -40,7 +40,7 @@ if((int) result < 0)
     if(((int) ModUtils.ActiveMods & (int) osu_common.Mods.NoFail) > 0)
     {
     this.scoreCounter.ResetTo(0);
-    this.score.zql = 0;
+    this.score.CurrentCombo = 0;
     this.score.countMiss++;
     return;
     }
@@ -54,7 +54,7 @@ int previousMaxCombo = score.maxCombo;
 int combo = this.scoreCounter.GetCombo() + 1;
 this.scoreCounter.ResetTo(combo);
 score.maxCombo = Math.Max(previousMaxCombo, combo);
-this.score.zql = (ushort)this.scoreCounter.GetCombo();
+this.score.CurrentCombo = (ushort)this.scoreCounter.GetCombo();
 ScoreResult scoreResult = (object)this.score as ScoreResult;
 
 float weight = ((TargetCircle)(object)context).Weight;

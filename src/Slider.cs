@@ -58,7 +58,7 @@ internal class Slider : HitObjectBase
 
 	internal HitCircle Head;
 
-	private Vector2 position;
+	private Vector2 finalPosition;
 
 	private Vector2 lastDrawPosition;
 
@@ -131,16 +131,16 @@ internal class Slider : HitObjectBase
 		DisplayContainer = Manager.ObjectLayer;
 		StartTime = startTime;
 		EndTime = startTime;
-		ackr = startPosition;
+		Position = startPosition;
 		BasePosition = startPosition;
-		Position(startPosition);
-		ackl = hitSound;
+		SetEndPosition(startPosition);
+		HitSoundFlags = hitSound;
 		SetRepeatCount(repeats);
-		// ControlPoints always starts with ackr; a null or empty list gets just that point.
+		// ControlPoints always starts with Position; a null or empty list gets just that point.
 		if (points == null)
 		{
 			ControlPoints = new List<Vector2>();
-			ControlPoints.Add(ackr);
+			ControlPoints.Add(Position);
 		}
 		else
 		{
@@ -149,14 +149,14 @@ internal class Slider : HitObjectBase
 			ControlPoints = points;
 			if (ControlPoints.Count > 0)
 			{
-				if (ControlPoints[0] != ackr)
+				if (ControlPoints[0] != Position)
 				{
-					ControlPoints.Insert(0, ackr);
+					ControlPoints.Insert(0, Position);
 				}
 			}
 			else
 			{
-				ControlPoints.Add(ackr);
+				ControlPoints.Add(Position);
 			}
 		}
 		// SpanCount is at least 1, while SetRepeatCount above stores the raw value.
@@ -172,32 +172,32 @@ internal class Slider : HitObjectBase
 		SpatialLength = length;
 		HasBody = true;
 		Repeats = new List<SliderRepeat>();
-		ackk = SampleVariant.Slider;
+		Variant = SampleVariant.Slider;
 		if (newCombo)
 		{
-			ackk |= SampleVariant.NewCombo;
+			Variant |= SampleVariant.NewCombo;
 		}
 		// Without a display container no sprites are built; the path and tick times are still
 		// computed.
 		if (DisplayContainer != null)
 		{
 			CreateHeadObject();
-			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.Get(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
+			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.Get(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 0.99f, false, Color.TransparentWhite, this);
 			FollowCircle.ResetAnimation();
 			Texture[] ballTextures = TextureLoader.LoadAnimation(StringTable.Get(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
 			bool isDefaultBall = ballTextures[0].Source == (TextureKind)1;
-			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.Get(-1423563765), true) : Color.White, this);
+			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.Get(-1423563765), true) : Color.White, this);
 			SliderBall.RunAnimation = true;
 			if (isDefaultBall)
 			{
-				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
+				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 1f, false, Color.White, null);
 				reverseArrow.Additive = true;
 				ReverseArrow = reverseArrow;
-				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
+				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 0.98f, false, new Color(5, 5, 5), null);
 			}
-			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
+			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, Position, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
 			{
 				iti = false
 			};
@@ -326,7 +326,7 @@ internal class Slider : HitObjectBase
 	protected virtual void CreateHeadObject()
 	{
 		// The head uses the first per-circle sound when custom samples exist.
-		Head = new SliderHeadCircle(Manager, new Vector2((int)ackr.X, (int)ackr.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : ackl, ComboOffset);
+		Head = new SliderHeadCircle(Manager, new Vector2((int)Position.X, (int)Position.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : HitSoundFlags, ComboOffset);
 	}
 
 	internal override void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
@@ -383,7 +383,7 @@ internal class Slider : HitObjectBase
 		}
 		List<Vector2> points = new List<Vector2>();
 		points.AddRange(ControlPoints);
-		Slider clone = new Slider(Manager, ackr, StartTime, SampleVariants.Has(ackk, SampleVariant.NewCombo), ackl, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
+		Slider clone = new Slider(Manager, Position, StartTime, SampleVariants.Has(Variant, SampleVariant.NewCombo), HitSoundFlags, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
 		{
 			BasePosition = BasePosition
 		};
@@ -392,7 +392,7 @@ internal class Slider : HitObjectBase
 		clone.EndTime = EndTime;
 		// Position and the values below are copied after construction and override what the
 		// constructor set.
-		clone.Position(GetEndPosition());
+		clone.SetEndPosition(GetEndPosition());
 		clone.Selected = Selected;
 		clone.SetFlagged(GetFlagged());
 		clone.ComboColourIndex = ComboColourIndex;
@@ -457,7 +457,7 @@ internal class Slider : HitObjectBase
 				tick.SetSpanIndex(item.SpanIndex);
 				tick.SetSpanStartTime(item.SpanStartTime);
 				tick.SetScalar(item.Time);
-				tick.SetPosition(ackr + offset);
+				tick.SetPosition(Position + offset);
 				GetChildObjects().Add(tick);
 				break;
 			}
@@ -465,7 +465,7 @@ internal class Slider : HitObjectBase
 			{
 				SliderHeadPoint head = new SliderHeadPoint(this);
 				head.SetScalar(item.Time);
-				head.SetPosition(ackr);
+				head.SetPosition(Position);
 				GetChildObjects().Add(head);
 				break;
 			}
@@ -484,7 +484,7 @@ internal class Slider : HitObjectBase
 				repeat.SetSpanIndex(item.SpanIndex);
 				// The repeat's scalar is the time its span ends: StartTime + (SpanIndex + 1) * spanDuration.
 				repeat.SetScalar((double)StartTime + (double)(item.SpanIndex + 1) * spanDuration);
-				repeat.SetPosition(ackr + offset);
+				repeat.SetPosition(Position + offset);
 				GetChildObjects().Add(repeat);
 				break;
 			}
@@ -508,13 +508,13 @@ internal class Slider : HitObjectBase
 	[SpecialName]
 	public override Vector2 GetEndPosition()
 	{
-		return position;
+		return finalPosition;
 	}
 
 	[SpecialName]
-	public override void Position(Vector2 value)
+	public override void SetEndPosition(Vector2 value)
 	{
-		position = value;
+		finalPosition = value;
 	}
 
 	[SpecialName]
@@ -1117,7 +1117,7 @@ internal class Slider : HitObjectBase
 					float radiusSquared = (Manager.CircleRadius * Manager.CircleRadius);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
 					// their time is already in TickTimes, so they are still judged.
-					if (DisplayInfo.Mode != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
+					if (DisplayInfo.Mode != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, Position) >= radiusSquared))
 					{
 						Sprites.Add(tick);
 						spanTicks.Add(tick);
@@ -1173,7 +1173,7 @@ internal class Slider : HitObjectBase
 			Repeats[0].ResetColor();
 		}
 		// Ends at the last point traversed, which is the path start when SpanCount is even.
-		Position(to);
+		SetEndPosition(to);
 		// EndTime comes from the summed segment times, not from SpatialLength directly.
 		EndTime = (int)currentTime;
 		if (DisplayContainer != null)
@@ -1261,7 +1261,7 @@ internal class Slider : HitObjectBase
 		// was not clipped, and the texture exists with ContentLost false.
 		if (lastDrawProgress == progress)
 		{
-			if (ackr == lastDrawPosition || !drawClipped)
+			if (Position == lastDrawPosition || !drawClipped)
 			{
 				if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !FadeOverlay.GetTexture().ContentLost)
 				{
@@ -1269,7 +1269,7 @@ internal class Slider : HitObjectBase
 				}
 			}
 		}
-		lastDrawPosition = ackr;
+		lastDrawPosition = Position;
 		ClearCache();
 		lastDrawProgress = progress;
 		List<CurveSegment> segments = new List<CurveSegment>();
@@ -1285,7 +1285,7 @@ internal class Slider : HitObjectBase
 		}
 		// Length to draw inside the last, partial segment.
 		float remaining = ((progress < 1f) ? ((float)drawLength - ((segmentCount == 1) ? 0f : ((float)CumulativeLengths[segmentCount - 2]))) : 0f);
-		DisplayInfo.Playfield.ToScreen(ackr);
+		DisplayInfo.Playfield.ToScreen(Position);
 		DisplayInfo.Playfield.ToScreen(EndPosition());
 		for (int i = drawnSegmentCount; i < segmentCount; i++)
 		{
@@ -1577,7 +1577,7 @@ internal class Slider : HitObjectBase
 	{
 		// The same offset moves control points, curve points, sprites and ball movement, so the
 		// shape is unchanged.
-		Vector2 offset = newPosition - ackr;
+		Vector2 offset = newPosition - Position;
 		base.SetPosition(newPosition, immediate);
 		for (int i = 0; i < ControlPoints.Count; i++)
 		{
@@ -1622,10 +1622,10 @@ internal class Slider : HitObjectBase
 		Head?.SetPosition(newPosition, false);
 		Repeats.ForEach(delegate(SliderRepeat repeat)
 		{
-			repeat.SetPosition(repeat.ackr + offset, false);
+			repeat.SetPosition(repeat.Position + offset, false);
 		});
 		EndPosition(EndPosition() + offset);
-		Position(GetEndPosition() + offset);
+		SetEndPosition(GetEndPosition() + offset);
 	}
 
 	/// <summary>
@@ -1773,7 +1773,7 @@ internal class Slider : HitObjectBase
 
 	/// <summary>
 	/// Returns absolute curve coordinates, unlike PositionAtProgress; without a curve it returns
-	/// ackr.
+	/// Position.
 	/// </summary>
 	internal Vector2 GetPositionAtDistance(float distance)
 	{
@@ -1783,7 +1783,7 @@ internal class Slider : HitObjectBase
 		}
 		if (CurvePoints == null || CumulativeLengths == null || CurvePoints.Count == 0 || CumulativeLengths.Count == 0)
 		{
-			return ackr;
+			return Position;
 		}
 		if ((double)distance == 0.0)
 		{
@@ -1956,7 +1956,7 @@ internal class Slider : HitObjectBase
 			// Tick samples use the control point 2 ms after the tick.
 			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.SampleSet : SampleSet);
-			GameClock.PlaySliderTick(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
+			GameClock.PlaySliderTick(new SampleInfo(HitSoundFlags, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
@@ -1977,13 +1977,13 @@ internal class Slider : HitObjectBase
 			controlPoint = Manager.Data.GetPointAt(StartTime + 5);
 			if (usesDefaultSamples)
 			{
-				hitSound = ackl;
+				hitSound = HitSoundFlags;
 				sampleSet = SampleSet;
 				additionSet = AdditionSet;
 			}
 			else
 			{
-				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : ackl);
+				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : HitSoundFlags);
 				// From Version 14, a stored None is used as is and later resolved from the control
 				// point.
 				sampleSet = ((NormalSamples.Count != 0 && (Manager.Data.Version >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : SampleSet);
@@ -1997,13 +1997,13 @@ internal class Slider : HitObjectBase
 			controlPoint = ((index >= SpanCount || index == -1) ? Manager.Data.GetPointAt(EndTime + 5) : Manager.Data.GetPointAt(RepeatStartTimes[index - 1] + 5));
 			if (usesDefaultSamples)
 			{
-				hitSound = ackl;
+				hitSound = HitSoundFlags;
 				sampleSet = SampleSet;
 				additionSet = AdditionSet;
 			}
 			else
 			{
-				hitSound = ((index >= HitSounds.Count) ? ackl : HitSounds[index]);
+				hitSound = ((index >= HitSounds.Count) ? HitSoundFlags : HitSounds[index]);
 				sampleSet = ((index >= NormalSamples.Count) ? SampleSet : NormalSamples[index]);
 				additionSet = ((index >= AdditionSamples.Count) ? AdditionSet : AdditionSamples[index]);
 			}
@@ -2050,7 +2050,7 @@ internal class Slider : HitObjectBase
 			sampleSet = SampleSet;
 			additionSet = AdditionSet;
 		}
-		GameClock.PlaySlideSound(ackl, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
+		GameClock.PlaySlideSound(HitSoundFlags, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
 	}
 
 	internal override void StopSounds()
@@ -2262,7 +2262,7 @@ internal class Slider : HitObjectBase
 			// One entry per head plus each span end, filled with the current defaults.
 			for (int i = 0; i < SpanCount + 1; i++)
 			{
-				HitSounds.Add(ackl);
+				HitSounds.Add(HitSoundFlags);
 				NormalSamples.Add(SampleSet);
 				AdditionSamples.Add(AdditionSet);
 			}
@@ -2293,7 +2293,7 @@ internal class Slider : HitObjectBase
 		{
 			for (int i = 0; i < difference; i++)
 			{
-				HitSounds.Add(ackl);
+				HitSounds.Add(HitSoundFlags);
 				NormalSamples.Add(SampleSet);
 				AdditionSamples.Add(AdditionSet);
 			}
@@ -2313,7 +2313,7 @@ internal class Slider : HitObjectBase
 		{
 			for (int k = 0; k < NormalSamples.Count; k++)
 			{
-				if (HitSounds[k] != ackl || NormalSamples[k] != SampleSet || AdditionSamples[k] != AdditionSet)
+				if (HitSounds[k] != HitSoundFlags || NormalSamples[k] != SampleSet || AdditionSamples[k] != AdditionSet)
 				{
 					return;
 				}
@@ -2337,7 +2337,7 @@ internal class Slider : HitObjectBase
 		ControlPoints[index] = point;
 		if (index == 0)
 		{
-			ackr = (BasePosition = point);
+			Position = (BasePosition = point);
 			Head.SetPosition(point, false);
 		}
 		SpatialLength = 0.0;
@@ -2348,7 +2348,7 @@ internal class Slider : HitObjectBase
 			ControlPoints[index] = previous;
 			if (index == 0)
 			{
-				ackr = (BasePosition = previous);
+				Position = (BasePosition = previous);
 				Head.SetPosition(previous, false);
 			}
 			SpatialLength = 0.0;

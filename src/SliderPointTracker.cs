@@ -129,8 +129,8 @@ point.wwq = current;
 // Moving the first point also shifts BasePosition by the same offset and moves Head with it.
 if(pointIndex == 0)
 {
-    slider.ackr = slider.BasePosition = slider.BasePosition - offset;
-    slider.Head.SetPosition(slider.ackr, false);
+    slider.Position = slider.BasePosition = slider.BasePosition - offset;
+    slider.Head.SetPosition(slider.Position, false);
 }
 
 CurveType previousCurveKind = slider.CurveKind;

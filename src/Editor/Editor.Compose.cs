@@ -29,7 +29,7 @@ internal sealed partial class Editor
             Press(mouse);
         else if (down && pointIndex >= 0)
             DragPoint(pointSlider, pointIndex, mouse);
-        else if (down && moving != null && moving.ackr != mouse - moveOffset)
+        else if (down && moving != null && moving.Position != mouse - moveOffset)
         {
             // The first move of the press records the step: a press that only selects leaves none.
             if (moved)
@@ -56,14 +56,14 @@ internal sealed partial class Editor
             BeginPointDrag(pointSlider = slider, pointIndex = distances.IndexOf(distances.Min()));
         else
         {
-            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.IsVisible() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
+            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.IsVisible() && Vector2.Distance(h.Position, mouse) < xep.CircleRadius);
             if (moving == null)
             {
                 xhf.afdk();
                 return;
             }
             xhf.afcf(new[] { moving });
-            moveOffset = mouse - moving.ackr;
+            moveOffset = mouse - moving.Position;
             moved = false;
         }
     }
@@ -74,7 +74,7 @@ internal sealed partial class Editor
         HitSoundSet sound = key == Keys.W ? HitSoundSet.Whistle : key == Keys.E ? HitSoundSet.Finish : key == Keys.R ? HitSoundSet.Clap : HitSoundSet.None;
         if (sound != HitSoundSet.None)
             foreach (HitObjectBase h in xhf.Selection)
-                ApplyHitSound(h, sound, (h.ackl & sound) == 0);
+                ApplyHitSound(h, sound, (h.HitSoundFlags & sound) == 0);
         else if (key == Keys.G && InputState.ControlPressed && xhf.Selection.Count == 1 && xhf.Selection[0] is Slider slider)
             ReverseSlider(slider);
         else

@@ -39,7 +39,7 @@ abstract partial class SelectableItemsBase
                     slider.Recalculate(true);
                 else
                 {
-                    ((HitObjectBase)current).SetPosition(((HitObjectBase)current).ackr);
+                    ((HitObjectBase)current).SetPosition(((HitObjectBase)current).Position);
                     layer.Add(current.Sprites);
                 }
             }

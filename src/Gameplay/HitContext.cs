@@ -43,7 +43,6 @@ internal partial class HitContext
     /// <summary>A big (finish) note in the drum mode: both keys of a side hit it.</summary>
     internal bool IsLarge() => (HitSound & Finish) != 0;
 
-    internal Vector2 ackr => Position;
     public virtual Vector2 GetEndPosition() => EndPosition();
     internal bool HasWhistle() => (HitSound & Whistle) != 0;
     internal bool HasClap() => (HitSound & Clap) != 0;

@@ -198,7 +198,7 @@ public class EditorTests : IDisposable
         Editor editor = Open();
         Func<Slider> slider = () => editor.xep.HitObjects.OfType<Slider>().Single();
         Func<string> state = () => string.Join(" ", slider().ControlPoints.Select(p => p.X + "," + p.Y)) + " " + slider().CurveKind
-            + " " + slider().SpanCount + " " + slider().ackl + " " + string.Join(",", slider().HitSounds) + " " + slider().Sprites.Count;
+            + " " + slider().SpanCount + " " + slider().HitSoundFlags + " " + string.Join(",", slider().HitSounds) + " " + slider().Sprites.Count;
         void Check(Action change)
         {
             string before = state();
@@ -259,13 +259,13 @@ public class EditorTests : IDisposable
         Frame(at, true);
         Frame(at + DisplayInfo.Playfield.ToScreen(new Vector2(20, 0)) - DisplayInfo.Playfield.ToScreen(Vector2.Zero), true);
         Frame(at);
-        Assert.Equal(new Vector2(276, 192), circle.ackr);
+        Assert.Equal(new Vector2(276, 192), circle.Position);
         Assert.True(editor.HandleKey(Microsoft.Xna.Framework.Input.Keys.W));
-        Assert.Equal(HitSoundSet.None, circle.ackl);
+        Assert.Equal(HitSoundSet.None, circle.HitSoundFlags);
 
         editor.History.Undo();
         editor.History.Undo();
-        Assert.Equal(new Vector2(256, 192), ((HitObjectBase)editor.xhf.Selection[0]).ackr);
+        Assert.Equal(new Vector2(256, 192), ((HitObjectBase)editor.xhf.Selection[0]).Position);
         Assert.Equal(new Vector2(256, 192), circle.Sprites[0].Position);
     }
 }

@@ -46,7 +46,6 @@ internal partial class ComboCounter
 
 internal abstract partial class ScoreBase
 {
-    internal ushort zql { get => (ushort)CurrentCombo; set => CurrentCombo = value; }
     /// <summary>What the statistics of a play keep of it: the total score.</summary>
     internal int GetStatistic() => GetTotalScore();
 }

@@ -17,10 +17,10 @@ internal class HitCircle : HitObjectBase
     internal HitCircle(ItemSettings manager, Vector2 position, int time, bool newCombo, HitSoundSet sound, int comboOffset)
         : base(manager)
     {
-        ackr = BasePosition = position;
+        Position = BasePosition = position;
         StartTime = EndTime = time;
-        ackk = newCombo ? SampleVariant.Normal | SampleVariant.NewCombo : SampleVariant.Normal;
-        ackl = sound;
+        Variant = newCombo ? SampleVariant.Normal | SampleVariant.NewCombo : SampleVariant.Normal;
+        HitSoundFlags = sound;
         ComboOffset = comboOffset;
         if (manager.ObjectLayer == null)
             return;
@@ -51,7 +51,7 @@ internal class HitCircle : HitObjectBase
     /// <summary>Judged by a press at <paramref name="cursor"/> (playfield units).</summary>
     internal virtual HitResult Hit(Vector2 cursor) => GetHitResult();
 
-    internal override void PlayHitSound() => GameClock.PlayHitSound(new SampleInfo(ackl, SampleSet == SampleSet.None ? SampleSet.Normal : SampleSet, 100, 0, AdditionSet), GetPan(), true);
+    internal override void PlayHitSound() => GameClock.PlayHitSound(new SampleInfo(HitSoundFlags, SampleSet == SampleSet.None ? SampleSet.Normal : SampleSet, 100, 0, AdditionSet), GetPan(), true);
 
     internal override void SetTint(Color colour)
     {
@@ -80,7 +80,7 @@ internal sealed class SliderHeadCircle : HitCircle
 internal sealed class SliderRepeat : HitCircle
 {
     internal SliderRepeat(ItemSettings manager, Vector2 position, int time, int appearTime, bool first, bool notLast, float angle, Slider slider)
-        : base(manager, position, time, false, slider.ackl, 0)
+        : base(manager, position, time, false, slider.HitSoundFlags, 0)
     {
         if (Body == null)
             return;
@@ -114,7 +114,7 @@ internal sealed class TargetCircle : HitCircle
 
     internal override HitResult Hit(Vector2 cursor)
     {
-        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, ackr) / Manager.CircleRadius);
+        Weight = Math.Max(0, 1 - Vector2.Distance(cursor, Position) / Manager.CircleRadius);
         return base.Hit(cursor);
     }
 }

@@ -37,9 +37,8 @@ internal class HitObjectBase : HitObject
         Manager = manager;
     }
 
-    internal new Vector2 ackr { get => base.Position; set => base.Position = value; }
-    internal HitSoundSet ackl { get => (HitSoundSet)HitSound; set => HitSound = (int)value; }
-    internal SampleVariant ackk { get => (SampleVariant)Type; set => Type = (int)value; }
+    internal HitSoundSet HitSoundFlags { get => (HitSoundSet)HitSound; set => HitSound = (int)value; }
+    internal SampleVariant Variant { get => (SampleVariant)Type; set => Type = (int)value; }
     /// <summary>The time of one span of its path.</summary>
     internal int SpanDuration() => Length() / SpanCount;
     internal void SortSprites() => Sprites.Sort((a, b) => a.Depth.CompareTo(b.Depth));
@@ -63,7 +62,7 @@ internal class HitObjectBase : HitObject
     internal virtual void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
     {
         if (!onlySelected || Selected)
-            ackl = add ? ackl | sound : ackl & ~sound;
+            HitSoundFlags = add ? HitSoundFlags | sound : HitSoundFlags & ~sound;
     }
 
     internal virtual HitContext Clone() => (HitContext)MemberwiseClone();
@@ -75,7 +74,7 @@ internal class HitObjectBase : HitObject
     }
 
     /// <summary>Where its movement ends: a circle has none, so it keeps nothing.</summary>
-    public virtual void Position(Vector2 value)
+    public virtual void SetEndPosition(Vector2 value)
     {
     }
 
@@ -107,12 +106,12 @@ internal class HitObjectBase : HitObject
 
     internal virtual void SetPosition(Vector2 position, bool immediate = false)
     {
-        Vector2 offset = position - ackr;
-        ackr = position;
+        Vector2 offset = position - Position;
+        Position = position;
         BasePosition += offset;
     }
 
-    public virtual Vector2 GetPositionAtTime(int time) => ackr;
+    public virtual Vector2 GetPositionAtTime(int time) => Position;
 
     /// <summary>Its judgement now that it is over; the base has no rule and misses.</summary>
     internal virtual HitResult GetHitResult() => HitResult.Miss;
@@ -122,7 +121,7 @@ internal class HitObjectBase : HitObject
     }
 
     /// <summary>The stereo place of its sounds: -0.4 at the playfield's left edge to 0.4 at its right.</summary>
-    protected virtual float GetPan() => (ackr.X / 512f - 0.5f) * 0.8f;
+    protected virtual float GetPan() => (Position.X / 512f - 0.5f) * 0.8f;
 
     /// <summary>Stops the sounds it keeps playing.</summary>
     internal virtual void StopSounds()

@@ -163,7 +163,7 @@ internal class DefaultItemSettings : ItemSettings
             HitCircle circle = slider != null ? slider.Head : (HitCircle)h;
             if (!circle.IsHit)
             {
-                if (pressed && Vector2.Distance(cursor, circle.ackr) <= CircleRadius && Math.Abs((pressTime ?? time) - circle.StartTime) <= HitWindow50)
+                if (pressed && Vector2.Distance(cursor, circle.Position) <= CircleRadius && Math.Abs((pressTime ?? time) - circle.StartTime) <= HitWindow50)
                 {
                     pressed = false;
                     circle.PressTime = pressTime;
