@@ -2371,7 +2371,7 @@ internal sealed partial class ChatOverlay : cak
             ChatLine line = message.abma();
             offset.Y = line.ojx();
             line.okb();
-            chatScroll.Content.mgg<Sprite>(line.Sprites);
+            chatScroll.Content.RemoveRange<Sprite>(line.Sprites);
         }
         else
         {

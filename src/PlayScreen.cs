@@ -577,9 +577,9 @@ internal sealed class PlayScreen : GameplayScreenBase
             this.ClampWidth(this._scoreHitBounceRight);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
         }
-        // Scrolling strips are added only when admb is off or the two counters total under 10.
+        // Scrolling strips are added only when ShowsTeams is off or the two counters total under 10.
         // Without them, _lastWarning stays null and no tiling happens.
-        if (!this.context.fgu.admb || (this.context.fgu.adll.mfs() + this.context.fgu.adln.mfs()) < 10)
+        if (!this.context.ScoreBoard.ShowsTeams || (this.context.ScoreBoard.FirstTeam.PlayerCount + this.context.ScoreBoard.SecondTeam.PlayerCount) < 10)
         {
             this._lastWarning = new Sprite(TextureLoader.Load(StringTable.Get(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
                 (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
@@ -619,9 +619,9 @@ internal sealed class PlayScreen : GameplayScreenBase
     {
         if ((ModUtils.ActiveMods & Mods.Cinema) > 0)
             return;
-        if (this.context.fgu.adku == null || this.context.fgu.adku.sys == null)
+        if (this.context.ScoreBoard.OwnEntry == null || this.context.ScoreBoard.OwnEntry.Sprite == null)
             return;
-        Sprite reference = this.context.fgu.adku.sys;
+        Sprite reference = this.context.ScoreBoard.OwnEntry.Sprite;
         // Vertical shift: with GetHeight() at 480 this adds 480 - 95.5 - 240 = 144.5.
         sprite.Position.Y += DisplayInfo.Area.GetHeight() - ((float) DisplayInfo.Area.GetHeight() - 289f) / 2f - 240f;
         // With DrawWidth/DrawHeight at 1.333 the sprite sits 15 below the reference; a larger ratio moves it
@@ -803,8 +803,8 @@ internal sealed class PlayScreen : GameplayScreenBase
 
         GameContext2.CurrentScore.ReplayFrames = InputManager.CurrentScore.ReplayFrames;
         GameContext2.CurrentScore.PlayerName = StringTable.Get(-1423575580);
-        // Every frame gets jjh and jji set to -150 after the list is stored.
-        InputManager.CurrentScore.ReplayFrames.ForEach(x => { x.jjh = x.jji = -150f; });
+        // Every frame gets MouseX and MouseY set to -150 after the list is stored.
+        InputManager.CurrentScore.ReplayFrames.ForEach(x => { x.MouseX = x.MouseY = -150f; });
     }
 
     internal double ComputeHitRate()

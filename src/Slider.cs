@@ -199,7 +199,7 @@ internal class Slider : HitObjectBase
 			}
 			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, Position, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
 			{
-				iti = false
+				KeepsTexture = false
 			};
 		}
 	}
@@ -422,7 +422,7 @@ internal class Slider : HitObjectBase
 			ClearCache();
 			if (FadeOverlay != null)
 			{
-				FadeOverlay.iti = true;
+				FadeOverlay.KeepsTexture = true;
 				FadeOverlay.Dispose();
 			}
 		}
@@ -948,7 +948,7 @@ internal class Slider : HitObjectBase
 		{
 			if (Sprites.Count > 0)
 			{
-				DisplayContainer.mgg(Sprites);
+				DisplayContainer.RemoveRange(Sprites);
 			}
 			FollowCircle.Transformations.Clear();
 			SliderBall.Transformations.Clear();
@@ -1392,12 +1392,12 @@ internal class Slider : HitObjectBase
 		}
 		if (Head.Body.GetTexture() != null)
 		{
-			TextureLoader.Load(Head.Body.GetTexture().gai + StringTable.Get(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(Head.Body.GetTexture().DisplayName + StringTable.Get(-1423563266), (TextureKind)7, null);
 		}
 		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].Body.GetTexture() : null);
 		if (repeatTexture != null)
 		{
-			TextureLoader.Load(repeatTexture.gai + StringTable.Get(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(repeatTexture.DisplayName + StringTable.Get(-1423563266), (TextureKind)7, null);
 		}
 		width = TextureSize.NextPowerOfTwo(width);
 		height = TextureSize.NextPowerOfTwo(height);
@@ -1420,8 +1420,8 @@ internal class Slider : HitObjectBase
 			target.Bind();
 			// The height is negative, so the rectangle runs up from top + height.
 			System.Drawing.Rectangle area = new System.Drawing.Rectangle(left + offsetX, top + height, width, -(height - offsetY));
-			RendererState.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
-			RendererState.wyc(area);
+			RendererState.SetViewport(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
+			RendererState.SetProjection(area);
 			if (Selected)
 			{
 				ColorPalette.SliderRenderer.DrawSegments(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
@@ -1460,7 +1460,7 @@ internal class Slider : HitObjectBase
 	private static void CreatePooledTexture()
 	{
 		Texture texture = new Texture(TextureSize.NextPowerOfTwo(DisplayInfo.Area.WidthPixels), TextureSize.NextPowerOfTwo(DisplayInfo.Area.HeightPixels));
-		texture.gai = StringTable.Get(-1423563611);
+		texture.DisplayName = StringTable.Get(-1423563611);
 		texture.ClearContent();
 		texturePool.Push(texture);
 	}
@@ -1865,7 +1865,7 @@ internal class Slider : HitObjectBase
 		if (InputManager.LeftPressed || InputManager.RightPressed)
 		{
 			// Records which button started the hold, for CheckHit.
-			trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
+			trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.CurrentButtons));
 		}
 		return Head.GetHitResult();
 	}
@@ -2126,18 +2126,18 @@ internal class Slider : HitObjectBase
 		}
 		bool following = false;
 		bool pressed = false;
-		// A press counts as fresh unless both buttons are held with abep equal to abet.
-		bool freshPress = InputState.aben && (InputState.abeo != (MouseButtons.Left | MouseButtons.Right) || InputState.abep != InputState.abet);
-		if (InputState.aben)
+		// A press counts as fresh unless both buttons are held with PreviousButtons equal to CurrentButtons.
+		bool freshPress = InputState.ButtonHeld && (InputState.HeldButtons != (MouseButtons.Left | MouseButtons.Right) || InputState.PreviousButtons != InputState.CurrentButtons);
+		if (InputState.ButtonHeld)
 		{
 			// Tracking binds to a new button when none is bound, or on a fresh press of a single
 			// button.
-			if ((int)trackingButtons == 0 || (InputState.abet != (MouseButtons.Left | MouseButtons.Right) && freshPress))
+			if ((int)trackingButtons == 0 || (InputState.CurrentButtons != (MouseButtons.Left | MouseButtons.Right) && freshPress))
 			{
-				trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
+				trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.CurrentButtons));
 				pressed = true;
 			}
-			else if (((int)InputState.abet & (int)trackingButtons) > 0)
+			else if (((int)InputState.CurrentButtons & (int)trackingButtons) > 0)
 			{
 				pressed = true;
 			}

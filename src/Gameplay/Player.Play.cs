@@ -6,7 +6,7 @@ internal partial class Player
     /// <summary>The play in progress; null between plays.</summary>
     internal static Player Current;
 
-    internal readonly ScoreBoard fgu = new ScoreBoard();
+    internal readonly ScoreBoard ScoreBoard = new ScoreBoard();
     internal Texture ParticleTexture = TextureLoader.Load("star2", TextureKind.Skin, null);
     internal int FrameCount { get; set; }
     internal int LastCheckTime { get; set; }
@@ -64,19 +64,18 @@ internal sealed class ScoreBoard
 {
     internal sealed class Entry
     {
-        internal Sprite sys;
+        internal Sprite Sprite;
     }
 
     internal sealed class Team
     {
         internal int PlayerCount;
-        internal int mfs() => PlayerCount;
     }
 
     /// <summary>The player's own entry; null while the board is not shown.</summary>
-    internal Entry adku;
+    internal Entry OwnEntry;
     /// <summary>The board shows two teams.</summary>
-    internal bool admb;
-    internal readonly Team adll = new Team();
-    internal readonly Team adln = new Team();
+    internal bool ShowsTeams;
+    internal readonly Team FirstTeam = new Team();
+    internal readonly Team SecondTeam = new Team();
 }

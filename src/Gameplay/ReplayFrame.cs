@@ -20,8 +20,6 @@ internal sealed class ReplayFrame
 
     internal float MouseX { get; set; }
     internal float MouseY { get; set; }
-    internal float jjh { get => MouseX; set => MouseX = value; }
-    internal float jji { get => MouseY; set => MouseY = value; }
 
     internal void SetButtonState(pButtonState buttons) => ButtonState = buttons;
 }

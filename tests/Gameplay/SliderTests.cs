@@ -72,8 +72,8 @@ public class SliderTests : System.IDisposable
     public void FollowingJudgesOneEntryAFrameInItsOwnKind()
     {
         Slider slider = Load("0,0,1000,2,0,L|300:0,2,280").HitObjects.OfType<Slider>().Single();
-        InputState.aben = true;
-        InputState.abet = InputState.abeo = System.Windows.Forms.MouseButtons.Left;
+        InputState.ButtonHeld = true;
+        InputState.CurrentButtons = InputState.HeldButtons = System.Windows.Forms.MouseButtons.Left;
         InputManager.LeftPressed = true;
         int start = GameClock.CurrentTime;
         try
@@ -93,7 +93,7 @@ public class SliderTests : System.IDisposable
         finally
         {
             GameClock.CurrentTime = start;
-            InputState.aben = false;
+            InputState.ButtonHeld = false;
             InputManager.LeftPressed = false;
         }
     }

@@ -58,8 +58,8 @@ internal sealed class TabletInput
 internal static partial class InputState
 {
     /// <summary>Buttons held (the cursor mode's judging sets them): any, now, the frame before, now.</summary>
-    internal static bool aben;
-    internal static MouseButtons abeo, abep, abet;
+    internal static bool ButtonHeld;
+    internal static MouseButtons HeldButtons, PreviousButtons, CurrentButtons;
 }
 
 internal static partial class DisplayInfo
@@ -165,8 +165,8 @@ internal static class RendererState
 {
     internal static bool Batching = true;
 
-    internal static void wyb(System.Drawing.Rectangle area) { }
-    internal static void wyc(System.Drawing.Rectangle area) { }
+    internal static void SetViewport(System.Drawing.Rectangle area) { }
+    internal static void SetProjection(System.Drawing.Rectangle area) { }
 }
 
 /// <summary>A render target on a texture: while bound, drawing goes into the texture.</summary>

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 internal partial class Sprite
 {
     /// <summary>Disposing it keeps its texture (a shared render texture).</summary>
-    internal bool iti { get => !OwnsTexture; set => OwnsTexture = !value; }
+    internal bool KeepsTexture { get => !OwnsTexture; set => OwnsTexture = !value; }
 
     /// <summary>Takes it out of its container.</summary>
     internal void RemoveFromContainer() => Container?.Remove(this);
@@ -15,7 +15,7 @@ internal partial class SpriteContainer
     /// <summary>Its sprites are timed on the audio clock (a play's objects), not the game's.</summary>
     internal bool AudioClock;
 
-    internal void mgg<T>(System.Collections.Generic.IEnumerable<T> drawables) where T : Drawable2
+    internal void RemoveRange<T>(System.Collections.Generic.IEnumerable<T> drawables) where T : Drawable2
     {
         foreach (T drawable in drawables)
             Remove(drawable);
@@ -42,7 +42,7 @@ internal sealed partial class Texture
     {
     }
 
-    internal string gai { get => Label ?? Name; set => Label = value; }
+    internal string DisplayName { get => Label ?? Name; set => Label = value; }
     /// <summary>Clears its content.</summary>
     internal void ClearContent() => ContentLost = false;
 }

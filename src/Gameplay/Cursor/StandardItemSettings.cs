@@ -133,9 +133,9 @@ internal class DefaultItemSettings : ItemSettings
         }
         InputManager.LeftPressed = (down & ButtonSet.Left) > 0;
         InputManager.RightPressed = (down & ButtonSet.Right) > 0;
-        InputState.abep = InputState.abet;
-        InputState.abet = InputState.abeo = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
-        InputState.aben = (buttons | down) != ButtonSet.None;
+        InputState.PreviousButtons = InputState.CurrentButtons;
+        InputState.CurrentButtons = InputState.HeldButtons = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
+        InputState.ButtonHeld = (buttons | down) != ButtonSet.None;
         bool pressed = down != ButtonSet.None;
         lastButtons = buttons;
         Vector2 cursorPixels = DisplayInfo.Playfield.ToScreen(cursor);
