@@ -61,10 +61,10 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         return time <= this.StartTime && !(time < this.StartTime - 200);
     }
 
-    internal bool IsWithinEnd(int index)
+    internal bool IsWithinEnd(int time)
     {
         // True when the value lies in [EndTime, EndTime + PreEmpt].
-        return index >= this.EndTime && !(index > this.EndTime + bhb.Instance.xep.PreEmpt);
+        return time >= this.EndTime && !(time > this.EndTime + bhb.Instance.xep.PreEmpt);
     }
 
     /// <summary>
@@ -74,10 +74,10 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     /// </summary>
     internal void ClampStart(int time)
     {
-        int num = this.GetStartDistance(time);
-        if (this.StartLocked && num > 200)
+        int distance = this.GetStartDistance(time);
+        if (this.StartLocked && distance > 200)
         {
-            if (num > 5000)
+            if (distance > 5000)
             {
                 this.SetStartTime(time + 5000);
             }
@@ -93,10 +93,10 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     /// </summary>
     internal void ClampEnd(int time)
     {
-        int num = this.GetEndDistance(time);
-        if (this.EndLocked && num > bhb.Instance.xep.PreEmpt)
+        int distance = this.GetEndDistance(time);
+        if (this.EndLocked && distance > bhb.Instance.xep.PreEmpt)
         {
-            if (num > 5000)
+            if (distance > 5000)
             {
                 this.SetEndTime(time - 5000);
             }
@@ -114,7 +114,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     }
 
     /// <summary>
-    /// Nothing moves once GetLength() reaches 50. Otherwise the shortfall num3 is
+    /// Nothing moves once GetLength() reaches 50. Otherwise the shortfall is
     /// taken from slack beyond the 200 gap at the start and beyond the PreEmpt gap at the end.
     /// forceShift takes from the start first; otherwise the end goes first.
     /// </summary>
@@ -125,60 +125,60 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             return true;
         }
         ItemSettings settings = bhb.Instance.xep;
-        int num = this.GetStartDistance(startTime);
-        int num2 = this.GetEndDistance(endTime);
-        int num3 = 50 - this.GetLength();
-        int num4;
+        int startDistance = this.GetStartDistance(startTime);
+        int endDistance = this.GetEndDistance(endTime);
+        int shortfall = 50 - this.GetLength();
+        int slack;
         if (forceShift)
         {
-            if (num > 200)
+            if (startDistance > 200)
             {
-                num4 = num - 200;
-                if (num4 >= num3)
+                slack = startDistance - 200;
+                if (slack >= shortfall)
                 {
                     // The lock stays only if slack is left over, that is, the start is not pushed
                     // onto its minimum gap.
-                    this.StartLocked = (num4 != num3);
-                    this.SetStartTime(this.StartTime - num3);
+                    this.StartLocked = (slack != shortfall);
+                    this.SetStartTime(this.StartTime - shortfall);
                     return true;
                 }
                 this.StartLocked = false;
                 this.SetStartTime(startTime + 200);
-                num3 -= num4;
+                shortfall -= slack;
             }
             // Here no end distance means failure at once, without the final clamp.
-            if (num2 <= 0)
+            if (endDistance <= 0)
             {
                 return false;
             }
-            num4 = num2 - settings.PreEmpt;
-            if (num4 >= num3)
+            slack = endDistance - settings.PreEmpt;
+            if (slack >= shortfall)
             {
-                this.EndLocked = (num4 != num3);
-                this.SetEndTime(this.EndTime + num3);
+                this.EndLocked = (slack != shortfall);
+                this.SetEndTime(this.EndTime + shortfall);
                 return true;
             }
         }
         else
         {
-            if (num2 > settings.PreEmpt)
+            if (endDistance > settings.PreEmpt)
             {
-                num4 = num2 - settings.PreEmpt;
-                if (num4 >= num3)
+                slack = endDistance - settings.PreEmpt;
+                if (slack >= shortfall)
                 {
-                    this.EndLocked = (num4 != num3);
-                    this.SetEndTime(this.EndTime + num3);
+                    this.EndLocked = (slack != shortfall);
+                    this.SetEndTime(this.EndTime + shortfall);
                     return true;
                 }
                 this.EndLocked = false;
                 this.SetEndTime(endTime - bhb.Instance.xep.PreEmpt);
-                num3 -= num4;
+                shortfall -= slack;
             }
-            num4 = num - 200;
-            if (num4 >= num3)
+            slack = startDistance - 200;
+            if (slack >= shortfall)
             {
-                this.StartLocked = (num4 != num3);
-                this.SetStartTime(this.StartTime - num3);
+                this.StartLocked = (slack != shortfall);
+                this.SetStartTime(this.StartTime - shortfall);
                 return true;
             }
         }
@@ -210,12 +210,12 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         {
             editor.xhf.afdk();
         }
-        int index;
-        int num;
-        bool result = editor.xlj(this, out index, out num);
+        int gapStart;
+        int gapEnd;
+        bool result = editor.xlj(this, out gapStart, out gapEnd);
         if (result)
         {
-            result = editor.xli(index, num, near);
+            result = editor.xli(gapStart, gapEnd, near);
             if (result)
             {
                 if (updateDisplay)
@@ -224,40 +224,40 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     editor.History.pwf(bux.IncludeChildren, ContentDescriptor.Alpha);
                     editor.History.pwj(this, false);
                 }
-                int num2 = index + 200;
-                int num3 = num - settings.PreEmpt;
+                int defaultStart = gapStart + 200;
+                int defaultEnd = gapEnd - settings.PreEmpt;
                 // lockToCurrent keeps the current times and locks each side that differs from its
                 // default gap. Otherwise unlocked sides snap to the defaults.
                 if (lockToCurrent)
                 {
-                    this.StartLocked = (this.StartTime != num2);
-                    this.EndLocked = (this.EndTime != num3);
+                    this.StartLocked = (this.StartTime != defaultStart);
+                    this.EndLocked = (this.EndTime != defaultEnd);
                 }
                 else
                 {
                     if (!this.StartLocked)
                     {
-                        this.SetStartTime(num2);
+                        this.SetStartTime(defaultStart);
                     }
                     if (!this.EndLocked)
                     {
-                        this.SetEndTime(num3);
+                        this.SetEndTime(defaultEnd);
                     }
                 }
-                // The start is never left earlier than index + 200, whatever its lock.
-                if (this.StartTime < num2)
+                // The start is never left earlier than gapStart + 200, whatever its lock.
+                if (this.StartTime < defaultStart)
                 {
                     this.StartLocked = false;
-                    this.SetStartTime(num2);
+                    this.SetStartTime(defaultStart);
                 }
-                if (this.GetLength() >= 0 && (this.EndTime > num3 || num2 > this.EndTime))
+                if (this.GetLength() >= 0 && (this.EndTime > defaultEnd || defaultStart > this.EndTime))
                 {
                     this.EndLocked = false;
-                    this.SetEndTime(num3);
+                    this.SetEndTime(defaultEnd);
                 }
                 // preferEnd is inverted into forceShift, so preferring the end takes slack from
                 // the end first.
-                result = this.ApplyRange(index, num, !preferEnd);
+                result = this.ApplyRange(gapStart, gapEnd, !preferEnd);
             }
         }
         if (!result)
