@@ -206,27 +206,27 @@ internal class CursorTrail : GameplayScreenBase
     }
 
     /// <summary>
-    /// Returns the position just after every frame with the same time as evt. A new frame therefore
+    /// Returns the position just after every frame with the same time as clickFrame. A new frame therefore
     /// lands behind existing frames at that time, and frames added at one time keep the order they
     /// were added in.
     /// </summary>
-    private static int FindInsertionIndex(List<ReplayFrame> list, ReplayFrame evt)
+    private static int FindInsertionIndex(List<ReplayFrame> list, ReplayFrame clickFrame)
     {
-        int index = list.BinarySearch(evt, timed_event_comparer);
+        int index = list.BinarySearch(clickFrame, timed_event_comparer);
 
         if (index < 0)
             index = ~index;
         else
             // BinarySearch returns an arbitrary match, so we need to look for a better match manually.
-            while (index < list.Count && evt.Time == list[index].Time)
+            while (index < list.Count && clickFrame.Time == list[index].Time)
                 ++index;
 
         return index;
     }
 
-    private static void AddTimedEvent(List<ReplayFrame> events, ReplayFrame evt)
+    private static void AddTimedEvent(List<ReplayFrame> events, ReplayFrame clickFrame)
     {
-        events.Insert(FindInsertionIndex(events, evt), evt);
+        events.Insert(FindInsertionIndex(events, clickFrame), clickFrame);
     }
 
     private static Vector2 AngleToPosition(float angle, float radius)
@@ -245,16 +245,16 @@ internal class CursorTrail : GameplayScreenBase
         EasingType easing = autopilot ? EasingType.InOutCubic : EasingType.Out;
 
         InputManager.ReplayScore.ReplayFrames = new List<ReplayFrame>();
-        List<ReplayFrame> replay_set = InputManager.ReplayScore.ReplayFrames;
+        List<ReplayFrame> frames = InputManager.ReplayScore.ReplayFrames;
         // Lead-in frames: an early anchor, then a point 1500 ms before the first object, then a
         // move to the spinner centre 1000 ms before it.
-        AddTimedEvent(replay_set, new ReplayFrame(-100000, 256f, 500f, pButtonState.None));
-        AddTimedEvent(replay_set, new ReplayFrame(Items.HitObjects[0].StartTime - 1500, 256f, 500f, pButtonState.None));
-        AddTimedEvent(replay_set, new ReplayFrame(Items.HitObjects[0].StartTime - 1000, 256f, 192f, pButtonState.None));
+        AddTimedEvent(frames, new ReplayFrame(-100000, 256f, 500f, pButtonState.None));
+        AddTimedEvent(frames, new ReplayFrame(Items.HitObjects[0].StartTime - 1500, 256f, 500f, pButtonState.None));
+        AddTimedEvent(frames, new ReplayFrame(Items.HitObjects[0].StartTime - 1000, 256f, 192f, pButtonState.None));
         // One 60 Hz frame (16.67 ms), scaled by the active speed mods. It is the step for all
         // interpolated movement below.
         float frameInterval = (float)ItemSettings.ScaleDuration(16.666666666666668);
-        Vector2 posInv = new Vector2(256f, 192f);
+        Vector2 spinnerCentre = new Vector2(256f, 192f);
         int reactionTime = (int)ItemSettings.ScaleDuration(100d);
         int actionValue = 0;
 
@@ -282,33 +282,33 @@ internal class CursorTrail : GameplayScreenBase
                 {
                     if (!(pre is Spinner) && h.StartTime - pre.EndTime < 1000)
                     {
-                        AddTimedEvent(replay_set, new ReplayFrame(pre.EndTime + Items.HitWindow50, pre.EndPosition().X, pre.EndPosition().Y, pButtonState.None));
+                        AddTimedEvent(frames, new ReplayFrame(pre.EndTime + Items.HitWindow50, pre.EndPosition().X, pre.EndPosition().Y, pButtonState.None));
                     }
                     if (!(h is Spinner))
                     {
-                        AddTimedEvent(replay_set, new ReplayFrame(h.StartTime - 400, h.Position.X, h.Position.Y, pButtonState.None));
+                        AddTimedEvent(frames, new ReplayFrame(h.StartTime - 400, h.Position.X, h.Position.Y, pButtonState.None));
                     }
                 }
                 else if (h.StartTime - Items.HitWindow50 > pre.EndTime + Items.HitWindow50 + 50)
                 {
                     if (!(pre is Spinner) && h.StartTime - pre.EndTime < 1000)
                     {
-                        AddTimedEvent(replay_set, new ReplayFrame(pre.EndTime + Items.HitWindow50, pre.EndPosition().X, pre.EndPosition().Y, pButtonState.None));
+                        AddTimedEvent(frames, new ReplayFrame(pre.EndTime + Items.HitWindow50, pre.EndPosition().X, pre.EndPosition().Y, pButtonState.None));
                     }
                     if (!(h is Spinner))
                     {
-                        AddTimedEvent(replay_set, new ReplayFrame(h.StartTime - Items.HitWindow50, h.Position.X, h.Position.Y, pButtonState.None));
+                        AddTimedEvent(frames, new ReplayFrame(h.StartTime - Items.HitWindow50, h.Position.X, h.Position.Y, pButtonState.None));
                     }
                 }
                 else if (h.StartTime - Items.HitWindow100 > pre.EndTime + Items.HitWindow100 + 50)
                 {
                     if (!(pre is Spinner) && h.StartTime - pre.EndTime < 1000)
                     {
-                        AddTimedEvent(replay_set, new ReplayFrame(pre.EndTime + Items.HitWindow100, pre.EndPosition().X, pre.EndPosition().Y, pButtonState.None));
+                        AddTimedEvent(frames, new ReplayFrame(pre.EndTime + Items.HitWindow100, pre.EndPosition().X, pre.EndPosition().Y, pButtonState.None));
                     }
                     if (!(h is Spinner))
                     {
-                        AddTimedEvent(replay_set, new ReplayFrame(h.StartTime - Items.HitWindow100, h.Position.X, h.Position.Y, pButtonState.None));
+                        AddTimedEvent(frames, new ReplayFrame(h.StartTime - Items.HitWindow100, h.Position.X, h.Position.Y, pButtonState.None));
                     }
                 }
             }
@@ -321,66 +321,66 @@ internal class CursorTrail : GameplayScreenBase
             {
                 // A spinner is entered where the cursor already is, so the aim point is derived
                 // from the last frame.
-                endPosition.X = replay_set[replay_set.Count - 1].MouseX;
-                endPosition.Y = replay_set[replay_set.Count - 1].MouseY;
+                endPosition.X = frames[frames.Count - 1].MouseX;
+                endPosition.Y = frames[frames.Count - 1].MouseY;
 
-                Vector2 hitPosition = posInv - endPosition;
-                float hitPos = hitPosition.Length();
+                Vector2 hitPosition = spinnerCentre - endPosition;
+                float distance = hitPosition.Length();
                 // This is the tangent length from the cursor to the radius-50 circle around
-                // posInv. For a distance of 130 it is sqrt(16900 - 2500) = 120. It is only used
+                // spinnerCentre. For a distance of 130 it is sqrt(16900 - 2500) = 120. It is only used
                 // when the distance is over 50, where the root is real.
-                float subhitPos = (float)Math.Sqrt(hitPos * hitPos - 2500f);
+                float tangentLength = (float)Math.Sqrt(distance * distance - 2500f);
 
-                if (hitPos > 50f)
+                if (distance > 50f)
                 {
-                    float pAngle = (float)Math.Asin(50f / hitPos);
-                    if (pAngle > 0f) spinDirection = -1f;
+                    float tangentAngle = (float)Math.Asin(50f / distance);
+                    if (tangentAngle > 0f) spinDirection = -1f;
                     else spinDirection = 1f;
                     // Rotating the vector to the centre by asin(50/d) and scaling it to the
                     // tangent length gives the tangent point. The cursor then joins the circle
                     // without a sharp turn.
-                    float rotatedX = hitPosition.X * (float)Math.Cos(pAngle) - hitPosition.Y * (float)Math.Sin(pAngle);
-                    hitPosition.Y = hitPosition.X * (float)Math.Sin(pAngle) + hitPosition.Y * (float)Math.Cos(pAngle);
+                    float rotatedX = hitPosition.X * (float)Math.Cos(tangentAngle) - hitPosition.Y * (float)Math.Sin(tangentAngle);
+                    hitPosition.Y = hitPosition.X * (float)Math.Sin(tangentAngle) + hitPosition.Y * (float)Math.Cos(tangentAngle);
                     hitPosition.X = rotatedX;
                     hitPosition.Normalize();
-                    hitPosition *= subhitPos;
+                    hitPosition *= tangentLength;
                     endPosition += hitPosition;
                     moveEasing = EasingType.In;
                 }
                 else if (hitPosition.Length() > 0f)
-                    endPosition = posInv - hitPosition * (50f / hitPosition.Length());
+                    endPosition = spinnerCentre - hitPosition * (50f / hitPosition.Length());
                 else
-                    endPosition = posInv + new Vector2(0f, -50f);
+                    endPosition = spinnerCentre + new Vector2(0f, -50f);
             }
 
-            if (replay_set.Count > 0)
+            if (frames.Count > 0)
             {
-                ReplayFrame endP = replay_set[replay_set.Count - 1];
+                ReplayFrame lastFrame = frames[frames.Count - 1];
                 // The cursor waits until (PreEmpt - reactionTime) before the object. With a
                 // PreEmpt of 1200 and a reactionTime of 100, it starts moving 1100 ms ahead.
-                int last_init_time = h.StartTime - (int)Math.Max(0d, (double)(Items.PreEmpt - reactionTime));
-                if (last_init_time > endP.Time)
+                int moveStart = h.StartTime - (int)Math.Max(0d, (double)(Items.PreEmpt - reactionTime));
+                if (moveStart > lastFrame.Time)
                 {
-                    endP = new ReplayFrame(last_init_time, endP.MouseX, endP.MouseY, endP.ButtonState);
-                    AddTimedEvent(replay_set, endP);
+                    lastFrame = new ReplayFrame(moveStart, lastFrame.MouseX, lastFrame.MouseY, lastFrame.ButtonState);
+                    AddTimedEvent(frames, lastFrame);
                 }
-                Vector2 position = new Vector2(endP.MouseX, endP.MouseY);
+                Vector2 position = new Vector2(lastFrame.MouseX, lastFrame.MouseY);
                 StandardItemSettings standardItems = Items as StandardItemSettings;
-                double timeDistance = ItemSettings.UnscaleDuration((double)(h.StartTime - endP.Time), ModUtils.ActiveMods);
+                double timeDistance = ItemSettings.UnscaleDuration((double)(h.StartTime - lastFrame.Time), ModUtils.ActiveMods);
                 bool moved = false;
 
                 if (standardItems != null && timeDistance > 0d)
                 {
-                    Vector2 dif = position - endPosition;
+                    Vector2 jump = position - endPosition;
                     // Movement frames are only generated for a far enough jump or a long enough
                     // gap. The threshold is SpacingFactor * (1.5 + 100 / ms gap), so a 100 ms gap
                     // needs more than 2.5 * SpacingFactor. Gaps of 266 ms or more always move.
-                    if (dif.Length() > standardItems.SpacingFactor * (1.5 + 100d / timeDistance) || timeDistance >= 266d)
+                    if (jump.Length() > standardItems.SpacingFactor * (1.5 + 100d / timeDistance) || timeDistance >= 266d)
                     {
-                        for (float time = endP.Time + frameInterval; time < h.StartTime; time += frameInterval)
+                        for (float time = lastFrame.Time + frameInterval; time < h.StartTime; time += frameInterval)
                         {
-                            Vector2 newPos = Interpolation.ValueAt(position, endPosition, (double)time, (double)endP.Time, (float)h.StartTime, moveEasing);
-                            AddTimedEvent(replay_set, new ReplayFrame((int)time, newPos.X, newPos.Y, endP.ButtonState));
+                            Vector2 newPos = Interpolation.ValueAt(position, endPosition, (double)time, (double)lastFrame.Time, (float)h.StartTime, moveEasing);
+                            AddTimedEvent(frames, new ReplayFrame((int)time, newPos.X, newPos.Y, lastFrame.ButtonState));
                         }
                         // After a real move the next click starts again on Left1.
                         actionValue = 0;
@@ -394,74 +394,74 @@ internal class CursorTrail : GameplayScreenBase
             }
 
             pButtonState state = actionValue % 2 == 0 ? pButtonState.Left1 : pButtonState.Right1;
-            pButtonState buttonId = pButtonState.None;
+            pButtonState heldButton = pButtonState.None;
 
-            ReplayFrame evt = new ReplayFrame(h.StartTime, endPosition.X, endPosition.Y, state);
+            ReplayFrame clickFrame = new ReplayFrame(h.StartTime, endPosition.X, endPosition.Y, state);
 
             ReplayFrame endEvent = new ReplayFrame(h.EndTime + endOffset, h.EndPosition().X, h.EndPosition().Y, pButtonState.None);
 
             // This is the frame just before the click. If a button is still held there, the click
             // must not reuse that button.
-            int tempo = FindInsertionIndex(replay_set, evt) - 1;
+            int previousIndex = FindInsertionIndex(frames, clickFrame) - 1;
 
-            if (tempo >= 0)
+            if (previousIndex >= 0)
             {
-                buttonId = replay_set[tempo].ButtonState;
-                if (buttonId != pButtonState.None)
+                heldButton = frames[previousIndex].ButtonState;
+                if (heldButton != pButtonState.None)
                 {
-                    if (buttonId == state)
+                    if (heldButton == state)
                     {
                         // Switches to the other of Left1 and Right1.
                         state = (pButtonState.Left1 | pButtonState.Right1) & ~state;
-                        evt.SetButtonState(state);
+                        clickFrame.SetButtonState(state);
                     }
 
-                    int next = FindInsertionIndex(replay_set, endEvent);
+                    int next = FindInsertionIndex(frames, endEvent);
                     // And then following events until the object end are updated to maintain the button state
-                    if (tempo < replay_set.Count - 1)
-                        replay_set.RemoveRange(tempo + 1, Math.Max(0, (next) - (tempo + 1)));
-                    for (int k = tempo + 1; k < replay_set.Count; ++k)
+                    if (previousIndex < frames.Count - 1)
+                        frames.RemoveRange(previousIndex + 1, Math.Max(0, (next) - (previousIndex + 1)));
+                    for (int k = previousIndex + 1; k < frames.Count; ++k)
                     {
                         // The last frame keeps its own state unless it still holds the old button.
-                        if (k < replay_set.Count - 1 || replay_set[k].ButtonState == buttonId)
-                            replay_set[k].SetButtonState(state);
+                        if (k < frames.Count - 1 || frames[k].ButtonState == heldButton)
+                            frames[k].SetButtonState(state);
                     }
                 }
             }
 
-            AddTimedEvent(replay_set, evt);
+            AddTimedEvent(frames, clickFrame);
 
             if (h is SpinnerOsu)
             {
-                Vector2 offset = endPosition - posInv;
+                Vector2 offset = endPosition - spinnerCentre;
                 float startAngle = offset.Length() == 0f ? 0f : (float)Math.Atan2(offset.Y, offset.X);
-                float rAngle;
+                float spinAngle;
                 for (float time = h.StartTime + frameInterval; time < h.EndTime; time += frameInterval)
                 {
                     // The angle is the unscaled elapsed ms times the direction, divided by 20: one
                     // radian per 20 ms. A 1000 ms spinner turns 50 radians, about 8 turns, at
                     // radius 50.
-                    rAngle = (float)ItemSettings.UnscaleDuration((double)(time - h.StartTime)) * spinDirection;
-                    Vector2 spinPosition = posInv + AngleToPosition(rAngle / 20f + startAngle, 50f);
-                    AddTimedEvent(replay_set, new ReplayFrame((int)time, spinPosition.X, spinPosition.Y, state));
+                    spinAngle = (float)ItemSettings.UnscaleDuration((double)(time - h.StartTime)) * spinDirection;
+                    Vector2 spinPosition = spinnerCentre + AngleToPosition(spinAngle / 20f + startAngle, 50f);
+                    AddTimedEvent(frames, new ReplayFrame((int)time, spinPosition.X, spinPosition.Y, state));
                 }
-                rAngle = (float)ItemSettings.UnscaleDuration((double)(h.EndTime - h.StartTime)) * spinDirection;
-                Vector2 endSpinnerPos = posInv + AngleToPosition(rAngle / 20f + startAngle, 50f);
-                AddTimedEvent(replay_set, new ReplayFrame(h.EndTime, endSpinnerPos.X, endSpinnerPos.Y, state));
+                spinAngle = (float)ItemSettings.UnscaleDuration((double)(h.EndTime - h.StartTime)) * spinDirection;
+                Vector2 endSpinnerPos = spinnerCentre + AngleToPosition(spinAngle / 20f + startAngle, 50f);
+                AddTimedEvent(frames, new ReplayFrame(h.EndTime, endSpinnerPos.X, endSpinnerPos.Y, state));
                 // Release at the spinner's final point so the cursor does not jump back.
                 endEvent.MouseX = endSpinnerPos.X;
                 endEvent.MouseY = endSpinnerPos.Y;
             }
             else if (h is Slider)
             {
-                Slider sliderCircle = h as Slider;
-                int c = 0;
-                foreach (Transformation tr in sliderCircle.FollowCircle.Transformations.FindAll(x => x.Type == AnimationType.Movement))
+                Slider slider = h as Slider;
+                int shortStart = 0;
+                foreach (Transformation tr in slider.FollowCircle.Transformations.FindAll(x => x.Type == AnimationType.Movement))
                 {
-                    // After a short transform, c holds its start time. Following transforms ending
+                    // After a short transform, shortStart holds its start time. Following transforms ending
                     // within one frame interval of it are skipped, which avoids near-duplicate
                     // frames.
-                    if (c == 0 || !(tr.EndTime - c < frameInterval))
+                    if (shortStart == 0 || !(tr.EndTime - shortStart < frameInterval))
                     {
                         // Long follow-circle moves are sampled every frame interval. Short ones
                         // only add their start point.
@@ -470,23 +470,23 @@ internal class CursorTrail : GameplayScreenBase
                             for (float d = tr.StartTime + frameInterval; d < tr.EndTime; d += frameInterval)
                             {
                                 Vector2 end = Interpolation.ValueAt(tr.StartVector, tr.EndVector, (double)d, (double)tr.StartTime, (float)tr.EndTime, tr.Easing);
-                                AddTimedEvent(replay_set, new ReplayFrame((int)d, end.X, end.Y, state));
+                                AddTimedEvent(frames, new ReplayFrame((int)d, end.X, end.Y, state));
                             }
                         }
                         else
                         {
-                            AddTimedEvent(replay_set, new ReplayFrame(tr.StartTime, tr.StartVector.X, tr.StartVector.Y, state));
-                            c = tr.StartTime;
+                            AddTimedEvent(frames, new ReplayFrame(tr.StartTime, tr.StartVector.X, tr.StartVector.Y, state));
+                            shortStart = tr.StartTime;
                         }
                     }
                 }
 
-                AddTimedEvent(replay_set, new ReplayFrame(h.EndTime, h.EndPosition().X, h.EndPosition().Y, state));
+                AddTimedEvent(frames, new ReplayFrame(h.EndTime, h.EndPosition().X, h.EndPosition().Y, state));
             }
 
             // The release frame is only added if no later frame already exists.
-            if (replay_set[replay_set.Count - 1].Time <= endEvent.Time)
-                AddTimedEvent(replay_set, endEvent);
+            if (frames[frames.Count - 1].Time <= endEvent.Time)
+                AddTimedEvent(frames, endEvent);
         }
         GameContext2.CurrentScore.ReplayFrames = InputManager.ReplayScore.ReplayFrames;
         GameContext2.CurrentScore.PlayerName = StringTable.Get(-1423622602);
