@@ -75,7 +75,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // of the display.
         if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Flashlight) > 0)
         {
-            Sprite flashlightCover = new Sprite(DisplayInfo.WhitePixel, (Anchor)3, Origins.TopLeft, (Alignment)0, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
+            Sprite flashlightCover = new Sprite(DisplayInfo.WhitePixel, Anchor.Centre, Origins.TopLeft, Alignment.Default, new Vector2(640f, 0f), 0.0f, true, Color.Black, null);
             flashlightCover.Scale = 1.6f;
             flashlightCover.VectorScale = new Vector2((float) (DisplayInfo.Area.GetWidth() - 640), (float) DisplayInfo.Area.GetHeight());
             this.flashlightContainer.Add((Drawable2) flashlightCover);
@@ -133,7 +133,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 sprite.Position.Y -= (float) sprite.TagNumeric / 11.5f;
                 sprite.TagNumeric -= 7;
                 if (sprite.TagNumeric < 70 && sprite.Transformations.Count < 1)
-                    sprite.FadeOut(300, (EasingType)0, 0);
+                    sprite.FadeOut(300, EasingType.None, 0);
                 if (sprite.TagNumeric < -32)
                     sprite.AlwaysDraw = false;
             }
@@ -192,8 +192,8 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void OnObjectResult(HitResult result, double value, bool flag, HitContext hitObject)
     {
-        if (result == (HitResult)2097152)
-            this._triangleFadingHandler.SetState((HudState)4, true);
+        if (result == HitResult.DenDenComplete)
+            this._triangleFadingHandler.SetState(HudState.Clear, true);
         base.OnObjectResult(result, value, flag, hitObject);
     }
 
@@ -218,7 +218,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 tex2 = slider.HeadCircle.Overlay.GetTexture();
             }
             float z = 1f - 0.03f * SpriteContainer.DepthAtTime(hitObject != null ? hitObject.StartTime : 0.1f) / 0.8f;
-            var flying = new Sprite(tex, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)
+            var flying = new Sprite(tex, Anchor.BottomRight, Origins.Centre, Alignment.Standard, BackgroundLayer.HitPosition, z, true, hitObject?.Colour ?? new Color(252, 184, 6), null)
             {
                 Scale = hitObject?.Sprites[0].Scale ?? 0.7f
             };
@@ -227,7 +227,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             flying.TagNumeric = 169;
             this._warningStart.Add(flying);
             // The overlay layer sits 0.0006 in front of the coloured layer, so it draws on top.
-            flying = new Sprite(tex2, (Anchor)2, Origins.Centre, (Alignment)1, BackgroundLayer.HitPosition, z + 0.000600f, true, Color.White, null)
+            flying = new Sprite(tex2, Anchor.BottomRight, Origins.Centre, Alignment.Standard, BackgroundLayer.HitPosition, z + 0.000600f, true, Color.White, null)
             {
                 Scale = hitObject?.Sprites[0].Scale ?? 0.7f
             };
@@ -240,7 +240,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 // Any earlier scale pulse is removed first, so a rapid hit restarts the pulse
                 // instead of stacking a second one.
                 this._bottomMask.Transformations.RemoveAll(d => d.Type == AnimationType.Scale);
-                this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 80, (EasingType)1));
+                this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.85f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 80, EasingType.In));
             }
         }
         var leftCentre = false;
@@ -275,15 +275,15 @@ internal sealed class PlayScreen : GameplayScreenBase
                 // fades out between 100 and 150 ms after now.
                 this._coverLeft.Transformations.Clear();
                 this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._coverLeft.Alpha, 1f, DisplayInfo.Time,
-                    DisplayInfo.Time + (int) ((1f - this._coverLeft.Alpha) * 80f), (EasingType)1));
-                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
+                    DisplayInfo.Time + (int) ((1f - this._coverLeft.Alpha) * 80f), EasingType.In));
+                this._coverLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, EasingType.None));
             }
             if (InputManager.RightCentrePressed)
             {
                 this._coverRight.Transformations.Clear();
                 this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, this._coverRight.Alpha, 1f, DisplayInfo.Time,
-                    DisplayInfo.Time + (int) ((1f - this._coverRight.Alpha) * 80f), (EasingType)1));
-                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
+                    DisplayInfo.Time + (int) ((1f - this._coverRight.Alpha) * 80f), EasingType.In));
+                this._coverRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, EasingType.None));
             }
         }
         if (InputManager.LeftRimPressed || InputManager.RightRimPressed)
@@ -295,15 +295,15 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 this._scoreHitBounceLeft.Transformations.Clear();
                 this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceLeft.Alpha, 1f, DisplayInfo.Time,
-                    DisplayInfo.Time + (int) ((1f - this._scoreHitBounceLeft.Alpha) * 80f), (EasingType)1));
-                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
+                    DisplayInfo.Time + (int) ((1f - this._scoreHitBounceLeft.Alpha) * 80f), EasingType.In));
+                this._scoreHitBounceLeft.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, EasingType.None));
             }
             if (InputManager.RightRimPressed)
             {
                 this._scoreHitBounceRight.Transformations.Clear();
                 this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, this._scoreHitBounceRight.Alpha, 1f,
-                    DisplayInfo.Time, DisplayInfo.Time + (int) ((1f - this._scoreHitBounceRight.Alpha) * 80f), (EasingType)1));
-                this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, (EasingType)0));
+                    DisplayInfo.Time, DisplayInfo.Time + (int) ((1f - this._scoreHitBounceRight.Alpha) * 80f), EasingType.In));
+                this._scoreHitBounceRight.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0f, DisplayInfo.Time + 100, DisplayInfo.Time + 150, EasingType.None));
             }
         }
         // This must run after the sounds and flashes above, which read the remapped keys.
@@ -340,7 +340,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (this.score.pass || ((Mods) this.score.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
             DisplayInfo.tfo)
         {
-            this._triangleFadingHandler.SetState((HudState)4, true);
+            this._triangleFadingHandler.SetState(HudState.Clear, true);
             base.CheckFailOnMiss();
         }
         else
@@ -393,16 +393,16 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             this._bottomMask.Transformations.Clear();
             this._bottomMask.FadeIn(100, 0, 0);
-            this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 120, (EasingType)1));
+            this._bottomMask.Transformations.Add(new Transformation(AnimationType.Scale, 0.1f, 0.7f, DisplayInfo.Time, DisplayInfo.Time + 120, EasingType.In));
             this._fullComboMask.FadeIn(150, 0, 0);
-            this._triangleFadingHandler.SetState((HudState)3, false);
+            this._triangleFadingHandler.SetState(HudState.Kiai, false);
         }
         else
         {
             this._bottomMask.Transformations.Clear();
             this._bottomMask.FadeOut(600, 0, 0);
             this._fullComboMask.FadeOut(150, 0, 0);
-            this._triangleFadingHandler.SetState((HudState)1, false);
+            this._triangleFadingHandler.SetState(HudState.Idle, false);
         }
         base.SetMasksVisible(visible);
     }
@@ -413,7 +413,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         this._triangleFadingHandler = new GameplayHud();
         this._triangleFadingHandler.Load();
         this._triangleFadingHandler.SetPosition(new Vector2(0.0f, 160f));
-        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423635091), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423635091), TextureKind.Skin, null), Anchor.BottomRight, Origins.Centre, Alignment.Default,
             BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 180), null)
         {
             Scale = 0.73f
@@ -425,7 +425,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._scoreMultBouncer.DrawWidth = Math.Min(256, this._scoreMultBouncer.DrawWidth);
             this._scoreMultBouncer.RefreshSize();
         }
-        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423576382), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423576382), TextureKind.Skin, null), Anchor.BottomRight, Origins.Centre, Alignment.Default,
             BackgroundLayer.HitPosition, 0.021f, true, new Color(byte.MaxValue, byte.MaxValue, byte.MaxValue, 120), null)
         {
             Scale = 0.7f
@@ -437,34 +437,34 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._scoreMultBouncer.RefreshSize();
         }
 
-        this._bottomMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575761), (TextureKind)3, null), (Anchor)2, Origins.Centre, (Alignment)0,
+        this._bottomMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575761), TextureKind.Skin, null), Anchor.BottomRight, Origins.Centre, Alignment.Default,
             BackgroundLayer.HitPosition, 0.02f, true, new Color(255, 228, 0, 0), null)
         {
             Scale = 0.7f
         };
         this.hitObjectManager.ObjectLayer.Add(this._bottomMask);
         this._drumBase =
-            new Sprite(TextureLoader.Load(StringTable.Get(-1423575748), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 135f),
+            new Sprite(TextureLoader.Load(StringTable.Get(-1423575748), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default, new Vector2(0.0f, 135f),
                 0.95f, true, Color.White, null);
         this.ClampWidth(this._drumBase);
         this.hitObjectManager.ObjectLayer.Add(this._drumBase);
-        Sprite laneBackground = new Sprite(DisplayInfo.WhitePixel, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 143f),
+        Sprite laneBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Standard, Origins.TopLeft, Alignment.Default, new Vector2(0.0f, 143f),
             0.0003f, true, Color.Black, null);
         laneBackground.Scale = 1.6f;
         laneBackground.VectorScale = new Vector2(1024f, 109f);
         // From skin version 2.1 the lane pieces start at x 0; older skins start them at x 113.
         if (ColorPalette.Current.Version >= 2.1)
         {
-            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(0.0f, 135f), 0.0004f, true, Color.White, null);
-            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(0.0f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
         else
         {
-            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._scoreMultBouncer = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(113f, 135f), 0.0004f, true, Color.White, null);
-            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
+            this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(113f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
         if (DisplayInfo.Area.xpf())
@@ -481,7 +481,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // over it.
         if ((ModUtils.ActiveMods & Mods.Cinema) <= 0)
         {
-            var bottomMaskDark = new Sprite(DisplayInfo.WhitePixel, (Anchor) 6, Origins.TopLeft, (Alignment)0, new Vector2(0.0f, 253f),
+            var bottomMaskDark = new Sprite(DisplayInfo.WhitePixel, Anchor.Standard, Origins.TopLeft, Alignment.Default, new Vector2(0.0f, 253f),
                 0.0f, true, Color.Black, null)
             {
                 HandleInput = false,
@@ -493,7 +493,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                 Color.TransparentWhite)
             {
                 Origin = Origins.CentreRight,
-                Field = (Anchor)8
+                Field = Anchor.BottomLeft
             };
             this._cinemaText.SetBold(true);
             this._cinemaText.SetTypeface((AnchorMode)12);
@@ -503,8 +503,8 @@ internal sealed class PlayScreen : GameplayScreenBase
         {
             if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
             {
-                var hiddenCover = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
-                    (Alignment)0,
+                var hiddenCover = new Sprite(TextureLoader.Load(StringTable.Get(-1423575799), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft,
+                    Alignment.Default,
                     new Vector2(DisplayInfo.Area.GetWidth() - 2 * DisplayInfo.Area.GetExtraWidth() / DisplayInfo.Area.GetRatio(), 135f), 0.1f,
                     true, new Color(0, 0, 0, 255), null)
                 {
@@ -537,43 +537,43 @@ internal sealed class PlayScreen : GameplayScreenBase
         this.hitObjectManager.ObjectLayer.Add(keyLabel);
         if (ColorPalette.Current.Version >= 2.1)
         {
-            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
             this.hitObjectManager.ObjectLayer.Add(this._coverLeft);
-            this._coverRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._coverRight);
-            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
-                (Alignment)0, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft,
+                Alignment.Default, new Vector2(0.0f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceLeft);
-            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
-                (Alignment)0, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
+            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft,
+                Alignment.Default, new Vector2(56f, 135f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
         }
         else
         {
-            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(18f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverLeft);
             this.hitObjectManager.ObjectLayer.Add(this._coverLeft);
-            this._coverRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment)0,
+            this._coverRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575690), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(54f, 166f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._coverRight);
             this._coverRight.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._coverRight);
-            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
-                (Alignment)0, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
+            this._scoreHitBounceLeft = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft,
+                Alignment.Default, new Vector2(8f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceLeft);
             this._scoreHitBounceLeft.SetFlipped(true);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceLeft);
-            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
-                (Alignment)0, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
+            this._scoreHitBounceRight = new Sprite(TextureLoader.Load(StringTable.Get(-1423575743), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft,
+                Alignment.Default, new Vector2(53f, 158f), 0.96f, true, Color.TransparentWhite, null);
             this.ClampWidth(this._scoreHitBounceRight);
             this.hitObjectManager.ObjectLayer.Add(this._scoreHitBounceRight);
         }
@@ -581,21 +581,21 @@ internal sealed class PlayScreen : GameplayScreenBase
         // Without them, _lastWarning stays null and no tiling happens.
         if (!this.context.ScoreBoard.ShowsTeams || (this.context.ScoreBoard.FirstTeam.PlayerCount + this.context.ScoreBoard.SecondTeam.PlayerCount) < 10)
         {
-            this._lastWarning = new Sprite(TextureLoader.Load(StringTable.Get(-1423575640), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft,
-                (Alignment) 1, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
+            this._lastWarning = new Sprite(TextureLoader.Load(StringTable.Get(-1423575640), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft,
+                Alignment.Standard, new Vector2(0.0f, 0.0f), 0.0f, false, Color.White, null);
             this.context.BurstLayer.Add(this._lastWarning);
             this._lastWarning.Scale = 1.4f;
             // The first strip scrolls 1400 units left over 34400 ms, about 0.04 units per ms, from
             // time -LeadIn.
             this._lastWarning.Transformations.Add(new Transformation(Vector2.Zero, new Vector2(-1400f, 0.0f), -this.context.LeadIn,
-                -this.context.LeadIn + 34400, (EasingType)0));
+                -this.context.LeadIn + 34400, EasingType.None));
             this._warningKiai.Add(this._lastWarning);
         }
         if ((bool)ApiConstants.ComboBursts)
-            this.comboBurstTextures = TextureLoader.LoadAnimation(StringTable.Get(-1423575625), (TextureKind)7, true);
-        TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null);
-        this._lyrical = TextureLoader.Load(StringTable.Get(-1423575640), (TextureKind)3, null);
-        this._lyricalBold = TextureLoader.Load(StringTable.Get(-1423575652), (TextureKind)3, null);
+            this.comboBurstTextures = TextureLoader.LoadAnimation(StringTable.Get(-1423575625), TextureKind.External, true);
+        TextureLoader.Load(StringTable.Get(-1423575789), TextureKind.Skin, null);
+        this._lyrical = TextureLoader.Load(StringTable.Get(-1423575640), TextureKind.Skin, null);
+        this._lyricalBold = TextureLoader.Load(StringTable.Get(-1423575652), TextureKind.Skin, null);
         base.LoadSprites();
     }
 
@@ -612,7 +612,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         if (this._cinemaText == null)
             return;
         this._cinemaText.FadeInFromZero(200);
-        this._cinemaText.MoveTo(this._cinemaText.Position + new Vector2(25f, 0.0f), 500, (EasingType)1);
+        this._cinemaText.MoveTo(this._cinemaText.Position + new Vector2(25f, 0.0f), 500, EasingType.In);
     }
 
     internal override void PositionScoreSprite(Sprite sprite)
@@ -636,7 +636,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         // A zero result does nothing. Result -131072 passes false, and every other result passes
         // true.
         if (result != 0)
-            this.context.UpdateHealthBar(result != (HitResult)(-131072));
+            this.context.UpdateHealthBar(result != HitResult.Miss);
         base.OnFlagsApplied(result, hitObject);
     }
 
@@ -647,14 +647,14 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void OnComboMilestone()
     {
-        this._triangleFadingHandler.SetState((HudState)4, true);
+        this._triangleFadingHandler.SetState(HudState.Clear, true);
         if (this.comboBurstTextures != null && this.comboBurstTextures.Length > 0)
         {
             Sprite burst = new Sprite(this.comboBurstTextures[this.comboBurstIndex], Origins.BottomCentre, new Vector2(54f, 141f), 0.05f, false,
                 Color.White);
-            burst.Transformations.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.Time, DisplayInfo.Time + 200, (EasingType)0));
-            burst.Transformations.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.Time, DisplayInfo.Time + 800, (EasingType)1));
-            burst.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.Time + 1600, DisplayInfo.Time + 1900, (EasingType)2));
+            burst.Transformations.Add(new Transformation(AnimationType.Fade, 0.0f, 1f, DisplayInfo.Time, DisplayInfo.Time + 200, EasingType.None));
+            burst.Transformations.Add(new Transformation(AnimationType.Scale, 0.6f, 1f, DisplayInfo.Time, DisplayInfo.Time + 800, EasingType.In));
+            burst.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, DisplayInfo.Time + 1600, DisplayInfo.Time + 1900, EasingType.Out));
             this.context.BurstLayer.Add(burst);
             // Burst textures are used in turn and wrap after the last one.
             this.comboBurstIndex = (this.comboBurstIndex + 1) % this.comboBurstTextures.Length;
@@ -666,9 +666,9 @@ internal sealed class PlayScreen : GameplayScreenBase
         bool active)
     {
         if (active)
-            this._triangleFadingHandler.SetState(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
+            this._triangleFadingHandler.SetState(GameContext2.fjp ? HudState.Kiai : HudState.Idle, false);
         else
-            this._triangleFadingHandler.SetState((HudState)2, false);
+            this._triangleFadingHandler.SetState(HudState.Playing, false);
         List<Sprite> spriteList = new List<Sprite>();
         // Each strip is replaced by a copy slightly in front that fades in over 200 ms. The
         // original is hidden at +200, so the swap shows no gap. Copies get _lyrical during kiai
@@ -678,7 +678,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             Sprite copy = sprite.Clone();
             copy.Depth += 6E-4f;
             copy.FadeInFromZero(200);
-            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.CurrentTime + 200, GameClock.CurrentTime + 200, (EasingType)0));
+            sprite.Transformations.Add(new Transformation(AnimationType.Fade, 1f, 0.0f, GameClock.CurrentTime + 200, GameClock.CurrentTime + 200, EasingType.None));
             if (active)
                 copy.SetTexture(this._lyrical);
             else
@@ -722,7 +722,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                     // The break stops the loop even when interval is 0.
                     int pressCount = spinner.HitLimit + 1;
                     int interval = (int)(hitObject.Length() / pressCount);
-                    for (int time = (int)hitObject.StartTime; time < hitObject.EndTime; time += interval)
+                    for (int time = hitObject.StartTime; time < hitObject.EndTime; time += interval)
                     {
                         pButtonState buttons = 0;
 
@@ -785,7 +785,7 @@ internal sealed class PlayScreen : GameplayScreenBase
                     pButtonState.None));
                 if (i < hitObjectManager.HitObjectCount - 1)
                 {
-                    var nextTime = (int)(hitObjectManager.HitObjects[i + 1].StartTime - 1000);
+                    var nextTime = hitObjectManager.HitObjects[i + 1].StartTime - 1000;
                     if (nextTime > hitObject.EndTime)
                         frames.Add(new ReplayFrame(nextTime, hitObject.GetEndPosition().X, hitObject.GetEndPosition().Y, pButtonState.None));
                 }
@@ -835,30 +835,30 @@ internal sealed class PlayScreen : GameplayScreenBase
             {
                 if (hitObject.IsLarge())
                 {
-                    result = (HitResult)1024;
-                    result |= (HitResult)65536;
+                    result = HitResult.Hit300;
+                    result |= HitResult.LargeHitBoth;
                 }
                 else
-                    result = (HitResult)1024;
+                    result = HitResult.Hit300;
                 this.OnFlagsApplied(result, hitObject);
             }
             else if (hitObject is Slider2 slider)
             {
-                result = (HitResult)32768;
+                result = HitResult.DrumRoll;
                 if (slider.IsLarge())
-                    result = result | (HitResult)65536;
+                    result = result | HitResult.LargeHitBoth;
                 for (int tick = 0; tick < slider.Ticks.Count; tick++)
                     this.OnFlagsApplied(result, hitObject);
 
-                result = (HitResult)1024;
+                result = HitResult.Hit300;
                 if (slider.IsLarge())
-                    result = result | (HitResult)65536;
+                    result = result | HitResult.LargeHitBoth;
                 this.OnFlagsApplied(result, hitObject);
             }
             else if (hitObject is Spinner spinner)
             {
                 for (int j = 0; j < spinner.HitLimit + 1; j++)
-                    this.OnFlagsApplied((HitResult)1048576, hitObject);
+                    this.OnFlagsApplied(HitResult.DenDenHit, hitObject);
                 this.OnFlagsApplied((HitResult)2098176, hitObject);
             }
 
