@@ -40,7 +40,7 @@ if((int) result < 0)
     if(((int) ModUtils.ActiveMods & (int) osu_common.Mods.NoFail) > 0)
     {
     this.scoreCounter.ResetTo(0);
-    this.score.zql = 0;
+    this.score.CurrentCombo = 0;
     this.score.countMiss++;
     return;
     }
@@ -51,10 +51,10 @@ if((int) result < 0)
 
 ScoreBase score = this.score;
 int previousMaxCombo = score.maxCombo;
-int combo = this.scoreCounter.__nfb427bb36b41e72e78bead9f() + 1;
+int combo = this.scoreCounter.GetCombo() + 1;
 this.scoreCounter.ResetTo(combo);
 score.maxCombo = Math.Max(previousMaxCombo, combo);
-this.score.zql = (ushort)this.scoreCounter.__nfb427bb36b41e72e78bead9f();
+this.score.CurrentCombo = (ushort)this.scoreCounter.GetCombo();
 ScoreResult scoreResult = (object)this.score as ScoreResult;
 
 float weight = ((TargetCircle)(object)context).Weight;

@@ -28,7 +28,7 @@ internal class Slider : HitObjectBase
 
 	protected SpriteContainer DisplayContainer;
 
-	internal agg CurveKind;
+	internal CurveType CurveKind;
 
 	private int drawnSegmentCount;
 
@@ -58,7 +58,7 @@ internal class Slider : HitObjectBase
 
 	internal HitCircle Head;
 
-	private Vector2 position;
+	private Vector2 finalPosition;
 
 	private Vector2 lastDrawPosition;
 
@@ -78,7 +78,7 @@ internal class Slider : HitObjectBase
 
 	private int previousTickCount;
 
-	internal agg ComputedCurveKind;
+	internal CurveType ComputedCurveKind;
 
 	private float lastDrawProgress;
 
@@ -123,7 +123,7 @@ internal class Slider : HitObjectBase
 		}
 	}
 
-	internal Slider(ItemSettings settings, Vector2 startPosition, int startTime, bool newCombo, HitSoundSet hitSound, agg curveType, int repeats, double length, List<Vector2> points, List<HitSoundSet> hitSounds, int comboOffset = 0)
+	internal Slider(ItemSettings settings, Vector2 startPosition, int startTime, bool newCombo, HitSoundSet hitSound, CurveType curveType, int repeats, double length, List<Vector2> points, List<HitSoundSet> hitSounds, int comboOffset = 0)
 		: base(settings)
 	{
 		ComputedCurveKind = (CurveKind = curveType);
@@ -131,16 +131,16 @@ internal class Slider : HitObjectBase
 		DisplayContainer = Manager.ObjectLayer;
 		StartTime = startTime;
 		EndTime = startTime;
-		ackr = startPosition;
+		Position = startPosition;
 		BasePosition = startPosition;
-		Position(startPosition);
-		ackl = hitSound;
+		SetEndPosition(startPosition);
+		HitSoundFlags = hitSound;
 		SetRepeatCount(repeats);
-		// ControlPoints always starts with ackr; a null or empty list gets just that point.
+		// ControlPoints always starts with Position; a null or empty list gets just that point.
 		if (points == null)
 		{
 			ControlPoints = new List<Vector2>();
-			ControlPoints.Add(ackr);
+			ControlPoints.Add(Position);
 		}
 		else
 		{
@@ -149,14 +149,14 @@ internal class Slider : HitObjectBase
 			ControlPoints = points;
 			if (ControlPoints.Count > 0)
 			{
-				if (ControlPoints[0] != ackr)
+				if (ControlPoints[0] != Position)
 				{
-					ControlPoints.Insert(0, ackr);
+					ControlPoints.Insert(0, Position);
 				}
 			}
 			else
 			{
-				ControlPoints.Add(ackr);
+				ControlPoints.Add(Position);
 			}
 		}
 		// SpanCount is at least 1, while SetRepeatCount above stores the raw value.
@@ -172,34 +172,34 @@ internal class Slider : HitObjectBase
 		SpatialLength = length;
 		HasBody = true;
 		Repeats = new List<SliderRepeat>();
-		ackk = SampleVariant.Slider;
+		Variant = SampleVariant.Slider;
 		if (newCombo)
 		{
-			ackk |= SampleVariant.NewCombo;
+			Variant |= SampleVariant.NewCombo;
 		}
 		// Without a display container no sprites are built; the path and tick times are still
 		// computed.
 		if (DisplayContainer != null)
 		{
 			CreateHeadObject();
-			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.Get(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, Color.TransparentWhite, this);
+			FollowCircle = new Sprite2(TextureLoader.LoadAnimation(StringTable.Get(-1423563742), (TextureKind)7, true), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 0.99f, false, Color.TransparentWhite, this);
 			FollowCircle.ResetAnimation();
 			Texture[] ballTextures = TextureLoader.LoadAnimation(StringTable.Get(-1423598444), (TextureKind)7, false);
 			// Only the default ball (texture kind 1) gets the palette tint and the reverse-arrow
 			// sprites.
 			bool isDefaultBall = ballTextures[0].Source == (TextureKind)1;
-			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.Get(-1423563765), true) : Color.White, this);
+			SliderBall = new Sprite2(ballTextures, Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 0.99f, false, isDefaultBall ? ColorPalette.GetSkinColour(StringTable.Get(-1423563765), true) : Color.White, this);
 			SliderBall.RunAnimation = true;
 			if (isDefaultBall)
 			{
-				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 1f, false, Color.White, null);
+				Sprite reverseArrow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563752), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 1f, false, Color.White, null);
 				reverseArrow.Additive = true;
 				ReverseArrow = reverseArrow;
-				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, ackr, 0.98f, false, new Color(5, 5, 5), null);
+				ReverseArrowShadow = new Sprite(TextureLoader.Load(StringTable.Get(-1423563673), (TextureKind)7, null), Anchor.Gamefield, osu.Graphics.Sprites.Origins.Centre, (Alignment)1, Position, 0.98f, false, new Color(5, 5, 5), null);
 			}
-			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, ackr, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
+			FadeOverlay = new Sprite((Texture)null, (Anchor)5, osu.Graphics.Sprites.Origins.TopLeft, (Alignment)1, Position, SpriteContainer.DepthAtTime(EndTime + 10), false, Color.White, null)
 			{
-				iti = false
+				KeepsTexture = false
 			};
 		}
 	}
@@ -326,7 +326,7 @@ internal class Slider : HitObjectBase
 	protected virtual void CreateHeadObject()
 	{
 		// The head uses the first per-circle sound when custom samples exist.
-		Head = new SliderHeadCircle(Manager, new Vector2((int)ackr.X, (int)ackr.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : ackl, ComboOffset);
+		Head = new SliderHeadCircle(Manager, new Vector2((int)Position.X, (int)Position.Y), StartTime, NewCombo(), (!usesDefaultSamples) ? HitSounds[0] : HitSoundFlags, ComboOffset);
 	}
 
 	internal override void ApplySamples(HitSoundSet sound, bool add, bool onlySelected)
@@ -383,7 +383,7 @@ internal class Slider : HitObjectBase
 		}
 		List<Vector2> points = new List<Vector2>();
 		points.AddRange(ControlPoints);
-		Slider clone = new Slider(Manager, ackr, StartTime, SampleVariants.Has(ackk, SampleVariant.NewCombo), ackl, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
+		Slider clone = new Slider(Manager, Position, StartTime, SampleVariants.Has(Variant, SampleVariant.NewCombo), HitSoundFlags, CurveKind, SpanCount, SpatialLength, points, hitSounds, ComboOffset)
 		{
 			BasePosition = BasePosition
 		};
@@ -392,7 +392,7 @@ internal class Slider : HitObjectBase
 		clone.EndTime = EndTime;
 		// Position and the values below are copied after construction and override what the
 		// constructor set.
-		clone.Position(GetEndPosition());
+		clone.SetEndPosition(GetEndPosition());
 		clone.Selected = Selected;
 		clone.SetFlagged(GetFlagged());
 		clone.ComboColourIndex = ComboColourIndex;
@@ -422,7 +422,7 @@ internal class Slider : HitObjectBase
 			ClearCache();
 			if (FadeOverlay != null)
 			{
-				FadeOverlay.iti = true;
+				FadeOverlay.KeepsTexture = true;
 				FadeOverlay.Dispose();
 			}
 		}
@@ -446,45 +446,45 @@ internal class Slider : HitObjectBase
 		// StartTime cancels out, so spanDuration is SpatialLength / velocity. Example: SpatialLength 200 at velocity 1.4
 		// gives about 142.9 ms.
 		double spanDuration = (double)(StartTime + (double)GetRepeatCount() * SpatialLength / velocity - (double)StartTime) / (double)GetRepeatCount();
-		foreach (cex item in ckp.agem(StartTime, spanDuration, velocity, tickDistance, SpatialLength, GetRepeatCount()))
+		foreach (SliderEvent item in SliderEvents.Create(StartTime, spanDuration, velocity, tickDistance, SpatialLength, GetRepeatCount()))
 		{
-			Vector2 offset = PositionAtProgress(item.aeil);
-			switch ((int)item.aeih)
+			Vector2 offset = PositionAtProgress(item.PathProgress);
+			switch (item.Kind)
 			{
-			case 0:
+			case SliderEventKind.Tick:
 			{
-				cdq tick = new cdq(this);
-				tick.aedc(item.aeij);
-				tick.aede(item.aeik);
-				tick.SetScalar(item.aeii);
-				tick.SetPosition(ackr + offset);
+				SliderTickPoint tick = new SliderTickPoint(this);
+				tick.SetSpanIndex(item.SpanIndex);
+				tick.SetSpanStartTime(item.SpanStartTime);
+				tick.SetScalar(item.Time);
+				tick.SetPosition(Position + offset);
 				GetChildObjects().Add(tick);
 				break;
 			}
-			case 2:
+			case SliderEventKind.Head:
 			{
-				awl head = new awl(this);
-				head.SetScalar(item.aeii);
-				head.SetPosition(ackr);
+				SliderHeadPoint head = new SliderHeadPoint(this);
+				head.SetScalar(item.Time);
+				head.SetPosition(Position);
 				GetChildObjects().Add(head);
 				break;
 			}
-			case 3:
+			case SliderEventKind.Tail:
 			{
-				awo tail = new awo(this);
-				tail.szy(item.aeij);
-				tail.SetScalar(item.aeii);
+				SliderTailPoint tail = new SliderTailPoint(this);
+				tail.SetSpanIndex(item.SpanIndex);
+				tail.SetScalar(item.Time);
 				tail.SetPosition(GetEndPosition());
 				GetChildObjects().Add(tail);
 				break;
 			}
-			case 4:
+			case SliderEventKind.Repeat:
 			{
-				aia repeat = new aia(this);
-				repeat.ojn(item.aeij);
-				// The repeat's scalar is the time its span ends: StartTime + (aeij + 1) * spanDuration.
-				repeat.SetScalar((double)StartTime + (double)(item.aeij + 1) * spanDuration);
-				repeat.SetPosition(ackr + offset);
+				SliderRepeatPoint repeat = new SliderRepeatPoint(this);
+				repeat.SetSpanIndex(item.SpanIndex);
+				// The repeat's scalar is the time its span ends: StartTime + (SpanIndex + 1) * spanDuration.
+				repeat.SetScalar((double)StartTime + (double)(item.SpanIndex + 1) * spanDuration);
+				repeat.SetPosition(Position + offset);
 				GetChildObjects().Add(repeat);
 				break;
 			}
@@ -508,13 +508,13 @@ internal class Slider : HitObjectBase
 	[SpecialName]
 	public override Vector2 GetEndPosition()
 	{
-		return position;
+		return finalPosition;
 	}
 
 	[SpecialName]
-	public override void Position(Vector2 value)
+	public override void SetEndPosition(Vector2 value)
 	{
-		position = value;
+		finalPosition = value;
 	}
 
 	[SpecialName]
@@ -650,7 +650,7 @@ internal class Slider : HitObjectBase
 		}
 		switch (CurveKind)
 		{
-		case agg.Catmull:
+		case CurveType.Catmull:
 		{
 			// 50 sub-segments per pair of control points. At the first point the predecessor is
 			// the point itself; past the end, points are mirrored, e.g. afterNext = next + (next -
@@ -665,13 +665,13 @@ internal class Slider : HitObjectBase
 				{
 					list.Add(new CurveSegment(Vector2.CatmullRom(previous, current, next, afterNext, (float)l / 50f), Vector2.CatmullRom(previous, current, next, afterNext, (float)(l + 1) / 50f)));
 				}
-				// aczb marks a control-point boundary, and Draw always ends a merged run there.
-				list[list.Count - 1].aczb = true;
+				// IsBoundary marks a control-point boundary, and Draw always ends a merged run there.
+				list[list.Count - 1].IsBoundary = true;
 			}
-			ComputedCurveKind = agg.Catmull;
+			ComputedCurveKind = CurveType.Catmull;
 			break;
 		}
-		case agg.Bezier:
+		case CurveType.Bezier:
 		{
 			int segmentStart = 0;
 			for (int j = 0; j < ControlPoints.Count; j++)
@@ -685,7 +685,7 @@ internal class Slider : HitObjectBase
 					if (isSegmentEnd || j == ControlPoints.Count - 1)
 					{
 						List<Vector2> segmentPoints = ControlPoints.GetRange(segmentStart, j - segmentStart + 1);
-						// Two-point segments are straight lines; aczc lets Draw merge them with
+						// Two-point segments are straight lines; IsStraight lets Draw merge them with
 						// the looser 32-unit threshold.
 						if (segmentPoints.Count == 2)
 						{
@@ -693,9 +693,9 @@ internal class Slider : HitObjectBase
 							int parts = 1;
 							for (int part = 0; part < parts; part++)
 							{
-								list.Add(new CurveSegment(straight.acyz + (straight.acza - straight.acyz) * ((float)part / (float)parts), straight.acyz + (straight.acza - straight.acyz) * ((float)(part + 1) / (float)parts))
+								list.Add(new CurveSegment(straight.Start + (straight.End - straight.Start) * ((float)part / (float)parts), straight.Start + (straight.End - straight.Start) * ((float)(part + 1) / (float)parts))
 								{
-									aczc = true
+									IsStraight = true
 								});
 							}
 						}
@@ -715,7 +715,7 @@ internal class Slider : HitObjectBase
 								list.Add(new CurveSegment(approximated[q - 1], approximated[q]));
 							}
 						}
-						list[list.Count - 1].aczb = true;
+						list[list.Count - 1].IsBoundary = true;
 						if (isSegmentEnd)
 						{
 							j++;
@@ -734,7 +734,7 @@ internal class Slider : HitObjectBase
 						{
 							list.Add(new CurveSegment(approximated[r - 1], approximated[r]));
 						}
-						list[list.Count - 1].aczb = true;
+						list[list.Count - 1].IsBoundary = true;
 						if (isSegmentEnd)
 						{
 							j++;
@@ -753,23 +753,23 @@ internal class Slider : HitObjectBase
 					{
 						list.Add(new CurveSegment(legacyPoints[u - 1], legacyPoints[u]));
 					}
-					list[list.Count - 1].aczb = true;
+					list[list.Count - 1].IsBoundary = true;
 					segmentStart = j;
 				}
 			}
-			ComputedCurveKind = agg.Bezier;
+			ComputedCurveKind = CurveType.Bezier;
 			break;
 		}
-		case agg.PerfectCurve:
+		case CurveType.PerfectCurve:
 		{
 			// Fewer than 3 points fall back to Linear, more than 3 to Bezier.
 			if (ControlPoints.Count < 3)
 			{
-				goto case agg.Linear;
+				goto case CurveType.Linear;
 			}
 			if (ControlPoints.Count > 3)
 			{
-				goto case agg.Bezier;
+				goto case CurveType.Bezier;
 			}
 			Vector2 arcStart = ControlPoints[0];
 			Vector2 arcMiddle = ControlPoints[1];
@@ -778,8 +778,8 @@ internal class Slider : HitObjectBase
 			// because the Linear case only overrides it for Linear input or fewer than 3 points.
 			if (CurveMath.AreCollinear(arcStart, arcMiddle, arcEnd))
 			{
-				ComputedCurveKind = agg.PerfectCurve;
-				goto case agg.Linear;
+				ComputedCurveKind = CurveType.PerfectCurve;
+				goto case CurveType.Linear;
 			}
 			CurveMath.CircleThrough(arcStart, arcMiddle, arcEnd, out var centre, out var radius, out var startAngle, out var endAngle);
 			if (DisplayInfo.Mode == osu.OsuModes.Edit)
@@ -802,11 +802,11 @@ internal class Slider : HitObjectBase
 				// 384 while dragging, or 640 in either value at any time.
 				if (hasDragPoint && (bounds.Width().Value > 512f || bounds.Height().Value > 384f))
 				{
-					goto case agg.Bezier;
+					goto case CurveType.Bezier;
 				}
 				if (bounds.Width().Value > 640f || bounds.Height().Value > 640f)
 				{
-					goto case agg.Bezier;
+					goto case CurveType.Bezier;
 				}
 			}
 			PathLength = Math.Abs((endAngle - startAngle) * radius);
@@ -823,10 +823,10 @@ internal class Slider : HitObjectBase
 				previousPoint = point;
 			}
 			list.Add(new CurveSegment(previousPoint, arcEnd));
-			ComputedCurveKind = agg.PerfectCurve;
+			ComputedCurveKind = CurveType.PerfectCurve;
 			break;
 		}
-		case agg.Linear:
+		case CurveType.Linear:
 		{
 			for (int i = 1; i < ControlPoints.Count; i++)
 			{
@@ -834,16 +834,16 @@ internal class Slider : HitObjectBase
 				int linearParts = 1;
 				for (int m = 0; m < linearParts; m++)
 				{
-					list.Add(new CurveSegment(straightSegment.acyz + (straightSegment.acza - straightSegment.acyz) * ((float)m / (float)linearParts), straightSegment.acyz + (straightSegment.acza - straightSegment.acyz) * ((float)(m + 1) / (float)linearParts))
+					list.Add(new CurveSegment(straightSegment.Start + (straightSegment.End - straightSegment.Start) * ((float)m / (float)linearParts), straightSegment.Start + (straightSegment.End - straightSegment.Start) * ((float)(m + 1) / (float)linearParts))
 					{
-						aczc = true
+						IsStraight = true
 					});
 				}
-				list[list.Count - 1].aczb = true;
+				list[list.Count - 1].IsBoundary = true;
 			}
-			if (CurveKind == agg.Linear || ControlPoints.Count < 3)
+			if (CurveKind == CurveType.Linear || ControlPoints.Count < 3)
 			{
-				ComputedCurveKind = agg.Linear;
+				ComputedCurveKind = CurveType.Linear;
 			}
 			break;
 		}
@@ -895,13 +895,13 @@ internal class Slider : HitObjectBase
 			while (list.Count > 0)
 			{
 				CurveSegment lastSegment = list[list.Count - 1];
-				float lastLength = Vector2.Distance(lastSegment.acyz, lastSegment.acza);
+				float lastLength = Vector2.Distance(lastSegment.Start, lastSegment.End);
 				if ((double)lastLength > excess + 0.0001)
 				{
 					// A zero-length segment has no direction to normalise, so it is left as is.
-					if (lastSegment.acza != lastSegment.acyz)
+					if (lastSegment.End != lastSegment.Start)
 					{
-						lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * ((float)lastSegment.Length() - (float)excess);
+						lastSegment.End = lastSegment.Start + Vector2.Normalize(lastSegment.End - lastSegment.Start) * ((float)lastSegment.Length() - (float)excess);
 					}
 					break;
 				}
@@ -948,7 +948,7 @@ internal class Slider : HitObjectBase
 		{
 			if (Sprites.Count > 0)
 			{
-				DisplayContainer.mgg(Sprites);
+				DisplayContainer.RemoveRange(Sprites);
 			}
 			FollowCircle.Transformations.Clear();
 			SliderBall.Transformations.Clear();
@@ -993,7 +993,7 @@ internal class Slider : HitObjectBase
 			// segments.
 			if (list.Count > 2)
 			{
-				float ballAngle = (float)Math.Atan2(list[0].acyz.Y - list[0].acza.Y, list[0].acyz.X - list[0].acza.X);
+				float ballAngle = (float)Math.Atan2(list[0].Start.Y - list[0].End.Y, list[0].Start.X - list[0].End.X);
 				SliderBall.SetFlipHorizontal(ballAngle >= -(float)Math.PI / 2f && ballAngle <= (float)Math.PI / 2f);
 			}
 		}
@@ -1003,7 +1003,7 @@ internal class Slider : HitObjectBase
 		Vector2 to = default(Vector2);
 		Vector2 from = default(Vector2);
 		double carried = 0.0;
-		EndPosition(list[segmentCount - 1].acza);
+		EndPosition(list[segmentCount - 1].End);
 		osu_common.Mods mods = (osu_common.Mods)Manager.ModBits;
 		bool hidden = (mods & osu_common.Mods.Hidden) > (osu_common.Mods)0;
 		for (int span = 0; span < SpanCount; span++)
@@ -1027,13 +1027,13 @@ internal class Slider : HitObjectBase
 				float segmentLength = (float)(CumulativeLengths[index] - ((index == 0) ? 0.0 : CumulativeLengths[index - 1]));
 				if (reversed)
 				{
-					from = segment.acza;
-					to = segment.acyz;
+					from = segment.End;
+					to = segment.Start;
 				}
 				else
 				{
-					from = segment.acyz;
-					to = segment.acza;
+					from = segment.Start;
+					to = segment.End;
 				}
 				// Segment time is 1000 * length / BeatLength ms, so BeatLength acts as units per
 				// second here. Example: 10 units at 200 gives 50 ms.
@@ -1117,7 +1117,7 @@ internal class Slider : HitObjectBase
 					float radiusSquared = (Manager.CircleRadius * Manager.CircleRadius);
 					// In Play mode, ticks within one radius of the start or end get no sprite, but
 					// their time is already in TickTimes, so they are still judged.
-					if (DisplayInfo.Mode != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, ackr) >= radiusSquared))
+					if (DisplayInfo.Mode != osu.OsuModes.Play || (Vector2.DistanceSquared(tickPosition, EndPosition()) >= radiusSquared && Vector2.DistanceSquared(tickPosition, Position) >= radiusSquared))
 					{
 						Sprites.Add(tick);
 						spanTicks.Add(tick);
@@ -1173,7 +1173,7 @@ internal class Slider : HitObjectBase
 			Repeats[0].ResetColor();
 		}
 		// Ends at the last point traversed, which is the path start when SpanCount is even.
-		Position(to);
+		SetEndPosition(to);
 		// EndTime comes from the summed segment times, not from SpatialLength directly.
 		EndTime = (int)currentTime;
 		if (DisplayContainer != null)
@@ -1261,7 +1261,7 @@ internal class Slider : HitObjectBase
 		// was not clipped, and the texture exists with ContentLost false.
 		if (lastDrawProgress == progress)
 		{
-			if (ackr == lastDrawPosition || !drawClipped)
+			if (Position == lastDrawPosition || !drawClipped)
 			{
 				if (FadeOverlay != null && FadeOverlay.GetTexture() != null && !FadeOverlay.GetTexture().ContentLost)
 				{
@@ -1269,7 +1269,7 @@ internal class Slider : HitObjectBase
 				}
 			}
 		}
-		lastDrawPosition = ackr;
+		lastDrawPosition = Position;
 		ClearCache();
 		lastDrawProgress = progress;
 		List<CurveSegment> segments = new List<CurveSegment>();
@@ -1285,7 +1285,7 @@ internal class Slider : HitObjectBase
 		}
 		// Length to draw inside the last, partial segment.
 		float remaining = ((progress < 1f) ? ((float)drawLength - ((segmentCount == 1) ? 0f : ((float)CumulativeLengths[segmentCount - 2]))) : 0f);
-		DisplayInfo.Playfield.ToScreen(ackr);
+		DisplayInfo.Playfield.ToScreen(Position);
 		DisplayInfo.Playfield.ToScreen(EndPosition());
 		for (int i = drawnSegmentCount; i < segmentCount; i++)
 		{
@@ -1294,15 +1294,15 @@ internal class Slider : HitObjectBase
 				runStart = i;
 			}
 			bool isLast = i == segmentCount - 1;
-			int threshold = (CurvePoints[i].aczc ? 32 : 6);
+			int threshold = (CurvePoints[i].IsStraight ? 32 : 6);
 			// Consecutive segments merge into one chord until it spans more than 6 units (32 for
-			// straight ones), reaches an aczb boundary, or reaches the last two segments.
-			if (Vector2.Distance(CurvePoints[runStart].acyz, CurvePoints[i].acza) > (float)threshold || isLast || CurvePoints[i].aczb || i == segmentCount - 2)
+			// straight ones), reaches an IsBoundary boundary, or reaches the last two segments.
+			if (Vector2.Distance(CurvePoints[runStart].Start, CurvePoints[i].End) > (float)threshold || isLast || CurvePoints[i].IsBoundary || i == segmentCount - 2)
 			{
 				if (isLast && remaining > 0f)
 				{
-					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza);
-					lastSegment.acza = lastSegment.acyz + Vector2.Normalize(lastSegment.acza - lastSegment.acyz) * remaining;
+					CurveSegment lastSegment = new CurveSegment(CurvePoints[runStart].Start, CurvePoints[i].End);
+					lastSegment.End = lastSegment.Start + Vector2.Normalize(lastSegment.End - lastSegment.Start) * remaining;
 					DisplayInfo.Playfield.ToScreen(ref lastSegment);
 					segments.Add(lastSegment);
 				}
@@ -1312,7 +1312,7 @@ internal class Slider : HitObjectBase
 				}
 				else
 				{
-					segments.Add(DisplayInfo.Playfield.ToScreen(new CurveSegment(CurvePoints[runStart].acyz, CurvePoints[i].acza)));
+					segments.Add(DisplayInfo.Playfield.ToScreen(new CurveSegment(CurvePoints[runStart].Start, CurvePoints[i].End)));
 				}
 				merging = false;
 			}
@@ -1333,26 +1333,26 @@ internal class Slider : HitObjectBase
 		int height;
 		if (segments.Count > 0)
 		{
-			Vector2 min = segments[0].acyz;
-			Vector2 max = segments[0].acyz;
+			Vector2 min = segments[0].Start;
+			Vector2 max = segments[0].Start;
 			for (int j = 0; j < segments.Count; j++)
 			{
 				CurveSegment segment = segments[j];
-				if (segment.acza.X < min.X)
+				if (segment.End.X < min.X)
 				{
-					min.X = segment.acza.X;
+					min.X = segment.End.X;
 				}
-				else if (segment.acza.X > max.X)
+				else if (segment.End.X > max.X)
 				{
-					max.X = segment.acza.X;
+					max.X = segment.End.X;
 				}
-				if (segment.acza.Y < min.Y)
+				if (segment.End.Y < min.Y)
 				{
-					min.Y = segment.acza.Y;
+					min.Y = segment.End.Y;
 				}
-				else if (segment.acza.Y > max.Y)
+				else if (segment.End.Y > max.Y)
 				{
-					max.Y = segment.acza.Y;
+					max.Y = segment.End.Y;
 				}
 			}
 			// The box is padded by 1.15 radii on each side.
@@ -1392,12 +1392,12 @@ internal class Slider : HitObjectBase
 		}
 		if (Head.Body.GetTexture() != null)
 		{
-			TextureLoader.Load(Head.Body.GetTexture().gai + StringTable.Get(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(Head.Body.GetTexture().DisplayName + StringTable.Get(-1423563266), (TextureKind)7, null);
 		}
 		Texture repeatTexture = ((Repeats.Count > 0) ? Repeats[0].Body.GetTexture() : null);
 		if (repeatTexture != null)
 		{
-			TextureLoader.Load(repeatTexture.gai + StringTable.Get(-1423563266), (TextureKind)7, null);
+			TextureLoader.Load(repeatTexture.DisplayName + StringTable.Get(-1423563266), (TextureKind)7, null);
 		}
 		width = TextureSize.NextPowerOfTwo(width);
 		height = TextureSize.NextPowerOfTwo(height);
@@ -1420,8 +1420,8 @@ internal class Slider : HitObjectBase
 			target.Bind();
 			// The height is negative, so the rectangle runs up from top + height.
 			System.Drawing.Rectangle area = new System.Drawing.Rectangle(left + offsetX, top + height, width, -(height - offsetY));
-			RendererState.wyb(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
-			RendererState.wyc(area);
+			RendererState.SetViewport(new System.Drawing.Rectangle(0, 0, area.Width, -area.Height));
+			RendererState.SetProjection(area);
 			if (Selected)
 			{
 				ColorPalette.SliderRenderer.DrawSegments(segments, null, Manager.CircleRadius * DisplayInfo.Playfield.GetScaleFactor(), comboIndex, flagged ? new Color(229, 44, 44) : new Color(49, 151, byte.MaxValue));
@@ -1460,7 +1460,7 @@ internal class Slider : HitObjectBase
 	private static void CreatePooledTexture()
 	{
 		Texture texture = new Texture(TextureSize.NextPowerOfTwo(DisplayInfo.Area.WidthPixels), TextureSize.NextPowerOfTwo(DisplayInfo.Area.HeightPixels));
-		texture.gai = StringTable.Get(-1423563611);
+		texture.DisplayName = StringTable.Get(-1423563611);
 		texture.ClearContent();
 		texturePool.Push(texture);
 	}
@@ -1577,7 +1577,7 @@ internal class Slider : HitObjectBase
 	{
 		// The same offset moves control points, curve points, sprites and ball movement, so the
 		// shape is unchanged.
-		Vector2 offset = newPosition - ackr;
+		Vector2 offset = newPosition - Position;
 		base.SetPosition(newPosition, immediate);
 		for (int i = 0; i < ControlPoints.Count; i++)
 		{
@@ -1587,8 +1587,8 @@ internal class Slider : HitObjectBase
 		{
 			for (int j = 0; j < CurvePoints.Count; j++)
 			{
-				CurvePoints[j].acyz += offset;
-				CurvePoints[j].acza += offset;
+				CurvePoints[j].Start += offset;
+				CurvePoints[j].End += offset;
 			}
 		}
 		foreach (Sprite sprite in Sprites)
@@ -1622,10 +1622,10 @@ internal class Slider : HitObjectBase
 		Head?.SetPosition(newPosition, false);
 		Repeats.ForEach(delegate(SliderRepeat repeat)
 		{
-			repeat.SetPosition(repeat.ackr + offset, false);
+			repeat.SetPosition(repeat.Position + offset, false);
 		});
 		EndPosition(EndPosition() + offset);
-		Position(GetEndPosition() + offset);
+		SetEndPosition(GetEndPosition() + offset);
 	}
 
 	/// <summary>
@@ -1680,10 +1680,10 @@ internal class Slider : HitObjectBase
 
 	internal void FinishCurve(bool finished, bool removeLast)
 	{
-		agg previousKind = CurveKind;
+		CurveType previousKind = CurveKind;
 		// While editing, the curve is treated as PerfectCurve, which Recalculate turns into Linear
 		// or Bezier by point count; finishing restores the computed kind.
-		CurveKind = agg.PerfectCurve;
+		CurveKind = CurveType.PerfectCurve;
 		if (ControlPoints.Count > 1)
 		{
 			if ((!HasTempPoint && !finished) & removeLast)
@@ -1729,7 +1729,7 @@ internal class Slider : HitObjectBase
 	{
 		if (IsDraggingEnd)
 		{
-			CurveKind = agg.PerfectCurve;
+			CurveKind = CurveType.PerfectCurve;
 			// Only one drag point exists at a time; the previous one is removed if it is still
 			// last.
 			if (HasTempPoint && ControlPoints[ControlPoints.Count - 1] == dragPoint)
@@ -1773,7 +1773,7 @@ internal class Slider : HitObjectBase
 
 	/// <summary>
 	/// Returns absolute curve coordinates, unlike PositionAtProgress; without a curve it returns
-	/// ackr.
+	/// Position.
 	/// </summary>
 	internal Vector2 GetPositionAtDistance(float distance)
 	{
@@ -1783,16 +1783,16 @@ internal class Slider : HitObjectBase
 		}
 		if (CurvePoints == null || CumulativeLengths == null || CurvePoints.Count == 0 || CumulativeLengths.Count == 0)
 		{
-			return ackr;
+			return Position;
 		}
 		if ((double)distance == 0.0)
 		{
-			return CurvePoints[0].acyz;
+			return CurvePoints[0].Start;
 		}
 		double fullLength = CumulativeLengths[CumulativeLengths.Count - 1];
 		if ((double)distance >= fullLength)
 		{
-			return CurvePoints[CurvePoints.Count - 1].acza;
+			return CurvePoints[CurvePoints.Count - 1].End;
 		}
 		// With no exact match, BinarySearch gives the complement of the first larger entry; that
 		// index is clamped to the last segment.
@@ -1803,10 +1803,10 @@ internal class Slider : HitObjectBase
 		}
 		double segmentEnd = CumulativeLengths[index];
 		double segmentStart = ((index == 0) ? 0.0 : CumulativeLengths[index - 1]);
-		Vector2 result = CurvePoints[index].acyz;
+		Vector2 result = CurvePoints[index].Start;
 		if (segmentEnd != segmentStart)
 		{
-			result += (CurvePoints[index].acza - CurvePoints[index].acyz) * (float)(((double)distance - segmentStart) / (segmentEnd - segmentStart));
+			result += (CurvePoints[index].End - CurvePoints[index].Start) * (float)(((double)distance - segmentStart) / (segmentEnd - segmentStart));
 		}
 		return result;
 	}
@@ -1821,7 +1821,7 @@ internal class Slider : HitObjectBase
 		float lookBehind = Manager.CircleRadius * 4f;
 		for (int i = 0; i < CurvePoints.Count; i++)
 		{
-			Vector2 end = CurvePoints[i].acza;
+			Vector2 end = CurvePoints[i].End;
 			// True when every segment start within the last four radii of path before this end
 			// lies within one radius of it. Ends within the first four radii give limit -1 and
 			// never match.
@@ -1830,7 +1830,7 @@ internal class Slider : HitObjectBase
 			int j;
 			for (j = i; j >= lowest; j--)
 			{
-				if (Vector2.Distance(end, CurvePoints[j].acyz) >= radius)
+				if (Vector2.Distance(end, CurvePoints[j].Start) >= radius)
 				{
 					break;
 				}
@@ -1865,7 +1865,7 @@ internal class Slider : HitObjectBase
 		if (InputManager.LeftPressed || InputManager.RightPressed)
 		{
 			// Records which button started the hold, for CheckHit.
-			trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
+			trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.CurrentButtons));
 		}
 		return Head.GetHitResult();
 	}
@@ -1956,7 +1956,7 @@ internal class Slider : HitObjectBase
 			// Tick samples use the control point 2 ms after the tick.
 			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.SampleSet : SampleSet);
-			GameClock.PlaySliderTick(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
+			GameClock.PlaySliderTick(new SampleInfo(HitSoundFlags, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
@@ -1977,13 +1977,13 @@ internal class Slider : HitObjectBase
 			controlPoint = Manager.Data.GetPointAt(StartTime + 5);
 			if (usesDefaultSamples)
 			{
-				hitSound = ackl;
+				hitSound = HitSoundFlags;
 				sampleSet = SampleSet;
 				additionSet = AdditionSet;
 			}
 			else
 			{
-				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : ackl);
+				hitSound = ((HitSounds.Count != 0) ? HitSounds[0] : HitSoundFlags);
 				// From Version 14, a stored None is used as is and later resolved from the control
 				// point.
 				sampleSet = ((NormalSamples.Count != 0 && (Manager.Data.Version >= 14 || NormalSamples[0] != SampleSet.None)) ? NormalSamples[0] : SampleSet);
@@ -1997,13 +1997,13 @@ internal class Slider : HitObjectBase
 			controlPoint = ((index >= SpanCount || index == -1) ? Manager.Data.GetPointAt(EndTime + 5) : Manager.Data.GetPointAt(RepeatStartTimes[index - 1] + 5));
 			if (usesDefaultSamples)
 			{
-				hitSound = ackl;
+				hitSound = HitSoundFlags;
 				sampleSet = SampleSet;
 				additionSet = AdditionSet;
 			}
 			else
 			{
-				hitSound = ((index >= HitSounds.Count) ? ackl : HitSounds[index]);
+				hitSound = ((index >= HitSounds.Count) ? HitSoundFlags : HitSounds[index]);
 				sampleSet = ((index >= NormalSamples.Count) ? SampleSet : NormalSamples[index]);
 				additionSet = ((index >= AdditionSamples.Count) ? AdditionSet : AdditionSamples[index]);
 			}
@@ -2050,7 +2050,7 @@ internal class Slider : HitObjectBase
 			sampleSet = SampleSet;
 			additionSet = AdditionSet;
 		}
-		GameClock.PlaySlideSound(ackl, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
+		GameClock.PlaySlideSound(HitSoundFlags, sampleSet, additionSet, ColorPalette.Current.LayeredHitSounds, GetPan() * 0.4f);
 	}
 
 	internal override void StopSounds()
@@ -2126,18 +2126,18 @@ internal class Slider : HitObjectBase
 		}
 		bool following = false;
 		bool pressed = false;
-		// A press counts as fresh unless both buttons are held with abep equal to abet.
-		bool freshPress = InputState.aben && (InputState.abeo != (MouseButtons.Left | MouseButtons.Right) || InputState.abep != InputState.abet);
-		if (InputState.aben)
+		// A press counts as fresh unless both buttons are held with PreviousButtons equal to CurrentButtons.
+		bool freshPress = InputState.ButtonHeld && (InputState.HeldButtons != (MouseButtons.Left | MouseButtons.Right) || InputState.PreviousButtons != InputState.CurrentButtons);
+		if (InputState.ButtonHeld)
 		{
 			// Tracking binds to a new button when none is bound, or on a fresh press of a single
 			// button.
-			if ((int)trackingButtons == 0 || (InputState.abet != (MouseButtons.Left | MouseButtons.Right) && freshPress))
+			if ((int)trackingButtons == 0 || (InputState.CurrentButtons != (MouseButtons.Left | MouseButtons.Right) && freshPress))
 			{
-				trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.abet));
+				trackingButtons = (InputManager.LeftPressed ? MouseButtons.Left : (InputManager.RightPressed ? MouseButtons.Right : InputState.CurrentButtons));
 				pressed = true;
 			}
-			else if (((int)InputState.abet & (int)trackingButtons) > 0)
+			else if (((int)InputState.CurrentButtons & (int)trackingButtons) > 0)
 			{
 				pressed = true;
 			}
@@ -2262,7 +2262,7 @@ internal class Slider : HitObjectBase
 			// One entry per head plus each span end, filled with the current defaults.
 			for (int i = 0; i < SpanCount + 1; i++)
 			{
-				HitSounds.Add(ackl);
+				HitSounds.Add(HitSoundFlags);
 				NormalSamples.Add(SampleSet);
 				AdditionSamples.Add(AdditionSet);
 			}
@@ -2293,7 +2293,7 @@ internal class Slider : HitObjectBase
 		{
 			for (int i = 0; i < difference; i++)
 			{
-				HitSounds.Add(ackl);
+				HitSounds.Add(HitSoundFlags);
 				NormalSamples.Add(SampleSet);
 				AdditionSamples.Add(AdditionSet);
 			}
@@ -2313,7 +2313,7 @@ internal class Slider : HitObjectBase
 		{
 			for (int k = 0; k < NormalSamples.Count; k++)
 			{
-				if (HitSounds[k] != ackl || NormalSamples[k] != SampleSet || AdditionSamples[k] != AdditionSet)
+				if (HitSounds[k] != HitSoundFlags || NormalSamples[k] != SampleSet || AdditionSamples[k] != AdditionSet)
 				{
 					return;
 				}
@@ -2337,7 +2337,7 @@ internal class Slider : HitObjectBase
 		ControlPoints[index] = point;
 		if (index == 0)
 		{
-			ackr = (BasePosition = point);
+			Position = (BasePosition = point);
 			Head.SetPosition(point, false);
 		}
 		SpatialLength = 0.0;
@@ -2348,7 +2348,7 @@ internal class Slider : HitObjectBase
 			ControlPoints[index] = previous;
 			if (index == 0)
 			{
-				ackr = (BasePosition = previous);
+				Position = (BasePosition = previous);
 				Head.SetPosition(previous, false);
 			}
 			SpatialLength = 0.0;
@@ -2362,8 +2362,8 @@ internal class Slider : HitObjectBase
 
 	internal void InsertControlPoint(int index, Vector2 point)
 	{
-		agg previousKind = CurveKind;
-		CurveKind = agg.PerfectCurve;
+		CurveType previousKind = CurveKind;
+		CurveKind = CurveType.PerfectCurve;
 		ControlPoints.Insert(index, point);
 		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
 		SpatialLength = 0.0;
@@ -2376,7 +2376,7 @@ internal class Slider : HitObjectBase
 
 	internal void ReverseCurve()
 	{
-		if (CurveKind == agg.PerfectCurve && ControlPoints.Count == 3)
+		if (CurveKind == CurveType.PerfectCurve && ControlPoints.Count == 3)
 		{
 			Vector2 arcStart = ControlPoints[0];
 			Vector2 arcMiddle = ControlPoints[1];

@@ -17,7 +17,7 @@ return false;
     private bool isFirstChange = true;
 
     private List<ViewContext.bfw> trackedItems = new List<ViewContext.bfw>();
-    private List<agg> savedCurveKinds = new List<agg>();
+    private List<CurveType> savedCurveKinds = new List<CurveType>();
 
     protected override void OnItemAdded(object item)
 {
@@ -129,11 +129,11 @@ point.wwq = current;
 // Moving the first point also shifts BasePosition by the same offset and moves Head with it.
 if(pointIndex == 0)
 {
-    slider.ackr = slider.BasePosition = slider.BasePosition - offset;
-    slider.Head.SetPosition(slider.ackr, false);
+    slider.Position = slider.BasePosition = slider.BasePosition - offset;
+    slider.Head.SetPosition(slider.Position, false);
 }
 
-agg previousCurveKind = slider.CurveKind;
+CurveType previousCurveKind = slider.CurveKind;
 
 // The curve kinds are swapped, so repeated calls toggle between the two.
 slider.CurveKind = slider.ComputedCurveKind = this.savedCurveKinds[index];

@@ -67,7 +67,7 @@ internal class DefaultItemSettings : ItemSettings
             List<HitSoundSet> edges = null;
             if (p.Length > 8)
                 edges = new List<HitSoundSet>(Array.ConvertAll(p[8].Split('|'), s => (HitSoundSet)int.Parse(s)));
-            agg kind = curve[0] == "C" ? agg.Catmull : curve[0] == "B" ? agg.Bezier : curve[0] == "L" ? agg.Linear : agg.PerfectCurve;
+            CurveType kind = curve[0] == "C" ? CurveType.Catmull : curve[0] == "B" ? CurveType.Bezier : curve[0] == "L" ? CurveType.Linear : CurveType.PerfectCurve;
             made = new Slider(this, position, line.StartTime, newCombo, sound, kind, int.Parse(p[6]), double.Parse(p[7], CultureInfo.InvariantCulture), points, edges);
         }
         else
@@ -133,9 +133,9 @@ internal class DefaultItemSettings : ItemSettings
         }
         InputManager.LeftPressed = (down & ButtonSet.Left) > 0;
         InputManager.RightPressed = (down & ButtonSet.Right) > 0;
-        InputState.abep = InputState.abet;
-        InputState.abet = InputState.abeo = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
-        InputState.aben = (buttons | down) != ButtonSet.None;
+        InputState.PreviousButtons = InputState.CurrentButtons;
+        InputState.CurrentButtons = InputState.HeldButtons = (((buttons | down) & ButtonSet.Left) > 0 ? System.Windows.Forms.MouseButtons.Left : 0) | (((buttons | down) & ButtonSet.Right) > 0 ? System.Windows.Forms.MouseButtons.Right : 0);
+        InputState.ButtonHeld = (buttons | down) != ButtonSet.None;
         bool pressed = down != ButtonSet.None;
         lastButtons = buttons;
         Vector2 cursorPixels = DisplayInfo.Playfield.ToScreen(cursor);
@@ -163,7 +163,7 @@ internal class DefaultItemSettings : ItemSettings
             HitCircle circle = slider != null ? slider.Head : (HitCircle)h;
             if (!circle.IsHit)
             {
-                if (pressed && Vector2.Distance(cursor, circle.ackr) <= CircleRadius && Math.Abs((pressTime ?? time) - circle.StartTime) <= HitWindow50)
+                if (pressed && Vector2.Distance(cursor, circle.Position) <= CircleRadius && Math.Abs((pressTime ?? time) - circle.StartTime) <= HitWindow50)
                 {
                     pressed = false;
                     circle.PressTime = pressTime;
