@@ -210,7 +210,7 @@ internal sealed partial class ChatOverlay : cak
         editorTickerPosition = new Vector2(0f, 447f);
         tickerPosition = new Vector2(0f, 467f);
         worldMap = new WorldMapPanel(context);
-        ChatContainer = DisplayInfo.tde;
+        ChatContainer = DisplayInfo.ChatSprites;
         ChatContainer.Add((Drawable2)InputManager.Tooltip.vxj);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
         // `DrawChat` shrinks the height by the tab strip height.
@@ -220,7 +220,7 @@ internal sealed partial class ChatOverlay : cak
         userListScroll.Content.Masking = true;
         userListScroll.ReleaseFocus();
         filterContainer = new SpriteContainer(true) { Masking = true };
-        sortDropdown = new TabBar(DisplayInfo.tde, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
+        sortDropdown = new TabBar(DisplayInfo.ChatSprites, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
         sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortName), (object)(int)UserListSort.Name, false);
         sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortRank), (object)(int)UserListSort.Rank, false);
         sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortLocation), (object)(int)UserListSort.Country, false);
@@ -360,7 +360,7 @@ internal sealed partial class ChatOverlay : cak
         chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), (float)ChatHeight()) * 1.6f;
         ChatContainer.Add(chatBackground);
         chatScroll = new ScrollContainer(ChatArea(), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Chat);
-        chatScroll.htl(new ActionWrapper(() => DisplayInfo.tcm.tdq.jvu(chatScroll, chatScroll.MouseInside ? 10 : 0)));
+        chatScroll.htl(new ActionWrapper(() => DisplayInfo.Host.InputPriorities.Set(chatScroll, chatScroll.MouseInside ? 10 : 0)));
         chatScroll.Content.Masking = true;
         chatScroll.hsr = 0.36f;
         chatScroll.hsv.Y = 1f;
@@ -452,16 +452,16 @@ internal sealed partial class ChatOverlay : cak
 
     private static bool IsChatAvailable()
     {
-        return EventBus.IsConnected && (DisplayInfo.tfw == null || DisplayInfo.tfw.IsClosing);
+        return EventBus.IsConnected && (DisplayInfo.TopDialog == null || DisplayInfo.TopDialog.IsClosing);
     }
 
     /// <summary>
-    /// Hiding is refused only in `Lobby` and `MatchSetup`, and only when `DisplayInfo.tfw` is null
-    /// and `tgi.nzr()` is false. `Update` then forces the chat open.
+    /// Hiding is refused only in `Lobby` and `MatchSetup`, and only when `DisplayInfo.TopDialog` is null
+    /// and `Options.Open` is false. `Update` then forces the chat open.
     /// </summary>
     private static bool CanHideChat()
     {
-        return DisplayInfo.tfw != null || DisplayInfo.tgi.nzr() || DisplayInfo.Mode != osu.OsuModes.Lobby && !(DisplayInfo.Mode == osu.OsuModes.MatchSetup);
+        return DisplayInfo.TopDialog != null || DisplayInfo.Options.Open || DisplayInfo.Mode != osu.OsuModes.Lobby && !(DisplayInfo.Mode == osu.OsuModes.MatchSetup);
     }
 
     internal static bool IsChatVisible()
@@ -668,7 +668,7 @@ internal sealed partial class ChatOverlay : cak
 
     private void OnNewChannelClicked(object sender, EventArgs e)
     {
-        DisplayInfo.tjr(new ChannelPicker());
+        DisplayInfo.ShowDialog(new ChannelPicker());
     }
 
     private void OnChannelTabClosed(object sender, EventArgs e)
@@ -993,7 +993,7 @@ internal sealed partial class ChatOverlay : cak
 
     public void DrawChat()
     {
-        if (DisplayInfo.tdx && !DisplayInfo.tdy)
+        if (DisplayInfo.tdx && !DisplayInfo.KeepChatShown)
         {
             return;
         }
@@ -1161,7 +1161,7 @@ internal sealed partial class ChatOverlay : cak
                     case Keys.Escape:
                         if (IsChatVisible())
                         {
-                            if (MultiplayerSession.State != MultiplayerState.None && MultiplayerSession.State != MultiplayerState.Playing && !DisplayInfo.tdy && DisplayInfo.Mode != osu.OsuModes.SelectMulti)
+                            if (MultiplayerSession.State != MultiplayerState.None && MultiplayerSession.State != MultiplayerState.Playing && !DisplayInfo.KeepChatShown && DisplayInfo.Mode != osu.OsuModes.SelectMulti)
                             {
                                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                                 {
@@ -1172,7 +1172,7 @@ internal sealed partial class ChatOverlay : cak
                                     switch (MultiplayerSession.State)
                                     {
                                         case MultiplayerState.Menu:
-                                            DisplayInfo.tjy(osu.OsuModes.Menu, false);
+                                            DisplayInfo.ChangeMode(osu.OsuModes.Menu, false);
                                             break;
                                         case MultiplayerState.Match:
                                             cqe.OnLeaveRequested();
@@ -1383,7 +1383,7 @@ internal sealed partial class ChatOverlay : cak
         {
             if (IsChatVisible())
             {
-                DisplayInfo.tgi.nzs(false);
+                DisplayInfo.Options.Open = false;
                 TrimMessages(CurrentMessages, true);
                 RefreshChat();
                 lock (SpriteContainer.mdu)
@@ -1436,7 +1436,7 @@ internal sealed partial class ChatOverlay : cak
                     sprite.FadeOut(300, EasingType.None, 0);
                 }
             }
-            foreach (Sprite sprite in DisplayInfo.tdf.mgd(StringTable.Get(-1423552936)))
+            foreach (Sprite sprite in DisplayInfo.OnlineUserSprites.mgd(StringTable.Get(-1423552936)))
             {
                 if (GetDisplayMode() == ChatDisplayMode.Extended)
                 {
@@ -1449,7 +1449,7 @@ internal sealed partial class ChatOverlay : cak
             }
             if (GetDisplayMode() == ChatDisplayMode.Extended)
             {
-                DisplayInfo.tgi.oas(false);
+                DisplayInfo.Options.Open = false;
                 userListScroll.Focus();
                 InvalidateUserList();
             }
@@ -1726,7 +1726,7 @@ internal sealed partial class ChatOverlay : cak
             userListScroll.Content.ContentScale = perRow != 3 ? DisplayInfo.Area.GetWidth() / (25f + perRow * 205f) : 1f;
             // The refresh period is 5000, or 20000 while idle. `lastUserListUpdate == 0` forces a
             // refresh now.
-            bool idle = !DisplayInfo.tcm.yvn() || DisplayInfo.tky() > 60000;
+            bool idle = !DisplayInfo.Host.IsFocused() || DisplayInfo.TimeSinceInput() > 60000;
             if (DisplayInfo.Time - lastUserListUpdate > userListUpdateInterval * (idle ? 4 : 1) || lastUserListUpdate == 0)
             {
                 lastUserListUpdate = DisplayInfo.Time;
@@ -2189,7 +2189,7 @@ internal sealed partial class ChatOverlay : cak
     {
         bool hideButtons = true;
         bool cinema = (ModUtils.ActiveMods & Mods.Cinema) > 0;
-        if (!EventBus.IsConnected || DisplayInfo.tdx && !DisplayInfo.tdy)
+        if (!EventBus.IsConnected || DisplayInfo.tdx && !DisplayInfo.KeepChatShown)
         {
             CloseChat();
             hideButtons = true;
@@ -2228,7 +2228,7 @@ internal sealed partial class ChatOverlay : cak
         else
         {
             bool hide;
-            if (DisplayInfo.tfw == null)
+            if (DisplayInfo.TopDialog == null)
             {
                 if (!IsChatVisible()
                     && (DisplayInfo.Mode != osu.OsuModes.Menu || StartupState.MenuPassed)
@@ -2265,7 +2265,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 toggleChatButton.FadeOut(50, EasingType.None, 0);
                 onlineUsersButton.FadeOut(50, EasingType.None, 0);
-                DisplayInfo.tcm.tdq.jvt(this, 0);
+                DisplayInfo.Host.InputPriorities.Set(this, 0);
                 return;
             }
             toggleChatButton.FadeIn(50, EasingType.None, 0);
@@ -2273,7 +2273,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 onlineUsersButton.FadeIn(50, EasingType.None, 0);
             }
-            DisplayInfo.tcm.tdq.jvt(this, 12);
+            DisplayInfo.Host.InputPriorities.Set(this, 12);
         }
     }
 
@@ -2419,7 +2419,7 @@ internal sealed partial class ChatOverlay : cak
             return;
         }
         // Any exception in this block, for example `int.Parse` on a malformed id, is swallowed,
-        // and the link is opened through `DisplayInfo.tkw` below.
+        // and the link is opened through `DisplayInfo.OpenUrl` below.
         try
         {
             string link = url.Replace(StringTable.Get(-1423556132), string.Empty);
@@ -2507,11 +2507,11 @@ internal sealed partial class ChatOverlay : cak
                         DebugConsole.ShowToast(Localization.GetString(OsuString.ChatEngine_MustBeEditMode), 2000, ToastKind.Default);
                         return;
                     }
-                    if (DisplayInfo.PlayfieldHidden && DisplayInfo.tho().Visible)
+                    if (DisplayInfo.PlayfieldHidden && DisplayInfo.Window.Visible)
                     {
                         DisplayInfo.Scheduler.Dispatch(new ActionWrapper(() =>
                         {
-                            DisplayInfo.tho().WindowState = System.Windows.Forms.FormWindowState.Normal;
+                            DisplayInfo.Window.WindowState = System.Windows.Forms.FormWindowState.Normal;
                         }), false);
                     }
                     bhb.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
@@ -2553,7 +2553,7 @@ internal sealed partial class ChatOverlay : cak
                     return;
                 }
             }
-            SongSelectScreen browser = (object)DisplayInfo.tfj as SongSelectScreen;
+            SongSelectScreen browser = DisplayInfo.Screen as SongSelectScreen;
             if (browser != null)
             {
                 BeatmapSet beatmapSet = null;
@@ -2574,7 +2574,7 @@ internal sealed partial class ChatOverlay : cak
                 }
             }
             // Beatmap, set, topic and post links open in-game only with the Supporter flag.
-            // Otherwise they fall through to `DisplayInfo.tkw`.
+            // Otherwise they fall through to `DisplayInfo.OpenUrl`.
             if (linkType != null && ((UserRights)EventBus.Privileges & UserRights.Supporter) > 0)
             {
                 if (linkType == StringTable.Get(-1423680374))
@@ -2589,12 +2589,12 @@ internal sealed partial class ChatOverlay : cak
                 }
                 if (linkType == StringTable.Get(-1423654347))
                 {
-                    WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.OpenUrl(url)), false);
                     return;
                 }
                 if (linkType == StringTable.Get(-1423631707))
                 {
-                    WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.tkw(url)), false);
+                    WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.OpenUrl(url)), false);
                     return;
                 }
             }
@@ -2607,7 +2607,7 @@ internal sealed partial class ChatOverlay : cak
         {
             url = StringTable.Get(-1423624251) + url;
         }
-        DisplayInfo.tkw(url);
+        DisplayInfo.OpenUrl(url);
     }
 
     private static void OnBeatmapNotFound(object sender, EventArgs e)
@@ -2654,7 +2654,7 @@ internal sealed partial class ChatOverlay : cak
         }
         if (user == DisplayInfo.LocalUser)
         {
-            DisplayInfo.tjk(null, null);
+            DisplayInfo.OnOwnPanelClicked(null, null);
             return;
         }
         // The second argument is true unless the clicked sprite is a `TextSprite`.
@@ -2784,7 +2784,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                DisplayInfo.tkw(string.Format(StringTable.Get(-1423555281), WebServerAddress.Url, argument, DisplayInfo.tep));
+                DisplayInfo.OpenUrl(string.Format(StringTable.Get(-1423555281), WebServerAddress.Url, argument, DisplayInfo.LanguageCode));
                 return;
             }
             else if (command == StringTable.Get(-1423556095))
@@ -2978,7 +2978,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (argument == null)
                 {
-                    DisplayInfo.tjr(new ChannelPicker());
+                    DisplayInfo.ShowDialog(new ChannelPicker());
                     return;
                 }
                 // A missing channel prefix is added, for both joining and parting.
@@ -3114,7 +3114,7 @@ internal sealed partial class ChatOverlay : cak
         // The user with id 2 opens a fixed link instead of a chat.
         if (user.Id == 2)
         {
-            DisplayInfo.tkw(StringTable.Get(-1423554733));
+            DisplayInfo.OpenUrl(StringTable.Get(-1423554733));
             return;
         }
         // A placeholder user without data is requested and retried every 500 until it has data or
@@ -3221,7 +3221,7 @@ internal sealed partial class ChatOverlay : cak
                 }
             }
         }
-        DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_ExportChat), path), Color.YellowGreen, 3000, new ActionWrapper(() => DisplayInfo.tkx(path, null)));
+        DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_ExportChat), path), Color.YellowGreen, 3000, new ActionWrapper(() => DisplayInfo.OpenPath(path, null)));
     }
 
     private static void AppendLog(string channelName, string message, bool isOutgoing)
@@ -3897,9 +3897,9 @@ internal sealed partial class ChatOverlay : cak
                     }
                 }));
             }
-            if (!DisplayInfo.tcm.yvn() || DisplayInfo.PlayfieldHidden)
+            if (!DisplayInfo.Host.IsFocused() || DisplayInfo.PlayfieldHidden)
             {
-                DisplayInfo.tkp();
+                DisplayInfo.RequestAttention();
             }
             lastPrivateMessageSender = message.Sender.ToString();
         }
@@ -3927,9 +3927,9 @@ internal sealed partial class ChatOverlay : cak
                         }
                     }));
                 }
-                if (!DisplayInfo.tcm.yvn() || DisplayInfo.PlayfieldHidden)
+                if (!DisplayInfo.Host.IsFocused() || DisplayInfo.PlayfieldHidden)
                 {
-                    DisplayInfo.tkp();
+                    DisplayInfo.RequestAttention();
                 }
             }
             // A highlight is also copied into the highlights channel, prefixed with the source
