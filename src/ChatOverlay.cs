@@ -1175,7 +1175,7 @@ internal sealed partial class ChatOverlay : cak
                                             DisplayInfo.ChangeMode(osu.OsuModes.Menu, false);
                                             break;
                                         case MultiplayerState.Match:
-                                            cqe.OnLeaveRequested();
+                                            MatchSetup.OnLeaveRequested();
                                             break;
                                     }
                                 }
@@ -2159,7 +2159,7 @@ internal sealed partial class ChatOverlay : cak
             // For a single friend, clicking the notice opens a private chat; for several it opens
             // the extended list filtered to friends.
             OnlineUser friend = friendsOnline.Count == 1 ? EventBus.FindUser(friendsOnline[0]) : null;
-            DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
+            DebugConsole.ShowNotification(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOnline), names), Color.YellowGreen, 8000, new ActionWrapper(() =>
             {
                 if (friend != null)
                 {
@@ -2180,7 +2180,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 names = names + StringTable.Get(-1423692582) + friendsOffline[index];
             }
-            DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOffline), names), Color.OrangeRed, 8000, (ActionWrapper)null);
+            DebugConsole.ShowNotification(string.Format(Localization.GetString(OsuString.ChatEngine_FriendsOffline), names), Color.OrangeRed, 8000, null);
             friendsOffline.Clear();
         }
     }
@@ -2514,7 +2514,7 @@ internal sealed partial class ChatOverlay : cak
                             DisplayInfo.Window.WindowState = System.Windows.Forms.FormWindowState.Normal;
                         }), false);
                     }
-                    bhb.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
+                    Editor.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
                 }
                 else if (action == StringTable.Get(-1423555830))
                 {
@@ -3221,7 +3221,7 @@ internal sealed partial class ChatOverlay : cak
                 }
             }
         }
-        DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_ExportChat), path), Color.YellowGreen, 3000, new ActionWrapper(() => DisplayInfo.OpenPath(path, null)));
+        DebugConsole.ShowNotification(string.Format(Localization.GetString(OsuString.ChatEngine_ExportChat), path), Color.YellowGreen, 3000, new ActionWrapper(() => DisplayInfo.OpenPath(path, null)));
     }
 
     private static void AppendLog(string channelName, string message, bool isOutgoing)
@@ -3888,7 +3888,7 @@ internal sealed partial class ChatOverlay : cak
         {
             if (!IsChatVisible() && (bool)ApiConstants.PrivateMessageNotify)
             {
-                DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
+                DebugConsole.ShowNotification(string.Format(Localization.GetString(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                 {
                     if (sender != null)
                     {
@@ -3918,7 +3918,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (!IsChatVisible())
                 {
-                    DebugConsole.zcw(string.Format(Localization.GetString(OsuString.ChatEngine_Mention), message.Sender), Color.DarkOrchid, 6000, new ActionWrapper(() =>
+                    DebugConsole.ShowNotification(string.Format(Localization.GetString(OsuString.ChatEngine_Mention), message.Sender), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                     {
                         if (channel != null)
                         {

@@ -1,7 +1,5 @@
 using System.Drawing;
 using Microsoft.Xna.Framework;
-using Color = Microsoft.Xna.Framework.Graphics.Color;
-using osu_common;
 
 /// <summary>What the chat reads of the play on screen: paused, failed.</summary>
 internal partial class GameContext2
@@ -19,11 +17,6 @@ internal static partial class AppState
 internal partial class BeatmapSet
 {
     internal string Version => GetData().GetField("Version", string.Empty);
-}
-
-internal static partial class DebugConsole
-{
-    internal static void zcw(string text, Color colour, int duration, ActionWrapper action) => ShowNotification(text, colour, duration, action);
 }
 
 internal static class RectangleExtensions

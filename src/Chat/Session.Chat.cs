@@ -35,11 +35,6 @@ internal static partial class DisplayInfo
     }
 }
 
-internal static partial class cqe
-{
-    internal static void OnLeaveRequested() => MatchSetup.OnLeaveRequested();
-}
-
 /// <summary>Where the multiplayer session is, and joining a match.</summary>
 internal static class MultiplayerSession
 {
