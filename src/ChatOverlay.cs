@@ -747,7 +747,7 @@ internal sealed partial class ChatOverlay : cak
         // neither join nor open.
         open |= HiddenChannelNames.Contains(channel.Name) && !join;
         // Channels are matched by name. A second add returns the first instance, updating only
-        // `afye` and the count, and only when the incoming entry has either.
+        // `Topic` and the count, and only when the incoming entry has either.
         ReportEntry existing = ChannelList.Find(c => c.Name == channel.Name);
         if (existing == null)
         {
@@ -1191,7 +1191,7 @@ internal sealed partial class ChatOverlay : cak
             switch (key)
             {
                 case Keys.PageUp:
-                    // Held PageUp repeats only while above the limit `hsf`, and held PageDown only
+                    // Held PageUp repeats only while above the limit `MinScroll`, and held PageDown only
                     // while above the bottom. One page is 12 × `pageScrollLines`: 72 or 132.
                     if (firstPress || chatScroll.ScrollPosition.Y > chatScroll.MinScroll)
                     {
@@ -1659,7 +1659,7 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// Sets the upper scroll limit `hsf`. An empty list gets minus one view height.
+    /// Sets the upper scroll limit `MinScroll`. An empty list gets minus one view height.
     /// </summary>
     private static void UpdateScrollLimit()
     {
@@ -1716,7 +1716,7 @@ internal sealed partial class ChatOverlay : cak
         {
             SetPresenceFilter((UserListFilter)ApiConstants.UserFilter == UserListFilter.Friends ? PresenceFilter.Friends : PresenceFilter.All);
             lastStatsRequestTime = DisplayInfo.Time;
-            // `hsg` is a scroll timestamp. Within 10000 of it, or while panels are locked, the
+            // `LastScrollTime` is a scroll timestamp. Within 10000 of it, or while panels are locked, the
             // list is not re-sorted, so panels don't jump under the user. -1 means no recent
             // scroll.
             bool scrolling = userListScroll.LastScrollTime > 0 && !(DisplayInfo.Time - userListScroll.LastScrollTime > 10000);
@@ -3212,7 +3212,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     string line = string.Format(StringTable.Get(-1423692171), message.Name, message.Parsed.Input);
                     // Consecutive identical lines are written once. Only messages with parsed text
-                    // `ablw` are saved.
+                    // `Parsed` are saved.
                     if (!(line == previous))
                     {
                         previous = line;
@@ -3341,7 +3341,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     parts[1] += StringTable.Get(-1423550026);
                 }
-                // For mania the key count from `KeyCountCalculator.aavi` is appended.
+                // For mania the key count from `KeyCountCalculator.GetKeyCount` is appended.
                 if (GameContext2.CurrentScore.playMode == PlayModes.OsuMania)
                 {
                     int keyCount = KeyCountCalculator.GetKeyCount(AppState.GetBeatmap(), (Mods)GameContext2.CurrentScore.EnabledMods);
@@ -3367,7 +3367,7 @@ internal sealed partial class ChatOverlay : cak
         string mods = parts[1];
         string action = parts[2];
         string link;
-        // The link uses the beatmap id `nhp` when positive, else the set id `nht`, else plain
+        // The link uses the beatmap id `BeatmapId` when positive, else the set id `BeatmapSetId`, else plain
         // title and mods.
         if (AppState.GetBeatmap().BeatmapId > 0)
         {
