@@ -211,7 +211,7 @@ internal sealed partial class ChatOverlay : cak
         tickerPosition = new Vector2(0f, 467f);
         worldMap = new WorldMapPanel(context);
         ChatContainer = DisplayInfo.ChatSprites;
-        ChatContainer.Add((Drawable2)InputManager.Tooltip.vxj);
+        ChatContainer.Add(InputManager.Tooltip.vxj);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
         // `DrawChat` shrinks the height by the tab strip height.
         userListScroll = new ScrollContainer(new Rectangle(10, 60, DisplayInfo.Area.GetWidth() - 15, 259), new Vector2(630f, 600f), true, 0f, osu.Input.InputTargetPriority.Chat);
@@ -221,11 +221,11 @@ internal sealed partial class ChatOverlay : cak
         userListScroll.ReleaseFocus();
         filterContainer = new SpriteContainer(true) { Masking = true };
         sortDropdown = new TabBar(DisplayInfo.ChatSprites, 7, new Vector2(50f, 60f), 0.98f, false, Color.Crimson, 0, false);
-        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortName), (object)(int)UserListSort.Name, false);
-        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortRank), (object)(int)UserListSort.Rank, false);
-        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortLocation), (object)(int)UserListSort.Country, false);
-        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortTimeZone), (object)(int)UserListSort.Timezone, false);
-        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortWorldMap), (object)(int)UserListSort.WorldMap, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortName), (int)UserListSort.Name, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortRank), (int)UserListSort.Rank, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortLocation), (int)UserListSort.Country, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortTimeZone), (int)UserListSort.Timezone, false);
+        sortDropdown.Add(Localization.GetString(OsuString.ChatEngine_SortWorldMap), (int)UserListSort.WorldMap, false);
         sortDropdown.AddSelectionChangedHandler(new EventHandler(OnSortChanged));
         TextSprite label = new TextSprite(Localization.GetString(OsuString.ChatEngine_Filter), 12f, new Vector2(220f, 5f), 0.97f, true, Color.White);
         label.Origin = osu.Graphics.Sprites.Origins.TopRight;
@@ -300,21 +300,21 @@ internal sealed partial class ChatOverlay : cak
         ChatContainer.Add(catchFilterButton);
         ChatContainer.Add(maniaFilterButton);
         // Falls back to Rank when the saved sort mode isn't in the dropdown.
-        if (sortDropdown.Select((object)(int)ApiConstants.UserSortMode.Value) == null)
+        if (sortDropdown.Select((int)ApiConstants.UserSortMode.Value) == null)
         {
-            sortDropdown.Select((object)(int)UserListSort.Rank);
+            sortDropdown.Select((int)UserListSort.Rank);
         }
         foreach (Sprite sprite in sortDropdown.Sprites)
         {
             sprite.Alpha = 0f;
             sprite.Tag = StringTable.Get(-1423552936);
         }
-        if ((bool)ApiConstants.ChatFilter)
+        if (ApiConstants.ChatFilter)
         {
             WordFilter.Load();
         }
         // The tab strip's y depends on chat height. Example: 482 - 160 + 12 = 334.
-        ChannelTabs = new ChannelTabBar(ChatContainer, 8, new Vector2(46f, (float)(482 - ChatHeight() + 12)), 0.97f, false, new Color((byte)51, (byte)71, (byte)157));
+        ChannelTabs = new ChannelTabBar(ChatContainer, 8, new Vector2(46f, 482 - ChatHeight() + 12), 0.97f, false, new Color(51, 71, 157));
         ChannelTabs.AddSelectionChangedHandler(new EventHandler(OnChannelChanged));
         ChannelTabs.AddNewTabHandler(new EventHandler(OnNewChannelClicked));
         ChannelTabs.AddCloseHandler(new EventHandler(OnChannelTabClosed));
@@ -324,7 +324,7 @@ internal sealed partial class ChatOverlay : cak
         // chat.
         pageScrollLines = DisplayInfo.tdx ? 6 : 11;
         int inputOffset = 0;
-        InputLabel = new TextSprite(string.Empty, 12f, new Vector2((float)(3 + inputOffset), 465f), 0.97f, true, Color.White);
+        InputLabel = new TextSprite(string.Empty, 12f, new Vector2(3 + inputOffset, 465f), 0.97f, true, Color.White);
         chatSprites.Add(InputLabel);
         ChatContainer.Add(InputLabel);
         InputLabel.Alpha = 0f;
@@ -336,28 +336,28 @@ internal sealed partial class ChatOverlay : cak
         // Example: a difference of 4 gives ceil(2.5) = 3; under 1 gives 10.
         emojiWidth = (int)Math.Ceiling(10d / Math.Max(1f, wideWidth - narrowWidth));
         InputLabel.__n224070812bd55c020ba46ff5(string.Empty);
-        inputBackground = new Sprite(DisplayInfo.WhitePixel, new Vector2(0f, (float)(480 - ChatHeight())), 0.961f, true, new Color((byte)200, (byte)200, (byte)200, (byte)50));
+        inputBackground = new Sprite(DisplayInfo.WhitePixel, new Vector2(0f, 480 - ChatHeight()), 0.961f, true, new Color(200, 200, 200, 50));
         chatSprites.Add(inputBackground);
-        inputBackground.VectorScale = new Vector2((float)DisplayInfo.Area.WidthPixels, 22f);
+        inputBackground.VectorScale = new Vector2(DisplayInfo.Area.WidthPixels, 22f);
         ChatContainer.Add(inputBackground);
         inputBackground.Alpha = 0f;
         // Runs before `chatScroll` exists; `RefreshChat` returns early in that case.
         ApplyUserListMode();
-        InputCursor = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2((float)(11 + inputOffset), 466f), 0.974f, true, Color.White, (object)null);
+        InputCursor = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(11 + inputOffset, 466f), 0.974f, true, Color.White, null);
         chatSprites.Add(InputCursor);
         InputCursor.VectorScale = new Vector2(2f, 18f);
         InputCursor.Alpha = 0f;
         ChatContainer.Add(InputCursor);
-        selectionHighlight = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 320f), 0.974f, true, new Color((byte)255, (byte)255, (byte)255, (byte)100), (object)null);
+        selectionHighlight = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 320f), 0.974f, true, new Color(255, 255, 255, 100), null);
         chatSprites.Add(selectionHighlight);
         selectionHighlight.VectorScale = new Vector2(0f, 32f);
         ChatContainer.Add(selectionHighlight);
-        chatBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, (float)(480 - ChatHeight())), 0.96f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), (object)null);
+        chatBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 480 - ChatHeight()), 0.96f, true, new Color(0, 0, 0, 210), null);
         chatSprites.Add(chatBackground);
         chatBackground.Alpha = 0f;
         chatBackground.HandleInput = true;
         // The same 1.6 factor is applied in `UpdateLayout`; keep both in step.
-        chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), (float)ChatHeight()) * 1.6f;
+        chatBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth(), ChatHeight()) * 1.6f;
         ChatContainer.Add(chatBackground);
         chatScroll = new ScrollContainer(ChatArea(), Vector2.Zero, true, 0f, osu.Input.InputTargetPriority.Chat);
         chatScroll.htl(new ActionWrapper(() => DisplayInfo.Host.InputPriorities.Set(chatScroll, chatScroll.MouseInside ? 10 : 0)));
@@ -365,16 +365,16 @@ internal sealed partial class ChatOverlay : cak
         chatScroll.hsr = 0.36f;
         chatScroll.hsv.Y = 1f;
         chatScroll.ReleaseFocus();
-        userListBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color((byte)0, (byte)0, (byte)0, (byte)210), StringTable.Get(-1423552936));
+        userListBackground = new Sprite(DisplayInfo.WhitePixel, Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, new Vector2(0f, 0f), 0.95f, true, new Color(0, 0, 0, 210), StringTable.Get(-1423552936));
         userListBackground.Alpha = 0f;
         ChatContainer.Add(userListBackground);
         userListBackground.TagNumeric = 12;
         userListBackground.HandleInput = true;
-        userListBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
+        userListBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
         // One hover effect is shared by the toggle and online-users buttons. The ticker and
         // auto-hide buttons get their own from their settings.
         hoverEffect = new Transformation(Color.White, Color.Pink, 0, 100);
-        toggleChatButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423552783), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(30f, 474f), 0.98f, true, Color.White, (object)null);
+        toggleChatButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423552783), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(30f, 474f), 0.98f, true, Color.White, null);
         toggleChatButton.Alpha = 0f;
         toggleChatButton.HoverEffect = hoverEffect;
         toggleChatButton.TagNumeric = 14;
@@ -383,7 +383,7 @@ internal sealed partial class ChatOverlay : cak
         toggleChatButton.AddHoverHandler(new EventHandler(OnButtonHover));
         toggleChatButton.AddClickHandler(new EventHandler(OnChatButtonClicked));
         ChatContainer.Add(toggleChatButton);
-        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ChatDisplayMode.Extended ? Color.White : Color.Gray, (object)null);
+        onlineUsersButton = new Sprite(TextureLoader.Load(StringTable.Get(-1423552804), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(90f, 474f), 0.98f, true, GetDisplayMode() == ChatDisplayMode.Extended ? Color.White : Color.Gray, null);
         onlineUsersButton.Alpha = 0f;
         onlineUsersButton.HoverEffect = hoverEffect;
         onlineUsersButton.TagNumeric = 12;
@@ -396,8 +396,8 @@ internal sealed partial class ChatOverlay : cak
             DisplayInfo.Scheduler.Dispatch(new ActionWrapper(ToggleExtendedChat), false);
         }));
         ChatContainer.Add(onlineUsersButton);
-        hoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
-        tickerButton = new Sprite(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, (bool)ApiConstants.Ticker ? Color.White : Color.Gray, (object)null);
+        hoverEffect = new Transformation(ApiConstants.Ticker ? Color.White : Color.Gray, ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
+        tickerButton = new Sprite(TextureLoader.Load(ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(210f, 474f), 0.98f, true, ApiConstants.Ticker ? Color.White : Color.Gray, null);
         chatSprites.Add(tickerButton);
         tickerButton.Alpha = 0f;
         tickerButton.HoverEffect = hoverEffect;
@@ -407,8 +407,8 @@ internal sealed partial class ChatOverlay : cak
         tickerButton.AddHoverHandler(new EventHandler(OnButtonHover));
         tickerButton.AddClickHandler(new EventHandler(OnTickerClicked));
         ChatContainer.Add(tickerButton);
-        hoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
-        autoHideButton = new Sprite(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (object)null);
+        hoverEffect = new Transformation(ApiConstants.AutoChatHide ? Color.White : Color.Gray, ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
+        autoHideButton = new Sprite(TextureLoader.Load(ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null), Anchor.ScreenScaled, osu.Graphics.Sprites.Origins.Centre, Alignment.Default, new Vector2(150f, 474f), 0.98f, true, ApiConstants.AutoChatHide ? Color.White : Color.Gray, null);
         chatSprites.Add(autoHideButton);
         autoHideButton.Alpha = 0f;
         autoHideButton.HoverEffect = hoverEffect;
@@ -424,18 +424,18 @@ internal sealed partial class ChatOverlay : cak
             // `UpdateDisplayMode` slides from.
             sprite.Position = sprite.InitialPosition + new Vector2(0f, 80f);
         }
-        userCountText = new TextSprite(StringTable.Get(-1423556273), 30f, new Vector2(0f, 0f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
+        userCountText = new TextSprite(StringTable.Get(-1423556273), 30f, new Vector2(0f, 0f), 0.955f, true, new Color(255, 255, 255, 255));
         userCountText.Tag = StringTable.Get(-1423552936);
         userCountText.Alpha = 0f;
         userCountText.TagNumeric = 12;
         ChatContainer.Add(userCountText);
-        userCountText = new TextSprite(Localization.GetString(OsuString.BanchoClient_Connecting), 16f, new Vector2(4f, 26f), 0.955f, true, new Color((byte)255, (byte)255, (byte)255, (byte)255));
+        userCountText = new TextSprite(Localization.GetString(OsuString.BanchoClient_Connecting), 16f, new Vector2(4f, 26f), 0.955f, true, new Color(255, 255, 255, 255));
         userCountText.Tag = StringTable.Get(-1423552936);
         userCountText.Alpha = 0f;
         userCountText.TagNumeric = 12;
         ChatContainer.Add(userCountText);
         NowPlayingLabel = new TextSprite(string.Empty, 12f, tickerPosition, 0.975f, true, Color.White);
-        NowPlayingLabel.TextBounds = new Vector2((float)DisplayInfo.Area.GetWidth(), 13.5f);
+        NowPlayingLabel.TextBounds = new Vector2(DisplayInfo.Area.GetWidth(), 13.5f);
         NowPlayingLabel.Tag = StringTable.Get(-1423556260);
         NowPlayingLabel.TextAlignment = ListAlignment.Right;
         NowPlayingLabel.SetBackgroundColour(Color.Black);
@@ -574,7 +574,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private static osu.Graphics.Primitives.RectangleF ChatArea()
     {
-        return new osu.Graphics.Primitives.RectangleF(2f, ChatTop(), (float)(DisplayInfo.Area.GetWidth() - 2), (float)(ChatHeight() - 29));
+        return new osu.Graphics.Primitives.RectangleF(2f, ChatTop(), DisplayInfo.Area.GetWidth() - 2, ChatHeight() - 29);
     }
 
     internal static bool IsMouseOverChat()
@@ -651,11 +651,11 @@ internal sealed partial class ChatOverlay : cak
         playModeFilters[(int)mode] = enabled;
         if (enabled)
         {
-            button.adyk(new Color((byte)255, (byte)255, (byte)255, (byte)255), 100, false, EasingType.None);
+            button.adyk(new Color(255, 255, 255, 255), 100, false, EasingType.None);
         }
         else
         {
-            button.adyk(new Color((byte)128, (byte)128, (byte)128, (byte)255), 100, false, EasingType.None);
+            button.adyk(new Color(128, 128, 128, 255), 100, false, EasingType.None);
         }
         // Resetting the timestamp forces a list rebuild on the next update.
         lastUserListUpdate = 0;
@@ -739,7 +739,7 @@ internal sealed partial class ChatOverlay : cak
     {
         // This special channel is refused unless `ApiConstants.ShowSpectatorChat` is set or `SpectatorSession.Target` is
         // non-null. Callers then get null.
-        if (channel.Name == StringTable.Get(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
+        if (channel.Name == StringTable.Get(-1423574225) && !ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return null;
         }
@@ -774,7 +774,7 @@ internal sealed partial class ChatOverlay : cak
         if (existing.Name == StringTable.Get(-1423578420) || existing.Name == StringTable.Get(-1423574225))
         {
             existing.IsPinned = true;
-            ChannelTabs.Add(existing.Name, (object)existing, true);
+            ChannelTabs.Add(existing.Name, existing, true);
             ChannelTabs.Select(existing);
         }
         else if (open)
@@ -785,11 +785,11 @@ internal sealed partial class ChatOverlay : cak
             {
                 return null;
             }
-            ChannelTabs.Add(existing.Name, (object)existing, false);
+            ChannelTabs.Add(existing.Name, existing, false);
         }
         else if (join)
         {
-            ChannelTabs.Add(existing.Name, (object)existing, false);
+            ChannelTabs.Add(existing.Name, existing, false);
         }
         ChannelTabs.Sprites.ForEach(sprite =>
         {
@@ -1001,7 +1001,7 @@ internal sealed partial class ChatOverlay : cak
         // The list height shrinks by the tab strip's height.
         if (GetDisplayMode() == ChatDisplayMode.Extended)
         {
-            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, (float)(DisplayInfo.Area.GetWidth() - 15), (float)(259 - ChannelTabs.ExtraRowsHeight())));
+            userListScroll.htu(new osu.Graphics.Primitives.RectangleF(10f, 60f, DisplayInfo.Area.GetWidth() - 15, 259 - ChannelTabs.ExtraRowsHeight()));
         }
         // World-map mode draws the map instead of the user list; both follow `userCountText`'s
         // alpha.
@@ -1023,7 +1023,7 @@ internal sealed partial class ChatOverlay : cak
     internal static void OnAutoHideClicked(object sender, EventArgs e)
     {
         GameClock.PlaySound(null, StringTable.Get(-1423599487), 1f, false);
-        ApiConstants.AutoChatHide.Value = !(bool)ApiConstants.AutoChatHide;
+        ApiConstants.AutoChatHide.Value = !ApiConstants.AutoChatHide;
     }
 
     internal static void OnTickerClicked(object sender, EventArgs e)
@@ -1039,15 +1039,15 @@ internal sealed partial class ChatOverlay : cak
     {
         if (tickerButton != null)
         {
-            tickerButton.HoverEffect = new Transformation((bool)ApiConstants.Ticker ? Color.White : Color.Gray, (bool)ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
-            tickerButton.adyk((bool)ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
-            tickerButton.SetTexture(TextureLoader.Load((bool)ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null));
+            tickerButton.HoverEffect = new Transformation(ApiConstants.Ticker ? Color.White : Color.Gray, ApiConstants.Ticker ? Color.White : Color.Pink, 0, 100);
+            tickerButton.adyk(ApiConstants.Ticker ? Color.White : Color.Gray, 100, false, EasingType.None);
+            tickerButton.SetTexture(TextureLoader.Load(ApiConstants.Ticker ? StringTable.Get(-1423556302) : StringTable.Get(-1423556311), TextureKind.Osu, null));
         }
         if (autoHideButton != null)
         {
-            autoHideButton.HoverEffect = new Transformation((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, (bool)ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
-            autoHideButton.adyk((bool)ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
-            autoHideButton.SetTexture(TextureLoader.Load((bool)ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null));
+            autoHideButton.HoverEffect = new Transformation(ApiConstants.AutoChatHide ? Color.White : Color.Gray, ApiConstants.AutoChatHide ? Color.White : Color.Pink, 0, 100);
+            autoHideButton.adyk(ApiConstants.AutoChatHide ? Color.White : Color.Gray, 100, false, EasingType.None);
+            autoHideButton.SetTexture(TextureLoader.Load(ApiConstants.AutoChatHide ? StringTable.Get(-1423556249) : StringTable.Get(-1423556324), TextureKind.Osu, null));
         }
     }
 
@@ -1675,12 +1675,12 @@ internal sealed partial class ChatOverlay : cak
             // For content shorter than the view this is negative; otherwise it is clamped to 0.
             // Example: last line at y = 100 with height 12 and a view of 131 gives min(0, -19) =
             // -19.
-            float limit = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+            float limit = Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
             // The limit moves only when `hsi` is negative or the view is already at or past it, so
             // a user scrolled above it isn't pulled away.
             if (chatScroll.hsi < 0f || chatScroll.ScrollPosition.Y >= limit)
             {
-                chatScroll.MinScroll = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+                chatScroll.MinScroll = Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
             }
         }
     }
@@ -1688,14 +1688,14 @@ internal sealed partial class ChatOverlay : cak
     private int UsersPerRow()
     {
         // Rounded, not floored. Example: width 800 gives 3.9, so 4 per row.
-        return (int)Math.Round((double)(DisplayInfo.Area.GetWidth() / 205f));
+        return (int)Math.Round(DisplayInfo.Area.GetWidth() / 205f);
     }
 
     private void CreateUserPanel(OnlineUser user, int index)
     {
         int perRow = UsersPerRow();
         // Panels sit on a 205 × 52 grid. Example: index 7 at 3 per row lands at (205, 104).
-        Vector2 position = new Vector2((float)(index % perRow * 205), (float)(index / perRow * 52));
+        Vector2 position = new Vector2(index % perRow * 205, index / perRow * 52);
         // `PlacePanel` returning true means the panel was just built. It is wired for clicks, tagged with
         // the user, and placed again after its sprites are hidden.
         if (user.PlacePanel(position, true, index))
@@ -1792,7 +1792,7 @@ internal sealed partial class ChatOverlay : cak
                 userCountText.__n224070812bd55c020ba46ff5(string.Format(Localization.GetString(OsuString.ChatEngine_UsersConnected), total.ToString(StringTable.Get(-1423577686), DisplayInfo.Culture)));
                 // The content height is whole rows times 52 plus one extra row. Example: 10 users
                 // at 3 per row give 3 * 52 + 52 = 208.
-                userListScroll.hts(new Vector2((float)perRow, (float)(filteredUsers.Count / perRow * 52 + 52)));
+                userListScroll.hts(new Vector2(perRow, filteredUsers.Count / perRow * 52 + 52));
                 // More than 500 counted users without `HasStats` set trigger `UserStatsRequests.RequestMissing()`.
                 if (total - loadedCount > 500)
                 {
@@ -1804,7 +1804,7 @@ internal sealed partial class ChatOverlay : cak
             // Only panels from 200 above to 400 below the scroll position are attached. Example:
             // scroll 520 at 3 per row gives indices 18 to 53.
             int first = (int)Math.Max(0f, (userListScroll.ScrollPosition.Y - 200f) / 52f * perRow);
-            int last = (int)Math.Min((float)filteredUsers.Count, (userListScroll.ScrollPosition.Y + 400f) / 52f * perRow);
+            int last = (int)Math.Min(filteredUsers.Count, (userListScroll.ScrollPosition.Y + 400f) / 52f * perRow);
             for (int index = first; index < last; index++)
             {
                 OnlineUser user = filteredUsers[index];
@@ -1873,7 +1873,7 @@ internal sealed partial class ChatOverlay : cak
                     Vector2 offset = new Vector2(InputLabel.MeasureText(0, fragment.Position + 1).X - 2f, 0f);
                     int code = fragment.Text[1];
                     string codeText = code.ToString();
-                    Sprite emoji = new Sprite(TextureLoader.Load(StringTable.Get(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.Position + offset, 0.975f, true, Color.White, (object)null);
+                    Sprite emoji = new Sprite(TextureLoader.Load(StringTable.Get(-1423552880) + codeText, TextureKind.Emoji, null), Anchor.Screen, osu.Graphics.Sprites.Origins.TopLeft, Alignment.Default, InputLabel.Position + offset, 0.975f, true, Color.White, null);
                     chatSprites.Add(emoji);
                     inputEmojiSprites.Add(emoji);
                     ChatContainer.Add(emoji);
@@ -2030,7 +2030,7 @@ internal sealed partial class ChatOverlay : cak
         }
         // The ticker changes only when it is enabled and the newest message differs from the last
         // one shown.
-        if ((bool)ApiConstants.Ticker && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
+        if (ApiConstants.Ticker && CurrentMessages.Count > 0 && lastTickerMessage != CurrentMessages[CurrentMessages.Count - 1])
         {
             lastTickerMessage = CurrentMessages[CurrentMessages.Count - 1];
             NowPlayingLabel.Position = DisplayInfo.Mode == osu.OsuModes.Edit ? editorTickerPosition : tickerPosition;
@@ -2063,7 +2063,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private void ProcessPendingActions()
     {
-        if (IsChatVisible() || !GameContext2.ffx || (bool)ApiConstants.ChatDuringPlay)
+        if (IsChatVisible() || !GameContext2.ffx || ApiConstants.ChatDuringPlay)
         {
             if (pendingActions.Count > 0)
             {
@@ -2144,7 +2144,7 @@ internal sealed partial class ChatOverlay : cak
     /// </summary>
     private void AnnounceFriends()
     {
-        if (!(bool)ApiConstants.NotifyFriends)
+        if (!ApiConstants.NotifyFriends)
         {
             return;
         }
@@ -2208,7 +2208,7 @@ internal sealed partial class ChatOverlay : cak
             hideButtons = hide;
             // Auto-hide closes the chat while `GameContext2.ffx` is set. It reopens it only if
             // auto-hide closed it, never a chat the user closed.
-            if ((bool)ApiConstants.AutoChatHide)
+            if (ApiConstants.AutoChatHide)
             {
                 if (GameContext2.ffx && IsChatVisible())
                 {
@@ -2358,7 +2358,7 @@ internal sealed partial class ChatOverlay : cak
         }
         UpdateScrollLimit();
         // Jumps to the bottom, but never above the limit that `UpdateScrollLimit` just set.
-        chatScroll.ScrollPosition.Y = (float)Math.Max(chatScroll.MinScroll, chatScroll.ContentDimensions.Y - chatScroll.htc());
+        chatScroll.ScrollPosition.Y = Math.Max(chatScroll.MinScroll, chatScroll.ContentDimensions.Y - chatScroll.htc());
         chatScroll.hug();
     }
 
@@ -2490,11 +2490,11 @@ internal sealed partial class ChatOverlay : cak
                 string action = parts[0];
                 if (action == StringTable.Get(-1423631683))
                 {
-                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(parts[1]), null, null, force);
                 }
                 else if (action == StringTable.Get(-1423680374) || action == StringTable.Get(-1423555780))
                 {
-                    WebPages.Open(WebLinkKind.Set, int.Parse(parts[1]), (EventHandler)null, (EventHandler)null, force);
+                    WebPages.Open(WebLinkKind.Set, int.Parse(parts[1]), null, null, force);
                 }
                 else if (action == StringTable.Get(-1423555787))
                 {
@@ -2579,22 +2579,22 @@ internal sealed partial class ChatOverlay : cak
             {
                 if (linkType == StringTable.Get(-1423680374))
                 {
-                    WebPages.Open(WebLinkKind.Set, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.Open(WebLinkKind.Set, int.Parse(match.Groups[2].Value), null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.Get(-1423631683))
                 {
-                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), (EventHandler)null, new EventHandler(OnBeatmapNotFound), false);
+                    WebPages.Open(WebLinkKind.Beatmap, int.Parse(match.Groups[2].Value), null, new EventHandler(OnBeatmapNotFound), false);
                     return;
                 }
                 if (linkType == StringTable.Get(-1423654347))
                 {
-                    WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.OpenUrl(url)), false);
+                    WebPages.Open(WebLinkKind.Topic, int.Parse(match.Groups[1].Value), null, new EventHandler((sender, e) => DisplayInfo.OpenUrl(url)), false);
                     return;
                 }
                 if (linkType == StringTable.Get(-1423631707))
                 {
-                    WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), (EventHandler)null, new EventHandler((sender, e) => DisplayInfo.OpenUrl(url)), false);
+                    WebPages.Open(WebLinkKind.Post, int.Parse(match.Groups[1].Value), null, new EventHandler((sender, e) => DisplayInfo.OpenUrl(url)), false);
                     return;
                 }
             }
@@ -2774,7 +2774,7 @@ internal sealed partial class ChatOverlay : cak
             }
             else if (command == StringTable.Get(-1423556086))
             {
-                ChatMessage awayMessage = new ChatMessage((object)null, (string)null, argument);
+                ChatMessage awayMessage = new ChatMessage(null, null, argument);
                 EventBus.Send(EventKind.SetAwayMessage, (EventPayload)awayMessage);
                 return;
             }
@@ -2859,7 +2859,7 @@ internal sealed partial class ChatOverlay : cak
                 }
                 if (MatchSetup.CurrentMatch != null)
                 {
-                    EventBus.Send(new ServerRequest(EventKind.MatchInvite, (object)new UserIdPayload(invitee.Id), false));
+                    EventBus.Send(new ServerRequest(EventKind.MatchInvite, new UserIdPayload(invitee.Id), false));
                     CurrentMessages.Add(new NotificationMessage(string.Format(Localization.GetString(OsuString.ChatEngine_UserInvited), invitee.GetDisplayName()), string.Empty, Color.YellowGreen));
                 }
                 return;
@@ -2953,7 +2953,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     if (EventBus.FindUser(lastPrivateMessageSender) != null)
                     {
-                        ChatMessage privateMessage = new ChatMessage((object)null, lastPrivateMessageSender, reply);
+                        ChatMessage privateMessage = new ChatMessage(null, lastPrivateMessageSender, reply);
                         EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
                         QueueMessage(privateMessage, true, true);
                         return;
@@ -3020,15 +3020,15 @@ internal sealed partial class ChatOverlay : cak
         // below.
         if (isPrivate && target != DisplayInfo.LocalUser.GetDisplayName())
         {
-            EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)new ChatMessage((object)null, target, message));
-            if ((bool)ApiConstants.LogPrivateMessages && target != StringTable.Get(-1423552835))
+            EventBus.Send(EventKind.SendPrivateMessage, new ChatMessage(null, target, message));
+            if (ApiConstants.LogPrivateMessages && target != StringTable.Get(-1423552835))
             {
                 AppendLog(target, message, true);
             }
         }
         else if (!isPrivate && target != StringTable.Get(-1423554781))
         {
-            EventBus.Send(EventKind.SendPublicMessage, (EventPayload)new ChatMessage((object)null, target, message));
+            EventBus.Send(EventKind.SendPublicMessage, new ChatMessage(null, target, message));
         }
         // The local echo is queued even when no send was made, as for the target excluded above.
         QueueMessage(new ChatMessage((object)ApiConstants.Credentials.UserName, target, message), true, true);
@@ -3479,7 +3479,7 @@ internal sealed partial class ChatOverlay : cak
             {
                 // Unknown ids get a placeholder user; friends have their data requested right
                 // away.
-                EventBus.AddUser(user = new OnlineUser(userId, (string)null));
+                EventBus.AddUser(user = new OnlineUser(userId, null));
             }
             if (FriendIds.Contains(user.Id))
             {
@@ -3718,9 +3718,9 @@ internal sealed partial class ChatOverlay : cak
         inputBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth() * 1.6f, 22f);
         // Tab count is the width over 74 scaled units. Example: 1024 at scale 1 gives 13.
         ChannelTabs.SetTabsPerRow((int)(DisplayInfo.Area.WidthPixels / (74f * DisplayInfo.Area.GetRatio())));
-        userListBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
-        NowPlayingLabel.TextBounds = new Vector2((float)DisplayInfo.Area.GetWidth(), 13.5f);
-        chatBackground.VectorScale = new Vector2((float)DisplayInfo.Area.GetWidth(), 160f) * 1.6f;
+        userListBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth(), 320f) * 1.6f;
+        NowPlayingLabel.TextBounds = new Vector2(DisplayInfo.Area.GetWidth(), 13.5f);
+        chatBackground.VectorScale = new Vector2(DisplayInfo.Area.GetWidth(), 160f) * 1.6f;
         RefreshChat();
     }
 
@@ -3785,14 +3785,14 @@ internal sealed partial class ChatOverlay : cak
         {
             return;
         }
-        if ((bool)ApiConstants.ChatFilter)
+        if (ApiConstants.ChatFilter)
         {
             text = WordFilter.Apply(text);
         }
         // Each non-ASCII character (above '~') is blanked with `Replace`, which blanks every copy
         // of it, and `replaced` goes up once per call. When `replaced` exceeds half the length,
         // the message is dropped.
-        if ((bool)ApiConstants.ChatRemoveForeign)
+        if (ApiConstants.ChatRemoveForeign)
         {
             int replaced = 0;
             for (int i = 0; i < text.Length; i++)
@@ -3809,7 +3809,7 @@ internal sealed partial class ChatOverlay : cak
             }
         }
         bool isAction = false;
-        if (channelName == StringTable.Get(-1423574225) && !(bool)ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
+        if (channelName == StringTable.Get(-1423574225) && !ApiConstants.ShowSpectatorChat && SpectatorSession.Target == null)
         {
             return;
         }
@@ -3886,7 +3886,7 @@ internal sealed partial class ChatOverlay : cak
         displayName = DateTime.Now.ToString(StringTable.Get(-1423650179)) + StringTable.Get(-1423690172) + displayName;
         if (message.IsPrivate() && !isOutgoing)
         {
-            if (!IsChatVisible() && (bool)ApiConstants.PrivateMessageNotify)
+            if (!IsChatVisible() && ApiConstants.PrivateMessageNotify)
             {
                 DebugConsole.ShowNotification(string.Format(Localization.GetString(OsuString.ChatEngine_PrivateMessageReceived), senderName), Color.DarkOrchid, 6000, new ActionWrapper(() =>
                 {
@@ -3914,7 +3914,7 @@ internal sealed partial class ChatOverlay : cak
         else if (allowHighlight && channelName != StringTable.Get(-1423552893) && !message.IsPrivate() && !isOutgoing && !ignoredHighlights.Contains(senderName.ToLower().Replace(' ', '_')) && ContainsHighlight(text))
         {
             colour = Color.YellowGreen;
-            if ((bool)ApiConstants.HighlightNotify)
+            if (ApiConstants.HighlightNotify)
             {
                 if (!IsChatVisible())
                 {
@@ -3944,7 +3944,7 @@ internal sealed partial class ChatOverlay : cak
         }
         else if (senderName == StringTable.Get(-1423552835))
         {
-            colour = new Color((byte)250, (byte)129, (byte)198);
+            colour = new Color(250, 129, 198);
         }
         else if (isAction)
         {
@@ -3952,15 +3952,15 @@ internal sealed partial class ChatOverlay : cak
         }
         else if (message.IsPrivate())
         {
-            colour = new Color((byte)89, (byte)116, (byte)255);
+            colour = new Color(89, 116, 255);
         }
         else if (sender == null)
         {
-            colour = new Color((byte)255, (byte)240, (byte)154);
+            colour = new Color(255, 240, 154);
         }
         else if (((int)sender.Rights & 16) > 0)
         {
-            colour = new Color((byte)116, (byte)208, (byte)255);
+            colour = new Color(116, 208, 255);
         }
         else if (((int)sender.Rights & 2) > 0)
         {
@@ -3968,15 +3968,15 @@ internal sealed partial class ChatOverlay : cak
         }
         else if (((int)sender.Rights & 8) > 0)
         {
-            colour = new Color((byte)183, (byte)232, (byte)255);
+            colour = new Color(183, 232, 255);
         }
-        else if (((int)sender.Rights & 4) > 0)
+        else if (((int)sender.Rights & (int)UserRights.Supporter) > 0)
         {
-            colour = new Color((byte)255, (byte)223, (byte)46);
+            colour = new Color(255, 223, 46);
         }
         else
         {
-            colour = new Color((byte)255, (byte)240, (byte)154);
+            colour = new Color(255, 240, 154);
         }
         // Without a known sender, a placeholder user is built from the name. Handlers receive the
         // result of `Clone()`, not the stored entry.
@@ -3985,7 +3985,7 @@ internal sealed partial class ChatOverlay : cak
         MessageReceived?.Invoke(channelName, message.SenderId, (NotificationMessage)entry.Clone());
         // Incoming private messages are logged with the raw `Text` text, not the filtered text
         // shown in chat.
-        if ((bool)ApiConstants.LogPrivateMessages && senderName != StringTable.Get(-1423552835) && message.IsPrivate() && !isOutgoing)
+        if (ApiConstants.LogPrivateMessages && senderName != StringTable.Get(-1423552835) && message.IsPrivate() && !isOutgoing)
         {
             AppendLog(senderName, message.Text, false);
         }
