@@ -2108,14 +2108,14 @@ internal sealed partial class ChatOverlay : cak
                 user.SetStatsPending(true, false);
                 if (ids.Count == 32)
                 {
-                    EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
+                    EventBus.Send(EventKind.UserStatsRequest, new UserIdsPayload(ids));
                     ids = new List<int>();
                 }
             }
         }
         if (ids.Count > 0)
         {
-            EventBus.Send(EventKind.UserStatsRequest, (EventPayload)new UserIdsPayload(ids));
+            EventBus.Send(EventKind.UserStatsRequest, new UserIdsPayload(ids));
         }
     }
 
@@ -2673,12 +2673,12 @@ internal sealed partial class ChatOverlay : cak
         {
             DebugConsole.ShowToast(StringTable.Get(-1423555697) + user.GetDisplayName() + StringTable.Get(-1423692362), 2000, ToastKind.Default);
             FriendIds.Add(user.Id);
-            EventBus.Send(EventKind.FriendAdd, (EventPayload)new UserIdPayload(user.Id));
+            EventBus.Send(EventKind.FriendAdd, new UserIdPayload(user.Id));
             return;
         }
         DebugConsole.ShowToast(StringTable.Get(-1423555601) + user.GetDisplayName() + StringTable.Get(-1423692362), 2000, ToastKind.Default);
         FriendIds.Remove(user.Id);
-        EventBus.Send(EventKind.FriendRemove, (EventPayload)new UserIdPayload(user.Id));
+        EventBus.Send(EventKind.FriendRemove, new UserIdPayload(user.Id));
     }
 
     internal static void SendMessage(string message, bool addToHistory)
@@ -2775,7 +2775,7 @@ internal sealed partial class ChatOverlay : cak
             else if (command == StringTable.Get(-1423556086))
             {
                 ChatMessage awayMessage = new ChatMessage(null, null, argument);
-                EventBus.Send(EventKind.SetAwayMessage, (EventPayload)awayMessage);
+                EventBus.Send(EventKind.SetAwayMessage, awayMessage);
                 return;
             }
             else if (command == StringTable.Get(-1423557269))
@@ -2954,7 +2954,7 @@ internal sealed partial class ChatOverlay : cak
                     if (EventBus.FindUser(lastPrivateMessageSender) != null)
                     {
                         ChatMessage privateMessage = new ChatMessage(null, lastPrivateMessageSender, reply);
-                        EventBus.Send(EventKind.SendPrivateMessage, (EventPayload)privateMessage);
+                        EventBus.Send(EventKind.SendPrivateMessage, privateMessage);
                         QueueMessage(privateMessage, true, true);
                         return;
                     }
