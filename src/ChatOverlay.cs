@@ -322,7 +322,7 @@ internal sealed partial class ChatOverlay : cak
         ChannelTabs.Select(CurrentChannel);
         // Lines per page for PageUp and PageDown. The smaller value matches the shorter 100-unit
         // chat.
-        pageScrollLines = DisplayInfo.tdx ? 6 : 11;
+        pageScrollLines = DisplayInfo.CompactLayout ? 6 : 11;
         int inputOffset = 0;
         InputLabel = new TextSprite(string.Empty, 12f, new Vector2((float)(3 + inputOffset), 465f), 0.97f, true, Color.White);
         chatSprites.Add(InputLabel);
@@ -546,11 +546,11 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// Extended mode is never allowed while `DisplayInfo.tdx` is set. Hiding follows `CanHideChat`.
+    /// Extended mode is never allowed while `DisplayInfo.CompactLayout` is set. Hiding follows `CanHideChat`.
     /// </summary>
     private static bool CanSwitchTo(ChatDisplayMode mode)
     {
-        if (DisplayInfo.tdx && mode == ChatDisplayMode.Extended)
+        if (DisplayInfo.CompactLayout && mode == ChatDisplayMode.Extended)
         {
             return false;
         }
@@ -584,7 +584,7 @@ internal sealed partial class ChatOverlay : cak
 
     internal static int ChatHeight()
     {
-        if (!DisplayInfo.tdx)
+        if (!DisplayInfo.CompactLayout)
         {
             return 160;
         }
@@ -993,7 +993,7 @@ internal sealed partial class ChatOverlay : cak
 
     public void DrawChat()
     {
-        if (DisplayInfo.tdx && !DisplayInfo.tdy)
+        if (DisplayInfo.CompactLayout && !DisplayInfo.tdy)
         {
             return;
         }
@@ -1616,7 +1616,7 @@ internal sealed partial class ChatOverlay : cak
     public override void Update()
     {
         // When the current mode is no longer allowed, the chat is toggled. A chat hidden where
-        // hiding is refused gets reopened, and extended mode under `DisplayInfo.tdx` gets closed.
+        // hiding is refused gets reopened, and extended mode under `DisplayInfo.CompactLayout` gets closed.
         if (!CanSwitchTo(GetDisplayMode()))
         {
             ToggleChat();
@@ -2058,12 +2058,12 @@ internal sealed partial class ChatOverlay : cak
     }
 
     /// <summary>
-    /// Delivers at most one queued message per frame. While `GameContext2.ffx` is set and the chat
+    /// Delivers at most one queued message per frame. While `GameContext2.UndisturbedPlay` is set and the chat
     /// is hidden, messages wait unless `ApiConstants.ChatDuringPlay` is set.
     /// </summary>
     private void ProcessPendingActions()
     {
-        if (IsChatVisible() || !GameContext2.ffx || (bool)ApiConstants.ChatDuringPlay)
+        if (IsChatVisible() || !GameContext2.UndisturbedPlay || (bool)ApiConstants.ChatDuringPlay)
         {
             if (pendingActions.Count > 0)
             {
@@ -2078,8 +2078,8 @@ internal sealed partial class ChatOverlay : cak
     private static void CleanupUsers()
     {
         // Users without `Online` are purged once the counter `GoneCount` passes 100, outside
-        // `GameContext2.ffx`.
-        if (EventBus.GoneCount > 100 && !GameContext2.ffx)
+        // `GameContext2.UndisturbedPlay`.
+        if (EventBus.GoneCount > 100 && !GameContext2.UndisturbedPlay)
         {
             lock (EventBus.Users)
             {
@@ -2189,7 +2189,7 @@ internal sealed partial class ChatOverlay : cak
     {
         bool hideButtons = true;
         bool cinema = (ModUtils.ActiveMods & Mods.Cinema) > 0;
-        if (!EventBus.IsConnected || DisplayInfo.tdx && !DisplayInfo.tdy)
+        if (!EventBus.IsConnected || DisplayInfo.CompactLayout && !DisplayInfo.tdy)
         {
             CloseChat();
             hideButtons = true;
@@ -2199,18 +2199,18 @@ internal sealed partial class ChatOverlay : cak
             bool hide;
             if (!IsChatVisible() && (!GameClock.HasTrack() || GameContext2.IsPaused))
             {
-                hide = (GameContext2.ffx || GameContext2.HasFailed || GameContext2.HasFailed) | cinema;
+                hide = (GameContext2.UndisturbedPlay || GameContext2.HasFailed || GameContext2.HasFailed) | cinema;
             }
             else
             {
                 hide = false;
             }
             hideButtons = hide;
-            // Auto-hide closes the chat while `GameContext2.ffx` is set. It reopens it only if
+            // Auto-hide closes the chat while `GameContext2.UndisturbedPlay` is set. It reopens it only if
             // auto-hide closed it, never a chat the user closed.
             if ((bool)ApiConstants.AutoChatHide)
             {
-                if (GameContext2.ffx && IsChatVisible())
+                if (GameContext2.UndisturbedPlay && IsChatVisible())
                 {
                     if (!autoHidden)
                     {
@@ -2218,7 +2218,7 @@ internal sealed partial class ChatOverlay : cak
                         CloseChat();
                     }
                 }
-                else if (!GameContext2.ffx && !IsChatVisible() && autoHidden)
+                else if (!GameContext2.UndisturbedPlay && !IsChatVisible() && autoHidden)
                 {
                     autoHidden = false;
                     ShowChat();
@@ -2793,7 +2793,7 @@ internal sealed partial class ChatOverlay : cak
                 {
                     return;
                 }
-                if (DisplayInfo.Mode == osu.OsuModes.Edit || DisplayInfo.Mode == osu.OsuModes.Play && DisplayInfo.tfo)
+                if (DisplayInfo.Mode == osu.OsuModes.Edit || DisplayInfo.Mode == osu.OsuModes.Play && DisplayInfo.ForceFail)
                 {
                     CurrentMessages.Add(new NotificationMessage(Localization.GetString(OsuString.ChatEngine_ExitEditorForSpectator), string.Empty, Color.Red));
                     return;

@@ -28,7 +28,7 @@ internal class JudgementStrip : Drawable
 		// a width of 300 and 9-unit cells, count is 30 and spacing is (300 - 270 - 29) / 29, about
 		// 0.034.
 		float spacing = (stripWidth - (float)count * this.CellSize() - (float)(count - 1)) * 1f / (float)(count - 1);
-		if (DisplayInfo.tdx)
+		if (DisplayInfo.CompactLayout)
 		{
 			spacing *= 3f;
 		}

@@ -63,7 +63,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override bool __n8bd8ceae102ae59d1aa4f21d() =>
         score?.Replay != null ? score.GetTotalHits() == processedHitCount : hitObjectManager.HitObjects.FindAll(x => x is Circle).Count == score.GetTotalHits();
 
-    internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
+    internal override bool ShouldSkipIntro() => GameContext2.UndisturbedPlay || base.ShouldSkipIntro() ||
                                                 InputManager.IsWatching();
 
     protected override void CreateInputHandler() => inputHandler = new InputHandler(playfield);
@@ -235,7 +235,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             flying.TagNumeric = 169;
             this.playfield.Add(flying);
             this._warningStart.Add(flying);
-            if (GameContext2.fjp)
+            if (GameContext2.KiaiStyle)
             {
                 // Any earlier scale pulse is removed first, so a rapid hit restarts the pulse
                 // instead of stacking a second one.
@@ -247,10 +247,10 @@ internal sealed class PlayScreen : GameplayScreenBase
         var rightCentre = false;
         var leftRim = false;
         var rightRim = false;
-        // In fge mode, each key held on a side becomes a centre press if IsCentre() holds for the
+        // With AssistedInput, each key held on a side becomes a centre press if IsCentre() holds for the
         // circle, otherwise a rim press. This makes the sound and the flash match the note. The
         // real key state is restored at the end of the method.
-        if (GameContext2.fge && circle != null)
+        if (GameContext2.AssistedInput && circle != null)
         {
             leftCentre = InputManager.LeftCentrePressed;
             rightCentre = InputManager.RightCentrePressed;
@@ -307,7 +307,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
         }
         // This must run after the sounds and flashes above, which read the remapped keys.
-        if (GameContext2.fge && circle != null)
+        if (GameContext2.AssistedInput && circle != null)
         {
             InputManager.LeftCentrePressed = leftCentre;
             InputManager.RightCentrePressed = rightCentre;
@@ -335,10 +335,10 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void CheckFailOnMiss()
     {
         // zpt is set when GetCurrent() exceeds 100. Failing also goes ahead under NoFail or Relax, or
-        // when tfo is set. Otherwise health is reset to 0 and play continues.
+        // when ForceFail is set. Otherwise health is reset to 0 and play continues.
         this.score.pass = this.stageTiming.GetCurrent() > 100.0;
         if (this.score.pass || ((Mods) this.score.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
-            DisplayInfo.tfo)
+            DisplayInfo.ForceFail)
         {
             this._triangleFadingHandler.SetState((HudState)4, true);
             base.CheckFailOnMiss();
@@ -666,7 +666,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         bool active)
     {
         if (active)
-            this._triangleFadingHandler.SetState(GameContext2.fjp ? (HudState)3 : (HudState)1, false);
+            this._triangleFadingHandler.SetState(GameContext2.KiaiStyle ? (HudState)3 : (HudState)1, false);
         else
             this._triangleFadingHandler.SetState((HudState)2, false);
         List<Sprite> spriteList = new List<Sprite>();

@@ -2147,7 +2147,7 @@ internal class Slider : HitObjectBase
 			// Releasing all buttons clears the binding.
 			trackingButtons = MouseButtons.None;
 		}
-		pressed |= freshPress || GameContext2.fge;
+		pressed |= freshPress || GameContext2.AssistedInput;
 		if (pressed)
 		{
 			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than

@@ -13,7 +13,7 @@ internal static partial class DisplayInfo
     /// <summary>Sprites shown with the online-users list that other parts add.</summary>
     internal static readonly SpriteContainer OnlineUserSprites = new SpriteContainer(true);
 
-    /// <summary>With <see cref="tdx"/> set the chat still shows.</summary>
+    /// <summary>With <see cref="CompactLayout"/> set the chat still shows.</summary>
     internal static bool tdy;
 
     internal static readonly OptionsPanel Options = new OptionsPanel();

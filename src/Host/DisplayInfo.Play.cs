@@ -8,9 +8,9 @@ internal static partial class DisplayInfo
     internal static readonly Texture WhitePixel = new Texture("white", 1, 1);
     internal static Color PlayfieldColour = Color.Black;
     /// <summary>Tell the play to fail however the rules stand.</summary>
-    internal static bool tfo;
-    /// <summary>Spread the HUD strips wider.</summary>
-    internal static bool tdx;
+    internal static bool ForceFail;
+    /// <summary>A compact layout: a shorter chat, no extended chat, and the HUD strips spread wider.</summary>
+    internal static bool CompactLayout;
     internal static readonly WindowSize WindowManager = new WindowSize();
     internal static readonly ParticlePhysics Physics = new ParticlePhysics();
 

@@ -12,12 +12,12 @@ internal partial class GameContext2
     internal static bool IsOnline;
     internal static bool IsSpectating;
     internal static bool PausingSupported;
-    /// <summary>Skip the intro of every play.</summary>
-    internal static bool ffx;
+    /// <summary>Plays go on undisturbed: each skips its intro, and the chat hides itself and holds back its messages.</summary>
+    internal static bool UndisturbedPlay;
     /// <summary>The highlight (kiai) look of the drum mode.</summary>
-    internal static bool fjp;
-    /// <summary>Hit sounds and flashes follow the notes, not the keys.</summary>
-    internal static bool fge;
+    internal static bool KiaiStyle;
+    /// <summary>Input needs no held button or right colour: hit sounds and flashes follow the notes, not the keys.</summary>
+    internal static bool AssistedInput;
     internal static Ruleset Ruleset = new Ruleset();
 
     internal static bool IsAutoplay => Autoplay;
