@@ -13,7 +13,7 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// Chat overlay shared through static state. The constructor builds the sprites and wires the
 /// handlers, and `Update` drives delivery, layout, the user list and visibility each frame.
 /// </summary>
-internal sealed partial class ChatOverlay : cak
+internal sealed partial class ChatOverlay : ScreenBase
 {
     /// <summary>
     /// Handlers receive the channel name, the sender id and a clone of the stored entry.
@@ -3705,12 +3705,12 @@ internal sealed partial class ChatOverlay : cak
         LoadIgnoreList();
     }
 
-    protected override void __n3a649ed879dfcad4080fad15(bool disposing)
+    protected override void Dispose(bool disposing)
     {
         searchBox?.Dispose();
         chatScroll.Dispose();
         userListScroll.Dispose();
-        base.__n3a649ed879dfcad4080fad15(disposing);
+        base.Dispose(disposing);
     }
 
     internal static void UpdateLayout()

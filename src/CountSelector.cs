@@ -812,12 +812,12 @@ internal sealed class DebugOverlay : OverlayScreen
         DebugConsole.zcw(StringTable.Get(-1423560213) + ((!IsShown()) ? StringTable.Get(-1423669497) : StringTable.Get(-1423560243)) + StringTable.Get(-1423560225));
     }
 
-    internal override void __n940f0300e5adbb251b1eef87()
+    internal override void Update()
     {
-        base.__n940f0300e5adbb251b1eef87();
-        if (rvh != null)
+        base.Update();
+        if (spriteManager != null)
         {
-            rvh.Alpha = IsShown() ? 1 : 0;
+            spriteManager.Alpha = IsShown() ? 1 : 0;
         }
         foreach (string item in listener.DrainLines())
         {
@@ -837,17 +837,17 @@ internal sealed class DebugOverlay : OverlayScreen
             sprite.SetBorder(true);
             // Every existing line moves down by the height of the new line, so the newest line
             // always sits at the offset.
-            rvh.SpriteList.ForEach(delegate (Drawable2 line)
+            spriteManager.SpriteList.ForEach(delegate (Drawable2 line)
             {
                 line.Position.Y += lineOffset.Y + sprite.MeasureText().Y / 0.625f / DisplayInfo.Area.GetRatio();
             });
             // Once the oldest line passes 480, it is dropped. At most one line is removed per new
             // line.
-            if (rvh.SpriteList.Count > 0 && rvh.SpriteList[0].Position.Y > 480f)
+            if (spriteManager.SpriteList.Count > 0 && spriteManager.SpriteList[0].Position.Y > 480f)
             {
-                rvh.Remove(rvh.SpriteList[0]);
+                spriteManager.Remove(spriteManager.SpriteList[0]);
             }
-            rvh.Add(sprite);
+            spriteManager.Add(sprite);
             DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(delegate
             {
                 sprite.AlwaysDraw = false;

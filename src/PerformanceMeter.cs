@@ -143,14 +143,14 @@ internal sealed class PerformanceMeter : OverlayScreen
         base.DrawIfEnabled();
     }
 
-    internal override void UpdateMeter()
+    internal override void Update()
     {
         // Skipped when the counter is off, or when the window is inactive and no frames have been
         // measured.
         if (!ApiConstants.ShowFrameCounter || (!InputManager.IsActive && profiler.FramesPerSecond == 0))
             return;
 
-        base.UpdateMeter();
+        base.Update();
 
         // Exponential smoothing: the weight left on the old reading is 0.05 raised to the elapsed
         // time in seconds.

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using osu_common;
 
-sealed class SnowfallOverlay : bdv
+sealed class SnowfallOverlay : GameComponent
 {
     public SnowfallOverlay()
     {
@@ -46,10 +46,10 @@ sealed class SnowfallOverlay : bdv
         this.flakeTemplate.AlwaysDraw = true;
     }
 
-    protected override void __n3a649ed879dfcad4080fad15(bool disposing)
+    protected override void Dispose(bool disposing)
     {
         this.flakes.Dispose();
-        base.__n3a649ed879dfcad4080fad15(disposing);
+        base.Dispose(disposing);
     }
 
     public override void Reset()

@@ -41,19 +41,10 @@ internal class ScreenBase : IDisposable
 
     public void Dispose()
     {
-        __n3a649ed879dfcad4080fad15(true);
+        Dispose(true);
     }
-
-    /// <summary>Dispose(bool) under its hashed name, overridden by some screens: a one-line alias.</summary>
-    protected virtual void __n3a649ed879dfcad4080fad15(bool disposing) => Dispose(disposing);
 
     protected virtual void Dispose(bool disposing)
     {
     }
-}
-
-/// <summary>ScreenBase under its hashed name.</summary>
-internal abstract class cak : ScreenBase
-{
-    protected cak(ScreenContext context) : base(context) { }
 }

@@ -144,7 +144,7 @@ internal static partial class DisplayInfo
 
         Components.ForEach(c => c.Update());
         UpdateChat();
-        Overlays.ForEach(o => o.__n940f0300e5adbb251b1eef87());
+        Overlays.ForEach(o => o.Update());
         Profiler?.EndSection(FrameTimeType.Update);
         Profiler?.BeginSection(FrameTimeType.Draw);
     }

@@ -39,16 +39,10 @@ internal class GameComponent : IDisposable
 
     public void Dispose()
     {
-        __n3a649ed879dfcad4080fad15(true);
+        Dispose(true);
     }
-
-    /// <summary>Dispose(bool) under its hashed name, overridden by some components: a one-line alias.</summary>
-    protected virtual void __n3a649ed879dfcad4080fad15(bool disposing) => Dispose(disposing);
 
     protected virtual void Dispose(bool disposing)
     {
     }
 }
-
-/// <summary>GameComponent under its hashed name.</summary>
-internal abstract class bdv : GameComponent { }

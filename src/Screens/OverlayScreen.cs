@@ -15,12 +15,9 @@ internal class OverlayScreen : IDisposable
             spriteManager = new SpriteContainer(true);
     }
 
-    internal SpriteContainer rvh => spriteManager;
+    internal SpriteContainer Sprites => spriteManager;
 
-    /// <summary>Update under its hashed name: a one-line alias the host calls, so overrides of either name run.</summary>
-    internal virtual void __n940f0300e5adbb251b1eef87() => UpdateMeter();
-
-    internal virtual void UpdateMeter()
+    internal virtual void Update()
     {
         spriteManager?.Update();
     }

@@ -38,7 +38,7 @@ public class OverlayTests : IDisposable
 
         Assert.Equal(0, DrawCalls(meter.DrawIfEnabled));
         ApiConstants.ShowFrameCounter.Value = true;
-        meter.UpdateMeter();
+        meter.Update();
         Assert.True(DrawCalls(meter.DrawIfEnabled) > 0);
     }
 
@@ -49,15 +49,15 @@ public class OverlayTests : IDisposable
         DebugOverlay overlay = new DebugOverlay();
         Debug.WriteLine("first");
         Debug.WriteLine("second");
-        overlay.__n940f0300e5adbb251b1eef87();
+        overlay.Update();
 
-        Assert.Equal(new[] { "first", "second" }, overlay.rvh.SpriteList.Select(s => ((TextSprite)s).GetText()));
+        Assert.Equal(new[] { "first", "second" }, overlay.Sprites.SpriteList.Select(s => ((TextSprite)s).GetText()));
         // The newer line sits at the bottom; the older one was pushed up by its height.
-        Assert.True(overlay.rvh.SpriteList[0].Position.Y > overlay.rvh.SpriteList[1].Position.Y);
+        Assert.True(overlay.Sprites.SpriteList[0].Position.Y > overlay.Sprites.SpriteList[1].Position.Y);
         Assert.True(DrawCalls(overlay.DrawIfEnabled) > 0);
 
         overlay.ToggleShown();
-        overlay.__n940f0300e5adbb251b1eef87();
+        overlay.Update();
         Assert.Equal(0, DrawCalls(overlay.DrawIfEnabled));
     }
 }
