@@ -211,7 +211,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         tickerPosition = new Vector2(0f, 467f);
         worldMap = new WorldMapPanel(context);
         ChatContainer = DisplayInfo.tde;
-        ChatContainer.Add((Drawable2)InputManager.Tooltip.vxj);
+        ChatContainer.Add((Drawable2)InputManager.Tooltip.Label);
         // The user list area is 10, 60, with width = screen width - 15 and height = 259.
         // `DrawChat` shrinks the height by the tab strip height.
         userListScroll = new ScrollContainer(new Rectangle(10, 60, DisplayInfo.Area.GetWidth() - 15, 259), new Vector2(630f, 600f), true, 0f, osu.Input.InputTargetPriority.Chat);
@@ -708,10 +708,10 @@ internal sealed partial class ChatOverlay : ScreenBase
         messages = new List<NotificationMessage>(messages);
         foreach (NotificationMessage message in messages)
         {
-            if (message.abmc())
+            if (message.HasLine())
             {
-                message.abma().okb();
-                message.abmb(null);
+                message.GetLine().DisposeSprites();
+                message.SetLine(null);
             }
         }
     }
@@ -755,10 +755,10 @@ internal sealed partial class ChatOverlay : ScreenBase
             existing.isReported = join;
             ChannelList.Add(existing);
         }
-        else if (!string.IsNullOrEmpty(channel.Topic) || channel.__n2828b1f56297dee1c53f7963() > 0)
+        else if (!string.IsNullOrEmpty(channel.Topic) || channel.UserCount > 0)
         {
             existing.Topic = channel.Topic;
-            existing.__n2227402de0208a9a08f046aa(channel.__n2828b1f56297dee1c53f7963());
+            existing.UserCount = channel.UserCount;
         }
         // The name must be non-empty. Names not starting with '#' are pinned, so `RemoveChannel`
         // drops them from `ChannelList`.
@@ -874,7 +874,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         {
             return;
         }
-        InputManager.ugu(CurrentChannel.statusText, true);
+        InputManager.SetChatText(CurrentChannel.statusText, true);
         CurrentChannel.TryReport(false);
         // The old channel's sprites are released before the list is swapped, and the new list is
         // trimmed to 500 first.
@@ -1061,9 +1061,9 @@ internal sealed partial class ChatOverlay : ScreenBase
     {
         if (IsChatVisible())
         {
-            // While the text box is busy (`aiwl`) or a key was typed within `TypingIdleThreshold`
+            // While the text box is busy (`Composing`) or a key was typed within `TypingIdleThreshold`
             // on the `DisplayInfo.Time` clock, every key is consumed.
-            if (InputManager.ChatInput.aiwl || InputManager.ChatInput.aiwm > 0 && DisplayInfo.Time - InputManager.ChatInput.aiwm < TypingIdleThreshold)
+            if (InputManager.ChatInput.Composing || InputManager.ChatInput.CompositionEndTime > 0 && DisplayInfo.Time - InputManager.ChatInput.CompositionEndTime < TypingIdleThreshold)
             {
                 return true;
             }
@@ -1155,7 +1155,7 @@ internal sealed partial class ChatOverlay : ScreenBase
                         {
                             SendMessage(InputManager.ChatInput.Text, true);
                         }
-                        InputManager.ugu(string.Empty, false);
+                        InputManager.SetChatText(string.Empty, false);
                         GameClock.PlaySample(StringTable.Get(-1423566358), 100, TextureKind.All);
                         return true;
                     case Keys.Escape:
@@ -1418,7 +1418,7 @@ internal sealed partial class ChatOverlay : ScreenBase
             // `Update` waits 400 after this time before updating the user list and tabs.
             lastToggleTime = DisplayInfo.Time;
             toggleChatButton.SetTexture(TextureLoader.Load(IsChatVisible() ? StringTable.Get(-1423556113) : StringTable.Get(-1423552783), TextureKind.Osu, null));
-            InputManager.ugq(IsChatVisible());
+            InputManager.SetChatTyping(IsChatVisible());
             GameClock.PlaySample(StringTable.Get(-1423599897), 100, TextureKind.All);
         }
         if (previousDisplayMode == ChatDisplayMode.Extended || GetDisplayMode() == ChatDisplayMode.Extended)
@@ -1669,18 +1669,18 @@ internal sealed partial class ChatOverlay : ScreenBase
             return;
         }
         NotificationMessage last = CurrentMessages[CurrentMessages.Count - 1];
-        if (last.abmc())
+        if (last.HasLine())
         {
-            ChatLine line = last.abma();
+            ChatLine line = last.GetLine();
             // For content shorter than the view this is negative; otherwise it is clamped to 0.
             // Example: last line at y = 100 with height 12 and a view of 131 gives min(0, -19) =
             // -19.
-            float limit = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+            float limit = (float)Math.Min(0f, line.GetPosition().Y + line.GetHeight() - chatScroll.htc());
             // The limit moves only when `hsi` is negative or the view is already at or past it, so
             // a user scrolled above it isn't pulled away.
             if (chatScroll.hsi < 0f || chatScroll.ScrollPosition.Y >= limit)
             {
-                chatScroll.MinScroll = (float)Math.Min(0f, line.ojy().Y + line.ojx() - chatScroll.htc());
+                chatScroll.MinScroll = (float)Math.Min(0f, line.GetPosition().Y + line.GetHeight() - chatScroll.htc());
             }
         }
     }
@@ -1944,7 +1944,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         // Finds the first message after the last one that already has a line. Everything from
         // there on is new and goes to the bottom.
         int first = messages.Count - 1;
-        while (first >= 0 && !messages[first].abmc())
+        while (first >= 0 && !messages[first].HasLine())
         {
             first--;
         }
@@ -1957,7 +1957,7 @@ internal sealed partial class ChatOverlay : ScreenBase
                 LayoutMessage(index, true);
             }
             float bottom = chatScroll.ContentDimensions.Y - chatScroll.htc();
-            float height = messages[messages.Count - 1].abma().ojx();
+            float height = messages[messages.Count - 1].GetLine().GetHeight();
             // Follows new messages only if the view was within one message height of the old
             // bottom. A user who has scrolled up stays where they are.
             if (previousBottom - chatScroll.ScrollPosition.Y < height && chatScroll.ScrollPosition.Y < bottom)
@@ -1972,14 +1972,14 @@ internal sealed partial class ChatOverlay : ScreenBase
         // Walks back from the newest message while messages are either not laid out yet or laid
         // out below the scroll position. This lays out older messages only until one reaches the
         // top of the view, so a long history isn't built all at once.
-        for (int index = messages.Count - 1; index >= 0 && (!messages[index].abmc() || messages[index].abma().ojy().Y > chatScroll.ScrollPosition.Y); index--)
+        for (int index = messages.Count - 1; index >= 0 && (!messages[index].HasLine() || messages[index].GetLine().GetPosition().Y > chatScroll.ScrollPosition.Y); index--)
         {
             NotificationMessage message = messages[index];
-            if (!message.abmc())
+            if (!message.HasLine())
             {
                 LayoutMessage(index, false);
                 // This line now reaches the top of the view; anything older stays unlaid for now.
-                if (message.abma().ojy().Y <= chatScroll.ScrollPosition.Y)
+                if (message.GetLine().GetPosition().Y <= chatScroll.ScrollPosition.Y)
                 {
                     break;
                 }
@@ -2302,35 +2302,35 @@ internal sealed partial class ChatOverlay : ScreenBase
     /// </summary>
     private static void LayoutMessage(int index, bool atBottom)
     {
-        ChatLine line = CurrentMessages[index].abma();
+        ChatLine line = CurrentMessages[index].GetLine();
         // The newest message has no following line to sit above, so it always goes to the bottom.
         atBottom |= index == CurrentMessages.Count - 1;
-        line.ojz(new Vector2(0f, atBottom ? chatScroll.ContentDimensions.Y : CurrentMessages[index + 1].abma().ojy().Y - line.ojx()));
+        line.SetPosition(new Vector2(0f, atBottom ? chatScroll.ContentDimensions.Y : CurrentMessages[index + 1].GetLine().GetPosition().Y - line.GetHeight()));
         // There is no room above the top of the content. Every laid-out message after this one
         // moves down by the overflow, the scroll position and content height grow by the same
         // amount so the view doesn't jump, and this line is pinned at 0. Example: y = -12 moves
         // later lines, `ScrollPosition.Y` and `ContentDimensions.Y` all by +12.
-        if (line.ojy().Y < 0f)
+        if (line.GetPosition().Y < 0f)
         {
             for (int i = index + 1; i < CurrentMessages.Count; i++)
             {
                 NotificationMessage message = CurrentMessages[i];
-                if (message.abmc())
+                if (message.HasLine())
                 {
-                    ChatLine other = message.abma();
-                    other.ojz(other.ojy() + new Vector2(0f, -line.ojy().Y));
+                    ChatLine other = message.GetLine();
+                    other.SetPosition(other.GetPosition() + new Vector2(0f, -line.GetPosition().Y));
                 }
             }
-            chatScroll.ScrollPosition.Y += -line.ojy().Y;
-            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, -line.ojy().Y));
-            line.ojz(new Vector2(line.ojy().X, 0f));
+            chatScroll.ScrollPosition.Y += -line.GetPosition().Y;
+            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, -line.GetPosition().Y));
+            line.SetPosition(new Vector2(line.GetPosition().X, 0f));
         }
         chatScroll.Content.Add<Sprite>(line.Sprites);
         // Only bottom placement extends the content height; lines placed above fill space that
         // `RefreshChat` already reserved.
         if (atBottom)
         {
-            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, line.ojx()));
+            chatScroll.hts(chatScroll.ContentDimensions + new Vector2(0f, line.GetHeight()));
         }
     }
 
@@ -2366,11 +2366,11 @@ internal sealed partial class ChatOverlay : ScreenBase
     {
         NotificationMessage message = CurrentMessages[index];
         Vector2 offset = Vector2.Zero;
-        if (message.abmc())
+        if (message.HasLine())
         {
-            ChatLine line = message.abma();
-            offset.Y = line.ojx();
-            line.okb();
+            ChatLine line = message.GetLine();
+            offset.Y = line.GetHeight();
+            line.DisposeSprites();
             chatScroll.Content.mgg<Sprite>(line.Sprites);
         }
         else
@@ -2381,7 +2381,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         // A removal above the bottom of the view moves the scroll position up by the same height,
         // so the visible lines stay in place. A message without a line counts as 12 tall, matching
         // the estimate in `RefreshChat`.
-        if ((index >= CurrentMessages.Count ? chatScroll.ContentDimensions.Y : CurrentMessages[index].abmc() ? CurrentMessages[index].abma().ojy().Y : 0f) < chatScroll.ScrollPosition.Y + chatScroll.htc())
+        if ((index >= CurrentMessages.Count ? chatScroll.ContentDimensions.Y : CurrentMessages[index].HasLine() ? CurrentMessages[index].GetLine().GetPosition().Y : 0f) < chatScroll.ScrollPosition.Y + chatScroll.htc())
         {
             chatScroll.ScrollPosition -= offset;
         }
@@ -2389,10 +2389,10 @@ internal sealed partial class ChatOverlay : ScreenBase
         // Every later line moves up by the removed height, keeping the stack contiguous.
         for (int i = index; i < CurrentMessages.Count; i++)
         {
-            if (CurrentMessages[i].abmc())
+            if (CurrentMessages[i].HasLine())
             {
-                ChatLine line = CurrentMessages[i].abma();
-                line.ojz(line.ojy() - offset);
+                ChatLine line = CurrentMessages[i].GetLine();
+                line.SetPosition(line.GetPosition() - offset);
             }
         }
     }
@@ -2538,7 +2538,7 @@ internal sealed partial class ChatOverlay : ScreenBase
                     }
                     else
                     {
-                        DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_UserNotOnline));
+                        DebugConsole.ShowMessage(Localization.GetString(OsuString.ChatEngine_UserNotOnline));
                     }
                 }
                 return;
@@ -2612,7 +2612,7 @@ internal sealed partial class ChatOverlay : ScreenBase
 
     private static void OnBeatmapNotFound(object sender, EventArgs e)
     {
-        DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_CouldntFindThisBeatmap));
+        DebugConsole.ShowMessage(Localization.GetString(OsuString.ChatEngine_CouldntFindThisBeatmap));
     }
 
     public static void JoinMatch(string matchId, string password)
@@ -2624,12 +2624,12 @@ internal sealed partial class ChatOverlay : ScreenBase
         }
         if (MatchSetup.CurrentMatch != null)
         {
-            DebugConsole.zcw(Localization.GetString(OsuString.ChatEngine_AlreadyInMatch));
+            DebugConsole.ShowMessage(Localization.GetString(OsuString.ChatEngine_AlreadyInMatch));
             return;
         }
         if (DisplayInfo.Mode == osu.OsuModes.Edit)
         {
-            DebugConsole.zcw(StringTable.Get(-1423555723));
+            DebugConsole.ShowMessage(StringTable.Get(-1423555723));
             return;
         }
         int id;
@@ -3436,7 +3436,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         }
         if (InputHistory[historyIndex] != InputManager.ChatInput.Text)
         {
-            InputManager.ugu(InputHistory[historyIndex], false);
+            InputManager.SetChatText(InputHistory[historyIndex], false);
         }
     }
 
@@ -3456,7 +3456,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         // Going down from the newest entry clears the box.
         if (historyIndex == 0)
         {
-            InputManager.ugu(string.Empty, false);
+            InputManager.SetChatText(string.Empty, false);
             return;
         }
         historyIndex = Math.Max(0, historyIndex - 1);
@@ -3466,7 +3466,7 @@ internal sealed partial class ChatOverlay : ScreenBase
         }
         if (InputHistory[historyIndex] != InputManager.ChatInput.Text)
         {
-            InputManager.ugu(InputHistory[historyIndex], false);
+            InputManager.SetChatText(InputHistory[historyIndex], false);
         }
     }
 

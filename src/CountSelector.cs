@@ -809,7 +809,7 @@ internal sealed class DebugOverlay : OverlayScreen
     internal void ToggleShown()
     {
         SetShown(!IsShown());
-        DebugConsole.zcw(StringTable.Get(-1423560213) + ((!IsShown()) ? StringTable.Get(-1423669497) : StringTable.Get(-1423560243)) + StringTable.Get(-1423560225));
+        DebugConsole.ShowMessage(StringTable.Get(-1423560213) + ((!IsShown()) ? StringTable.Get(-1423669497) : StringTable.Get(-1423560243)) + StringTable.Get(-1423560225));
     }
 
     internal override void Update()

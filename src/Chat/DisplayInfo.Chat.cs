@@ -55,7 +55,7 @@ internal static partial class DisplayInfo
         if (Chat == null)
             return;
         Chat.Update();
-        InputManager.Tooltip.vxj.__n224070812bd55c020ba46ff5(ChatSprites.HoveredSprite?.HoverText);
+        InputManager.Tooltip.Label.__n224070812bd55c020ba46ff5(ChatSprites.HoveredSprite?.HoverText);
     }
 
     internal static void DrawChat()

@@ -8,7 +8,7 @@ internal static partial class EventBus
     internal static bool CheckLoggedIn(bool tell)
     {
         if (!DisplayInfo.IsLoggedIn() && tell)
-            DebugConsole.zcw(osu_common.Helpers.Localization.GetString(osu_common.Helpers.OsuString.ChatEngine_NotConnected));
+            DebugConsole.ShowMessage(osu_common.Helpers.Localization.GetString(osu_common.Helpers.OsuString.ChatEngine_NotConnected));
         return DisplayInfo.IsLoggedIn();
     }
 }

@@ -31,7 +31,4 @@ internal static partial class DebugConsole
         sprite.FadeOut(300, EasingType.None, duration);
         Notifications.Add(sprite);
     }
-
-    internal static void zcw(string text) => ShowNotification(text, Color.White, 3000);
-
 }

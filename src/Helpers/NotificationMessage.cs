@@ -29,9 +29,9 @@ internal sealed class NotificationMessage : ICloneable
         Colour = colour;
     }
 
-    internal bool abmc() => line != null;
-    internal ChatLine abma() => line ?? (line = new ChatLine(this));
-    internal void abmb(ChatLine value) => line = value;
+    internal bool HasLine() => line != null;
+    internal ChatLine GetLine() => line ?? (line = new ChatLine(this));
+    internal void SetLine(ChatLine value) => line = value;
 
     /// <summary>A copy without the laid-out line.</summary>
     public object Clone()
@@ -61,16 +61,16 @@ internal sealed class ChatLine
         height = Math.Max(name.MeasureText().Y, text.MeasureText().Y) / Drawable2.TextureDensity;
     }
 
-    internal Vector2 ojy() => position;
-    internal float ojx() => height;
+    internal Vector2 GetPosition() => position;
+    internal float GetHeight() => height;
 
     /// <summary>Moves the line, with its sprites, to <paramref name="value"/>.</summary>
-    internal void ojz(Vector2 value)
+    internal void SetPosition(Vector2 value)
     {
         foreach (Sprite sprite in Sprites)
             sprite.Position += value - position;
         position = value;
     }
 
-    internal void okb() => Sprites.ForEach(s => s.Dispose());
+    internal void DisposeSprites() => Sprites.ForEach(s => s.Dispose());
 }

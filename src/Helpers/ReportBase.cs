@@ -16,7 +16,4 @@ internal class ReportBase
         Topic = reader.ReadString();
         UserCount = reader.ReadInt16();
     }
-
-    internal int __n2828b1f56297dee1c53f7963() => UserCount;
-    internal void __n2227402de0208a9a08f046aa(int count) => UserCount = count;
 }

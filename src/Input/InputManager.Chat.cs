@@ -16,7 +16,7 @@ internal static partial class InputManager
     internal static readonly TooltipHost Tooltip = new TooltipHost();
 
     /// <summary>Sets the chat's input line, the caret at its end.</summary>
-    internal static void ugu(string text, bool keepSelection)
+    internal static void SetChatText(string text, bool keepSelection)
     {
         ChatInput.Text = text ?? string.Empty;
         ChatInput.SelectionStart = ChatInput.Text.Length;
@@ -24,7 +24,7 @@ internal static partial class InputManager
     }
 
     /// <summary>Whether typing goes to the chat's input line.</summary>
-    internal static void ugq(bool active) => chatInput = active;
+    internal static void SetChatTyping(bool active) => chatInput = active;
 
     /// <summary>A typed character goes to the active text box, else to the chat's input line while it takes input.</summary>
     private static void Type(char c)
@@ -45,10 +45,10 @@ internal sealed class ChatInputBox
     internal int SelectionLength;
 
     /// <summary>A composition of the input method is under way; none is here.</summary>
-    internal bool aiwl;
+    internal bool Composing;
 
     /// <summary>When the last composition ended.</summary>
-    internal int aiwm;
+    internal int CompositionEndTime;
 
     internal string Text
     {
@@ -81,5 +81,5 @@ internal sealed class ChatInputBox
 /// <summary>The tooltip shown by the cursor: the hover text of the sprite under it.</summary>
 internal sealed class TooltipHost
 {
-    internal readonly FadingTooltip vxj = new FadingTooltip(string.Empty, 10, Vector2.Zero, Vector2.Zero, 1.1f, true, Color.White);
+    internal readonly FadingTooltip Label = new FadingTooltip(string.Empty, 10, Vector2.Zero, Vector2.Zero, 1.1f, true, Color.White);
 }

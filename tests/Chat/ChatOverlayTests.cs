@@ -145,7 +145,7 @@ public partial class ChatOverlayTests : IDisposable
 
     private static void Enter(string text)
     {
-        InputManager.ugu(string.Empty, false);
+        InputManager.SetChatText(string.Empty, false);
         foreach (char c in text)
             InputManager.ChatInput.Type(c);
         DisplayInfo.HandleKey(Keys.Enter);
@@ -197,18 +197,18 @@ public partial class ChatOverlayTests : IDisposable
             () =>
             {
                 typeof(SelectableItem).GetField("active", Private).SetValue(null, null); // a text box an earlier test left active
-                InputManager.ugu(string.Empty, false);
+                InputManager.SetChatText(string.Empty, false);
                 KeyboardHandler.Register(screen);
                 Type(System.Windows.Forms.Keys.W, 'w');
             },
             () => Assert.Equal("w", InputManager.ChatInput.Text),
             () => { KeyboardHandler.Unregister(screen); Assert.Empty(screenKeys); },
             () => Enter("hi again"),
-            () => { InputManager.ugu("draft", false); DisplayInfo.HandleKey(Keys.Up); },
+            () => { InputManager.SetChatText("draft", false); DisplayInfo.HandleKey(Keys.Up); },
             () => Assert.Equal("hi again", InputManager.ChatInput.Text),
             () => DisplayInfo.HandleKey(Keys.Down),
             () => Assert.Equal("draft", InputManager.ChatInput.Text),
-            () => { InputManager.ugu("bo", false); DisplayInfo.HandleKey(Keys.Tab); },
+            () => { InputManager.SetChatText("bo", false); DisplayInfo.HandleKey(Keys.Tab); },
             () => Assert.StartsWith("bob", InputManager.ChatInput.Text),
             // The first tab's click shows its channel; the close button of #lobby parts it.
             () => ChatOverlay.ChannelTabs.Tabs[0].Button.Click(true),
