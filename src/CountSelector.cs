@@ -381,18 +381,18 @@ internal sealed class CountSelector
     private bool OnClick(object sender, EventArgs e)
     {
         // Returning false leaves the click to other handlers. That happens for clicks below the
-        // first entry of Metrics.hji, and for clicks on the other half of the screen.
-        if (InputState.GetMousePosition().Y > Metrics.hji[0].Y)
+        // first entry of Metrics.BandCorners, and for clicks on the other half of the screen.
+        if (InputState.GetMousePosition().Y > Metrics.BandCorners[0].Y)
         {
             return false;
         }
-        if (side == Side.Left && InputState.GetMousePosition().X > Metrics.hjp.X / 2f)
+        if (side == Side.Left && InputState.GetMousePosition().X > Metrics.WindowPixels.X / 2f)
         {
             return false;
         }
         // A click exactly on the midline belongs to the left side, because left rejects only X
         // greater than half.
-        if (side == Side.Right && InputState.GetMousePosition().X <= Metrics.hjp.X / 2f)
+        if (side == Side.Right && InputState.GetMousePosition().X <= Metrics.WindowPixels.X / 2f)
         {
             return false;
         }
@@ -871,7 +871,7 @@ internal sealed class IndexFilter : PathFilter
         indices = indexList;
     }
 
-    public override IEnumerable<JToken> __n21f6be6673c1a7c1bafa842d(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch)
+    public override IEnumerable<JToken> ExecuteFilter(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch)
     {
         // Matches are grouped by token and then follow the order of the index list. A repeated
         // index yields the same match twice. Null results are skipped.

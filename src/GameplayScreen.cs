@@ -538,7 +538,7 @@ internal sealed class GameplayScreen : GameplayScreenBase
             }
         }
         GameContext2.CurrentScore.ReplayFrames = InputManager.CurrentScore.ReplayFrames;
-        GameContext2.CurrentScore.ReplayName = StringTable.Get(-1423576929);
+        GameContext2.CurrentScore.PlayerName = StringTable.Get(-1423576929);
     }
 
     private int replaceWindow(int input, int actionState)

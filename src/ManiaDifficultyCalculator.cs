@@ -16,8 +16,8 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 
 	public override ModInstance[] GetAvailableMods()
 	{
-		// Key-count mods are offered only when Ruleset2 reports a mode other than OsuMania.
-		return ManiaDifficultyCalculator.GetMods(this.Ruleset2.GetPlayMode() != PlayModes.OsuMania);
+		// Key-count mods are offered only when Beatmap reports a mode other than OsuMania.
+		return ManiaDifficultyCalculator.GetMods(this.Beatmap.GetPlayMode() != PlayModes.OsuMania);
 	}
 
 	public static Mods GetAllowedMods()
@@ -120,7 +120,7 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 			attributeValues.Add(StringTable.Get(-1423562480), Math.Ceiling(this.BeatmapInfo.TotalLength / this.TimeScale).ToString(StringTable.Get(-1423614045), DisplayInfo.NumberFormat));
 			// Hidden, HardRock, DoubleTime, Flashlight and FadeIn are masked out, so they never
 			// change the reported score multiplier.
-			attributeValues.Add(StringTable.Get(-1423562371), ModUtils.GetScoreMultiplier(this.BeatmapInfo.ActiveMods & ~(Mods.Hidden | Mods.HardRock | Mods.DoubleTime | Mods.Flashlight | Mods.FadeIn), PlayModes.OsuMania, this.Ruleset2).ToString(StringTable.Get(-1423614045), DisplayInfo.NumberFormat));
+			attributeValues.Add(StringTable.Get(-1423562371), ModUtils.GetScoreMultiplier(this.BeatmapInfo.ActiveMods & ~(Mods.Hidden | Mods.HardRock | Mods.DoubleTime | Mods.Flashlight | Mods.FadeIn), PlayModes.OsuMania, this.Beatmap).ToString(StringTable.Get(-1423614045), DisplayInfo.NumberFormat));
 		}
 		return attributes.StarRating;
 	}
@@ -148,7 +148,7 @@ internal sealed class ManiaDifficultyCalculator : DifficultyCalculator
 	{
 		return new DifficultyObject[]
 		{
-			new PerformanceObject(mods, KeyCountCalculator.GetKeyCount(this.Ruleset2, mods))
+			new PerformanceObject(mods, KeyCountCalculator.GetKeyCount(this.Beatmap, mods))
 		};
 	}
 

@@ -381,7 +381,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void UpdateNowPlaying()
     {
-        if ((bool)ApiConstants.abox)
+        if ((bool)ApiConstants.ShowNowPlaying)
             ColorPalette.SetNowPlaying(StringTable.Get(-1423576370), false);
         else
             ColorPalette.SetNowPlaying(null, false);
@@ -467,7 +467,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), (TextureKind)3, null), (Anchor) 6, Origins.TopLeft, (Alignment) 0,
                 new Vector2(113f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
-        if (DisplayInfo.Area.xpf())
+        if (DisplayInfo.Area.IsWidescreen())
         {
             laneBackground.VectorScale *= this._scoreMultBouncer.VectorScale;
             // On wide displays the lane bar is stretched horizontally to fill the extra width.
@@ -499,7 +499,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._cinemaText.SetTypeface((AnchorMode)12);
             this.context.ForegroundLayer.Add(this._cinemaText);
         }
-        if (DisplayInfo.Area.xpf())
+        if (DisplayInfo.Area.IsWidescreen())
         {
             if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
             {

@@ -1956,7 +1956,7 @@ internal class Slider : HitObjectBase
 			// Tick samples use the control point 2 ms after the tick.
 			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.SampleSet : SampleSet);
-			GameClock.PlaySliderTick(new SampleInfo(ackl, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
+			GameClock.PlaySliderTick(new SampleInfo(ackl, sampleSet, controlPoint.SampleType, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
@@ -2020,7 +2020,7 @@ internal class Slider : HitObjectBase
 				sampleSet = controlPoint.SampleSet;
 			}
 			resolvedSet = sampleSet;
-			sampleType = controlPoint.nel;
+			sampleType = controlPoint.SampleType;
 			volume = controlPoint.Volume;
 		}
 		else

@@ -89,7 +89,7 @@ sealed class SnowfallOverlay : GameComponent
                     }
                 }
             }
-            if (ApiConstants.abql.Value)
+            if (ApiConstants.SeasonalSnow.Value)
             {
                 int num2 = 0;
                 // If the read fails, num2 stays 0.
@@ -100,8 +100,8 @@ sealed class SnowfallOverlay : GameComponent
                 catch
                 {
                 }
-                int num3 = abg.lvx(num2);
-                int num4 = abg.lvh(num2);
+                int num3 = ChannelLevel.Left(num2);
+                int num4 = ChannelLevel.Right(num2);
                 // Spawn chance is 0.5 when GameClock.Kiai is true. Otherwise it is (num3 + num4 -
                 // 30000) / 35536, clamped to 0.1–0.5 and then multiplied by 0.4, giving 0.04–0.2.
                 // For example, a sum of 47768 gives 0.5 × 0.4 = 0.2.

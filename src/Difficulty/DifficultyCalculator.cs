@@ -8,11 +8,11 @@ using osu_common;
 internal abstract class DifficultyCalculator
 {
     /// <summary>The beatmap being rated.</summary>
-    protected readonly BeatmapSet Ruleset2;
+    protected readonly BeatmapSet Beatmap;
 
     protected DifficultyCalculator(BeatmapSet beatmap)
     {
-        Ruleset2 = beatmap;
+        Beatmap = beatmap;
     }
 
     /// <summary>The objects as loaded, with the mods being rated in <see cref="ItemSettings.ActiveMods"/>.</summary>
@@ -48,12 +48,12 @@ internal abstract class DifficultyCalculator
     /// </summary>
     internal double GetStarRating(Mods mods, Dictionary<string, string> debug)
     {
-        if (Ruleset2.GetPlayMode() != PlayModes.Osu && Ruleset2.GetPlayMode() != GetPlayMode())
+        if (Beatmap.GetPlayMode() != PlayModes.Osu && Beatmap.GetPlayMode() != GetPlayMode())
             return 0;
         if (BeatmapInfo == null || IsKeyModeMismatch(mods))
         {
             BeatmapInfo = CreateDefaultHandler();
-            BeatmapInfo.Load(Ruleset2, mods);
+            BeatmapInfo.Load(Beatmap, mods);
         }
         BeatmapInfo.ActiveMods = mods;
         TimeScale = (mods & Mods.DoubleTime) > 0 ? 1.5 : (mods & Mods.HalfTime) > 0 ? 0.75 : 1;

@@ -7,7 +7,7 @@ using osu_common;
 internal static partial class ApiConstants
 {
     internal static readonly BindableBool ComboBursts = new BindableBool("ComboBurst", true);
-    internal static readonly BindableBool abox = new BindableBool("ShowNowPlaying", false);
+    internal static readonly BindableBool ShowNowPlaying = new BindableBool("ShowNowPlaying", false);
     internal static readonly BindableBool DisableKeyOverlayColour = new BindableBool("KeyOverlayColourDisabled", false);
     internal static readonly Bindable<BackgroundStyle> PlayfieldBackground = new Bindable<BackgroundStyle>("PlayfieldBackground", BackgroundStyle.Beatmap);
     private static readonly HashSet<TipKind> tipsShown = new HashSet<TipKind>();

@@ -9,7 +9,7 @@ internal static partial class ApiConstants
     internal static readonly Bindable<int> ProfilerSetting = new Bindable<int>("FrameLimit", 240);
 
     /// <summary>Snow falls over the screens; on by default in December.</summary>
-    internal static readonly BindableBool abql = new BindableBool("SeasonalSnow", DateTime.Now.Month == 12);
+    internal static readonly BindableBool SeasonalSnow = new BindableBool("SeasonalSnow", DateTime.Now.Month == 12);
 
     /// <summary>Set when the program ends.</summary>
     internal static readonly BindableBool Exiting = new BindableBool("Exiting", false);
@@ -19,7 +19,7 @@ internal static partial class ApiConstants
     {
         Keep(settings, ShowFrameCounter);
         Keep(settings, ProfilerSetting);
-        Keep(settings, abql);
+        Keep(settings, SeasonalSnow);
         Keep(settings, ServerUrl);
         Keep(settings, GameServer);
         Keep(settings, Credentials.UserName);

@@ -46,8 +46,8 @@ internal static partial class JsonTokens
 /// <summary>One step of a JSON path: picks tokens out of the current ones.</summary>
 internal abstract class PathFilter
 {
-    /// <summary>ExecuteFilter: the tokens this step picks from <paramref name="current"/>.</summary>
-    public abstract IEnumerable<JToken> __n21f6be6673c1a7c1bafa842d(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch);
+    /// <summary>The tokens this step picks from <paramref name="current"/>.</summary>
+    public abstract IEnumerable<JToken> ExecuteFilter(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch);
 
     /// <summary>Item <paramref name="index"/> of an array; null (or, when asked, an error) if there is none.</summary>
     internal static JToken GetTokenIndex(JToken token, bool errorWhenNoMatch, int index)

@@ -33,7 +33,7 @@ internal sealed partial class ScreenArea
     /// <summary>The pixels of width beyond 4:3 on each side.</summary>
     internal float GetExtraWidth() => System.Math.Max(0, (WidthPixels - HeightPixels * 4 / 3f) / 2);
     /// <summary>Wider than 4:3.</summary>
-    internal bool xpf() => GetExtraWidth() > 0;
+    internal bool IsWidescreen() => GetExtraWidth() > 0;
 }
 
 /// <summary>Moves sprites by their velocity every frame (pixels per second, pulled down by gravity).</summary>

@@ -18,7 +18,6 @@ internal abstract partial class ScoreBase
     internal bool Submittable = true;
 
     internal ProtectedValue<Mods> EnabledMods { get => (ProtectedValue<Mods>)enabledMods; set => enabledMods = (Mods)value; }
-    internal string ReplayName { get => playerName; set => playerName = value; }
     internal string PlayerName { get => playerName; set => playerName = value; }
     internal int MaxCombo => maxCombo;
     internal int MissCount => countMiss;
