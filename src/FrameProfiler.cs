@@ -27,7 +27,7 @@ internal sealed class FrameProfiler
     private Logger profilerTimeCounter = Logger.Create(LogTarget.Performance, true);
     public FrameProfiler()
     {
-        ApiConstants.ProfilerSetting.AddHandler(new EventHandler(appDomain_DomainUnload));
+        ApiConstants.FrameLimit.AddHandler(new EventHandler(appDomain_DomainUnload));
         ResetSampleState();
 
         if (DisplayInfo.LowMemoryMode)

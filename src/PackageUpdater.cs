@@ -26,7 +26,7 @@ internal sealed class PackageUpdater : ScreenBase {
     void DisplayInfo_UserInterfaceReady(object sender, EventArgs e) {
         DisplayInfo.RemoveUserInterfaceReady(new EventHandler(DisplayInfo_UserInterfaceReady));
 
-        DisplayInfo.RunOnUpdateThread(new ActionWrapper(RunUpdate));
+        DisplayInfo.StartThread(new ActionWrapper(RunUpdate));
     }
 
     #region Private Methods

@@ -6,7 +6,7 @@ internal static partial class ApiConstants
     internal static readonly BindableBool ShowFrameCounter = new BindableBool("FpsCounter", false);
 
     /// <summary>Frames per second the host allows; above 1000 counts as unlimited. A change restarts the frame figures.</summary>
-    internal static readonly Bindable<int> ProfilerSetting = new Bindable<int>("FrameLimit", 240);
+    internal static readonly Bindable<int> FrameLimit = new Bindable<int>("FrameLimit", 240);
 
     /// <summary>Snow falls over the screens; on by default in December.</summary>
     internal static readonly BindableBool SeasonalSnow = new BindableBool("SeasonalSnow", DateTime.Now.Month == 12);
@@ -18,7 +18,7 @@ internal static partial class ApiConstants
     internal static void KeepIn(SettingsFile settings)
     {
         Keep(settings, ShowFrameCounter);
-        Keep(settings, ProfilerSetting);
+        Keep(settings, FrameLimit);
         Keep(settings, SeasonalSnow);
         Keep(settings, ServerUrl);
         Keep(settings, GameServer);

@@ -145,5 +145,6 @@ internal static partial class DisplayInfo
         }
     }
 
+    /// <summary>Runs long work on a worker thread, so frames go on meanwhile.</summary>
     internal static ManagedThread StartThread(ActionWrapper action) => new ManagedThread(action);
 }

@@ -123,9 +123,6 @@ internal static partial class DisplayInfo
     /// <summary>The mode before the present one.</summary>
     internal static OsuModes GetPreviousMode() => previousMode;
 
-    /// <summary>Runs long work on a worker thread, so frames go on meanwhile.</summary>
-    internal static void RunOnUpdateThread(ActionWrapper action) => StartThread(action);
-
     /// <summary>After the screen's update: the dialogs (loaded first if new), components and overlays.</summary>
     private static void UpdateFramework()
     {
@@ -176,7 +173,7 @@ internal static partial class DisplayInfo
         }
     }
 
-    internal static int GetFrameLimit() => ApiConstants.ProfilerSetting.Value;
+    internal static int GetFrameLimit() => ApiConstants.FrameLimit.Value;
 
     /// <summary>The display's refresh rate; the window system here does not report one, so the common 60.</summary>
     internal static int RefreshRate => 60;

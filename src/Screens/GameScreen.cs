@@ -33,8 +33,6 @@ internal partial class GameScreen : IDisposable
     /// <summary>Closed and faded out: the host disposes it.</summary>
     internal bool IsClosed => IsClosing && DisplayInfo.Time >= closeTime;
 
-    /// <summary>On its way out, it no longer keeps the chat from coming up.</summary>
-
     internal void AddSprite(Drawable2 sprite) => spriteManager.Add(sprite);
 
     internal void AddClosingHandler(EventHandler handler) => closing += handler;

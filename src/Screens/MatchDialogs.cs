@@ -59,11 +59,10 @@ internal sealed class ModSelectDialog : GameScreen
         {
             if (own && (mod & Mods.FreeModAllowed) == 0)
                 continue;
-            Mods m = mod;
-            AddOption(m.ToString(), (ModUtils.ModStatus & m) > 0 ? Color.YellowGreen : Color.Gray, (sender, e) =>
+            AddOption(mod.ToString(), (ModUtils.ModStatus & mod) > 0 ? Color.YellowGreen : Color.Gray, (sender, e) =>
             {
-                ModUtils.ModStatus ^= m;
-                ((Sprite)sender).InitialColour = (ModUtils.ModStatus & m) > 0 ? Color.YellowGreen : Color.Gray;
+                ModUtils.ModStatus ^= mod;
+                ((Sprite)sender).InitialColour = (ModUtils.ModStatus & mod) > 0 ? Color.YellowGreen : Color.Gray;
             }, false, false, false);
         }
         AddOption(Localization.GetString(OsuString.General_Cancel), Color.Gray, null, true, false, true);
