@@ -381,18 +381,18 @@ internal sealed class CountSelector
     private bool OnClick(object sender, EventArgs e)
     {
         // Returning false leaves the click to other handlers. That happens for clicks below the
-        // first entry of Metrics.hji, and for clicks on the other half of the screen.
-        if (InputState.GetMousePosition().Y > Metrics.hji[0].Y)
+        // first entry of Metrics.BandCorners, and for clicks on the other half of the screen.
+        if (InputState.GetMousePosition().Y > Metrics.BandCorners[0].Y)
         {
             return false;
         }
-        if (side == Side.Left && InputState.GetMousePosition().X > Metrics.hjp.X / 2f)
+        if (side == Side.Left && InputState.GetMousePosition().X > Metrics.WindowPixels.X / 2f)
         {
             return false;
         }
         // A click exactly on the midline belongs to the left side, because left rejects only X
         // greater than half.
-        if (side == Side.Right && InputState.GetMousePosition().X <= Metrics.hjp.X / 2f)
+        if (side == Side.Right && InputState.GetMousePosition().X <= Metrics.WindowPixels.X / 2f)
         {
             return false;
         }
@@ -809,15 +809,15 @@ internal sealed class DebugOverlay : OverlayScreen
     internal void ToggleShown()
     {
         SetShown(!IsShown());
-        DebugConsole.zcw(StringTable.Get(-1423560213) + ((!IsShown()) ? StringTable.Get(-1423669497) : StringTable.Get(-1423560243)) + StringTable.Get(-1423560225));
+        DebugConsole.ShowMessage(StringTable.Get(-1423560213) + ((!IsShown()) ? StringTable.Get(-1423669497) : StringTable.Get(-1423560243)) + StringTable.Get(-1423560225));
     }
 
-    internal override void __n940f0300e5adbb251b1eef87()
+    internal override void Update()
     {
-        base.__n940f0300e5adbb251b1eef87();
-        if (rvh != null)
+        base.Update();
+        if (spriteManager != null)
         {
-            rvh.Alpha = IsShown() ? 1 : 0;
+            spriteManager.Alpha = IsShown() ? 1 : 0;
         }
         foreach (string item in listener.DrainLines())
         {
@@ -837,17 +837,17 @@ internal sealed class DebugOverlay : OverlayScreen
             sprite.SetBorder(true);
             // Every existing line moves down by the height of the new line, so the newest line
             // always sits at the offset.
-            rvh.SpriteList.ForEach(delegate (Drawable2 line)
+            spriteManager.SpriteList.ForEach(delegate (Drawable2 line)
             {
                 line.Position.Y += lineOffset.Y + sprite.MeasureText().Y / 0.625f / DisplayInfo.Area.GetRatio();
             });
             // Once the oldest line passes 480, it is dropped. At most one line is removed per new
             // line.
-            if (rvh.SpriteList.Count > 0 && rvh.SpriteList[0].Position.Y > 480f)
+            if (spriteManager.SpriteList.Count > 0 && spriteManager.SpriteList[0].Position.Y > 480f)
             {
-                rvh.Remove(rvh.SpriteList[0]);
+                spriteManager.Remove(spriteManager.SpriteList[0]);
             }
-            rvh.Add(sprite);
+            spriteManager.Add(sprite);
             DisplayInfo.Scheduler.AddDelayed(new ActionWrapper(delegate
             {
                 sprite.AlwaysDraw = false;
@@ -871,7 +871,7 @@ internal sealed class IndexFilter : PathFilter
         indices = indexList;
     }
 
-    public override IEnumerable<JToken> __n21f6be6673c1a7c1bafa842d(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch)
+    public override IEnumerable<JToken> ExecuteFilter(JToken root, IEnumerable<JToken> current, bool errorWhenNoMatch)
     {
         // Matches are grouped by token and then follow the order of the index list. A repeated
         // index yields the same match twice. Null results are skipped.

@@ -27,7 +27,7 @@ internal sealed class FrameProfiler
     private Logger profilerTimeCounter = Logger.Create(LogTarget.Performance, true);
     public FrameProfiler()
     {
-        ApiConstants.ProfilerSetting.AddHandler(new EventHandler(OnFrameLimitChanged));
+        ApiConstants.FrameLimit.AddHandler(new EventHandler(OnFrameLimitChanged));
         ResetSampleState();
 
         if (DisplayInfo.LowMemoryMode)

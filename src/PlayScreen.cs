@@ -63,7 +63,7 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override bool HasProcessedAllHits() =>
         score?.Replay != null ? score.GetTotalHits() == processedHitCount : hitObjectManager.HitObjects.FindAll(x => x is Circle).Count == score.GetTotalHits();
 
-    internal override bool ShouldSkipIntro() => GameContext2.ffx || base.ShouldSkipIntro() ||
+    internal override bool ShouldSkipIntro() => GameContext2.UndisturbedPlay || base.ShouldSkipIntro() ||
                                                 InputManager.IsWatching();
 
     protected override void CreateInputHandler() => inputHandler = new InputHandler(playfield);
@@ -235,7 +235,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             flying.TagNumeric = 169;
             this.playfield.Add(flying);
             this._warningStart.Add(flying);
-            if (GameContext2.fjp)
+            if (GameContext2.KiaiStyle)
             {
                 // Any earlier scale pulse is removed first, so a rapid hit restarts the pulse
                 // instead of stacking a second one.
@@ -247,10 +247,10 @@ internal sealed class PlayScreen : GameplayScreenBase
         var rightCentre = false;
         var leftRim = false;
         var rightRim = false;
-        // In fge mode, each key held on a side becomes a centre press if IsCentre() holds for the
+        // With AssistedInput, each key held on a side becomes a centre press if IsCentre() holds for the
         // circle, otherwise a rim press. This makes the sound and the flash match the note. The
         // real key state is restored at the end of the method.
-        if (GameContext2.fge && circle != null)
+        if (GameContext2.AssistedInput && circle != null)
         {
             leftCentre = InputManager.LeftCentrePressed;
             rightCentre = InputManager.RightCentrePressed;
@@ -307,7 +307,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             }
         }
         // This must run after the sounds and flashes above, which read the remapped keys.
-        if (GameContext2.fge && circle != null)
+        if (GameContext2.AssistedInput && circle != null)
         {
             InputManager.LeftCentrePressed = leftCentre;
             InputManager.RightCentrePressed = rightCentre;
@@ -335,10 +335,10 @@ internal sealed class PlayScreen : GameplayScreenBase
     internal override void CheckFailOnMiss()
     {
         // zpt is set when GetCurrent() exceeds 100. Failing also goes ahead under NoFail or Relax, or
-        // when tfo is set. Otherwise health is reset to 0 and play continues.
+        // when ForceFail is set. Otherwise health is reset to 0 and play continues.
         this.score.pass = this.stageTiming.GetCurrent() > 100.0;
         if (this.score.pass || ((Mods) this.score.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
-            DisplayInfo.tfo)
+            DisplayInfo.ForceFail)
         {
             this._triangleFadingHandler.SetState(HudState.Clear, true);
             base.CheckFailOnMiss();
@@ -381,7 +381,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void UpdateNowPlaying()
     {
-        if ((bool)ApiConstants.abox)
+        if ((bool)ApiConstants.ShowNowPlaying)
             ColorPalette.SetNowPlaying(StringTable.Get(-1423576370), false);
         else
             ColorPalette.SetNowPlaying(null, false);
@@ -467,7 +467,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._fullComboMask = new Sprite(TextureLoader.Load(StringTable.Get(-1423575789), TextureKind.Skin, null), Anchor.Standard, Origins.TopLeft, Alignment.Default,
                 new Vector2(113f, 135f), 0.0005f, true, Color.TransparentWhite, null);
         }
-        if (DisplayInfo.Area.xpf())
+        if (DisplayInfo.Area.IsWidescreen())
         {
             laneBackground.VectorScale *= this._scoreMultBouncer.VectorScale;
             // On wide displays the lane bar is stretched horizontally to fill the extra width.
@@ -499,7 +499,7 @@ internal sealed class PlayScreen : GameplayScreenBase
             this._cinemaText.SetTypeface((AnchorMode)12);
             this.context.ForegroundLayer.Add(this._cinemaText);
         }
-        if (DisplayInfo.Area.xpf())
+        if (DisplayInfo.Area.IsWidescreen())
         {
             if (((Mods) GameContext2.CurrentScore.EnabledMods & Mods.Hidden) > 0)
             {
@@ -666,7 +666,7 @@ internal sealed class PlayScreen : GameplayScreenBase
         bool active)
     {
         if (active)
-            this._triangleFadingHandler.SetState(GameContext2.fjp ? HudState.Kiai : HudState.Idle, false);
+            this._triangleFadingHandler.SetState(GameContext2.KiaiStyle ? HudState.Kiai : HudState.Idle, false);
         else
             this._triangleFadingHandler.SetState(HudState.Playing, false);
         List<Sprite> spriteList = new List<Sprite>();

@@ -1956,7 +1956,7 @@ internal class Slider : HitObjectBase
 			// Tick samples use the control point 2 ms after the tick.
 			TimingPoint controlPoint = Manager.Data.GetPointAt(TickTimes[index] + 2);
 			SampleSet sampleSet = (((int)SampleSet == 0) ? controlPoint.SampleSet : SampleSet);
-			GameClock.PlaySliderTick(new SampleInfo(HitSoundFlags, sampleSet, controlPoint.nel, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
+			GameClock.PlaySliderTick(new SampleInfo(HitSoundFlags, sampleSet, controlPoint.SampleType, controlPoint.Volume, ((int)AdditionSet == 0) ? sampleSet : AdditionSet), GetPan());
 		}
 		else
 		{
@@ -2020,7 +2020,7 @@ internal class Slider : HitObjectBase
 				sampleSet = controlPoint.SampleSet;
 			}
 			resolvedSet = sampleSet;
-			sampleType = controlPoint.nel;
+			sampleType = controlPoint.SampleType;
 			volume = controlPoint.Volume;
 		}
 		else
@@ -2147,7 +2147,7 @@ internal class Slider : HitObjectBase
 			// Releasing all buttons clears the binding.
 			trackingButtons = MouseButtons.None;
 		}
-		pressed |= freshPress || GameContext2.fge;
+		pressed |= freshPress || GameContext2.AssistedInput;
 		if (pressed)
 		{
 			// Once following, the catch radius grows to 2.4 radii, so holding on is looser than

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using osu_common;
 using Un4seen.Bass;
 
-sealed class SnowfallOverlay : bdv
+sealed class SnowfallOverlay : GameComponent
 {
     public SnowfallOverlay()
     {
@@ -47,10 +47,10 @@ sealed class SnowfallOverlay : bdv
         this.flakeTemplate.AlwaysDraw = true;
     }
 
-    protected override void __n3a649ed879dfcad4080fad15(bool disposing)
+    protected override void Dispose(bool disposing)
     {
         this.flakes.Dispose();
-        base.__n3a649ed879dfcad4080fad15(disposing);
+        base.Dispose(disposing);
     }
 
     public override void Reset()
@@ -90,7 +90,7 @@ sealed class SnowfallOverlay : bdv
                     }
                 }
             }
-            if (ApiConstants.abql.Value)
+            if (ApiConstants.SeasonalSnow.Value)
             {
                 int level = 0;
                 // If the read fails, level stays 0.
@@ -101,8 +101,8 @@ sealed class SnowfallOverlay : bdv
                 catch
                 {
                 }
-                int leftLevel = abg.lvx(level);
-                int rightLevel = abg.lvh(level);
+                int leftLevel = ChannelLevel.Left(level);
+                int rightLevel = ChannelLevel.Right(level);
                 // Spawn chance is 0.5 when GameClock.Kiai is true. Otherwise it is (leftLevel + rightLevel -
                 // 30000) / 35536, clamped to 0.1–0.5 and then multiplied by 0.4, giving 0.04–0.2.
                 // For example, a sum of 47768 gives 0.5 × 0.4 = 0.2.

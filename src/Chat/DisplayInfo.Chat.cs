@@ -11,7 +11,7 @@ internal static partial class DisplayInfo
     /// <summary>Sprites shown with the online-users list that other parts add.</summary>
     internal static readonly SpriteContainer OnlineUserSprites = new SpriteContainer(true);
 
-    /// <summary>With <see cref="tdx"/> set the chat still shows.</summary>
+    /// <summary>With <see cref="CompactLayout"/> set the chat still shows.</summary>
     internal static bool KeepChatShown;
 
     internal static readonly OptionsPanel Options = new OptionsPanel();
@@ -47,7 +47,7 @@ internal static partial class DisplayInfo
         if (Chat == null)
             return;
         Chat.Update();
-        InputManager.Tooltip.vxj.SetText(ChatSprites.HoveredSprite?.HoverText);
+        InputManager.Tooltip.Label.SetText(ChatSprites.HoveredSprite?.HoverText);
     }
 
     internal static void DrawChat()
