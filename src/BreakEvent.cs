@@ -13,7 +13,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         if (!exact)
         {
             startTime += 200;
-            endTime -= bhb.Instance.xep.PreEmpt;
+            endTime -= Editor.Instance.HitObjectManager.PreEmpt;
         }
         this.StartTime = startTime;
         this.EndTime = endTime;
@@ -64,7 +64,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     internal bool IsWithinEnd(int index)
     {
         // True when the value lies in [EndTime, EndTime + PreEmpt].
-        return index >= this.EndTime && !(index > this.EndTime + bhb.Instance.xep.PreEmpt);
+        return index >= this.EndTime && !(index > this.EndTime + Editor.Instance.HitObjectManager.PreEmpt);
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     internal void ClampEnd(int time)
     {
         int num = this.GetEndDistance(time);
-        if (this.EndLocked && num > bhb.Instance.xep.PreEmpt)
+        if (this.EndLocked && num > Editor.Instance.HitObjectManager.PreEmpt)
         {
             if (num > 5000)
             {
@@ -103,7 +103,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             return;
         }
         this.EndLocked = false;
-        this.SetEndTime(time - bhb.Instance.xep.PreEmpt);
+        this.SetEndTime(time - Editor.Instance.HitObjectManager.PreEmpt);
     }
 
     internal bool ApplyRange(int startTime, int endTime, bool forceShift)
@@ -124,7 +124,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         {
             return true;
         }
-        ItemSettings settings = bhb.Instance.xep;
+        ItemSettings settings = Editor.Instance.HitObjectManager;
         int num = this.GetStartDistance(startTime);
         int num2 = this.GetEndDistance(endTime);
         int num3 = 50 - this.GetLength();
@@ -171,7 +171,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     return true;
                 }
                 this.EndLocked = false;
-                this.SetEndTime(endTime - bhb.Instance.xep.PreEmpt);
+                this.SetEndTime(endTime - Editor.Instance.HitObjectManager.PreEmpt);
                 num3 -= num4;
             }
             num4 = num - 200;
@@ -195,27 +195,27 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     }
 
     /// <summary>
-    /// Throws when there is no editor. When xlj or xli fails, or the range cannot be fitted, xlv is
+    /// Throws when there is no editor. When FindGap or BreakFits fails, or the range cannot be fitted, RemoveBreak is
     /// called on this break and false is returned.
     /// </summary>
     internal bool TryDragWithOptions(bool preferEnd, bool lockToCurrent, bool near, bool updateDisplay)
     {
-        bhb editor = bhb.Instance;
+        Editor editor = Editor.Instance;
         if (editor == null)
         {
             throw new InvalidOperationException(StringTable.Get(-1423562745));
         }
-        ItemSettings settings = editor.xep;
-        if (editor.xfi == alu.Compose)
+        ItemSettings settings = editor.HitObjectManager;
+        if (editor.CurrentTab == EditorTab.Compose)
         {
-            editor.xhf.afdk();
+            editor.ComposeTab.SelectNone();
         }
         int index;
         int num;
-        bool result = editor.xlj(this, out index, out num);
+        bool result = editor.FindGap(this, out index, out num);
         if (result)
         {
-            result = editor.xli(index, num, near);
+            result = editor.BreakFits(index, num, near);
             if (result)
             {
                 if (updateDisplay)
@@ -262,7 +262,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         }
         if (!result)
         {
-            editor.xlv(this, updateDisplay);
+            editor.RemoveBreak(this, updateDisplay);
             return false;
         }
         return true;

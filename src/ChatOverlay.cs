@@ -2514,7 +2514,7 @@ internal sealed partial class ChatOverlay : cak
                             DisplayInfo.tho().WindowState = System.Windows.Forms.FormWindowState.Normal;
                         }), false);
                     }
-                    bhb.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
+                    Editor.SeekToTimestamp(System.Web.HttpUtility.UrlDecode(parts[1]));
                 }
                 else if (action == StringTable.Get(-1423555830))
                 {

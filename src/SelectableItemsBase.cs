@@ -91,7 +91,7 @@ abstract partial class SelectableItemsBase : ComponentBase
     {
         // The undo snapshot is saved before the action runs, so it holds the state from before the
         // change.
-        this.adpt.pup.xhf.afcf(this.adpx);
+        this.adpt.pup.ComposeTab.Select(this.adpx);
         action();
     }
 }

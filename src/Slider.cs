@@ -861,13 +861,13 @@ internal class Slider : HitObjectBase
 		{
 			if (hasDragPoint || SpatialLength == 0.0)
 			{
-				if (bhb.Instance != null && bhb.SnapEnabled)
+				if (Editor.Instance != null && Editor.SnapEnabled)
 				{
 					// Snaps the length to whole snap steps; the +1 lets a path just short of a
 					// step round up. Example: path 199.5 with a step of 50 gives 200.5 / 50 = 4
 					// steps and SpatialLength 200, and the trimming below then extends the last segment by
 					// 0.5.
-					double snapDistance = tickDistance * Manager.Data.SliderTickRate / bhb.Instance.BeatDivisor;
+					double snapDistance = tickDistance * Manager.Data.SliderTickRate / Editor.Instance.BeatDivisor;
 					tickCount = (int)Math.Max(0.0, (totalLength + 1.0) / snapDistance);
 					SpatialLength = (double)tickCount * snapDistance;
 				}
@@ -1716,7 +1716,7 @@ internal class Slider : HitObjectBase
 		// Undo is recorded only for a pending change that left a nonzero length.
 		if (recordUndo && SpatialLength > 0.0)
 		{
-			bhb editor = bhb.Instance;
+			Editor editor = Editor.Instance;
 			amv undo = editor.History;
 			undo.pwg((ads)0, (bux)10, default(bool?));
 			undo.pwj(this, lastIndex);
@@ -2368,10 +2368,10 @@ internal class Slider : HitObjectBase
 		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
 		SpatialLength = 0.0;
 		Recalculate(true);
-		bhb.Instance.History.pwg((ads)0, (bux)10, default(bool?));
-		bhb.Instance.History.pwj(this, index);
-		bhb.Instance.History.pwj(previousKind);
-		bhb.Instance.MarkChanged(true);
+		Editor.Instance.History.pwg((ads)0, (bux)10, default(bool?));
+		Editor.Instance.History.pwj(this, index);
+		Editor.Instance.History.pwj(previousKind);
+		Editor.Instance.MarkChanged(true);
 	}
 
 	internal void ReverseCurve()

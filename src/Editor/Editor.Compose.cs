@@ -48,7 +48,7 @@ internal sealed partial class Editor
 
     private void Press(Vector2 mouse)
     {
-        Slider slider = xhf.Selection.Count == 1 ? xhf.Selection[0] as Slider : null;
+        Slider slider = ComposeTab.Selection.Count == 1 ? ComposeTab.Selection[0] as Slider : null;
         List<float> distances = slider?.ControlPoints.ConvertAll(p => Vector2.Distance(p, mouse));
         if (slider != null && InputState.ControlPressed)
             slider.InsertControlPoint(distances.IndexOf(distances.Min()) + 1, mouse);
@@ -56,13 +56,13 @@ internal sealed partial class Editor
             BeginPointDrag(pointSlider = slider, pointIndex = distances.IndexOf(distances.Min()));
         else
         {
-            moving = xep.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.IsVisible() && Vector2.Distance(h.ackr, mouse) < xep.CircleRadius);
+            moving = HitObjectManager.HitObjects.OfType<HitObjectBase>().LastOrDefault(h => h.IsVisible() && Vector2.Distance(h.ackr, mouse) < HitObjectManager.CircleRadius);
             if (moving == null)
             {
-                xhf.afdk();
+                ComposeTab.SelectNone();
                 return;
             }
-            xhf.afcf(new[] { moving });
+            ComposeTab.Select(new[] { moving });
             moveOffset = mouse - moving.ackr;
             moved = false;
         }
@@ -73,9 +73,9 @@ internal sealed partial class Editor
     {
         HitSoundSet sound = key == Keys.W ? HitSoundSet.Whistle : key == Keys.E ? HitSoundSet.Finish : key == Keys.R ? HitSoundSet.Clap : HitSoundSet.None;
         if (sound != HitSoundSet.None)
-            foreach (HitObjectBase h in xhf.Selection)
+            foreach (HitObjectBase h in ComposeTab.Selection)
                 ApplyHitSound(h, sound, (h.ackl & sound) == 0);
-        else if (key == Keys.G && InputState.ControlPressed && xhf.Selection.Count == 1 && xhf.Selection[0] is Slider slider)
+        else if (key == Keys.G && InputState.ControlPressed && ComposeTab.Selection.Count == 1 && ComposeTab.Selection[0] is Slider slider)
             ReverseSlider(slider);
         else
             return false;
@@ -83,9 +83,9 @@ internal sealed partial class Editor
     }
 
     /// <summary>The beatmap's objects as the cursor mode makes them.</summary>
-    internal ItemSettings xep;
-    internal alu xfi = alu.Compose;
-    internal readonly EditorCompose xhf = new EditorCompose();
+    internal ItemSettings HitObjectManager;
+    internal EditorTab CurrentTab = EditorTab.Compose;
+    internal readonly EditorCompose ComposeTab = new EditorCompose();
     internal static bool SnapEnabled = true;
     internal double BeatDivisor = 4;
 
@@ -93,20 +93,20 @@ internal sealed partial class Editor
     internal List<Frame> Breaks => Beatmap.Breaks;
 
     /// <summary>The end of the last object before <paramref name="frame"/> and the start of the first after it.</summary>
-    internal bool xlj(Frame frame, out int previousEnd, out int nextStart)
+    internal bool FindGap(Frame frame, out int previousEnd, out int nextStart)
     {
-        HitObject before = xep.HitObjects.FindLast(h => h.EndTime <= frame.StartTime);
-        HitObject after = xep.HitObjects.Find(h => h.StartTime >= frame.EndTime);
+        HitObject before = HitObjectManager.HitObjects.FindLast(h => h.EndTime <= frame.StartTime);
+        HitObject after = HitObjectManager.HitObjects.Find(h => h.StartTime >= frame.EndTime);
         previousEnd = before?.EndTime ?? 0;
         nextStart = after?.StartTime ?? 0;
         return before != null && after != null;
     }
 
     /// <summary>Whether a break fits between <paramref name="start"/> and <paramref name="end"/>: its gaps and 50 ms between.</summary>
-    internal bool xli(int start, int end, bool near) => end - start >= 200 + xep.PreEmpt + 50;
+    internal bool BreakFits(int start, int end, bool near) => end - start >= 200 + HitObjectManager.PreEmpt + 50;
 
     /// <summary>Drops a break that does not fit.</summary>
-    internal void xlv(Frame frame, bool updateDisplay) => Breaks.Remove(frame);
+    internal void RemoveBreak(Frame frame, bool updateDisplay) => Breaks.Remove(frame);
 
     /// <summary>Moves an object (a slider with its whole path), as a step of the undo history.</summary>
     internal void MoveObject(HitObjectBase h, Vector2 position)
@@ -156,14 +156,14 @@ internal sealed class EditorCompose
     internal IList Selection = new ArrayList();
 
     /// <summary>Selects the objects of <paramref name="objects"/>.</summary>
-    internal void afcf(IList objects) => Selection = objects;
+    internal void Select(IList objects) => Selection = objects;
 
     /// <summary>Selects nothing.</summary>
-    internal void afdk() => Selection = new ArrayList();
+    internal void SelectNone() => Selection = new ArrayList();
 }
 
 /// <summary>The editor's tabs.</summary>
-internal enum alu
+internal enum EditorTab
 {
     Compose
 }

@@ -45,9 +45,9 @@ internal sealed partial class Editor : ScreenBase
         lastTime = GameClock.CurrentTime;
         if (Beatmap.PlayMode == osu_common.PlayModes.Osu)
         {
-            xep = new DefaultItemSettings();
-            xep.Load(Beatmap, osu_common.Mods.None);
-            objects = xep.HitObjects;
+            HitObjectManager = new DefaultItemSettings();
+            HitObjectManager.Load(Beatmap, osu_common.Mods.None);
+            objects = HitObjectManager.HitObjects;
         }
         StringTools.TryParseEnum(data.GetField("SampleSet", "Normal"), out sampleSet);
         string audio = Path.Combine(Beatmap.ContainingFolder, data.GetField("AudioFilename", string.Empty));
@@ -76,7 +76,7 @@ internal sealed partial class Editor : ScreenBase
                 GameClock.PlayHitSound(new SampleInfo(HitSoundSet.Normal | (HitSoundSet)h.HitSound, sampleSet, GameClock.SampleVolume, 0, SampleSet.None), 0, true);
         lastTime = now;
         Design.Panel.RefreshLayout();
-        if (xep != null)
+        if (HitObjectManager != null)
             UpdateCompose();
     }
 
@@ -88,7 +88,7 @@ internal sealed partial class Editor : ScreenBase
             if (Events.LayerVisible[i])
                 storyboard.Add(Events.EventsByLayer[i].ConvertAll(frame => frame.Sprite));
         base.Draw();
-        xep?.ObjectLayer.Draw();
+        HitObjectManager?.ObjectLayer.Draw();
         Design.Panel.Draw();
     }
 
@@ -96,7 +96,7 @@ internal sealed partial class Editor : ScreenBase
     internal bool HandleKey(Keys key)
     {
         if (!InputState.ControlPressed || (key != Keys.Z && key != Keys.Y))
-            return xep != null && HandleComposeKey(key);
+            return HitObjectManager != null && HandleComposeKey(key);
         if (key == Keys.Z)
             History.Undo();
         else
@@ -110,7 +110,7 @@ internal sealed partial class Editor : ScreenBase
             Instance = null;
         AudioEngine.ClearSampleCallbacks();
         Design.Panel.Dispose();
-        xep?.ObjectLayer.Dispose();
+        HitObjectManager?.ObjectLayer.Dispose();
         GameClock.Reset();
     }
 }

@@ -21,7 +21,7 @@ abstract partial class SelectableItemsBase
     {
         CommitChanges(() =>
         {
-            SpriteContainer layer = adpt.pup.xep.ObjectLayer;
+            SpriteContainer layer = adpt.pup.HitObjectManager.ObjectLayer;
             for (int i = adqj(); i < adpx.Count; i++)
             {
                 HitContext current = (HitContext)adpx[i];

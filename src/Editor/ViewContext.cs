@@ -1,6 +1,5 @@
 global using GameContext = ViewContext;
 global using ResourceContext = ViewContext;
-global using bhb = Editor;
 global using amv = UndoHistory;
 
 /// <summary>The context handed to the undo steps: the editor they belong to.</summary>

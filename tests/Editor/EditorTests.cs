@@ -196,7 +196,7 @@ public class EditorTests : IDisposable
     public void SliderEditsGoIntoTheHistoryAndUndoAndRedo()
     {
         Editor editor = Open();
-        Func<Slider> slider = () => editor.xep.HitObjects.OfType<Slider>().Single();
+        Func<Slider> slider = () => editor.HitObjectManager.HitObjects.OfType<Slider>().Single();
         Func<string> state = () => string.Join(" ", slider().ControlPoints.Select(p => p.X + "," + p.Y)) + " " + slider().CurveKind
             + " " + slider().SpanCount + " " + slider().ackl + " " + string.Join(",", slider().HitSounds) + " " + slider().Sprites.Count;
         void Check(Action change)
@@ -240,7 +240,7 @@ public class EditorTests : IDisposable
     public void APressSelectsAndDragsAnObjectAndWTurnsItsWhistleOff()
     {
         Editor editor = Open();
-        HitObjectBase circle = editor.xep.HitObjects.OfType<HitCircle>().Single();
+        HitObjectBase circle = editor.HitObjectManager.HitObjects.OfType<HitCircle>().Single();
         Vector2 at = DisplayInfo.Playfield.ToScreen(new Vector2(256, 192));
         // A 600 ms track played to its end: the clock stands there, where the circle at 500 ms still shows.
         string audio = Path.Combine(BeatmapFiles.NewFolder(), "end.wav");
@@ -265,7 +265,7 @@ public class EditorTests : IDisposable
 
         editor.History.Undo();
         editor.History.Undo();
-        Assert.Equal(new Vector2(256, 192), ((HitObjectBase)editor.xhf.Selection[0]).ackr);
+        Assert.Equal(new Vector2(256, 192), ((HitObjectBase)editor.ComposeTab.Selection[0]).ackr);
         Assert.Equal(new Vector2(256, 192), circle.Sprites[0].Position);
     }
 }
