@@ -220,9 +220,9 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             {
                 if (updateDisplay)
                 {
-                    editor.History.pwg(ads.AlwaysRepaint, null);
-                    editor.History.pwf(bux.IncludeChildren, ContentDescriptor.Alpha);
-                    editor.History.pwj(this, false);
+                    editor.History.BeginChange(StepRefresh.AlwaysRepaint, null);
+                    editor.History.OpenStep(UndoStepKind.IncludeChildren, ContentDescriptor.Alpha);
+                    editor.History.AddToStep(this, false);
                 }
                 int num2 = index + 200;
                 int num3 = num - settings.PreEmpt;

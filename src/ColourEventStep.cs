@@ -3,7 +3,7 @@ internal sealed class ColourEventStep : bpy
     internal ColourEventStep(GameContext context, ContentDescriptor descriptor)
     : base(context, descriptor)
     {
-this.adqd((bux)29);
+this.adqd(UndoStepKind.EventColour);
     }
 
     internal override bool Initialize()

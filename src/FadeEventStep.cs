@@ -3,7 +3,7 @@ internal sealed class FadeEventStep : SampleBufferBase
     internal FadeEventStep(GameContext context, ContentDescriptor descriptor)
     : base(context, descriptor)
     {
-this.adqd((bux)27);
+this.adqd(UndoStepKind.EventFade);
     }
 
     internal override bool Initialize()

@@ -91,7 +91,7 @@ abstract partial class SelectableItemsBase : ComponentBase
     {
         // The undo snapshot is saved before the action runs, so it holds the state from before the
         // change.
-        this.adpt.pup.ComposeTab.Select(this.adpx);
+        this.adpt.Editor.ComposeTab.Select(this.adpx);
         action();
     }
 }

@@ -1717,10 +1717,10 @@ internal class Slider : HitObjectBase
 		if (recordUndo && SpatialLength > 0.0)
 		{
 			Editor editor = Editor.Instance;
-			amv undo = editor.History;
-			undo.pwg((ads)0, (bux)10, default(bool?));
-			undo.pwj(this, lastIndex);
-			undo.pwj(previousKind);
+			UndoHistory undo = editor.History;
+			undo.BeginChange((StepRefresh)0, UndoStepKind.ControlPointAdd, default(bool?));
+			undo.AddToStep(this, lastIndex);
+			undo.AddToStep(previousKind);
 			editor.MarkChanged(true);
 		}
 	}
@@ -2368,9 +2368,9 @@ internal class Slider : HitObjectBase
 		// Setting SpatialLength to 0 makes Recalculate derive the length anew.
 		SpatialLength = 0.0;
 		Recalculate(true);
-		Editor.Instance.History.pwg((ads)0, (bux)10, default(bool?));
-		Editor.Instance.History.pwj(this, index);
-		Editor.Instance.History.pwj(previousKind);
+		Editor.Instance.History.BeginChange((StepRefresh)0, UndoStepKind.ControlPointAdd, default(bool?));
+		Editor.Instance.History.AddToStep(this, index);
+		Editor.Instance.History.AddToStep(previousKind);
 		Editor.Instance.MarkChanged(true);
 	}
 

@@ -6,7 +6,7 @@ internal sealed class SliderPointTracker : SelectableItemsBase
     internal SliderPointTracker(ViewContext context, ContentDescriptor descriptor = default(ContentDescriptor))
     : base(context, descriptor)
     {
-this.adqd((bux)12);
+this.adqd(UndoStepKind.ControlPointMove);
     }
 
     [System.Runtime.CompilerServices.SpecialName]

@@ -111,41 +111,41 @@ internal sealed partial class Editor
     /// <summary>Moves an object (a slider with its whole path), as a step of the undo history.</summary>
     internal void MoveObject(HitObjectBase h, Vector2 position)
     {
-        History.Record(bux.HitObjectChange, ContentDescriptor.Default, h);
+        History.Record(UndoStepKind.HitObjectChange, ContentDescriptor.Default, h);
         h.SetPosition(position, false);
     }
 
     /// <summary>Begins dragging a slider's control point: the drag is one step of the undo history, closed by the next change.</summary>
     internal void BeginPointDrag(Slider slider, int index)
     {
-        History.pwg(ads.AlwaysRepaint, bux.ControlPointMove);
-        History.pwj(slider, index);
+        History.BeginChange(StepRefresh.AlwaysRepaint, UndoStepKind.ControlPointMove);
+        History.AddToStep(slider, index);
     }
 
     internal void DragPoint(Slider slider, int index, Vector2 position)
     {
         slider.MoveControlPoint(position, index);
-        History.pwj(slider, index);
+        History.AddToStep(slider, index);
     }
 
     /// <summary>Reverses a slider's path, as a step of the undo history.</summary>
     internal void ReverseSlider(Slider slider)
     {
-        History.Record(bux.HitObjectChange, ContentDescriptor.Default, slider);
+        History.Record(UndoStepKind.HitObjectChange, ContentDescriptor.Default, slider);
         slider.ReverseCurve();
     }
 
     /// <summary>Gives a slider the repeats that reach <paramref name="endTime"/>, as a step of the undo history.</summary>
     internal void FitRepeats(Slider slider, int endTime)
     {
-        History.Record(bux.HitObjectChange, ContentDescriptor.Default, slider);
+        History.Record(UndoStepKind.HitObjectChange, ContentDescriptor.Default, slider);
         slider.FitRepeatsToEnd(endTime);
     }
 
     /// <summary>Adds (or with <paramref name="add"/> false toggles) a hit sound on an object, as a step of the undo history.</summary>
     internal void ApplyHitSound(HitObjectBase h, HitSoundSet sound, bool add)
     {
-        History.Record(bux.HitSounds, ContentDescriptor.Default, h);
+        History.Record(UndoStepKind.HitSounds, ContentDescriptor.Default, h);
         h.ApplySamples(sound, add, false);
     }
 }

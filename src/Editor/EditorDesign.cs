@@ -43,7 +43,7 @@ internal sealed class EditorDesign
     /// <summary>Sets the fade of the selected event's fade transformations, as a step of the undo history.</summary>
     internal void SetFade(float from, float to)
     {
-        editor.History.Record(bux.EventFade, ContentDescriptor.Alpha, SelectedEvent);
+        editor.History.Record(UndoStepKind.EventFade, ContentDescriptor.Alpha, SelectedEvent);
         foreach (Transformation t in SelectedEvent.Sprite.Transformations.FindAll(t => t.Type == AnimationType.Fade))
         {
             t.StartFloat = from;
@@ -54,7 +54,7 @@ internal sealed class EditorDesign
     /// <summary>Sets the colour of the selected event's sprite and colour transformations, as a step of the undo history.</summary>
     internal void SetColour(Color colour)
     {
-        editor.History.Record(bux.EventColour, ContentDescriptor.Default, SelectedEvent);
+        editor.History.Record(UndoStepKind.EventColour, ContentDescriptor.Default, SelectedEvent);
         SelectedEvent.Sprite.InitialColour = colour;
         foreach (Transformation t in SelectedEvent.Sprite.Transformations.FindAll(t => t.Type == AnimationType.Colour))
             t.StartColour = t.EndColour = colour;

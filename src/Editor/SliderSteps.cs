@@ -21,7 +21,7 @@ abstract partial class SelectableItemsBase
     {
         CommitChanges(() =>
         {
-            SpriteContainer layer = adpt.pup.HitObjectManager.ObjectLayer;
+            SpriteContainer layer = adpt.Editor.HitObjectManager.ObjectLayer;
             for (int i = adqj(); i < adpx.Count; i++)
             {
                 HitContext current = (HitContext)adpx[i];

@@ -13,7 +13,7 @@ internal sealed class UndoHistory
     private readonly List<ComponentBase> undoSteps = new List<ComponentBase>();
     private readonly List<ComponentBase> redoSteps = new List<ComponentBase>();
     private ComponentBase open;
-    private ads flags;
+    private StepRefresh flags;
 
     internal UndoHistory(ViewContext context)
     {
@@ -21,7 +21,7 @@ internal sealed class UndoHistory
     }
 
     /// <summary>Begins a change: closes the open step and, given a kind, opens a step of it. Every caller passes null as the last argument.</summary>
-    internal void pwg(ads flags, bux? kind = null, bool? unused = null)
+    internal void BeginChange(StepRefresh flags, UndoStepKind? kind = null, bool? unused = null)
     {
         Close();
         this.flags = flags;
@@ -30,25 +30,25 @@ internal sealed class UndoHistory
     }
 
     /// <summary>Opens a step of <paramref name="kind"/> about <paramref name="descriptor"/> in the change begun.</summary>
-    internal void pwf(bux kind, ContentDescriptor descriptor)
+    internal void OpenStep(UndoStepKind kind, ContentDescriptor descriptor)
     {
         Close();
         open = Create(kind, descriptor);
     }
 
-    internal void pwj(Frame frame, bool unused) => Add(frame, frame);
+    internal void AddToStep(Frame frame, bool unused) => Add(frame, frame);
 
     /// <summary>Hands the control point <paramref name="index"/> of <paramref name="slider"/> to the open step.</summary>
-    internal void pwj(Slider slider, int index) => Add(slider, new ViewContext.bfw(slider, index));
+    internal void AddToStep(Slider slider, int index) => Add(slider, new ViewContext.bfw(slider, index));
 
     /// <summary>Hands the slider's curve kind from before the change to the open step.</summary>
-    internal void pwj(agg kind) => Add(null, kind);
+    internal void AddToStep(agg kind) => Add(null, kind);
 
     /// <summary>Records a change of <paramref name="kind"/> over <paramref name="targets"/>, read as they are now.</summary>
-    internal void Record(bux kind, ContentDescriptor descriptor, params object[] targets)
+    internal void Record(UndoStepKind kind, ContentDescriptor descriptor, params object[] targets)
     {
-        pwg(ads.AlwaysRepaint);
-        pwf(kind, descriptor);
+        BeginChange(StepRefresh.AlwaysRepaint);
+        OpenStep(kind, descriptor);
         foreach (object target in targets)
             open?.AddTarget(target);
         foreach (object target in targets)
@@ -95,11 +95,11 @@ internal sealed class UndoHistory
         from.RemoveAt(from.Count - 1);
         step.RestoreState(render);
         to.Add(step);
-        context.pup.MarkChanged((step.Flags & ads.AlwaysRepaint) != 0);
+        context.Editor.MarkChanged((step.Flags & StepRefresh.AlwaysRepaint) != 0);
         return true;
     }
 
-    private ComponentBase Create(bux kind, ContentDescriptor descriptor)
+    private ComponentBase Create(UndoStepKind kind, ContentDescriptor descriptor)
     {
         ComponentBase step = NewStep(kind, descriptor);
         if (step != null)
@@ -107,21 +107,21 @@ internal sealed class UndoHistory
         return step;
     }
 
-    private ComponentBase NewStep(bux kind, ContentDescriptor descriptor)
+    private ComponentBase NewStep(UndoStepKind kind, ContentDescriptor descriptor)
     {
         switch (kind)
         {
-            case bux.EventFade:
+            case UndoStepKind.EventFade:
                 return new FadeEventStep(context, descriptor);
-            case bux.EventColour:
+            case UndoStepKind.EventColour:
                 return new ColourEventStep(context, descriptor);
-            case bux.ControlPointAdd:
+            case UndoStepKind.ControlPointAdd:
                 return new ControlPointInsert(context, descriptor);
-            case bux.ControlPointMove:
+            case UndoStepKind.ControlPointMove:
                 return new SliderPointTracker(context, descriptor);
-            case bux.HitObjectChange:
+            case UndoStepKind.HitObjectChange:
                 return new HitObjectStep(context, descriptor);
-            case bux.HitSounds:
+            case UndoStepKind.HitSounds:
                 return new SampleSetSync(context, descriptor);
             default:
                 return null;

@@ -13,7 +13,7 @@ public abstract class ComponentBase
     internal readonly ViewContext adpt;
 
     /// <summary>How the editor is refreshed when the step is undone or redone.</summary>
-    internal ads Flags;
+    internal StepRefresh Flags;
 
     /// <summary>The targets, in the order they were handed in.</summary>
     internal readonly IList adpx = new ArrayList();
@@ -28,7 +28,7 @@ public abstract class ComponentBase
         adpt = context;
     }
 
-    internal void adqd(bux kind) { }
+    internal void adqd(UndoStepKind kind) { }
 
     /// <summary>Whether the step has a target to read.</summary>
     internal bool adqk() => adpx.Count > 0;
@@ -135,7 +135,7 @@ internal abstract class BufferSourceBase : ComponentBase
     }
 
     /// <summary>Tells the editor that the event changed.</summary>
-    internal void accb(Frame frame) => adpt.pup.MarkChanged(true);
+    internal void accb(Frame frame) => adpt.Editor.MarkChanged(true);
 
     internal override void RestoreState(RenderContext context) => SyncBuffers(context);
 
@@ -204,7 +204,7 @@ internal enum ContentDescriptor
 }
 
 /// <summary>The kinds of undo steps.</summary>
-internal enum bux
+internal enum UndoStepKind
 {
     IncludeChildren = 1,
     HitObjectChange = 2,
@@ -217,7 +217,7 @@ internal enum bux
 
 /// <summary>How the editor is refreshed after a step of a change is undone or redone.</summary>
 [Flags]
-internal enum ads
+internal enum StepRefresh
 {
     AlwaysRepaint = 1
 }

@@ -1,15 +1,14 @@
 global using GameContext = ViewContext;
 global using ResourceContext = ViewContext;
-global using amv = UndoHistory;
 
 /// <summary>The context handed to the undo steps: the editor they belong to.</summary>
 internal sealed partial class ViewContext
 {
-    internal readonly Editor pup;
+    internal readonly Editor Editor;
 
     internal ViewContext(Editor editor)
     {
-        pup = editor;
+        Editor = editor;
     }
 
     /// <summary>Entry types of sample-set edits.</summary>
