@@ -1,33 +1,33 @@
-internal sealed class ColourEventStep : bpy
+internal sealed class ColourEventStep : ColourBufferBase
 {
     internal ColourEventStep(GameContext context, ContentDescriptor descriptor)
     : base(context, descriptor)
     {
-this.adqd(UndoStepKind.EventColour);
+this.SetKind(UndoStepKind.EventColour);
     }
 
     internal override bool Initialize()
 {
-if(!this.adqk())
-throw new ComponentBase.cca(StringTable.Get(-1423597176));
+if(!this.HasTarget())
+throw new ComponentBase.StepException(StringTable.Get(-1423597176));
 
-if(this.adqi())
-this.zzc();
+if(this.IsFirstRead())
+this.ResetColourBuffers();
 
-Frame frame = (Frame)this.adpx[0];
+Frame frame = (Frame)this.Targets[0];
 
 // The colour is captured here so that RestoreState can write it back.
 this.savedColour = frame.Sprite.InitialColour;
-this.acbt = frame.Sprite.Transformations.FindAll(delegate(Transformation transformation) {
+this.Transformations = frame.Sprite.Transformations.FindAll(delegate(Transformation transformation) {
 return transformation.Type == AnimationType.Colour;
 });
 // Four fields of each colour transformation go into four lists in the same order, so one index
 // reads all four together.
-this.acbt.ForEach(delegate(Transformation transformation) {
+this.Transformations.ForEach(delegate(Transformation transformation) {
     this.StartTimes.Add(transformation.StartTime);
     this.EndTimes.Add(transformation.EndTime);
-    this.zza.Add(transformation.StartColour);
-    this.zzb.Add(transformation.EndColour);
+    this.StartColours.Add(transformation.StartColour);
+    this.EndColours.Add(transformation.EndColour);
 });
 
 return true;
@@ -40,10 +40,10 @@ return true;
 internal override void RestoreState(RenderContext context)
 {
 base.RestoreState(context);
-Frame frame = (Frame)this.adpx[0];
+Frame frame = (Frame)this.Targets[0];
 
 frame.Sprite.InitialColour = this.savedColour;
-this.accb(frame);
+this.NotifyChanged(frame);
 }
 
 private Microsoft.Xna.Framework.Graphics.Color savedColour;

@@ -13,9 +13,9 @@ abstract partial class SelectableItemsBase : ComponentBase
 
     internal void ForEachItemFrom(SelectableItemsBase.ItemAction action)
     {
-        for (int i = this.adqj(); i < this.adpx.Count; i++)
+        for (int i = this.FirstTargetIndex(); i < this.Targets.Count; i++)
         {
-            HitContext hitObject = (HitContext)this.adpx[i];
+            HitContext hitObject = (HitContext)this.Targets[i];
             action(hitObject);
         }
     }
@@ -27,7 +27,7 @@ abstract partial class SelectableItemsBase : ComponentBase
         if (multiSelect)
         {
             this.selectedIndices = new List<int>();
-            foreach (HitContext hitObject in this.adpx)
+            foreach (HitContext hitObject in this.Targets)
             {
                 Slider spinner = hitObject as Slider;
                 if (spinner != null)
@@ -42,14 +42,14 @@ abstract partial class SelectableItemsBase : ComponentBase
         }
         else
         {
-            if (this.adpx.Count > 1)
+            if (this.Targets.Count > 1)
             {
                 // In single mode, more than one selected object leaves selectedIndices null.
                 return;
             }
             try
             {
-                Slider spinner = this.adpx[0] as Slider;
+                Slider spinner = this.Targets[0] as Slider;
                 if (spinner != null)
                 {
                     this.selectedIndices = new List<int>();
@@ -91,7 +91,7 @@ abstract partial class SelectableItemsBase : ComponentBase
     {
         // The undo snapshot is saved before the action runs, so it holds the state from before the
         // change.
-        this.adpt.Editor.ComposeTab.Select(this.adpx);
+        this.Context.Editor.ComposeTab.Select(this.Targets);
         action();
     }
 }

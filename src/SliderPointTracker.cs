@@ -6,7 +6,7 @@ internal sealed class SliderPointTracker : SelectableItemsBase
     internal SliderPointTracker(ViewContext context, ContentDescriptor descriptor = default(ContentDescriptor))
     : base(context, descriptor)
     {
-this.adqd(UndoStepKind.ControlPointMove);
+this.SetKind(UndoStepKind.ControlPointMove);
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -59,8 +59,8 @@ if(point != null && point.wwz(false))
 
     internal override void RegisterLists()
 {
-this.adqa.Add((System.Collections.IList) this.trackedItems);
-this.adqa.Add((System.Collections.IList) this.savedCurveKinds);
+this.StateLists.Add((System.Collections.IList) this.trackedItems);
+this.StateLists.Add((System.Collections.IList) this.savedCurveKinds);
 base.RegisterLists();
 }
 

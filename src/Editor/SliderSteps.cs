@@ -21,10 +21,10 @@ abstract partial class SelectableItemsBase
     {
         CommitChanges(() =>
         {
-            SpriteContainer layer = adpt.Editor.HitObjectManager.ObjectLayer;
-            for (int i = adqj(); i < adpx.Count; i++)
+            SpriteContainer layer = Context.Editor.HitObjectManager.ObjectLayer;
+            for (int i = FirstTargetIndex(); i < Targets.Count; i++)
             {
-                HitContext current = (HitContext)adpx[i];
+                HitContext current = (HitContext)Targets[i];
                 current.Sprites.ForEach(layer.Remove);
                 for (Type type = current.GetType(); type != null; type = type.BaseType)
                     foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

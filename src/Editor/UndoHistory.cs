@@ -75,7 +75,7 @@ internal sealed class UndoHistory
         if (step == null)
             return;
         step.RegisterLists();
-        if (step.adqa.Exists(l => l != null && l.Count > 0) && (step.IsReady() || step.HasChanged()))
+        if (step.StateLists.Exists(l => l != null && l.Count > 0) && (step.IsReady() || step.HasChanged()))
         {
             undoSteps.Add(step);
             redoSteps.Clear();

@@ -10,34 +10,34 @@ using Color = Microsoft.Xna.Framework.Graphics.Color;
 /// </summary>
 public abstract class ComponentBase
 {
-    internal readonly ViewContext adpt;
+    internal readonly ViewContext Context;
 
     /// <summary>How the editor is refreshed when the step is undone or redone.</summary>
     internal StepRefresh Flags;
 
     /// <summary>The targets, in the order they were handed in.</summary>
-    internal readonly IList adpx = new ArrayList();
+    internal readonly IList Targets = new ArrayList();
 
     /// <summary>The lists that hold the step's state; a step whose lists are all empty holds no change.</summary>
-    internal readonly List<IList> adqa = new List<IList>();
+    internal readonly List<IList> StateLists = new List<IList>();
 
     private bool read;
 
     internal ComponentBase(ViewContext context, ContentDescriptor descriptor)
     {
-        adpt = context;
+        Context = context;
     }
 
-    internal void adqd(UndoStepKind kind) { }
+    internal void SetKind(UndoStepKind kind) { }
 
     /// <summary>Whether the step has a target to read.</summary>
-    internal bool adqk() => adpx.Count > 0;
+    internal bool HasTarget() => Targets.Count > 0;
 
     /// <summary>Whether the targets are read for the first time, so the step's lists are still to be made.</summary>
-    internal bool adqi() => !read;
+    internal bool IsFirstRead() => !read;
 
     /// <summary>The index of the first target.</summary>
-    internal int adqj() => 0;
+    internal int FirstTargetIndex() => 0;
 
     /// <summary>Reads the targets as they are before the change.</summary>
     internal virtual bool Initialize() => true;
@@ -51,7 +51,7 @@ public abstract class ComponentBase
     {
     }
 
-    internal virtual void RegisterLists() => adqa.Add(adpx);
+    internal virtual void RegisterLists() => StateLists.Add(Targets);
 
     /// <summary>False: an item handed in again goes to <see cref="OnItemChanged"/> rather than being ignored.</summary>
     protected virtual bool ShouldTrackChanges() => true;
@@ -66,8 +66,8 @@ public abstract class ComponentBase
 
     internal void AddTarget(object target)
     {
-        if (!adpx.Contains(target))
-            adpx.Add(target);
+        if (!Targets.Contains(target))
+            Targets.Add(target);
     }
 
     /// <summary>Reads the targets handed in so far, once.</summary>
@@ -94,9 +94,9 @@ public abstract class ComponentBase
             OnItemChanged(items[index]);
     }
 
-    public class cca : Exception
+    public class StepException : Exception
     {
-        public cca(string message) : base(message)
+        public StepException(string message) : base(message)
         {
         }
     }
@@ -113,8 +113,7 @@ internal abstract class BufferSourceBase : ComponentBase
     {
     }
 
-    internal IList Frames => adpx;
-    internal List<Transformation> acbt { get => Transformations; set => Transformations = value; }
+    internal IList Frames => Targets;
     internal List<Transformation> targetEntities => Transformations;
     internal List<int> pendingTargetIntegerAttributeValues1 => StartTimes;
     internal List<int> pendingTargetIntegerAttributeValues2 => EndTimes;
@@ -130,12 +129,12 @@ internal abstract class BufferSourceBase : ComponentBase
 
     internal override void RegisterLists()
     {
-        adqa.Add(StartTimes);
+        StateLists.Add(StartTimes);
         base.RegisterLists();
     }
 
     /// <summary>Tells the editor that the event changed.</summary>
-    internal void accb(Frame frame) => adpt.Editor.MarkChanged(true);
+    internal void NotifyChanged(Frame frame) => Context.Editor.MarkChanged(true);
 
     internal override void RestoreState(RenderContext context) => SyncBuffers(context);
 
@@ -145,21 +144,21 @@ internal abstract class BufferSourceBase : ComponentBase
 }
 
 /// <summary>The colour counterpart of SampleBufferBase: start and end colours beside the times.</summary>
-internal abstract class bpy : BufferSourceBase
+internal abstract class ColourBufferBase : BufferSourceBase
 {
-    internal List<Color> zza;
-    internal List<Color> zzb;
+    internal List<Color> StartColours;
+    internal List<Color> EndColours;
 
-    protected bpy(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
+    protected ColourBufferBase(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor)
     {
     }
 
     /// <summary>New lists for what is read next.</summary>
-    internal void zzc()
+    internal void ResetColourBuffers()
     {
         ClearBuffers();
-        zza = new List<Color>();
-        zzb = new List<Color>();
+        StartColours = new List<Color>();
+        EndColours = new List<Color>();
     }
 
     internal override void RestoreState(RenderContext context)
@@ -169,8 +168,8 @@ internal abstract class bpy : BufferSourceBase
         {
             ListHelper.SyncElement(StartTimes, i, ref t.StartTime);
             ListHelper.SyncElement(EndTimes, i, ref t.EndTime);
-            ListHelper.SyncElement(zza, i, ref t.StartColour);
-            ListHelper.SyncElement(zzb, i, ref t.EndColour);
+            ListHelper.SyncElement(StartColours, i, ref t.StartColour);
+            ListHelper.SyncElement(EndColours, i, ref t.EndColour);
             i++;
         }
     }
