@@ -1,11 +1,11 @@
 internal class SampleSetSync : SelectableItemsBase
 {
-	protected System.Collections.Generic.List<ViewContext.bfx> PrimaryEntries;
-	protected System.Collections.Generic.List<ViewContext.bfx> SecondaryEntries;
-	protected System.Collections.Generic.List<ViewContext.bfx> TertiaryEntries;
-	protected System.Collections.Generic.List<ViewContext.bfx> QuaternaryEntries;
-	protected System.Collections.Generic.List<ViewContext.bfu> PrimaryLinks;
-	protected System.Collections.Generic.List<ViewContext.bfu> SecondaryLinks;
+	protected System.Collections.Generic.List<ViewContext.SampleEntry> PrimaryEntries;
+	protected System.Collections.Generic.List<ViewContext.SampleEntry> SecondaryEntries;
+	protected System.Collections.Generic.List<ViewContext.SampleEntry> TertiaryEntries;
+	protected System.Collections.Generic.List<ViewContext.SampleEntry> QuaternaryEntries;
+	protected System.Collections.Generic.List<ViewContext.SampleLink> PrimaryLinks;
+	protected System.Collections.Generic.List<ViewContext.SampleLink> SecondaryLinks;
 
 	internal SampleSetSync(ViewContext context, ContentDescriptor descriptor = 0) : base(context, descriptor)
 	{

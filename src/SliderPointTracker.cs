@@ -16,26 +16,26 @@ return false;
 
     private bool isFirstChange = true;
 
-    private List<ViewContext.bfw> trackedItems = new List<ViewContext.bfw>();
+    private List<ViewContext.ControlPointHandle> trackedItems = new List<ViewContext.ControlPointHandle>();
     private List<agg> savedCurveKinds = new List<agg>();
 
     protected override void OnItemAdded(object item)
 {
-ViewContext.bfw point = item as ViewContext.bfw;
+ViewContext.ControlPointHandle point = item as ViewContext.ControlPointHandle;
 // trackedItems and savedCurveKinds stay index-aligned because both are added together and
 // duplicates are skipped.
-if(point != null && point.wwz(false) && !this.trackedItems.Contains(point))
+if(point != null && point.StillExists(false) && !this.trackedItems.Contains(point))
 {
     this.trackedItems.Add(point);
-    this.savedCurveKinds.Add(point.wws().ComputedCurveKind);
+    this.savedCurveKinds.Add(point.GetSlider().ComputedCurveKind);
 }
 }
 
     protected override void OnItemChanged(object item)
 {
-ViewContext.bfw point = item as ViewContext.bfw;
+ViewContext.ControlPointHandle point = item as ViewContext.ControlPointHandle;
 
-if(point != null && point.wwz(false))
+if(point != null && point.StillExists(false))
 {
     // A change replaces all tracked points with this single one.
     this.trackedItems.Clear();
@@ -46,7 +46,7 @@ if(point != null && point.wwz(false))
     if(this.isFirstChange)
     {
         this.savedCurveKinds.Clear();
-        this.savedCurveKinds.Add(point.wws().ComputedCurveKind);
+        this.savedCurveKinds.Add(point.GetSlider().ComputedCurveKind);
         this.isFirstChange = false;
     }
 }
@@ -69,12 +69,12 @@ base.RegisterLists();
 
 int index = 0;
 
-foreach(ViewContext.bfw point in this.trackedItems)
+foreach(ViewContext.ControlPointHandle point in this.trackedItems)
 {
 // Skipped points still advance index, which keeps it aligned with savedCurveKinds.
-if(point.wwz(false))
+if(point.StillExists(false))
 {
-if(point.wwq != point.wws().ControlPoints[point.wwv()] || point.wws().CurveKind != this.savedCurveKinds[index])
+if(point.Position != point.GetSlider().ControlPoints[point.GetIndex()] || point.GetSlider().CurveKind != this.savedCurveKinds[index])
 {
 return true;
 }
@@ -92,25 +92,25 @@ Slider slider;
 
 int index = 0;
 
-foreach(ViewContext.bfw point in this.trackedItems)
+foreach(ViewContext.ControlPointHandle point in this.trackedItems)
 {
-slider = point.wws();
+slider = point.GetSlider();
 
 List<Vector2> controlPoints = slider.ControlPoints;
-int pointIndex = point.wwv();
+int pointIndex = point.GetIndex();
 Vector2 current = controlPoints[pointIndex];
 
-float deltaX = current.X - point.wwq.X;
-float deltaY = current.Y - point.wwq.Y;
+float deltaX = current.X - point.Position.X;
+float deltaY = current.Y - point.Position.Y;
 
 Vector2 offset = new Vector2(deltaX, deltaY);
-// restored always equals wwq. For example, current (10,5) and wwq (4,2) give offset (6,3) and
+// restored always equals point.Position. For example, current (10,5) and point.Position (4,2) give offset (6,3) and
 // restored (4,2).
 Vector2 restored = current - offset;
 
 controlPoints[pointIndex] = restored;
 
-if(point.wwx())
+if(point.WasDoubled())
 {
     if(pointIndex >= 1 && controlPoints[pointIndex - 1] == current)
     {
@@ -123,8 +123,8 @@ if(point.wwx())
     }
 }
 
-// wwq now holds the pre-restore position, so a second call reverses this one.
-point.wwq = current;
+// point.Position now holds the pre-restore position, so a second call reverses this one.
+point.Position = current;
 
 // Moving the first point also shifts BasePosition by the same offset and moves Head with it.
 if(pointIndex == 0)

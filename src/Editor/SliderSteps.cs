@@ -61,7 +61,7 @@ internal sealed class HitObjectStep : SelectableItemsBase
 /// </summary>
 internal sealed class ControlPointInsert : SelectableItemsBase
 {
-    private ViewContext.bfw point;
+    private ViewContext.ControlPointHandle point;
     private agg otherKind;
     private bool removed;
 
@@ -71,7 +71,7 @@ internal sealed class ControlPointInsert : SelectableItemsBase
 
     protected override void OnItemAdded(object item)
     {
-        if (item is ViewContext.bfw handle)
+        if (item is ViewContext.ControlPointHandle handle)
             point = handle;
         else if (item is agg kind)
             otherKind = kind;
@@ -81,13 +81,13 @@ internal sealed class ControlPointInsert : SelectableItemsBase
 
     internal override void RestoreState(RenderContext context)
     {
-        Slider slider = point.wws();
+        Slider slider = point.GetSlider();
         if (removed)
-            slider.ControlPoints.Insert(point.wwv(), point.wwq);
+            slider.ControlPoints.Insert(point.GetIndex(), point.Position);
         else
         {
-            point.wwq = slider.ControlPoints[point.wwv()];
-            slider.ControlPoints.RemoveAt(point.wwv());
+            point.Position = slider.ControlPoints[point.GetIndex()];
+            slider.ControlPoints.RemoveAt(point.GetIndex());
         }
         removed = !removed;
         agg kind = slider.CurveKind;
@@ -101,33 +101,33 @@ internal sealed class ControlPointInsert : SelectableItemsBase
 internal sealed partial class ViewContext
 {
     /// <summary>A control point of a slider, as a step holds it: its index, and its position when it was taken.</summary>
-    internal sealed class bfw
+    internal sealed class ControlPointHandle
     {
         private readonly Slider slider;
         private readonly int index;
         private readonly bool doubled;
-        internal Vector2 wwq;
+        internal Vector2 Position;
 
-        internal bfw(Slider slider, int index)
+        internal ControlPointHandle(Slider slider, int index)
         {
             this.slider = slider;
             this.index = index;
             List<Vector2> points = slider.ControlPoints;
-            wwq = points[index];
-            doubled = index > 0 && points[index - 1] == wwq || index < points.Count - 1 && points[index + 1] == wwq;
+            Position = points[index];
+            doubled = index > 0 && points[index - 1] == Position || index < points.Count - 1 && points[index + 1] == Position;
         }
 
-        internal Slider wws() => slider;
+        internal Slider GetSlider() => slider;
 
-        internal int wwv() => index;
+        internal int GetIndex() => index;
 
         /// <summary>The point was doubled (a segment split) when it was taken.</summary>
-        internal bool wwx() => doubled;
+        internal bool WasDoubled() => doubled;
 
         /// <summary>The slider still has the point. Every caller passes false.</summary>
-        internal bool wwz(bool unused) => index < slider.ControlPoints.Count;
+        internal bool StillExists(bool unused) => index < slider.ControlPoints.Count;
 
-        public override bool Equals(object other) => other is bfw point && point.slider == slider && point.index == index;
+        public override bool Equals(object other) => other is ControlPointHandle point && point.slider == slider && point.index == index;
 
         public override int GetHashCode() => slider.GetHashCode() ^ index;
     }

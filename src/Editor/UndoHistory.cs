@@ -39,7 +39,7 @@ internal sealed class UndoHistory
     internal void AddToStep(Frame frame, bool unused) => Add(frame, frame);
 
     /// <summary>Hands the control point <paramref name="index"/> of <paramref name="slider"/> to the open step.</summary>
-    internal void AddToStep(Slider slider, int index) => Add(slider, new ViewContext.bfw(slider, index));
+    internal void AddToStep(Slider slider, int index) => Add(slider, new ViewContext.ControlPointHandle(slider, index));
 
     /// <summary>Hands the slider's curve kind from before the change to the open step.</summary>
     internal void AddToStep(agg kind) => Add(null, kind);

@@ -12,11 +12,11 @@ internal sealed partial class ViewContext
     }
 
     /// <summary>Entry types of sample-set edits.</summary>
-    internal sealed class bfx
+    internal sealed class SampleEntry
     {
     }
 
-    internal sealed class bfu
+    internal sealed class SampleLink
     {
     }
 }
