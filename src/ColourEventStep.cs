@@ -1,6 +1,6 @@
 internal sealed class ColourEventStep : ColourBufferBase
 {
-    internal ColourEventStep(GameContext context, ContentDescriptor descriptor)
+    internal ColourEventStep(ViewContext context, ContentDescriptor descriptor)
     : base(context, descriptor)
     {
 this.SetKind(UndoStepKind.EventColour);

@@ -1,6 +1,6 @@
 internal sealed class FadeEventStep : SampleBufferBase
 {
-    internal FadeEventStep(GameContext context, ContentDescriptor descriptor)
+    internal FadeEventStep(ViewContext context, ContentDescriptor descriptor)
     : base(context, descriptor)
     {
 this.SetKind(UndoStepKind.EventFade);

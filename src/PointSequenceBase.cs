@@ -6,12 +6,12 @@ internal abstract class PointSequenceBase : BufferSourceBase {
     protected List<Vector2> LeftPoints;
     protected List<Vector2> RightPoints;
 
-    protected PointSequenceBase(GameContext gameContext, ContentDescriptor contentDescriptor) : base(gameContext, contentDescriptor) {
+    protected PointSequenceBase(ViewContext gameContext, ContentDescriptor contentDescriptor) : base(gameContext, contentDescriptor) {
 
     }
 
     protected void Initialize() {
-        CopyTargetStates();
+        ClearBuffers();
         // Replaces any earlier point lists.
         LeftPoints = new List<Vector2>();
         RightPoints = new List<Vector2>();
@@ -19,13 +19,13 @@ internal abstract class PointSequenceBase : BufferSourceBase {
 
     internal override void SyncBuffers(RenderContext renderContext) {
         int counter = 0;
-        foreach (Transformation entity in targetEntities) {
+        foreach (Transformation entity in Transformations) {
             // The shared counter ties index i in all four lists to the i-th target entity, so the
-            // lists must follow targetEntities' order.
-            ListHelper.SafeSet<Vector2>(LeftPoints, counter, ref entity.CurrentPosition);
-            ListHelper.SafeSet<Vector2>(RightPoints, counter, ref entity.AnchoredPosition);
-            ListHelper.SafeSet<int>(pendingTargetIntegerAttributeValues1, counter, ref entity.SyncStatus);
-            ListHelper.SafeSet<int>(pendingTargetIntegerAttributeValues2, counter, ref entity.InactiveState);
+            // lists must follow Transformations' order.
+            ListHelper.SyncElement<Vector2>(LeftPoints, counter, ref entity.CurrentPosition);
+            ListHelper.SyncElement<Vector2>(RightPoints, counter, ref entity.AnchoredPosition);
+            ListHelper.SyncElement<int>(StartTimes, counter, ref entity.SyncStatus);
+            ListHelper.SyncElement<int>(EndTimes, counter, ref entity.InactiveState);
             counter++;
         }
     }
@@ -34,8 +34,8 @@ internal abstract class PointSequenceBase : BufferSourceBase {
     /// Appends to all four lists together, keeping their indices aligned.
     /// </summary>
     protected void AddEntry(Transformation entity) {
-        pendingTargetIntegerAttributeValues1.Add(entity.SyncStatus);
-        pendingTargetIntegerAttributeValues2.Add(entity.InactiveState);
+        StartTimes.Add(entity.SyncStatus);
+        EndTimes.Add(entity.InactiveState);
         LeftPoints.Add(entity.CurrentPosition);
         RightPoints.Add(entity.AnchoredPosition);
     }

@@ -3,5 +3,5 @@ public abstract class ResourceBase : ComponentBase
     /// <summary>
     /// Internal constructor, so only types in this assembly can derive from this.
     /// </summary>
-    internal ResourceBase(ResourceContext context, ContentDescriptor descriptor) : base(context, descriptor) {}
+    internal ResourceBase(ViewContext context, ContentDescriptor descriptor) : base(context, descriptor) {}
 }

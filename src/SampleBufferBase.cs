@@ -7,7 +7,7 @@ internal abstract class SampleBufferBase : BufferSourceBase
 
     protected List<float> YValues;
 
-    protected SampleBufferBase(GameContext context, ContentDescriptor descriptor)
+    protected SampleBufferBase(ViewContext context, ContentDescriptor descriptor)
         : base(context, descriptor)
     {
     }

@@ -114,9 +114,6 @@ internal abstract class BufferSourceBase : ComponentBase
     }
 
     internal IList Frames => Targets;
-    internal List<Transformation> targetEntities => Transformations;
-    internal List<int> pendingTargetIntegerAttributeValues1 => StartTimes;
-    internal List<int> pendingTargetIntegerAttributeValues2 => EndTimes;
 
     /// <summary>New lists for the times read next.</summary>
     internal void ClearBuffers()
@@ -124,8 +121,6 @@ internal abstract class BufferSourceBase : ComponentBase
         StartTimes = new List<int>();
         EndTimes = new List<int>();
     }
-
-    internal void CopyTargetStates() => ClearBuffers();
 
     internal override void RegisterLists()
     {
@@ -186,8 +181,6 @@ internal static class ListHelper
         list[index] = value;
         value = held;
     }
-
-    internal static void SafeSet<T>(List<T> list, int index, ref T value) => SyncElement(list, index, ref value);
 }
 
 /// <summary>What an undone or redone step is shown with; the renderer stand-in needs nothing from it.</summary>

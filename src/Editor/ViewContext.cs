@@ -1,5 +1,3 @@
-global using GameContext = ViewContext;
-global using ResourceContext = ViewContext;
 
 /// <summary>The context handed to the undo steps: the editor they belong to.</summary>
 internal sealed partial class ViewContext
