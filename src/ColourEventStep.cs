@@ -33,7 +33,6 @@ this.Transformations.ForEach(delegate(Transformation transformation) {
 return true;
 }
 
-[System.Runtime.CompilerServices.SpecialName]
 internal override bool IsReady(){
 return true;
 }

@@ -27,7 +27,6 @@ this.Transformations.ForEach(this.AddSample);
 return true;
 }
 
-[System.Runtime.CompilerServices.SpecialName]
 internal override bool IsReady(){
 return true;
 }

@@ -7,7 +7,7 @@ internal class SampleSetSync : SelectableItemsBase
 	protected System.Collections.Generic.List<ViewContext.SampleLink> PrimaryLinks;
 	protected System.Collections.Generic.List<ViewContext.SampleLink> SecondaryLinks;
 
-	internal SampleSetSync(ViewContext context, ContentDescriptor descriptor = 0) : base(context, descriptor)
+	internal SampleSetSync(ViewContext context, ContentDescriptor descriptor = ContentDescriptor.Default) : base(context, descriptor)
 	{
 	}
 
@@ -30,7 +30,7 @@ internal class SampleSetSync : SelectableItemsBase
 			// hit sound.
 			if (slider.NormalSamples.Count == 0)
 			{
-				for (int i = 0; i < samples.Count; i = ++i)
+				for (int i = 0; i < samples.Count; i++)
 				{
 					slider.NormalSamples.Add(slider.SampleSet);
 					slider.AdditionSamples.Add(slider.SampleSet);
@@ -50,7 +50,7 @@ internal class SampleSetSync : SelectableItemsBase
 		}
 		if (list.Count == 0)
 		{
-			for (int i = 0; i < samples.Count; i = ++i)
+			for (int i = 0; i < samples.Count; i++)
 			{
 				list.Add(slider.SampleSet);
 				slider.HitSounds.Add(slider.ackl);

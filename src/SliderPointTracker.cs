@@ -9,7 +9,6 @@ internal sealed class SliderPointTracker : SelectableItemsBase
 this.SetKind(UndoStepKind.ControlPointMove);
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
     protected override bool ShouldTrackChanges(){
 return false;
 }
@@ -59,12 +58,11 @@ if(point != null && point.StillExists(false))
 
     internal override void RegisterLists()
 {
-this.StateLists.Add((System.Collections.IList) this.trackedItems);
-this.StateLists.Add((System.Collections.IList) this.savedCurveKinds);
+this.StateLists.Add(this.trackedItems);
+this.StateLists.Add(this.savedCurveKinds);
 base.RegisterLists();
 }
 
-    [System.Runtime.CompilerServices.SpecialName]
     internal override bool HasChanged(){
 
 int index = 0;
@@ -100,10 +98,7 @@ List<Vector2> controlPoints = slider.ControlPoints;
 int pointIndex = point.GetIndex();
 Vector2 current = controlPoints[pointIndex];
 
-float deltaX = current.X - point.Position.X;
-float deltaY = current.Y - point.Position.Y;
-
-Vector2 offset = new Vector2(deltaX, deltaY);
+Vector2 offset = current - point.Position;
 // restored always equals point.Position. For example, current (10,5) and point.Position (4,2) give offset (6,3) and
 // restored (4,2).
 Vector2 restored = current - offset;
