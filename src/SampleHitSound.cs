@@ -71,7 +71,7 @@ internal sealed class SampleHitSound : HitObject
         return HitType.HitSound;
     }
 
-    internal override void Apply(Frame state, HitObjectData hitObject, Sprite sprite)
+    internal override void Apply(Frame frame, HitObjectData data, Sprite sprite)
     {
         AudioEngine.AddSampleCallback(new SampleHandler(obj =>
         {
@@ -91,7 +91,7 @@ internal sealed class SampleHitSound : HitObject
             if (hasIndex && obj.CustomIndex != index)
                 return;
 
-            addRelatedSprites(state, hitObject, sprite, false);
+            StartTransformations(frame, data, sprite, false);
         }));
     }
 

@@ -30,7 +30,7 @@ namespace osu.Audio
         /// that time lies in the group's window; <paramref name="keep"/> false first drops those a firing before
         /// started.
         /// </summary>
-        protected void addRelatedSprites(Frame frame, HitObjectData data, Sprite sprite, bool keep)
+        protected void StartTransformations(Frame frame, HitObjectData data, Sprite sprite, bool keep)
         {
             int now = GameClock.CurrentTime;
             if (now < data.StartTime || (data.EndTime > data.StartTime && now > data.EndTime))
