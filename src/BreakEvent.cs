@@ -13,7 +13,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         if (!exact)
         {
             startTime += 200;
-            endTime -= bhb.Instance.xep.PreEmpt;
+            endTime -= Editor.Instance.HitObjectManager.PreEmpt;
         }
         this.StartTime = startTime;
         this.EndTime = endTime;
@@ -64,7 +64,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     internal bool IsWithinEnd(int time)
     {
         // True when the value lies in [EndTime, EndTime + PreEmpt].
-        return time >= this.EndTime && !(time > this.EndTime + bhb.Instance.xep.PreEmpt);
+        return time >= this.EndTime && !(time > this.EndTime + Editor.Instance.HitObjectManager.PreEmpt);
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     internal void ClampEnd(int time)
     {
         int distance = this.GetEndDistance(time);
-        if (this.EndLocked && distance > bhb.Instance.xep.PreEmpt)
+        if (this.EndLocked && distance > Editor.Instance.HitObjectManager.PreEmpt)
         {
             if (distance > 5000)
             {
@@ -103,7 +103,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
             return;
         }
         this.EndLocked = false;
-        this.SetEndTime(time - bhb.Instance.xep.PreEmpt);
+        this.SetEndTime(time - Editor.Instance.HitObjectManager.PreEmpt);
     }
 
     internal bool ApplyRange(int startTime, int endTime, bool forceShift)
@@ -124,7 +124,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         {
             return true;
         }
-        ItemSettings settings = bhb.Instance.xep;
+        ItemSettings settings = Editor.Instance.HitObjectManager;
         int startDistance = this.GetStartDistance(startTime);
         int endDistance = this.GetEndDistance(endTime);
         int shortfall = 50 - this.GetLength();
@@ -171,7 +171,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
                     return true;
                 }
                 this.EndLocked = false;
-                this.SetEndTime(endTime - bhb.Instance.xep.PreEmpt);
+                this.SetEndTime(endTime - Editor.Instance.HitObjectManager.PreEmpt);
                 shortfall -= slack;
             }
             slack = startDistance - 200;
@@ -195,34 +195,34 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
     }
 
     /// <summary>
-    /// Throws when there is no editor. When xlj or xli fails, or the range cannot be fitted, xlv is
+    /// Throws when there is no editor. When FindGap or BreakFits fails, or the range cannot be fitted, RemoveBreak is
     /// called on this break and false is returned.
     /// </summary>
     internal bool TryDragWithOptions(bool preferEnd, bool lockToCurrent, bool near, bool updateDisplay)
     {
-        bhb editor = bhb.Instance;
+        Editor editor = Editor.Instance;
         if (editor == null)
         {
             throw new InvalidOperationException(StringTable.Get(-1423562745));
         }
-        ItemSettings settings = editor.xep;
-        if (editor.xfi == alu.Compose)
+        ItemSettings settings = editor.HitObjectManager;
+        if (editor.CurrentTab == EditorTab.Compose)
         {
-            editor.xhf.afdk();
+            editor.ComposeTab.SelectNone();
         }
         int gapStart;
         int gapEnd;
-        bool result = editor.xlj(this, out gapStart, out gapEnd);
+        bool result = editor.FindGap(this, out gapStart, out gapEnd);
         if (result)
         {
-            result = editor.xli(gapStart, gapEnd, near);
+            result = editor.BreakFits(gapStart, gapEnd, near);
             if (result)
             {
                 if (updateDisplay)
                 {
-                    editor.History.pwg(ads.AlwaysRepaint, null);
-                    editor.History.pwf(bux.IncludeChildren, ContentDescriptor.Alpha);
-                    editor.History.pwj(this, false);
+                    editor.History.BeginChange(StepRefresh.AlwaysRepaint, null);
+                    editor.History.OpenStep(UndoStepKind.IncludeChildren, ContentDescriptor.Alpha);
+                    editor.History.AddToStep(this, false);
                 }
                 int defaultStart = gapStart + 200;
                 int defaultEnd = gapEnd - settings.PreEmpt;
@@ -262,7 +262,7 @@ sealed class BreakEvent : Frame, IComparable<BreakEvent>
         }
         if (!result)
         {
-            editor.xlv(this, updateDisplay);
+            editor.RemoveBreak(this, updateDisplay);
             return false;
         }
         return true;
