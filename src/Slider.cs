@@ -2009,7 +2009,7 @@ internal class Slider : HitObjectBase
 			}
 		}
 		SampleSet resolvedSet;
-		qc sampleType;
+		CustomSampleSet sampleType;
 		int volume;
 		if (controlPoint != null)
 		{
@@ -2030,7 +2030,7 @@ internal class Slider : HitObjectBase
 				sampleSet = SampleSet.Normal;
 			}
 			resolvedSet = sampleSet;
-			sampleType = qc.Default;
+			sampleType = CustomSampleSet.Default;
 			volume = 100;
 		}
 		if ((int)additionSet == 0)

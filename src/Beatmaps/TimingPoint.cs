@@ -13,7 +13,7 @@ internal sealed class TimingPoint
     internal SampleSet SampleSet;
     internal int Volume = 100;
 
-    internal osu.Audio.qc SampleType => (osu.Audio.qc)SampleIndex;
+    internal CustomSampleSet SampleType => (CustomSampleSet)SampleIndex;
     /// <summary>A highlight (kiai) section starts here.</summary>
     internal bool Kiai;
 }

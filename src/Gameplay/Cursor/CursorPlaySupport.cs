@@ -106,11 +106,11 @@ internal static partial class GameClock
 
 internal sealed partial class SampleInfo
 {
-    internal SampleInfo(HitSoundSet sound, SampleSet set, qc type, int volume, SampleSet additionSet) : this(sound, set, volume, (int)type, additionSet)
+    internal SampleInfo(HitSoundSet sound, SampleSet set, CustomSampleSet type, int volume, SampleSet additionSet) : this(sound, set, volume, (int)type, additionSet)
     {
     }
 
-    internal static SampleInfo Create(HitSoundSet sound, SampleSet set, qc type, int volume, SampleSet additionSet) => new SampleInfo(sound, set, type, volume, additionSet);
+    internal static SampleInfo Create(HitSoundSet sound, SampleSet set, CustomSampleSet type, int volume, SampleSet additionSet) => new SampleInfo(sound, set, type, volume, additionSet);
 }
 
 internal static partial class ApiConstants

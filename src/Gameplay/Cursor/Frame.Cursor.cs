@@ -26,12 +26,3 @@ namespace osu.GameplayElements.Events
         Break
     }
 }
-
-namespace osu.Audio
-{
-    /// <summary>Which custom sample set of a timing point a hit sound takes: the default one of its set.</summary>
-    internal enum qc
-    {
-        Default
-    }
-}
