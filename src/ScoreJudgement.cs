@@ -65,20 +65,20 @@ int points = 0;
 
 switch(maskedResult)
 {
-    case (HitResult)1024:
+    case HitResult.Hit300:
     case (HitResult)1025:
     case (HitResult)1026:
-    case (HitResult)1028:
+    case HitResult.Hit300Geki:
         points = 300;
         this.score.count300++;
         break;
-    case (HitResult)512:
+    case HitResult.Hit100:
     case (HitResult)513:
     case (HitResult)514:
         points = 100;
         this.score.count100++;
         break;
-    case (HitResult)256:
+    case HitResult.Hit50:
         points = 50;
         this.score.count50++;
         break;

@@ -1888,32 +1888,32 @@ internal class Slider : HitObjectBase
 		// When CurrentScore?.Replay is set, the head's own result also limits the slider result.
 		if (GameContext2.CurrentScore?.Replay != null)
 		{
-			if (ratio == 1.0 && Head.Result == (HitResult)1024)
+			if (ratio == 1.0 && Head.Result == HitResult.Hit300)
 			{
-				return (HitResult)1024;
+				return HitResult.Hit300;
 			}
 			if (ratio >= 0.5 && (int)Head.Result >= 512)
 			{
-				return (HitResult)512;
+				return HitResult.Hit100;
 			}
 			if (ratio > 0.0)
 			{
-				return (HitResult)256;
+				return HitResult.Hit50;
 			}
 		}
 		else
 		{
 			if (ratio == 1.0)
 			{
-				return (HitResult)1024;
+				return HitResult.Hit300;
 			}
 			if (ratio >= 0.5)
 			{
-				return (HitResult)512;
+				return HitResult.Hit100;
 			}
 			if (ratio > 0.0)
 			{
-				return (HitResult)256;
+				return HitResult.Hit50;
 			}
 		}
 		return (HitResult)(-131072);
@@ -2122,7 +2122,7 @@ internal class Slider : HitObjectBase
 	{
 		if (IsHit || GameClock.CurrentTime < StartTime)
 		{
-			return (HitResult)0;
+			return HitResult.None;
 		}
 		bool following = false;
 		bool pressed = false;
@@ -2177,7 +2177,7 @@ internal class Slider : HitObjectBase
 		{
 			StartSnaking();
 		}
-		HitResult result = (HitResult)0;
+		HitResult result = HitResult.None;
 		int passed;
 		for (passed = 0; passed < TickTimes.Count && TickTimes[passed] <= GameClock.CurrentTime; passed++)
 		{
@@ -2225,11 +2225,11 @@ internal class Slider : HitObjectBase
 				}
 				else if ((tickIndex + 1) % (TickTimes.Count / SpanCount) == 0)
 				{
-					result = (HitResult)64;
+					result = HitResult.SliderRepeat;
 				}
 				else
 				{
-					result = (HitResult)8;
+					result = HitResult.SliderTick;
 				}
 			}
 			else
