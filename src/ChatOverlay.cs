@@ -1676,7 +1676,7 @@ internal sealed partial class ChatOverlay : ScreenBase
             // Example: last line at y = 100 with height 12 and a view of 131 gives min(0, -19) =
             // -19.
             float limit = Math.Min(0f, line.GetPosition().Y + line.GetHeight() - chatScroll.GetAreaHeight());
-            // The limit moves only when `hsi` is negative or the view is already at or past it, so
+            // The limit moves only when `RemainingScroll` is negative or the view is already at or past it, so
             // a user scrolled above it isn't pulled away.
             if (chatScroll.RemainingScroll < 0f || chatScroll.ScrollPosition.Y >= limit)
             {
