@@ -334,7 +334,7 @@ internal sealed class PlayScreen : GameplayScreenBase
 
     internal override void CheckFailOnMiss()
     {
-        // zpt is set when GetCurrent() exceeds 100. Failing also goes ahead under NoFail or Relax, or
+        // pass is set when GetCurrent() exceeds 100. Failing also goes ahead under NoFail or Relax, or
         // when ForceFail is set. Otherwise health is reset to 0 and play continues.
         this.score.pass = this.stageTiming.GetCurrent() > 100.0;
         if (this.score.pass || ((Mods) this.score.EnabledMods & (Mods.NoFail | Mods.Relax)) > 0 ||
