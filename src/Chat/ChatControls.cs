@@ -199,8 +199,6 @@ internal sealed class ChannelTabBar : TabBar
     }
 }
 
-internal delegate void CheckedChangedHandler(object sender, bool value);
-
 /// <summary>The input method's composition shown at the caret of a text line; this code has no input method, so it stays empty.</summary>
 internal sealed class InputComposition
 {
